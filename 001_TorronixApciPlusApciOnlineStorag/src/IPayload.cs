@@ -1,0 +1,10 @@
+namespace Torronix.ApciPlus.ApciOnlineStorage
+{
+    /// <summary>
+    /// Binary body of a request.
+    /// </summary>
+    public interface IPayload
+    {
+        byte[] Bytes { get; set; }
+    }
+}

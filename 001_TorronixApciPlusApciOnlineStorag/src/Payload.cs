@@ -1,0 +1,10 @@
+namespace Torronix.ApciPlus.ApciOnlineStorage
+{
+    /// <summary>
+    /// Bytes may be null; nothing here checks it.
+    /// </summary>
+    public class Payload : IPayload
+    {
+        public byte[] Bytes { get; set; }
+    }
+}

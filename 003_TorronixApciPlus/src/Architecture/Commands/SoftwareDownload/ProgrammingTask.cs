@@ -1,0 +1,18 @@
+namespace Torronix.ApciPlus.Architecture.Commands.SoftwareDownload
+{
+  /// <summary>
+  /// Steps of a reprogramming run; Undefined is the default value, so a task that was never set
+  /// reads as Undefined.
+  /// </summary>
+  public enum ProgrammingTask
+  {
+    Undefined,
+    Authentication,
+    SecondaryBootloaderDownload,
+    MemoryErase,
+    SoftwareDownload,
+    SoftwareValidation,
+    DependencyCheck,
+    PblApproval
+  }
+}

@@ -1,0 +1,31 @@
+namespace Torronix.ApciPlus.Architecture.Entities
+{
+  /// <summary>
+  /// The numeric values are explicit, so they must stay fixed.
+  /// </summary>
+  public enum ParameterContextScope
+  {
+    /// <summary>
+    /// This context has the scope of both validating values without passing the points of
+    /// ValidationDisplayableFault, and displaying
+    /// all relations given the actual context.
+    /// </summary>
+    Both = 0,
+    /// <summary>
+    /// This context has the scope of only application of display conditions. This context
+    /// has much fewer usages and the scope has been included during the ApciPlus v1.x
+    /// development only to avod overhead in the context creation where the separated cases
+    /// have been strongly encouraged by architectural choice of how the NSD is represented
+    /// in memory. Let the scope have these options to better express the intended use in
+    /// the new discussed context scheme to be used in the asynchronous parameter validation.
+    /// </summary>
+    Display = 1,
+    /// <summary>
+    /// This context has the scope of only performing validation as much as desired given
+    /// the ValidationDisplayableFault option. Note that a certain validation upon setting
+    /// of a parameter should never be performed (subset limit errors) as the semantic would
+    /// be distorted.
+    /// </summary>
+    Validation = 2
+  }
+}

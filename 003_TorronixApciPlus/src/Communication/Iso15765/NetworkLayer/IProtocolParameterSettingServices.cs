@@ -1,0 +1,7 @@
+namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
+{
+  public interface IProtocolParameterSettingServices
+  {
+    IChangeParameter ChangeParameter { get; }
+  }
+}

@@ -1,0 +1,174 @@
+using Acr.UserDialogs;
+using BeldaRen.Interfaces;
+using BeldaRen.Model;
+using BeldaRen.Model.ServerModels;
+using BeldaRen.Models;
+using BeldaRen.Services;
+using BeldaRen.View.BlueprintPages;
+using BeldaRen.View.Community;
+using BeldaRen.View.CustomerPages;
+using BeldaRen.View.Educational;
+using BeldaRen.View.EmployeeAppPages;
+using BeldaRen.View.ExpertMode;
+using BeldaRen.View.FleetEdge;
+using BeldaRen.View.FMI;
+using BeldaRen.View.Forum;
+using BeldaRen.View.HealthReport;
+using BeldaRen.View.NavigationPages;
+using BeldaRen.View.NECM;
+using BeldaRen.View.PopUp;
+using BeldaRen.View.Profile;
+using BeldaRen.View.TripInformation;
+using BeldaRen.View.UploadPhoto;
+using BeldaRen.View.Utility;
+using BeldaRen.Views;
+using Newtonsoft.Json;
+using PCLStorage;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Torronix.Apis.Security.Contracts;
+using Torronix.Apis.VciService.Contracts.Dto;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.Logging;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Contracts;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Contracts.Results;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Contracts.Results.Base;
+using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
+using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Contracts;
+using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Contracts.Results;
+using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Contracts.Results.Base;
+using Torronix.Apis.ProductHistory.Contracts.Ecus;
+using Torronix.Apis.ProductHistory.Contracts.Vins;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using BeldaRen.ViewModels;
+using Rg.Plugins.Popup.Extensions;
+
+using Torronix.Apis.ProductCommunication.Adapter.Common.Dto;
+using Torronix.Apis.ProductCommunication.Adapter.Common.Dto.Httx;
+using BeldaRen.UDSProtocol;
+
+namespace BeldaRen.View.BS
+{
+	public partial class BS6Page : BasePage
+	{
+		private JobCardSession jobCardSession;
+
+		/// <summary>
+		/// Offline path only: reads fault codes from EMS, IECU and ACM units of every sub-model of
+		/// the job card's model, using the model catalogue cached in preferences. Any exception
+		/// ends the busy state without rethrowing, so callers never see a failure.
+		/// </summary>
+		private async Task ReadFaults()
+		{
+			List<string> list = new List<string>();
+			try
+			{
+				if (Xamarin.Essentials.Connectivity.NetworkAccess != NetworkAccess.Internet)
+				{
+					// Posted to the main thread and not awaited, so the reads below start at once;
+					// the 3500 ms delay only holds this lambda and does not slow the loop.
+					Device.BeginInvokeOnMainThread(async delegate {
+						Working = true;
+						WorkingStatusText = "Reading faults ...";
+						await Task.Delay(3500);
+					});
+					string attribute = Preferences.Get("ModelList", "");
+					// With no cached catalogue nothing is read, and the busy state set above is
+					// never cleared on this path.
+					if (!string.IsNullOrEmpty(attribute))
+					{
+						AllModelsRoot allModelsRoot = JsonConvert.DeserializeObject<AllModelsRoot>(attribute);
+						if (allModelsRoot != null)
+						{
+							// Matches on the parent model name; if the job card's model has no
+							// parent, the resulting exception lands in the catch and only resets
+							// the busy state.
+							AllModelResult modelData = allModelsRoot.results.Where((AllModelResult x) => x.name == jobCardSession.vehicle_model.parent.name).FirstOrDefault();
+							List<SubModel> list2 = modelData?.sub_models.ToList();
+							if (list2 != null && list2.Count != 0)
+							{
+								for (int i = 0; i < list2.Count; i++)
+								{
+									// Recreated per sub-model, so after the loop it only reflects
+									// the last sub-model, and only EMS is ever added.
+									list = new List<string>();
+									foreach (var ecu in list2[i].ecus)
+									{
+										if (ecu.name == "EMS")
+										{
+											list.Add("EMS");
+											// The filter must be set before the read so responses
+											// from this unit's rx header are the ones picked up;
+											// the 500 ms pause gives the interface time to apply
+											// it.
+											await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											await Task.Delay(500);
+											ReadDtcResponseModel readDtcResponseModel = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											await Task.Delay(1000);
+											// Only a "NO_ERROR" status is passed on; a null or
+											// failed reply is skipped and the next unit is tried.
+											if (readDtcResponseModel != null && !string.IsNullOrEmpty(readDtcResponseModel.status) && readDtcResponseModel.status == "NO_ERROR")
+											{
+												// Uses the first dataset's code, so a unit with an
+												// empty datasets list throws and aborts all
+												// remaining reads.
+												InitDtc(ecu.name, ecu.datasets[0].code, readDtcResponseModel);
+											}
+										}
+										if (ecu.name == "IECU")
+										{
+											await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											await Task.Delay(500);
+											ReadDtcResponseModel readDtcResponseModel2 = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											await Task.Delay(1000);
+											if (readDtcResponseModel2 != null && !string.IsNullOrEmpty(readDtcResponseModel2.status) && readDtcResponseModel2.status == "NO_ERROR")
+											{
+												InitDtc(ecu.name, ecu.datasets[0].code, readDtcResponseModel2);
+											}
+										}
+										if (ecu.name == "ACM")
+										{
+											await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											await Task.Delay(500);
+											ReadDtcResponseModel readDtcResponseModel3 = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											await Task.Delay(1000);
+											if (readDtcResponseModel3 != null && !string.IsNullOrEmpty(readDtcResponseModel3.status) && readDtcResponseModel3.status == "NO_ERROR")
+											{
+												InitDtc(ecu.name, ecu.datasets[0].code, readDtcResponseModel3);
+											}
+										}
+									}
+								}
+							}
+						}
+						Device.BeginInvokeOnMainThread(async delegate {
+							Working = false;
+							WorkingStatusText = "";
+						});
+					}
+				}
+				else
+				{
+					// Online path only looks up nodes by fixed ids; the results are not used
+					// further here.
+					Node node = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(1.1.0)");
+					Node node2 = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(6.2.0)");
+					Node node3 = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(2.1.0)");
+					Node node4 = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(12.1.0)");
+				}
+			}
+			catch (Exception)
+			{
+				Device.BeginInvokeOnMainThread(async delegate
+				{
+					Working = false;
+					WorkingStatusText = "";
+				});
+			}
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using BeldaRen.Constant;
+using BeldaRen.Model;
+using BeldaRen.Resource;
+using BeldaRen.template;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BeldaRen.View.BS6.LiveParameter
+{
+    public partial class SelectedParameterPage : Views.BasePage
+    {       
+    }
+}

@@ -1,0 +1,257 @@
+using BeldaRen.Models;
+using BeldaRen.Repository;
+using BeldaRen.ViewModels;
+using BeldaRen.ViewModels.GHGDrive;
+using BeldaRen.Views;
+using Newtonsoft.Json;
+using System.Reactive.Linq;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Routines;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ProductCommunication.Adapter.Common;
+using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces;
+using Torronix.Apis.ProductCommunication.Adapter.Common.Nodes;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Executors;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
+using Torronix.Apis.ProductCommunication.Scheduler.Faults;
+using Torronix.Apis.ProductCommunication.Scheduler.Nodes;
+using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
+using Torronix.Apis.ProductCommunication.Scheduler.Products;
+using Torronix.Apis.ProductCommunication.Scheduler.Routines;
+using Torronix.Apis.ProductHistory;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
+{
+    public partial class CylinderBalancingResult : BasePage
+    {
+        public void AddPreCondition(int st, int s, int p)
+        {
+            {
+                // Alerts are shown on the main thread because this may be called from the
+                // routine's background callbacks. Only st is read; s and p are ignored, and a code
+                // not listed here shows nothing.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    if (st == 8)
+                    {
+                        DisplayAlert("Alert", "Vehicle moving", "Ok");
+                    }
+                    else if (st == 10)
+                    {
+                        DisplayAlert("Alert", "Stop the engine", "Ok");
+                    }
+                    else if (st == 11)
+                    {
+                        DisplayAlert("Alert", "Check battery condition", "Ok");
+                    }
+                    else if (st == 13)
+                    {
+                        DisplayAlert("Alert", "Await coolant temp increase", "Ok");
+                    }
+                    else if (st == 15)
+                    {
+                        DisplayAlert("Alert", "Apply park brake", "Ok");
+                    }
+                    else if (st == 16)
+                    {
+                        DisplayAlert("Alert", "Charge battery Check battery condition", "Ok");
+                    }
+                    else if (st == 17)
+                    {
+                        DisplayAlert("Alert", "Turn off PTO", "Ok");
+                    }
+                    else if (st == 18)
+                    {
+                        DisplayAlert("Alert", "Apply neutral Gear Fault search transmission system", "Ok");
+                    }
+                    else if (st == 19)
+                    {
+                        DisplayAlert("Alert", "Turn the key to ON position", "Ok");
+                    }
+                    else if (st == 21)
+                    {
+                        DisplayAlert("Alert", "Use other tests to failure search system", "Ok");
+                    }
+                    else if (st == 25)
+                    {
+                        DisplayAlert("Alert", "Failure search battery voltage signal", "Ok");
+                    }
+                    else if (st == 26)
+                    {
+                        DisplayAlert("Alert", "Await completion or stop the following related routine control", "Ok");
+                    }
+                    else if (st == 39)
+                    {
+                        DisplayAlert("Alert", "Crank again in a longer sequence. Failure search hardware, look for error codes on cam and crank sensors", "Ok");
+                    }
+                    else if (st == 41)
+                    {
+                        DisplayAlert("Alert", "Crank again in longer sequence", "Ok");
+                    }
+                    else if (st == 43)
+                    {
+                        DisplayAlert("Alert", "Failure search hardware,look for error codes", "Ok");
+                    }
+                    else if (st == 44)
+                    {
+                        DisplayAlert("Alert", "Crank again in a longer sequence", "Ok");
+                    }
+                });
+            }
+        }
+        /// <summary>
+        /// Returning true swallows the hardware back button, so the page stays open and only the
+        /// running routine is stopped.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            routineExecutor?.Stop();
+
+            return true;
+        }
+
+        private async void btnOk_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                stopwatch.Stop();
+                routineExecutor?.Stop();
+                // Three loops remove the three pages just below this one, and the pop then leaves
+                // this page too, so the app returns four levels up. The stack must hold at least
+                // five pages, or the index goes below zero and the empty catch hides the error.
+                for (int i = 1; i < 4; i++)
+                {
+                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+                }
+                await Navigation.PopAsync();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private async void btnNotOk_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                stopwatch.Stop();
+                routineExecutor?.Stop();
+                // The routine is stopped before this alert is awaited, so it is not left running
+                // while the technician reads the message.
+                await DisplayAlert("Alert", "Kindly take neccessary action.", "OK");
+                for (int i = 1; i < 4; i++)
+                {
+                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+                }
+                await Navigation.PopAsync();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void BackClicked(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
+        }
+
+        private async void BtnExitClicked(object sender, EventArgs e)
+        {
+            routineExecutor?.Stop();
+
+            // Exit removes only two pages under this one, so it returns one level shallower than
+            // Ok and Not Ok. The pop is not awaited, so a failure in it is not seen here.
+            for (int i = 1; i < 3; i++)
+            {
+                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+            }
+            Navigation.PopAsync();
+        }
+
+        private Task<Node> ReadNodeFromVehicle(IActivityScheduler activityScheduler, NodeId nodeId)
+        {
+            return Task.Run(() =>
+            {
+                try
+                {
+                    // Reads nodes on a worker thread and blocks that thread until the observable
+                    // finishes, so the UI thread is never held. Any failure, including a node that
+                    // isn't found, ends as a null result rather than an exception, so callers must
+                    // check for null.
+                    NodeReader nodeReader = new NodeReader(activityScheduler, ProductCommunicationVciAdapter.Log, new System.Collections.Generic.List<NodeId>(), (NodeProperties)2);
+                    var nodesFromVehicle = new List<Node>();
+                    Exception nodesReadException = null;
+                    var autoResetEvent = new System.Threading.AutoResetEvent(false);
+                    // Completion and error both signal the event, so the wait below always returns
+                    // once the sequence ends either way.
+                    nodeReader.Observable.Subscribe(
+                        x => { nodesFromVehicle.AddRange(x); },
+                        (Exception ex) => { nodesReadException = ex; autoResetEvent.Set(); },
+                        () => autoResetEvent.Set() // On Completed - set finish event
+                    );
+                    nodeReader.ExecuteAsync();
+
+                    // Wait for finish
+                    autoResetEvent.WaitOne();
+
+                    if (nodesReadException != null)
+                        throw nodesReadException;
+
+                    // Find the required node
+                    Node node = nodesFromVehicle.FirstOrDefault((Node n) => n.NodeId.Id.ToString() == nodeId.Id.ToString());
+                    if (node == null)
+                        throw new Exception("Node " + nodeId.Id + " not found in the product.");
+
+                    return node;
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            });
+        }
+        private async void btnReset_Clicked(object sender, EventArgs e)
+        {
+            routineExecutor?.Stop();
+            // The running routine is stopped first so that the reset does not start while it is
+            // still running.
+            ResetInitializeRoutine();
+        }
+        public void SetTimer()
+        {
+            try
+            {
+                // This local stopwatch hides the page's stopwatch field, so stopping the field in
+                // the Ok or Not Ok handlers does not stop this count.
+                var stopwatch = new System.Diagnostics.Stopwatch();
+                stopwatch.Reset();
+                stopwatch.Start();
+                // The callback returns true, so the timer repeats every second for the life of the
+                // app and is never cancelled here. Only minutes and seconds are shown, so the
+                // display wraps after 59:59; for example, 61 minutes 5 seconds shows as "01 : 05".
+                Device.StartTimer(TimeSpan.FromSeconds(1), () =>
+                {
+                    // The label is changed on the main thread because the timer callback is not
+                    // guaranteed to run there.
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        // Calling this again starts a second timer beside the first, and both
+                        // write to the same label.
+                        txtTimer.Text = "TIME - " + stopwatch.Elapsed.Minutes.ToString("00") + " : " + stopwatch.Elapsed.Seconds.ToString("00");
+                    });
+                    return true;
+                });
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+    }
+}

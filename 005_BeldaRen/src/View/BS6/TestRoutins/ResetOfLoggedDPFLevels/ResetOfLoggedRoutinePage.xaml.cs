@@ -1,0 +1,83 @@
+using BeldaRen.Constants;
+using BeldaRen.DataRepository;
+using BeldaRen.DataStore;
+using BeldaRen.Factory;
+using BeldaRen.Logging;
+using BeldaRen.Models;
+using BeldaRen.Utils;
+using BeldaRen.View.BS6.PDFWordDocGenerators.DPFResetDocs;
+using BeldaRen.View.BS6.TestRoutins.TestRoutinesPages.IdlingShutDown;
+using BeldaRen.Views;
+using Rg.Plugins.Popup.Extensions;
+using System;
+using System.Collections.Generic;
+using Torronix.Apis.Domain.Commons;
+using Torronix.Apis.Domain.Commons.Values;
+using Torronix.Apis.Domain.Parameters;
+using Torronix.Apis.Domain.Parameters.Values;
+using Torronix.Apis.Domain.ProductData.Routines;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.NodeQueues;
+using Torronix.Apis.Security.Users;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ResetOfLoggedRoutinePage : BasePage
+    {
+        readonly Routine routine;
+        readonly IActivityScheduler activityScheduler;
+        readonly Node node;
+        StackLayout mainStack;
+        List<Parameter> _products_list;
+
+        public List<string> Parameters { get; set; }
+        public List<string> listn { get; set; } = new List<string>();
+
+        public ResetOfLoggedRoutinePage(IActivityScheduler _activityScheduler, IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, Routine _routine, Node _node, User user, List<Parameter> products_list) : base(serviceFactory, vdaProduct, user, physicalProduct)
+        {
+            InitializeComponent();
+            routine = _routine;
+            activityScheduler = _activityScheduler;
+            node = _node;
+            _products_list = products_list;
+            routineLabel.Text = $"{routine.Code} {routine.Caption} on node {node.NodeId}";
+
+            if (IsScalarRoutine())
+            {
+                scalarValueEntry.IsVisible = true;
+                scalarValueEntry.Text = (routine.InputValue as ScalarValue<int>)?.Value.ToString();
+            }
+        }
+
+        private bool IsScalarRoutine()
+        {
+            return routine.InputValue is ScalarValue<int>;
+        }
+        private void startRoutineButton_Clicked(object sender, EventArgs e)
+        {
+            Navigation.PushAsync(new ResetOfLoggedPreconditionPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user, _products_list));
+        }
+
+        private void BackClicked(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
+        }
+
+        async void BtnHomeClicked(object sender, EventArgs e)
+        {
+            for (int i = 1; i < 2; i++)
+                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+            Navigation.PopAsync();
+        }
+
+        async void BtnExitClicked(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
+        }
+    }
+}

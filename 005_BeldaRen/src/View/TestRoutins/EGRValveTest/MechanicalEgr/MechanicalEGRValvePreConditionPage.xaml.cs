@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using BeldaRen.Controls;
+using BeldaRen.Factory;
+using BeldaRen.Models;
+using BeldaRen.Views;
+using Torronix.Apis.Domain.Parameters;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
+using Torronix.Apis.Security.Users;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MechanicalEGRValvePreConditionPage : BasePage
+    {
+        Routine _routine;
+        private readonly IActivityScheduler _activityScheduler;
+        private readonly IServiceFactory _serviceFactory;
+        private readonly User _user;
+        private readonly Node _node;
+        private List<Parameter> _products_list = new List<Parameter>();
+
+
+        public MechanicalEGRValvePreConditionPage(IActivityScheduler activityScheduler,
+            IServiceFactory serviceFactory,
+            Product vdaProduct,
+            Product physicalProduct, 
+            Routine routine, 
+            Node node,
+            User user,
+            List<Parameter> products_list) : base(serviceFactory, vdaProduct, user, physicalProduct)
+        {
+            InitializeComponent();
+            _routine = routine;
+            _serviceFactory = serviceFactory;
+            _activityScheduler = activityScheduler;
+            _node = node;
+            _user = user;
+            _products_list = products_list;
+            
+        }
+
+
+        async void CancelClicked(object sender, EventArgs e)
+        {
+            await Navigation.PopAsync();
+        }
+
+        async void OkClicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new MechanicalEGRValveTestStartPage(_activityScheduler, _serviceFactory, vdaProduct, physicalProduct, _routine, _node, _user));
+        }
+
+        void CheckBox1_CheckedChanged(System.Object sender, Xamarin.Forms.CheckedChangedEventArgs e)
+        {
+            if (CheckBox1.IsChecked && CheckBox2.IsChecked && CheckBox3.IsChecked && CheckBox4.IsChecked && CheckBox5.IsChecked)
+            {
+                btnOk.IsEnabled = true;
+            }
+            else
+            {
+                btnOk.IsEnabled = false;
+            }
+        }
+
+        void BackClicked(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
+        }
+    }
+}

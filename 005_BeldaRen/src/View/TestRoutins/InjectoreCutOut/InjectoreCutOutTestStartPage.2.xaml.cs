@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Acr.UserDialogs;
+using BeldaRen.Helper;
+using BeldaRen.Model.RoutineModel;
+using BeldaRen.Views;
+using Newtonsoft.Json;
+using Torronix.Apis.Domain.Parameters;
+using Torronix.Apis.Domain.Parameters.Values;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Attachments;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
+using Torronix.Apis.ProductCommunication.Scheduler.Routines;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Node = Torronix.Apis.Domain.Products.Node;
+
+namespace BeldaRen.View.TestRoutins.InjectoreCutOut
+{
+    public partial class InjectoreCutOutTestStartPage : BasePage
+    {
+        private async void BtnInjector1Start_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                btnOk.IsEnabled = false;
+                btnNotOk.IsEnabled = false;
+
+                btnInjector1Start.IsEnabled = false;
+                btnInjector1Stop.IsEnabled = true;
+
+                // Only Injector1 is set to 1, so this button requests a cut-out of that injector
+                // alone while the other five stay at 0.
+                routine.InputValue = new BitfieldValue(new Dictionary<string, BitSegment>()
+                {
+                    {
+                        "Injector1", new BitSegment(1)
+                    },
+                    {
+                        "Injector2", new BitSegment(0)
+                    },
+                    {
+                        "Injector3", new BitSegment(0)
+                    },
+                    {
+                        "Injector4", new BitSegment(0)
+                    },
+                    {
+                        "Injector5", new BitSegment(0)
+                    },
+                    {
+                        "Injector6", new BitSegment(0)
+                    },
+                });
+
+
+                var input = JsonConvert.SerializeObject(routine);
+
+                var parameterMonitoring = new ParameterMonitoringOperation();
+                parameterMonitoring.MonitoringInterval = 10;
+
+                parameterMonitoring.ParameterCodes = new Dictionary<Node, List<string>>();
+                foreach (var item in routine.ParameterToMonitor)
+                {
+                    // First throws if the product has no node with a matching id, and the catch
+                    // below then shows the alert.
+                    parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
+                }
+
+                RoutineTime += 1;
+                // The other start buttons are disabled so only one cut-out routine runs at a time.
+                btnInjector2Start.IsEnabled = btnInjector3Start.IsEnabled = btnInjector4Start.IsEnabled = btnInjector5Start.IsEnabled = btnInjector6Start.IsEnabled = false;
+                StartRoutineWithMonitoring(parameterMonitoring);
+
+            }
+            catch (Exception ex)
+            {
+                Ex(); gfj.Log.Error(ex.ToString()); await DisplayAlert("Routine stop error", ex.Message, "OK");
+            }
+
+        }
+
+        private async void BtnInjector1Stop_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                // The null-conditional covers a Stop press when no routine has been created yet.
+                routineExecutor?.Stop();
+                btnInjector1Start.IsEnabled = true;
+                btnInjector1Stop.IsEnabled = false;
+
+                btnInjector1Start.IsEnabled = btnInjector2Start.IsEnabled = btnInjector3Start.IsEnabled = btnInjector4Start.IsEnabled = btnInjector5Start.IsEnabled = btnInjector6Start.IsEnabled = true;
+
+                if (btnInjector1Start.IsEnabled && btnInjector2Start.IsEnabled && btnInjector3Start.IsEnabled
+                    && btnInjector4Start.IsEnabled && btnInjector5Start.IsEnabled && btnInjector6Start.IsEnabled)
+                {
+                    btnNotOk.IsEnabled = true;
+                    btnOk.IsEnabled = true;
+                }
+                else
+                {
+                    btnNotOk.IsEnabled = false;
+                    btnOk.IsEnabled = false;
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                Ex(); gfj.Log.Error(ex.ToString()); await DisplayAlert("Routine stop error", ex.Message, "OK");
+            }
+        }
+
+        private void StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
+        {
+            Parameters = new List<string>();
+            var routineDefinition = new RoutineDefinition()
+            {
+                RoutineCode = routine.Code,
+                RoutineInput = routine.InputValue,
+                Node = node
+            };
+            routineExecutor = new RoutineWithMonitoring(
+                                    activityScheduler,
+                                    "XW000002",
+                                    routineDefinition,
+                                    gfj.Log,
+                                    parameterMonitoring,
+                                    new Guid());
+
+            // The signal is set by the completion or error callback, so this method returns only
+            // after the routine has ended.
+            var signal = new System.Threading.ManualResetEvent(false);
+            Exception exception = null;
+
+            var responses = new List<IResponse>();
+            routineExecutor.Observable.Subscribe(response =>
+            {
+                if (response is ParameterMonitoringResponse parameterResponse)
+                {
+                    // Parameters is only changed on the main thread, so the RPM read queued next
+                    // sees these values.
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Parameters.AddRange(parameterResponse.MonitoringValues.Select(x => $"{x.Key.ParameterCode} - {ViewModels.ParameterItem.ValueToString(x.Value.Value)}"));
+                    });
+                }
+                responses.Add(response);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    try
+                    {
+                        // Monitoring lines have the form "code - value". Splitting "X - 850" on
+                        // spaces gives ["X", "-", "850"], so index 2 is the value. If the value
+                        // itself contains spaces, only its first word is used.
+                        var rpmNo = Parameters.LastOrDefault(x => x.Contains("P1E1L"));
+                        if (rpmNo != null)
+                        {
+                            var parts = rpmNo.Split(' ');
+                            txtEngineRPM.Text = parts[2] + " RPM";
+                        }
+                    }
+                    catch (Exception)
+                    {
+
+                    }
+                });
+                // The response is serialized and then read back as RoutineModel, so only the
+                // properties whose names match are carried over.
+                var model = JsonConvert.DeserializeObject<RoutineModel>(JsonConvert.SerializeObject(response));
+                AddData(model.RoutineStatus, model.State, model.Progress);
+
+            }, x =>
+            {
+                // The error is stored here and thrown after the wait, so it reaches the caller's
+                // catch and the alert.
+                exception = x;
+                signal.Set();
+            }, () =>
+            {
+                try
+                {
+                    // Ok and NotOk become available only when every start button is enabled, that
+                    // is, when every injector is back on.
+                    if (btnInjector1Start.IsEnabled && btnInjector2Start.IsEnabled && btnInjector3Start.IsEnabled
+                                           && btnInjector4Start.IsEnabled && btnInjector5Start.IsEnabled && btnInjector6Start.IsEnabled)
+                    {
+                        btnNotOk.IsEnabled = true; btnOk.IsEnabled = true;
+                    }
+                    else
+                    {
+                        btnNotOk.IsEnabled = false; btnOk.IsEnabled = false;
+                    }
+                    signal.Set();
+                }
+                catch (Exception e)
+                {
+
+                }
+            });
+
+            routineExecutor.Start();
+            // This blocks the calling thread until OnCompleted or OnError fires.
+            signal.WaitOne();
+
+            if (exception != null)
+            {
+                throw exception;
+            }
+        }
+    }
+
+}

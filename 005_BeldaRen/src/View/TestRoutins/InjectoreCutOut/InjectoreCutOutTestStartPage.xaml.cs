@@ -1,0 +1,742 @@
+using BeldaRen.Controls;
+using BeldaRen.Factory;
+using BeldaRen.Helpers;
+using BeldaRen.Model.BitSegmentM;
+using BeldaRen.Models;
+using BeldaRen.Models.Dto;
+using BeldaRen.Models.Parameters;
+using BeldaRen.Validators;
+using BeldaRen.View.TestRoutins.BrakeTest;
+using BeldaRen.Views;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Torronix.Apis.Domain.Parameters.Values;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Communication;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Parameters;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Parameters.Monitoring;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Uds.ReadDataByIdentifier;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
+using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
+using Torronix.Apis.Security.Users;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BeldaRen.View.TestRoutins.InjectoreCutOut
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InjectoreCutOutTestStartPage : BasePage
+    {
+        Routine routine;
+        private readonly Product _product;
+        private readonly IActivityScheduler activityScheduler;
+        private readonly Node node;
+        StackLayout mainStack = new StackLayout { Spacing = 15, Orientation = StackOrientation.Vertical };
+
+        public List<string> Parameters { get; set; }
+        public List<string> listn { get; set; } = new List<string>();
+        List<string> palameter = new List<string>() { "P1E1L" };
+        int RoutineTime;
+        IRoutineExecutor routineExecutor;
+        int ij = 0;
+
+        public InjectoreCutOutTestStartPage(IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, IActivityScheduler activityScheduler, Routine _routine, Node node, User user)
+            : base(serviceFactory, vdaProduct, user, physicalProduct)
+        {
+            try
+            {
+                this.InitializeComponent();
+                routine = new Routine();
+                routine = _routine;
+                this.activityScheduler = activityScheduler;
+                this.node = node;
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// Pushing the confirmation page also makes this page disappear, so the executor is stopped
+        /// then too, not only when the page is closed.
+        /// </summary>
+        protected override void OnDisappearing()
+        {
+            if (routineExecutor != null)
+            {
+                routineExecutor.Stop();
+            }
+            base.OnDisappearing();
+        }
+        private async void BtnInjector1Start_Clicked(object sender, EventArgs e)
+        {
+            // Disables Ok, Not Ok and Back, then opens the confirmation page with this injector's
+            // prompt text. The same executor and routine are passed on to that page.
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                //#241293
+                btnNotOk.IsEnabled = false;
+                btnOk.IsEnabled = false;
+                btnBack.IsEnabled = false;
+
+                int selectedtest = 3;
+                string test;
+                // Retrieve the ResourceDictionary.
+                var resources = Application.Current.Resources;
+                resources = Application.Current.Resources;
+                // The resource value is used as a culture name for the translations. A value that
+                // is not a valid culture name makes the CultureInfo constructor throw.
+                resources.TryGetValue("HexColor", out var myColor);
+                if (myColor != null)
+                {
+                    test = myColor.ToString();
+                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                }
+
+                // The result of a constructor call is never null, so this check always passes.
+                BrakeTestOpenamlogPage m = new BrakeTestOpenamlogPage(_serviceFactory, vdaProduct, node, physicalProduct, routineExecutor, BeldaRen.Resources.Languages.Translation.Inject1CutoutOK, routine, 1, _product, testname, selectedtest, 1, false, user, activityScheduler);
+                if (m != null)
+                    Navigation.PushAsync(m);
+            });
+        }
+        private async void BtnInjector2Start_Clicked(object sender, EventArgs e)
+        {
+            routineExecutor.Start();
+            // Monitors only palameter[0] on the node matching this page's node, every 10. First
+            // throws if physicalProduct has no node with that id.
+            StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
+        }
+        private async void BtnInjector3Start_Clicked(object sender, EventArgs e)
+        {
+            StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
+        }
+        private async void BtnInjector4Start_Clicked(object sender, EventArgs e)
+        {
+            routineExecutor.Start();
+            StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
+        }
+        private async void BtnInjector5Start_Clicked(object sender, EventArgs e)
+        {
+            StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
+        }
+        private async void BtnInjector6Start_Clicked(object sender, EventArgs e)
+        {
+            StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
+        }
+        private async void BtnInjector1Stop_Clicked(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                //#241293
+                btnNotOk.IsEnabled = false;
+                btnOk.IsEnabled = false;
+                btnBack.IsEnabled = false;
+
+                int selectedtest = 3;
+                string test;
+               
+                // Retrieve the ResourceDictionary.
+                var resources = Application.Current.Resources;
+                resources = Application.Current.Resources;
+               
+                resources.TryGetValue("HexColor", out var myColor);
+                if (myColor != null)
+                {
+                    test = myColor.ToString();
+                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                }
+                BrakeTestOpenamlogPage m = new BrakeTestOpenamlogPage(_serviceFactory, vdaProduct, node, physicalProduct, routineExecutor, BeldaRen.Resources.Languages.Translation.Inject2CutoutOK, routine, 1, _product, testname, selectedtest, 1, false, user, activityScheduler);
+                if (m != null)
+                    Navigation.PushAsync(m);
+            });
+        }
+        private async void BtnInjector2Stop_Clicked(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                //#241293
+                btnNotOk.IsEnabled = false;
+                btnOk.IsEnabled = false;
+                btnBack.IsEnabled = false;
+
+                int selectedtest = 3;
+                string test;
+                // Retrieve the ResourceDictionary.
+                var resources = Application.Current.Resources;
+                resources = Application.Current.Resources;
+                resources.TryGetValue("HexColor", out var myColor);
+                if (myColor != null)
+                {
+                    test = myColor.ToString();
+                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                }
+
+                BrakeTestOpenamlogPage m = new BrakeTestOpenamlogPage(_serviceFactory, vdaProduct, node, physicalProduct, routineExecutor, BeldaRen.Resources.Languages.Translation.Inject3CutoutOK, routine, 1, _product, testname, selectedtest, 1, false, user, activityScheduler);
+                if (m != null)
+                    Navigation.PushAsync(m);
+            });
+            // After queuing the confirmation page, this clears every injector bit and restarts the
+            // routine with the routine's own parameter set.
+            BitSegmentModel bit = JsonConvert.DeserializeObject<BitSegmentModel>(routine.InputValue.ToJsonObject().ToString());
+            Dictionary<string, BitSegment> bitSegments = new Dictionary<string, BitSegment>();
+            bitSegments.Add("Injector1", new BitSegment(0));
+            bitSegments.Add("Injector2", new BitSegment(0));
+            bitSegments.Add("Injector3", new BitSegment(0));
+            bitSegments.Add("Injector4", new BitSegment(0));
+            bitSegments.Add("Injector5", new BitSegment(0));
+            bitSegments.Add("Injector6", new BitSegment(0));
+
+            // All six injectors are sent as 0 for this run.
+            routine.InputValue = new BitfieldValue(bitSegments);
+
+            ParameterMonitoringOperation parameterMonitoring = new ParameterMonitoringOperation
+            {
+                MonitoringInterval = 10,
+                ParameterCodes = new Dictionary<Node, List<string>>()
+            };
+            foreach (var item in routine.ParameterToMonitor)
+            {
+                // First throws when no physical node has the key's id. Add throws if two keys
+                // resolve to the same node.
+                parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
+            }
+
+            StartRoutineWithMonitoring(parameterMonitoring);
+
+        }
+        private async void BtnInjector3Stop_Clicked(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                //#241293
+                btnNotOk.IsEnabled = false;
+                btnOk.IsEnabled = false;
+                btnBack.IsEnabled = false;
+
+                int selectedtest = 3;
+                string test;
+                // Retrieve the ResourceDictionary.
+                var resources = Application.Current.Resources;
+                resources = Application.Current.Resources;
+                resources.TryGetValue("HexColor", out var myColor);
+                if (myColor != null)
+                {
+                    test = myColor.ToString();
+                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                }
+
+                BrakeTestOpenamlogPage m = new BrakeTestOpenamlogPage(_serviceFactory, vdaProduct, node, physicalProduct, routineExecutor, BeldaRen.Resources.Languages.Translation.Inject4CutoutOK, routine, 1, _product, testname, selectedtest, 1, false, user, activityScheduler);
+                if (m != null)
+                    Navigation.PushAsync(m);
+            });
+            BitSegmentModel bit = JsonConvert.DeserializeObject<BitSegmentModel>(routine.InputValue.ToJsonObject().ToString());
+            Dictionary<string, BitSegment> bitSegments = new Dictionary<string, BitSegment>();
+            bitSegments.Add("Injector1", new BitSegment(0));
+            bitSegments.Add("Injector2", new BitSegment(0));
+            bitSegments.Add("Injector3", new BitSegment(0));
+            bitSegments.Add("Injector4", new BitSegment(0));
+            bitSegments.Add("Injector5", new BitSegment(0));
+            bitSegments.Add("Injector6", new BitSegment(0));
+
+            routine.InputValue = new BitfieldValue(bitSegments);
+
+            ParameterMonitoringOperation parameterMonitoring = new ParameterMonitoringOperation
+            {
+                MonitoringInterval = 10,
+                ParameterCodes = new Dictionary<Node, List<string>>()
+            };
+            foreach (var item in routine.ParameterToMonitor)
+            {
+                parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
+            }
+
+            StartRoutineWithMonitoring(parameterMonitoring);
+
+        }
+
+        private async void BtnInjector4Stop_Clicked(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                //#241293
+                btnNotOk.IsEnabled = false;
+                btnOk.IsEnabled = false;
+                btnBack.IsEnabled = false;
+
+                int selectedtest = 3;
+                string test;
+                // Retrieve the ResourceDictionary.
+                var resources = Application.Current.Resources;
+                resources = Application.Current.Resources;
+                resources.TryGetValue("HexColor", out var myColor);
+                if (myColor != null)
+                {
+                    test = myColor.ToString();
+                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                }
+
+                BrakeTestOpenamlogPage m = new BrakeTestOpenamlogPage(_serviceFactory, vdaProduct, node, physicalProduct, routineExecutor, BeldaRen.Resources.Languages.Translation.Inject5CutoutOK, routine, 1, _product, testname, selectedtest, 1, false, user, activityScheduler);
+                if (m != null)
+                    Navigation.PushAsync(m);
+            });
+            BitSegmentModel bit = JsonConvert.DeserializeObject<BitSegmentModel>(routine.InputValue.ToJsonObject().ToString());
+            Dictionary<string, BitSegment> bitSegments = new Dictionary<string, BitSegment>();
+            bitSegments.Add("Injector1", new BitSegment(0));
+            bitSegments.Add("Injector2", new BitSegment(0));
+            bitSegments.Add("Injector3", new BitSegment(0));
+            bitSegments.Add("Injector4", new BitSegment(0));
+            bitSegments.Add("Injector5", new BitSegment(0));
+            bitSegments.Add("Injector6", new BitSegment(0));
+
+            routine.InputValue = new BitfieldValue(bitSegments);
+
+            ParameterMonitoringOperation parameterMonitoring = new ParameterMonitoringOperation
+            {
+                MonitoringInterval = 10,
+                ParameterCodes = new Dictionary<Node, List<string>>()
+            };
+            foreach (var item in routine.ParameterToMonitor)
+            {
+                parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
+            }
+
+            StartRoutineWithMonitoring(parameterMonitoring);
+
+        }
+        private async void BtnInjector5Stop_Clicked(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                //#241293
+                btnNotOk.IsEnabled = false;
+                btnOk.IsEnabled = false;
+                btnBack.IsEnabled = false;
+
+                int selectedtest = 3;
+                string test;
+                // Retrieve the ResourceDictionary.
+                var resources = Application.Current.Resources;
+                resources = Application.Current.Resources;
+                resources.TryGetValue("HexColor", out var myColor);
+                if (myColor != null)
+                {
+                    test = myColor.ToString();
+                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                }
+
+                BrakeTestOpenamlogPage m = new BrakeTestOpenamlogPage(_serviceFactory, vdaProduct, node, physicalProduct, routineExecutor, BeldaRen.Resources.Languages.Translation.Inject6CutoutOK, routine, 1, _product, testname, selectedtest, 1, false, user, activityScheduler);
+                if (m != null)
+                    Navigation.PushAsync(m);
+            });
+            BitSegmentModel bit = JsonConvert.DeserializeObject<BitSegmentModel>(routine.InputValue.ToJsonObject().ToString());
+            Dictionary<string, BitSegment> bitSegments = new Dictionary<string, BitSegment>();
+            bitSegments.Add("Injector1", new BitSegment(0));
+            bitSegments.Add("Injector2", new BitSegment(0));
+            bitSegments.Add("Injector3", new BitSegment(0));
+            bitSegments.Add("Injector4", new BitSegment(0));
+            bitSegments.Add("Injector5", new BitSegment(0));
+            bitSegments.Add("Injector6", new BitSegment(0));
+
+            routine.InputValue = new BitfieldValue(bitSegments);
+
+            ParameterMonitoringOperation parameterMonitoring = new ParameterMonitoringOperation
+            {
+                MonitoringInterval = 10,
+                ParameterCodes = new Dictionary<Node, List<string>>()
+            };
+            foreach (var item in routine.ParameterToMonitor)
+            {
+                parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
+            }
+
+            StartRoutineWithMonitoring(parameterMonitoring);
+
+        }
+        private async void BtnInjector6Stop_Clicked(object sender, EventArgs e)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                //#241293
+                btnNotOk.IsEnabled = false;
+                btnOk.IsEnabled = false;
+                btnBack.IsEnabled = false;
+
+                int selectedtest = 3;
+                string test;
+                // Retrieve the ResourceDictionary.
+                var resources = Application.Current.Resources;
+                resources = Application.Current.Resources;
+                resources.TryGetValue("HexColor", out var myColor);
+                if (myColor != null)
+                {
+                    test = myColor.ToString();
+                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                }
+
+                // The last step uses a fixed English prompt instead of a translated one.
+                BrakeTestOpenamlogPage m = new BrakeTestOpenamlogPage(_serviceFactory, vdaProduct, node, physicalProduct, routineExecutor, "All Injector Cutout Ok ?", routine, 1, _product, testname, selectedtest, 1, false, user, activityScheduler);
+                if (m != null)
+                    Navigation.PushAsync(m);
+            });
+            BitSegmentModel bit = JsonConvert.DeserializeObject<BitSegmentModel>(routine.InputValue.ToJsonObject().ToString());
+            Dictionary<string, BitSegment> bitSegments = new Dictionary<string, BitSegment>();
+            bitSegments.Add("Injector1", new BitSegment(0));
+            bitSegments.Add("Injector2", new BitSegment(0));
+            bitSegments.Add("Injector3", new BitSegment(0));
+            bitSegments.Add("Injector4", new BitSegment(0));
+            bitSegments.Add("Injector5", new BitSegment(0));
+            bitSegments.Add("Injector6", new BitSegment(0));
+
+            routine.InputValue = new BitfieldValue(bitSegments);
+
+            ParameterMonitoringOperation parameterMonitoring = new ParameterMonitoringOperation
+            {
+                MonitoringInterval = 10,
+                ParameterCodes = new Dictionary<Node, List<string>>()
+            };
+            foreach (var item in routine.ParameterToMonitor)
+            {
+                parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
+            }
+
+            StartRoutineWithMonitoring(parameterMonitoring);
+
+        }
+        private Task StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
+        {
+            // Runs the executor on a pool thread. The callback fires on each status report, so UI
+            // work inside it is posted to the main thread. Callers never await the returned task,
+            // so an exception thrown by Start stays on that task and is not seen by the page.
+            return Task.Run(() => routineExecutor.Start(parameterMonitoring, (status, result, progressPercentage,occurrences) =>
+            {
+                // Runs for every report, whatever the state, so blocking-condition alerts can
+                // appear while the routine is running as well as after it stops.
+                AddData((int)status, (int)result, (int)progressPercentage);
+                // Report progress goes here
+                switch ((RoutineState)status)
+                {
+                    case RoutineState.NotStarted:
+                    case RoutineState.Running:
+                        break;
+
+                    case RoutineState.Finished:
+                        try
+                        {
+                            // This try only covers queuing the lambda. An exception thrown later
+                            // inside the lambda body is not caught here.
+                            Device.BeginInvokeOnMainThread(async () =>
+                            {
+                                // The executor is stopped before any alert is awaited, so no
+                                // further reports arrive while the technician is answering.
+                                routineExecutor.Stop();
+
+                                string test = string.Empty;
+                                var resources = Application.Current.Resources;
+                                
+                                resources.TryGetValue("HexColor", out var myColor);
+                                if (myColor != null)
+                                {
+                                    test = myColor.ToString();
+                                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                                }
+
+                                // True when the technician picks Ok. This answer decides below
+                                // whether a recorded fault is validated or "no faults" is shown.
+                                var alert = await DisplayAlert(string.Empty, BeldaRen.Resources.Languages.Translation.Message_RecordedEngine, BeldaRen.Resources.Languages.Translation.Ok, BeldaRen.Resources.Languages.Translation.Cancel);
+                                var latesresult = JsonConvert.DeserializeObject<BitSegmentModel>(result.ToJsonObject().ToString());
+
+                                // Only the lowest-numbered injector whose result is exactly "ok"
+                                // is named. For example, if injectors 2 and 4 are both "ok", the
+                                // text names injector 2.
+                                if ((string)latesresult.Injector1 == "ok")
+                                {
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject1} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector2 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject2} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector3 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject3} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector4 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject4} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector5 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject5} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector6 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject6} {BeldaRen.Resources.Languages.Translation.Ok}";
+                                }
+
+                                BitSegmentModel bit = JsonConvert.DeserializeObject<BitSegmentModel>(routine.InputValue.ToJsonObject().ToString());
+                                Dictionary<string, BitSegment> bitSegments = new Dictionary<string, BitSegment>();
+                                // A bit is 1 when the result equals "ok" in any letter case, and 0
+                                // otherwise, including when it is null. For example, if Injector2
+                                // is "OK" and the rest are "nok", the segments become 0,1,0,0,0,0.
+                                bitSegments.Add("Injector1", new BitSegment((string)latesresult.Injector1 != null && ((string)latesresult.Injector1).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector2", new BitSegment((string)latesresult.Injector2 != null && ((string)latesresult.Injector2).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector3", new BitSegment((string)latesresult.Injector3 != null && ((string)latesresult.Injector3).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector4", new BitSegment((string)latesresult.Injector4 != null && ((string)latesresult.Injector4).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector5", new BitSegment((string)latesresult.Injector5 != null && ((string)latesresult.Injector5).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector6", new BitSegment((string)latesresult.Injector6 != null && ((string)latesresult.Injector6).ToLower() == "ok" ? 1 : 0));
+
+                                routine.InputValue = new BitfieldValue(bitSegments);
+                                // Restarts the routine with the new input bits, monitoring only
+                                // palameter[0] on this page's node. Because this goes back into
+                                // the same method, the next Finished report repeats this whole
+                                // block.
+                                StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
+
+                                string makeCall = string.Empty;
+                                try
+                                {
+                                    // This check is case-sensitive, unlike the bit building above.
+                                    // A result of "OK" sets its bit but takes the "no faults"
+                                    // branch here.
+                                    if ((String)latesresult.Injector1 == "ok" || (String)latesresult.Injector2 == "ok" || (String)latesresult.Injector3 == "ok" || (String)latesresult.Injector4 == "ok" || (String)latesresult.Injector5 == "ok" || (String)latesresult.Injector6 == "ok")
+                                    {
+                                        // When occurrences is null, the next line throws, and the
+                                        // catch below shows "no faults detected".
+                                        var valPair = occurrences?.BitSegments;
+                                        string bitSegment = valPair.Value;
+                                        if (!String.IsNullOrEmpty(bitSegment))
+                                        {
+                                            makeCall = bitSegment;
+                                            // Fault validation runs only when the technician
+                                            // accepted the first alert and a non-empty bit-segment
+                                            // string was reported.
+                                            if (alert == true && !String.IsNullOrEmpty(makeCall))
+                                            {
+                                                validateRecordedFault(makeCall.ToString());
+                                            }
+                                            else
+                                            {
+                                                await this.DisplayAlert(string.Empty, BeldaRen.Resources.Languages.Translation.No_faults_detected, BeldaRen.Resources.Languages.Translation.Ok);
+                                            }
+                                        }
+                                        
+
+                                    }
+                                    else
+                                    {
+                                        await this.DisplayAlert(string.Empty, BeldaRen.Resources.Languages.Translation.No_faults_detected, BeldaRen.Resources.Languages.Translation.Ok);
+                                    }
+                                }
+                                catch(Exception ex)
+                                {
+                                    await this.DisplayAlert(string.Empty, BeldaRen.Resources.Languages.Translation.No_faults_detected, BeldaRen.Resources.Languages.Translation.Ok);
+                                }
+                                // Set only after every alert in this block has been dismissed.
+                                date = System.DateTime.UtcNow;
+                            });
+
+                        }
+                        catch (Exception ex)
+                        {
+                            // Reached only if posting to the main thread fails. It gives the
+                            // technician back the buttons that the start and stop handlers
+                            // disabled.
+                            btnNotOk.IsEnabled = true;
+                            btnOk.IsEnabled = true;
+                            btnBack.IsEnabled = true;
+                        }
+                        break;
+                    case RoutineState.FinishedWithError:
+                        break;
+                    case RoutineState.Aborted:
+                        break;
+
+                    default:
+                        break;
+
+                }
+
+            }));
+
+        }
+
+        /// <summary>
+        /// Returns the page to its starting state: every start button enabled, every stop button
+        /// disabled, all bits cleared and the timer zeroed, then the routine is started again with
+        /// the routine's parameter set.
+        /// </summary>
+        public async void Ex()
+        {
+
+            if (routineExecutor != null)
+            {
+                routineExecutor.Stop();
+            }
+            btnInjector1Start.IsEnabled = true;
+            btnInjector2Start.IsEnabled = true;
+            btnInjector3Start.IsEnabled = true;
+            btnInjector4Start.IsEnabled = true;
+            btnInjector5Start.IsEnabled = true;
+            btnInjector6Start.IsEnabled = true;
+
+            btnInjector1Stop.IsEnabled = false;
+            btnInjector2Stop.IsEnabled = false;
+            btnInjector3Stop.IsEnabled = false;
+            btnInjector4Stop.IsEnabled = false;
+            btnInjector5Stop.IsEnabled = false;
+            btnInjector6Stop.IsEnabled = false;
+
+            BitSegmentModel latesresult = JsonConvert.DeserializeObject<BitSegmentModel>(routine.InputValue.ToJsonObject().ToString());
+
+            Dictionary<string, BitSegment> bitSegments = new Dictionary<string, BitSegment>();
+
+
+            bitSegments.Add("Injector1", new BitSegment(0));
+            bitSegments.Add("Injector2", new BitSegment(0));
+            bitSegments.Add("Injector3", new BitSegment(0));
+            bitSegments.Add("Injector4", new BitSegment(0));
+            bitSegments.Add("Injector5", new BitSegment(0));
+            bitSegments.Add("Injector6", new BitSegment(0));
+
+            routine.InputValue = new BitfieldValue(bitSegments);
+
+            ParameterMonitoringOperation parameterMonitoring = new ParameterMonitoringOperation
+            {
+                MonitoringInterval = 10,
+                ParameterCodes = new Dictionary<Node, List<string>>()
+            };
+            foreach (var item in routine.ParameterToMonitor)
+            {
+                parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
+            }
+
+
+            // Zeroed before the restart, so the new run counts time from zero.
+            RoutineTime = 0;
+            StartRoutineWithMonitoring(parameterMonitoring);
+        }
+        public void AddData(int st, int s, int p)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                // Each listed status code shows its own message. Any other code shows nothing.
+                // These alerts are not awaited, so repeated reports can stack several alerts.
+                if (st == 9)
+                {
+                    this.DisplayAlert("Alert", "Engine not running", "Ok");
+                }
+                else if (st == 13)
+                {
+                    this.DisplayAlert("Alert", "Key off", "Ok");
+                }
+                else if (st == 21)
+                {
+                    this.DisplayAlert("Alert", "Test not supported", "Ok");
+                }
+                else if (st == 8)
+                {
+                    this.DisplayAlert("Alert", "Vehicle moving", "Ok");
+                }
+                else if (st == 15)
+                {
+                    this.DisplayAlert("Alert", "Park brake not applied", "Ok");
+                }
+                else if (st == 26)
+                {
+                    this.DisplayAlert("Alert", "Other related test ongoing", "Ok");
+                }
+                else if (st == 37)
+                {
+                    this.DisplayAlert("Alert", "Electrical fault on injector 1", "Ok");
+                }
+                else if (st == 38)
+                {
+                    this.DisplayAlert("Alert", "Electrical fault on injector 2", "Ok");
+                }
+            });
+        }
+        async void btnOk_Clicked(System.Object sender, System.EventArgs e)
+        {
+            if (routineExecutor != null)
+            {
+                routineExecutor.Stop();
+            }
+
+            // Runs twice, and each pass removes the page just below this one. For example, with a
+            // stack of A,B,C,D,this, D and then C are removed, and PopAsync leaves A,B. At least
+            // three pages must sit below this one, or the index goes below zero and the call
+            // throws.
+            for (int i = 1; i < 3; i++)
+            {
+                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+
+            }
+
+            await Navigation.PopAsync();
+        }
+        async void btnNotOk_Clicked(System.Object sender, System.EventArgs e)
+        {
+            if (routineExecutor != null)
+            {
+                routineExecutor.Stop();
+            }
+            // Awaited, so the stack is unwound only after the technician acknowledges the message.
+            await this.DisplayAlert("Alert", "Take the neccessary action and resolve the faulty component ", "Ok");
+
+            for (int i = 1; i < 3; i++)
+            {
+                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+
+            }
+            await Navigation.PopAsync();
+
+        }
+        async void btnBack_Clicked(System.Object sender, System.EventArgs e)
+        {
+            if (routineExecutor != null)
+            {
+                routineExecutor.Stop();
+            }
+
+            // Only this page is popped, unlike Ok, Not Ok and Exit, which unwind three levels.
+            Navigation.PopAsync();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            return base.OnBackButtonPressed();
+        }
+
+        async void BtnExitClicked(System.Object sender, System.EventArgs e)
+        {
+            if (routineExecutor != null)
+            {
+                routineExecutor.Stop();
+            }
+            // Same unwinding as Ok: two pages below this one are removed, then this page is
+            // popped.
+            for (int i = 1; i < 3; i++)
+            {
+                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+
+            }
+            Navigation.PopAsync();
+        }
+    }
+}

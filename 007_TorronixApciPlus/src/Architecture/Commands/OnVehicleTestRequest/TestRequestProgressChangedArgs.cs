@@ -1,0 +1,33 @@
+/*
+ * Progress report for a request of available tests. The percentage and user state are exposed both
+ * through ProgressChangedEventArgs and through the explicit interface members.
+ */
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Torronix.ApciPlus.Architecture.Entities;
+
+namespace Torronix.ApciPlus.Architecture.Commands.OnVehicleTestRequest
+{
+    public class TestRequestProgressChangedArgs : ProgressChangedEventArgs, ITestRequestProgressChangedArgs
+    {
+        internal TestRequestProgressChangedArgs(IList<IOnVehicleTestDefinition> tests, Int32 progressPercentage, Object userState) 
+            : base(progressPercentage, userState)
+        {
+        }
+
+
+        #region IProgressChangedArgs Members
+
+        Int32 ITestRequestProgressChangedArgs.ProgressPercentage
+        {
+            get { return this.ProgressPercentage; }
+        }
+
+        Object ITestRequestProgressChangedArgs.UserState
+        {
+            get { return this.UserState; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * Accepts a task into whatever collects tasks, through a single Add.
+ */
+namespace Torronix.ApciPlus.Architecture.Tasks
+{
+    internal interface IAddTask
+    {
+        void Add(ITask task);
+    }
+}

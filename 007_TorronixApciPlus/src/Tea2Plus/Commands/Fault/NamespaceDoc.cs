@@ -1,0 +1,9 @@
+/*
+ * Declares an empty internal class without members inside this namespace.
+ */
+namespace Torronix.ApciPlus.Tea2Plus.Commands.Fault
+{
+    internal class NamespaceDoc
+    {
+    }
+}

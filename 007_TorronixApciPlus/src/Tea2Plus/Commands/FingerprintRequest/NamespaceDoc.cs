@@ -1,0 +1,6 @@
+namespace Torronix.ApciPlus.Tea2Plus.Commands.FingerprintRequest
+{
+    internal class NamespaceDoc
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Torronix.Apis.Nams.OrderSoftware
+{
+    public enum OperationType
+    {
+        Kit,
+        Campaign,
+        Replace,
+        Update
+    }
+}

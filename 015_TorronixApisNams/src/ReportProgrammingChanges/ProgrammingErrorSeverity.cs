@@ -1,0 +1,9 @@
+namespace Torronix.Apis.Nams.ReportProgrammingChanges
+{
+    public enum ProgrammingErrorSeverity
+    {
+        Information,
+        Warning,
+        Error
+    }
+}

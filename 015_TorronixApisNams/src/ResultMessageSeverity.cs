@@ -1,0 +1,9 @@
+namespace Torronix.Apis.Nams
+{
+    public enum ResultMessageSeverity
+    {
+        Information,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
+
+namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.SAEJ1939
+{
+	/// <summary>
+	/// Node reader response for J1939 that passes the node list unchanged to the shared base.
+	/// </summary>
+	internal class J1939NodeReaderResponse : NodeReaderResponseBase
+	{
+		/// <summary>
+		/// The list is stored as given; an empty or null list is not replaced here.
+		/// </summary>
+		public J1939NodeReaderResponse(IReadOnlyList<Node> nodeResults) : base( nodeResults )
+		{
+		}
+
+	}
+}

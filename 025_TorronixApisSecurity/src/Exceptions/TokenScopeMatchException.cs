@@ -1,0 +1,9 @@
+using System;
+
+namespace Torronix.Apis.Security.Exceptions
+{
+    public class TokenScopeMatchException : Exception
+    {
+        public TokenScopeMatchException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Torronix.Apis.Security
+{
+    public interface IDeviceIdReader
+    {
+        string GetDeviceId();
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+using Torronix.Apis.Security.Users;
+
+namespace Torronix.Apis.Security
+{
+    public interface IUserService
+    {
+        Task<User> GetUserInformation();
+    }
+}

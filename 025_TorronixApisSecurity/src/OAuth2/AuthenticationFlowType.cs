@@ -1,0 +1,7 @@
+namespace Torronix.Apis.Security.OAuth2
+{
+    public enum AuthenticationFlowType
+    {
+        Implicit, AuthorizationCode
+    }
+}

@@ -1,0 +1,6 @@
+namespace Torronix.GDSP.NAMS.Contract.AvailableUpdates
+{
+    public class AvailableUpdatesRequest : RequestBase<AvailableUpdatesRequestBody>
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Torronix.GDSP.NAMS.Contract.AvailableUpdates
+{
+    /// <summary>
+    /// Both the product and the update filter are required.
+    /// </summary>
+    public class AvailableUpdatesRequestBody : RequestBodyBase
+    {
+        [Required]
+        public ProductId ProductId { get; set; }
+
+        [Required]
+        public UpdateFilterType UpdateFilter { get; set; }
+    }
+}
