@@ -29,6 +29,7 @@ namespace Torronix.Apis.Logging.FileLogProvider
             this.settings = settings;
             this.token = token;
             Directory.CreateDirectory(Path.GetFullPath(settings.DirectoryPath));
+            Task.Run(this.LogToFile);
         }
 
         public void ChangeLogSeverityLevel(Severity severity)

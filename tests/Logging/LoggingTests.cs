@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using Torronix.Apis.Logging;
+using Torronix.Apis.Logging.FileLogProvider;
+using Torronix.Apis.Logging.Log4Net;
+using Xunit;
+
+namespace BeldaRen.Tests.Logging
+{
+    public class LoggingTests
+    {
+        private class RecordingProvider : IProvider
+        {
+            public readonly BlockingCollection<(string Line, Severity Severity)> Lines = new BlockingCollection<(string, Severity)>();
+
+            public void Write(string logMessage, Severity severity) => Lines.Add((logMessage, severity));
+        }
+
+        [Fact]
+        public void Log4NetLogHandsATaggedLineToItsProvider()
+        {
+            var provider = new RecordingProvider();
+            ILog log = new Log4NetLog(provider);
+
+            log.Warn("dongle lost", @"C:\src\ConnectDonglePage.cs", "Connect", 42);
+
+            Assert.True(provider.Lines.TryTake(out var entry, 5000));
+            Assert.Equal("[CSDK]\tConnectDonglePage.Connect\t-\tdongle lost", entry.Line);
+            Assert.Equal(Severity.Warn, entry.Severity);
+        }
+
+        [Fact]
+        public void Log4NetLogIdsAreValidatedAndLastValueWins()
+        {
+            ILog log = new Log4NetLog(new RecordingProvider());
+            Assert.Empty(log.GetLogIds());
+
+            log.AddLogId("Session", "1");
+            log.AddLogId("Session", "2");
+
+            Assert.Equal("2", log.GetLogIds()["LogIdentifier-Session"]);
+            Assert.Throws<ArgumentException>(() => log.AddLogId("Session1", "x"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => log.AddLogId("Session", new string('x', 101)));
+        }
+
+        [Fact]
+        public void Log4NetManagerLoadsItsEmbeddedConfiguration()
+        {
+            var logger = new Log4NetManager().GetLogger();
+            new Log4NetProvider(logger).Write("started", Severity.Trace);
+
+            Assert.True(logger.IsDebugEnabled);
+            Assert.Throws<ArgumentOutOfRangeException>(() => new Log4NetProvider(logger).Write("x", (Severity)42));
+        }
+
+        [Fact]
+        public void FileProviderWritesBufferedLinesAtOrAboveItsSeverityToADatedFile()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "filelog-" + Guid.NewGuid());
+            var provider = new FileProvider(new FileProviderSettings(directory, 2), Severity.Info);
+            string written = null;
+            var done = new ManualResetEventSlim();
+            provider.FileWritten += (s, e) => { written = ((FileWrittenEventArgs)e).Path; done.Set(); };
+
+            provider.Write("trace line", Severity.Trace);
+            provider.Write("first", Severity.Info);
+            provider.Write("second", Severity.Error);
+
+            Assert.True(done.Wait(5000));
+            Assert.Matches(@"\d{4}-\d{2}-\d{2}_\d{2}_\d{2}_\d{2}\.log$", written);
+            Assert.Equal(new[] { "first", "second" }, File.ReadAllLines(written));
+        }
+
+        [Fact]
+        public void CircularBufferDropsTheOldestAndFlushEmptiesIt()
+        {
+            IBuffer buffer = new CircularBuffer(2);
+            buffer.Add("a");
+            buffer.Add("b");
+            buffer.Add("c");
+
+            Assert.Equal(new[] { "b", "c" }, buffer.Flush());
+            Assert.Empty(buffer.Flush());
+        }
+    }
+}
