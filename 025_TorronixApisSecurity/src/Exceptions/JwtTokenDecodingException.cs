@@ -1,0 +1,9 @@
+using System;
+
+namespace Torronix.Apis.Security.Exceptions
+{
+    public class JwtTokenDecodingException : Exception
+    {
+        public JwtTokenDecodingException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}
