@@ -302,7 +302,7 @@ namespace Torronix.Apis.VciService
 
         private HttpResponseMessage RequestResponse(string url, int timeout, HttpCompletionOption httpCompletionOption, string token, string serialNumber, int deviceVariant, string packageVersion)
         {
-            using (var httpClient = new HttpClient())
+            using (var httpClient = new System.Net.Http.HttpClient())
             {
                 httpClient.Timeout = TimeSpan.FromMilliseconds(timeout);
                 var httpRequestMessage = CreateHttpRequestMessage(url, token, serialNumber, deviceVariant, packageVersion);

@@ -22,6 +22,7 @@ namespace Torronix.GDSP.NAMS.Contract
         ServiceKit,
         ResolveProduct,
         ResolveNode,
-        SingleUpdate
+        SingleUpdate,
+        GenericUpdate
     }
 }

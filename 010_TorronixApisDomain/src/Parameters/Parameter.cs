@@ -71,6 +71,19 @@ namespace Torronix.Apis.Domain.Parameters
         {
         }
 
+        /// <summary>
+        /// For a parameter known by its code and value alone, as NAMS sends it; its access mode is
+        /// the default, read-only.
+        /// </summary>
+        public Parameter(string parameterCode,
+            IReadOnlyList<string> parameterGroup = null,
+            IMetaData metaData = null,
+            IValue value = null,
+            IReadOnlyList<NodeId> sourceNodes = null)
+            : this(parameterCode, parameterGroup, metaData, value, default(AccessModeType), sourceNodes ?? new List<NodeId>())
+        {
+        }
+
         public override bool Equals(object obj)
         {
             var other = obj as Parameter;

@@ -1,4 +1,3 @@
-using Torronix.Apis.Domain.FaultCodes;
 using Torronix.Apis.Domain.Faults;
 using Torronix.Apis.Domain.Products;
 using Newtonsoft.Json.Linq;
