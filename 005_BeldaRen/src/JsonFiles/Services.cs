@@ -1,9 +1,7 @@
 using BeldaRen.Model.FaultM;
-using BeldaRen.Model.ECUInfoResponse;
 using BeldaRen.Model.LiveParameter;
 using BeldaRen.Model.WriteParameter;
 using BeldaRen.Model.CompressionTestM;
-using BeldaRen.Model.OTA;
 using BeldaRen.Model.BS6;
 using System.Collections.Generic;
 using System.IO;

@@ -13,7 +13,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using BeldaRen.Helper;
 using BeldaRen.Interfaces;
 using BeldaRen.Model;
 using BeldaRen.Model.ServerModels;

@@ -4,7 +4,6 @@ using System.Linq;
 using BeldaRen.Interfaces;
 using BeldaRen.Model.DifferentChassis;
 using BeldaRen.Model.ServerModels;
-using BeldaRen.Resources;
 using BeldaRen.View.Node;
 using Newtonsoft.Json;
 using Torronix.Apis.Domain.Products;

@@ -183,7 +183,7 @@ namespace Torronix.Apis.Nams.Parsers
 
             // Lets Reports in the body map from the whole request, because the report needs fields
             // spread across the request rather than from a single collection.
-            this.CreateMap<global::Torronix.Apis.Nams.ReportParameterChanges.ReportParameterChangesRequest, IEnumerable<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport>>()
+            this.CreateMap<global::Torronix.Apis.Nams.ReportParameterChanges.ReportParameterChangesRequest, List<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport>>()
                 .ConvertUsing(new ParameterReportConverter());
 
             // Used by the status converter to translate each error's severity into the contract's
@@ -267,9 +267,9 @@ namespace Torronix.Apis.Nams.Parsers
             }
         }
 
-        private class ParameterReportConverter : ITypeConverter<global::Torronix.Apis.Nams.ReportParameterChanges.ReportParameterChangesRequest, IEnumerable<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport>>
+        private class ParameterReportConverter : ITypeConverter<global::Torronix.Apis.Nams.ReportParameterChanges.ReportParameterChangesRequest, List<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport>>
         {
-            public IEnumerable<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport> Convert(global::Torronix.Apis.Nams.ReportParameterChanges.ReportParameterChangesRequest src, IEnumerable<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport> destination, ResolutionContext context)
+            public List<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport> Convert(global::Torronix.Apis.Nams.ReportParameterChanges.ReportParameterChangesRequest src, List<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport> destination, ResolutionContext context)
             {
                 List<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport> listOfItems = new List<NamsProgrammingContractv2.ReportParameterChanges.ParameterReport>();
 

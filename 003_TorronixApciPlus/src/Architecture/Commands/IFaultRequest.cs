@@ -7,16 +7,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for FaultRequestAsyncCompleted events
-    /// </summary>
-    public delegate void FaultRequestAsyncCompletedEvent(object sender, Fault.IFaultRequestAsyncCompletedArgs args);
-
-    /// <summary>
-    /// Handler for FaultRequestProgressChanged events
-    /// </summary>
-    public delegate void FaultRequestProgressChangedEvent(object sender, Fault.IFaultRequestProgressChangedArgs args);
-
-    /// <summary>
     /// Reads fault codes from one node. Filter selects which codes are asked for, and Properties
     /// controls how much detail each result carries. DataSources is get-only and identifies the
     /// node and its features. Execute blocks and raises the listed exceptions, while ExecuteAsync

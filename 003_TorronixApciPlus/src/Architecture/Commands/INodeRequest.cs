@@ -6,16 +6,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for NodeRequestAsyncCompleted events
-    /// </summary>
-    public delegate void NodeRequestAsyncCompletedEvent(object sender, NodeRequest.INodeRequestAsyncCompletedArgs args);
-
-    /// <summary>
-    /// Handler for NodeRequestProgressChanged events
-    /// </summary>
-    public delegate void NodeRequestProgressChangedEvent(object sender, NodeRequest.INodeRequestProgressChangedArgs args);
-    
-    /// <summary>
     /// Scans for nodes on the connection. DataSources is get-only and is used to identify each node
     /// and its features. Properties adds extra data to the scan, and Filter narrows it to a single
     /// ECU. Execute blocks and throws ArchitectureNotFoundException when no architecture node

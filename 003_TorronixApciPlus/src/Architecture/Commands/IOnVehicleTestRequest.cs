@@ -8,16 +8,6 @@ using System.Collections.Generic;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for TestRequestAsyncCompleted events
-    /// </summary>   
-    public delegate void TestRequestAsyncCompletedEvent(object sender, OnVehicleTestRequest.IOnVehicleTestRequestAsyncCompletedArgs args);
-
-    /// <summary>
-    /// Handler for TestRequestProgressChanged events
-    /// </summary>
-    public delegate void TestRequestProgressChangedEvent(object sender, OnVehicleTestRequest.IOnVehicleTestRequestProgressChangedEventArgs args);
-
-    /// <summary>
     /// Lists the tests of the node given to SetNode. DataSources is get-only and must not be null;
     /// it supplies captions, definitions and bindings. Filter drops unwanted tests when it is set,
     /// and Properties selects which details are fetched. This command has no Connection property.

@@ -7,16 +7,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for TestRunAsyncCompleted events
-    /// </summary>
-    public delegate void TestRunAsyncCompletedEvent(object sender, OnVehicleTestRun.ITestRunAsyncCompletedEventArgs args);
-
-    /// <summary>
-    /// Handler for TestRunProgressChanged events
-    /// </summary>
-    public delegate void TestRunProgressChangedEvent(object sender, OnVehicleTestRun.ITestRunProgressChangedEventArgs args);
-
-    /// <summary>
     /// Runs Test on the node given to SetNode. DataSources is get-only and must not be null. Stop
     /// ends a run started with ExecuteAsync, and GetProgress returns the current asynchronous
     /// progress report. Because the command is fingerprintable, a fingerprint can travel with the

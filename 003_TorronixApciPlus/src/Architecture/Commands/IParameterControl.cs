@@ -7,16 +7,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for ParameterControlAsyncCompleted events
-    /// </summary>
-    public delegate void ParameterControlAsyncCompletedEvent(object sender, ParameterControl.IParameterControlAsyncCompletedArgs args);
-
-    /// <summary>
-    /// Handler for ParameterControlProgressChanged events
-    /// </summary>
-    public delegate void ParameterControlProgressChangedEvent(object sender, ParameterControl.IParameterControlProgressChangedEventArgs args);
-    
-    /// <summary>
     /// Applies Action to the InputOutput parameter on the node given to SetNode. After
     /// ShortTermAdjustment or FreezeCurrentState, run ReturnControlToNode to hand the output back
     /// to the node. DataSources is get-only and supplies the available parameters. Execute blocks

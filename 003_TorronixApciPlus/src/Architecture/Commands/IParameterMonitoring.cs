@@ -7,16 +7,6 @@ using System.Collections.ObjectModel;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for MonitoringAsyncCompleted events
-    /// </summary>
-    public delegate void MonitoringAsyncCompletedEvent(object sender, ParameterMonitoring.IMonitoringAsyncCompletedArgs args);
-
-    /// <summary>
-    /// Handler for MonitoringProgressChanged events
-    /// </summary>
-    public delegate void MonitoringProgressChangedEvent(object sender, ParameterMonitoring.IMonitoringProgressChangedEventArgs args);
-    
-    /// <summary>
     /// Polls Parameters on Node every MonitoringInterval until Stop is called. This command runs
     /// only asynchronously, because it has no Execute method. AlwaysReportProgress defaults to
     /// false and then reports only changed values; setting it true reports every read with its

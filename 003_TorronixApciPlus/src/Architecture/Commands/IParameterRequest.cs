@@ -7,16 +7,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for ParameterRequestAsyncCompleted events
-    /// </summary>
-    public delegate void ParameterRequestAsyncCompletedEvent(object sender, ParameterRequest.IParameterRequestAsyncCompletedArgs args);
-
-    /// <summary>
-    /// Handler for ParameterRequestProgressChanged events
-    /// </summary>
-    public delegate void ParameterRequestProgressChangedEvent(object sender, ParameterRequest.IParameterRequestProgressChangedEventArgs args);
-
-    /// <summary>
     /// Reads parameters from the node given to SetNode. Filter applies both to the data sources and
     /// to the node. ParameterContext is optional and is passed to every data source. DataSources is
     /// get-only and supplies the parameter definitions. Execute blocks and throws

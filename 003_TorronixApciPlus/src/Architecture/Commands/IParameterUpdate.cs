@@ -7,16 +7,6 @@ using System.Collections.Generic;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for ParameterUpdateAsyncCompleted events
-    /// </summary>
-    public delegate void ParameterUpdateAsyncCompletedEvent(object sender, ParameterUpdate.IParameterUpdateAsyncCompletedArgs args);
-
-    /// <summary>
-    /// Handler for ParameterUpdateProgressChanged events
-    /// </summary>
-    public delegate void ParameterUpdateProgressChangedEvent(object sender, ParameterUpdate.IParameterUpdateProgressChangedEventArgs args);
-
-    /// <summary>
     /// Writes parameters that are queued as node and parameter pairs. AddParameter and
     /// AddParameterRange append to the queue, and ClearParameters empties it before the command is
     /// reused. The Parameters list is get-only. DataSources supplies feature information. Because

@@ -6,16 +6,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for ReadPeriodicDataCompletedEvent events
-    /// </summary>
-    public delegate void ReadPeriodicDataCompletedEvent(object sender, ReadPeriodicData.IReadPeriodicDataCompletedEventArgs args);
-
-    /// <summary>
-    /// Signature of the handler that receives each periodic data update.
-    /// </summary>
-    public delegate void ReadPeriodicDataProgressChangedEvent(object sender, ReadPeriodicData.IReadPeriodicDataProgressChangedEventArgs args);
-
-    /// <summary>
     /// Reads the dynamic identifier DDDID from the node at the chosen speed. It runs only
     /// asynchronously, because it has no Execute method.
     /// </summary>

@@ -5,16 +5,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for SetEcuNormalModeAsyncCompleted events
-    /// </summary>
-    public delegate void SetEcuNormalModeAsyncCompletedEvent(object sender, ISetEcuNormalModeAsyncCompletedEventArgs args);
-
-    /// <summary>
-    /// Handler for SetEcuNormalModeProgressChanged events
-    /// </summary>
-    public delegate void SetEcuNormalModeProgressChangedEvent(object sender, ISetEcuNormalModeProgressChangedEventArgs args);
-
-    /// <summary>
     /// Returns the node to normal mode. The node can be set through the Node property or through
     /// SetNode. Execute blocks and raises the listed exceptions on access denial, negative response
     /// or no response. ExecuteAsync passes userState to the AsyncOpCompleted handler, and

@@ -14,16 +14,6 @@ namespace Torronix.ApciPlus.Architecture.Commands
     public delegate byte[] GetKeyForPrimaryBootloaderApproval(string pblPartNumber, byte[] seed);
 
     /// <summary>
-    /// Handler for events triggered when an asynchronous operation is completed
-    /// </summary>
-    public delegate void SoftwareDownloadAsyncCompletedEvent(object sender, SoftwareDownload.ISoftwareDownloadAsyncCompletedArgs args);
-
-    /// <summary>
-    /// Handler for events triggered when an asynchronous operation changes its progress status
-    /// </summary>
-    public delegate void SoftwareDownloadProgressChangedEvent(object sender, SoftwareDownload.ISoftwareDownloadProgressChangedArgs args);
-
-    /// <summary>
     /// A service that uses the UDS protocol i.e. Keyword Protocol 2000 1.99 over ISO15765 (CAN)
     /// and DoIP (Ethernet) for transferring OTA software packages to a vehicle node. The node which is the
     /// destination of the StartRoutine218 service must be in a state that enables writing to flash. This is

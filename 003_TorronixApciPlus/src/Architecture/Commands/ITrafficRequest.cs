@@ -4,16 +4,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for TrafficRequestAsyncCompleted events
-    /// </summary>
-    public delegate void TrafficRequestAsyncCompletedEvent(object sender, ITrafficRequestAsyncCompletedEventArgs args);
-
-    /// <summary>
-    /// Handler for TrafficRequestProgressChanged events
-    /// </summary>
-    public delegate void TrafficRequestProgressChangedEvent(object sender, ITrafficRequestProgressChangedEventArgs args);
-
-    /// <summary>
     /// Monitors traffic on the connection for DurationMs milliseconds, where 0 means it never ends
     /// on its own. In that case only CancelAsync, used with ExecuteAsync, stops it, because a
     /// blocking Execute would not return. ExecuteAsync passes userState to the AsyncOpCompleted

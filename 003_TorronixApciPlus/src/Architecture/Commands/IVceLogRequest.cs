@@ -4,16 +4,6 @@ using Torronix.ApciPlus.Communication;
 namespace Torronix.ApciPlus.Architecture.Commands
 {
     /// <summary>
-    /// Handler for VceLogRequestAsyncCompleted events
-    /// </summary>
-    public delegate void VceLogRequestAsyncCompletedEvent(object sender, IVceLogRequestAsyncCompletedEventArgs args);
-
-    /// <summary>
-    /// Handler for VceLogRequestProgressChanged events
-    /// </summary>
-    public delegate void VceLogRequestProgressChangedEvent(object sender, IVceLogRequestProgressChangedEventArgs args);
-
-    /// <summary>
     /// Reads the log through Connection, with optional details set in Properties. Execute raises
     /// only interface and low-battery exceptions. ExecuteAsync passes userState to the
     /// AsyncOpCompleted handler.

@@ -4,7 +4,6 @@
  * codes. Value can hold a TestResult that again holds a Value, so the shape nests as deep as the
  * JSON goes. Nothing is initialized, so absent keys leave null references.
  */
-using Helpers.Models.RoutineModel;
 using System;
 
 namespace BeldaRen.Model.FanSpeedTest_OBDII

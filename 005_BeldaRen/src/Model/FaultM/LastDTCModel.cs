@@ -4,10 +4,8 @@
  * status flags and lamp text, and extended occurrence data. FaultModel creates all four parts up
  * front, so they are non-null after construction unless code or JSON sets them to null.
  */
-using Helpers.Models.Enums;
 using System;
 using System.Collections.Generic;
-using voltaxservices;
 
 namespace BeldaRen.Model.FaultM
 {

@@ -6,7 +6,6 @@
  */
 using System;
 using System.Collections.Generic;
-using voltaxservices;
 
 namespace BeldaRen.Model.NodeModel
 {

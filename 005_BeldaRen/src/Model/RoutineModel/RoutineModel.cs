@@ -2,8 +2,6 @@
  * Holds a routine's numeric status, progress and state, together with its identifiers and its
  * creation and execution times.
  */
-using Helpers.Models.Enums;
-using Helpers.Models.RoutineModel;
 using System;
 
 namespace BeldaRen.Model.RoutineModel

@@ -1,8 +1,6 @@
 namespace BeldaRen.View.Jobcard
 {
     using BeldaRen.Controls;
-    using BeldaRen.Controls.Toast;
-    using BeldaRen.Enums;
     using BeldaRen.Factory;
     using BeldaRen.Interfaces;
     using System;
@@ -16,7 +14,6 @@ namespace BeldaRen.View.Jobcard
     using BeldaRen.Services;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using BeldaRen.Customizations;
     using Android.Bluetooth;
     using Android.Content;
     using Android.App;

@@ -1,9 +1,7 @@
 using BeldaRen.Factory;
 using BeldaRen.Interfaces;
 using BeldaRen.Model.LogFile;
-using BeldaRen.Model.Search;
 using BeldaRen.Services;
-using BeldaRen.Services.FRTService;
 using BeldaRen.View.Jobcard;
 using BeldaRen.Views;
 using Newtonsoft.Json;

@@ -1,0 +1,7 @@
+namespace BeldaRen.Interfaces
+{
+    public interface IDeviceMacAddress
+    {
+        string GetMacAddress();
+    }
+}

@@ -1,0 +1,8 @@
+namespace BeldaRen.Interfaces
+{
+    public interface ILocation
+    {
+        bool IsLocationServiceEnabled();
+        void OpenLocationSetting();
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace BeldaRen.Tests.Helpers
+{
+    /// <summary>
+    /// An HTTP server on 127.0.0.1 that answers each request with the handler's status and body and
+    /// records what it received.
+    /// </summary>
+    public sealed class LocalHttpServer : IDisposable
+    {
+        public class Received
+        {
+            public string Method;
+            public string Path;
+            public string Authorization;
+            public string Body;
+            public System.Collections.Specialized.NameValueCollection Headers;
+        }
+
+        private readonly HttpListener listener = new HttpListener();
+        private readonly Func<Received, (int Status, string Body)> handler;
+        public readonly ConcurrentQueue<Received> Requests = new ConcurrentQueue<Received>();
+        public string BaseUrl { get; }
+
+        public LocalHttpServer(Func<Received, (int Status, string Body)> handler)
+        {
+            this.handler = handler;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            BaseUrl = $"http://127.0.0.1:{port}";
+            listener.Prefixes.Add(BaseUrl + "/");
+            listener.Start();
+            Task.Run(Serve);
+        }
+
+        private async Task Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+
+                var received = new Received
+                {
+                    Method = context.Request.HttpMethod,
+                    Path = context.Request.Url.PathAndQuery,
+                    Authorization = context.Request.Headers["Authorization"],
+                    Headers = context.Request.Headers,
+                    Body = new StreamReader(context.Request.InputStream).ReadToEnd()
+                };
+                Requests.Enqueue(received);
+                var (status, body) = handler(received);
+                var bytes = Encoding.UTF8.GetBytes(body ?? string.Empty);
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            listener.Close();
+        }
+    }
+}
