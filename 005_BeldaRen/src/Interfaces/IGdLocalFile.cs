@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 namespace BeldaRen.Interfaces
 {
     /// <summary>
-    /// Files in the app's data folder: the guided-diagnostics data, named local records and the
-    /// log files.
+    /// Files in the app's data folder: the guided-diagnostics data, and files named by the key
+    /// (local records such as "LocalDtcRead", and the day's log text files read by GetLogsData).
     /// </summary>
     public interface IGdLocalFile
     {

@@ -4,6 +4,7 @@
  * two-dimensional code array and a count.
  */
 using System.Collections.Generic;
+using BeldaRen.Model.ServerModels;
 
 namespace BeldaRen.Models
 {

@@ -27,7 +27,7 @@ namespace BeldaRen.Services
     {
         HttpClient client;
 
-        public string BaseUrl = "https://dalite-test.example/api/v1/";
+        public string BaseUrl = Environment.GetEnvironmentVariable("BELDAREN_API_URL") ?? "https://dalite-test.example/api/v1/";
         
         /// <summary>
         /// Login api services
@@ -736,7 +736,7 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", authHeaderValue);
 
-                string url = "https://approvals.example/sap/opu/odata/sap/ZODATA_FIR_SRV/ES_HEADER(JobCrd='" + Uri.EscapeDataString((JobCardNumber ?? string.Empty).Replace("'", "''")) + "')?&$format=json";
+                string url = (Environment.GetEnvironmentVariable("BELDAREN_APPROVALS_URL") ?? "https://approvals.example") + "/sap/opu/odata/sap/ZODATA_FIR_SRV/ES_HEADER(JobCrd='" + Uri.EscapeDataString((JobCardNumber ?? string.Empty).Replace("'", "''")) + "')?&$format=json";
 
                 var getRequest = client.GetAsync(url).Result;
 
@@ -766,7 +766,7 @@ namespace BeldaRen.Services
                 client = new HttpClient();
                 client.Timeout = TimeSpan.FromSeconds(30);
 
-                string url = "http://tickets.example:8082/Api/Ticket/" + Uri.EscapeDataString(JobCardNumber ?? string.Empty) + "?Username=service.user@mail.example&password=YOUR_PASSWORD";
+                string url = (Environment.GetEnvironmentVariable("BELDAREN_TICKETS_URL") ?? "http://tickets.example:8082") + "/Api/Ticket/" + Uri.EscapeDataString(JobCardNumber ?? string.Empty) + "?Username=service.user@mail.example&password=YOUR_PASSWORD";
 
                 var getRequest = client.GetAsync(url).Result;
 
@@ -921,7 +921,7 @@ namespace BeldaRen.Services
                 client = new HttpClient();
                 client.Timeout = TimeSpan.FromSeconds(30);
                 var data = new StringContent(JsonConvert.SerializeObject(RDiagnostic), Encoding.UTF8, "application/json");
-                string url = "https://diagnostics.example/diagnosticservice";
+                string url = (Environment.GetEnvironmentVariable("BELDAREN_DIAGNOSTICS_URL") ?? "https://diagnostics.example") + "/diagnosticservice";
                 var getRequest = client.PostAsync(url, data).Result;
                 string result = getRequest.Content.ReadAsStringAsync().Result;
                 return result;
@@ -992,7 +992,7 @@ namespace BeldaRen.Services
                 client = new HttpClient();
                 client.Timeout = TimeSpan.FromSeconds(30);
                 var data = new StringContent(JsonConvert.SerializeObject(needHelpPostMOdel), Encoding.UTF8, "application/json");
-                string url = "https://diagnostics.example/diagnosticservice";
+                string url = (Environment.GetEnvironmentVariable("BELDAREN_DIAGNOSTICS_URL") ?? "https://diagnostics.example") + "/diagnosticservice";
                 var getRequest = await client.PostAsync(url, data);
                 string result = await getRequest.Content.ReadAsStringAsync();
                 if (getRequest.StatusCode == HttpStatusCode.OK)

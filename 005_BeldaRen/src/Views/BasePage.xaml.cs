@@ -30,6 +30,9 @@ namespace BeldaRen.Views
 
         protected User user;
 
+        protected IServiceFactory gfj => serviceFactory;
+        protected User gfk => user;
+
         public BasePage()
         {
             try

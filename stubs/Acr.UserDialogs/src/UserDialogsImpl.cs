@@ -1,11 +1,14 @@
-// Stands in for Acr.UserDialogs' platform implementation: alerts go to the platform through the
-// main page's DisplayAlert; the busy indicator is one shared on-screen state written to standard output.
+// Stands in for Acr.UserDialogs' platform implementation of IUserDialogs.
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace Acr.UserDialogs
 {
+    /// <summary>
+    /// Alerts reach the platform through the main page's DisplayAlert; the busy indicator is written
+    /// to standard output when it is shown and when it is closed.
+    /// </summary>
     public class UserDialogsImpl : IUserDialogs
     {
         const string DefaultOkText = "Ok";

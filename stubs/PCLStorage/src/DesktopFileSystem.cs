@@ -1,5 +1,4 @@
-// Stands in for PCLStorage's desktop file system: local storage is the app's data folder, named by
-// BELDAREN_DATA, else BeldaRen under the user's local application data folder.
+// Stands in for PCLStorage's desktop file system: local storage is the app's data folder.
 using System;
 using System.IO;
 
@@ -7,6 +6,9 @@ namespace PCLStorage
 {
     public class DesktopFileSystem : IFileSystem
     {
+        /// <summary>
+        /// The app's data folder: BELDAREN_DATA, else BeldaRen under the user's local application data folder.
+        /// </summary>
         public IFolder LocalStorage
         {
             get

@@ -1,6 +1,4 @@
-// Stands in for Plugin.Connectivity's platform implementation: the network is up, and reachability is
-// a TCP connect to the endpoint that BELDAREN_REACHABLE_HOST ("host:port") names in place of the
-// caller's host, so no run reaches out to the addresses written in the app.
+// Stands in for Plugin.Connectivity's platform implementation of IConnectivity.
 using System;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -17,7 +15,8 @@ namespace Plugin.Connectivity
         /// <summary>
         /// True when a TCP connection to the endpoint named by BELDAREN_REACHABLE_HOST opens within
         /// msTimeout; false when the variable is unset or the connection fails. A value without a
-        /// port takes the caller's port.
+        /// port takes the caller's port. The caller's host is not contacted, so no run reaches the
+        /// addresses written in the app.
         /// </summary>
         public async Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000)
         {

@@ -1,5 +1,4 @@
-// Stands in for XF.Material's AlertDialog builder: a one-button alert shown through the main page's
-// DisplayAlert, whose callback runs once the button is pressed.
+// Stands in for XF.Material's AlertDialog builder: a one-button alert shown through the main page's DisplayAlert.
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

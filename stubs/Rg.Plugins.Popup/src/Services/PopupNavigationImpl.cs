@@ -1,5 +1,4 @@
-// Stands in for Rg.Plugins.Popup's popup navigation: popups are shown as modal pages of the
-// application's main page, so the platform shows them over the current page.
+// Stands in for Rg.Plugins.Popup's popup navigation: popups are shown as modal pages of the main page.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +9,10 @@ using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Services
 {
+    /// <summary>
+    /// Each popup is pushed as a modal page of the application's main page, so the platform shows it
+    /// over the current page.
+    /// </summary>
     internal class PopupNavigationImpl : IPopupNavigation
     {
         readonly List<PopupPage> popupStack = new List<PopupPage>();

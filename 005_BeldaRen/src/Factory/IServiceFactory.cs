@@ -1,0 +1,27 @@
+using BeldaRen.Authentication;
+using Torronix.Apis.ClientServices;
+using Torronix.Apis.Configuration;
+using Torronix.Apis.Fido;
+using Torronix.Apis.Logging;
+using Torronix.Apis.VciService.Interfaces;
+
+namespace BeldaRen.Factory
+{
+    /// <summary>
+    /// The services of one environment that the pages share: log, sign-in, product data and
+    /// history, dongle discovery and file download.
+    /// </summary>
+    public interface IServiceFactory
+    {
+        ILog Log { get; }
+        Authenticator Authenticator { get; }
+        IProductServices ProductService { get; }
+        IProductHistoryService ProductHistoryService { get; }
+        IVciDeviceFinder VciDeviceFinder { get; }
+        IPingFederateConfig PingFederateConfig { get; }
+        string Environment { get; }
+        IFileDownloader FileDownloader { get; }
+        IFileRepository FileRepository { get; }
+        Account Account { get; }
+    }
+}
