@@ -47,6 +47,8 @@ namespace Rg.Plugins.Popup.Services
                 }
 
                 await application.MainPage.Navigation.PushModalAsync(page, animate);
+                // A popup navigates through the page under it, as it has no navigation of its own.
+                page.Parent = application.MainPage;
             });
         }
 
