@@ -22,6 +22,14 @@ namespace Torronix.Apis.Domain.Products
         SubCSW = 14,
 
         Hw = 15,
-        BootSw = 16
+        BootSw = 16,
+
+        // Names the app reads the same module types by.
+        HardwarePart = MainHW,
+        HardwareSubPart = SubHW,
+        Software = MSW,
+        AppSoftware = MSW,
+        CalibrationData = CSW,
+        DataPackage = Data
     }
 }

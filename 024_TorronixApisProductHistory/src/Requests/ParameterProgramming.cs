@@ -20,7 +20,7 @@ namespace Torronix.Apis.ProductHistory.Requests
         /// </summary>
         public string PartNumber { get; } = null;
 
-        public ParameterProgramming(bool passed, string name, DateTime startUtc, DateTime endUtc, List<Domain.Parameters.Parameter> beforeParameters, List<Domain.Parameters.Parameter> afterParameters, string partNumber)
+        public ParameterProgramming(bool passed, string name, DateTime startUtc, DateTime endUtc, List<Domain.Parameters.Parameter> beforeParameters, List<Domain.Parameters.Parameter> afterParameters, string partNumber = null)
         {
             Passed = passed;
             Name = name;

@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Essentials' Launcher, OpenFileRequest and ReadOnlyFile: prints the file the device would open.
+// Stands in for Xamarin.Essentials' Launcher, OpenFileRequest and ReadOnlyFile: prints what the device would open.
 using System;
 using System.Threading.Tasks;
 
@@ -9,6 +9,12 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(OpenFileRequest request)
         {
             Console.WriteLine("[open file] " + request.File.FullPath);
+            return Task.CompletedTask;
+        }
+
+        public static Task OpenAsync(Uri uri)
+        {
+            Console.WriteLine("[open] " + uri);
             return Task.CompletedTask;
         }
     }

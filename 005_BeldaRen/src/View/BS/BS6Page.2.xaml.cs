@@ -11,7 +11,6 @@ using BeldaRen.Services;
 using BeldaRen.View.AdvanceDiagnostic;
 using BeldaRen.View.BatteryAnalyser;
 using BeldaRen.Views;
-using ApciPlus;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
 using Torronix.Apis.Domain;

@@ -4,23 +4,6 @@ using BeldaRen.Model;
 using BeldaRen.Model.ServerModels;
 using BeldaRen.Models;
 using BeldaRen.Services;
-using BeldaRen.View.BlueprintPages;
-using BeldaRen.View.Community;
-using BeldaRen.View.CustomerPages;
-using BeldaRen.View.Educational;
-using BeldaRen.View.EmployeeAppPages;
-using BeldaRen.View.ExpertMode;
-using BeldaRen.View.FleetEdge;
-using BeldaRen.View.FMI;
-using BeldaRen.View.Forum;
-using BeldaRen.View.HealthReport;
-using BeldaRen.View.NavigationPages;
-using BeldaRen.View.NECM;
-using BeldaRen.View.PopUp;
-using BeldaRen.View.Profile;
-using BeldaRen.View.TripInformation;
-using BeldaRen.View.UploadPhoto;
-using BeldaRen.View.Utility;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using PCLStorage;
@@ -28,35 +11,22 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Torronix.Apis.Security.Contracts;
-using Torronix.Apis.VciService.Contracts.Dto;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Contracts;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Contracts.Results;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Contracts.Results.Base;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Contracts;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Contracts.Results;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Contracts.Results.Base;
-using Torronix.Apis.ProductHistory.Contracts.Ecus;
-using Torronix.Apis.ProductHistory.Contracts.Vins;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.ViewModels;
 using Rg.Plugins.Popup.Extensions;
 
-using Torronix.Apis.ProductCommunication.Adapter.Common.Dto;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Dto.Httx;
-using BeldaRen.UDSProtocol;
 
 namespace BeldaRen.View.BS
 {
+	using Node = Torronix.Apis.Domain.Products.Node;
+
 	public partial class BS6Page : BasePage
 	{
-		private JobCardSession jobCardSession;
-
 		/// <summary>
 		/// Offline path only: reads fault codes from EMS, IECU and ACM units of every sub-model of
 		/// the job card's model, using the model catalogue cached in preferences. Any exception

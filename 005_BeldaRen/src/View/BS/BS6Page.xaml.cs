@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BeldaRen.Connection;
 using BeldaRen.Controls;
 using BeldaRen.Factory;
 using BeldaRen.Interfaces;
@@ -46,7 +45,7 @@ namespace BeldaRen.View.BS
         private List<FaultModel> acmFaultList = new List<FaultModel>();
         private ApiServices services;
         readonly BSViewModel viewModel;
-        DtcModel UploadDTCList = new DtcModel();
+        Model.ServerModels.DtcModel UploadDTCList = new Model.ServerModels.DtcModel();
         #endregion
         #region Bariable BS6 Methods
         public BS6Page(IJwtStorage jwtStorage = null, IDeviceIdReader deviceIdReader = null, ILoginStarter loginStarter = null, IActivityScheduler activityScheduler = null , IServiceFactory serviceFactory = null, Product vdaProduct = null, Product physicalProduct = null, User user = null, JobCardSession jobCardSession=null)
@@ -68,7 +67,7 @@ namespace BeldaRen.View.BS
                     this.activityScheduler = activityScheduler;
                     LoginUser = user;
                     services = new ApiServices();
-                    create_node();
+                    ReadFaults();
                     BA.IsVisible = false;
                 }
                 else
@@ -176,15 +175,15 @@ namespace BeldaRen.View.BS
                             // leaves NodeId unset.
                             if (ECU == "EMS")
                             {
-                                dtcListModel.NodeId = new NodeId { Id = "(1.1.0)" };
+                                dtcListModel.NodeId = new Model.FaultM.NodeId { Id = "(1.1.0)" };
                             }
                             else if (ECU == "IECU")
                             {
-                                dtcListModel.NodeId = new NodeId { Id = "(6.2.0)" };
+                                dtcListModel.NodeId = new Model.FaultM.NodeId { Id = "(6.2.0)" };
                             }
                             else if (ECU == "ACM")
                             {
-                                dtcListModel.NodeId = new NodeId { Id = "(2.1.0)" };
+                                dtcListModel.NodeId = new Model.FaultM.NodeId { Id = "(2.1.0)" };
                             }
                             // Status values other than "Active" or "Inactive" leave Status and
                             // StatusColor unset. Active shows red (#FF0000) and Inactive shows

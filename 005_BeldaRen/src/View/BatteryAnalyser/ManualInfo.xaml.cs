@@ -11,7 +11,7 @@ namespace BeldaRen.View.BatteryAnalyser
     {
         private PreconditionViewModel viewModel;
 
-        public ManualInfo(JobCardSession jobCardSession, string nextPageName, BA.BAPreCondResult Precondition, int currProcessIndex)
+        public ManualInfo(JobCardSession jobCardSession, string nextPageName, BAPreCondResult Precondition, int currProcessIndex)
         {
             InitializeComponent();
             Title = nextPageName;
@@ -23,6 +23,7 @@ namespace BeldaRen.View.BatteryAnalyser
             }
 
             BindingContext = viewModel = new PreconditionViewModel(this, jobCardSession, nextPageName, Precondition, currProcessIndex);
+            viewModel.BtnContinueEnable = true;
         }
     }
 }

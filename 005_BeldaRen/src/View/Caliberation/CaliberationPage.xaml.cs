@@ -14,7 +14,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.Fido.Extensions.Client.Fido;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
@@ -32,7 +31,7 @@ namespace BeldaRen.View.Caliberation
 
         readonly IActivityScheduler activityScheduler;
         List<Torronix.Apis.Domain.Parameters.Parameter> ParaList = new List<Torronix.Apis.Domain.Parameters.Parameter>();
-        Services services = new Services();
+        JsonFiles.Services services = new JsonFiles.Services();
         List<string> CodeList = new List<string>();
         List<ParameterItem> parameters = new List<ParameterItem>();
         List<ParameterItem> selectedParameters = new List<ParameterItem>();

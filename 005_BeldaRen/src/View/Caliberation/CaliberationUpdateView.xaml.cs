@@ -3,38 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Com.IxviVo.AndroidDialogs;
-using Com.Torronix.ApciOnline.Usecases.TargetInteraction;
-using BeldaRen.Animations;
 using BeldaRen.Authentication;
-using BeldaRen.Constants;
 using BeldaRen.Controls;
-using BeldaRen.DownicVehicleCommunicationClasses;
-using BeldaRen.DownicVehicleCommunicationClasses.Monitoring.Ecu.BasicData;
-using BeldaRen.Exceptions;
-using BeldaRen.Extensions;
 using BeldaRen.Factory;
-using BeldaRen.Implementations.ExternalServices;
 using BeldaRen.Models;
-using BeldaRen.Models.Models;
-using BeldaRen.Report.FaultMonitoringReport;
-using BeldaRen.Selector;
-using BeldaRen.ServiceModels.Constants;
-using BeldaRen.ServiceModels.Models;
-using BeldaRen.Settings;
-using BeldaRen.Timer;
-using BeldaRen.Validators;
-using BeldaRen.View.DiagnosticTroubleCodes;
-using BeldaRen.View.FaultFinder;
-using BeldaRen.View.Monitoring.ManualRoutinesV1.EngineBuilding;
-using BeldaRen.View.Monitoring.Monitors;
 using BeldaRen.Views;
 using BeldaRen.ViewModels;
 using PCLStorage;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.ProductCommunication.Infrastructure.Communication.Exceptions;
-using Torronix.Apis.ProductCommunication.Infrastructure.Communication.Protocols;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
@@ -42,7 +19,6 @@ using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Torronix.Apis.Security.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BeldaRen.DownicVehicleCommunicationClasses.Monitoring.Ecu.BasicData.MonitoringParameters;
 
 namespace BeldaRen.View.Caliberation
 {
@@ -52,7 +28,7 @@ namespace BeldaRen.View.Caliberation
     {
         private readonly List<ParameterItem> summary = new List<ParameterItem>();
         private readonly IActivityScheduler activityScheduler;
-        private List<Parameter> para=new List<Parameter>();
+        private List<Torronix.Apis.Domain.Parameters.Parameter> para=new List<Torronix.Apis.Domain.Parameters.Parameter>();
         private string[] manualParameter;
         private List<ListModel> listModels=new List<ListModel>();
         public CaliberationUpdateView(IActivityScheduler activityScheduler, IServiceFactory serviceFactory, 
@@ -98,7 +74,7 @@ namespace BeldaRen.View.Caliberation
             return await Task.Run(() =>
             {
                 var changedParameters = changedParameterItems.Select(parameter => parameter.GetChangedParameter()).ToList();
-                var parameterReporter = new ParameterReporter(activityScheduler, "XW000002", changedParameters, Log, ProductService, vdaProduct);
+                var parameterReporter = new ParameterReporter(activityScheduler, "XW000002", changedParameters, serviceFactory.Log, serviceFactory.ProductService, vdaProduct);
 
                 Exception exception = null;
                 var autoReset = new AutoResetEvent(false);
@@ -124,7 +100,7 @@ namespace BeldaRen.View.Caliberation
                 return true;
             });
         }
-        private static Torronix.Apis.ProductHistory.Requests.ParameterProgramming CreateParameterProgramming(List<ParameterItem> parameters, List<string> failedParameters, List<Parameter> changedParameters, DateTime startUTC)
+        private static Torronix.Apis.ProductHistory.Requests.ParameterProgramming CreateParameterProgramming(List<ParameterItem> parameters, List<string> failedParameters, List<Torronix.Apis.Domain.Parameters.Parameter> changedParameters, DateTime startUTC)
         {
             try
             {

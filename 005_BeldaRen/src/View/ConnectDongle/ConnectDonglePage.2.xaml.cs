@@ -1,29 +1,12 @@
 using Acr.UserDialogs;
-using BeldaRen.Adapters;
-using BeldaRen.App_Core;
 using BeldaRen.Controls;
 using BeldaRen.Interfaces;
-using BeldaRen.Knn;
-using BeldaRen.Knn.Model;
-using BeldaRen.Messages;
 using BeldaRen.Model;
-using BeldaRen.Model.BS6.HelpGuide;
 using BeldaRen.Model.DifferentChassis;
-using BeldaRen.Model.DownloadWithECU;
-using BeldaRen.Model.HelpGuide;
-using BeldaRen.Model.Node;
-using BeldaRen.Model.ServiceSchedule;
-using BeldaRen.Models.ServiceSchedule;
-using BeldaRen.Resources.Dictionary;
 using BeldaRen.View.BS;
-using BeldaRen.View.Download;
-using BeldaRen.View.JC;
-using BeldaRen.View.Multimedia;
 using BeldaRen.View.Node;
-using BeldaRen.View.ServiceSchedule;
 using BeldaRen.ViewModels;
 using BeldaRen.Views;
-using BeldaRen.Views.TripSummary;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -34,32 +17,20 @@ using System.Threading.Tasks;
 using Torronix.Apis.ClientServices;
 using Torronix.Apis.Configuration;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Messages;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Values;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Faults.Messages;
 using Torronix.Apis.ProductCommunication.Scheduler.Products;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.Messages;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.Values;
 using Torronix.Apis.Security;
-using Torronix.Apis.Security.OAuth.Storage;
-using Torronix.Apis.ServicesGateway.Interfaces;
 using Torronix.Apis.ServicesGateway;
 using Torronix.Apis.ServicesGateway.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.CustomMessageDialog;
 using PCLStorage;
-using static BeldaRen.Styling.LoginSettings;
 using log4net.Core;
-using BeldaRen.FileUpload;
 using System.Reactive.Linq;
-using BeldaRen.Model.Vehicle_Identification;
 namespace BeldaRen.View.ConnectDongle
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConnectDonglePage : BasePage
     {
         #region Variable Declaration

@@ -1,34 +1,19 @@
 using BeldaRen.Controls;
-using BeldaRen.Enums;
 using BeldaRen.Model;
-using BeldaRen.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.ConnectDongle
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConnectDonglePage : Views.BasePage
     {
+        private string currentCulutre;
+
         public ConnectDonglePage()
         {
             InitializeComponent();
             // Stores the parent culture's language tag, e.g. "de" for a "de-DE" thread culture.
             currentCulutre = System.Threading.Thread.CurrentThread.CurrentCulture.Parent.IetfLanguageTag;
-        }
-
-        private void ConnectClick(object sender, System.EventArgs e)
-        {
-            // The handler ignores which row's button was pressed and connects data.SelectedDongle,
-            // so the dongle connected is whichever entry is currently selected in the view model,
-            // not necessarily the row whose button was tapped.
-            var data = this.BindingContext as ConnectDongleViewModel;
-            // With no ConnectDongleViewModel as binding context, the click does nothing.
-            if (data != null)
-            {
-                DongleModel model = data.SelectedDongle;
-                data.ConnectDongle(model);
-            }
         }
 
         private DataTemplate CreateDongleItemTemplate()

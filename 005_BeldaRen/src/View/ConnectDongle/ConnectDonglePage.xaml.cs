@@ -18,10 +18,8 @@ using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
 using Torronix.Apis.Security.Users;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using BeldaRen.View.Dashboard;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.VciService.Model;
-using BeldaRen.ICommon;
 using BeldaRen.Services;
 using Acr.UserDialogs;
 using System.Threading;
@@ -465,103 +463,6 @@ namespace BeldaRen.View.ConnectDongle
             // Returning true consumes the hardware back press; navigation is handled by the root
             // replacement above.
             return true;
-        }
-
-        private async Task Connect(string ipAddress)
-        {
-            try
-            {
-                UserDialogs.Instance.ShowLoading("Please wait...!");
-                // Only an empty string goes to the manual-entry branch. Any other text, including
-                // null, goes on to dongle identification.
-                if (ipAddress != "")
-                {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        try
-                        {
-                            IpAddress = ipAddress;
-                            Working = true;
-
-                            // The connection steps run only when the address is recognised as an
-                            // OBD dongle.
-                            if (IdentifyOdbDongle(IpAddress))
-                            {
-
-                                if (Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet)
-                                {
-                                    log.Info("--- Connection start ---");
-
-                                    // Reads ECU information from the dongle at this address
-                                    // through the platform connection service.
-                                    var result = DependencyService.Get<IConnectionRP>().GetEcuinformation(ipAddress);
-
-                                    log.Error(result);
-
-                                    GrdLoader.IsVisible = true;
-                                    imgConnect.IsVisible = true;
-                                    loaderConnect.IsVisible = true;
-                                    txtConnect.IsVisible = true;
-
-                                    loaderIdentify.IsVisible = true;
-                                    loaderCentral.IsVisible = true;
-
-                                    loaderConnect.IsVisible = false;
-                                    imgConnect.IsVisible = true;
-
-                                    log.Info("--- Connection finish ---");
-
-                                    imgIdentify.IsVisible = true;
-                                    loaderIdentify.IsVisible = false;
-
-                                    UserDialogs.Instance.HideLoading();
-                                    // Goes to the dashboard only when the job card has no session
-                                    // id.
-                                    if (string.IsNullOrEmpty(jobCardSession.session_id))
-                                    {
-                                        NavigateToDashboard();
-                                    }
-
-                                }
-                                else
-                                {
-                                    DisplayAlert("Alert", "please check internet connection", "ok");
-                                }
-                            }
-
-
-                        }
-                        catch (Exception ex)
-                        {
-                            DisplayAlert("Error", ex.Message + "\n\n" + ex.StackTrace, "OK");
-
-                        }
-                    });
-                }
-                else
-                {
-                    UserDialogs.Instance.HideLoading();
-                    txtIpAddress.IsEnabled = true;
-                    BtnConnectDongle.IsEnabled = true;
-                    DisplayAlert("Alert", "Enter dongle's IP Address manually. ", "OK");
-
-                }
-            }
-            catch (Exception ex)
-            {
-                UserDialogs.Instance.HideLoading();
-                Device.BeginInvokeOnMainThread(async () =>
-                {
-                    await DisplayAlert("Alert", "Enter dongle's IP Address manually", "OK");
-                    Working = false;
-                });
-            }
-            finally
-            {
-                // Connect returns as soon as the work is queued on the main thread, so this runs
-                // no later than the queued block.
-                UserDialogs.Instance.HideLoading();
-            }
         }
         /// <summary>
         /// Maps a node string to its ECU short name. Any string not listed here, including null,

@@ -1,18 +1,14 @@
 using BeldaRen.Controls;
 using BeldaRen.Models;
-using BeldaRen.Public_Helpers;
 using BeldaRen.Services;
 using BeldaRen.View.FaultList;
 using BeldaRen.ViewModels;
 using BeldaRen.Views;
-using BeldaRen.Views.Primitives;
-using Torronix.NDCRFrame.SeviceMaintenanceApp.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.FaultList
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FaultListPage : BasePage
     {
         private static readonly Color FaultTextColor = Color.FromRgb(110, 110, 110);

@@ -1,31 +1,19 @@
 using System;
 using BeldaRen.Controls;
-using BeldaRen.DynamicResources;
-using BeldaRen.Enum;
 using BeldaRen.Model;
-using BeldaRen.Model.NamsGateway;
-using BeldaRen.Resx;
-using BeldaRen.Service.DataLogger;
-using BeldaRen.Service.Implementation;
 using BeldaRen.Services;
-using BeldaRen.Test;
-using BeldaRen.Utilities;
 using BeldaRen.Views;
-using BeldaRen.Views.ServiceCampaign;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using Torronix.Apis.Domain.VehicleService.V1.Models;
-using Torronix.Apis.ProductHistory.V1.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.FaultList
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FaultListPage : BasePage
     {
         #region Constructor
@@ -88,12 +76,49 @@ namespace BeldaRen.View.FaultList
             SetAdditionalInfo(cell, e.Value);
         }
 
+        /// <summary>
+        /// Which popup the page opened last; its name ends the subject of a mailed fault.
+        /// </summary>
+        private string SelectedPopUpType = string.Empty;
+
+        /// <summary>
+        /// Opens the mail app with the subject, naming the stored fault read and remark files in
+        /// the body.
+        /// </summary>
+        private void SendEmailFromMyApp(FaultObject faultObject, string subject, string faultPath, string remarkPath)
+        {
+            Launcher.OpenAsync(new Uri("mailto:?subject=" + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(faultPath + "\n" + remarkPath)));
+        }
+
+        /// <summary>
+        /// The local copy of the faults read in this session (IGdLocalFile key "LocalDtcRead").
+        /// </summary>
+        private string GetEmailFaultPath()
+        {
+            return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "LocalDtcRead");
+        }
+
+        /// <summary>
+        /// The local copy of the fault clearings of this session (IGdLocalFile key "LocalDtcClear").
+        /// </summary>
+        private string GetEmailRemarkPath()
+        {
+            return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "LocalDtcClear");
+        }
+
+        private void SetAdditionalInfo(FaultDetail faultDetail, bool show)
+        {
+            faultDetail.ShowAdditionalInfo = show;
+        }
+
         #endregion
 
         #region Fault item template
 
         private sealed partial class pm
         {
+            internal FaultListPage root;
+
             /// <summary>
             /// Builds one fault card. The card grid has four rows: 0 is the header (30), 1 is the
             /// occurrences (50), 2 is the separator (1), and 3 is the description (auto). Each

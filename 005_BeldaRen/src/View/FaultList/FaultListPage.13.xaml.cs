@@ -1,7 +1,7 @@
 namespace BeldaRen.View.FaultList
 {
     using BeldaRen.Model;
-    using BeldaRen.ViewModel;
+    using BeldaRen.ViewModels;
     using BeldaRen.Views;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
@@ -10,12 +10,11 @@ namespace BeldaRen.View.FaultList
     ///     Class that represents the fault list page.
     /// </summary>
     /// <seealso cref="BeldaRen.Views.BasePage" />
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FaultListPage : BasePage
     {
         /// <summary>
-        ///     The page model object is of type FaultListPageModel.
+        ///     The page model object is of type FaultListViewModel.
         /// </summary>
-        private FaultListPageModel pageModel;
+        private FaultListViewModel pageModel;
     }
 }

@@ -2,15 +2,9 @@ using BeldaRen.Services;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using BeldaRen.template;
-using BeldaRen.Globals;
 using BeldaRen.Converters;
 using BeldaRen.Controls;
 using PCLStorage;
-using BeldaRen.Services.Logger;
-using BeldaRen.ApiServices.TokenApiCall;
-using BeldaRen.ApiServices.TokenApiCall.Implementation;
-using BeldaRen.ApiServices.fido;
-using BeldaRen.ModelObjects;
 using SQLite;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -18,11 +12,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.FaultList
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FaultListPage : BasePage
     {
-        private static readonly Color FaultTextColor = Color.FromHex("#6E6E6E");
-        private static readonly Color SeparatorColor = Color.FromHex("#B2B2B2");
         private static readonly Color TroubleshootColor = Color.FromHex("#083A81");
 
         /// <summary>
@@ -221,18 +212,6 @@ namespace BeldaRen.View.FaultList
             label.Style = FindStyle(styleKey);
             label.LineBreakMode = LineBreakMode.WordWrap;
             return label;
-        }
-
-        /// <summary>
-        /// Page resources take precedence over application resources for the same key. A key found
-        /// in neither throws from the application dictionary indexer, and a value that is not a
-        /// Style throws on the cast.
-        /// </summary>
-        private Style FindStyle(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return (Style)value;
-            return (Style)Application.Current.Resources[key];
         }
     }
 }

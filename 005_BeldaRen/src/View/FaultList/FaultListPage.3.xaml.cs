@@ -23,13 +23,23 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using RestSharp;
 using Rg.Plugins.Popup.Services;
-using BeldaRen.Common;
 using BeldaRen.Localisation;
+using Acr.UserDialogs;
 
 namespace BeldaRen.View.FaultList
 {
     public partial class FaultListPage : BasePage
     {
+        private RestClient client;
+        private RestRequest request;
+        private object vinMetadata;
+        private string ecu_configuration;
+        private string startEngineHours;
+        private bool activityValue;
+        private bool fault_button_display;
+
+        private IUserDialogs Dlg => UserDialogs.Instance;
+
         public void create_tgw2_tab(double opacity)
         {
             try
@@ -218,7 +228,7 @@ namespace BeldaRen.View.FaultList
                         // between quotes.
                         var jsons = "{\"gdId\":0,\"pCode\":\"" + ecu_configuration + "\",\"model\":" + model +
                                     ",\"status\":\"false\",\"modifyDtm\":\"2021-01-11T10:15:18.312Z\",\"md5Hash\":\"string\",\"azureurl\":\"string\",\"author\":\"string\"}";
-                        gd = await GetGdauthor(token.Accesstoken, ecu_configuration, model, jsons);
+                        gd = await GetGdauthor(App.JwtToken, ecu_configuration, model, jsons);
                         var gdMainList = new List<GdMainModel>();
                         gdMainList.Add(gd);
 
@@ -240,7 +250,7 @@ namespace BeldaRen.View.FaultList
                             {
                                 fault_button_display = true;
                                 btnDatalogging.Text = LocalizationResourceManager.Instance["fl01"];
-                                Dlg.Confirm(LocalizationResourceManager.Instance["fl04"]);
+                                Dlg.ConfirmAsync(LocalizationResourceManager.Instance["fl04"]);
                                 fault_button_display = false;
                                 btnDatalogging.Text = LocalizationResourceManager.Instance["fl02"];
 
@@ -251,7 +261,7 @@ namespace BeldaRen.View.FaultList
 
                                 // The filename is appended to the query string without encoding,
                                 // so characters in the author or timestamp go through as they are.
-                                client = new RestClient("https://gdproxy.example/gd-proxy-api/v1/pdfdownload?filename=" + filenamestr);
+                                client = new RestClient((Environment.GetEnvironmentVariable("BELDAREN_GDPROXY_URL") ?? "https://gdproxy.example/gd-proxy-api/v1/") + "pdfdownload?filename=" + filenamestr);
                                 // A timeout of -1 lets the download wait without limit.
                                 client.Timeout = -1;
                                 request = new RestRequest(Method.POST);
@@ -262,7 +272,7 @@ namespace BeldaRen.View.FaultList
                                 Working = true;
                                 WorkingStatusText = "Generating report...";
 
-                                var jsonBytes = response.ContentBytes;
+                                var jsonBytes = response.RawBytes;
                                 await ExportPDF(filenamestr, jsonBytes);
                                 Working = false;
                                 WorkingStatusText = "";
@@ -286,16 +296,17 @@ namespace BeldaRen.View.FaultList
             }
 
         }
-        public async Task<GdMainModel> GetGdauthor(string token, string PCode, string model, string json)
+        /// <summary>
+        /// Saves the downloaded report as fileName + ".pdf" where the platform's IFile service
+        /// points and opens it in an app that shows PDFs.
+        /// </summary>
+        private async Task ExportPDF(string fileName, byte[] pdfBytes)
         {
-            // Uses the shared client field, so it must already be set before this runs; the token
-            // is appended to the path.
-            var request = new RestRequest(Constants.gdauthor + token, Method.POST);
-            request.AddParameter("application/json", json, ParameterType.RequestBody);
-            IRestResponse response_ = client.Execute(request);
-            var GdModel = JsonConvert.DeserializeObject<GdMainModel>(response_.Content);
-            return GdModel;
+            var filePath = await DependencyService.Get<BeldaRen.Interfaces.IFile>().GetLocalPath(fileName + ".pdf");
+            System.IO.File.WriteAllBytes(filePath, pdfBytes);
+            await Launcher.OpenAsync(new OpenFileRequest { File = new ReadOnlyFile(filePath) });
         }
+
         /// <summary>
         /// Maps node id strings to unit names; any other id yields an empty string.
         /// </summary>
@@ -330,11 +341,6 @@ namespace BeldaRen.View.FaultList
             {
                 this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
             }
-            Navigation.PopAsync();
-        }
-
-        private async void BtnExitClicked(object sender, EventArgs e)
-        {
             Navigation.PopAsync();
         }
     }

@@ -1,12 +1,11 @@
 using BeldaRen.Controls;
-using BeldaRen.ViewModel.FaultList;
+using BeldaRen.ViewModels;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.FaultList
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FaultListPage : BeldaRen.Views.BasePage
     {
         Label txtTitle;
@@ -33,13 +32,9 @@ namespace BeldaRen.View.FaultList
         ListView Tgw2faultList;
         Grid grdTgw2Sms;
         Grid grdTGW2WhiteSpace;
-
-        public FaultListPage()
-		{
-			InitializeComponent();
-
-
-		}
+        ProgressBar pbConfig;
+        Button BtnFault;
+        Button btnDatalogging;
 
         protected override void OnAppearing()
         {
@@ -68,42 +63,6 @@ namespace BeldaRen.View.FaultList
         {
            
         }
-
-        public void BackClicked(object sender, EventArgs args)
-        {
-            this.Navigation.PopAsync();
-        }
-
-        void BtnHomeClicked(object sender, System.EventArgs e)
-        {
-            try
-            {
-				Device.BeginInvokeOnMainThread(async () => {
-					await this.Navigation.PopAsync().ConfigureAwait(true);
-				});
-               
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine(ex.Message);
-            }
-
-        }
-
-		void ClearFaultClicked(object sender, EventArgs e)
-		{
-            // This assumes BindingContext is a FaultListViewModel. With any other type, model is
-            // null and the next line throws.
-            var model = BindingContext as FaultListViewModel;
-            model.ClearFaults();
-		}
-
-		void RefreshClicked(object sender, EventArgs e)
-		{
-
-			var model = BindingContext as FaultListViewModel;
-			model.Init();
-		}
 
 		void BtnExitClicked(object sender, System.EventArgs e)
         {
@@ -238,7 +197,7 @@ namespace BeldaRen.View.FaultList
             Grid.SetRow(grd_tab, 2);
             rootGrid.Children.Add(grd_tab);
 
-            EmsfaultList = CreateFaultList("EmsFaultList", new DataTemplate(LoadEmsFaultTemplate));
+            EmsfaultList = CreateFaultList("EmsFaultList", new DataTemplate(LoadFaultItemTemplate));
             grdEmsSms = CreateNoFaultGrid();
             grdEmsWhiteSpace = CreateWhiteSpaceGrid();
             grdEmsList = CreateFaultListGrid(EmsfaultList, grdEmsSms, grdEmsWhiteSpace);
@@ -247,7 +206,7 @@ namespace BeldaRen.View.FaultList
             EmsView.RowSpacing = 2;
             rootGrid.Children.Add(EmsView);
 
-            IecufaultList = CreateFaultList("IecuFaultList", new DataTemplate(LoadIecuFaultTemplate));
+            IecufaultList = CreateFaultList("IecuFaultList", new DataTemplate(LoadFaultItemTemplate));
             IecuFaultSms = CreateNoFaultGrid();
             grdIECUWhiteSpace = CreateWhiteSpaceGrid();
             grdIecuList = CreateFaultListGrid(IecufaultList, IecuFaultSms, grdIECUWhiteSpace);
@@ -255,7 +214,7 @@ namespace BeldaRen.View.FaultList
             IecuView.RowSpacing = 2;
             rootGrid.Children.Add(IecuView);
 
-            AcmfaultList = CreateFaultList("AcmFaultList", new DataTemplate(LoadAcmFaultTemplate));
+            AcmfaultList = CreateFaultList("AcmFaultList", new DataTemplate(LoadFaultItemTemplate));
             grdACMSms = CreateNoFaultGrid();
             grdACMWhiteSpace = CreateWhiteSpaceGrid();
             grdAcmList = CreateFaultListGrid(AcmfaultList, grdACMSms, grdACMWhiteSpace);
@@ -263,12 +222,16 @@ namespace BeldaRen.View.FaultList
             AcmView.RowSpacing = 2;
             rootGrid.Children.Add(AcmView);
 
-            Tgw2faultList = CreateFaultList("Tgw2FaultList", new DataTemplate(LoadTgw2FaultTemplate));
+            Tgw2faultList = CreateFaultList("Tgw2FaultList", new DataTemplate(LoadFaultItemTemplate));
             grdTgw2Sms = CreateNoFaultGrid();
             grdTGW2WhiteSpace = CreateWhiteSpaceGrid();
             grdTgw2List = CreateFaultListGrid(Tgw2faultList, grdTgw2Sms, grdTGW2WhiteSpace);
             Tgw2View = CreateFaultView(grdTgw2List);
             rootGrid.Children.Add(Tgw2View);
+
+            pbConfig = new ProgressBar { IsVisible = false };
+            BtnFault = new Button();
+            btnDatalogging = new Button();
 
             Content = rootGrid;
         }

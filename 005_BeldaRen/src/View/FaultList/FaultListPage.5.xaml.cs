@@ -10,7 +10,6 @@ using Torronix.Apis.ProductCommunication.Scheduler.Faults;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
-using BeldaRen.Apci;
 using Newtonsoft.Json.Linq;
 using BeldaRen.Model.FaultM;
 using System.Net.NetworkInformation;

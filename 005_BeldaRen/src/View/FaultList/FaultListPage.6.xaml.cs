@@ -1,9 +1,7 @@
 using Acr.UserDialogs;
-using BeldaRen.Handler;
 using BeldaRen.Model;
 using BeldaRen.Model.FaultM;
 using BeldaRen.Model.ServerModels;
-using BeldaRen.View.PartList;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using System;
@@ -16,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.FaultList
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FaultListPage : BasePage
     {
         /// <summary>

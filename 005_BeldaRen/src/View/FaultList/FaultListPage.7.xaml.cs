@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Android.Graphics.Drawables;
-using BeldaRen.Constants;
 using BeldaRen.Interfaces;
 using BeldaRen.Model;
 using BeldaRen.Model.Bs6FaulDes;
@@ -12,16 +10,12 @@ using BeldaRen.Model.FaultM;
 using BeldaRen.Model.ServerModels;
 using BeldaRen.Services;
 using BeldaRen.View.GdAuthor;
-using BeldaRen.View.InputForm;
-using BeldaRen.View.PcodePopup;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PCLStorage;
 using Torronix.Apis.Domain.Faults;
-using Torronix.Apis.Domain.Physicals;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.Domain.Workflows;
 using Torronix.Apis.ProductCommunication.Scheduler.Faults;
 using Torronix.Apis.ProductCommunication.Scheduler.Nodes;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
@@ -33,9 +27,10 @@ using Path = System.IO.Path;
 
 namespace BeldaRen.View.FaultList
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FaultListPage : BasePage
     {
+        private bool success, failure, normalcompleted;
+
         private async void GdBtn_Clicked(object sender, EventArgs e)
         {
             Working = true;
@@ -108,7 +103,7 @@ namespace BeldaRen.View.FaultList
                 }
                 return main;
             }
-            var result = await WebService.GetGdauthor(token, fcode, LitData, GdData, App.VdaProductRepresentation.Model);
+            var result = await WebService.GetGdauthor(token, fcode, LitData, GdData, vdaProduct.Model);
 
             return result;
         }

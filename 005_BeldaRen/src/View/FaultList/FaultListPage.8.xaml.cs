@@ -7,21 +7,22 @@ using System.Linq;
 using BeldaRen.Views;
 using Xamarin.Forms;
 using BeldaRen.Interfaces;
-using BeldaRen.Models.Calibration;
 using BeldaRen.Models;
 using BeldaRen.ViewModels;
-using BeldaRen.Structure;
 using Rg.Plugins.Popup.Pages;
 using Plugin.Connectivity;
 using Acr.UserDialogs;
-using iccu;
 using Xamarin.Essentials;
 using BeldaRen.Model.ServerModels;
 
 namespace BeldaRen.View.FaultList
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+
     public partial class FaultListPage : BasePage
     {
+        private string message05;
+
         /// <summary>
         /// Builds a GdMainModel from the stored model record for the current adapter serial,
         /// timestamp and VIN log. When no record is found, the returned model is empty rather than
@@ -120,7 +121,7 @@ namespace BeldaRen.View.FaultList
                                             // around the read.
                                             await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
                                             await Task.Delay(500);
-                                            ReadDtcResponseModel responseDTC = await GetRP1210DTC((int)ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+                                            ReadDtcResponseModel responseDTC = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
                                             await Task.Delay(1000);
                                             if (responseDTC != null)
                                             {
@@ -143,7 +144,7 @@ namespace BeldaRen.View.FaultList
                                             carlink_connect.Add("IECU");
                                             await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
                                             await Task.Delay(500);
-                                            ReadDtcResponseModel responseDTC = await GetRP1210DTC((int)ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+                                            ReadDtcResponseModel responseDTC = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
                                             await Task.Delay(1000);
                                             if (responseDTC != null)
                                             {
@@ -162,7 +163,7 @@ namespace BeldaRen.View.FaultList
                                             carlink_connect.Add("ACM");
                                             await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
                                             await Task.Delay(500);
-                                            ReadDtcResponseModel responseDTC = await GetRP1210DTC((int)ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+                                            ReadDtcResponseModel responseDTC = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
                                             await Task.Delay(1000);
                                             if (responseDTC != null)
                                             {

@@ -22,7 +22,6 @@ using Xamarin.Forms;
 using BeldaRen.Views;
 using BeldaRen.Models;
 using System.Linq;
-using ApciOnlineStorage;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Rg.Plugins.Popup.Services;
@@ -33,9 +32,6 @@ namespace BeldaRen.View.FaultList
     public partial class FaultListPage : BasePage
     {
         TapGestureRecognizer tab_gesture;
-        public List<FaultModel> EmsFaultList { get; set; }
-        public List<FaultModel> IecuFaultList { get; set; }
-        public List<FaultModel> AcmFaultList { get; set; }
 
         Grid ems_grid, iecu_grid, acm_grid, tgw2_grid;
         bool ems_grid_permitted, iecu_grid_permitted, acm_grid_permitted, tgw2_grid_permitted;
@@ -48,7 +44,7 @@ namespace BeldaRen.View.FaultList
         List<FaultModel> FaultList = new List<FaultModel>();
         Bs6FaulDesModel LocalDtcList;
         List<Torronix.Apis.Domain.Products.NodeId> nodeList = new List<Torronix.Apis.Domain.Products.NodeId>();
-        DtcModel UploadDTCList = new DtcModel();
+        Model.ServerModels.DtcModel UploadDTCList = new Model.ServerModels.DtcModel();
         Product product;
         string SelectedECU = "";
         JsonFiles.Services services;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using BeldaRen.Model.ServerModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.Model.Common;
-using BeldaRen.Model.LocalDBModels;
-using BeldaRen.Repository.ServerRepository.Common;
 
 namespace BeldaRen.View.GdAuthor
 {

@@ -1,6 +1,5 @@
 using BeldaRen.Controls;
 using BeldaRen.Model.ServerModels;
-using BeldaRen.Utilities;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using Plugin.Connectivity;

@@ -1,5 +1,4 @@
 using BeldaRen.Factory;
-using BeldaRen.Helper;
 using BeldaRen.Model.ServerModels;
 using BeldaRen.Views;
 using Microcharts;
@@ -11,10 +10,6 @@ using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.Security.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.Model.Enums;
-using ApciPlus.Target.Dialogs;
-using cache = BeldaRen.Helper.CacheHelper;
-using static BeldaRen.Helper.EnumTypeHelper;
 
 namespace BeldaRen.View.GdAuthor
 {

@@ -2,6 +2,14 @@ using System.Collections.Generic;
 
 namespace BeldaRen.View.Node
 {
+    /// <summary>
+    /// The nodes read from the vehicle, as the read task serializes them (its Result list).
+    /// </summary>
+    public class PhysicalNodeClass
+    {
+        public List<ResultPhyClass> Result { get; set; }
+    }
+
     public class NodeIdPhyClass
     {
         public int Protocol { get; set; }

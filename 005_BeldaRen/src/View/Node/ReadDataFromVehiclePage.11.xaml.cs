@@ -4,8 +4,6 @@ namespace BeldaRen.View.Node {
 	using Xamarin.Forms.Xaml;
 	using Xamarin.Forms.Internals;
 	
-	[Xamarin.Forms.Xaml.XamlFilePathAttribute("View\\Node\\ReadDataFromVehiclePage.xaml")]
-	[Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class ReadDataFromVehiclePage : global::BeldaRen.Views.BasePage {
 
 		/// <summary>

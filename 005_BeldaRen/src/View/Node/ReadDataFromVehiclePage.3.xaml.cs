@@ -5,28 +5,16 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using BeldaRen.ApciModels;
-using BeldaRen.Common;
-using BeldaRen.Helpers;
-using BeldaRen.View.Login;
-using BeldaRen.View.NAMS;
 using BeldaRen.Views;
-using ProductCommunication.Adapter.Common.ProgrammingLanguage.Base;
-using Torronix.Apis.Configuration.ProductCommunication.Parameters;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.Domain.Security;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Connection;
-using Torronix.Apis.ProductCommunication.Scheduler.Common.Helpers;
 using Torronix.Apis.ProductCommunication.Scheduler.Nodes;
 using Torronix.Apis.ProductCommunication.Scheduler.Products;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ESubModules = BeldaRen.ApciModels.ESubModules;
 
 namespace BeldaRen.View.Node
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReadDataFromVehiclePage : BasePage
     {
         public void GetSerialNumber()

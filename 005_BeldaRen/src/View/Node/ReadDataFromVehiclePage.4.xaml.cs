@@ -1,8 +1,6 @@
 using Acr.UserDialogs;
 using BeldaRen.Interfaces;
 using BeldaRen.Model.ServerModels;
-using BeldaRen.Model.ViewModel;
-using BeldaRen.Controller.ApciOnlineStorageClient.V8;
 using BeldaRen.Views;
 using System;
 using System.Collections.Generic;
@@ -16,18 +14,13 @@ using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
-using BeldaRen.Util;
-using BeldaRen.Helpers;
-using BeldaRen.Controller.VehicleController;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
-using BeldaRen.Controller.DataController;
 using System.Linq;
 using Torronix.Apis.Fido;
 
 namespace BeldaRen.View.Node
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 
     public partial class ReadDataFromVehiclePage : BasePage
     {
@@ -47,7 +40,7 @@ namespace BeldaRen.View.Node
             {
                 // App.Bs is set before the push, so BtnNext_Clicked later also goes to BS6Page.
                 App.Bs = "BS6";
-                Navigation.PushAsync(new BS.BS6Page(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, SelectedErrorReader, vdaProduct, physicalProduct, SelectedActivityFileFactory, jobCardSession));
+                Navigation.PushAsync(new BS.BS6Page(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, gfj, vdaProduct, physicalProduct, gfk, jobCardSession));
 
             }
             catch (Exception ex)
@@ -107,7 +100,7 @@ namespace BeldaRen.View.Node
 
                 // The ParameterReader is built inside Task.Run so the blocking wait below never
                 // runs on the UI thread.
-                var parameterReader = new ParameterReader(activityScheduler, "XW000002", SelectedErrorReader.Log, parametersToRead, ParameterProperties.NodeStates, null);
+                var parameterReader = new ParameterReader(activityScheduler, "XW000002", gfj.Log, parametersToRead, ParameterProperties.NodeStates, null);
 
                 Exception ex = null;
                 var autoReset = new AutoResetEvent(false);
@@ -279,9 +272,9 @@ namespace BeldaRen.View.Node
         {
             // Any value of App.Bs other than exactly "BS6", null included, leads to BsPage.
             if (App.Bs == "BS6")
-                Navigation.PushAsync(new BS.BS6Page(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, SelectedErrorReader, vdaProduct, physicalProduct, SelectedActivityFileFactory, jobCardSession));
+                Navigation.PushAsync(new BS.BS6Page(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, gfj, vdaProduct, physicalProduct, gfk, jobCardSession));
             else
-                Navigation.PushAsync(new BS.BsPage(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, SelectedErrorReader, vdaProduct, physicalProduct, SelectedActivityFileFactory, jobCardSession));
+                Navigation.PushAsync(new BS.BsPage(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, gfj, vdaProduct, physicalProduct, gfk, jobCardSession));
         }
     }
 }

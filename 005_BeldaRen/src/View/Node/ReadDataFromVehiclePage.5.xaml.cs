@@ -2,13 +2,10 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.Controls;
-using Torronix.Apis.Domain.Vehicle;
 using Torronix.Apis.Domain.Products;
 using Xamarin.Forms.Internals;
-using Torronix.Apis.Domain.Nodes;
 using Torronix.Apis.ProductCommunication.Scheduler.Nodes;
 using BeldaRen.Views;
-using BeldaRen.Views.Module;
 
 namespace BeldaRen.View.Node
 {

@@ -1,5 +1,3 @@
-using BeldaRen.Framework;
-using BeldaRen.Helper;
 using BeldaRen.ViewModels;
 using BeldaRen.Views;
 using Torronix.Apis.Security;
@@ -9,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.Node
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReadDataFromVehiclePage : BasePage
     {
         private sealed partial class md

@@ -1,6 +1,4 @@
-using BeldaRen.Constants;
 using BeldaRen.Model;
-using BeldaRen.Utils;
 using BeldaRen.ViewModels;
 using BeldaRen.Views;
 using Xamarin.Forms;
@@ -8,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.Node
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReadDataFromVehiclePage : BasePage
     {
     }

@@ -1,17 +1,11 @@
 using Acr.UserDialogs;
-using Android.Net.Wifi;
-using ApciOnlineStorageClient.Service;
-using Com.Lilarcor.Cheeso.Routines;
 using BeldaRen.Controls;
 using BeldaRen.Factory;
 using BeldaRen.Interfaces;
 using BeldaRen.JsonFiles;
 using BeldaRen.Model;
 using BeldaRen.Model.ServerModels;
-using BeldaRen.Resources;
 using BeldaRen.Views;
-using BeldaRen.Views.CBFParameters;
-using BeldaRen.Views.Troubleshooting;
 using Newtonsoft.Json;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
@@ -24,31 +18,15 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Nams.ProductConfiguration;
-using Torronix.Apis.Nams.ProductConfiguration.Contracts;
-using Torronix.Apis.Nams.ProductNodeEnrichment.Contracts;
-using Torronix.Apis.ProductCommunication.Domain.Routines;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Configurators;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Configurators.Routines;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Events;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Handlers;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Handlers.FaultCodeResponseBase;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Handlers.RoutineRequest;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Responses.Node;
 using Torronix.Apis.ProductCommunication.Scheduler.Faults;
-using Torronix.Apis.ProductCommunication.Scheduler.Nodes.Messages;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.Messages;
 using Torronix.Apis.Security;
 using Torronix.Apis.Security.Jwt;
-using Torronix.Apis.VciService.Names;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BeldaRen.Views.BaseContentPage;
-using BaseContentPage = BeldaRen.Views.BaseContentPage;
-using TestPage = BeldaRen.Views.CBFParameters.TestPage;
 
 namespace BeldaRen.View.Node
 {
@@ -67,7 +45,7 @@ namespace BeldaRen.View.Node
         PhysicalNodeClass physicalNodeClass;
         CentralNodeClass centralNodeClass;
         private List<PageModel> PageList = new List<PageModel>();
-        readonly Services services = new Services();
+        readonly JsonFiles.Services services = new JsonFiles.Services();
         private string ChassisNumber = string.Empty, NodeRepresentName = string.Empty,ipAddress = string.Empty;
         Grid EMS_grd, IECU_grd, ACM_grd, TGW2_grd;
         Image EMS_Img_Correct, EMS_Img_Wrong, IECU_Img_Correct, IECU_Img_Wrong, ACM_Img_Correct, ACM_Img_Wrong, TGW2_Img_Correct, TGW2_Img_Wrong;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 using BeldaRen.Models;
 using BeldaRen.Views;
 
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Parameter;
 
 namespace BeldaRen.View.Parameter
 {

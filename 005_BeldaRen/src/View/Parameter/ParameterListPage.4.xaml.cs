@@ -1,13 +1,10 @@
 using System.ComponentModel;
-using BeldaRen.App;
-using BeldaRen.Models.Service;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace BeldaRen.View.Parameter
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParameterListPage : Views.BasePage
     {
         private DataTemplate CreateParameterItemTemplate()

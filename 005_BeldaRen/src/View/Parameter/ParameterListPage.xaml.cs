@@ -18,14 +18,12 @@ using Xamarin.Forms;
 using BeldaRen.ViewModels;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 using BeldaRen.Views;
-using BeldaRen.CrashLogHelper;
 
 namespace BeldaRen.View.Parameter
 {
     /// <summary>
     /// Parameters list screen.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParameterListPage : BasePage
     {
         readonly IActivityScheduler activityScheduler;
@@ -250,7 +248,7 @@ namespace BeldaRen.View.Parameter
             {
                 List<Torronix.Apis.Domain.Parameters.Parameter> parameters = new List<Torronix.Apis.Domain.Parameters.Parameter>();
 
-                ParameterReader reader = new ParameterReader(activityScheduler, "XW000002", Logger.Log, parametersToRead, ParameterProperties.TranslateValue);
+                ParameterReader reader = new ParameterReader(activityScheduler, "XW000002", serviceFactory.Log, parametersToRead, ParameterProperties.TranslateValue);
 
                 Exception error = null;
 
@@ -403,16 +401,16 @@ namespace BeldaRen.View.Parameter
 
                 // The filtered list and any manual parameter are handed to the update page, which
                 // performs the write.
-                await Navigation.PushAsync(new ShowUpdateView(activityScheduler, Logger, vdaProduct, physicalProduct,ServiceFactory, manualParameter,pList));
+                await Navigation.PushAsync(new ShowUpdateView(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user, manualParameter,pList));
             }
             catch (FormatException ex)
             {
-                Logger.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Error", "One or several parameter values are invalid.", "OK");
             }
             catch (Exception ex)
             {
-                Logger.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Error", $"Unable to update parameters. {ex}", "OK");
             }
             finally

@@ -14,6 +14,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.Programming
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProgramingPage : BasePage
     {

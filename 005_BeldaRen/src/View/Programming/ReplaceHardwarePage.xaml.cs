@@ -1,5 +1,4 @@
 using BeldaRen.Factory;
-using BeldaRen.Localization.Resources;
 using BeldaRen.View.SwdlReplace;
 using System;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;

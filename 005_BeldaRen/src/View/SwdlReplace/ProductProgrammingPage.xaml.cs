@@ -9,7 +9,6 @@ using BeldaRen.Services;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Connections.Faults.Common.Exceptions;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
@@ -24,6 +23,7 @@ using BeldaRen.Model.FlashModel;
 
 namespace BeldaRen.View.SwdlReplace
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductProgrammingPage : BasePage
     {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using BeldaRen.Converters;
 using BeldaRen.Factory;
 using BeldaRen.Views;
-using Torronix.Apis.Domain.Nodes;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
@@ -20,6 +19,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.SwdlReplace
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SwdlReplacePage : BasePage
     {

@@ -4,18 +4,17 @@ using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.EventArgs;
 using BeldaRen.Views;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Domain.Parameters;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.Resources;
 using BeldaRen.Models;
 using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.OperationDefinitions;
 
 namespace BeldaRen.View.SwdlReplace
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SwdlUpdatePage : BasePage
     {
@@ -149,7 +148,7 @@ namespace BeldaRen.View.SwdlReplace
                             // and to the programming page, so both see the same recovery setting.
                             SwdlFlag_reco = await DisplayAlert("Recovery", "Would you like to run programming with recovery mode enabled?", "Yes", "No");
                             UpdateOperationDefinition updateOperationDefinition = new UpdateOperationDefinition(selectedNodes, SwdlFlag_reco);
-                            await Navigation.PushAsync(new ProductProgrammingPage(activityScheduler, ServiceFactory, VdaProduct, physicalProduct, updateOperationDefinition, operationDescription, SwdlFlag_reco, User, txtTitle.Text, isLteModelEcuExist: false, EcuType:EcuType));
+                            await Navigation.PushAsync(new ProductProgrammingPage(activityScheduler, ServiceFactory, VdaProduct, physicalProduct, updateOperationDefinition, operationDescription, SwdlFlag_reco, User, txtTitle.Text, isCached: false, ECUType: EcuType));
                            break;
                 }
 
@@ -160,7 +159,7 @@ namespace BeldaRen.View.SwdlReplace
                 {
                         ReplaceOperationDefinition replaceOperationDefinition = new ReplaceOperationDefinition(selectedNodes.FirstOrDefault(), null);
                         operationDescription = $"Replace node nodes";
-                        await Navigation.PushAsync(new ProductProgrammingPage(activityScheduler, ServiceFactory, VdaProduct, physicalProduct, replaceOperationDefinition, operationDescription, true, User, txtTitle.Text, isLteModelEcuExist: false, EcuType: EcuType));
+                        await Navigation.PushAsync(new ProductProgrammingPage(activityScheduler, ServiceFactory, VdaProduct, physicalProduct, replaceOperationDefinition, operationDescription, true, User, txtTitle.Text, isCached: false, ECUType: EcuType));
                     }
                     else if (OperationType == SWDLOperationType.Replace && EcuType == "ChassisId")
                 {

@@ -7,12 +7,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using BeldaRen.Factory;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.Logging.Internal;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Exceptions;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
-using Torronix.Apis.Security.Interfaces;
 using Torronix.Apis.ServicesGateway.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -24,6 +22,7 @@ using BeldaRen.ViewModels;
 
 namespace BeldaRen.View.TestRoutins
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RoutineExecutionPage : Views.BasePage
     {
@@ -82,14 +81,14 @@ namespace BeldaRen.View.TestRoutins
             }
             catch (ParallelExecutionException pex)
             {
-                FuncLog.Log.Error(pex.ToString());
+                serviceFactory.Log.Error(pex.ToString());
                 // Reports only the root message of each inner failure, joined by " : ", while the
                 // full exception goes to the log.
                 await DisplayAlert("Routine execution error", string.Join(" : ", pex.Exceptions.Select(exception => exception.GetRootException().Message)), "OK");
             }
             catch (Exception ex)
             {
-                FuncLog.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine execution error", ex.Message, "OK");
             }
             finally
@@ -110,7 +109,7 @@ namespace BeldaRen.View.TestRoutins
             }
             catch (Exception ex)
             {
-                FuncLog.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -123,7 +122,7 @@ namespace BeldaRen.View.TestRoutins
         {
             return Task.Run(() =>
             {
-                this.routineExecutor = new RoutineExecutor(this.activityScheduler, "XW000002", this.routine.Code, this.routine.InputValue, this.node, FuncLog.Log);
+                this.routineExecutor = new RoutineExecutor(this.activityScheduler, "XW000002", this.routine.Code, this.routine.InputValue, this.node, serviceFactory.Log);
                 ManualResetEvent signal = new ManualResetEvent(false);
                 Exception exception = null;
                 var responses = new List<Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces.IResponse>();
@@ -161,7 +160,7 @@ namespace BeldaRen.View.TestRoutins
                 };
                 // A new executor replaces the field on every start, so Stop only reaches the most
                 // recent run.
-                this.routineExecutor = new RoutineWithMonitoring(this.activityScheduler, "XW000002", (IRoutineDefinition)routineDefinition,FuncLog.Log, (IParameterMonitoringOperation)parameterMonitoring);
+                this.routineExecutor = new RoutineWithMonitoring(this.activityScheduler, "XW000002", (IRoutineDefinition)routineDefinition,serviceFactory.Log, (IParameterMonitoringOperation)parameterMonitoring);
                 ManualResetEvent signal = new ManualResetEvent(false);
                 Exception exception = null;
                 var responses = new List<Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces.IResponse>();

@@ -1,9 +1,5 @@
-using BeldaRen.Context;
 using BeldaRen.Factory;
-using BeldaRen.Helpers;
-using BeldaRen.Logs;
 using BeldaRen.Models;
-using BeldaRen.Parameters;
 using BeldaRen.View.BS6.TestRoutins.EngineProtectionData;
 using BeldaRen.View.BS6.TestRoutins.FuelConsumptionData;
 using BeldaRen.View.TestRoutins.InjectoreCutOut;
@@ -21,8 +17,6 @@ using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.TP20;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Diagnostics;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
@@ -34,12 +28,15 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TestRoutinsPage : BasePage
     {
         public List<string> Parameters {get;set;}
         private readonly Routine routine;
         private readonly IActivityScheduler activityScheduler;
+        private readonly IServiceFactory _serviceFactory;
         private readonly Node node;
         private IRoutineExecutor routineExecutor;
         public TestRoutinsPage(IActivityScheduler activityScheduler, IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, User user):base(serviceFactory, vdaProduct, user, physicalProduct)
@@ -47,6 +44,7 @@ namespace BeldaRen.View.TestRoutins
             this.InitializeComponent();
             this.routine = routine;
             this.activityScheduler = activityScheduler;
+            this._serviceFactory = serviceFactory;
             // Another part of the app can broadcast "HideAlert" from App to clear the busy state
             // on this page.
             Xamarin.Forms.MessagingCenter.Subscribe<App>(this, "HideAlert", sender =>

@@ -1,17 +1,37 @@
 using BeldaRen.Controls;
-using BeldaRen.Helper;
 using BeldaRen.Views;
-using BeldaRen.Views.Communication;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddParameterPage : BasePage
     {
         private const string CodePlaceholder = "Ex : P1E1L";
         private const string DescriptionPlaceholder = "ex : Engine speed";
+
+        private Label txtTitle;
+        private CustomEntry pid_1;
+        private CustomEntry desc_1;
+        private CustomEntry pid_2;
+        private CustomEntry desc_2;
+        private CustomEntry pid_3;
+        private CustomEntry desc_3;
+        private CustomEntry pid_4;
+        private CustomEntry desc_4;
+        private CustomEntry pid_5;
+        private CustomEntry desc_5;
+        private CustomEntry pid_6;
+        private CustomEntry desc_6;
+        private CustomEntry pid_7;
+        private CustomEntry desc_7;
+        private CustomEntry pid_8;
+        private CustomEntry desc_8;
+        private CustomEntry pid_9;
+        private CustomEntry desc_9;
+        private CustomEntry pid_10;
+        private CustomEntry desc_10;
+        private ButtonText btnContinue;
 
         /// <summary>
         /// Builds the page in code: header row, scrollable form of ten code/description rows, and a

@@ -1,8 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.Controls;
-using BeldaRen.Interface;
-using BeldaRen.Resources;
 using BeldaRen.Views;
 using BeldaRen.View;
 using Plugin.Connectivity;
@@ -10,7 +8,6 @@ using MigraDocCore.DocumentObjectModel;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddParameterPage : BasePage
     {
         public AddParameterPage()

@@ -24,6 +24,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddParameterPage : BasePage
     {
@@ -318,7 +319,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                 List<Parameter> parameters = new List<Parameter>();
                 // All of the requested codes are read in a single run, and every parameter
                 // property is asked for.
-                ParameterReader parameterReader = new ParameterReader(activityScheduler, "XW000002", Log, parametersToRead, ParameterProperties.All);
+                ParameterReader parameterReader = new ParameterReader(activityScheduler, "XW000002", gfj.Log, parametersToRead, ParameterProperties.All);
 
                 Exception exception = null;
                 // The event starts unsignalled; it is set only by OnError or OnCompleted, so a

@@ -1,10 +1,5 @@
 using Acr.UserDialogs;
-using BeldaRen.Model.BS6.Enums;
-using BeldaRen.Model.General.Constants;
-using BeldaRen.Model.General.DataCollection;
-using BeldaRen.ViewModel.BS6;
-using BeldaRen.ViewModel.BS6.FaultCodes;
-using BeldaRen.ViewModel.BS6.LiveStreamProcess.IndividualProcess;
+using BeldaRen.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -24,7 +19,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             this.InitializeComponent();
             // Set after InitializeComponent so the bindings declared in XAML resolve against this
             // view model.
-            this.BindingContext=new IndividualProgrammingListViewModel(this.GetApplicationHelper());
+            this.BindingContext=new IndividualProgrammingListViewModel(this.ServiceFactory);
         }
         #endregion
     }

@@ -19,6 +19,7 @@ using Newtonsoft.Json.Linq;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     public class LiveParameterItem : System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>

@@ -1,8 +1,5 @@
 using BeldaRen.JsonFiles;
 using BeldaRen.Models;
-using BeldaRen.Models.Cluster;
-using BeldaRen.View.BS6.Activation;
-using BeldaRen.View.BS6.SmartFaultManagement;
 using BeldaRen.ViewModels;
 using BeldaRen.Views;
 using System;
@@ -20,6 +17,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     public partial class ParameterListPage : BasePage
     {
         public void GetParaMeterList()
@@ -117,6 +115,12 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
 
         }
+        private List<Code> selectedParameterList;
+        private List<Code> emsList;
+        private List<Code> iecuList;
+        private List<Code> aCMList;
+        private List<Code> tGW2List;
+
         /// <summary>
         /// Change notification fires only when the list itself is replaced. Add and Remove on the
         /// same instance raise nothing.

@@ -1,7 +1,5 @@
 using BeldaRen.Controls;
 using BeldaRen.Converters;
-using BeldaRen.Util;
-using BeldaRen.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -9,6 +7,20 @@ namespace BeldaRen.View.BS6.LiveParameter
 {
     public partial class ParameterListPage : BeldaRen.Views.BasePage
     {
+        private CustomEntry txtSearch;
+        private Image imgClose;
+        private ImageButton btn_exit;
+        private Grid grd_tab;
+        private Grid EmsView;
+        private ListView ems_List;
+        private Grid IecuView;
+        private ListView iecu_List;
+        private Grid AcmView;
+        private ListView acm_List;
+        private Grid TgwView;
+        private ListView tgw_List;
+        private ButtonText btnContinue;
+
         /// <summary>
         /// Builds the page in code; all four parameter sections start hidden, so one must be shown
         /// elsewhere.
@@ -286,6 +298,70 @@ namespace BeldaRen.View.BS6.LiveParameter
             mainGrid.Children.Add(bottomBar);
 
             Content = mainGrid;
+        }
+
+        /// <summary>
+        /// Row template of the engine (EMS) list: one parameter row, as
+        /// CreateParameterItemTemplate builds it.
+        /// </summary>
+        private sealed class EmsItemTemplate
+        {
+            internal object[] parentValues;
+
+            internal ParameterListPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateParameterItemTemplate().CreateContent();
+            }
+        }
+
+        /// <summary>
+        /// Row template of the instrument cluster (IECU) list: one parameter row, as
+        /// CreateParameterItemTemplate builds it.
+        /// </summary>
+        private sealed class IecuItemTemplate
+        {
+            internal object[] parentValues;
+
+            internal ParameterListPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateParameterItemTemplate().CreateContent();
+            }
+        }
+
+        /// <summary>
+        /// Row template of the aftertreatment (ACM) list: one parameter row, as
+        /// CreateParameterItemTemplate builds it.
+        /// </summary>
+        private sealed class AcmItemTemplate
+        {
+            internal object[] parentValues;
+
+            internal ParameterListPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateParameterItemTemplate().CreateContent();
+            }
+        }
+
+        /// <summary>
+        /// Row template of the transmission (TGW2) list: one parameter row, as
+        /// CreateParameterItemTemplate builds it.
+        /// </summary>
+        private sealed class TgwItemTemplate
+        {
+            internal object[] parentValues;
+
+            internal ParameterListPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateParameterItemTemplate().CreateContent();
+            }
         }
     }
 }

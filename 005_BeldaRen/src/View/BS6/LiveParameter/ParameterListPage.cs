@@ -1,17 +1,10 @@
 using Acr.UserDialogs;
-using BeldaRen.Model.BS6.Enums;
-using BeldaRen.Model.General.Constants;
-using BeldaRen.Model.General.DataCollection;
-using BeldaRen.ViewModel.BS6;
-using BeldaRen.ViewModel.BS6.FaultCodes;
-using BeldaRen.ViewModel.BS6.LiveStreamProcess;
-using BeldaRen.ViewModel.BS6.LiveStreamProcess.IndividualProcess;
+using BeldaRen.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParameterListPage : BasePage
     {
         #region Constructors
@@ -19,7 +12,7 @@ namespace BeldaRen.View.BS6.LiveParameter
         public ParameterListPage()
         {
             this.InitializeComponent();
-            this.BindingContext=new ParameterListViewModel(this.GetApplicationHelper());
+            this.BindingContext=new ParameterListViewModel(this.ServiceFactory);
         }
         #endregion
 

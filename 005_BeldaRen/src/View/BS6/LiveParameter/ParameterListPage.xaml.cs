@@ -1,10 +1,8 @@
 using BeldaRen.Controls;
-using BeldaRen.DB;
 using BeldaRen.Factory;
 using BeldaRen.JsonFiles;
 using BeldaRen.Model;
 using BeldaRen.Model.LiveParameter;
-using BeldaRen.Model.ProductProgramming;
 using BeldaRen.Model.ServerModels;
 using BeldaRen.Models;
 using BeldaRen.View.BS6.LiveParameter;
@@ -17,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using NetworkAccess = Xamarin.Essentials.NetworkAccess;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Torronix.Apis.Domain.Products;
@@ -25,6 +24,7 @@ using Torronix.Apis.Security.Users;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParameterListPage : BasePage
     {
@@ -32,7 +32,7 @@ namespace BeldaRen.View.BS6.LiveParameter
         Grid ems_grid, iecu_grid, acm_grid, tgw2_grid;
         bool ems_grid_permitted = false, iecu_grid_permitted = false, acm_grid_permitted = false, tgw2_grid_permitted = false;
 
-        Services services;
+        JsonFiles.Services services;
         private readonly IActivityScheduler activityScheduler;
         Dictionary<Node, List<string>> productNodes;
 
@@ -64,7 +64,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                 // reached from create_node may use those fields.
                 create_node();
                 this.activityScheduler = activityScheduler;
-                services = new Services();
+                services = new JsonFiles.Services();
                 productNodes = new Dictionary<Node, List<string>>();
                 SelectedParameterList = new List<Code>();
                 // Online only. Offline, create_node has already filled the lists from cached data.

@@ -12,6 +12,7 @@ using Torronix.Apis.Domain.Products;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     public class ParameterSelectedModel: INotifyPropertyChanged
     {
         private string description;

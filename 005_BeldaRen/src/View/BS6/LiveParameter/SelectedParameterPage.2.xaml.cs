@@ -10,7 +10,6 @@ using BeldaRen.Interfaces;
 using BeldaRen.Model.ServerModels;
 using BeldaRen.Models;
 using BeldaRen.Services;
-using BeldaRen.View.StandardRoutine;
 using BeldaRen.ViewModels;
 using BeldaRen.Views;
 using Newtonsoft.Json;
@@ -20,7 +19,6 @@ using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static BeldaRen.View.BS6.LiveParameter.LiveParameterItem;
@@ -40,7 +38,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             // is the one that the back, exit and snapshot handlers stop.
             parameterMonitoring = new ParameterMonitoring(activityScheduler: activityScheduler,
                                                                communicationChannel: "XW000002",
-                                                                            log: DataModelProvider.Log,
+                                                                            log: gfj.Log,
                                                                       operation: new ParameterMonitoringOperation(parametersPerNodeCode: Para, frequencyHz: 5),
                                                                      corelation: default(Guid));
             ManualResetEvent signal = new ManualResetEvent(false);

@@ -1,9 +1,7 @@
 using System;
 using Xamarin.Essentials;
-using BeldaRen.Utility;
 using BeldaRen.ViewModels;
 using Xamarin.Forms;
-using BeldaRen.Helpers;
 using System.Threading.Tasks;
 using System.Security;
 using BeldaRen.Views;
@@ -13,20 +11,14 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
 using Acr.UserDialogs;
-using BeldaRen.Services.WebSocket;
 using BeldaRen.Model;
-using BeldaRen.Views.BS3;
 using Newtonsoft.Json;
-using BeldaRen.Model.Request;
-using BeldaRen.Model.Response;
 using BeldaRen.Interfaces;
-using BeldaRen.Model.LocalModelForApp;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Torronix.Apis.Domain;
 using Torronix.Apis.VciService;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
 using BeldaRen.Models;
-using BeldaRen.Model.ScannedModel;
 using Plugin.Connectivity;
 
 namespace BeldaRen.View.BS6.LiveParameter
@@ -251,6 +243,13 @@ namespace BeldaRen.View.BS6.LiveParameter
             catch (Exception ex)
             {
             }
+        }
+
+        /// <summary>
+        /// The entry's text reaches its row through the two-way binding; a change needs nothing more.
+        /// </summary>
+        private void OnTextChange(object sender, TextChangedEventArgs e)
+        {
         }
 
         private void list_ItemTapped(object sender, ItemTappedEventArgs e)

@@ -1,6 +1,4 @@
-using BeldaRen.Constant;
 using BeldaRen.Model;
-using BeldaRen.Resource;
 using BeldaRen.template;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

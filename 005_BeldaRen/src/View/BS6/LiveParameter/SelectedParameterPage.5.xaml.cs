@@ -45,7 +45,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                 // flexible star column. It is not the 68-unit column used by the code label above.
                 parameterlabel.SetValue(Grid.ColumnProperty, 0);
                 var lables = new Label();
-                lables.SetBinding(Label.TextProperty, new Binding("Unit"));
+                lables.SetBinding(Label.TextProperty, new Binding("unit"));
                 lables.Style = FindStyle("labelStyleHS");
                 lables.SetValue(Grid.ColumnProperty, 1);
 
@@ -111,7 +111,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
         }
 
-        private sealed partial class agb
+        private sealed partial class aga
         {
             internal object[] parentValues;
 

@@ -1,10 +1,5 @@
 using System;
-using BeldaRen.BL;
-using BeldaRen.BL.BS6;
 using BeldaRen.Model;
-using BeldaRen.Resources;
-using BeldaRen.Utilities;
-using BeldaRen.View.Popups;
 using BeldaRen.Views;
 using Microcharts;
 using SkiaSharp;
@@ -14,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectedParameterPage : BasePage
     {
         /// <summary>
@@ -87,11 +81,11 @@ namespace BeldaRen.View.BS6.LiveParameter
 
             var sublistLayout = new StackLayout { Orientation = StackOrientation.Vertical };
             Grid.SetRow(sublistLayout, 2);
-            // Each sub-entry is rendered by CreateSublistItemView through BindableLayout, so the
+            // Each sub-entry is rendered by LoadSubListItemTemplate through BindableLayout, so the
             // whole sublist is laid out inside the cell rather than in a nested list. Long
             // sublists make the row tall.
             sublistLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Sublist", BindingMode.TwoWay));
-            BindableLayout.SetItemTemplate(sublistLayout, new DataTemplate(CreateSublistItemView));
+            BindableLayout.SetItemTemplate(sublistLayout, new DataTemplate(LoadSubListItemTemplate));
             rootGrid.Children.Add(sublistLayout);
 
             cell.View = rootGrid;

@@ -5,13 +5,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using BeldaRen.ApciData;
-using BeldaRen.DataBase;
-using BeldaRen.DTCPages;
 using BeldaRen.Factory;
 using BeldaRen.Interfaces;
 using BeldaRen.Models;
-using BeldaRen.Resx;
 using BeldaRen.Services;
 using BeldaRen.Views;
 using BeldaRen.ViewModels;
@@ -19,7 +15,6 @@ using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Torronix.Apis.Security.Users;
-using Torronix.Apis.ClientServices.Enums;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -31,6 +26,7 @@ using System.Collections.ObjectModel;
 
 namespace BeldaRen.View.BS6.LiveParameter
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectedParameterPage : BasePage
     {
@@ -76,6 +72,11 @@ namespace BeldaRen.View.BS6.LiveParameter
             try
             {
                 InitializeComponent();
+                // The list rows are the code-built templates: code, name, value and unit, and the
+                // P1UFO fault-code table.
+                var selector = (template.LiveParameterTempate)Resources["DataTemplateSelector"];
+                selector.DefaultTemplate = new DataTemplate(new aga { root = this }.LoadDataTemplate);
+                selector.P1UFOTemplate = new DataTemplate(CreateParameterCell);
                 BindingContext = viewModel = new SelectedParameterViewModel();
 
                 this.ecu_list = ecu_list;

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using System.Net.Http;
 using BeldaRen.Services;
-using static BeldaRen.View.BS.BS6ViewModel;
 using Torronix.Apis.Security.Users;
 using Torronix.Apis.Security.Jwt;
 

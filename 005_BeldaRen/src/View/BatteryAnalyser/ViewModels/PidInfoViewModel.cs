@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using BeldaRen.Interfaces;
-using BeldaRen.Menus;
 using BeldaRen.Model;
 using BeldaRen.Model.ServerModels;
 using BeldaRen.PdfReport;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using BeldaRen.Common;
 using BeldaRen.Interfaces;
 using BeldaRen.Model;
 using BeldaRen.Model.ServerModels;
@@ -278,8 +277,8 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
         }
         /// <summary>
         /// Replaces this page with the page for the next step's type and keeps the symptom_name and
-        /// next index. When no step is left, it pushes the final result page for the test without
-        /// removing this page. Step types that are not listed cause no navigation. The loading
+        /// next index. When no step is left, it pushes the final result page for the test (through
+        /// GoToLastPage for Wave From Vehicle) without removing this page. Step types that are not listed cause no navigation. The loading
         /// dialog covers a short delay so the read loop can notice IsReadContinue being cleared.
         /// </summary>
         public ICommand ContinueCommand
@@ -391,6 +390,10 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                 else if (Precondition.symptom_name == "Starter Test")
                                 {
                                     await page.Navigation.PushAsync(new StarterMotorTestPage(jobcard, null, null, Precondition, currProcIndex + 1));
+                                }
+                                else
+                                {
+                                    await GoToLastPage();
                                 }
                             }
                         }

@@ -31,6 +31,7 @@ using Newtonsoft.Json;
 using SkiaSharp;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace BeldaRen.View.BatteryAnalyser.ViewModels
 {

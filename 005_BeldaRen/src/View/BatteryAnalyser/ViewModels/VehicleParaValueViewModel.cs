@@ -391,18 +391,16 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
             {
                 await Task.Delay(200);
                 List<String> a = new List<string>();
-                // Builds x-axis labels "1".."n", where n is the number of series (parameters), not
-                // the number of reads. For example, 3 parameters recorded over 10 reads gives
-                // labels "1","2","3", each series having 10 values.
-                for (int i = 1; i <= YAxisPoint.Count(); i++)
+                // Builds x-axis labels "1".."n", one per read. For example, 3 parameters recorded
+                // over 10 reads gives labels "1".."10", each series having 10 values.
+                for (int i = 1; i <= j; i++)
                 {
                     a.Add(Convert.ToString(i));
                 }
                 Live.Add(new PidLive { x_axis_point = a, y_axis_point_name = YAxisPoint });
                 LiveRecord.Add(new PIDLiveRecord { pid_live = Live });
 
-                // Nothing is uploaded when no series were built, which happens when the parameter
-                // list was empty. In that case no alert is shown.
+                // Nothing is uploaded when no read was made. In that case no alert is shown.
                 if (LiveRecord.FirstOrDefault().pid_live.FirstOrDefault().x_axis_point.Count() > 0)
                 {
                     if (services.pid_live_record(LiveRecord, App.JwtToken, App.SessionId))

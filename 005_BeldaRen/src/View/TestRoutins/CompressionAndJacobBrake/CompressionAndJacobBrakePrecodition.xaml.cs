@@ -1,14 +1,10 @@
 using BeldaRen.Factory;
-using BeldaRen.Helpers.TestRoutinsHelpers;
-using BeldaRen.Resx;
-using BeldaRen.ViewModel.Helper;
 using Torronix.Apis.Domain.Products;
 using System;
 using BeldaRen.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Torronix.Apis.Security.Users;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Acr.UserDialogs;
 

@@ -25,6 +25,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompressionAndJacobBrakeResultPage : BasePage
     {

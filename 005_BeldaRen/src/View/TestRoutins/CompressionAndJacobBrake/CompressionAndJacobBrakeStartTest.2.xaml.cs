@@ -7,10 +7,11 @@ using MigraDocCore.Rendering;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Color = Xamarin.Forms.Color;
+using Style = Xamarin.Forms.Style;
 
 namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompressionAndJacobBrakeStartTest : BasePage
     {
         private Label txtTitle;

@@ -1,5 +1,4 @@
 using BeldaRen.Controls;
-using BeldaRen.Extensions;
 using BeldaRen.Factory;
 using System;
 using Torronix.Apis.Domain.Products;

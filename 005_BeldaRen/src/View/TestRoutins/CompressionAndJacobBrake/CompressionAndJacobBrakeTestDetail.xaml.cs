@@ -6,11 +6,7 @@ using BeldaRen.Views;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Security.Users;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Command;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Types;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Reply;
 using Acr.UserDialogs;
-using Torronix.Apis.ProductCommunication.Scheduler.Parameters.Identifiers;
 
 namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
 {
@@ -50,7 +46,7 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
 
         void btnNext_Clicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new CompressionAndJacobBrakePrecodition(activityScheduler,_serviceFactory, vdaProduct, physicalProduct, _user));
+            Navigation.PushAsync(new CompressionAndJacobBrakePrecodition(activityScheduler,serviceFactory, vdaProduct, physicalProduct, user));
         }
     }
 }

@@ -10,6 +10,7 @@ using BeldaRen.Models;
 
 namespace BeldaRen.View.TestRoutins.Desulpherization
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DesulpherizationPreconditionPage : BasePage
     {

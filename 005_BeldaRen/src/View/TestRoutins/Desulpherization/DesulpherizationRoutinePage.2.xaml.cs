@@ -1,20 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BeldaRen.BL.Interfaces;
-using BeldaRen.BL.Managers;
 using BeldaRen.Controls;
 using BeldaRen.Converters;
 using BeldaRen.Model;
-using BeldaRen.ViewModel;
+using BeldaRen.ViewModels;
 using BeldaRen.Views;
-using BeldaRen.Views.Servicing;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.Desulpherization
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DesulpherizationRoutinePage : BasePage
     {
         /// <summary>
@@ -63,6 +59,15 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
         protected override void OnAppearing()
         {
             base.OnAppearing();
+        }
+
+        /// <summary>
+        /// Sets the page title to the given text key
+        /// </summary>
+        /// <param name="key">Text key of the title</param>
+        private void SetTitle(string key)
+        {
+            Title = key;
         }
 
         #region Layout
@@ -377,64 +382,6 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
 
         #region Event Handlers
 
-        /// <summary>
-        /// Start routine button Clicked
-        /// </summary>
-        /// <param name="sender">Event Sender</param>
-        /// <param name="e">Event Arguments</param>
-        async void startRoutineButton_Clicked(object sender, EventArgs e)
-        {
-            base.HideKeyboard();
-
-            this.ShowLoading(true);
-
-            // If there is no current app the handler returns here with the loading indicator still
-            // shown, since ShowLoading(false) is only reached further down.
-            if(App.CurrentApp == null)
-            {
-                return;
-            }
-
-            // Stored before the checkpoints are looked up, so it reflects the protocol selected at
-            // the moment Next was pressed.
-            this.currentProtocol = App.CurrentApp.ActiveSession.SelectedProtocol;
-
-            //Get LabelID in which routine is to be created
-            int labelID = checkpointManager.GetMachineTypeByChassisNo(App.CurrentApp.ActiveSession.ChassisSerialNO);
-            // An empty list is still passed to ExecuteCheckpoint if a transit target is found.
-            List<TestRoutine> lstCheckpoint = checkpointManager.GetCheckpoints(labelID);
-
-            var transitToCheckpoint = CheckpointLayoutResolver.TransitToCheckpoint(this.FindClosestView(), checkpointManager, userName);
-
-            if (transitToCheckpoint != null)
-            {
-                //Clear all the old views
-                CheckpointLayoutResolver.repaintView.Invoke();
-
-                //Set the background color for the forms
-                this.BackgroundColor = ColorHelper.BgColor;
-
-                var breadCrumb = transitToCheckpoint.BreadCrumb;
-
-                // Yields once so the cleared views and new background can be applied before the
-                // checkpoint run begins.
-                await Task.Delay(1);
-
-                // Runs the checkpoints read above for the machine type of the active chassis; the
-                // loading indicator stays up until this await completes.
-                await CheckpointExecutor.ExecuteCheckpoint(lstCheckpoint, breadCrumb);
-
-                this.ShowLoading(false);
-            }
-            else
-            {
-                // No checkpoint view to move to, so only the loading indicator is cleared and
-                // nothing is run.
-                this.ShowLoading(false);
-            }
-
-
-        }
 
         #endregion
     }

@@ -12,6 +12,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.Desulpherization
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DesulpherizationRoutinePage : BasePage
     {

@@ -130,7 +130,7 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
                 // the alert is shown.
                 routineExecutor?.Stop();
                 Working = false;
-                ApciPlus.Target.Web.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -153,7 +153,7 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
                 };
 
                 // The final constructor argument is passed as its default value.
-                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefin, ApciPlus.Target.Web.Log, parameterMonitoring, default);
+                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefin, serviceFactory.Log, parameterMonitoring, default);
                 // The signal is what keeps the worker blocked. Both the error and completion
                 // callbacks must set it, or the worker waits forever.
                 var signal = new System.Threading.ManualResetEvent(false);

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BeldaRen.Constant;
 using BeldaRen.Models;
-using BeldaRen.Reprogramming.Utilities;
-using BeldaRen.Reprogramming.Utilities.CoreEngine;
 using BeldaRen.Views;
 using Torronix.Apis.Domain.Parameters;
 using Xamarin.Forms;
@@ -12,6 +9,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.EngineSpeedReset
 {
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class EngineSpeedResetPreConditionPage : BasePage
 	{

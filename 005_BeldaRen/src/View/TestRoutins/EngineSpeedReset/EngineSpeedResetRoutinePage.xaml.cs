@@ -4,21 +4,18 @@ using BeldaRen.Controls;
 using BeldaRen.Factory;
 using BeldaRen.Models;
 using BeldaRen.Services;
-using ApciOnlineStorage.DataStorage;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.MessageFactories;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Security.Users;
-using BeldaRen.Exceptions;
 using BeldaRen.Views;
-using BeldaRen.Tools;
 
 namespace BeldaRen.View.TestRoutins.EngineSpeedReset
 {
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EngineSpeedResetRoutinePage : BasePage
     {

@@ -18,18 +18,15 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.Views;
-using BeldaRen.Pages;
 using System.Linq;
 using System.Threading;
 using Plugin.Connectivity;
-using BeldaRen.Routines;
 using Torronix.Apis.Security.Users;
-using BeldaRen.Language;
-using Torronix.Apis.ProductCommunication.Common;
 using BeldaRen.Controls;
 
 namespace BeldaRen.View.TestRoutins.EngineSpeedReset
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EngineSpeedResetStartPage : BasePage
     {
@@ -161,7 +158,7 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
                 RoutineDefinition rdef = new RoutineDefinition { RoutineCode = this.routine.Code, RoutineInput = this.routine.InputValue, Node = this.node };
                 // The executor is kept in a field so the exit button and the reset handler's catch
                 // can stop it while it is still running.
-                routineExecutor = new RoutineWithMonitoring(this.activityScheduler, "XW000002", rdef, AppLogger.Log, parameterMonitoring);
+                routineExecutor = new RoutineWithMonitoring(this.activityScheduler, "XW000002", rdef, serviceFactory.Log, parameterMonitoring);
 
                 // Start routine
                 var signal = new ManualResetEvent(false);
@@ -274,7 +271,7 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
             {
                 List<Torronix.Apis.Domain.Parameters.Parameter> parameters = new List<Torronix.Apis.Domain.Parameters.Parameter>();
 
-                ParameterReader operation = new ParameterReader(activityScheduler, "XW000002", AppLogger.Log, parametersToRead, ParameterProperties.Default);
+                ParameterReader operation = new ParameterReader(activityScheduler, "XW000002", serviceFactory.Log, parametersToRead, ParameterProperties.Default);
                 Exception exception = null;
                 // Set once by either the error or the completion callback, whichever comes first.
                 AutoResetEvent autoReset = new AutoResetEvent(false);

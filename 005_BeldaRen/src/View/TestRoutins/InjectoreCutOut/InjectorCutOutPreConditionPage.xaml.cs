@@ -9,6 +9,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.InjectoreCutOut
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InjectorCutOutPreConditionPage : BasePage
     {

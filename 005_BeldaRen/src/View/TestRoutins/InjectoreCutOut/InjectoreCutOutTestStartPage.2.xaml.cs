@@ -1,24 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
-using BeldaRen.Helper;
 using BeldaRen.Model.RoutineModel;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Attachments;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Node = Torronix.Apis.Domain.Products.Node;
 
 namespace BeldaRen.View.TestRoutins.InjectoreCutOut
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     public partial class InjectoreCutOutTestStartPage : BasePage
     {
         private async void BtnInjector1Start_Clicked(object sender, EventArgs e)
@@ -113,8 +112,10 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
         }
 
-        private void StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
+        private Task StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
         {
+            return Task.Run(() =>
+            {
             Parameters = new List<string>();
             var routineDefinition = new RoutineDefinition()
             {
@@ -202,13 +203,14 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             });
 
             routineExecutor.Start();
-            // This blocks the calling thread until OnCompleted or OnError fires.
+            // This blocks the pool thread until OnCompleted or OnError fires.
             signal.WaitOne();
 
             if (exception != null)
             {
                 throw exception;
             }
+            });
         }
     }
 

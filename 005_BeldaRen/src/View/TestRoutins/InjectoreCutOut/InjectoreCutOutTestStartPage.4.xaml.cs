@@ -1,5 +1,4 @@
 using BeldaRen.Controls;
-using BeldaRen.Core;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using System;
@@ -8,24 +7,19 @@ using System.Linq;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.ProductCommunication.Domain.Routines;
-using Torronix.Apis.ProductCommunication.Domain.Routines.Instances;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.Execution;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ExecutionMode = Torronix.Apis.ProductCommunication.Domain.Routines.Definitions.ExecutionMode;
 using PdfSharpCore.Pdf.Content.Objects;
 using PdfSharpCore.Pdf;
-using BeldaRen.Constant;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Utils;
 using BeldaRen.Model;
 
 namespace BeldaRen.View.TestRoutins.InjectoreCutOut
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    using Node = Torronix.Apis.Domain.Products.Node;
     public partial class InjectoreCutOutTestStartPage : BasePage
     {
         private async void BtnInjector6Start_Clicked(object sender, EventArgs e)

@@ -7,10 +7,10 @@ using BeldaRen.Models;
 using BeldaRen.Views;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using BeldaRen.Helper;
 
 namespace BeldaRen.View.TestRoutins.SwitchStatus
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SwitchStatusPreconditionPage : BasePage
     {

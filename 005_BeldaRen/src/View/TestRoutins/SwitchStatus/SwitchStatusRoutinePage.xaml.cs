@@ -12,6 +12,7 @@ using Torronix.Apis.Domain.Parameters.Values;
 
 namespace BeldaRen.View.TestRoutins.SwitchStatus
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SwitchStatusRoutinePage : BasePage
     {

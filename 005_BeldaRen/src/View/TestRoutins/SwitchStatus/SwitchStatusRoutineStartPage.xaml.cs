@@ -1,6 +1,5 @@
 using BeldaRen.Factory;
 using BeldaRen.Models;
-using BeldaRen.Models.VehicleConnectInterface;
 using BeldaRen.View.BS6.LiveParameter;
 using BeldaRen.Views;
 using System;
@@ -13,13 +12,13 @@ using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Common.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.SwitchStatus
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SwitchStatusRoutineStartPage : BasePage
     {

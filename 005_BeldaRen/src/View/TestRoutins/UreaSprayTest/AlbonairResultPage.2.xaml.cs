@@ -1,8 +1,5 @@
-using BeldaRen.CommonInterface;
-using BeldaRen.CommonServices.Interfaces;
 using BeldaRen.Controls;
 using BeldaRen.Model.RoutineModel;
-using BeldaRen.Model.UserInfo;
 using BeldaRen.Services;
 using BeldaRen.ViewModels;
 using BeldaRen.Views;
@@ -22,9 +19,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.UreaSprayTest
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-
-
     public partial class AlbonairResultPage : BasePage
     {
         /// <summary>
@@ -32,7 +26,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
         /// completes or errors. The completion handler signals only from the main thread, so
         /// calling this on the main thread would wait forever.
         /// </summary>
-        private void RoutineExecution()
+        private void RoutineExecution(ParameterMonitoringOperation parameterMonitoring)
         {
             BackValue = true;
             Parameters = new List<string>();
@@ -43,8 +37,6 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 RoutineInput = routine.InputValue,
                 Node = node
             };
-
-            var parameterMonitoring = new ParameterMonitoringOperation(Parameters);
 
             routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, gfj.Log, parameterMonitoring);
 
@@ -185,7 +177,6 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
 
 
         #region Properties
-        private RoutineWithMonitoring routineExecutor;
         #endregion
     }
 }

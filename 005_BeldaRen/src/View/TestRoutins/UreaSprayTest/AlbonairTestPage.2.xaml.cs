@@ -1,12 +1,8 @@
 using System;
 using Acr.UserDialogs;
-using BeldaRen.Common;
 using BeldaRen.Controls;
-using BeldaRen.Managers;
 using BeldaRen.Models;
-using BeldaRen.Models.DM_Layer.DM_Common;
 using BeldaRen.Services;
-using BeldaRen.Services.Login;
 using BeldaRen.Views;
 using PCLStorage;
 using Rg.Plugins.Popup.Extensions;
@@ -19,9 +15,16 @@ using TextAlignment = Xamarin.Forms.TextAlignment;
 
 namespace BeldaRen.View.TestRoutins.UreaSprayTest
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AlbonairTestPage : BasePage
     {
+        private Label txtTitle;
+        private Xamarin.Forms.ImageButton btn_exit;
+        private ButtonText BtnSCRSystenTestWithPriming;
+        private ButtonText BtnSmallDosingTest;
+        private ButtonText BtnBigDosingTest;
+        private ButtonText BtnSCRSystemDrainTest;
+        private ButtonText BtnUreaSprayTest;
+
         private void InitializeComponent()
         {
             BackgroundColor = (Color)GetResource("BgColor");

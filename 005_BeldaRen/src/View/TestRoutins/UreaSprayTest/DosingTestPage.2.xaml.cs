@@ -5,7 +5,6 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
 {
     #region USING DIRECTIVES
     using BeldaRen.Controls;
-    using BeldaRen.Helpers;
     using BeldaRen.ViewModels;
     using BeldaRen.Views;
     using System;
@@ -13,12 +12,17 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using System.Reactive;
-    using Torronix.Apis.ProductCommunication.Scheduler.Activity.Parameters;
     using Torronix.Apis.ProductCommunication.Scheduler.Activity;
-    using Torronix.Apis.ProductCommunication.Scheduler.Activity.Routines;
     #endregion
     public partial class DosingTestPage : BasePage
     {
+        private Label txtTitle;
+        private ImageButton btn_exit;
+        private ButtonText BtnSCRPressureBuildUp;
+        private ButtonText BtnSmallDosingTest;
+        private ButtonText BtnLargeDosingTest;
+        private ButtonText BtnExitInducementModeTest;
+
         #region CONSTRUCTOR
         public DosingTestPage()
         {
@@ -196,58 +200,8 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
         }
         #endregion
         #region EVENT HANDLER
-        /// <summary>
-        /// Method to start Small Dosing Test
-        /// </summary>
-        /// <param name="sender">Whom sender event belongs to</param>
-        /// <param name="e">The Tapped Event</param>
-        void BtnSmallDosingTest_Clicked(object sender, EventArgs e)
-        {
-            // Wired to the Spray Test section's button, not the Small Dosing one. It starts
-            // routine RS1 with a 5000 timeout.
-            var step1 = new TestRoutineStep("RS1", $"/Communication/TestRoutine/Start/Timed/RS?timeout={string.Format("5000")}&suspendendup=false");
-            Task<Parameters> startActivity = ProductCommunicationGateway.Instance.PerformTestRoutine(new TestRoutineStep[] { step1 });
-        }
-        /// <summary>
-        /// Method to start Big Dosing Test
-        /// </summary>
-        /// <param name="sender">Whom sender event belongs to</param>
-        /// <param name="e">The Tapped Event</param>
-        void BtnLargeDosingTest_Clicked(object sender, EventArgs e)
-        {
-            // Wired to the Small Dosing Test section's button. It starts routine RS2 with the same
-            // 5000 timeout as RS1.
-            var step1 = new TestRoutineStep("RS2", $"/Communication/TestRoutine/Start/Timed/RS?timeout={string.Format("5000")}&suspendendup=false");
-            Task<Parameters> startActivity = ProductCommunicationGateway.Instance.PerformTestRoutine(new TestRoutineStep[] { step1 });
-        }
-        /// <summary>
-        /// Method to Exit Inducement Mode Test
-        /// </summary>
-        /// <param name="sender">Whom sender event belongs to</param>
-        /// <param name="e">The Tapped Event</param>
-        void BtnExitInducementModeTest_Clicked(object sender, EventArgs e)
-        {
-            // Wired to the Big Dosing Test section's button. Its timeout of 600000 is 120 times
-            // the 5000 used by the other three tests.
-            var step1 = new TestRoutineStep("RS7", $"/Communication/TestRoutine/Start/Timed/RS?timeout={string.Format("600000")}&suspendendup=false");
-            // The returned task is not awaited, so the click returns as soon as the routine has
-            // been requested.
-            Task<Parameters> startActivity = ProductCommunicationGateway.Instance.PerformTestRoutine(new TestRoutineStep[] { step1 });
-        }
         #endregion
         #region BUTTON CLICK EVENT
-        /// <summary>
-        /// Method to start the SCR Pressure Build up test
-        /// </summary>
-        /// <param name="sender">Whom sender event belongs to</param>
-        /// <param name="e">The Tapped Event</param>
-        void BtnSCRPressureBuildUp_Clicked(object sender, EventArgs e)
-        {
-            // Starts routine RS6 for the pressure build-up. The instructions expect about 0 kPa
-            // before starting and about 900 kPa after.
-            var step1 = new TestRoutineStep("RS6", $"/Communication/TestRoutine/Start/Timed/RS?timeout={string.Format("5000")}&suspendendup=false");
-            Task<Parameters> startActivity = ProductCommunicationGateway.Instance.PerformTestRoutine(new TestRoutineStep[] { step1 });
-        }
         #endregion
     }
 }

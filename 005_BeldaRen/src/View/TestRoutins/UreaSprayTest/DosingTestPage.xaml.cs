@@ -2,38 +2,30 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Threading.Tasks;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.ProductCommunication.Adapter.Infrastructure;
-using Torronix.Apis.ProductCommunication.Adapter.Infrastructure.Parameters;
 using Torronix.Apis.Security.Users;
 using Xamarin.Forms.Xaml;
 using System.Linq;
-using Torronix.Apis.Domain.Products.Messages;
 using SkiaSharp;
 using Microcharts;
 using SkiaSharp.Views.Forms;
 using BeldaRen.Models;
-using BeldaRen.Models.UreaTestRoutin;
 using Torronix.Apis.Logging;
-using BeldaRen.Routines.Parameters;
-using Torronix.Apis.ProductCommunication.Adapter.Infrastructure.Receivers;
 using BeldaRen.Services;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Threading;
 using Xamarin.Forms;
-using BeldaRen.Routines.Common;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.Domain.Products.Messages.Parameters.ProductProgramming;
 using BeldaRen.Controls;
 using System.Drawing;
 using Color = Xamarin.Forms.Color;
 using Point = Xamarin.Forms.Point;
 using BeldaRen.Factory;
-using BeldaRen.Services.ECom;
 using BeldaRen.Views;
 
 namespace BeldaRen.View.TestRoutins.UreaSprayTest
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DosingTestPage : BasePage
     {

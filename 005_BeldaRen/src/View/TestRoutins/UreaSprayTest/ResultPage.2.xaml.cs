@@ -22,7 +22,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
 {
     public partial class ResultPage : BeldaRen.Views.BasePage
     {
-        public void ExecuteRoutine()
+        public void ExecuteRoutine(ParameterMonitoringOperation parameterMonitoring)
         {
             BackValue = true;
 

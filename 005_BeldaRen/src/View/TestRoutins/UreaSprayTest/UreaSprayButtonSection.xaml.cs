@@ -22,6 +22,7 @@ using RoutineDefinition = Torronix.Apis.ProductCommunication.Infrastructure.Mess
 
 namespace BeldaRen.View.TestRoutins.UreaSprayTest
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UreaSprayButtonSection : BasePage
     {

@@ -1,19 +1,17 @@
-using BeldaRen.Device;
 using BeldaRen.Factory;
 using BeldaRen.Models;
-using BeldaRen.Resources.Styles;
 using BeldaRen.ViewModels;
 using SkiaSharp;
 using System;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.Security.Users;
-using Torronix.Apis.VciService.DataLogger.Messages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.UreaSprayTest
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UreaSprayPreconditionPage : Views.BasePage
     {

@@ -1,6 +1,5 @@
 using BeldaRen.Controls;
 using BeldaRen.Factory;
-using BeldaRen.Helpers;
 using BeldaRen.Models;
 using BeldaRen.Views;
 using System;
@@ -10,7 +9,6 @@ using Torronix.Apis.Security.Users;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BeldaRen.Helpers.Constants;
 using Device = Xamarin.Forms.Device;
 
 namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr

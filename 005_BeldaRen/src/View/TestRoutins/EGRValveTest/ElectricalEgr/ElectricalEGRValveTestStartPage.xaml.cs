@@ -19,6 +19,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ElectricalEGRValveTestStartPage : BasePage
     {
@@ -56,7 +57,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
             }
             catch (Exception ex)
             {
-                Log.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
 
@@ -111,7 +112,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
             catch (Exception ex)
             {
                 Working = false;
-                Log.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
 
@@ -130,7 +131,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
                };
                // A new executor for each run replaces the one that Stop and back navigation act
                // on.
-               routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routine5,Log.Log, parameterMonitoring);
+               routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routine5,serviceFactory.Log, parameterMonitoring);
                // The signal is set by either OnError or OnCompleted. If neither fires, the task
                // never completes and the Start button stays in the working state.
                var signal = new System.Threading.ManualResetEvent(false);

@@ -14,6 +14,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MechanicalEGRValveTestPage : BasePage
     {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BeldaRen.Factory;
-using BeldaRen.Helpers;
 using BeldaRen.Model.NOxConversionTest;
 using BeldaRen.Models;
 using BeldaRen.ViewModels;
@@ -15,7 +14,6 @@ using Rg.Plugins.Popup.Services;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Events;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
@@ -27,6 +25,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MechanicalEGRValveTestStartPage : Views.BasePage
     {
