@@ -25,7 +25,7 @@ namespace ApciOnlineStorageClientData
     /// enumeration captions and enumeration values are cached per instance for its lifetime and
     /// never evicted.
     /// </summary>
-    public class OnlineTea2DataSource : OnlineDataSourceBase, IParameterDataSource, IPartnumberCaptionDataSource, IMidCaptionDataSource, IPidDataSource,
+    public class OnlineTea2DataSource : OnlineDataSourceBase, Torronix.ApciPlus.Tea2.DataSource.IParameterDataSource, IPartnumberCaptionDataSource, IMidCaptionDataSource, IPidDataSource,
                                  IPpidDataSource, ISidDataSource, IPsidDataSource, IFmiCaptionDataSource,
                                  ILanguageData, IUnitConversionDataSource, ITestDataSource, ISignalSourceProvider, 
                                  ITea2EncryptedLoginCalculator
@@ -88,14 +88,14 @@ namespace ApciOnlineStorageClientData
                 node.Ds1Partnumber
             };
 
-            return RequestDataOnline<TestInfo>( data, RequestType.GetTestInfoRequest );
+            return RequestDataOnline<TestInfo>( data, RequestType.Tea2GetTestInfo );
         }
 
         #region IFmiCaptionDataSource
 
         public IFmiCaptionResults GetFmiCaptions( params byte[] fmis )
         {
-            return RequestDataOnline<IFmiCaptionResults>( fmis, RequestType.GetFmiCaptionRequest );
+            return RequestDataOnline<IFmiCaptionResults>( fmis, RequestType.Tea2GetFmiCaptions );
         }
 
         #endregion IFmiCaptionDataSource
@@ -104,7 +104,7 @@ namespace ApciOnlineStorageClientData
 
         public IPpidCaptionResults GetPpidCaptions( params short[] ppidNumbers )
         {
-            return RequestDataOnline<IPpidCaptionResults>( ppidNumbers, RequestType.GetPpidCaptionRequest );
+            return RequestDataOnline<IPpidCaptionResults>( ppidNumbers, RequestType.Tea2GetPpidCaptions );
         }
 
         #endregion
@@ -113,7 +113,7 @@ namespace ApciOnlineStorageClientData
 
         public IPidCaptionResults GetPidCaptions(params short[] pidNumbers)
         {
-            return RequestDataOnline<IPidCaptionResults>(pidNumbers, RequestType.GetPidCaptionRequest);
+            return RequestDataOnline<IPidCaptionResults>(pidNumbers, RequestType.Tea2GetPidCaptions);
         }
 
         #endregion
@@ -122,7 +122,7 @@ namespace ApciOnlineStorageClientData
 
         public IMidCaptionResults GetMidCaptions( IList<IMidProductIdCaptionArgument> mids )
         {
-            return RequestDataOnline<IMidCaptionResults>( mids, RequestType.GetMidCaptionRequest );
+            return RequestDataOnline<IMidCaptionResults>( mids, RequestType.Tea2GetMidCaptions );
         }
 
         public List<string> GetParameterCodes( byte mid, string msw, byte level, int groupCode )
@@ -135,17 +135,17 @@ namespace ApciOnlineStorageClientData
                 groupCode
             };
 
-            return RequestDataOnline<List<string>>( data, RequestType.GetParameterCodesWithMidMswLevelGroupRequest );
+            return RequestDataOnline<List<string>>( data, RequestType.Tea2GetParameterCodes );
         }
 
         public List<string> GetParameterCodes( IFilterExpression<IParameterFilter> filter )
         {
-            return RequestDataOnline<List<string>>( filter, RequestType.GetParameterCodesWithFilterRequest );
+            return RequestDataOnline<List<string>>( filter, RequestType.Tea2GetParameterCodesWithFilter );
         }
 
         public List<ITea2ParameterPresentation> GetCaptionsAndDescriptions( List<string> parameterCodes )
         {
-            return RequestDataOnline<List<ITea2ParameterPresentation>>( parameterCodes, RequestType.GetParameterPresentationRequest );
+            return RequestDataOnline<List<ITea2ParameterPresentation>>( parameterCodes, RequestType.Tea2GetCaptionsAndDescriptions );
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace ApciOnlineStorageClientData
 
                 if( nonMatched.Count != 0 )
                 {
-                    Dictionary<int, string> onlineResult = RequestDataOnline<Dictionary<int, string>>( nonMatched.ToArray(), RequestType.GetEnumCaptionRequest );
+                    Dictionary<int, string> onlineResult = RequestDataOnline<Dictionary<int, string>>( nonMatched.ToArray(), RequestType.Tea2GetEnumCaptions );
 
                     foreach( KeyValuePair<int, string> pair in onlineResult )
                     {
@@ -197,7 +197,7 @@ namespace ApciOnlineStorageClientData
                 enumCode
             };
 
-            return RequestDataOnline<Dictionary<int, string>>( data, RequestType.GetEnumValueCaptionsRequest );
+            return RequestDataOnline<Dictionary<int, string>>( data, RequestType.Tea2GetEnumValueCaptions );
         }
 
         public string GetEnumValueCaption( byte enumValueCode, int enumCode )
@@ -208,7 +208,7 @@ namespace ApciOnlineStorageClientData
                 enumCode
             };
 
-            return RequestDataOnline<string>( data, RequestType.GetEnumValueCaptionRequest );
+            return RequestDataOnline<string>( data, RequestType.Tea2GetEnumValueCaption );
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace ApciOnlineStorageClientData
                 }
 
                 // The server's result is cached as returned, including a null one.
-                Dictionary<byte, double> values = RequestDataOnline<Dictionary<byte, double>>( enumCode, RequestType.GetEnumValuesRequest );
+                Dictionary<byte, double> values = RequestDataOnline<Dictionary<byte, double>>( enumCode, RequestType.Tea2GetEnumValues );
                 EnumValuesDictionary.Add( enumCode, values );
 
                 return values;
@@ -243,7 +243,7 @@ namespace ApciOnlineStorageClientData
                 ds1PartNumber
             };
 
-            return RequestDataOnline<ParameterStruct>( data, RequestType.ParameterParameterPropertiesRequest );
+            return RequestDataOnline<ParameterStruct>( data, RequestType.Tea2GetParameterProperties );
         }
 
         public IParameterPropertiesData GetParameterPropertiesData( SearchProperties searchProperties, byte mid, string mswPartNumber,
@@ -263,7 +263,7 @@ namespace ApciOnlineStorageClientData
                 productId
             };
 
-            return RequestDataOnline<IParameterPropertiesData>( data, RequestType.GetParametersWithMidMswLevelGroupFilterRequest );
+            return RequestDataOnline<IParameterPropertiesData>( data, RequestType.Tea2GetParameterPropertiesData );
         }
 
         public IParameterPropertiesData GetParameterPropertiesData( SearchProperties properties, IParameterFilter filter )
@@ -274,12 +274,12 @@ namespace ApciOnlineStorageClientData
                 filter
             };
 
-            return RequestDataOnline<IParameterPropertiesData>( data, RequestType.GetParametersWithFilterRequest );
+            return RequestDataOnline<IParameterPropertiesData>( data, RequestType.Tea2GetParameterPropertiesDataFromFilter );
         }
 
         public Dictionary<int, string> GetParameterGroups( MidMswDst1Tuple midMswDst1Tuple )
         {
-            return RequestDataOnline<Dictionary<int, string>>( midMswDst1Tuple, RequestType.GetParameterGroupsRequest );
+            return RequestDataOnline<Dictionary<int, string>>( midMswDst1Tuple, RequestType.Tea2GetParameterGroups );
         }
 
         #endregion
@@ -306,7 +306,7 @@ namespace ApciOnlineStorageClientData
                     unitIdentifier, quantityId
                 };
 
-                IUnit res = RequestDataOnline<IUnit>( data, RequestType.GetUnitRequest );
+                IUnit res = RequestDataOnline<IUnit>( data, RequestType.Tea2GetUnit );
 
                 UnitDictionary.Add( hashKey, res );
                 return res;
@@ -340,7 +340,7 @@ namespace ApciOnlineStorageClientData
                 parameterCode
             };
 
-            return RequestDataOnline<string>( data, RequestType.GetDisplayConditionRequest );
+            return RequestDataOnline<string>( data, RequestType.Tea2GetDisplayCondition );
         }
 
         public Dictionary<string, string> GetDisplayConditions( byte mid, string msw, List<string> parameterCodes )
@@ -352,7 +352,7 @@ namespace ApciOnlineStorageClientData
                 parameterCodes
             };
 
-            return RequestDataOnline<Dictionary<string, string>>( data, RequestType.GetDisplayConditionsRequest );
+            return RequestDataOnline<Dictionary<string, string>>( data, RequestType.Tea2GetDisplayConditions );
         }
 
         public Dictionary<string, string> GetDisplayConditions( List<MidMswDst1Tuple> midMswTuples, List<string> parameterCodes )
@@ -363,7 +363,7 @@ namespace ApciOnlineStorageClientData
                 parameterCodes
             };
 
-            return RequestDataOnline<Dictionary<string, string>>( data, RequestType.GetDisplayConditionsRequest2 );
+            return RequestDataOnline<Dictionary<string, string>>( data, RequestType.Tea2GetDisplayConditionsWithTupleList );
         }
 
         #endregion
@@ -381,7 +381,7 @@ namespace ApciOnlineStorageClientData
                 partNumber
             };
 
-            List<string> result = RequestDataOnline<List<string>>( data, RequestType.GetMinAndMaxParameterCodesRequest );
+            List<string> result = RequestDataOnline<List<string>>( data, RequestType.Tea2GetMinAndMaxParameterCodesForParameterCode );
 
             minParam = result[0];
             maxParam = result[1];
@@ -391,12 +391,12 @@ namespace ApciOnlineStorageClientData
 
         public IPartCaptionResults GetPartCaptions( IList<string> partNumbers )
         {
-            return RequestDataOnline<IPartCaptionResults>( partNumbers, RequestType.GetPartCaptionsRequest );
+            return RequestDataOnline<IPartCaptionResults>( partNumbers, RequestType.Tea2GetPartCaptions );
         }
 
         public string GetPartCaption( string partNumber )
         {
-            return RequestDataOnline<string>( partNumber, RequestType.GetPartCaptionRequest );
+            return RequestDataOnline<string>( partNumber, RequestType.Tea2GetPartCaption );
         }
 
         #endregion
@@ -409,7 +409,7 @@ namespace ApciOnlineStorageClientData
             data.Add( mid );
             data.Add( sid );
 
-            return RequestDataOnline<string>( data, RequestType.GetSidCaptionRequest );
+            return RequestDataOnline<string>( data, RequestType.Tea2GetSidCaption );
         }
 
         public ISidCaptionResults GetSidCaptionsForMid( byte mid, params short[] sidNumbers )
@@ -418,7 +418,7 @@ namespace ApciOnlineStorageClientData
             data.Add( mid );
             data.Add( sidNumbers );
 
-            return RequestDataOnline<ISidCaptionResults>( data, RequestType.GetSidCaptionsForMidRequest );
+            return RequestDataOnline<ISidCaptionResults>( data, RequestType.Tea2GetSidCaptionsForMid );
         }
 
         #endregion
@@ -431,7 +431,7 @@ namespace ApciOnlineStorageClientData
             data.Add( Mid );
             data.Add( psidNumbers );
 
-            return RequestDataOnline<IPsidCaptionResults>( data, RequestType.GetPsidCaptionsForMidRequest );
+            return RequestDataOnline<IPsidCaptionResults>( data, RequestType.Tea2GetPsidCaptionsForMid );
         }
 
         public IPsidFmiCaptionsResult GetPsidFmiCaptions( byte Mid, params PsidFmiTuple[] psidFmi )
@@ -440,7 +440,7 @@ namespace ApciOnlineStorageClientData
             data.Add( Mid );
             data.Add( psidFmi );
 
-            return RequestDataOnline<IPsidFmiCaptionsResult>( data, RequestType.GetPsidFmiCaptionsRequest );
+            return RequestDataOnline<IPsidFmiCaptionsResult>( data, RequestType.Tea2GetPsidFmiCaptions );
         }
 
         #endregion
@@ -460,7 +460,7 @@ namespace ApciOnlineStorageClientData
         public IEnumerable<string> GetSupportedLanguages()
         {
             // A null request object is sent for requests that take no arguments.
-            return RequestDataOnline<IEnumerable<string>>( null, RequestType.GetSupportedLanguagesRequest );
+            return RequestDataOnline<IEnumerable<string>>( null, RequestType.Tea2GetSupportedLanguages );
         }
 
         #endregion
@@ -487,7 +487,7 @@ namespace ApciOnlineStorageClientData
 
             // The result is an untyped list: item 0 must be a boxed double and item 1 a boxed
             // short, or the unboxing casts throw InvalidCastException.
-            List<object> result = RequestDataOnline<List<object>>( data, RequestType.ConvertToUnitRequest );
+            List<object> result = RequestDataOnline<List<object>>( data, RequestType.Tea2ConvertToUnit );
 
             outValue = (double)result[0];
             deltaNumberOfDecimals = (short)result[1];
@@ -498,7 +498,7 @@ namespace ApciOnlineStorageClientData
         /// </summary>
         public List<IUnit> GetUnitsForPhysicalDimension( byte quantityCode )
         {
-            return RequestDataOnline<List<IUnit>>( quantityCode, RequestType.GetUnitsForPhysicalDimensionRequest );
+            return RequestDataOnline<List<IUnit>>( quantityCode, RequestType.Tea2GetUnitsForPhysicalDimension );
         }
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace ApciOnlineStorageClientData
         /// </summary>
         public List<IUnit> GetAllUnits()
         {
-            return RequestDataOnline<List<IUnit>>( null, RequestType.GetAllUnitsRequest );
+            return RequestDataOnline<List<IUnit>>( null, RequestType.Tea2GetAllUnits );
         }
 
         #endregion
@@ -524,7 +524,7 @@ namespace ApciOnlineStorageClientData
         public void CalculateEncryptedLogin( byte passwordHigh, byte passwordLow, byte[] encryptionData, out byte encryptedPasswordHigh, out byte encryptedPasswordLow )
         {
             Tea2EncryptedLoginRequestContainer container = new Tea2EncryptedLoginRequestContainer( passwordHigh, passwordLow, encryptionData );
-            Tea2EncryptedLoginResponseContainer result = RequestDataOnline<Tea2EncryptedLoginResponseContainer>( container, RequestType.CalculateEncryptedLogin );
+            Tea2EncryptedLoginResponseContainer result = RequestDataOnline<Tea2EncryptedLoginResponseContainer>( container, RequestType.Tea2EncryptedLogin );
 
             encryptedPasswordHigh = result.PasswordHigh;
             encryptedPasswordLow = result.PasswordLow;

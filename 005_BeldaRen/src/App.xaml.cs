@@ -38,6 +38,11 @@ namespace BeldaRen
         public static string ChassisIdDiversion = Constants.ChassisIdDiversion.NodesMatched.ToString();
         public static List<string> MismatchECU = new List<string>();
         public static string TorronixLogFilePath = string.Empty;
+        /// <summary>
+        /// Guided-diagnostics author lookup by failure code on the GD proxy; BELDAREN_GDPROXY_URL
+        /// replaces the proxy's address.
+        /// </summary>
+        public static string GetAuthorByFailureCodeUrl = (Environment.GetEnvironmentVariable("BELDAREN_GDPROXY_URL") ?? "https://gdproxy.example/gd-proxy-api/v1/") + "GetAuthorByFailureCode";
         public static int user_id = -1;
         public static int workshop_id = -1;
         public static string user_m_id = string.Empty;
@@ -56,6 +61,10 @@ namespace BeldaRen
         /// before any faults arrive.
         /// </summary>
         public static LastDTCModel GlDTCModel { get; set; }
+        /// <summary>
+        /// The log the platform hands to the constructor, for pages that have no factory of their own.
+        /// </summary>
+        public static ILog Log { get; private set; }
 
         ApiServices services = new ApiServices();
         public App(IJwtStorage jwtStorage, IDeviceIdReader deviceIdReader, ILoginStarter loginStarter, ILog log)
@@ -65,6 +74,7 @@ namespace BeldaRen
                 // Steps run in order; if one throws, the rest, including setting MainPage, are
                 // skipped and the catch discards the error.
                 InitializeComponent();
+                Log = log;
                 GlDTCModel = new LastDTCModel();
                 GlDTCModel.Last_EmsFaultList = new List<FaultModel>();
                 GlDTCModel.Last_IecuFaultList = new List<FaultModel>();

@@ -1,4 +1,3 @@
-using ApciPlus.Target;
 
 namespace Torronix.Vocom2Rp1210Client
 {

@@ -336,7 +336,8 @@ namespace Torronix.Vocom2Rp1210Client
             ClientHandler clientHandler = GetHandler(clientId);
             if (clientHandler == null)
             {
-                return 129;
+                // ReadMessage gives errors as negative codes, so they cannot pass for a length.
+                return -129;
             }
             byte[] data = null;
             short bytes = 0;
@@ -354,11 +355,11 @@ namespace Torronix.Vocom2Rp1210Client
             
             if (bytes > 0)
             {
-                // 141 is returned when the message does not fit the caller's buffer; nothing is
+                // -141 is returned when the message does not fit the caller's buffer; nothing is
                 // copied then.
                 if (bytes > bufferSize)
                 {
-                    return 141;
+                    return -141;
                 }
                 Array.Copy(data, apiMessage, bytes);
             }

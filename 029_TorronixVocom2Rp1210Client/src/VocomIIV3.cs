@@ -155,7 +155,7 @@ namespace Torronix.Vocom2Rp1210Client
             return null;
         }
 
-        public IHardwareStatus GetHardwareStatus(IConnection connection)
+        public override IHardwareStatus GetHardwareStatus(IConnection connection)
         {
             // Locks the base class SyncObject, so status reads do not interleave with other code
             // locking the same object.
@@ -175,7 +175,7 @@ namespace Torronix.Vocom2Rp1210Client
 
                 if (rp1210Result != RP1210_ERRORS.ERR_NO_ERRORS)
                 {
-                    throw log.Both.Error(new Rp1210Exception(Rp1210Function.RP1210_ReadVersion, rp1210Result, carrer, this));
+                    throw log.Both.Error(new Rp1210Exception(Rp1210Function.ReadVersion, rp1210Result, carrer, this));
                 }
 
                 return new Rp1210HardwareStatus(rp1210status);
@@ -269,7 +269,7 @@ namespace Torronix.Vocom2Rp1210Client
                     // The status GetErrorMsg returns is not checked here; when it fails, the
                     // description is an empty string.
                     this.GetErrorMsg(retVal, out errorDescription);
-                    return new Rp1210Exception(Rp1210Function.RP1210_ClientConnect, retVal, this, errorDescription);
+                    return new Rp1210Exception(Rp1210Function.ClientConnect, retVal, this, errorDescription);
                 }
                 else
                 {
@@ -297,7 +297,7 @@ namespace Torronix.Vocom2Rp1210Client
             {
                 string errorDescription;
                 this.GetErrorMsg(retVal, out errorDescription);
-                return new Rp1210Exception(Rp1210Function.RP1210_ClientConnect, retVal, this, errorDescription);
+                return new Rp1210Exception(Rp1210Function.ClientConnect, retVal, this, errorDescription);
             }
             else
             {

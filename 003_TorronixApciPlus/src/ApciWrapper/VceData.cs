@@ -1,7 +1,5 @@
 using System;
 using Torronix.ApciPlus.Architecture.Entities;
-using Torronix.ApciPlus.Architecture.Entities.Core;
-using Torronix.ApciPlus.Core.Utility.Extensions;
 
 namespace Torronix.ApciPlus.ApciWrapper
 {

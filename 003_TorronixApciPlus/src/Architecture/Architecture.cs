@@ -107,6 +107,12 @@ namespace Torronix.ApciPlus.Architecture
 		And,
 		Or,
 		Filter,
-		Not
+		Not,
+
+		/// <summary>
+		/// Other names of And and Filter.
+		/// </summary>
+		AND = And,
+		FilterObject = Filter,
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
-using Torronix.ApciPlus.Virtual.Domain.VirtualVehicle;
 
 namespace Torronix.ApciPlus.Communication
 {

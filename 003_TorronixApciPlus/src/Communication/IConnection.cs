@@ -1,6 +1,4 @@
 using System;
-using Torronix.ApciPlus.Diagnostics;
-using Torronix.ApciPlus.Mdf.Bl;
 
 namespace Torronix.ApciPlus.Communication
 {

@@ -33,7 +33,7 @@ namespace Torronix.ApciPlus.CommunicationBroking
             get
             {
                 // The lock makes sure only one instance is created until it is cleared again.
-                // CreateInstance must be set before the first access.
+                // CreateInstance makes it; unless it is replaced, that is the library's own broker.
                 lock (syncObject)
                 {
                     if (instance == null)
@@ -72,7 +72,7 @@ namespace Torronix.ApciPlus.CommunicationBroking
         /// <summary>
         /// Property holding static function pointnig to method to call for creation of CommunicationBroker instance.
         /// </summary>
-        public static CommunicationBrokerCreate CreateInstance { get; internal set; }
+        public static CommunicationBrokerCreate CreateInstance { get; internal set; } = () => new InternalCommunicationBroker();
 
         #endregion // Instance
 

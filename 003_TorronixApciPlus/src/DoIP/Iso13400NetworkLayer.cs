@@ -1,6 +1,5 @@
 namespace Torronix.ApciPlus.DoIP
 {
-    using System.IO.Ports;
     using System.Linq;
     using Torronix.ApciPlus.Communication;
 

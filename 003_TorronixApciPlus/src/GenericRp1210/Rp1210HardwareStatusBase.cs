@@ -24,7 +24,7 @@ namespace Torronix.ApciPlus.GenericRp1210
 
         internal Rp1210HardwareStatusBase(byte[] data)
         {
-            Check.NotNull.Require(log, data, name: nameof(data));
+            Check.NotNull.Require(log, data, nameof(data));
             Check.InRange.Require(log, data.Length >= 2 * this.numberOfBytePairs, nameof(data.Length), data.Length, "Array must have length >= {0}.", 2 * this.numberOfBytePairs);
             // Each whole pair of input bytes gets one slot, and an odd trailing byte is dropped,
             // so 19 bytes give 9 slots. Slots 0 to 8 are always filled and 9 to 11 only from 24

@@ -1,6 +1,7 @@
 namespace Torronix.ApciPlus.Logging
 {
     using System;
+    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Internal tracing helper. Each level check is made before the message is built, so disabled
@@ -182,7 +183,10 @@ namespace Torronix.ApciPlus.Logging
             return null;
         }
 
-        public IDisposable DebugMethod(string methodName)
+        /// <summary>
+        /// Called without a name, the calling method's name is taken.
+        /// </summary>
+        public IDisposable DebugMethod([CallerMemberName] string methodName = "")
         {
             return null;
         }

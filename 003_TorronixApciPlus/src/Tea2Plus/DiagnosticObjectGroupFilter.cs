@@ -10,7 +10,6 @@ using Torronix.ApciPlus.Architecture;
 using Torronix.ApciPlus.Architecture.Commands.ParameterRequest;
 using Torronix.ApciPlus.Checking;
 using Torronix.ApciPlus.Tea2Plus.Commands.ParameterRequest;
-using Torronix.ApciPlus.Tea2Plus.Unconfigured.Parameter;
 
 namespace Torronix.ApciPlus.Tea2Plus {
 	[Serializable]

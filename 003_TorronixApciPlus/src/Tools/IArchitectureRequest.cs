@@ -19,7 +19,7 @@ namespace Torronix.ApciPlus.Tools
         /// Executes the request asynchronously.
         /// </summary>
         /// <param name="state">State.</param>
-        void ExecuteAsync(object state);
+        void ExecuteAsync(object state = null);
         
         /// <summary>
         /// Occurs when execution of the request has completed.

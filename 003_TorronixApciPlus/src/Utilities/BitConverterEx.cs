@@ -7,7 +7,7 @@ namespace Torronix.ApciPlus.Utilities
 {
   public static class BitConverterEx
   {
-    public static byte GetMinNumOfBytes(ulong value)
+    public static byte GetMinNumOfBytes(this ulong value)
     {
       byte count = 8;
       ulong mask = 0xFF00000000000000;
@@ -59,7 +59,7 @@ namespace Torronix.ApciPlus.Utilities
       return ret;
     }
 
-    public static void AddBytesToListBigEndian(List<byte> destination, ulong value, int count)
+    public static void AddBytesToListBigEndian(this List<byte> destination, ulong value, int count)
     {
       if (count > 8)
         throw new ApplicationException("Count is out of range.");

@@ -16,6 +16,12 @@ namespace BeldaRen.ViewModels
         public int id { get; set; }
         public string name { get; set; }
         public List<SubModel> sub_models { get; set; }
+        public string model_id { get; set; }
+        public string sta_model_id { get; set; }
+        public string vin { get; set; }
+        public string vci { get; set; }
+        public string customer_id { get; set; }
+        public string created_timestamp { get; set; }
     }
 
     public class SubModel

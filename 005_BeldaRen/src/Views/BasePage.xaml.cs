@@ -5,9 +5,11 @@
  * state in through the four-argument constructor. With the parameterless one the factory stays
  * null, so no status line is built.
  */
+using Acr.UserDialogs;
 using BeldaRen.Factory;
 using System;
 using Torronix.Apis.Domain.Products;
+using Torronix.Apis.Logging;
 using Torronix.Apis.Security.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -32,6 +34,12 @@ namespace BeldaRen.Views
 
         protected IServiceFactory gfj => serviceFactory;
         protected User gfk => user;
+
+        protected IServiceFactory ServiceFactory => serviceFactory;
+        protected Product VdaProduct => vdaProduct;
+        protected User User => user;
+        protected User CurrentUser => user;
+        protected ILog Log => serviceFactory.Log;
 
         public BasePage()
         {
@@ -66,6 +74,42 @@ namespace BeldaRen.Views
         {
             base.OnAppearing();
             UpdateAppStatus();
+        }
+
+        /// <summary>
+        /// Shows or hides the app's loading indicator.
+        /// </summary>
+        protected void ShowLoading(bool show)
+        {
+            if (show)
+            {
+                UserDialogs.Instance.ShowLoading();
+            }
+            else
+            {
+                UserDialogs.Instance.HideLoading();
+            }
+        }
+
+        /// <summary>
+        /// Takes the focus from the page's focused entry, which closes the on-screen keyboard.
+        /// </summary>
+        protected void HideKeyboard()
+        {
+            Unfocus(this);
+        }
+
+        private static void Unfocus(Element element)
+        {
+            if (element is VisualElement visualElement && visualElement.IsFocused)
+            {
+                visualElement.Unfocus();
+            }
+
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                Unfocus(child);
+            }
         }
 
         protected void UpdateAppStatus()

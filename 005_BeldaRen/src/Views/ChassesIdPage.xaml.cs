@@ -19,6 +19,8 @@ using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properti
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Torronix.Apis.Security;
+using NodeId = Torronix.Apis.Domain.Products.NodeId;
+using ProductId = Torronix.Apis.Domain.Products.ProductId;
 
 namespace BeldaRen.Views
 {

@@ -255,7 +255,7 @@ namespace BeldaRen.Views
 
 		private IServiceFactory CreateServiceFactory()
 		{
-			return ServiceFactory.Create(Environment, jwtStorage, deviceIdReader, log);
+			return Factory.ServiceFactory.Create(Environment, jwtStorage, deviceIdReader, log);
 		}
 
 		private void BtnQa_Clicked(object sender, EventArgs e)

@@ -2,7 +2,7 @@
  * Picks the speed or date layout for a reset parameter from its code, but only when the parameter
  * has a current value; any other case gets an empty template.
  */
-using BeldaRen.View.TestRoutins.EngineSpeedReset;
+using BeldaRen.Models;
 using System;
 using Xamarin.Forms;
 

@@ -2,7 +2,7 @@
  * Chooses the pressure valve reset layout from the parameter code: P1MDY gets the speed layout,
  * P1MDX the date layout, and any other code an empty template.
  */
-using BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset;
+using BeldaRen.Models;
 using System;
 using Xamarin.Forms;
 

@@ -18,8 +18,6 @@ using Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers;
 using Torronix.ApciPlus.ApciWrapper.Communication;
 using Torronix.ApciPlus.Communication;
 using Torronix.ApciPlus.GenericRp1210;
-using ApciDb = Torronix.ApciPlus.ApciTarget.ApciDatabase;
-using ApciDef = Torronix.ApciPlus.ApciTarget.ApciDefinitions;
 
 namespace Torronix.ApciPlus.ApciWrapper
 {

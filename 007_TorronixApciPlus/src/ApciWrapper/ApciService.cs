@@ -16,7 +16,6 @@ using System.IO;
 using Newtonsoft.Json;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Communication;
-using Torronix.ApciPlus.Exceptions;
 using Torronix.ApciPlus.GenericRp1210;
 using Torronix.ApciPlus.Logging;
 using Torronix.ApciPlus.Tea2;

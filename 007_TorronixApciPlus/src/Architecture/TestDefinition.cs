@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Architecture.ValueRecord;
 using Torronix.ApciPlus.Tea2Plus.ValueRecord;
 

@@ -86,6 +86,43 @@ namespace Torronix.ApciPlus.ClientCommunication
         SignFlashLogin,
         SwitchToTestDatabase,
         SwitchToReleaseDatabase,
-        GetAssembly
+        GetAssembly,
+
+        /// <summary>
+        /// Other names of the Tea2 requests above, as the Tea2 online data source names them;
+        /// they have the same values, so the numbers on the wire do not change.
+        /// </summary>
+        GetMidCaptionRequest = Tea2GetMidCaptions,
+        GetFmiCaptionRequest = Tea2GetFmiCaptions,
+        GetParameterCodesWithMidMswLevelGroupRequest = Tea2GetParameterCodes,
+        GetParameterCodesWithFilterRequest = Tea2GetParameterCodesWithFilter,
+        GetParameterPresentationRequest = Tea2GetCaptionsAndDescriptions,
+        GetEnumCaptionRequest = Tea2GetEnumCaptions,
+        GetEnumValueCaptionsRequest = Tea2GetEnumValueCaptions,
+        GetEnumValueCaptionRequest = Tea2GetEnumValueCaption,
+        GetEnumValuesRequest = Tea2GetEnumValues,
+        GetTestInfoRequest = Tea2GetTestInfo,
+        GetPpidCaptionRequest = Tea2GetPpidCaptions,
+        GetPidCaptionRequest = Tea2GetPidCaptions,
+        ParameterParameterPropertiesRequest = Tea2GetParameterProperties,
+        GetParametersWithMidMswLevelGroupFilterRequest = Tea2GetParameterPropertiesData,
+        GetParametersWithFilterRequest = Tea2GetParameterPropertiesDataFromFilter,
+        GetParameterGroupsRequest = Tea2GetParameterGroups,
+        GetUnitRequest = Tea2GetUnit,
+        GetDisplayConditionRequest = Tea2GetDisplayCondition,
+        GetDisplayConditionsRequest = Tea2GetDisplayConditions,
+        GetDisplayConditionsRequest2 = Tea2GetDisplayConditionsWithTupleList,
+        GetMinAndMaxParameterCodesRequest = Tea2GetMinAndMaxParameterCodesForParameterCode,
+        GetPartCaptionsRequest = Tea2GetPartCaptions,
+        GetPartCaptionRequest = Tea2GetPartCaption,
+        GetSidCaptionRequest = Tea2GetSidCaption,
+        GetSidCaptionsForMidRequest = Tea2GetSidCaptionsForMid,
+        GetPsidCaptionsForMidRequest = Tea2GetPsidCaptionsForMid,
+        GetPsidFmiCaptionsRequest = Tea2GetPsidFmiCaptions,
+        GetSupportedLanguagesRequest = Tea2GetSupportedLanguages,
+        ConvertToUnitRequest = Tea2ConvertToUnit,
+        GetUnitsForPhysicalDimensionRequest = Tea2GetUnitsForPhysicalDimension,
+        GetAllUnitsRequest = Tea2GetAllUnits,
+        CalculateEncryptedLogin = Tea2EncryptedLogin,
     }
 }

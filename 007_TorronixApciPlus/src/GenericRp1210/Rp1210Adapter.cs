@@ -32,7 +32,7 @@ namespace Torronix.ApciPlus.GenericRp1210
     /// settings and the raw driver calls, while this class supplies ini lookups, connect-string
     /// building and serialization of all driver access.
     /// </summary>
-    public abstract class Rp1210Adapter : IRp1210
+    public abstract class Rp1210Adapter : IRp1210, IAdapter
     {
         #region Privates
 
@@ -126,6 +126,8 @@ namespace Torronix.ApciPlus.GenericRp1210
             out string apiMajorVersion, out string apiMinorVersion);
 
         public abstract short GetErrorMsg(short errorCode, out string description);
+
+        public abstract IHardwareStatus GetHardwareStatus(IConnection connection);
 
         #endregion
 
@@ -685,7 +687,7 @@ namespace Torronix.ApciPlus.GenericRp1210
             }
             if (protocol is Iso11898DataLinkLayer)
             {
-                return Communication.Iso15765.NetworkLayer.Iso15765OnIsoCanSettings.Default;
+                return Communication.Iso15765.Iso15765OnIsoCanSettings.Default;
             }
             if (protocol is Iso13400UdpIPv4)
             {
@@ -758,7 +760,7 @@ namespace Torronix.ApciPlus.GenericRp1210
 
         /// <summary>
         /// Returns Available when the ping succeeds. Otherwise the out exception carries the
-        /// ConnectException, and AdapterAvailable chooses ConnectedNotAvailable or NotAvailable, or
+        /// ConnectException, and AdapterAvailable chooses Busy or Unavailable, or
         /// rethrows it.
         /// </summary>
         public virtual Availability Ping(out Exception exception)
@@ -830,7 +832,7 @@ namespace Torronix.ApciPlus.GenericRp1210
                 case ErrorCodes.ErrConnectionInUse:
                 case ErrorCodes.ErrAdapterReserved:
                 case ErrorCodes.ErrAdapterLocked:
-                    return Availability.ConnectedNotAvailable;
+                    return Availability.Busy;
 
                 case ErrorCodes.ErrDllNotInitialized:
                 case ErrorCodes.ErrInvalidClientId:
@@ -879,7 +881,7 @@ namespace Torronix.ApciPlus.GenericRp1210
                     throw exception;
 
                 default:
-                    return Availability.NotAvailable;
+                    return Availability.Unavailable;
             }
         }
 

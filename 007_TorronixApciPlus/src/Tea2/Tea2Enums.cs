@@ -38,7 +38,9 @@ namespace Torronix.ApciPlus.Tea2
         EEPROM,
         OnVehicleTest,
         OffVehicleTest,
-        Calibration
+        Calibration,
+        Ecu,
+        FixedProgrammingSession
     }
 
     public enum GroupOrProductId

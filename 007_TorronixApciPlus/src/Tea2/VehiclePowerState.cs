@@ -5,7 +5,7 @@
  * while DSR is 0.
  */
 using System;
-using Torronix.ApciPlus.ApciWrapper.ApciDef;
+using static Torronix.ApciPlus.ApciWrapper.ApciDef;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Architecture.Results;
 

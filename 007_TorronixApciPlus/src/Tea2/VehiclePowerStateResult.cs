@@ -3,7 +3,7 @@
  * exposes the two DSR bytes. It turns itself into a VehiclePowerState either on demand through
  * PowerState or by storing one on a vehicle through Fill.
  */
-using Torronix.ApciPlus.ApciWrapper.ApciDef;
+using static Torronix.ApciPlus.ApciWrapper.ApciDef;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Architecture.Results;
 using System;

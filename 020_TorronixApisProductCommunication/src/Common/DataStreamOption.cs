@@ -24,7 +24,22 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         /// Will return all value available. For instanse if a buffer is of size 10, and only 5 was captured, 
         /// then 5 values will be returned, but delayed according to the buffer time out or when the buffer is full.
         /// </summary>
-        LastGoodKnown
+        LastGoodKnown,
+
+        /// <summary>
+        /// The subject kinds that give these options: a plain subject serves <see cref="Instant"/>, a replay
+        /// subject <see cref="Replayabe"/>, an asynchronous subject <see cref="OnCompeleted"/> and a behavior
+        /// subject <see cref="LastGoodKnown"/>.
+        /// </summary>
+        Subject = Instant,
+        ReplaySubject = Replayabe,
+        AsynchronousSubject = OnCompeleted,
+        BehaviorSubject = LastGoodKnown,
+
+        /// <summary>
+        /// The option of a request's own stream, which receives ongoing as soon as available.
+        /// </summary>
+        Request = Instant
 
     }
 }

@@ -29,6 +29,61 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         KeyCyclingNodeReader = 17,
         KeyCyclingReportProgramming = 18,
         KeyCyclingDtcPostCondition = 19,
-        ReconnectWithValidation = 20
+        ReconnectWithValidation = 20,
+
+        /// <summary>
+        /// The names under which the flow factories register the states above.
+        /// </summary>
+        OrderSoftwareState = OrderSoftware,
+        DtcPreconditionCheckState = DtcPreconditionCheck,
+        ReadUnpackagedParametersState = ReadUnpackaged,
+        NodeReaderState = NodeReader,
+        ProgramNodeState = ProgramNodes,
+        ReportProgrammingChangeState = ReportProgrammingChange,
+        ReportProgrammingChanges = ReportProgrammingChange,
+        WriteTransferableParametersState = WriteTransferableParameters,
+        WriteUnpackageParametersState = WriteUnpackageParameters,
+        DtcClearanceState = DtcClearance,
+        DtcPostconditionCheckState = DtcPostconditionCheck,
+        KeyCyclingStateProgramNode = KeyCyclingProgramNodes,
+        KeyCyclingStateNodeReader = KeyCyclingNodeReader,
+        KeyCyclingStateReportProgrammingChange = KeyCyclingReportProgramming,
+        KeyCyclingStateDtcPostCondition = KeyCyclingDtcPostCondition,
+
+        /// <summary>
+        /// Further flow states that the states hand on to.
+        /// </summary>
+        Idle = 21,
+        Cancel = 22,
+        Completed = 23,
+        DataTransferComplete = 24,
+        FinishedState = 25,
+        ErrorState = 26,
+        AbortFailed = 27,
+        TechnicianRejectedNewEcu = 28,
+        CampaignSolverState = 29,
+        ParameterProgrammingState = 30,
+        DownloadState = 31,
+        ParallelStateSoftwareDownload = 32,
+        ParallelStateReadUnpackageParameters = 33,
+        ParallelStateSoftwareDownloadReadTransferableParameters = 34,
+        TransferableParameters = 35,
+        ReportProgress = 36,
+        WakeupState = 37,
+        FaultAwareState = 38,
+        CustomersChoise = 39,
+        Inform = 40,
+        CreateSummaryMessages = 41,
+        UpdateTea2Db = 42,
+        UnlockTea2Database = 43,
+        RollBackTea2Response = 44,
+        Tea2RollbackState = 45,
+        CancelRecoveryResponse = 46,
+        CancelReprogrammingNodesResponse = 47,
+        StartV5 = 48,
+        KeyCyclingRequired = 49,
+        KeyCyclingRequiredEarlyFlash = 50,
+        EarlyFlash = 51,
+        Tls = 52
     }
 }

@@ -1,11 +1,12 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using Android.Graphics;
 using System.IO;
 
 namespace Torronix.Vocom2Rp1210Client.Droid
 {
+	using IPAddress = System.Net.IPAddress;
+
 	public class NetFactory : INetFactory
 	{
 		public IUdpClient CreateUdpClient(int port) {

@@ -56,7 +56,12 @@ namespace Torronix.ApciPlus.Architecture.Commands
         DontCare = 0,
         Baud250kbps = 250000,
         Baud500kbps = 500000,
-        Baud1000kbps = 1000000
+        Baud1000kbps = 1000000,
+
+        /// <summary>
+        /// Other name of Baud500kbps.
+        /// </summary>
+        Spb500 = Baud500kbps,
     }
 
     public delegate void SoftwareDownloadAsyncCompletedEvent(object sender, ISoftwareDownloadAsyncCompletedArgs args);

@@ -26,6 +26,22 @@ namespace Torronix.ApciPlus.Architecture.Entities
     /// of a parameter should never be performed (subset limit errors) as the semantic would
     /// be distorted.
     /// </summary>
-    Validation = 2
+    Validation = 2,
+
+    /// <summary>
+    /// Other names of Both: display conditions with parameter coupling, and validation with parameter relations.
+    /// </summary>
+    Complete = Both,
+    All = Both,
+
+    /// <summary>
+    /// Other name of Display: display conditions, which follow the coupling of parameters.
+    /// </summary>
+    ParameterCoupling = Display,
+
+    /// <summary>
+    /// Other name of Validation: validation against the min/max relations of parameters.
+    /// </summary>
+    ParameterRelation = Validation,
   }
 }

@@ -22,6 +22,11 @@ namespace Torronix.ApciPlus.Architecture.Entities
     /// <summary>
     /// The context contains a specific node's parameters
     /// </summary>
-    Node
+    Node,
+
+    /// <summary>
+    /// Other name of NotSet.
+    /// </summary>
+    Unspecified = NotSet,
   }
 }

@@ -30,6 +30,11 @@ namespace Torronix.ApciPlus.Architecture.Results
     /// relates to the automatic creation of some GUI details that developers of new languages
     /// can do manually.
     /// </summary>
-    NotUsed= -1
+    NotUsed= -1,
+
+    /// <summary>
+    /// Other name of Synchronous: the routine completes with its start.
+    /// </summary>
+    Immediate = Synchronous,
   }
 }

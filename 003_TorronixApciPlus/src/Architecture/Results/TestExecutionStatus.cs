@@ -24,6 +24,11 @@ namespace Torronix.ApciPlus.Architecture.Results
     /// <summary>
     /// Only returned from ECU:s
     /// </summary>
-    LastEcuSpecific = 0x7F
+    LastEcuSpecific = 0x7F,
+
+    /// <summary>
+    /// Other name of CompletedNormally.
+    /// </summary>
+    Ok = CompletedNormally,
   }
 }

@@ -1,5 +1,4 @@
 using Torronix.ApciPlus.Architecture.Entities;
-using Torronix.ApciPlus.Architecture.Timing;
 using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
 
 namespace Torronix.ApciPlus.Architecture.Sessions

@@ -1,4 +1,3 @@
-using Torronix.ApciPlus.Architecture.Diagnostics;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Communication;
 using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;

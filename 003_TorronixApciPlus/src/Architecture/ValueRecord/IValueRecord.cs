@@ -47,7 +47,23 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         /// <summary>
         /// Axis Record Content.
         /// </summary>
-        Axis
+        Axis,
+
+        /// <summary>
+        /// Other names of Primitive; a scalar record is a primitive record.
+        /// </summary>
+        PrimitiveRecord = Primitive,
+        Scalar = Primitive,
+
+        /// <summary>
+        /// Other name of Array.
+        /// </summary>
+        ArrayRecord = Array,
+
+        /// <summary>
+        /// Other name of Axis.
+        /// </summary>
+        AxisRecord = Axis,
     }
    
     /// <summary>

@@ -21,5 +21,11 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         /// DID parameter access
         /// </summary>
         DIDParameter = 0x2,
+
+        /// <summary>
+        /// Other names of AddressParameter and DIDParameter.
+        /// </summary>
+        Address = AddressParameter,
+        Did = DIDParameter,
     }
 }

@@ -33,6 +33,11 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         /// <summary>
         /// Primitive value for DateTimeRecord.
         /// </summary>
-        DateTime
+        DateTime,
+
+        /// <summary>
+        /// Other name of Enum.
+        /// </summary>
+        EnumRecord = Enum,
     }
 }

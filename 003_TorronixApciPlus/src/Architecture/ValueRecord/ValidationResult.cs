@@ -62,6 +62,55 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         /// The value got from the InputValidation method do not match the expression.
         /// </summary>
         InputValidationMismatch,
+
+        /// <summary>
+        /// Other names of OK: the value is valid.
+        /// </summary>
+        Ok = OK,
+        Valid = OK,
+        None = OK,
+        NoValidation = OK,
+
+        /// <summary>
+        /// Other names of NullReference: the value is missing.
+        /// </summary>
+        ValueIsNull = NullReference,
+        ValueMissing = NullReference,
+
+        /// <summary>
+        /// Other names of MinValueExceeded: the value is below the allowed minimum.
+        /// </summary>
+        LessThanMin = MinValueExceeded,
+        ToSmallValue = MinValueExceeded,
+        NewValueIsLessThanMin = MinValueExceeded,
+
+        /// <summary>
+        /// Other names of MaxValueExceeded: the value is above the allowed maximum.
+        /// </summary>
+        GreaterThanMax = MaxValueExceeded,
+        ToBigValue = MaxValueExceeded,
+        NewValueIsGreaterThanMax = MaxValueExceeded,
+
+        /// <summary>
+        /// Other name of Overflow: the value does not fit the data type.
+        /// </summary>
+        ExceedsDataTypeLimit = Overflow,
+
+        /// <summary>
+        /// Other name of InvalidFormat: the value could not be converted from its text.
+        /// </summary>
+        StringConversionError = InvalidFormat,
+
+        /// <summary>
+        /// Other names of IllegalEnumValue: the value or identifier is not one of the enum's.
+        /// </summary>
+        IllegalScalarValue = IllegalEnumValue,
+        IllegalIdentifierValue = IllegalEnumValue,
+
+        /// <summary>
+        /// Other name of NotInContext: the parameter is not part of the context.
+        /// </summary>
+        TargetParamNotPartOfContext = NotInContext,
     }
 
 }

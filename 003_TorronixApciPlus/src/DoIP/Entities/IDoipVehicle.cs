@@ -1,3 +1,4 @@
+using Torronix.ApciPlus.DoIP.Iso13400.Messages;
 using Torronix.ApciPlus.Utilities;
 
 namespace Torronix.ApciPlus.DoIP.Entities

@@ -41,7 +41,11 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
     UnknownSa = 8,
     NoLink = 9,
     NoSocket = 10,
-    Error = 11
+    Error = 11,
+    /// <summary>
+    /// A diagnostic message was acknowledged but no response followed.
+    /// </summary>
+    DiagnosticMessageNoResponse = 12
   }
 
   public enum DoIp_TaType

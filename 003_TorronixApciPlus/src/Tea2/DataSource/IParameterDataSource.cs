@@ -18,9 +18,18 @@ namespace Torronix.ApciPlus.Tea2.DataSource
 		Captions = 1,
 		Definitions = 2,
 		/// <summary>
-		/// Descriptions is 8, leaving bit 4 unused; All sets every low bit.
+		/// The mapping of each parameter to its memory area, PID or PPID.
+		/// </summary>
+		Mapping = 4,
+		/// <summary>
+		/// Descriptions is 8; All sets every low bit.
 		/// </summary>
 		Descriptions = 8,
+		/// <summary>
+		/// Other names: Definition for Definitions, Text for captions and descriptions together.
+		/// </summary>
+		Definition = Definitions,
+		Text = Captions | Descriptions,
 		All = 0xFF
 	}
 

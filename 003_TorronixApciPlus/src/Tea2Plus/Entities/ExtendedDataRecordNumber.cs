@@ -85,6 +85,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
         /// <summary>
         /// All valid extended data records
         /// </summary>
-        All = 0xFF
+        All = 0xFF,
+
+        /// <summary>
+        /// Other name of All.
+        /// </summary>
+        AllExtendedData = All
     }
 }

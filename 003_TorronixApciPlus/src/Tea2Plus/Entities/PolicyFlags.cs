@@ -15,10 +15,20 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
 		NoFlags = 0,
 
 		/// <summary>
+		/// The policy of a parameter whose metadata names no flags (same as NoFlags).
+		/// </summary>
+		Default = NoFlags,
+
+		/// <summary>
 		/// Tells if the ecu shall report updates when this item is changed after
 		/// it has been reported the first time.
 		/// </summary>
 		ReportUpdates = 0x01,
+
+		/// <summary>
+		/// The value can be monitored: the ecu reports its updates (same bit as ReportUpdates).
+		/// </summary>
+		IsMonitorable = ReportUpdates,
 
 		/// <summary>
 		/// Tells if the ecu should report the value for this element.
@@ -73,7 +83,12 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
 		/// is using this to transfer logs and ids between HDUs.
 		/// </para>
 		/// </summary>
-		TransferAtReplaceEcu = 0x100,
+		TransferAtReplaceECU = 0x100,
+
+		/// <summary>
+		/// The parameter is transferred to a replacing node (same bit as TransferAtReplaceECU).
+		/// </summary>
+		Transferable = TransferAtReplaceECU,
 		
 		/// <summary>
 		/// This flag indicates that writing of a singel value can be made in the 
@@ -91,6 +106,6 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
 		/// <summary>
 		/// Flags that the post processing attribute is set for this parameter.
 		/// </summary>
-		HasPostProcessingRule = 0x10000
+		PostProcessingRuleFlag = 0x10000
 	}
 }

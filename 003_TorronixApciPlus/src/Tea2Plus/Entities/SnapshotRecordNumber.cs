@@ -19,6 +19,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
         /// The snapshot record number is disregarded when determining what data, from the set of all possible candidate
         /// monitored data elements, should be monitored in this snapshot.
         /// </summary>
-        All = 0xFF
+        All = 0xFF,
+
+        /// <summary>
+        /// Other name of All.
+        /// </summary>
+        AllSnapshotData = All
     }
 }

@@ -13,9 +13,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using Torronix.ApciPlus.ApciWrapper.Communication;
-using Torronix.ApciPlus.ApciWrapper.Utility;
 using Torronix.ApciPlus.Utilities;
-using Torronix.ApciPlus.Utilities.Logging;
 using Torronix.ApciPlus.ApciWrapper.Swdl;
 
 namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers

@@ -13,7 +13,7 @@ using System;
 using Torronix.ApciPlus.ApciWrapper.Communication;
 using Torronix.ApciPlus.Utilities;
 using static ApciDef;
-using static ApciDb;
+using ApciDb;
 using static ParameterHandler;
 
 internal static class PidHandler

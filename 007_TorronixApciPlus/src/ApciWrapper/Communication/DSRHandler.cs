@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Torronix.ApciPlus.Communication;
+using Win32;
 
 namespace Torronix.ApciPlus.ApciWrapper.Communication
 {

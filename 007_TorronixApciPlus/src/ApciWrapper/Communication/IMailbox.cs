@@ -5,7 +5,6 @@
  * Save192MessagePart and GetComplete192Message hold message parts until a complete message can be
  * handed out through the out parameter.
  */
-using Torronix.ApciPlus.J1587.Messages;
 
 namespace Torronix.ApciPlus.ApciWrapper.Communication
 {

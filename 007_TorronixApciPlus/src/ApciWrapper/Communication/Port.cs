@@ -14,6 +14,7 @@ using System.Threading;
 using Torronix.ApciPlus.ApciWrapper.Monitoring;
 using Torronix.ApciPlus.ApciWrapper.Swdl;
 using Torronix.ApciPlus.Utilities;
+using Win32;
 
 namespace Torronix.ApciPlus.ApciWrapper.Communication
 {

@@ -18,7 +18,7 @@ using Torronix.ApciPlus.Communication;
 using Torronix.ApciPlus.Error;
 using Torronix.ApciPlus.GenericRp1210;
 using Torronix.ApciPlus.Rp1210;
-using Log = Torronix.ApciPlus.ApciWrapper.AP_Logfile.Log;
+using Win32;
 
 namespace Torronix.ApciPlus.ApciWrapper.Communication
 {

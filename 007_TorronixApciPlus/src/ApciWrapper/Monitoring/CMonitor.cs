@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers;
+using Win32;
 
 namespace Torronix.ApciPlus.ApciWrapper.Monitoring
 {

@@ -2,7 +2,6 @@
  * Parent contract that child sessions notify when they enter and leave communication; it also
  * inherits the Sessions reservation contract with its sync object.
  */
-using Torronix.ApciPlus.IEcu;
 
 namespace Torronix.ApciPlus.Architecture.Sessions
 {

@@ -120,7 +120,7 @@ namespace Torronix.ApciPlus.Architecture.Sessions
 				ushort targetAddress = ((NodeSessionTarget)target).nodeId.PhysicalAddress;
 
 				var ecuResetTask = new EcuResetTask(appLayer, testerAddress, targetAddress,
-				                                    TAType.PHYSICAL, false, (byte)(resetType),
+				                                    TAType.Physical, false, (byte)(resetType),
 				                                    maximumResetTimes, 0);
 
 				// Runs the reset wrapped in DefaultBusSpeedTask, given the connection's original
@@ -172,8 +172,8 @@ namespace Torronix.ApciPlus.Architecture.Sessions
 			{
 				// Keeps reception on but stops transmission of network-management messages on the
 				// unit.
-				ExecuteCommunicationControlTask(CommunicationControlSubFunction.EnableRxAndDisableTx,
-				                                CommunicationTypeParameter.NetworkManagementCommunication);
+				ExecuteCommunicationControlTask(CommunicationControlSubFunction.enableRxAndDisableTx,
+				                                CommunicationTypeParameter.NetworkManagementCommunicationMessage);
 			}
 			finally
 			{
@@ -187,8 +187,8 @@ namespace Torronix.ApciPlus.Architecture.Sessions
 
 			try
 			{
-				ExecuteCommunicationControlTask(CommunicationControlSubFunction.EnableRxAndTx,
-				                                CommunicationTypeParameter.NetworkManagementCommunication);
+				ExecuteCommunicationControlTask(CommunicationControlSubFunction.enableRxAndTx,
+				                                CommunicationTypeParameter.NetworkManagementCommunicationMessage);
 			}
 			finally
 			{
@@ -210,7 +210,7 @@ namespace Torronix.ApciPlus.Architecture.Sessions
 					ushort physAddr = ((NodeSessionTarget)target).nodeId.PhysicalAddress;
 					// Addresses the request physically, from the tester address of the connection
 					// to the unit's physical address.
-					AI ai = new AI(ConnectionToAddress<TesterAddress>.Instance.Get(CommunicationBroker.Instance.GetConnection(dlcService)), physAddr, TAType.PHYSICAL);
+					AI ai = new AI(ConnectionToAddress<TesterAddress>.Instance.Get(CommunicationBroker.Instance.GetConnection(dlcService)), physAddr, TAType.Physical);
 
 					var communicationControlTask = new CommunicationControlTask(dlcService, ai, subFunction,
 					                                                            communictationType, false,
@@ -235,7 +235,7 @@ namespace Torronix.ApciPlus.Architecture.Sessions
 
 			try
 			{
-				ExecuteControlDtcSettingTask(DTCSettingType.SettingOff);
+				ExecuteControlDtcSettingTask(DTCSettingType.Off);
 			}
 			finally
 			{
@@ -249,7 +249,7 @@ namespace Torronix.ApciPlus.Architecture.Sessions
 
 			try
 			{
-				ExecuteControlDtcSettingTask(DTCSettingType.SettingOn);
+				ExecuteControlDtcSettingTask(DTCSettingType.On);
 			}
 			finally
 			{
@@ -265,7 +265,7 @@ namespace Torronix.ApciPlus.Architecture.Sessions
 				{
 					var dlcService = GetIso14229();
 					ushort physAddr = ((NodeSessionTarget)target).nodeId.PhysicalAddress;
-					AI ai = new AI(ConnectionToAddress<TesterAddress>.Instance.Get(CommunicationBroker.Instance.GetConnection(dlcService)), physAddr, TAType.PHYSICAL);
+					AI ai = new AI(ConnectionToAddress<TesterAddress>.Instance.Get(CommunicationBroker.Instance.GetConnection(dlcService)), physAddr, TAType.Physical);
 
 					var controlDtcSettingTask = new ControlDTCSettingTask(dlcService, ai, false, dtcSetting, null, false, 0);
 
@@ -482,6 +482,114 @@ namespace Torronix.ApciPlus.Architecture.Sessions
 					return false;
 				}
 				return DoEnter(0);
+			}
+		}
+
+		/// <summary>
+		/// Like Enter, but a session reserved by the same reserver is entered as well.
+		/// </summary>
+		public void EnterReserved(object reserver)
+		{
+			ApiLogEnter("EnterReserved");
+
+			try
+			{
+				lock (parent.SyncObject)
+				{
+					parent.EnsureNotReserved(reserver);
+					if (!DoEnterReserved(reserver))
+					{
+						throw log.Both.Error(new SessionsReservedException(this.reserver));
+					}
+				}
+			}
+			finally
+			{
+				ApiLogLeave("EnterReserved");
+			}
+		}
+
+		/// <summary>
+		/// Returns false instead of throwing when session handling is off, the parent is reserved
+		/// by someone else or this session is reserved by another reserver.
+		/// </summary>
+		public bool TryEnterReserved(object reserver)
+		{
+			ApiLogEnter("TryEnterReserved");
+
+			try
+			{
+				lock (parent.SyncObject)
+				{
+					if (IsAtomaticSessionHandlingOff())
+					{
+						return false;
+					}
+					try
+					{
+						parent.EnsureNotReserved(reserver);
+					}
+					catch (Exception)
+					{
+						return false;
+					}
+					return DoEnterReserved(reserver);
+				}
+			}
+			finally
+			{
+				ApiLogLeave("TryEnterReserved");
+			}
+		}
+
+		/// <summary>
+		/// Same as DoEnter, except that a reservation held by the given reserver does not refuse
+		/// the entry.
+		/// </summary>
+		private Boolean DoEnterReserved(object reserver)
+		{
+			lock (syncObject)
+			{
+				EnsureAutomaticSessionHandlingOn();
+
+				if (this.reserver != null && this.reserver != reserver)
+				{
+					return false;
+				}
+
+				if (parent.ChildSessionEnter(this) && counter == 0)
+				{
+					Initialize(0);
+				}
+
+				++counter;
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// Leaves as Leave does, unless the session is reserved by another reserver; then it
+		/// returns false and the count stays.
+		/// </summary>
+		public bool LeaveReserved(object reserver)
+		{
+			ApiLogEnter("LeaveReserved");
+
+			try
+			{
+				lock (syncObject)
+				{
+					if (this.reserver != null && this.reserver != reserver)
+					{
+						return false;
+					}
+					Leave(0);
+					return true;
+				}
+			}
+			finally
+			{
+				ApiLogLeave("LeaveReserved");
 			}
 		}
 

@@ -6,7 +6,6 @@
 using Newtonsoft.Json;
 using System;
 using Torronix.ApciPlus.Handlers;
-using Torronix.ApciPlus.Communication.Version2;
 
 namespace Torronix.ApciPlus.Communication.Iso14229
 {

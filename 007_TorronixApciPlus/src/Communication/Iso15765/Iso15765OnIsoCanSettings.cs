@@ -14,7 +14,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765
     /// <summary>
     /// Communication settings for ISO 15765
     /// </summary>
-    public class Iso15765OnIsoCanSettings : IIso15765Settings
+    public class Iso15765OnIsoCanSettings : IIso15765Settings, IApplicationLayerable
     {
         /// <summary>
         /// Per-instance log used by the null checks in the constructors.
@@ -50,8 +50,8 @@ namespace Torronix.ApciPlus.Communication.Iso15765
             // These are references, not copies: changing the layers of a default-built object
             // changes Iso15765NetworkLayerSettings.Default and
             // Iso15765ApplicationLayerSettings.Default for every user.
-            this.networkLayerSettings = ApciPlus.Communication.Iso15765.NetworkLayer.Iso15765NetworkLayerSettings.Default;
-            this.applicationLayerSettings = ApciPlus.Communication.Iso15765.ApplicationLayer.Iso15765ApplicationLayerSettings.Default;
+            this.networkLayerSettings = Torronix.ApciPlus.Communication.Iso15765.NetworkLayer.Iso15765NetworkLayerSettings.Default;
+            this.applicationLayerSettings = Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer.Iso15765ApplicationLayerSettings.Default;
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
                 }
             }
 
-            return "SND " + LogOffice.Filter(data, showData: true, showLength: true);
+            return "SND " + LogOffice.Filter(data, isHexData: true, isRawDoip: true);
         }
 
         private string FormatRoutingActivationRequest()
@@ -73,7 +73,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
             sb.Append(string.Format("{0:x4} ", sa));
             sb.Append(PayloadType.RoutingActivationRequest);
             sb.Append(" ");
-            sb.Append(LogOffice.Filter(data.Skip(10).ToArray(), showData: true, showLength:false));
+            sb.Append(LogOffice.Filter(data.Skip(10).ToArray(), isHexData: true, isRawDoip: false));
             return sb.ToString();
         }
 
@@ -95,7 +95,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
                 sb.Append("PHYS ");
             }
             sb.Append(string.Format("{0:x4} ", ta));
-            sb.Append(LogOffice.Filter(data.Skip(DiagnosticMessageHeaderLength).ToArray(), showData: true, showLength: false));
+            sb.Append(LogOffice.Filter(data.Skip(DiagnosticMessageHeaderLength).ToArray(), isHexData: true, isRawDoip: false));
             return sb.ToString();
         }
 
@@ -111,7 +111,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
         private static bool IsDiagnosticMessage(byte[] data)
         {
             return data[2] == (byte)((int)PayloadType.DiagnosticMessage >> 8) &&
-                data[3] == (byte)((int)PayloadType.DiagnosticMessage);
+                data[3] == (byte)((int)PayloadType.DiagnosticMessage & 0xFF);
         }
 
         private static bool IsTransferData(byte[] data)

@@ -9,7 +9,6 @@ using Torronix.ApciPlus;
 using Torronix.ApciPlus.Communication.Iso15765;
 using Torronix.ApciPlus.Communication.Iso15765.NetworkLayer;
 using Torronix.ApciPlus.Error;
-using Torronix.ApciPlus.Error.RP1210;
 using Torronix.ApciPlus.Handlers.Common.RP1210;
 using Torronix.ApciPlus.Utilities;
 using System;
@@ -38,7 +37,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
             {
                 // Casting DateTime.Now.Ticks to uint keeps only its low 32 bits, so the timestamp
                 // wraps every 2^32 ticks, about 429 seconds.
-                usdataIndication(MessageType.Diagnostic, ai, messageData, length, Iso13400Utility.DoipResultToResult(result), (uint)DateTime.Now.Ticks);
+                usdataIndication(MessageType.Diagnostics, ai, messageData, length, Iso13400Utility.DoipResultToResult(result), (uint)DateTime.Now.Ticks);
             }
         }
 
@@ -49,7 +48,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
             {
                 // The handler gets an exception only for a result other than Ok, and that
                 // exception wraps the layer's own exception as its inner one.
-                confirm(MessageType.Diagnostic, ai, Iso13400Utility.DoipResultToResult(result), (uint)DateTime.Now.Ticks, result == DoIp_Result.Ok ? null : new DoipNegativeConfirmException(result, exception));
+                confirm(MessageType.Diagnostics, ai, Iso13400Utility.DoipResultToResult(result), (uint)DateTime.Now.Ticks, result == DoIp_Result.Ok ? null : new DoipNegativeConfirmException(result, exception));
             }
         }
 

@@ -117,11 +117,11 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
                 {
                     return;
                 }
-                if (response.ResponseCode == RoutingActivationResponseCode.RoutingActivated)
+                if (response.ResponseCode == RoutingActivationResponseCode.RoutingSuccessfullyActivated)
                 {
                     // Every later request, including the retries scheduled below, asks for central
                     // security authentication.
-                    routingActivationType = RoutingActivationType.CentralSecurityAuthentication;
+                    routingActivationType = RoutingActivationType.CentralSecurity;
                     if (authenticationCondition != AuthenticationCondition.Never)
                     {
                         // Authentication runs when the condition is Always, or when it is not
@@ -134,10 +134,10 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
                         }
                     }
                 }
-                else if (response.ResponseCode != RoutingActivationResponseCode.RoutingActivationRequiredForTesterInstalledOnVgScu)
+                else if (response.ResponseCode != RoutingActivationResponseCode.WillBeActivatedConfirmationRequired)
                 {
-                    // Any response other than activated or the VgScu-required code ends the
-                    // activator, while the VgScu-required code falls through to another request.
+                    // Any response other than activated or confirmation-required ends the
+                    // activator, while confirmation-required falls through to another request.
                     Stop();
                     return;
                 }
@@ -163,7 +163,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
                 {
                     return;
                 }
-                if (response.AuthenticationResult != AuthenticationResult.Successful)
+                if (response.AuthenticationResult != AuthenticationResult.Ok)
                 {
                     Stop();
                     return;

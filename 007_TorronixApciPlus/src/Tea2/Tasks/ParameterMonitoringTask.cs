@@ -21,7 +21,8 @@ namespace Torronix.ApciPlus.Tea2.Tasks
     using Architecture.Tasks;
     using Architecture.ValueRecord;
     using ApciWrapper;
-    using ApciWrapper.ApciDef;
+    using static ApciWrapper.ApciDef;
+    using Progress = Architecture.Tasks.Progress;
     using Communication;
     using Entities;
     using Error;

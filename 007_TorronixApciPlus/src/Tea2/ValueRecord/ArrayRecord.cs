@@ -210,7 +210,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
 
         public IEnumerator<IValueRecord> GetEnumerator()
         {
-            return new Architecture.ValueRecord.ArrayRecordEnumerator(this);
+            return new IndexedRecordEnumerator<IValueRecord>(() => Size, i => this[i]);
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -176,7 +176,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
         #region IArrayRecord Members
         public IEnumerator<IScalarRecord> GetEnumerator()
         {
-            return new Architecture.ValueRecord.AxisRecordEnumerator(this);
+            return new IndexedRecordEnumerator<IScalarRecord>(() => Size, i => this[i]);
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -12,11 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Torronix.ApciPlus.Architecture.ValueRecord;
-using Torronix.ApciPlus.Configuration.DataItem;
-using Torronix.ApciPlus.Configuration.System;
-using Torronix.ApciPlus.Target.ValueRecord;
 using Torronix.ApciPlus.Tea2.DataSource;
-using StructMemberDefinition = Torronix.ApciPlus.Configuration.DataType.StructMemberDefinition;
 
 namespace Torronix.ApciPlus.Tea2.ValueRecord
 {

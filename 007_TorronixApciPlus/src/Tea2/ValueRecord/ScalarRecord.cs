@@ -18,6 +18,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
     using System.Xml.Linq;
     using Torronix.ApciPlus.Architecture.ValueRecord;
     using Torronix.ApciPlus.Utilities;
+    using RecordType = Torronix.ApciPlus.Architecture.ValueRecord.RecordType;
 
     [Serializable]
     internal sealed class ScalarRecord :

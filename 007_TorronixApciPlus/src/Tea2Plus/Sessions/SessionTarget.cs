@@ -100,7 +100,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Sessions
         {
             var appLayer = CommunicationBroker.Instance.GetIso14229Internal(this.connection);
             ITask sessionTask;
-            if (sessionType == SessionType.Default)
+            if (sessionType == SessionType.DefaultSession)
             {
                 var diagnosticSessionControlTask =
                     new DiagnosticSessionControlTask(appLayer, ConnectionToAddress<TesterAddress>.Instance.Get(this.connection),
@@ -169,7 +169,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Sessions
         public void Initialize(int priority)
         {
             Clock(initializationStart);
-            GotoSession(SessionType.Extended, priority);
+            GotoSession(SessionType.ExtendedDiagnosticSession, priority);
             Clock(initializationEnd);
             AddMeasurement(initialization, initializationStart, initializationEnd);
         }
@@ -180,7 +180,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Sessions
         public void Terminate(int priority)
         {
             Clock(terminationStart);
-            GotoSession(SessionType.Default, priority);
+            GotoSession(SessionType.DefaultSession, priority);
             Clock(terminationEnd);
             AddMeasurement(termination, terminationStart, terminationEnd);
         }

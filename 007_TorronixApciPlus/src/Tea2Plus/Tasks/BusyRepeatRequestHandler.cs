@@ -5,8 +5,6 @@
  * and node.
  */
 using Torronix.ApciPlus.Architecture.Security;
-using Torronix.ApciPlus.Architecture.Util;
-using Torronix.ApciPlus.Calibration;
 using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
 using Torronix.ApciPlus.CommunicationBroking;
 using Torronix.ApciPlus.Tea2Plus.Entities;

@@ -7,11 +7,9 @@
 using System;
 using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
 using Torronix.ApciPlus.Tea2Plus.Results;
-using Torronix.ApciPlus.Varex;
 using Torronix.ApciPlus.Tea2Plus.Sessions;
 using Torronix.ApciPlus.Architecture.Tasks;
 using Torronix.ApciPlus.Utilities;
-using Torronix.ApciPlus.Communication.Iso14229.Link;
 
 namespace Torronix.ApciPlus.Tea2Plus.Tasks
 {

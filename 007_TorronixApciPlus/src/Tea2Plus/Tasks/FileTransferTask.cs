@@ -391,7 +391,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             if (diagnosticSessionControlTask.State == TaskState.Failed)
             {
                 if (NodeProgrammingTask.FindDoipNegativeConfirmException(diagnosticSessionControlTask.Exception)?.Result ==
-                    DoIp_Result.NoActiveSocket)
+                    DoIp_Result.NoSocket)
                 {
                     CleanUp();
 
@@ -416,7 +416,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         {
             if (IsUsingDoip)
             {
-                var sessionTask = new DiagnosticSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.ExtendedDiagnostic, Priority);
+                var sessionTask = new DiagnosticSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.ExtendedDiagnosticSession, Priority);
                 Add(new Shield<DiagnosticSessionControlTask>(sessionTask));
 
                 var cliff = new Cliff<Shield<DiagnosticSessionControlTask>>(new Shield<DiagnosticSessionControlTask>(sessionTask), EvaluateEnterExtendedSession);
@@ -424,7 +424,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             }
             else
             {
-                var diagnosticSessionControlTask = new CoordinatedSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.ExtendedDiagnostic, Priority, reserver, true);
+                var diagnosticSessionControlTask = new CoordinatedSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.ExtendedDiagnosticSession, Priority, reserver, true);
                 Add(diagnosticSessionControlTask);
             }
         }
@@ -433,11 +433,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         {
             if (IsUsingDoip)
             {
-                Add(new DiagnosticSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.Standard, Priority));
+                Add(new DiagnosticSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.DefaultSession, Priority));
             }
             else
             {
-                Add(new CoordinatedSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.Standard, Priority,
+                Add(new CoordinatedSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.DefaultSession, Priority,
                     reserver, true));
 
             }

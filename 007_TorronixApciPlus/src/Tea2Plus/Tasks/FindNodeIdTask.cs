@@ -8,6 +8,7 @@ using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
 using Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer;
 using Torronix.ApciPlus.Error;
 using Torronix.ApciPlus.Tea2Plus.Entities;
+using Torronix.ApciPlus.Utilities;
 
 namespace Torronix.ApciPlus.Tea2Plus.Tasks
 {

@@ -24,10 +24,10 @@ using Torronix.ApciPlus.DoIP.Entities;
 using Torronix.ApciPlus.DoIP.Iso13400;
 using Torronix.ApciPlus.Error;
 using Torronix.ApciPlus.Logging;
-using Torronix.ApciPlus.Logging.LogOffice;
+using static Torronix.ApciPlus.Logging.LogOffice;
 using Torronix.ApciPlus.Tea2Plus.Commands.DoipEntityRequest;
 using Torronix.ApciPlus.Tea2Plus.Commands.SoftwareDownload;
-using Torronix.ApciPlus.Tea2Plus.Commands.Tea2PlusSoftwareDownload;
+using static Torronix.ApciPlus.Tea2Plus.Commands.SoftwareDownload.Tea2PlusSoftwareDownload;
 using Torronix.ApciPlus.Tea2Plus.Entities;
 using Torronix.ApciPlus.Tea2Plus.Sessions;
 using Torronix.ApciPlus.Tea2Plus.Statistics;
@@ -89,7 +89,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         /// Stays null unless an entity request ran. EvaluateEnterProgrammingSession then reports an
         /// empty address list.
         /// </summary>
-        private DoipEntityRequest.DoipEntityResult doipEntityResult;
+        private DoipEntityResult doipEntityResult;
         /// <summary>
         /// Kept apart so GetResult can report the boot loader download separately from the module
         /// downloads.
@@ -372,7 +372,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
             ConnectionSettings conSettings = new ConnectionSettings(adapterSettings, communicationSetting);
             IConnection conn = adapter.Connect(conSettings);
-            ApplicationLog.Start(this.GetParentConnection(), conn);
+            LogOffice.ApplicationLog.Start(this.GetParentConnection(), conn);
             SessionManager.Instance.SessionCoordinators[conn].Reserve(this);
             ICommunicationBroker cb = CommunicationBroker.Instance;
             this.doipAppLayer = cb.GetIso14229Internal(conn);
@@ -405,6 +405,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
                 false, 0x03, this.Priority);
             this.Add(task);
         }
+
+        /// <summary>
+        /// The time the whole node programming took (set when the last step has run).
+        /// </summary>
+        internal long MeasuredTicks { get; private set; }
 
         private void StartExecution()
         {
@@ -502,7 +507,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
                 this.node.Id.PhysicalAddress,
                 TAType.Physical,
                 false,
-                SessionType.Default,
+                SessionType.DefaultSession,
                 this.Priority);
             this.Add(task);
         }
@@ -517,7 +522,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
                     this.node.Id.PhysicalAddress,
                     TAType.Physical,
                     false,
-                    SessionType.Programming,
+                    SessionType.ProgrammingSession,
                     this.node.MaximumResetTimes,
                     this.Priority));
             this.Add(shield);
@@ -623,12 +628,12 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             {
                 if (!swAdded && IsApplicationSoftware(software))
                 {
-                    dataIdentifiers.Add(DataIdentifier.ApplicationSoftwareFingerprint);
+                    dataIdentifiers.Add(DataIdentifier.applicationSoftwareFingerprint);
                     swAdded = true;
                 }
                 else if (!dataAdded && IsApplicationData(software))
                 {
-                    dataIdentifiers.Add(DataIdentifier.ApplicationDataFingerprint);
+                    dataIdentifiers.Add(DataIdentifier.applicationDataFingerprint);
                     dataAdded = true;
                 }
             }

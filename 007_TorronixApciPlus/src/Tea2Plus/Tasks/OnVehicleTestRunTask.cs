@@ -138,17 +138,17 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
         private RoutineControlTask AddStartRoutineTask()
         {
-            return AddRoutineTask(RoutineControlType.StartRoutine, AlignInData());
+            return AddRoutineTask(RoutineControlType.startRoutine, AlignInData());
         }
 
         private void AddRequestRoutineResultsTask()
         {
-            AddRoutineTask(RoutineControlType.RequestRoutineResults, null);
+            AddRoutineTask(RoutineControlType.requestRoutineResults, null);
         }
 
         private void AddStopRoutineTask()
         {
-            AddRoutineTask(RoutineControlType.StopRoutine, null);
+            AddRoutineTask(RoutineControlType.stopRoutine, null);
         }
 
         private void AddContinueAfterStartCliff()
@@ -225,12 +225,12 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
         private void AddGotoExtendedSessionTask()
         {
-            AddSessionControlTask(SessionType.Extended);
+            AddSessionControlTask(SessionType.ExtendedDiagnosticSession);
         }
 
         private void AddGotoDefaultSessionTask()
         {
-            AddSessionControlTask(SessionType.Default);
+            AddSessionControlTask(SessionType.DefaultSession);
         }
 
         ushort TA => node.Id.PhysicalAddress;
@@ -401,7 +401,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         {
             // Unlike CreateRoutineTask, this request takes a timeout and a poll interval. It
             // reuses the start task's addressing and shares this set's TimeMonitor.
-            requestResultsTask = new RoutineControlTask(task.AppLayer, task.SA, task.TA, TAType.Physical, RoutineControlType.RequestRoutineResults, test.Binding.Rid, null, asyncTimeoutMs, AsyncPollIntervalMs, Priority)
+            requestResultsTask = new RoutineControlTask(task.AppLayer, task.SA, task.TA, TAType.Physical, RoutineControlType.requestRoutineResults, test.Binding.Rid, null, asyncTimeoutMs, AsyncPollIntervalMs, Priority)
             {
                 TimeMonitor = TimeMonitor
             };
@@ -412,7 +412,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             Add(shield);
         }
 
-        static IEnumerable<DataIdentifier> FingerprintDids => new DataIdentifier[] { DataIdentifier.Fingerprint };
+        static IEnumerable<DataIdentifier> FingerprintDids => new DataIdentifier[] { DataIdentifier.applicationDataFingerprint };
 
         private void ValidateStartImplementationMethod(RoutineControlTask task)
         {
@@ -441,7 +441,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
             // This is true only when Stop was ordered and the task failed with a BusyRepeatRequest
             // negative response.
-            return isStopOrdered && ex != null && ex.Nrc == (byte)Nrc.BusyRepeatRequest;
+            return isStopOrdered && ex != null && ex.Nrc == (byte)NegativeResponseCode.BusyRepeatRequest;
         }
 
         void ContinueAutostopAfterRequestResults(RoutineControlTask task)
@@ -460,7 +460,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
         private void AddShieldedStopRoutineTask()
         {
-            var rcTask = CreateRoutineTask(RoutineControlType.StopRoutine, null);
+            var rcTask = CreateRoutineTask(RoutineControlType.stopRoutine, null);
             rcTask.TimeMonitor = TimeMonitor;
             var shield = new ArchTasks.Shield<RoutineControlTask>(rcTask, IgnoreStopError);
 
@@ -472,7 +472,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             var ex = task.Exception as Iso14229NegativeResponseException;
 
             // Only a RequestSequenceError negative response to the stop request is matched.
-            return ex != null && ex.Nrc == (byte)Nrc.RequestSequenceError;
+            return ex != null && ex.Nrc == (byte)NegativeResponseCode.RequestSequenceError;
         }
 
         public void Stop()

@@ -11,6 +11,7 @@
  */
 namespace Torronix.ApciPlus.Tea2Plus.Tasks
 {
+    using System;
     using System.Collections.Generic;
     using System.Linq;
     using Architecture;
@@ -143,7 +144,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         /// them.
         /// </summary>
         private readonly List<Tea2PlusParameter> postponedResult = new List<Tea2PlusParameter>();
-        protected static DoubleLog log;
+        protected static readonly DoubleLog log = new DoubleLog(typeof(ParameterRequestTaskBase));
 
         /// <summary>
         /// Private copy of the binding results that PopBindingTaskProgressItems and

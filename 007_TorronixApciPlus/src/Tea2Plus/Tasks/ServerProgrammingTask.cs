@@ -13,7 +13,6 @@ using Torronix.ApciPlus.Architecture.Commands.SoftwareDownload;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Architecture.Tasks;
 using Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer;
-using Torronix.ApciPlus.Communication.Iso15765.TransportLayer;
 using Torronix.ApciPlus.Tea2Plus.Commands;
 using Torronix.ApciPlus.Tea2Plus.Commands.SoftwareDownload;
 using Torronix.ApciPlus.Tea2Plus.Entities;

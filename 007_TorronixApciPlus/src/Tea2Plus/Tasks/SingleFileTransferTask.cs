@@ -40,7 +40,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             Entity = entity;
             BytesToTransfer = fileSize;
 
-            requestFileTransferTask = new RequestFileTransferTask(this.provider, Ta, TAType.Physical, ModeOfOperation.fileTransferAddFile, entity.ServerFilePath, 0, fileSize, fileSize, priority);
+            requestFileTransferTask = new RequestFileTransferTask(this.provider, Ta, TAType.Physical, ModeOfOperation.AddFile, entity.ServerFilePath, 0, fileSize, fileSize, priority);
             Add(requestFileTransferTask);
 
             blockTransferTask = new BlockTransferTask(provider, Ta, TAType.Physical, Read, priority);

@@ -13,14 +13,14 @@ using System.Xml.Linq;
 using Torronix.ApciPlus.Architecture.ValueRecord;
 using Torronix.ApciPlus.Tea2Plus.Entities;
 using Torronix.ApciPlus.Tea2Plus.ValueRecord.XmlDefinition;
-using Torronix.ApciPlus.TextHandling;
 using Torronix.ApciPlus.Utilities;
 using Torronix.ApciPlus.Tools;
+using RecordType = Torronix.ApciPlus.Architecture.ValueRecord.RecordType;
 
 namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 {
     [Serializable]
-    internal sealed class Tea2PlusArrayRecord : Tea2PlusValueRecord, IArrayRecord, IValueRecordSizeFromLayout
+    internal sealed partial class Tea2PlusArrayRecord : Tea2PlusValueRecord, IArrayRecord, IValueRecordSizeFromLayout
     {
         private Tea2PlusValueRecord elementType;
 
@@ -356,7 +356,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 
         public IEnumerator<IValueRecord> GetEnumerator()
         {
-            return new ArrayRecordEnumerator(this);
+            return new Tea2.ValueRecord.IndexedRecordEnumerator<IValueRecord>(() => Size, i => this[i]);
         }
 
         #endregion
@@ -365,7 +365,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return new ArrayRecordEnumerator(this);
+            return new Tea2.ValueRecord.IndexedRecordEnumerator<IValueRecord>(() => Size, i => this[i]);
         }
 
         #endregion
@@ -402,7 +402,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
             // The XML must be an Array element with one child per array element. Each child must
             // hold exactly one item, since Single throws otherwise, and values are imported in
             // index order.
-            if (!item.Name.Equals(Value.Elem.Array))
+            if (!item.Name.Equals(XmlDefinition.Value.Elem.Array))
             {
                 throw new InvalidOperationException(string.Format("Trying to set Array from {0}", item.Name.LocalName));
             }
@@ -419,12 +419,12 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 
         public override XElement ExportValueItem(bool useDefaultCaptions)
         {
-            var aRecord = new XElement(Value.Elem.Array);
+            var aRecord = new XElement(XmlDefinition.Value.Elem.Array);
             foreach (var item_value_record in this)
             {
                 // Each element's exported value is wrapped in its own Element element, the shape
                 // that ImportValueItem reads back.
-                aRecord.Add(new XElement(Value.Elem.Element, ((IImportExportParameterValueRecord)item_value_record).ExportValueItem(useDefaultCaptions)));
+                aRecord.Add(new XElement(XmlDefinition.Value.Elem.Element, ((IImportExportParameterValueRecord)item_value_record).ExportValueItem(useDefaultCaptions)));
             }
             return aRecord;
         }

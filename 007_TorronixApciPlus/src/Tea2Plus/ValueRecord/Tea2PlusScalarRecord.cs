@@ -14,7 +14,6 @@ using System.Globalization;
 using System.Xml.Linq;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Architecture.ValueRecord;
-using Torronix.ApciPlus.Tea2Plus.Common.Extensions;
 using Torronix.ApciPlus.Tea2Plus.Entities;
 using Torronix.ApciPlus.Tea2Plus.ValueRecord.XmlDefinition;
 using GlbData1_3 = Torronix.ApciPlus.Tea2Plus.ValueRecord.XmlDefinition.GlbData1_3;

@@ -15,7 +15,8 @@ namespace Torronix.ApciPlus.Architecture.Commands.ParameterRequest
     }
 
     /// <summary>
-    /// Flags enum; bit value 2 is not used, so the values are 1, 4, 8, 16, 32 and 64.
+    /// Flags enum; bit value 2 is not used. After RelatedValues come other names of the flags
+    /// above and further flags, each its own bit from 128 up.
     /// </summary>
     [FlagsAttribute]
     public enum ParameterProperty
@@ -25,6 +26,31 @@ namespace Torronix.ApciPlus.Architecture.Commands.ParameterRequest
         Binding = 8,
         Value = 16,
         Groups = 32,
-        RelatedValues = 64
+        RelatedValues = 64,
+
+        /// <summary>
+        /// Other names of the flags above: the presentation is the translated caption and description.
+        /// </summary>
+        Presentation = TranslatedTexts,
+        Bindings = Binding,
+        ReadValue = Value,
+        ReadRelatedValues = RelatedValues,
+
+        /// <summary>
+        /// Further flags, each its own bit from 128 up.
+        /// </summary>
+        ConvRefValue = 128,
+        RealValue = 256,
+        RequiredLoggedOnLevel = 512,
+        WriteAccess = 1024,
+        Info = 2048,
+        Online = 4096,
+        OnlineExecute = 8192,
+        Force = 16384,
+        Cached = 32768,
+        ProcessAlarms = 65536,
+        ForceUnknownFaultUpdate = 131072,
+        SkipSafetyCheck = 262144,
+        ExecuteInPriority = 524288,
     }
 }

@@ -13,6 +13,16 @@ namespace Torronix.ApciPlus.Architecture.Commands.SoftwareDownload
     SoftwareDownload,
     SoftwareValidation,
     DependencyCheck,
-    PblApproval
+    PblApproval,
+
+    /// <summary>
+    /// Other names of the steps above, in the same order.
+    /// </summary>
+    Authorization = Authentication,
+    SecondaryBootLoaderTransfer = SecondaryBootloaderDownload,
+    SoftwareTransfer = SoftwareDownload,
+    MemoryBlockValidation = SoftwareValidation,
+    CheckProgrammingDependencies = DependencyCheck,
+    PblAutenticationStep = PblApproval,
   }
 }

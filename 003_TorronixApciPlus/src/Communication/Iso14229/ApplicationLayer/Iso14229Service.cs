@@ -387,7 +387,11 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
         Inactive,
         Unidentified,
         VerifiedOK,
-        Undefined
+        Undefined,
+        Healed,
+        InactiveHealed,
+        ActiveInactiveHealed,
+        ActiveInactiveHealedPendingConfirmedMalfunctionIndicator
     }
 
     public interface IClearDiagnosticInformation : IServiceBase

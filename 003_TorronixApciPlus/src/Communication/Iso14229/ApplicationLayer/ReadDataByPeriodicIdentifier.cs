@@ -46,6 +46,11 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
                 : base(ai, 0x6A, result, subFunction)
             {
             }
+
+            public ConfirmParams(AI ai)
+                : this(ai, Result.Positive, null)
+            {
+            }
         }
 
 
@@ -56,6 +61,11 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
 
             public PeriodicUSDTIndicationParams(AI ai, Result result, byte? subFunction)
                 : base(ai, result, subFunction)
+            {
+            }
+
+            public PeriodicUSDTIndicationParams(AI ai)
+                : this(ai, Result.Positive, null)
             {
             }
         }
@@ -70,6 +80,11 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
 
             public PeriodicUUDTIndicationParams(AI ai, Result result, byte? subFunction)
                 : base(ai, result, subFunction)
+            {
+            }
+
+            public PeriodicUUDTIndicationParams(AI ai)
+                : this(ai, Result.Positive, null)
             {
             }
             public uint TimeStamp { get; set; }

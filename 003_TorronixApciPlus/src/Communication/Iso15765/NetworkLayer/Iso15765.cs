@@ -29,7 +29,15 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
     UnexpPdu = 6,
     WftOvrn = 7,
     BufferOvflw = 8,
-    Error = 9
+    Error = 9,
+    /// <summary>
+    /// The data link reported bus off while sending.
+    /// </summary>
+    BusOff = 10,
+    /// <summary>
+    /// The request could not be turned into a valid transmission.
+    /// </summary>
+    IllegalParameter = 11
   }
 
   /// <summary>

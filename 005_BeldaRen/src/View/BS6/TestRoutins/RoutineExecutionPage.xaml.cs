@@ -23,6 +23,7 @@ using Newtonsoft.Json;
 
 namespace BeldaRen.View.BS6.TestRoutins
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RoutineExecutionPage : BasePage
     {
@@ -82,14 +83,14 @@ namespace BeldaRen.View.BS6.TestRoutins
             }
             catch (ParallelExecutionException parallelError)
             {
-                AppLogger.Log.Error($"{parallelError}");
+                serviceFactory.Log.Error($"{parallelError}");
                 // A parallel failure carries several exceptions. The root message of each one is
                 // joined with " : " into a single alert.
                 await DisplayAlert("Routine execution error", string.Join(" : ", parallelError.Exceptions.Select(exception => exception.GetRootException().Message)), "OK");
             }
             catch (Exception ex)
             {
-                AppLogger.Log.Error($"{ex}");
+                serviceFactory.Log.Error($"{ex}");
                 await DisplayAlert("Routine execution error", ex.Message, "OK");
             }
             finally
@@ -111,7 +112,7 @@ namespace BeldaRen.View.BS6.TestRoutins
             }
             catch (Exception ex)
             {
-                AppLogger.Log.Error($"{ex}");
+                serviceFactory.Log.Error($"{ex}");
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -120,7 +121,7 @@ namespace BeldaRen.View.BS6.TestRoutins
         {
             return Task.Run(() =>
             {
-                routineExecutor = new RoutineExecutor(activityScheduler, "XW000002", routine.Code, routine.InputValue, node, AppLogger.Log);
+                routineExecutor = new RoutineExecutor(activityScheduler, "XW000002", routine.Code, routine.InputValue, node, serviceFactory.Log);
                 var signal = new System.Threading.ManualResetEvent(false);
                 var exception = default(Exception);
                 var responses = new List<IResponse>();
@@ -155,7 +156,7 @@ namespace BeldaRen.View.BS6.TestRoutins
                 Parameters = new List<string>();
 
                 var routineDefinition = new Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.RoutineDefinition { RoutineCode = routine.Code, RoutineInput = routine.InputValue, Node = node };
-                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, AppLogger.Log, parameterMonitoring);
+                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, serviceFactory.Log, parameterMonitoring);
                 var signal = new System.Threading.ManualResetEvent(false);
                 var exception = default(Exception);
                 var responses = new List<IResponse>();

@@ -1,36 +1,18 @@
 using System;
 using System.Collections.Generic;
-using BeldaRen.Helpers;
 using BeldaRen.Models;
 using BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle;
-using BeldaRen.ViewModels.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle;
 using BeldaRen.Views;
 
 using Newtonsoft.Json;
-using Torronix.Apis.Configuration.Core.Interfaces;
-using Torronix.Apis.Domain.Categories;
 using Torronix.Apis.Domain.Parameters;
-using Torronix.Apis.Domain.Parameters.Interfaces;
-using Torronix.Apis.Domain.Parameters.Metrics;
-using Torronix.Apis.Domain.Parameters.ValueTypes;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests.RoutineRequests;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Results.Base;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Results.Routines;
-using BeldaRen.ViewModels.BS6.TestRoutin.CompressionAndJacobBrakeTest;
 using BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake;
 using BeldaRen.View.BS6.TestRoutins.CylinderBalancing;
-using BeldaRen.ViewModels.BS6.TestRoutins.CylinderBalancing;
 using BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII;
-using BeldaRen.ViewModels.BS6.TestRoutins.FuelConsumptionData_OBDII;
 using BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII;
-using BeldaRen.ViewModels.BS6.TestRoutins.FanSpeedTest_OBDII;
-using Torronix.Apis.ProductCommunication.Scheduler.Products.Requests.ProductRequests;
-using Torronix.Apis.ProductCommunication.Scheduler.Products.Results.ProductResults;
-using Torronix.Apis.ProductCommunication.Scheduler.Parameters.Requests.ParameterRequests;
-using Torronix.Apis.ProductCommunication.Scheduler.Parameters.Results.ParameterResults;
 
 namespace BeldaRen.View.BS6.TestRoutins
 {
@@ -68,20 +50,20 @@ namespace BeldaRen.View.BS6.TestRoutins
 
         private void BtnLifeOfVehicleTest_Clicked(object sender, EventArgs e)
         {
-            // The pages opened without a Routine receive the scheduler, the products and DPAL, and
+            // The pages opened without a Routine receive the scheduler, the products and user, and
             // are left to set up their own requests.
-            Navigation.PushAsync(new LifeOfVehiclePage(activityScheduler, Dependency, vdaProduct, physicalProduct, DPAL));
+            Navigation.PushAsync(new LifeOfVehiclePage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
         }
 
         private void BtnCompressionJacobBrakeTest_Clicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new CompressionAndJacobBrakeTestDetail(activityScheduler, Dependency, vdaProduct, physicalProduct, node, DPAL));
+            Navigation.PushAsync(new CompressionAndJacobBrakeTestDetail(activityScheduler, serviceFactory, vdaProduct, physicalProduct, node, user));
 
         }
 
         private void BtnCylinderBalancingTest_Clicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new CylinderBalancingTest(activityScheduler, Dependency, vdaProduct, physicalProduct, DPAL));
+            Navigation.PushAsync(new CylinderBalancingTest(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
         }
 
         /// <summary>
@@ -117,13 +99,13 @@ namespace BeldaRen.View.BS6.TestRoutins
                 // The node is read after the parameters, so a failure in either read skips the
                 // push and goes to the catch.
                 var node = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
-                await Navigation.PushAsync(new DPfValueReset_OBDII.DPfValueReset_OBDIIRoutinePage(activityScheduler, Dependency, vdaProduct, physicalProduct, routine, node, DPAL, vehicleParameters));
+                await Navigation.PushAsync(new DPfValueReset_OBDII.DPfValueReset_OBDIIRoutinePage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user, vehicleParameters));
                 Working = false;
             }
             catch (Exception Ex)
             {
                 Working = false;
-                Dependency.Log.Error(Ex.ToString());
+                serviceFactory.Log.Error(Ex.ToString());
                 // Unlike the fan test, a failure here is logged and shown to the technician.
                 await DisplayAlert("error", Ex.Message, "OK");
             }
@@ -131,7 +113,7 @@ namespace BeldaRen.View.BS6.TestRoutins
 
         private void BtnFuel_Consumption_Data_OBDII_Test_Clicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new FuelConsumptionData_OBDII_TestPage(activityScheduler, Dependency, vdaProduct, physicalProduct, DPAL));
+            Navigation.PushAsync(new FuelConsumptionData_OBDII_TestPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
         }
 
         private async void BtnFan_Speed_OBDII_Test_Clicked(object sender, EventArgs e)
@@ -155,7 +137,7 @@ namespace BeldaRen.View.BS6.TestRoutins
                 // No vehicle parameters are read up front for this routine. Only the node is
                 // passed, together with the monitored parameter list in the routine.
                 var node = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
-                await Navigation.PushAsync(new FanSpeedTestRoutine_OBDII_Page(activityScheduler, Dependency, vdaProduct, physicalProduct, routine, node, DPAL));
+                await Navigation.PushAsync(new FanSpeedTestRoutine_OBDII_Page(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user));
                 Working = false;
             }
             catch (Exception)

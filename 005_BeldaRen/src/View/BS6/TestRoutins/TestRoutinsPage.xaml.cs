@@ -1,9 +1,6 @@
 using BeldaRen.Controls;
 using BeldaRen.Factory;
-using BeldaRen.Helper;
-using BeldaRen.Logger;
 using BeldaRen.Models;
-using BeldaRen.PageHelpers;
 using BeldaRen.Views;
 using BeldaRen.View.BS6.TestRoutins.CompressionTest;
 using BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels;
@@ -15,20 +12,14 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using Torronix.Apis.Domain.Parameters;
-using Torronix.Apis.Domain.Parameters.Model;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.ProductProgramming;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Properties;
 using Torronix.Apis.ProductCommunication.Scheduler.Nodes;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Properties;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Routines;
-using Torronix.Apis.ProductCommunication.Common.Values;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Torronix.Apis.Security.Users;
@@ -47,6 +38,8 @@ using Xamarin.Essentials;
 
 namespace BeldaRen.View.BS6.TestRoutins
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TestRoutinsPage : BasePage
     {

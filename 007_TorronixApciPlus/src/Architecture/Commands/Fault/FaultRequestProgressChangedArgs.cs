@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Torronix.ApciPlus.Architecture.Entities;
-using Torronix.ApciPlus.Architecture.Ecus;
 
 namespace Torronix.ApciPlus.Architecture.Commands.Fault
 {

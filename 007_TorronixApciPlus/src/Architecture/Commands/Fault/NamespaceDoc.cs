@@ -1,6 +1,5 @@
 using Torronix.ApciPlus.Architecture.Commands.Fault;
 using Torronix.ApciPlus.Architecture.Results;
-using Torronix.ApciPlus.Architecture.Extras;
 
 namespace Torronix.ApciPlus.Architecture.Commands.Fault
 {

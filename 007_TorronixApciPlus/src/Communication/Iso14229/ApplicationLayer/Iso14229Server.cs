@@ -10,7 +10,6 @@
 using System;
 using System.Linq;
 using Torronix.ApciPlus.Architecture.Commands;
-using Torronix.ApciPlus.Architecture.EcuHandling;
 using Torronix.ApciPlus.Architecture.Services;
 using Torronix.ApciPlus.Architecture.Tasks;
 using Torronix.ApciPlus.CommunicationBroking;

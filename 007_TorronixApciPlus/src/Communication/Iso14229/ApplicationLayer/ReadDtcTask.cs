@@ -2,7 +2,6 @@
  * Specializes ReadDtcInformationTask so that the confirm of a DTC read is kept on the task, where
  * the caller can read it once execution ends.
  */
-using Torronix.ApciPlus.Architecture.EcuHandling;
 using Torronix.ApciPlus.Architecture.Tasks;
 using Torronix.ApciPlus.Communication.ApplicationLayerBase;
 using Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer;

@@ -35,7 +35,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
                 case ServiceIdentifier.DiagnosticSessionControl:
                     return services.DiagnosticSessionControl;
 
-                case ServiceIdentifier.EcuReset:
+                case ServiceIdentifier.ECUReset:
                     return services.EcuReset;
 
                 case ServiceIdentifier.SecurityAccess:
@@ -104,7 +104,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
                 // "SI=RequestUpload is currently not supported."
                 case ServiceIdentifier.ReadScalingDataByIdentifier:
                 case ServiceIdentifier.RequestUpload:
-                case ServiceIdentifier.AccessTimingParameters:
+                case ServiceIdentifier.AccessTimingParameter:
                 case ServiceIdentifier.SecuredDataTransmission:
                 case ServiceIdentifier.ResponseOnEvent:
                     throw new NotSupportedException(string.Format("SI={0} is currently not supported.", si));
@@ -112,33 +112,33 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
                 // Response identifiers, including NegativeResponse, are never resolved to
                 // services. Callers must pass the request identifier; the message says the value
                 // given is a response.
-                case ServiceIdentifier.DiagnosticSessionControlPositiveResponse:
-                case ServiceIdentifier.EcuResetPositiveResponse:
-                case ServiceIdentifier.SecurityAccessPositiveResponse:
-                case ServiceIdentifier.CommunicationControlPositiveResponse:
-                case ServiceIdentifier.TesterPresentPositiveResponse:
-                case ServiceIdentifier.ControlDTCSettingPositiveResponse:
-                case ServiceIdentifier.LinkControlPositiveResponse:
-                case ServiceIdentifier.ReadDataByIdentifierPositiveResponse:
-                case ServiceIdentifier.ReadMemoryByIdentifierPositiveResponse:
-                case ServiceIdentifier.ReadScalingDataByIdentifierPositiveResponse:
-                case ServiceIdentifier.ReadDataByPeriodicIdentifierPositiveResponse:
-                case ServiceIdentifier.DynamicallyDefineDataIdentifierPositiveResponse:
-                case ServiceIdentifier.WriteDataByIdentifierPositiveResponse:
-                case ServiceIdentifier.WriteMemoryByAddressPositiveResponse:
-                case ServiceIdentifier.ClearDiagnosticInformationPositiveResponse:
-                case ServiceIdentifier.ReadDTCInformationPositiveResponse:
-                case ServiceIdentifier.InputOutputControlByIdentifierPositiveResponse:
-                case ServiceIdentifier.RoutineControlPositiveResponse:
-                case ServiceIdentifier.RequestDownloadPositiveResponse:
-                case ServiceIdentifier.RequestFileTransferPositiveResponse:
-                case ServiceIdentifier.TransferDataPositiveResponse:
-                case ServiceIdentifier.RequestTransferExitPositiveResponse:
-                case ServiceIdentifier.RequestUploadPositiveResponse:
-                case ServiceIdentifier.NegativeResponse:
-                case ServiceIdentifier.AccessTimingParametersPositiveResponse:
-                case ServiceIdentifier.SecuredDataTransmissionPositiveResponse:
-                case ServiceIdentifier.ResponseOnEventPositiveResponse:
+                case ServiceIdentifier.DiagnosticSessionControlResponse:
+                case ServiceIdentifier.ECUResetResponse:
+                case ServiceIdentifier.SecurityAccessResponse:
+                case ServiceIdentifier.CommunicationControlResponse:
+                case ServiceIdentifier.TesterPresentResponse:
+                case ServiceIdentifier.ControlDTCSettingResponse:
+                case ServiceIdentifier.LinkControlResponse:
+                case ServiceIdentifier.ReadDataByIdentifierResponse:
+                case ServiceIdentifier.ReadMemoryByAddressResponse:
+                case ServiceIdentifier.ReadScalingDataByIdentifierResponse:
+                case ServiceIdentifier.ReadDataByPeriodicIdentifierResponse:
+                case ServiceIdentifier.DynamicallyDefineDataIdentifierResponse:
+                case ServiceIdentifier.WriteDataByIdentifierResponse:
+                case ServiceIdentifier.WriteMemoryByAddressResponse:
+                case ServiceIdentifier.ClearDiagnosticInformationResponse:
+                case ServiceIdentifier.ReadDTCInformationResponse:
+                case ServiceIdentifier.InputOutputControlByIdentifierResponse:
+                case ServiceIdentifier.RoutineControlResponse:
+                case ServiceIdentifier.RequestDownloadResponse:
+                case ServiceIdentifier.RequestFileTransferResponse:
+                case ServiceIdentifier.TransferDataResponse:
+                case ServiceIdentifier.RequestTransferExitResponse:
+                case ServiceIdentifier.RequestUploadResponse:
+                case ServiceIdentifier.NegativeResponseserviceIdentifier:
+                case ServiceIdentifier.AccessTimingParameterResponse:
+                case ServiceIdentifier.SecuredDataTransmissionResponse:
+                case ServiceIdentifier.ResponseOnEventResponse:
                     throw new NotSupportedException(string.Format("SI={0} is a response. Responses are not supported.", si));
 
                 // Any identifier not listed above ends here with ArgumentOutOfRangeException

@@ -6,7 +6,6 @@
  * the connection's diagnostic services, but only for the object the connection already owns.
  */
 using Torronix.ApciPlus.CommunicationBroking;
-using Torronix.ApciPlus.Handlers.Uds;
 using Torronix.ApciPlus.Checking;
 
 namespace Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer

@@ -95,11 +95,11 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             // The indexer replaces an existing entry, so calling this on a populated converter
             // resets it; Dictionary.Add would throw on the duplicate key instead.
-            this.addressFormats[MessageType.Normal] = new Iso15765NormalFixedAddressFormat();
-            this.addressFormats[MessageType.RemoteDiagnostic] = new Iso15765MixedExtendedCanAddressFormat();
+            this.addressFormats[MessageType.Diagnostics] = new Iso15765NormalFixedAddressFormat();
+            this.addressFormats[MessageType.RemoteDiagnostics] = new Iso15765MixedExtendedCanAddressFormat();
 
-            this.periodicAddressFormats[MessageType.Normal] = new Iso15765PeriodicNormalFixedAddressFormat();
-            this.periodicAddressFormats[MessageType.RemoteDiagnostic] = null;
+            this.periodicAddressFormats[MessageType.Diagnostics] = new Iso15765PeriodicNormalFixedAddressFormat();
+            this.periodicAddressFormats[MessageType.RemoteDiagnostics] = null;
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             // Only Normal is ever looked up here, so the periodic RemoteDiagnostic entry, which
             // may be null, is never called; any other message type returns false.
-            if ((messageType == MessageType.Normal) && this.periodicAddressFormats.ContainsKey(messageType))
+            if ((messageType == MessageType.Diagnostics) && this.periodicAddressFormats.ContainsKey(messageType))
             {
                 return this.periodicAddressFormats[messageType].TryGetCanId(ai, out canId, out canData);
             }
@@ -161,9 +161,9 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
             // Normal is tried first, so an identifier accepted by both formats decodes as normal.
             // With the defaults the two cannot overlap: normal fixed expects 0x18DA or 0x18DB in
             // the top bits and mixed expects 0x18CC to 0x18CF.
-            if (this.addressFormats.ContainsKey(MessageType.Normal))
+            if (this.addressFormats.ContainsKey(MessageType.Diagnostics))
             {
-                if (this.addressFormats[MessageType.Normal].TryGetAI(canId, canData, out ai))
+                if (this.addressFormats[MessageType.Diagnostics].TryGetAI(canId, canData, out ai))
                 {
                     return true;
                 }
@@ -171,9 +171,9 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
 
             // A failed normal attempt leaves ai at its default, and the remote format's result,
             // true or false, is returned as it is.
-            if (this.addressFormats.ContainsKey(MessageType.RemoteDiagnostic))
+            if (this.addressFormats.ContainsKey(MessageType.RemoteDiagnostics))
             {
-                return this.addressFormats[MessageType.RemoteDiagnostic].TryGetAI(canId, canData, out ai);
+                return this.addressFormats[MessageType.RemoteDiagnostics].TryGetAI(canId, canData, out ai);
             }
 
             ai = new AI();
@@ -191,7 +191,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             // Only the periodic Normal format decodes; the && keeps TryGetAI from running when
             // that key is absent.
-            if (this.periodicAddressFormats.ContainsKey(MessageType.Normal) && this.periodicAddressFormats[MessageType.Normal].TryGetAI(canId, canData, out ai))
+            if (this.periodicAddressFormats.ContainsKey(MessageType.Diagnostics) && this.periodicAddressFormats[MessageType.Diagnostics].TryGetAI(canId, canData, out ai))
             {
                 return true;
             }
@@ -222,7 +222,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             get
             {
-                return this.addressFormats[MessageType.Normal];
+                return this.addressFormats[MessageType.Diagnostics];
             }
 
             set
@@ -231,11 +231,11 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
                 // non-null for the lookups above.
                 if (value != null)
                 {
-                    this.addressFormats[MessageType.Normal] = value;
+                    this.addressFormats[MessageType.Diagnostics] = value;
                 }
                 else
                 {
-                    this.addressFormats[MessageType.Normal] = new Iso15765NormalFixedAddressFormat();
+                    this.addressFormats[MessageType.Diagnostics] = new Iso15765NormalFixedAddressFormat();
                 }
             }
         }
@@ -248,7 +248,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             get
             {
-                return this.addressFormats[MessageType.RemoteDiagnostic];
+                return this.addressFormats[MessageType.RemoteDiagnostics];
             }
 
             set
@@ -256,11 +256,11 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
                 // Null restores the default mixed format.
                 if (value != null)
                 {
-                    this.addressFormats[MessageType.RemoteDiagnostic] = value;
+                    this.addressFormats[MessageType.RemoteDiagnostics] = value;
                 }
                 else
                 {
-                    this.addressFormats[MessageType.RemoteDiagnostic] = new Iso15765MixedExtendedCanAddressFormat();
+                    this.addressFormats[MessageType.RemoteDiagnostics] = new Iso15765MixedExtendedCanAddressFormat();
                 }
             }
         }
@@ -273,7 +273,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             get
             {
-                return this.periodicAddressFormats[MessageType.Normal];
+                return this.periodicAddressFormats[MessageType.Diagnostics];
             }
 
             set
@@ -281,11 +281,11 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
                 // Null restores the default periodic normal fixed format.
                 if (value != null)
                 {
-                    this.periodicAddressFormats[MessageType.Normal] = value;
+                    this.periodicAddressFormats[MessageType.Diagnostics] = value;
                 }
                 else
                 {
-                    this.periodicAddressFormats[MessageType.Normal] = new Iso15765PeriodicNormalFixedAddressFormat();
+                    this.periodicAddressFormats[MessageType.Diagnostics] = new Iso15765PeriodicNormalFixedAddressFormat();
                 }
             }
         }
@@ -298,7 +298,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             get
             {
-                return this.periodicAddressFormats[MessageType.RemoteDiagnostic];
+                return this.periodicAddressFormats[MessageType.RemoteDiagnostics];
             }
 
             set
@@ -307,11 +307,11 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
                 // reset state; the lookups never read this entry either way.
                 if (value != null)
                 {
-                    this.periodicAddressFormats[MessageType.RemoteDiagnostic] = value;
+                    this.periodicAddressFormats[MessageType.RemoteDiagnostics] = value;
                 }
                 else
                 {
-                    this.periodicAddressFormats[MessageType.RemoteDiagnostic] = null;
+                    this.periodicAddressFormats[MessageType.RemoteDiagnostics] = null;
                 }
             }
         }

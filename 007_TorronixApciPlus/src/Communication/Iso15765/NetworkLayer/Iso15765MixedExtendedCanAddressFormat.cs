@@ -108,7 +108,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             get
             {
-                return Iso15765Addressing.Mixed;
+                return Iso15765Addressing.Iso15765_2_MixedAddressing_29bits;
             }
         }
 

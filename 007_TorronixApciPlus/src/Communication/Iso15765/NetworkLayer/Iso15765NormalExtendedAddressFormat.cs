@@ -139,7 +139,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             get
             {
-                return Iso15765Addressing.Normal;
+                return Iso15765Addressing.Iso15765_2_NormalAddressing_29bits;
             }
         }
 

@@ -110,7 +110,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
         {
             get
             {
-                return Iso15765Addressing.NormalFixed;
+                return Iso15765Addressing.Iso15765_2_NormalFixedAddressing_29bits;
             }
         }
 

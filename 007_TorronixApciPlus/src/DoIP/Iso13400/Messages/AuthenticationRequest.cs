@@ -61,7 +61,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
             Check.Require(Log, securityAccessType != SecurityAccessType.SendKey || securityData != null, "securityData", "Key must not be null.");
             List<byte> payload = new List<byte>();
             payload.AddRange(ToBytes(sourceAddress));
-            payload.Add((byte)AuthenticationMethod.Permanent);
+            payload.Add((byte)AuthenticationMethod.SeedKey);
             payload.Add((byte)securityAccessType);
             if (securityData != null)
             {

@@ -73,7 +73,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
             List<byte> payload = new List<byte>();
             payload.AddRange(ToBytes(testerAddress));
             payload.AddRange(ToBytes(doipEntityAddress));
-            payload.Add((byte)AuthenticationMethod.Permanent);
+            payload.Add((byte)AuthenticationMethod.SeedKey);
             payload.Add((byte)securityAccessType); payload.Add((byte)authenticationResult);
             if (securitySeed != null)
             {

@@ -21,7 +21,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         /// </summary>
         /// <param name="data"> The bytes received from the other end. </param>
         public DiagnosticMessageNegativeAck(byte[] data)
-            : base(data, PayloadType.DiagnosticMessageNegativeAcknowledge, ThisPayloadMinLength)
+            : base(data, PayloadType.DiagnosticMessageNegativeAck, ThisPayloadMinLength)
         {
         }
 
@@ -33,7 +33,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         /// <param name="nackCode"> Ethernet-DoIP negative acknowledge code describing the type of negative acknowledge. </param>
         /// <param name="message"> Message that contained the negative acknowledgement; max. 256 bytes. </param>
         public DiagnosticMessageNegativeAck(ushort sourceAddress, ushort targetAddress, DoIp_Result nackCode, byte[] message = null)
-            : base(PayloadType.DiagnosticMessageNegativeAcknowledge, sourceAddress, targetAddress, AssembleDataBytes(nackCode, message))
+            : base(PayloadType.DiagnosticMessageNegativeAck, sourceAddress, targetAddress, AssembleDataBytes(nackCode, message))
         {
         }
 

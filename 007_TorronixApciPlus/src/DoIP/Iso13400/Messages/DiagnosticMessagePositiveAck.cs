@@ -20,7 +20,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         /// </summary>
         /// <param name="data"> The bytes received from the other end. </param>
         public DiagnosticMessagePositiveAck(byte[] data)
-            : base(data, PayloadType.DiagnosticMessagePositiveAcknowledge, ThisPayloadMinLength)
+            : base(data, PayloadType.DiagnosticMessagePositiveAck, ThisPayloadMinLength)
         {
         }
 
@@ -33,7 +33,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         /// <param name="message"> Message that contained the positive acknowledgement; max. 256 bytes. </param>
         public DiagnosticMessagePositiveAck(ushort sourceAddress, ushort targetAddress, DoIp_Result ackCode, byte[] message = null)
             : base(
-                PayloadType.DiagnosticMessagePositiveAcknowledge, sourceAddress, targetAddress, AssembleDataBytes(ackCode, message))
+                PayloadType.DiagnosticMessagePositiveAck, sourceAddress, targetAddress, AssembleDataBytes(ackCode, message))
         {
         }
 

@@ -19,7 +19,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         /// </summary>
         /// <param name="data"> The bytes received from the other end. </param>
         public DoipEntityStatusRequest(byte[] data)
-            : base(data, PayloadType.DoipEntityStatusRequest, ThisPayloadMinLength)
+            : base(data, PayloadType.DoIPEntityStatusRequest, ThisPayloadMinLength)
         {
         }
 
@@ -27,7 +27,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         /// Creates an instance.
         /// </summary>
         public DoipEntityStatusRequest()
-            : base(PayloadType.DoipEntityStatusRequest)
+            : base(PayloadType.DoIPEntityStatusRequest)
         {
         }
     }

@@ -18,17 +18,17 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         private const uint ThisPayloadMinLength = 3;
 
         public DoipEntityStatusResponse(byte[] data)
-            : base(data, PayloadType.DoipEntityStatusResponse, ThisPayloadMinLength)
+            : base(data, PayloadType.DoIPEntityStatusResponse, ThisPayloadMinLength)
         {
         }
 
         public DoipEntityStatusResponse(NodeType nodeType, byte maxConcurrentTcpSockets, byte currentlyOpenTcpSockets)
-            : base(PayloadType.DoipEntityStatusResponse, CreatePayload(nodeType, maxConcurrentTcpSockets, currentlyOpenTcpSockets))
+            : base(PayloadType.DoIPEntityStatusResponse, CreatePayload(nodeType, maxConcurrentTcpSockets, currentlyOpenTcpSockets))
         {
         }
 
         public DoipEntityStatusResponse(NodeType nodeType, byte maxConcurrentTcpSockets, byte currentlyOpenTcpSockets, uint maxDataSize)
-            : base(PayloadType.DoipEntityStatusResponse, CreatePayload(nodeType, maxConcurrentTcpSockets, currentlyOpenTcpSockets, maxDataSize))
+            : base(PayloadType.DoIPEntityStatusResponse, CreatePayload(nodeType, maxConcurrentTcpSockets, currentlyOpenTcpSockets, maxDataSize))
         {
         }
 

@@ -209,8 +209,8 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         private static bool IsVehicleIdentificationRequest(PayloadType payloadType)
         {
             return (payloadType == PayloadType.VehicleIdentificationRequest ||
-                    payloadType == PayloadType.VehicleIdentificationRequestWithEid ||
-                    payloadType == PayloadType.VehicleIdentificationRequestWithVin);
+                    payloadType == PayloadType.VehicleIdentificationRequestEid ||
+                    payloadType == PayloadType.VehicleIdentificationRequestVin);
         }
 
         /// <summary>

@@ -24,9 +24,9 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
                     return new GenericDoipHeaderNegativeAck(genericMessage.Bytes);
                 case PayloadType.VehicleIdentificationRequest:
                     return new VehicleIdentificationRequest(genericMessage.Bytes);
-                case PayloadType.VehicleIdentificationRequestWithEid:
+                case PayloadType.VehicleIdentificationRequestEid:
                     return new VehicleIdentificationRequestWithEid(genericMessage.Bytes);
-                case PayloadType.VehicleIdentificationRequestWithVin:
+                case PayloadType.VehicleIdentificationRequestVin:
                     return new VehicleIdentificationRequestWithVin(genericMessage.Bytes);
                 case PayloadType.VehicleIdentificationResponse:
                     return new VehicleIdentificationResponse(genericMessage.Bytes);
@@ -38,9 +38,9 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
                     return new AliveCheckRequest(genericMessage.Bytes);
                 case PayloadType.AliveCheckResponse:
                     return new AliveCheckResponse(genericMessage.Bytes);
-                case PayloadType.DoipEntityStatusRequest:
+                case PayloadType.DoIPEntityStatusRequest:
                     return new DoipEntityStatusRequest(genericMessage.Bytes);
-                case PayloadType.DoipEntityStatusResponse:
+                case PayloadType.DoIPEntityStatusResponse:
                     return new DoipEntityStatusResponse(genericMessage.Bytes);
                 case PayloadType.DiagnosticPowerModeInformationRequest:
                     return new DiagnosticPowerModeInformationRequest(genericMessage.Bytes);

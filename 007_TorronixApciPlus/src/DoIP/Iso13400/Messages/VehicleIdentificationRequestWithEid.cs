@@ -23,7 +23,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         private const uint ThisPayloadMinLength = 6;
 
         public VehicleIdentificationRequestWithEid(byte[] data)
-            : base(data, PayloadType.VehicleIdentificationRequestWithEid, ThisPayloadMinLength)
+            : base(data, PayloadType.VehicleIdentificationRequestEid, ThisPayloadMinLength)
         {
         }
 
@@ -32,7 +32,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         /// pass the minimum and for Eid to read the same value back.
         /// </summary>
         public VehicleIdentificationRequestWithEid(Eid eid)
-            : base(PayloadType.VehicleIdentificationRequestWithEid, eid.GetBytes().ToList())
+            : base(PayloadType.VehicleIdentificationRequestEid, eid.GetBytes().ToList())
         {
         }
 

@@ -26,12 +26,12 @@ namespace Torronix.ApciPlus.DoIP.Iso13400.Messages
         private const uint ThisPayloadMinLength = 17;
 
         public VehicleIdentificationRequestWithVin(byte[] data)
-            : base(data, PayloadType.VehicleIdentificationRequestWithVin, ThisPayloadMinLength)
+            : base(data, PayloadType.VehicleIdentificationRequestVin, ThisPayloadMinLength)
         {
         }
 
         public VehicleIdentificationRequestWithVin(string vin)
-            : base(PayloadType.VehicleIdentificationRequestWithVin, VinToBytes(vin).ToList())
+            : base(PayloadType.VehicleIdentificationRequestVin, VinToBytes(vin).ToList())
         {
         }
 

@@ -10,6 +10,8 @@ using Torronix.ApciPlus.Architecture.Commands.ParameterRequest;
 
 namespace Torronix.ApciPlus.Tea2Plus.Commands.ParameterRequest
 {
+    using ValueRecord = Torronix.ApciPlus.Architecture.ValueRecord;
+
     [Serializable]
     public class ParameterRequestAccessTypeFilter : ITea2PlusParameterFilter
     {

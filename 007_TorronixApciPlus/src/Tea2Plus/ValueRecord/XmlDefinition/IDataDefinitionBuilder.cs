@@ -4,11 +4,8 @@
  * as List rather than a read-only view, callers can add or remove entries in whatever list it
  * returns.
  */
-using Torronix.ApciPlus.Architecture.Database;
-using Torronix.ApciPlus.Architecture.Iso14229.Database;
 using Torronix.ApciPlus.Architecture.ValueRecord;
 using System.Collections.Generic;
-using Torronix.ApciPlus.Tea2Plus.ValueRecord.XmlDefinition.Nodes;
 
 namespace Torronix.ApciPlus.Tea2Plus.ValueRecord.XmlDefinition
 {

@@ -40,7 +40,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.Communicatio
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai, byte[] message, int length)
-            : base(ai, (byte)ISO14229_SI.CommunicationControl + 0x40, ApplicationLayerBase.Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.CommunicationControl + 0x40, ApplicationLayerBase.Result.Positive, null)
         {
             // The reply must hold the service byte and the echoed control type before message[1]
             // is read.

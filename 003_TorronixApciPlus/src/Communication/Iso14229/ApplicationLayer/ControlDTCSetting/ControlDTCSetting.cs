@@ -36,7 +36,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ControlDTCSe
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai, byte[] message, int length)
-            : base(ai, (byte)ISO14229_SI.ControlDTCSetting + 0x40, ApplicationLayerBase.Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.ControlDTCSetting + 0x40, ApplicationLayerBase.Result.Positive, null)
         {
             // A reply must hold the service byte and the setting type. MessageTooShort always
             // throws, so message[1] is only read from a long enough reply.

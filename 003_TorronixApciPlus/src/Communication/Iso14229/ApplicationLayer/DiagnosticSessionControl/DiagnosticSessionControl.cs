@@ -33,7 +33,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.DiagnosticSe
         /// P2Server and P2ExtServer stay 0 unless set by the caller.
         /// </summary>
         public ConfirmParams(AI ai, Result result, byte? subFunction)
-            : base(ai, (byte)ISO14229_SI.DiagnosticSessionControl + 0x40, result, subFunction)
+            : base(ai, (byte)ServiceIdentifier.DiagnosticSessionControl + 0x40, result, subFunction)
         {
         }
 

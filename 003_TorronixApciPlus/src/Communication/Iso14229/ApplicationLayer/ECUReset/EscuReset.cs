@@ -34,7 +34,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ECUReset
         /// this constructor.
         /// </summary>
         public ConfirmParams(AI ai, byte? subFunction)
-            : base(ai, (byte)ISO14229_SI.ECUReset + 0x40, ApplicationLayerBase.Result.Positive, subFunction)
+            : base(ai, (byte)ServiceIdentifier.ECUReset + 0x40, ApplicationLayerBase.Result.Positive, subFunction)
         {
         }
 

@@ -54,7 +54,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.LinkControl
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai, byte[] message, int length)
-            : base(ai, (byte)ISO14229_SI.LinkControl + 0x40, ApplicationLayerBase.Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.LinkControl + 0x40, ApplicationLayerBase.Result.Positive, null)
         {
             // The reply must hold the echoed link control type before message[1] is read.
             if (length < 2)
@@ -69,7 +69,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.LinkControl
         /// LinkControlType reads 0.
         /// </summary>
         public ConfirmParams(AI ai, Result result, byte? subFunction)
-            : base(ai, (byte)ISO14229_SI.LinkControl + 0x40, result, subFunction)
+            : base(ai, (byte)ServiceIdentifier.LinkControl + 0x40, result, subFunction)
         {
         }
 

@@ -28,7 +28,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ReadDataById
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai)
-            : base(ai, (byte)ISO14229_SI.ReadDataById + 0x40, ApplicationLayerBase.Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.ReadDataByIdentifier + 0x40, ApplicationLayerBase.Result.Positive, null)
         {
         }
 

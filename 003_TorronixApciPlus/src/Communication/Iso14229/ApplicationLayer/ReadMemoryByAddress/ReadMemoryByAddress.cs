@@ -42,7 +42,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ReadMemoryBy
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai, byte[] messageData, int length)
-            : base(ai, (byte)ISO14229_SI.ReadMemoryByAddress + 0x40, ApplicationLayerBase.Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.ReadMemoryByAddress + 0x40, ApplicationLayerBase.Result.Positive, null)
         {
             // The data record is everything after the response service byte, and length counts
             // that byte, so length must be at least 1.

@@ -30,7 +30,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.SecurityAcce
         public byte[] SecuritySeed { get; set; }
 
         public ConfirmParams(AI ai, byte[] message, int length)
-            : base(ai, (byte)ISO14229_SI.SecurityAccess + 0x40, ApplicationLayerBase.Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.SecurityAccess + 0x40, ApplicationLayerBase.Result.Positive, null)
         {
             // The sub-function must be present. MessageTooShort throws on shorter replies.
             if (length < 2)
@@ -53,7 +53,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.SecurityAcce
         /// set.
         /// </summary>
         public ConfirmParams(AI ai, Result result, byte? subFunction)
-            : base(ai, (byte)ISO14229_SI.SecurityAccess + 0x40, result, subFunction)
+            : base(ai, (byte)ServiceIdentifier.SecurityAccess + 0x40, result, subFunction)
         {
         }
     }

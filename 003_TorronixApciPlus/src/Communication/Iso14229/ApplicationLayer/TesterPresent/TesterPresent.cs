@@ -17,7 +17,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.TesterPresen
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai, byte[] message, int length)
-            : base(ai, (byte)ISO14229_SI.TesterPresent + 0x40, ApplicationLayerBase.Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.TesterPresent + 0x40, ApplicationLayerBase.Result.Positive, null)
         {
             // A reply needs at least the service byte and the echoed sub-function. MessageTooShort
             // throws otherwise.

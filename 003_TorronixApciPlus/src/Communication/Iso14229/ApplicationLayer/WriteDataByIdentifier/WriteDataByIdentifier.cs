@@ -2,6 +2,7 @@ using System.Collections.Generic;
 #region Using Directives
 
 using Torronix.ApciPlus.Communication.ApplicationLayerBase;
+using Torronix.ApciPlus.Utilities;
 
 #endregion
 

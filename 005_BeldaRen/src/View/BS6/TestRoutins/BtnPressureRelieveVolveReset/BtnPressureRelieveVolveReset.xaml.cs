@@ -1,21 +1,48 @@
 using System;
-
+using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
-using BeldaRen.ViewModel.BS6;
-using BeldaRen.Core.Common.Models;
 using BeldaRen.Converters;
+using BeldaRen.Factory;
+using BeldaRen.Models;
 using Rg.Plugins.Popup.Services;
 using System.Threading.Tasks;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
+using Torronix.Apis.Security.Users;
 
 namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     public partial class BtnPressureRelieveVolveReset : BeldaRen.Views.BasePage
     {
-        public BtnPressureRelieveVolveReset()
+        private Label txtTitle;
+        private ImageButton btn_home;
+        private ImageButton btn_exit;
+        private Label routineLabel;
+        private Label parameterMonitoringLabel;
+        private Entry scalarValueEntry;
+        private Button startRoutineButton;
+
+        private readonly IActivityScheduler activityScheduler;
+        private readonly Routine routine;
+        private readonly Node node;
+        private readonly List<Parameter> _products_list;
+
+        public BtnPressureRelieveVolveReset(IActivityScheduler _activityScheduler, IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, Routine _routine, Node _node, User user, List<Parameter> products_list, string ecuName)
+            : base(serviceFactory, vdaProduct, user, physicalProduct)
         {
             // InitializeComponent builds the whole view tree in code, so the named controls exist
             // only after this call.
             InitializeComponent();
+            activityScheduler = _activityScheduler;
+            routine = _routine;
+            node = _node;
+            _products_list = products_list;
+            // The start popup answers with its routine key once the technician starts the reset.
+            MessagingCenter.Subscribe<EOL.StartEOL.ffStartEOLPopUp>(this, "pressurerelief", async sender =>
+                await Navigation.PushAsync(new PressureReleaseVolvePreCondition(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user, _products_list)));
 
             NavigationPage.SetHasNavigationBar(this, false);
 
@@ -278,7 +305,7 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
         {
             routineLabel.Style = (Style)Application.Current.Resources["labelStyleHS"];
             routineLabel.FontAttributes = FontAttributes.Bold;
-            routineLabel.FontSize = routineLabel.Style.FontSize;
+            routineLabel.FontSize = (double)routineLabel.Style.Setters.First(setter => setter.Property == Label.FontSizeProperty).Value;
 
             parameterMonitoringLabel.Style = (Style)Application.Current.Resources["labelStyleHS"];
             scalarValueEntry.Style= (Style)Application.Current.Resources["labelStyleHS"];
@@ -294,6 +321,23 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
             catch(Exception)
             {
             }
+        }
+
+        private void BackClicked(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
+        }
+
+        async void BtnHomeClicked(object sender, EventArgs e)
+        {
+            for (int i = 1; i < 2; i++)
+                Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
+            Navigation.PopAsync();
+        }
+
+        async void BtnExitClicked(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
         }
     }
 }

@@ -12,6 +12,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PressureReleaseVolvePreCondition : BasePage
     {

@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BeldaRen.BLL;
-using BeldaRen.Csdk.Routines.ManualPainting;
-using BeldaRen.DAL.DataFileSettings;
-using BeldaRen.DAL.SqliteDbContext;
 using BeldaRen.Factory;
-using BeldaRen.Helper;
 using BeldaRen.Model;
-using BeldaRen.Model.Enums;
 using BeldaRen.Model.RoutineModel;
 using BeldaRen.Models;
 using BeldaRen.ViewModels;
@@ -24,7 +18,6 @@ using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Adapter;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Enums;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
@@ -44,6 +37,8 @@ using Rg.Plugins.Popup.Services;
 
 namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PressureReleaseVolveStartPage : BasePage
     {
@@ -168,7 +163,7 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
                 RoutineDefinition routineDefinition = new RoutineDefinition() { RoutineCode = routine.Code, RoutineInput = routine.InputValue, Node = node };
                 // The executor is stored in a field so that the precondition handler and every
                 // exit path can stop it. It is replaced on each reset.
-                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, LogHelper.Log, parameterMonitoring);
+                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, serviceFactory.Log, parameterMonitoring);
 
                 var signal = new ManualResetEvent(false);
                 Exception exception = null;
@@ -282,7 +277,7 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
             return Task.Run(() =>
             {
                 var parameters = new List<Parameter>();
-                var parameterReader = new ParameterReader(activityScheduler, "XW000002", LogHelper.Log,
+                var parameterReader = new ParameterReader(activityScheduler, "XW000002", serviceFactory.Log,
                     parametersToRead);
                 Exception exception = null;
                 var autoReset = new AutoResetEvent(false);

@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompressionAndJacobBrakePrecodition: BasePage
     {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BeldaRen.Common;
 using BeldaRen.Factory;
-using BeldaRen.Localization;
 using BeldaRen.Models;
 using BeldaRen.View.TestRoutins.UreaSprayTest;
 using BeldaRen.ViewModels;
@@ -28,6 +26,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompressionAndJacobBrakeResultPage : BasePage
     {

@@ -1,31 +1,28 @@
 using BeldaRen.Controls;
 using BeldaRen.Converters;
-using BeldaRen.Helpers;
-using BeldaRen.Interface;
 using BeldaRen.Model;
-using BeldaRen.ViewModel;
 using BeldaRen.Views;
-using ApciOnlineStorage.Model.Products.MCMCIs;
 using System;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.AbsResults;
 using Torronix.Apis.ProductCommunication.Scheduler.Faults;
-using Torronix.Apis.ProductCommunication.Scheduler.Faults.ResultTypes;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.ResultTypes;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.ScheduledRoutines;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using static BeldaRen.Helpers.TelematicsEnumarations;
 
 namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 {
     public partial class CompressionAndJacobBrakeStartTest : BasePage
     {
+        private Label txtTitle;
+        private ImageButton btn_exit;
+        private ButtonText BtnTestDrive;
+        private ButtonText BtnStationaryTestBPD;
+        private ButtonText BtnBigDosingTestCB;
+
         /// <summary>
         /// Builds the page in code. Visibility of the three test buttons is set here:
         /// BtnBigDosingTestCB starts visible, while BtnTestDrive and BtnStationaryTestBPD start

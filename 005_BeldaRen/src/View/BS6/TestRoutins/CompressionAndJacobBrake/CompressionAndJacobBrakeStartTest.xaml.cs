@@ -6,14 +6,13 @@ using BeldaRen.Views;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Security.Users;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Parameters.ECM;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Parameters;
 
 
 
 namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompressionAndJacobBrakeStartTest : BasePage
     {

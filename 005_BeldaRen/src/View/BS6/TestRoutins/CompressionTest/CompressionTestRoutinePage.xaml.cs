@@ -1,18 +1,12 @@
 using BeldaRen.Factory;
 using BeldaRen.Models;
-using BeldaRen.Util;
 using BeldaRen.Views;
 using System;
 using System.Collections.Generic;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.Domain.Parameters;
-using Torronix.Apis.Domain.Diagnostics;
-using Torronix.Apis.ProductCommunication.Logic;
-using Torronix.Apis.Domain.Routines;
-using Torronix.Apis.Domain.Parameters.Scaling;
 using Torronix.Apis.Domain.Parameters.Values;
-using BeldaRen.Utility.Constant;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,12 +1,8 @@
 using Torronix.Apis.Logging;
 using BeldaRen.Factory;
-using BeldaRen.Helper.MultilingualSupport;
-using BeldaRen.Helper.UserPrivileges;
-using BeldaRen.LocalStorage;
 using BeldaRen.Model;
 using BeldaRen.Model.CompressionTestM;
 using BeldaRen.Model.RoutineModel;
-using BeldaRen.View.CommonPageNavigation;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using System;
@@ -23,11 +19,11 @@ using Torronix.Apis.Security.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Torronix.Apis.VciService;
-using ApciOnlineStorage;
 using BeldaRen.ViewModels;
 
 namespace BeldaRen.View.BS6.TestRoutins.CompressionTest
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompressionTestStartPage : BasePage
     {

@@ -8,6 +8,32 @@ using Xamarin.Forms;
 namespace BeldaRen.View.BS6.TestRoutins.CompressionTest {
 
     public partial class CompressionTestStartPage : BasePage {
+        private Label txtTitle;
+        private ImageButton btn_exit;
+        private Label txtEngineRPM;
+        private Grid CylinderMainGrid;
+        private Grid GrdCylinder1;
+        private Grid grdCylinder2;
+        private Grid grdCylinder3;
+        private Grid grdCylinder4;
+        private Grid grdCylinder5;
+        private Grid grdCylinder6;
+        private BoxView boxViewCylinder1;
+        private BoxView boxViewCylinder2;
+        private BoxView boxViewCylinder3;
+        private BoxView boxViewCylinder4;
+        private BoxView boxViewCylinder5;
+        private BoxView boxViewCylinder6;
+        private Label lblCylinder1;
+        private Label lblCylinder2;
+        private Label lblCylinder3;
+        private Label lblCylinder4;
+        private Label lblCylinder5;
+        private Label lblCylinder6;
+        private Label txtCrackSms;
+        private Grid btnOKNNotOk;
+        private ButtonText btnOk;
+        private ButtonText btnNotOk;
 
         private void InitializeComponent() {
             BackgroundColor = (Color)FindStaticResource("BgColor");

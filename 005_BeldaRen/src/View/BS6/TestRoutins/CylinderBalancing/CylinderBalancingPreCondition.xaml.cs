@@ -9,7 +9,6 @@ using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.Models.BS6.TestRoutins.CylinderBalancing;
 using BeldaRen.Factory;
 using Torronix.Apis.Security.Users;
 using Torronix.Apis.Domain.Products;

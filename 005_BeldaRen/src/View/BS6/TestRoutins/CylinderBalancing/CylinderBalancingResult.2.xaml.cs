@@ -1,11 +1,8 @@
 using BeldaRen.Models;
-using BeldaRen.Repository;
 using BeldaRen.ViewModels;
-using BeldaRen.ViewModels.GHGDrive;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using System.Reactive.Linq;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Routines;
 
 using System;
 using System.Collections.Generic;
@@ -14,9 +11,7 @@ using System.Threading.Tasks;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Nodes;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Executors;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Faults;
 using Torronix.Apis.ProductCommunication.Scheduler.Nodes;
@@ -29,6 +24,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     public partial class CylinderBalancingResult : BasePage
     {
         public void AddPreCondition(int st, int s, int p)
@@ -185,7 +181,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                     // finishes, so the UI thread is never held. Any failure, including a node that
                     // isn't found, ends as a null result rather than an exception, so callers must
                     // check for null.
-                    NodeReader nodeReader = new NodeReader(activityScheduler, ProductCommunicationVciAdapter.Log, new System.Collections.Generic.List<NodeId>(), (NodeProperties)2);
+                    NodeReader nodeReader = new NodeReader(activityScheduler, serviceFactory.Log, new System.Collections.Generic.List<NodeId>(), (NodeProperties)2);
                     var nodesFromVehicle = new List<Node>();
                     Exception nodesReadException = null;
                     var autoResetEvent = new System.Threading.AutoResetEvent(false);

@@ -2,15 +2,12 @@ using System;
 using System.Threading;
 using System.Reactive.Linq;
 using Xamarin.Forms;
-using BeldaRen.Core;
-using BeldaRen.Helpers;
 using System.Collections.Generic;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using BeldaRen.Model.RoutineModel;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming;
-using Torronix.Apis.Domain.Configuration;
 using System.Linq;
 using Microcharts;
 using SkiaSharp;
@@ -21,8 +18,6 @@ using BeldaRen.Views;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Torronix.Apis.Domain.Parameters;
-using BeldaRen.View.BS6.Error;
-using BeldaRen.View.BS6.TestRoutins.ECU_Programming;
 
 namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
 {

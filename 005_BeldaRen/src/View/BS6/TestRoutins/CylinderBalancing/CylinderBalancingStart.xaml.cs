@@ -1,14 +1,9 @@
 using System;
-using BeldaRen.Constants;
 using BeldaRen.Factory;
-using BeldaRen.Helpers;
 using BeldaRen.Views;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Exceptions;
 using Torronix.Apis.Security.Users;
-using Torronix.Apis.VciService.VCI.External.Exceptions;
-using Torronix.Apis.VciService.VCI.Internal.Exceptions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

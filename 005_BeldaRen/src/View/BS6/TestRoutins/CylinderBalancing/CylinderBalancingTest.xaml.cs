@@ -1,7 +1,5 @@
 using System;
-using BeldaRen.Constants;
 using BeldaRen.Factory;
-using BeldaRen.Messages;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
@@ -10,13 +8,11 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Extensions;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Events;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
 using Torronix.Apis.Security.Users;
 using Torronix.Apis.Domain.Products;
 using BeldaRen.Converters;
-using BeldaRen.Controller;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using System.Reactive;
 

@@ -9,9 +9,16 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
     /// <summary>
     /// DPF Regeneration Routine Page.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DPFRegenerationRoutinePage : BasePage
     {
+        private Label txtTitle;
+        private ImageButton btn_home;
+        private ImageButton btn_exit;
+        private Label routineLabel;
+        private Label parameterMonitoringLabel;
+        private Entry scalarValueEntry;
+        private Button startRoutineButton;
+
         /// <summary>
         /// Adds "inverter" before CreateBody runs, because the body's Working binding looks it up
         /// through GetStaticResource. A second call would throw, since Resources.Add rejects a

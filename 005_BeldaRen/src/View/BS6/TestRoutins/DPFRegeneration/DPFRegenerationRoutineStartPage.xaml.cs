@@ -9,7 +9,6 @@ using Torronix.ApciPlus.ApciOnlineStorage;
 using System;
 using System.Collections.Generic;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Query.Log;
 using System.Reactive.Linq;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Security.Users;
@@ -18,7 +17,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.ViewModels;
-using BeldaRen.Resources;
 using Acr.UserDialogs;
 using BeldaRen.Views;
 using BeldaRen.Model.RoutineModel;
@@ -27,6 +25,7 @@ using Newtonsoft.Json;
 
 namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DPFRegenerationRoutineStartPage : BasePage
     {
@@ -128,7 +127,7 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
                 routineExecutor?.Stop();
                 Working = false;
                 grdStop.IsVisible = false;
-                Logger.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -145,7 +144,7 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
                     RoutineInput = routine.InputValue,
                     Node = node
                 };
-                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", def, Logger.Log, parameterMonitoring: parameterMonitoring);
+                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", def, serviceFactory.Log, parameterMonitoring: parameterMonitoring);
                 var signal = new System.Threading.ManualResetEvent(false);
                 Exception exception = null;
                 routineExecutor.Observable.Subscribe(response =>

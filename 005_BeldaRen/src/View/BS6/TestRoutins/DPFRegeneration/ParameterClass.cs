@@ -9,6 +9,7 @@ using Torronix.Apis.Domain.Products;
 
 namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     public class ParameterClass : INotifyPropertyChanged
     {
         private string description;

@@ -16,6 +16,7 @@ using Torronix.Apis.Domain.Parameters.Values;
 
 namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
 {
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     public class DPFModel : INotifyPropertyChanged
     {
         #region Fields

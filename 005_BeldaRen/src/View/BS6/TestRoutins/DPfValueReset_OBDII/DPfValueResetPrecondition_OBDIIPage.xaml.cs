@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BeldaRen.Factory;
-using BeldaRen.Languages;
 using BeldaRen.Models;
-using BeldaRen.Utilities;
 using BeldaRen.Views;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Products;
@@ -14,6 +12,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DPfValueResetPrecondition_OBDIIPage : BasePage
     {

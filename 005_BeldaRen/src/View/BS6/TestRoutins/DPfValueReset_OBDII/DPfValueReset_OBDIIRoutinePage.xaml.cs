@@ -13,6 +13,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DPfValueReset_OBDIIRoutinePage : BasePage
     {

@@ -1,10 +1,6 @@
-using BeldaRen.Constants;
 using BeldaRen.Controls;
 using BeldaRen.Factory;
-using BeldaRen.Helper;
 using BeldaRen.Models;
-using BeldaRen.Services.Interfaces;
-using BeldaRen.Services.PageService.TestRoutins;
 using BeldaRen.Views;
 using MigraDocCore.DocumentObjectModel.Tables;
 using Newtonsoft.Json;
@@ -15,13 +11,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.Domain.Products.Models;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Exceptions;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Logging;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
 using Torronix.Apis.ProductHistory;
@@ -30,6 +24,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DPfValueReset_OBDIIRoutineStartPage : BasePage
     {
@@ -136,7 +131,7 @@ namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
                 };
 
                 routineExecutor =
-                    new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, AppLogger.Log,
+                    new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, serviceFactory.Log,
                         parameterMonitoring);
 
                 var signal = new ManualResetEvent(false);
@@ -180,7 +175,7 @@ namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
             {
                 var parameters = new List<Torronix.Apis.Domain.Parameters.Parameter>();
 
-                var reader = new ParameterReader(activityScheduler, "XW000002", AppLogger.Log,
+                var reader = new ParameterReader(activityScheduler, "XW000002", serviceFactory.Log,
                     parametersToRead, ParameterProperties.Label);
                 Exception exception = null;
                 var signal = new AutoResetEvent(false);

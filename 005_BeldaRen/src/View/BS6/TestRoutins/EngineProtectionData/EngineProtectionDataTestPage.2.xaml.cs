@@ -9,9 +9,6 @@ using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.Common;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.Routines.EngineRoutines.VcesEngineProtect;
 using BeldaRen.View.BS6.LiveParameter;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -398,12 +395,12 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
         {
             // GroupID is compared against GroupName values, so an item whose group matches none of
             // the three names is never shown.
-            List<GroupedSelectedParameter<string, List<ParameterSelectedModel>>> GMK_List = (from u in AllParameterList
+            List<ListGrouping<string, List<ParameterSelectedModel>>> GMK_List = (from u in AllParameterList
                                                        group u by u.GroupName into grp
-                                                       select new GroupedSelectedParameter<string, List<ParameterSelectedModel>>(grp.Key, grp.ToList())).ToList();
+                                                       select new ListGrouping<string, List<ParameterSelectedModel>>(grp.Key, grp.ToList())).ToList();
 
 
-            foreach (GroupedSelectedParameter<string, List<ParameterSelectedModel>> item in GMK_List)
+            foreach (ListGrouping<string, List<ParameterSelectedModel>> item in GMK_List)
             {
                 if (item.GroupID == "CoolantTemperatureParameter")
                 {

@@ -1,16 +1,13 @@
 using Xamarin.Forms.Xaml;
 using BeldaRen.Models;
-using BeldaRen.Utilities;
 using Xamarin.Forms;
 using BeldaRen.Views;
 using BeldaRen.Controls;
 using BeldaRen.Converters;
 using Torronix.Apis.VciService;
-using BeldaRen.ViewModel.BS6.TestingRoutine;
 
 namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EngineProtectionDataTestPage : BasePage
     {
         /// <summary>
@@ -163,7 +160,7 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
             };
             CoolantTempList.SetBinding(ListView.ItemsSourceProperty, "CoolantTemperatureParameter");
             CoolantTempList.ItemTapped += CoolantTempList_ItemTapped;
-            CoolantTempList.ItemTemplate = new DataTemplate(new CoolantTempItemTemplate { root = this }.LoadDataTemplate);
+            CoolantTempList.ItemTemplate = CreateEngineProtectionDataTemplate();
             G1MainGrid.Children.Add(CoolantTempList);
             coolantListGrid.Children.Add(G1MainGrid);
             EmsView.Children.Add(coolantListGrid);
@@ -206,7 +203,7 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
             };
             OilPressList.SetBinding(ListView.ItemsSourceProperty, "OilPressureParameter");
             OilPressList.ItemTapped += OilPressList_ItemTapped;
-            OilPressList.ItemTemplate = new DataTemplate(new OilPressItemTemplate { root = this }.LoadDataTemplate);
+            OilPressList.ItemTemplate = CreateEngineProtectionDataTemplate();
             G2MainGrid.Children.Add(OilPressList);
             oilPressListGrid.Children.Add(G2MainGrid);
             EmsView.Children.Add(oilPressListGrid);
@@ -249,7 +246,7 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
             };
             OilTempList.SetBinding(ListView.ItemsSourceProperty, "OilTemperatureParameter");
             OilTempList.ItemTapped += OilTempList_ItemTapped;
-            OilTempList.ItemTemplate = new DataTemplate(new OilTempItemTemplate { root = this }.LoadDataTemplate);
+            OilTempList.ItemTemplate = CreateEngineProtectionDataTemplate();
             G3MainGrid.Children.Add(OilTempList);
             OilTempratureGrid.Children.Add(G3MainGrid);
             EmsView.Children.Add(OilTempratureGrid);

@@ -5,11 +5,8 @@
  */
 namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
 {
-    using BeldaRen.BLL;
     using BeldaRen.Model;
     using BeldaRen.Views;
-    using Torronix.Apis.Domain.Product;
-    using Torronix.Apis.Domain.Test;
     using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
     using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming;
     using Torronix.Apis.ProductHistory;
@@ -17,7 +14,6 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EngineProtectionDataTestPage : BasePage
     {
         private DataTemplate CreateEngineProtectionDataTemplate()

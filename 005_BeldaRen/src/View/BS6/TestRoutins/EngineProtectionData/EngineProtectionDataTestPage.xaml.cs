@@ -6,7 +6,6 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
     using System.Collections.Generic;
     using System.Linq;
     using Torronix.Apis.Domain.Products;
-    using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Requests.Routine_Control.FileRequest;
     using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
     using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
     using Torronix.Apis.Security.Users;

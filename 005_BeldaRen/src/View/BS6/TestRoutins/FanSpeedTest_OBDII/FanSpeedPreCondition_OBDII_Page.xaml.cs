@@ -10,6 +10,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FanSpeedPreCondition_OBDII_Page : BasePage
     {

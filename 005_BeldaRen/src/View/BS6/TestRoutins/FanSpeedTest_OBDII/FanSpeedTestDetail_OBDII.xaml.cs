@@ -11,6 +11,7 @@ using BeldaRen.Controls;
 
 namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FanSpeedTestDetail_OBDII : BasePage
     {

@@ -1,35 +1,22 @@
 using System;
 using System.Collections.Generic;
-using BeldaRen.Enums;
 using BeldaRen.Factory;
-using BeldaRen.Manager;
 using BeldaRen.Models;
-using BeldaRen.Popup.ResultSummary;
-using BeldaRen.Repository;
-using BeldaRen.Resources.Text;
-using BeldaRen.ServicesGateway.Context;
-using BeldaRen.ServicesGateway.Rest.Routines;
 using BeldaRen.View.BS6.TestRoutins;
-using BeldaRen.View.HomePages.TestRoutins;
 using BeldaRen.Views;
-using BeldaRen.Views.Flash;
 using Rg.Plugins.Popup.Extensions;
 using Torronix.Apis.Domain.Faults;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.Nams.Checks;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces.Events.Faults;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces.Events.Parameters;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces.Events.Routines;
 using Torronix.Apis.Security.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.View.BS6.TestRoutins.WHPTest_OBDII;
 
 namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FanSpeedTestRoutine_OBDII_Page : BasePage
     {

@@ -1,5 +1,4 @@
 using BeldaRen.Views;
-using BeldaRen.ViewModels.BS6TestRoutins;
 using Torronix.Apis.VciService;
 using BeldaRen.Services;
 using BeldaRen.Controls;
@@ -11,9 +10,18 @@ using Acr.UserDialogs;
 
 namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FanSpeedTestStart_OBDII_Page : BasePage
     {
+        private Label txtTitle;
+        private ImageButton btn_exit;
+        private Label txtEngineRPM;
+        private Label txtCoolantTemprature;
+        private Label txtFanGearRatio;
+        private Label txtFanSpeed;
+        private Label txtPWMSignalFanClutch;
+        private Label txtMessage;
+        private ButtonText btnStop;
+
         public FanSpeedTestStart_OBDII_Page()
         {
             InitializeComponent();

@@ -5,19 +5,15 @@ using System.Reactive.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using BeldaRen.Datas;
-using BeldaRen.Helper;
 using BeldaRen.Model.FanSpeedTest_OBDII;
 using BeldaRen.Model.RoutineModel;
 using BeldaRen.Views;
-using BeldaRen.Views.PopUp;
 using Newtonsoft.Json;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
-using Torronix.Apis.VciService.ClientV2;
 using Xamarin.Forms;
 
 namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII

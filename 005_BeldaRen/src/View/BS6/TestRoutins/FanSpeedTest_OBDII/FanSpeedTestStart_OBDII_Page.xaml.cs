@@ -5,20 +5,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.DataMonitoring;
 using Timer = System.Timers.Timer;
-using BeldaRen.Services.AutoSysAPCI;
 using Torronix.Apis.ProductCommunication.Scheduler.Faults;
-using BeldaRen.Helpers;
-using BeldaRen.ViewModels.BS6.TestRoutineViewmodel.FanSpeedTest_OBDII;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.Factory;
 using BeldaRen.Model.CompressionTestM;
 using BeldaRen.Model.FanSpeedTest_OBDII;
+using Value = BeldaRen.Model.FanSpeedTest_OBDII.Value;
 using BeldaRen.Models;
 using BeldaRen.Views;
-using Torronix.Apis.Domain.Products.DataMonitoring;
 using Torronix.Apis.Security.Users;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using User = Torronix.Apis.Security.Users.User;
@@ -27,6 +23,7 @@ using User = Torronix.Apis.Security.Users.User;
 
 namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FanSpeedTestStart_OBDII_Page : BasePage
     {
@@ -78,7 +75,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
             }
             catch (Exception ex)
             {
-                AppLogger.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -126,7 +123,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
             {
                 Working = false;
                 btnStop.IsEnabled = false;
-                AppLogger.Log.Error(ex.ToString());
+                serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -159,7 +156,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
             await Task.Run(() =>
             {
                 // create an executer
-                routineExecutor = activityScheduler.GetRoutineExecutor(_product.ProductId, parameterMonitoring, Routine.RoutineId, node.NodeId);
+                routineExecutor = activityScheduler.GetRoutineExecutor(_product.ProductId, parameterMonitoring, routine.Code, node.NodeId);
 
                 // Define our listeners
                 // Here we use a lambda expression to define our behavior when we receive updated monitoring data
@@ -294,9 +291,8 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                        {
                                            ViewModel._ParameterModel.Value = valueModel;
 
-                                           var calculationRoutinePage = new FanSpeedTestResult_OBDII_Page(OnlineOfflineDataService, _product, ServicesGateway, Factory, _product, Routine, node, user,
-                                           physicalProduct, activityScheduler, IsProductPhysical,valueModel);
-                                           await PushModalAsync(calculationRoutinePage);
+                                           var calculationRoutinePage = new FanSpeed_OBDI_TestResultPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user, valueModel, Status_Byte);
+                                           await Navigation.PushModalAsync(calculationRoutinePage);
                                        });
 
                     }
@@ -522,9 +518,8 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                               {
                                                   ViewModel._ParameterModel.Value = valueModel;
 
-                                                  var calculationRoutinePage = new FanSpeedTestResult_OBDII_Page(OnlineOfflineDataService, _product, ServicesGateway, Factory, _product, Routine, node, user,
-                                                   physicalProduct, activityScheduler, IsProductPhysical, valueModel);
-                                                   PushModalAsync(calculationRoutinePage);
+                                                  var calculationRoutinePage = new FanSpeed_OBDI_TestResultPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user, valueModel, Status_Byte);
+                                                   Navigation.PushModalAsync(calculationRoutinePage);
 
                                               });
                     }

@@ -1,5 +1,4 @@
 using System;
-using BeldaRen.API;
 using BeldaRen.Factory;
 using BeldaRen.Model.FanSpeedTest_OBDII;
 using BeldaRen.Views;
@@ -7,8 +6,6 @@ using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.Security.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.Helper;
-using Torronix.Apis.ClientServices.Interfaces;
 using Torronix.Apis.Domain.Products;
 using System.Threading.Tasks;
 using System.Linq;
@@ -376,7 +373,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 			BackFunction(false);
 		}
 
-		public async void BackFunction(bool IsNotOk)
+		public async Task BackFunction(bool IsNotOk)
 		{
 			try
 			{

@@ -1,4 +1,3 @@
-using BeldaRen.CommonClasses.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.Views;
@@ -6,7 +5,6 @@ using Acr.UserDialogs;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FuelConsumptionDataTestPage : BasePage
     {
         public FuelConsumptionDataTestPage()

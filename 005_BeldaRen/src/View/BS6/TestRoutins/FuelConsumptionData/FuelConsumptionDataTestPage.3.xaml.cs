@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FuelConsumptionDataTestPage : BasePage
     {
     }

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("View\\BS6\\TestRoutins\\FuelConsumptionData\\FuelConsumptionDataTestPage.xaml")]
     public partial class FuelConsumptionDataTestPage : BeldaRen.Views.BasePage
     {
         /// <summary>

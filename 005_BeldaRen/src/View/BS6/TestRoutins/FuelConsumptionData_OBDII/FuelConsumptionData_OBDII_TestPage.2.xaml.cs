@@ -10,11 +10,9 @@ using Acr.UserDialogs;
 using BeldaRen.Models;
 using System.Net.Http;
 using SQLite;
-using BeldaRen.Views.BS6.TestRoutins.FuelConsumptionData_OBDII;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FuelConsumptionData_OBDII_TestPage : BasePage
     {
         bool WorkingStatus;
@@ -45,12 +43,6 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII
             // Re-applied on every appearance, so the button follows WorkingStatus each time the
             // page is shown, not just the value set in the constructor.
             btnNext.IsEnabled = WorkingStatus;
-        }
-
-        public async void btnNext_Clicked(object sender, EventArgs e)
-        {
-            await Navigation.PushAsync(new FuelConsumptionData_OBDII_ReadRoutins());
-
         }
 
         private void InitializeComponent()

@@ -1,5 +1,4 @@
 using BeldaRen.Factory;
-using Torronix.Apis.Logging.Library.Logging;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Security.Users;
@@ -56,7 +55,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII
         {
             // The next routine page gets the same scheduler, plus the logger, products and user
             // held by BasePage.
-            this.Navigation.PushAsync(new FuelConsumptionButtons_OBDII_Page(this.activityScheduler, logger, vdaProduct, physicalProduct, user));
+            this.Navigation.PushAsync(new FuelConsumptionButtons_OBDII_Page(this.activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
         }
     }
 }

@@ -1,9 +1,6 @@
 using BeldaRen.Factory;
-using BeldaRen.Helper;
 using BeldaRen.Models;
-using BeldaRen.Resx;
 using BeldaRen.ViewModels;
-using Torronix.Apis.Domain.Parameters.Interfaces;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
@@ -13,6 +10,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NOxConversionTestPage : Views.BasePage
     {

@@ -10,6 +10,7 @@ using Torronix.Apis.Security.Users;
 
 namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NOxConversionTestPreCondition : BasePage
     {

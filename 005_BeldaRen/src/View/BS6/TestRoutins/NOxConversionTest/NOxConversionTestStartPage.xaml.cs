@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using BeldaRen.Controls;
 using BeldaRen.Factory;
 using BeldaRen.View.BS6.LiveParameter;
+using BeldaRen.View.BS6.TestRoutins.DPFRegeneration;
 using BeldaRen.ViewModels;
 using BeldaRen.Views;
 using Newtonsoft.Json;
@@ -25,6 +26,7 @@ using BeldaRen.Models;
 
 namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NOxConversionTestStartPage : BasePage
     {
@@ -191,7 +193,7 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
                             Parameters.AddRange
                             (
                               parameterResponse.MonitoringValues
-                                  .Select(x => $"{x.Key.ParameterCode} - {LiveParameterItem.ValueToString(x.Value.Value)}")
+                                  .Select(x => $"{x.Key.ParameterCode} - {LiveParameterItem.ValueToString(x.Value.Value, "", "")}")
                             );
                             // Only the first ParameterList.Count monitoring values are used, and
                             // they are walked in reverse order. With 11 list entries, values 1 to

@@ -1,31 +1,22 @@
-using BeldaRen.Constants;
-using BeldaRen.DataRepository;
-using BeldaRen.DataStore;
 using BeldaRen.Factory;
-using BeldaRen.Logging;
 using BeldaRen.Models;
-using BeldaRen.Utils;
-using BeldaRen.View.BS6.PDFWordDocGenerators.DPFResetDocs;
-using BeldaRen.View.BS6.TestRoutins.TestRoutinesPages.IdlingShutDown;
 using BeldaRen.Views;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
-using Torronix.Apis.Domain.Commons;
-using Torronix.Apis.Domain.Commons.Values;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Parameters.Values;
-using Torronix.Apis.Domain.ProductData.Routines;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
-using Torronix.Apis.ProductCommunication.Scheduler.Activity.NodeQueues;
 using Torronix.Apis.Security.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResetOfLoggedRoutinePage : BasePage
     {

@@ -3,20 +3,18 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reactive.Linq;
 using System.Threading;
-using Torronix.Apis.Business.Logging;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using BeldaRen.Controls;
 using BeldaRen.Factory;
 using BeldaRen.Models;
-using BeldaRen.Models.MotronVDDS;
+using BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII;
 using Newtonsoft.Json;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Exceptions;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
-using Torronix.Apis.ProductCommunication.Scheduler.Parameters.Results;
 using System.Reactive.Disposables;
 
 using Xamarin.Forms;
@@ -24,13 +22,14 @@ using Task = System.Threading.Tasks.Task;
 using Xamarin.Forms.Xaml;
 using System.Linq;
 using Torronix.Apis.Security.Users;
-using Torronix.Apis.ProductCommunication.Services.Common;
 using BeldaRen.Views;
 using BeldaRen.Services;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 
 namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
+    using Parameter = Torronix.Apis.Domain.Parameters.Parameter;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResetOfLoggedRoutineStartPage : BasePage
     {
@@ -189,7 +188,7 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
             });
         }
 
-        private Task<List<Parameter>> ReadParametersFromVehicle(List<string> parametersToRead)
+        private System.Threading.Tasks.Task<List<Parameter>> ReadParametersFromVehicle(List<string> parametersToRead)
         {
             return Task.Run(() =>
             {

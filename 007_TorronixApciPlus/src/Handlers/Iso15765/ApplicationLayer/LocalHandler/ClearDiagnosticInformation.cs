@@ -61,7 +61,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 uint timestamp)                                 // date stamp when it happened - for logging
         {
             // If there is a response, the service has completed
-            if (result == Result.N_OK)
+            if (result == Result.Ok)
             {
                 // handle positive and negative indications
                 BaseConfirmParams confirmParameter = null;
@@ -69,7 +69,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 // data, so ConfirmParams gets a null payload.
                 if (messageData[0] == ConfirmSI)                // positive confirmation?
                 {
-                    confirmParameter = new Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ClearDiagnosticInformation.ConfirmParams(ai, ApciPlus.Communication.ApplicationLayerBase.Result.OK, null);      
+                    confirmParameter = new Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ClearDiagnosticInformation.ConfirmParams(ai, Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.Positive, null);      
                 }
                 else if (messageData[0] == 0x7F
                       && messageData[1] == si)  // negative confirmation?
@@ -77,7 +77,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
                     // A negative reply is 0x7F followed by this service's si and then a response
                     // code; the whole reply goes to NegativeConfirmParams.
-                    confirmParameter = new ApciPlus.Communication.ApplicationLayerBase.NegativeConfirmParams(ai, messageData);
+                    confirmParameter = new Torronix.ApciPlus.Communication.ApplicationLayerBase.NegativeConfirmParams(ai, messageData);
                 }
                 else                                            // unknown message data format
                 {
@@ -95,7 +95,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             }
             else
             {
-                // Any network result other than N_OK ends the service with a NetworkLayerError
+                // Any network result other than Ok ends the service with a NetworkLayerError
                 // timeout instead of a confirmation.
                 CommunicationException ce = new CommunicationException(CommunicationProblem.NetworkLayerError, string.Format("NetworkLayer returned result: {0}", result.ToString()));
                 this.Timeout(TimeoutType.NetworkLayerError, ai, ce);

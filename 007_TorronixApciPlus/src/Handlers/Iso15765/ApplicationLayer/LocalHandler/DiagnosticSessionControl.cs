@@ -43,7 +43,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
         public SessionRequest(ushort SA, ushort TA, byte RA, TAType taType, MessageType messageType, bool suppressPositiveAnswer, bool NeedTP)
         {
-            this.target = new SessionTarget(TA, RA, messageType == MessageType.Extended, taType);
+            this.target = new SessionTarget(TA, RA, messageType == MessageType.RemoteDiagnostics, taType);
             this.SendingAddress = SA;
             this.suppressPositiveAnswer = suppressPositiveAnswer;
             // This timing is only a starting value; Request overwrites it with the coordinator's
@@ -203,10 +203,10 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 switch ((SessionType)request.Sessiontype)
                 {
                     case SessionType.DefaultSession:
-                    case SessionType.Programmingsession:
+                    case SessionType.ProgrammingSession:
                         NeedTP = false;
                         break;
-                    case SessionType.ExtendedDiagnostic:
+                    case SessionType.ExtendedDiagnosticSession:
                         NeedTP = true;
                         break;
                     default:
@@ -220,7 +220,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 // is Extended; otherwise 0 is stored and the type is Normal.
                 if (request.AddressInfo.IsExtensionUsed)
                 {
-                    messageType = MessageType.Extended;
+                    messageType = MessageType.RemoteDiagnostics;
                     sessionRequest = new SessionRequest(
                         request.AddressInfo.SA,
                         request.AddressInfo.TA,
@@ -229,7 +229,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 }
                 else
                 {
-                    messageType = MessageType.Normal;
+                    messageType = MessageType.Diagnostics;
                     sessionRequest = new SessionRequest(
                         request.AddressInfo.SA,
                         request.AddressInfo.TA,
@@ -316,7 +316,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                                 BaseConfirmParams.MessageTooShort((int)length, "diagnosticSessionType");
                             }
 
-                            ConfirmParams confirmToClient = new ConfirmParams(ai, Communication.ApplicationLayerBase.Result.Ok, messageData[1]);
+                            ConfirmParams confirmToClient = new ConfirmParams(ai, Communication.ApplicationLayerBase.Result.Positive, messageData[1]);
 
                             // Timing is read only when the response is exactly six bytes long.
                             // P2Server is bytes 2 and 3 taken big-endian, and P2ExtServer is bytes
@@ -350,10 +350,10 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                             switch ((SessionType)confirmToClient.Sessiontype)
                             {
                                 case SessionType.DefaultSession:
-                                case SessionType.Programmingsession:
+                                case SessionType.ProgrammingSession:
                                     log.DebugDebug("Changed to DefaultSession.");
                                     break;
-                                case SessionType.ExtendedDiagnostic:
+                                case SessionType.ExtendedDiagnosticSession:
                                     log.DebugDebug("Changed to NON-DefaultSession. Call StartSessionHandler");
                                     if (pendingSession.HasValue)
                                     {
@@ -397,7 +397,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
                         NegativeConfirmParams confirmToClient = new NegativeConfirmParams
                         {
-                            Result = Communication.ApplicationLayerBase.Result.Error,
+                            Result = Communication.ApplicationLayerBase.Result.Negative,
                             responseCode = messageData[2],
                             SI = messageData[1],
                             AddressInfo = ai
@@ -441,19 +441,19 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     // When any session other than ExtendedDiagnostic is sent successfully, the
                     // session and security managers for the address are reset; sessionType is the
                     // value from the latest Request.
-                    if (this.sessionType != SessionType.ExtendedDiagnostic)
+                    if (this.sessionType != SessionType.ExtendedDiagnosticSession)
                     {
                         ResetSessionAndSecurityManagers(ai);
                     }
 
-                    confirmToUser = new ReqConfirmParams(ai, si, Communication.ApplicationLayerBase.Result.Ok);
+                    confirmToUser = new ReqConfirmParams(ai, si, Communication.ApplicationLayerBase.Result.Positive);
                 }
                 else
                 {
                     // After a failed send no reply will come, so the entry keyed by the request's
                     // own target and addressing is removed; the result of LogError goes into the
                     // user confirm.
-                    confirmToUser = new ReqConfirmParams(ai, si, Communication.ApplicationLayerBase.Result.Error, LogError(Iso15765NetworkLayerPrimitive.Confirm, result, ai, exception));
+                    confirmToUser = new ReqConfirmParams(ai, si, Communication.ApplicationLayerBase.Result.Negative, LogError(Iso15765NetworkLayerPrimitive.Confirm, result, ai, exception));
                     //If error then just remove the request.
                     SRKey key = new SRKey(ai.TA, ai.TAType == TAType.Functional);
                     lock (this.pendingRequests)

@@ -91,7 +91,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
             // result is checked first, and messageData is read only when the network layer reports
             // success.
-            if (result == Communication.Iso15765.NetworkLayer.Result.Success)
+            if (result == Communication.Iso15765.NetworkLayer.Result.Ok)
             {
                 if (messageData[0] == ConfirmSI)
                 {
@@ -110,87 +110,87 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     // addressing to a constructor that reads that report's layout.
                     switch ((ReadDTCSubfunction)messageData[1])
                     {
-                        case ReadDTCSubfunction.ReportNumberOfDTCByStatusMask:
+                        case ReadDTCSubfunction.reportNumberOfDTCByStatusMask:
                             cp = new Iso14229Service.NumberOfDTCByStatusMaskConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportDTCByStatusMask:
+                        case ReadDTCSubfunction.reportDTCByStatusMask:
                             cp = new Iso14229Service.DTCByStatusMaskConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportDTCSnapshotIdentification:
+                        case ReadDTCSubfunction.reportDTCSnapshotIdentification:
                             cp = new Iso14229Service.DTCSnapshotIdentificationConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportDTCSnapshotRecordByDTCNumber:
+                        case ReadDTCSubfunction.reportDTCSnapshotRecordByDTCNumber:
                             cp = new Iso14229Service.DTCSnapshotRecordByDTCNumberConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportDTCSnapshotRecordByRecordNumber:
+                        case ReadDTCSubfunction.reportDTCSnapshotRecordByRecordNumber:
                             cp = new Iso14229Service.DTCSnapshotRecordByRecordNumberConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportDTCExtendedDataRecordByDTCNumber:
+                        case ReadDTCSubfunction.reportDTCExtendedDataRecordByDTCNumber:
                             cp = new Iso14229Service.DTCExtendedDataRecordByDTCNumberConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportNumberOfDTCBySeverityMaskRecord:
+                        case ReadDTCSubfunction.reportNumberOfDTCBySeverityMaskRecord:
                             cp = new Iso14229Service.NumberOfDTCBySeverityMaskRecordConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportDTCBySeverityMaskRecord:
+                        case ReadDTCSubfunction.reportDTCBySeverityMaskRecord:
                             cp = new Iso14229Service.DTCBySeverityMaskRecordConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportSeverityInformationOfDTC:
+                        case ReadDTCSubfunction.reportSeverityInformationOfDTC:
                             cp = new Iso14229Service.SeverityInformationOfDTCConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportSupportedDTC:
+                        case ReadDTCSubfunction.reportSupportedDTC:
                             cp = new Iso14229Service.SupportedDTCConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportFirstTestFailedDTC:
+                        case ReadDTCSubfunction.reportFirstTestFailedDTC:
                             cp = new Iso14229Service.FirstTestFailedDTCConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportFirstConfirmedDTC:
+                        case ReadDTCSubfunction.reportFirstConfirmedDTC:
                             cp = new Iso14229Service.FirstConfirmedDTCConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportMostRecentTestFailedDTC:
+                        case ReadDTCSubfunction.reportMostRecentTestFailedDTC:
                             cp = new Iso14229Service.MostRecentTestFailedDTCConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportMostRecentConfirmedDTC:
+                        case ReadDTCSubfunction.reportMostRecentConfirmedDTC:
                             cp = new Iso14229Service.MostRecentConfirmedDTCConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportMirrorMemoryDTCByStatusMask:
+                        case ReadDTCSubfunction.reportMirrorMemoryDTCByStatusMask:
                             cp = new Iso14229Service.MirrorMemoryDTCByStatusMaskConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportMirrorMemoryDTCExtendedDataRecordByDTCNumber:
+                        case ReadDTCSubfunction.reportMirrorMemoryDTCExtendedDataRecordByDTCNumber:
                             cp = new Iso14229Service.MirrorMemoryDTCExtendedDataRecordByDTCNumberConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportNumberOfMirrorMemoryDTCByStatusMask:
+                        case ReadDTCSubfunction.reportNumberOfMirrorMemoryDTCByStatusMask:
                             cp = new Iso14229Service.NumberOfMirrorMemoryDTCByStatusMaskConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportNumberOfEmissionsRelatedOBDDTCByStatusMask:
+                        case ReadDTCSubfunction.reportNumberOfEmissionsRelatedOBDDTCByStatusMask:
                             cp = new Iso14229Service.NumberOfEmissionsRelatedOBDDTCByStatusMaskConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportEmissionsRelatedOBDDTCByStatusMask:
+                        case ReadDTCSubfunction.reportEmissionsRelatedOBDDTCByStatusMask:
                             cp = new Iso14229Service.EmissionsRelatedOBDDTCByStatusMaskConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportDTCFaultDetectionCounter:
+                        case ReadDTCSubfunction.reportDTCFaultDetectionCounter:
                             cp = new Iso14229Service.DTCFaultDetectionCounterConfirmParams(ai, messageData);
                             break;
 
-                        case ReadDTCSubfunction.ReportDTCWithPermanentStatus:
+                        case ReadDTCSubfunction.reportDTCWithPermanentStatus:
                             cp = new Iso14229Service.DTCWithPermanentStatusConfirmParams(ai, messageData);
                             break;
 
@@ -206,7 +206,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     NegativeConfirmParams ncp = new NegativeConfirmParams();
                     ncp.AddressInfo = ai;
 
-                    ncp.Result = Communication.ApplicationLayerBase.Result.NegativeResponse;
+                    ncp.Result = Communication.ApplicationLayerBase.Result.Negative;
                     // SI is set from si rather than from the reply byte, which the condition has
                     // already shown to be equal.
                     ncp.SI = si;

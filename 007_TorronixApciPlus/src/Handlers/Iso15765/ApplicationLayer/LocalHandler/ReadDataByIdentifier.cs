@@ -10,7 +10,6 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
     using System;
     using Torronix.ApciPlus.Communication.ApplicationLayerBase;
     using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
-    using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.LocalHandler;
     using Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer;
     using Torronix.ApciPlus.Communication.Iso15765.NetworkLayer;
     using Torronix.ApciPlus.Error;
@@ -82,7 +81,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             Communication.Iso15765.NetworkLayer.Result result, uint timestamp)
         {
             log.DebugDebug("Indication");
-            if (result == Communication.Iso15765.NetworkLayer.Result.Success)
+            if (result == Communication.Iso15765.NetworkLayer.Result.Ok)
             {
                 log.DebugDebug("Respons for this service");
                 BaseConfirmParams cp = null;
@@ -128,7 +127,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     // 0x7F here.
                     cp = new NegativeConfirmParams()
                     {
-                        Result = Communication.ApplicationLayerBase.Result.NegativeResponse,
+                        Result = Communication.ApplicationLayerBase.Result.Negative,
                         NegativeResponseSI = messageData[0],
                         SI = messageData[1],
                         responseCode = messageData[2]

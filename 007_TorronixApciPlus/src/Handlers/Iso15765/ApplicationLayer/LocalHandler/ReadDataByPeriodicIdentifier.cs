@@ -15,7 +15,6 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
     using Torronix.ApciPlus.Communication.ApplicationLayerBase;
     using Torronix.ApciPlus.Communication.Iso11898.DatalinkLayer;
     using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
-    using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.LocalHandler;
     using Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer;
     using Torronix.ApciPlus.Communication.Iso15765.NetworkLayer;
     using Torronix.ApciPlus.Error;
@@ -34,7 +33,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
         /// Selects UUDT delivery, so periodic data are expected as raw data-link frames.
         /// </summary>
         public ReadDataByPeriodicIdentifier(ICoordinator coordinator)
-            : this(coordinator, PeriodicIndicationType.UUDT)
+            : this(coordinator, PeriodicIndicationType.UUDTIndication)
         {
         }
 
@@ -166,7 +165,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             log.DebugDebug("UUDT Indication to be processed");
             // In USDT mode periodic data arrive through Indication instead, so raw frames are
             // ignored.
-            if (periodicIndicationType != PeriodicIndicationType.UUDT)
+            if (periodicIndicationType != PeriodicIndicationType.UUDTIndication)
             {
                 return;
             }
@@ -228,7 +227,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             Communication.Iso15765.NetworkLayer.Result result, uint timestamp)
         {
             log.DebugDebug("Indication");
-            if (result == Communication.Iso15765.NetworkLayer.Result.Success)
+            if (result == Communication.Iso15765.NetworkLayer.Result.Ok)
             {
                 log.DebugDebug("Respons for this service");
                 BaseConfirmParams cp = null;
@@ -240,7 +239,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     // bytes are the record. It is raised to USDTIndication and the method returns
                     // without confirming. Lengths on this path come from messageData.Length rather
                     // than from length.
-                    if (periodicIndicationType == PeriodicIndicationType.USDT && messageData.Length > 1)
+                    if (periodicIndicationType == PeriodicIndicationType.USDTIndication && messageData.Length > 1)
                     { 
                         Iso14229Service.PeriodicUSDTIndicationParams confirmParams = new Iso14229Service.PeriodicUSDTIndicationParams(ai)
                         {
@@ -270,7 +269,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     // at index 2.
                     cp = new NegativeConfirmParams()
                     {
-                        Result = Communication.ApplicationLayerBase.Result.NegativeResponse,
+                        Result = Communication.ApplicationLayerBase.Result.Negative,
                         NegativeResponseSI = messageData[0],
                         SI = messageData[1],
                         responseCode = messageData[2]

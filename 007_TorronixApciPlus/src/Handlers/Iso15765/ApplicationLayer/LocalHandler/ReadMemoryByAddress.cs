@@ -22,7 +22,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
         /// Under ISO 14229 the positive response identifier is the request identifier plus 0x40, so
         /// 0x23 gives 0x63.
         /// </summary>
-        public ReadMemoryByAddress(Torronix.ApciPlus.Handlers.ApplicationLayerBase.ICoordinator coordinator) : base(coordinator, 0x23, 0x63) { }
+        public ReadMemoryByAddress(ICoordinator coordinator) : base(coordinator, 0x23, 0x63) { }
 
         public void Request(RequestParams request, TimingParameters tp) {
             base.Request(request, tp);

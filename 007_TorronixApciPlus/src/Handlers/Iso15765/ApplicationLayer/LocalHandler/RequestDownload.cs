@@ -24,7 +24,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler {
         /// </summary>
         new static private readonly DoubleLog dlog = new DoubleLog(typeof(RequestDownload));
 
-        internal RequestDownload(Torronix.ApciPlus.Handlers.ApplicationLayerBase.ICoordinator coordinator) : base(coordinator, 0x34, 0x74) { }
+        internal RequestDownload(ICoordinator coordinator) : base(coordinator, 0x34, 0x74) { }
 
         public void Request(RequestParams request) {
             base.Request(request, (TimingParameters?)null);
@@ -61,7 +61,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler {
                     else if (messageData[0] == 0x7F && messageData[1] == si) {
                         // A reply that starts with 0x7F and has si in its second byte is confirmed
                         // as a negative response, with its third byte as the response code.
-                        confirmParams = new NegativeConfirmParams() { Result = Communication.ApplicationLayerBase.Result.NegativeResponse, responseCode = messageData[2], SI = messageData[1] };
+                        confirmParams = new NegativeConfirmParams() { Result = Communication.ApplicationLayerBase.Result.Negative, responseCode = messageData[2], SI = messageData[1] };
                     }
                     else {
                         CommunicationException ex = new CommunicationException(CommunicationProblem.MessageDataFormatError, string.Format("received messageData:{0}", ByteArray.Format("{0:X2} ", messageData, (int)length)));

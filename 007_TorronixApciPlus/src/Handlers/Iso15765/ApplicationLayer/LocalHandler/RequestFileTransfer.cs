@@ -24,7 +24,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler {
         /// </summary>
         new static private readonly DoubleLog dlog = new DoubleLog(typeof(RequestFileTransfer));
 
-        internal RequestFileTransfer(Torronix.ApciPlus.Handlers.ApplicationLayerBase.ICoordinator coordinator) : base(coordinator, 0x38, 0x78) { }
+        internal RequestFileTransfer(ICoordinator coordinator) : base(coordinator, 0x38, 0x78) { }
 
         public void Request(RequestParams request) {
             base.Request(request, (TimingParameters?)null);
@@ -47,8 +47,8 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler {
                             // Only the AddFile and Replace modes are accepted, and any other mode
                             // value marks the reply as invalid.
                             switch (MOP) {
-                                case (int)ModeOfOperation.AddFile:
-                                case (int)ModeOfOperation.Replace: break;
+                                case (int)Communication.Iso14229.ApplicationLayer.ModeOfOperation.AddFile:
+                                case (int)Communication.Iso14229.ApplicationLayer.ModeOfOperation.ReplaceFile: break;
                                 default: BaseConfirmParams.MessageContentInvalid(string.Format("modeOfOperation = 0x{0:X2} is not supported.", MOP)); break;
                             }
                             byte LEN = messageData[2];
@@ -70,7 +70,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler {
                         }
                     }
                     else if (messageData[0] == 0x7F && messageData[1] == si) {
-                        confirmParams = new NegativeConfirmParams() { Result = Communication.ApplicationLayerBase.Result.NegativeResponse, responseCode = messageData[2], SI = messageData[1] };
+                        confirmParams = new NegativeConfirmParams() { Result = Communication.ApplicationLayerBase.Result.Negative, responseCode = messageData[2], SI = messageData[1] };
                     }
                     else {
                         CommunicationException ex = new CommunicationException(CommunicationProblem.MessageDataFormatError, string.Format("received messageData:{0}", ByteArray.Format("{0:X2} ", messageData, (int)length)));

@@ -165,7 +165,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
         /// </summary>
         private bool waitForDetectionConfirm;
         /// <summary>
-        /// When set, a Timeout or BusOff confirm ends detection at once instead of leading to
+        /// When set, a TimeoutA or BusOff confirm ends detection at once instead of leading to
         /// another resend.
         /// </summary>
         private bool breakOnTimeoutAOrError;
@@ -518,7 +518,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
                     // Transport failures are handled before the length check, so a failed
                     // indication is retried or forwarded even when its data is short.
-                    if (result != Result.Success)
+                    if (result != Result.Ok)
                     {
                         HandleNetworkLayerIndicationFailure(messageType, ai, messageData, length, result, timestamp);
                         return;
@@ -650,7 +650,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                         return;
                     }
 
-                    if (result != Result.Success)
+                    if (result != Result.Ok)
                     {
                         HandleNetworkLayerIndicationFailure(messageType, ai, messageData, length, result, timestamp);
                         return;
@@ -721,7 +721,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 StartTime = DateTime.Now;
             }
 
-            if (ai.TAType == TAType.Function && P3Timer.IsActive)
+            if (ai.TAType == TAType.Functional && P3Timer.IsActive)
             {
                 // 15765-2 Page 68, NOTE 2
                 return false;
@@ -763,7 +763,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     // Release as soon as possible if bus error.
                     if (!IsDisposed && this.NetworkLayerConfirmTimer.IsActive && ai.Equals(this.request.AI))
                     {
-                        if (result != Result.Success)
+                        if (result != Result.Ok)
                         {
                             ReleaseFunctionalSynchronization();
                         }
@@ -805,7 +805,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     // A failed send is repeated after the P3 timeout while retries remain. After
                     // the last one, the failure is forwarded as a confirm and the request ends
                     // with no timeout report.
-                    if (result != Result.Success)
+                    if (result != Result.Ok)
                     {
                         if(result == Result.BusOff)
                         {
@@ -887,11 +887,11 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
                     LastConfirmInDetectionMode = new MessageConfirm(messageType, ai, result, timestamp, exception);
 
-                    // With the break flag, a Timeout or BusOff confirm ends detection and
+                    // With the break flag, a TimeoutA or BusOff confirm ends detection and
                     // ConcludeDetectionTimeout reports it. In every other case the next resend is
                     // scheduled after RepeatRequestPeriod, even after a failure.
                     if (breakOnTimeoutAOrError && 
-                        (result == Result.Timeout ||
+                        (result == Result.TimeoutA ||
                         result == Result.BusOff))
                     {
                         ConcludeDetectionTimeout();
@@ -903,7 +903,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
                     // Without the break flag, a failed confirm is not forwarded here; only a
                     // bus-off reconnect is attempted before the scheduled resend.
-                    if (!breakOnTimeoutAOrError && result != Result.Success) // Detection mode must keep trying unless break flag set.
+                    if (!breakOnTimeoutAOrError && result != Result.Ok) // Detection mode must keep trying unless break flag set.
                     {
                         IBussOffHandler busOffHandler = (networkLayer != null) ? networkLayer as IBussOffHandler : networkLayerProvider as IBussOffHandler;
                         if (busOffHandler != null)
@@ -993,7 +993,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
         /// </summary>
         private bool IsFunctionalAndResponseAlreadyReceived(ushort sa)
         {
-            bool functionalAndResponseAlreadyReceived = (request.AI.TAType == TAType.Function) && respondedNodes.Contains(sa);
+            bool functionalAndResponseAlreadyReceived = (request.AI.TAType == TAType.Functional) && respondedNodes.Contains(sa);
             if (functionalAndResponseAlreadyReceived)
             {
                 log.Private.Debug("Indication ignored since response already received from 0x{0:X2}.", sa);
@@ -1747,7 +1747,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 Exception exception = GetReadError(P2Timer.Interval);
                 TimeoutToReceiver(TimeoutType.NoNetLayerConfirmation, request.AI, exception);
             }
-            else if (LastConfirmInDetectionMode.Result != Result.Success)
+            else if (LastConfirmInDetectionMode.Result != Result.Ok)
             {
                 ConfirmToReceiver(this.LastConfirmInDetectionMode.MessageType, this.LastConfirmInDetectionMode.Ai,
                     this.LastConfirmInDetectionMode.Result, this.LastConfirmInDetectionMode.Timestamp,
@@ -2003,7 +2003,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
         private bool IsFunctionalOrSuppressPositiveAnswer()
         {
-            return request.AI.TAType == TAType.Function || request.SuppressPositiveAnswer;
+            return request.AI.TAType == TAType.Functional || request.SuppressPositiveAnswer;
         }
 
         private bool IsSuppressPositiveAnswer()
@@ -2013,7 +2013,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
         
         private bool IsFunctional()
         {
-            return request.AI.TAType == TAType.Function;
+            return request.AI.TAType == TAType.Functional;
         }
 
         private bool IsPhysical()
@@ -2118,7 +2118,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 /*
                  *  Keep some delay if functional...
                  */
-                if (request.AI.TAType == TAType.Function)
+                if (request.AI.TAType == TAType.Functional)
                 {
                     /*
                      *  Try to let ongoing talks be finished before repeat.
@@ -2152,7 +2152,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
              */
             if (ai.TA == request.AI.SA)
             {
-                if (request.AI.TAType != TAType.Function)
+                if (request.AI.TAType != TAType.Functional)
                 {
                     /*
                      *         Target of Response = Source of Request (for functional requests, any source goes)

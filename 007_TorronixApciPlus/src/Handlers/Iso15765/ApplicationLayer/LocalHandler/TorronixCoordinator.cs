@@ -26,6 +26,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
     using Tea2Plus.Sessions;
     using Utilities;
     using IConnection = Communication.IConnection;
+    using SessionTarget = Communication.Iso15765.ApplicationLayer.SessionTarget;
 
     /// <summary>
     /// Coordinator for the application layer ISO 15765 communication.
@@ -276,7 +277,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             {
                 // Builds one physical SessionTarget per stored handler from its PhysicalAddress.
                 // The lazy Select is enumerated by the foreach that follows.
-                IEnumerable<SessionTarget> sessionTargets = physicalHandlers.Select(physicalHandler => new SessionTarget(physicalHandler.Value.PhysicalAddress, TAType.physical));
+                IEnumerable<SessionTarget> sessionTargets = physicalHandlers.Select(physicalHandler => new SessionTarget(physicalHandler.Value.PhysicalAddress, TAType.Physical));
                 foreach (var target in sessionTargets)
                 {
                     ClosePhysicalSessionHandler(target);
@@ -310,7 +311,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 // The functional target address is the broadcast address mapped from the
                 // application layer's connection.
                 IConnection connection = CommunicationBroker.Instance.GetConnection(AppLayer);
-                SessionTarget target = new SessionTarget(ConnectionToAddress<BroadcastAddress>.Instance.Get(connection), TAType.functional);
+                SessionTarget target = new SessionTarget(ConnectionToAddress<BroadcastAddress>.Instance.Get(connection), TAType.Functional);
 
                 if (sessionHandling != null)
                 {
@@ -365,7 +366,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
                     // TAType alone picks the path. Any type other than functional is treated as
                     // physical.
-                    handler = request.AI.TAType == TAType.functional ? GetFunctionalRequestHandler(request, receiver, out exception, blockNewRequests) : GetPhysicalRequestHandler(request, receiver, out exception);
+                    handler = request.AI.TAType == TAType.Functional ? GetFunctionalRequestHandler(request, receiver, out exception, blockNewRequests) : GetPhysicalRequestHandler(request, receiver, out exception);
                 }
 
                 if (handler != null)
@@ -550,7 +551,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 IReceiver handler;
                 // A functional confirm goes to exactly one handler: the session functional handler
                 // while one is reserved, otherwise the ordinary one.
-                if (ai.TAType == TAType.functional)
+                if (ai.TAType == TAType.Functional)
                 {
                     lock (syncObject)
                     {
@@ -647,7 +648,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             try
             {
                 RequestHandler newHandler = null;
-                if (request.AI.TAType == TAType.functional)
+                if (request.AI.TAType == TAType.Functional)
                 {
                     // While set, GetFunctionalRequestHandler refuses blocking functional requests.
                     // The finally clears it on every exit, including the early null return.

@@ -45,7 +45,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 		}
         internal override void Indication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result, uint timestamp)
         {
-            if (result == Result.SUCCESS)
+            if (result == Result.Ok)
             {
 				BaseConfirmParams confirm = null;
 
@@ -94,7 +94,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 				{
 					// A negative reply carries 0x7F, the echoed request identifier and the
 					// response code, in that order.
-					confirm = new NegativeConfirmParams { responseCode = messageData[2], Result = Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.UNSUCCESSFUL, SI = messageData[1] };
+					confirm = new NegativeConfirmParams { responseCode = messageData[2], Result = Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.Negative, SI = messageData[1] };
 				}
 				else   
 				{

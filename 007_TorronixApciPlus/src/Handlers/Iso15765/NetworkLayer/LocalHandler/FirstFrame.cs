@@ -18,7 +18,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
             : base( n_ai, N_Data, usePadding, converter )
         {
             m_PCI = new byte[2];
-            m_PCI[0] = (byte)N_PCItype.FirstFrame;
+            m_PCI[0] = (byte)((byte)N_PCItype.FirstFrame << 4);
             // Only the low 12 bits of FF_DL are encoded: for 300 (0x12C) the first byte gets 0x1
             // in its low nibble and the second byte gets 0x2C, while a length of 4096 would encode
             // as 0.
@@ -41,7 +41,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
             {
                 m_N_Data = new byte[0];
                 m_PCI = new byte[2];
-                m_PCI[0] = (byte)N_PCItype.FirstFrame;
+                m_PCI[0] = (byte)((byte)N_PCItype.FirstFrame << 4);
                 State = PduState.NotValid;
                 return;
             }

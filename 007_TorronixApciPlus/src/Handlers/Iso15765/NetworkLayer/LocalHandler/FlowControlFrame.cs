@@ -26,7 +26,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
             : base( n_ai, null, usePadding, converter )
         {
             m_PCI = new byte[3];
-            m_PCI[0] = (byte)N_PCItype.FlowControl;
+            m_PCI[0] = (byte)((byte)N_PCItype.FlowControl << 4);
             // The status is masked to its low 4 bits before being merged into the type byte.
             m_PCI[0] |= (byte)((byte)FS & 0xF);
             m_PCI[1] = BS;
@@ -52,7 +52,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
             // type byte and is marked not valid.
             if ((data == null) || (dlc < 3 + arbitrationOffset) || (dlc > data.Length))
             {
-                m_PCI[0] = (byte)N_PCItype.FlowControl;
+                m_PCI[0] = (byte)((byte)N_PCItype.FlowControl << 4);
                 State = PduState.NotValid;
                 return;
             }

@@ -159,7 +159,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
 
             // Start receiving L_Data Indications
             m_dataLinkLayer.L_Data.Indication += new L_Data.IndicationDelegate(L_DataIndication);
-            this.adaptiveBlockingSends = dataLinkLayer.L_Data is ApciPlus.Handlers.Iso11898.DatalinkLayer.IBlockingIso11898;
+            this.adaptiveBlockingSends = dataLinkLayer.L_Data is Torronix.ApciPlus.Handlers.Iso11898.DatalinkLayer.IBlockingIso11898;
 
             // Start PDU transmitter thread
             StartTransmitThread();
@@ -172,7 +172,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
         static DoubleLog CreateLog(ILogicalLinkControlServices dataLinkLayer)
         {
             string file = "15765-2";
-            ApciPlus.Handlers.Iso11898.DatalinkLayer.Rp1210.DatalinkLayerHandler rp1210 = dataLinkLayer as ApciPlus.Handlers.Iso11898.DatalinkLayer.Rp1210.DatalinkLayerHandler;
+            Torronix.ApciPlus.Handlers.Iso11898.DatalinkLayer.Rp1210.DatalinkLayerHandler rp1210 = dataLinkLayer as Torronix.ApciPlus.Handlers.Iso11898.DatalinkLayer.Rp1210.DatalinkLayerHandler;
             if (rp1210 != null)
             {
                 IConnection connection = rp1210.ConnectionInfo.Connection;
@@ -186,7 +186,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
         {
             // Returns the data link's read error for the given interval when it implements
             // IReadErrorable, and null otherwise.
-            var reader = m_dataLinkLayer as ApciPlus.Error.IReadErrorable;
+            var reader = m_dataLinkLayer as Torronix.ApciPlus.Error.IReadErrorable;
             if (reader != null)
             {
                 return reader.GetReadError(timeIntervalMs);
@@ -250,7 +250,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
             {
                 // Enabling is refused with a logged ArgumentException unless the data link
                 // supports the blocking API; disabling is always accepted.
-                if (value && !(this.m_dataLinkLayer.L_Data is ApciPlus.Handlers.Iso11898.DatalinkLayer.IBlockingIso11898))
+                if (value && !(this.m_dataLinkLayer.L_Data is Torronix.ApciPlus.Handlers.Iso11898.DatalinkLayer.IBlockingIso11898))
                 {
                     throw NetworkLayerHandler.log.Both.Error(new ArgumentException("Blocking API not supported by datalink layer handler.", "value"));
                 }
@@ -293,7 +293,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
                 {
                     WftMax = m_configuration.WftMax;
                     // Find out if we are using padding
-                    usePadding = (m_configuration.SendHandling & SendHandling.Padding) != 0;
+                    usePadding = (m_configuration.SendHandling & CanFrameHandling.Padding) != 0;
                 }
 
                 // Put a request in the Transmit queue
@@ -342,7 +342,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
                     WftMax = m_configuration.WftMax;
 
                     // Find out if we are using padding
-                    usePadding = (m_configuration.SendHandling & SendHandling.Padding) != 0;
+                    usePadding = (m_configuration.SendHandling & CanFrameHandling.Padding) != 0;
                 }
 
                 // Put a request in the Transmit queue                
@@ -438,10 +438,10 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
                 lock (m_configuration.Lock)
                 {
                     duplex = Configuration.Duplex;
-                    // Padding is expected on reception unless the NoPadding receive flag is set;
+                    // Padding is expected on reception unless the Optimization receive flag is set;
                     // sendWithPadding governs the flow control frames this reception will produce.
-                    usePadding = (m_configuration.ReceiveHandling & ReceiveHandling.NoPadding) == 0;
-                    sendWithPadding = (m_configuration.SendHandling & SendHandling.Padding) == SendHandling.Padding;
+                    usePadding = (m_configuration.ReceiveHandling & CanFrameHandling.Optimization) == 0;
+                    sendWithPadding = (m_configuration.SendHandling & CanFrameHandling.Padding) == CanFrameHandling.Padding;
                 }
 
                 // With padding expected, any frame shorter than 8 bytes is dropped without a
@@ -571,12 +571,12 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
                         if (!reception.Append(pdu))
                         {
                             // A rejected consecutive frame aborts the reception: it is removed
-                            // first, then reported with UnknownSequenceNumber and the data
+                            // first, then reported with WrongSN and the data
                             // received so far.
                             m_receiveQueue.Remove(reception);
 
                             N_SDU reception_sdu = reception.SDU;
-                            Invoke(reception_sdu.MessageType, reception_sdu.AI, reception_sdu.MessageData, reception_sdu.Length, Result.UnknownSequenceNumber, timeStamp);
+                            Invoke(reception_sdu.MessageType, reception_sdu.AI, reception_sdu.MessageData, reception_sdu.Length, Result.WrongSN, timeStamp);
 
                             return;
                         }
@@ -624,7 +624,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
                     this.trafficLog.Both.Traffic(new Iso157652MessageReceive(Iso157652MessageReceive.Primitive.Received, reception_sdu.AI, reception_sdu.MessageData, reception_sdu.Length, timeStamp));
 
                     // Indicate N_USData Result
-                    Invoke(reception_sdu.MessageType, reception_sdu.AI, reception_sdu.MessageData, reception_sdu.Length, Result.Success, timeStamp);
+                    Invoke(reception_sdu.MessageType, reception_sdu.AI, reception_sdu.MessageData, reception_sdu.Length, Result.Ok, timeStamp);
                 }
             }
         }
@@ -632,7 +632,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
         /// <summary>
         /// Adds the first PDU to a new reception and queues it. If the queue refuses it while a
         /// reception for the same address exists, the old one is removed and reported as
-        /// UnknownSequenceNumber, and the new one takes its place. Returns false when the first PDU
+        /// WrongSN, and the new one takes its place. Returns false when the first PDU
         /// is rejected or no replacement was possible.
         /// </summary>
         private bool HandleNewReception(Reception reception, N_PDU pdu, uint timeStamp)
@@ -651,7 +651,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
 
                     N_SDU existing_sdu = existing.SDU;
 
-                    Invoke(existing_sdu.MessageType, existing_sdu.AI, existing_sdu.MessageData, existing_sdu.Length, Result.UnknownSequenceNumber, timeStamp);
+                    Invoke(existing_sdu.MessageType, existing_sdu.AI, existing_sdu.MessageData, existing_sdu.Length, Result.WrongSN, timeStamp);
 
                     m_receiveQueue.Add(reception);
                     return true;
@@ -678,9 +678,9 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
 
                 m_receiveQueue.Remove(reception);
 
-                Result result = Result.Timeout;
+                Result result = Result.TimeoutCr;
                 // Expiry in TimingA is reported as TimeoutA; every other timing phase gives the
-                // general Timeout.
+                // TimeoutCr.
                 if (reception.Timing == TimingType.TimingA)
                 {
                     result = Result.TimeoutA;

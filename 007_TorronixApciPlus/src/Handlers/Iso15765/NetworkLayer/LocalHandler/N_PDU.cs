@@ -172,10 +172,10 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
             {
                 Identifier id = new Identifier();
 
-                // Mixed format asks the converter for a FixedAddressing identifier, otherwise for
-                // NormalFixedAddressing. The extra bytes the converter returns are discarded, and
+                // Mixed format asks the converter for a RemoteDiagnostics identifier, otherwise
+                // for Diagnostics. The extra bytes the converter returns are discarded, and
                 // a failed mapping throws.
-                MessageType msgType = (m_format == AddressingFormat.Mixed) ? MessageType.FixedAddressing : MessageType.NormalFixedAddressing;
+                MessageType msgType = (m_format == AddressingFormat.Mixed) ? MessageType.RemoteDiagnostics : MessageType.Diagnostics;
                 byte[] dummy;
                 if (!converter.TryGetCanIdFromAI(msgType, m_N_AI, out id, out dummy))
                 {

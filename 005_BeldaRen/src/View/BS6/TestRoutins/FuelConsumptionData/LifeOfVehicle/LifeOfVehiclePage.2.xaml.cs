@@ -1,20 +1,14 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.ViewModel.BS6.TestRoutins;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
-using BeldaRen.Application;
-using BeldaRen.Logger;
-using BeldaRen.ViewModel;
 using BeldaRen.Views;
-using BeldaRen.Helpers;
 using BeldaRen.Converters;
 using BeldaRen.Controls;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LifeOfVehiclePage : BasePage
     {
         private double gridHeight;
@@ -164,7 +158,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
             G1Minus = new Image { Source = "ic_minus", IsVisible = false };
             EmsView.Children.Add(CreateSectionHeader("Time", G1Icon_Tapped, G1Add, G1Minus, resources), 0, 0);
 
-            Time_List = CreateSectionList("TimeList", CreateTimeListCell);
+            Time_List = CreateSectionList("TimeList", LoadDataTemplate);
             Time_List.ItemTapped += TimeList_ItemTapped;
             G1MainGrid = new Grid();
             G1MainGrid.Children.Add(Time_List);
@@ -177,7 +171,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
             G2Minus = new Image { Source = "ic_minus", IsVisible = false };
             EmsView.Children.Add(CreateSectionHeader("Fuel", G2Icon_Tapped, G2Add, G2Minus, resources), 0, 3);
 
-            Fuel_List = CreateSectionList("FuelList", CreateFuelListCell);
+            Fuel_List = CreateSectionList("FuelList", LoadDataTemplate);
             Fuel_List.ItemTapped += FuelList_ItemTapped;
             G2MainGrid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand };
             G2MainGrid.Children.Add(Fuel_List);
@@ -190,7 +184,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
             G3Minus = new Image { Source = "ic_minus", IsVisible = false };
             EmsView.Children.Add(CreateSectionHeader("Distance", G3Icon_Tapped, G3Add, G3Minus, resources), 0, 6);
 
-            Distance_List = CreateSectionList("DistanceList", CreateDistanceListCell);
+            Distance_List = CreateSectionList("DistanceList", LoadDataTemplate);
             Distance_List.ItemTapped += DistanceList_ItemTapped;
             G3MainGrid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand };
             G3MainGrid.Children.Add(Distance_List);
@@ -269,95 +263,5 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
             return list;
         }
 
-        async void BtnBackClicked(System.Object sender, System.EventArgs e)
-        {
-            // The flag is cleared before ending the test, so the view model knows this exit is not
-            // a move to the next step.
-            LifeOfVehicleViewModel.NavigateFlag = false;
-            await LifeOfVehicleViewModel.TeminateTestAsync();
-        }
-
-        async void BtnHomeClicked(System.Object sender, System.EventArgs e)
-        {
-            LifeOfVehicleViewModel.NavigateFlag = false;
-            await LifeOfVehicleViewModel.TeminateTestAsync();
-        }
-
-        async void BtnExitClicked(System.Object sender, System.EventArgs e)
-        {
-            LifeOfVehicleViewModel.NavigateFlag = false;
-            await LifeOfVehicleViewModel.TeminateTestAsync();
-        }
-
-        void G1Icon_Tapped(System.Object sender, System.EventArgs e)
-        {
-            // The icons and height are set from the flag's value before it flips, so a section
-            // whose flag is true expands to gridHeight and shows the minus icon; the flag is then
-            // inverted, so the next tap collapses it to zero.
-            G1Add.IsVisible = !LifeOfVehicleViewModel.ShowTimeList;
-            G1Minus.IsVisible = LifeOfVehicleViewModel.ShowTimeList;
-            G1MainGrid.HeightRequest = (LifeOfVehicleViewModel.ShowTimeList)? gridHeight : 0;
-            // Flipping the flag after the layout changes keeps the next tap doing the opposite;
-            // moving this line above them would invert every section's behaviour.
-            LifeOfVehicleViewModel.ShowTimeList = (LifeOfVehicleViewModel.ShowTimeList == true) ? false : true;
-        }
-
-        void G2Icon_Tapped(System.Object sender, System.EventArgs e)
-        {
-            G2Add.IsVisible = !LifeOfVehicleViewModel.ShowFuelList;
-            G2Minus.IsVisible = LifeOfVehicleViewModel.ShowFuelList;
-            G2MainGrid.HeightRequest = (LifeOfVehicleViewModel.ShowFuelList) ? gridHeight : 0;
-
-            LifeOfVehicleViewModel.ShowFuelList = (LifeOfVehicleViewModel.ShowFuelList == true) ? false : true;
-        }
-
-        void G3Icon_Tapped(System.Object sender, System.EventArgs e)
-        {
-            G3Add.IsVisible = !LifeOfVehicleViewModel.ShowDistanceList;
-            G3Minus.IsVisible = LifeOfVehicleViewModel.ShowDistanceList;
-            G3MainGrid.HeightRequest = (LifeOfVehicleViewModel.ShowDistanceList) ? gridHeight : 0;
-            LifeOfVehicleViewModel.ShowDistanceList = (LifeOfVehicleViewModel.ShowDistanceList == true) ? false : true;
-        }
-
-        async void BtnContinue_Clicked(System.Object sender, System.EventArgs e)
-        {
-            // Continuing needs a connected diagnostic interface; without one the user is told
-            // where to connect and the page stays put.
-            if (!AppState.Connected)
-            {
-                // Android and other platforms name the connection screen differently, so the hint
-                // text differs per platform.
-                if (DeviceInfo.Platform == DevicePlatform.Android)
-                {
-                    await UserDialogs.Instance.AlertAsync("Please connect to VCADS from setting."
-                        , "Connection Required", "OK");
-                }
-                else
-                {
-                    await UserDialogs.Instance.AlertAsync("Please connect to VCADS from Find my teacher."
-                        , "Connection Required", "OK");
-                }
-                return;
-            }
-            // The flag is set before navigating so the view model treats this as a forward move
-            // rather than an exit.
-            LifeOfVehicleViewModel.NavigateFlag = true;
-            await LifeOfVehicleViewModel.NavigateAsync();
-        }
-
-        void TimeList_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
-        {
-
-        }
-
-        void FuelList_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
-        {
-
-        }
-
-        void DistanceList_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
-        {
-
-        }
     }
 }

@@ -1,21 +1,11 @@
-using BeldaRen.DataObjects;
-using BeldaRen.Helpers;
-using BeldaRen.ViewModels.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle;
 using BeldaRen.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LifeOfVehiclePage : BasePage
     {
-        public LifeOfVehiclePage()
-        {
-            this.InitializeComponent();
-
-            BindingContext = new LifeOfVehicleViewModel();
-        }
 
         /// <summary>
         /// Builds each list row as three columns: description, value and unit, bound to the item's

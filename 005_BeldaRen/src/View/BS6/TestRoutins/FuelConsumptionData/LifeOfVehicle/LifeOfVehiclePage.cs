@@ -1,9 +1,3 @@
-using ApciPlus.Target.Core;
-using BeldaRen.Business.Activity;
-using BeldaRen.Business.Exceptions;
-using BeldaRen.Business.Execution;
-using BeldaRen.Business.Parameters;
-using BeldaRen.Styles;
 using BeldaRen.View.BS6.LiveParameter;
 using BeldaRen.Views;
 using log4net;
@@ -13,7 +7,6 @@ using System.Linq;
 using System.Windows.Input;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.RequestObjects;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming;

@@ -7,18 +7,11 @@ using System.Threading.Tasks;
 using BeldaRen.Controls;
 using BeldaRen.Factory;
 using BeldaRen.Models;
-using BeldaRen.Resources;
-using BeldaRen.Utilities;
 using BeldaRen.View.BS6.LiveParameter;
-using BeldaRen.View.BS6.ResultSummary;
-using BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.FuelDistance;
-using BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.FuelDistanceCompare;
-using BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.FuelIdleFuelData;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Products;
-using Torronix.Apis.Domain.Products.Extensions;
 using Torronix.Apis.Logging.OnlineLogProvider;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
@@ -30,6 +23,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LifeOfVehiclePage : BasePage
     {
@@ -195,10 +189,6 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
         /// grouping and stop happen once.
         /// </summary>
         bool IsFirstTime = true;
-        public List<ParameterSelectedModel> TimeList { get; set; }
-        public List<ParameterSelectedModel> FuelList { get; set; }
-        public List<ParameterSelectedModel> DistanceList { get; set; }
-        public List<ParameterSelectedModel> AllParameterList { get; set; }
         /// <summary>
         /// Para maps each ECU node to the parameter codes monitored on it; it is filled once per
         /// page and handed to the monitoring operation.
@@ -219,7 +209,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
                 Parameters = new List<string>();
                 // The parameter map is passed whole, so Para must already hold every node and code
                 // before this runs; 5 is passed as a uint to the monitoring operation.
-                parameterMonitoring = new ParameterMonitoring(this.activityScheduler, "AB000001", Log.Logger, new ParameterMonitoringOperation(Para, (uint)5), default(Guid));
+                parameterMonitoring = new ParameterMonitoring(this.activityScheduler, "AB000001", Log, new ParameterMonitoringOperation(Para, (uint)5), default(Guid));
 
                 var signal = new ManualResetEvent(false);
                 var listOfResponses = new List<Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces.IResponse>();

@@ -28,6 +28,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     public partial class ServiceTripPage : BasePage
     {
         #region Group Parameter
@@ -331,7 +332,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                   activityScheduler,
                   "XW000002",
                   routineDefinition,
-                  AppLogger.Log,
+                  serviceFactory.Log,
                   parameterMonitoring);
                 // The error and completion callbacks both set this signal, so the wait ends on
                 // either path; the captured exception is rethrown afterwards so the awaiting
@@ -395,7 +396,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
         {
             return Task.Run(() =>
             {
-                var reader = new NodeReader(activityScheduler, AppLogger.Log, new List<NodeId>(), NodeProperties.PartNumbers);
+                var reader = new NodeReader(activityScheduler, serviceFactory.Log, new List<NodeId>(), NodeProperties.PartNumbers);
                 var nodes = new List<Node>();
 
                 Exception exception = null;

@@ -1,12 +1,7 @@
 using Acr.UserDialogs;
-using BeldaRen.Constants;
-using BeldaRen.Controller;
 using BeldaRen.Controls;
 using BeldaRen.Converters;
-using BeldaRen.EBServices.Controller;
 using BeldaRen.Model;
-using BeldaRen.Resx;
-using BeldaRen.Utilities;
 using BeldaRen.Views;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
@@ -20,6 +15,25 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
 {
     public partial class ServiceTripPage : BasePage
     {
+        private Label txtTitle;
+        private ImageButton btn_home;
+        private ImageButton btn_exit;
+        private Grid EmsView;
+        private Image G1Add;
+        private Image G1Minus;
+        private Grid G1MainGrid;
+        private ListView Time_List;
+        private Image G2Add;
+        private Image G2Minus;
+        private Grid G2MainGrid;
+        private ListView Fuel_List;
+        private Image G3Add;
+        private Image G3Minus;
+        private Grid G3MainGrid;
+        private ListView Distance_List;
+        private ButtonText btnReset;
+        private ButtonText BtnContinue;
+
         /// <summary>
         /// Builds the page in code; each list template gets its ancestor chain so it can resize
         /// those containers when rows change.
@@ -193,7 +207,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
             };
             Time_List.SetBinding(ListView.ItemsSourceProperty, "TimeList");
             Time_List.ItemTapped += TimeList_ItemTapped;
-            var timeTemplateLoader = new TimeListTemplate { root = this };
+            var timeTemplateLoader = new xt { root = this };
             var timeTemplate = new DataTemplate(timeTemplateLoader.LoadDataTemplate);
             timeTemplateLoader.parentValues = new object[] { timeTemplate, Time_List, G1MainGrid, timeListGrid, EmsView, scrollView, contentGrid, rootGrid, this };
             Time_List.ItemTemplate = timeTemplate;
@@ -242,7 +256,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
             };
             Fuel_List.SetBinding(ListView.ItemsSourceProperty, "FuelList");
             Fuel_List.ItemTapped += FuelList_ItemTapped;
-            var fuelTemplateLoader = new FuelListTemplate { root = this };
+            var fuelTemplateLoader = new xt { root = this };
             var fuelTemplate = new DataTemplate(fuelTemplateLoader.LoadDataTemplate);
             fuelTemplateLoader.parentValues = new object[] { fuelTemplate, Fuel_List, G2MainGrid, fuelListGrid, EmsView, scrollView, contentGrid, rootGrid, this };
             Fuel_List.ItemTemplate = fuelTemplate;
@@ -291,7 +305,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
             };
             Distance_List.SetBinding(ListView.ItemsSourceProperty, "DistanceList");
             Distance_List.ItemTapped += DistanceList_ItemTapped;
-            var distanceTemplateLoader = new DistanceListTemplate { root = this };
+            var distanceTemplateLoader = new xt { root = this };
             var distanceTemplate = new DataTemplate(distanceTemplateLoader.LoadDataTemplate);
             distanceTemplateLoader.parentValues = new object[] { distanceTemplate, Distance_List, G3MainGrid, distanceListGrid, EmsView, scrollView, contentGrid, rootGrid, this };
             Distance_List.ItemTemplate = distanceTemplate;

@@ -7,6 +7,9 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
     {
         private sealed partial class xt
         {
+            internal object[] parentValues;
+            internal ServiceTripPage root;
+
             // Row template: description, value and unit of one fuel consumption parameter.
             internal object LoadDataTemplate()
             {

@@ -1,8 +1,4 @@
-using BeldaRen.DataBase.Interface;
-using BeldaRen.DataBase.Model;
-using BeldaRen.DataBase.Service;
 using BeldaRen.Factory;
-using BeldaRen.Interface;
 using BeldaRen.Models;
 using BeldaRen.View.BS6.LiveParameter;
 using BeldaRen.Views;
@@ -18,7 +14,6 @@ using System.Threading.Tasks;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
-using Torronix.Apis.ProductCommunication.Infrastructure.Exceptions;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
@@ -30,6 +25,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceTripPage : BasePage
     {
@@ -266,7 +262,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                 parameterMonitoring = new ParameterMonitoring(
                 activityScheduler,
                 "XW000002",
-                SessionLogging.Log,
+                serviceFactory.Log,
                 new ParameterMonitoringOperation(
                     Para,
                     5

@@ -1,20 +1,34 @@
-using BeldaRen.ConfirmResource;
-using BeldaRen.Resx;
 using BeldaRen.ViewModels;
 using BeldaRen.ViewModels.BS6.TestRoutinesData_OBDII.LifeOfVehicle_OBDII;
 using BeldaRen.Views;
 using System;
 using System.Reactive.Linq;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Jobs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_OBDII
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LifeOfVehicle_OBDII_Page : BasePage
     {
+        private Label txtTitle;
+        private ImageButton btn_home;
+        private ImageButton btn_exit;
+        private Grid EmsView;
+        private Image G1Add;
+        private Image G1Minus;
+        private Grid G1MainGrid;
+        private ListView Time_List;
+        private Image G2Add;
+        private Image G2Minus;
+        private Grid G2MainGrid;
+        private ListView Fuel_List;
+        private Image G3Add;
+        private Image G3Minus;
+        private Grid G3MainGrid;
+        private ListView Distance_List;
+        private Controls.ButtonText BtnContinue;
+
         public LifeOfVehicle_OBDII_Page()
         {
             InitializeComponent();
@@ -165,7 +179,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 
             Time_List = CreateList("TimeList");
             Time_List.ItemTapped += TimeList_ItemTapped;
-            Time_List.ItemTemplate = new DataTemplate(new TimeListTemplate { root = this }.LoadDataTemplate);
+            Time_List.ItemTemplate = new DataTemplate(new ws { root = this }.LoadDataTemplate);
             G1MainGrid = new Grid();
             G1MainGrid.Children.Add(Time_List);
             EmsView.Children.Add(CreateListHolder(1, G1MainGrid));
@@ -177,7 +191,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 
             Fuel_List = CreateList("FuelList");
             Fuel_List.ItemTapped += FuelList_ItemTapped;
-            Fuel_List.ItemTemplate = new DataTemplate(new FuelListTemplate { root = this }.LoadDataTemplate);
+            Fuel_List.ItemTemplate = new DataTemplate(new ws { root = this }.LoadDataTemplate);
             G2MainGrid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand };
             G2MainGrid.Children.Add(Fuel_List);
             EmsView.Children.Add(CreateListHolder(4, G2MainGrid));
@@ -189,7 +203,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 
             Distance_List = CreateList("DistanceList");
             Distance_List.ItemTapped += DistanceList_ItemTapped;
-            Distance_List.ItemTemplate = new DataTemplate(new DistanceListTemplate { root = this }.LoadDataTemplate);
+            Distance_List.ItemTemplate = new DataTemplate(new ws { root = this }.LoadDataTemplate);
             G3MainGrid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand };
             G3MainGrid.Children.Add(Distance_List);
             EmsView.Children.Add(CreateListHolder(7, G3MainGrid));

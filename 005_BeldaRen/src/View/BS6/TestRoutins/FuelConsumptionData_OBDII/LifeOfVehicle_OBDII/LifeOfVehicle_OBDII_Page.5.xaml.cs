@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_OBDII
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LifeOfVehicle_OBDII_Page : BasePage
     {
         /// <summary>
@@ -66,18 +65,5 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
             });
         }
 
-        /// <summary>
-        /// Page resources are checked first, so a page-level style overrides an application style
-        /// with the same key.
-        /// </summary>
-        private Style FindStyle(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return (Style)value;
-            }
-            // Throws if the key is in neither dictionary.
-            return (Style)Application.Current.Resources[key];
-        }
     }
 }

@@ -7,6 +7,8 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 	{
 		private sealed partial class ws
 		{
+			internal LifeOfVehicle_OBDII_Page root;
+
 			/// <summary>
 			/// Loads the data template.
 			/// </summary>
@@ -18,13 +20,13 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 				var dataCell = new ViewCell { Height = 55 };
 
 				var dataGrid = new Grid { VerticalOptions = LayoutOptions.CenterAndExpand };
-				dataGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
+				dataGrid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") });
 				var grid = new Grid { RowSpacing = 2, Children = { } };
 				// Description takes the remaining width after the fixed 100 and 55 columns, e.g.
 				// 400 wide leaves 245.
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("100") });
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("55") });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("100") });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("55") });
 				// Hard cast; a missing style key throws when the row is built, not at startup.
 				var labelStyleDD = (Style)Application.Current.Resources["labelStyleHS"];
 				var lblDescription = new Label

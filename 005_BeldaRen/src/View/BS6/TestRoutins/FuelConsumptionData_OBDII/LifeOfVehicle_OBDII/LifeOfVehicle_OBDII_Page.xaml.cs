@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using BeldaRen.Controls;
 using BeldaRen.Factory;
-using BeldaRen.Library;
 using BeldaRen.Models;
 using BeldaRen.View.BS6.LiveParameter;
 using BeldaRen.Views;
@@ -22,6 +21,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LifeOfVehicle_OBDII_Page : BasePage
     {

@@ -7,7 +7,6 @@ using BeldaRen.Models;
 using BeldaRen.View.BS6.LiveParameter;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
-using Torronix.Apis.ProductCommunication.Infrastructure.Tracking;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using BeldaRen.View.TestRoutins.UreaSprayTest;
@@ -29,8 +28,8 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
         /// </summary>
         public void FinalGroupedParameterList()
         {
-            List<ParameterGroup<string, List<ParameterSelectedModel>>> groups = AllParameterList.GroupBy(u => u.GroupName)
-                                               .Select(grp => new ParameterGroup<string, List<ParameterSelectedModel>>(grp.Key, grp.ToList()))
+            List<ListGrouping<string, List<ParameterSelectedModel>>> groups = AllParameterList.GroupBy(u => u.GroupName)
+                                               .Select(grp => new ListGrouping<string, List<ParameterSelectedModel>>(grp.Key, grp.ToList()))
                                                .ToList();
             foreach (var item in groups)
             {
@@ -274,7 +273,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                     Node = this.node
                 };
 
-                this.routineExecutor = new RoutineWithMonitoring(this.activityScheduler, "XW000002", routineDefinition, Comman.Log, parameterMonitoring);
+                this.routineExecutor = new RoutineWithMonitoring(this.activityScheduler, "XW000002", routineDefinition, serviceFactory.Log, parameterMonitoring);
                 var signal = new ManualResetEvent(false);
                 Exception exception = null;
                 // The response is serialized back to JSON and checked by text. Any response whose
@@ -331,7 +330,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
         {
             return Task.Run(() =>
             {
-                var nodeReader = new NodeReader(activityScheduler, Comman.Log, new List<Torronix.Apis.Domain.Products.NodeId>(), NodeProperties.Identification);
+                var nodeReader = new NodeReader(activityScheduler, serviceFactory.Log, new List<Torronix.Apis.Domain.Products.NodeId>(), NodeProperties.Identification);
                 var nodes = new List<Torronix.Apis.Domain.Products.Node>();
 
                 Exception exception = null;

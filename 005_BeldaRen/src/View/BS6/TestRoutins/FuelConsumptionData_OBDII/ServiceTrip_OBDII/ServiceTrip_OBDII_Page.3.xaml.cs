@@ -8,6 +8,24 @@ using Xamarin.Forms.Internals;
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OBDII {
 
     public partial class ServiceTrip_OBDII_Page : BasePage {
+        private Label txtTitle;
+        private ImageButton btn_home;
+        private ImageButton btn_exit;
+        private Grid EmsView;
+        private Image G1Add;
+        private Image G1Minus;
+        private Grid G1MainGrid;
+        private ListView Time_List;
+        private Image G2Add;
+        private Image G2Minus;
+        private Grid G2MainGrid;
+        private ListView Fuel_List;
+        private Image G3Add;
+        private Image G3Minus;
+        private Grid G3MainGrid;
+        private ListView Distance_List;
+        private ButtonText btnReset;
+        private ButtonText BtnContinue;
 
         private void InitializeComponent() {
             txtTitle = new Label();
@@ -177,7 +195,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
             G2MainGrid.VerticalOptions = LayoutOptions.FillAndExpand;
             ConfigureList(Fuel_List, "FuelList", FuelList_ItemTapped);
             var fuelTemplate = new DataTemplate();
-            var fuelTemplateLoader = new wh {
+            var fuelTemplateLoader = new wg {
                 parentValues = new object[] { fuelTemplate, Fuel_List, G2MainGrid, fuelListGrid, EmsView, scrollView, contentGrid, rootGrid, this },
                 root = this
             };
@@ -194,7 +212,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
             G3MainGrid.VerticalOptions = LayoutOptions.FillAndExpand;
             ConfigureList(Distance_List, "DistanceList", DistanceList_ItemTapped);
             var distanceTemplate = new DataTemplate();
-            var distanceTemplateLoader = new wi {
+            var distanceTemplateLoader = new wg {
                 parentValues = new object[] { distanceTemplate, Distance_List, G3MainGrid, distanceListGrid, EmsView, scrollView, contentGrid, rootGrid, this },
                 root = this
             };
@@ -318,6 +336,18 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
             nameScope.RegisterName(name, element);
             if (element.StyleId == null) {
                 element.StyleId = name;
+            }
+        }
+
+        /// <summary>
+        /// Loads the row template of the time, fuel and distance lists for a DataTemplate.
+        /// </summary>
+        private sealed class wg {
+            internal object[] parentValues;
+            internal ServiceTrip_OBDII_Page root;
+
+            internal object LoadDataTemplate() {
+                return root.CreateParameterItemTemplate().CreateContent();
             }
         }
     }

@@ -1,4 +1,3 @@
-using BeldaRen.Validation;
 using BeldaRen.Views;
 using BeldaRen.ViewModels;
 using Rg.Plugins.Popup.Extensions;
@@ -7,29 +6,17 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.Services;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Request;
-using BeldaRen.Propeller;
 using PCLStorage;
 using BeldaRen.Models;
-using BeldaRen.ECUProvider.Routines;
-using BeldaRen.BS6;
-using BeldaRen.BS6.TestRoutins.ReadCode_BS6;
-using BeldaRen.BS6.TestRoutins.ReadEngineDetails_BS6;
 using Newtonsoft.Json;
 using MigraDocCore.DocumentObjectModel;
 using MigraDocCore.DocumentObjectModel.Tables;
 using PdfSharpCore.Pdf;
 using MigraDocCore.Rendering;
 using Acr.UserDialogs;
-using BeldaRen.ECUProvider.Faults;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Response;
-using BeldaRen.ECUProvider;
-using Torronix.Apis.ProductCommunication.Scheduler.Routines.FaultManagement;
-using BeldaRen.ECUProvider.Routines.CustomRoutines;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OBDII
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceTrip_OBDII_Page : BasePage
     {
         public ServiceTrip_OBDII_Page()

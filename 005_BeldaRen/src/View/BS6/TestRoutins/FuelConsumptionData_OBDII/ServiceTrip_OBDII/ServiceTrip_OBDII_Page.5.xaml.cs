@@ -1,27 +1,14 @@
-using BeldaRen.ApciService;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages;
-using BeldaRen.Common;
 using BeldaRen.Model;
-using BeldaRen.ECULib.ECUFactory;
-using BeldaRen.Utilities;
-using BeldaRen.ViewModel.Common;
-using BeldaRen.ViewModel.DpdDataViewModel;
-using BeldaRen.ViewModel.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OBDII;
 using Acr.UserDialogs;
-using BeldaRen.Resources;
-using I18N.Resources;
 using log4net;
 using Torronix.Apis.Logging;
-using BeldaRen.ECULib.ECUUtilities;
-using BeldaRen.ECULib.OBD2.DataViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BeldaRen.Views.DTC_OBDII;
 using BeldaRen.Views;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OBDII
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceTrip_OBDII_Page : BasePage
     {
         private DataTemplate CreateServiceTripItemTemplate()

@@ -1,9 +1,7 @@
 using BeldaRen.Factory;
 using BeldaRen.Models;
-using BeldaRen.View.BS6.GlowPlug;
 using BeldaRen.View.BS6.LiveParameter;
 using BeldaRen.Views;
-using BeldaRen.Views.BS6;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -21,6 +19,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OBDII
 {
+    using Node = Torronix.Apis.Domain.Products.Node;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceTrip_OBDII_Page : BasePage
     {
@@ -42,10 +41,6 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
         List<ParameterSelectedModel> fuelList;
         List<ParameterSelectedModel> distanceList;
         List<ParameterSelectedModel> allTemperatureParameterList;
-        public List<ParameterSelectedModel> TimeList { get; set; }
-        public List<ParameterSelectedModel> FuelList { get; set; }
-        public List<ParameterSelectedModel> DistanceList { get; set; }
-        public List<ParameterSelectedModel> AllParameterList { get; set; }
         public List<string> _parameter { get; set; }
         public List<string> Parameters { get; set; }
         /// <summary>

@@ -1,0 +1,9 @@
+namespace Torronix.ApciPlus.Architecture.Results
+{
+  /// <summary>
+  /// The parameter histories collected by a parameter monitoring.
+  /// </summary>
+  public interface IParameterMonitoringResult
+  {
+  }
+}

@@ -1,0 +1,9 @@
+namespace Torronix.ApciPlus.Architecture.ValueRecord
+{
+    /// <summary>
+    /// A primitive value record holding a boolean value.
+    /// </summary>
+    public interface IBoolRecord : IPrimitiveRecord
+    {
+    }
+}

@@ -1,0 +1,43 @@
+/*
+ * Handles the tester present service (0x3E). The requests go through ServiceBase, and a positive response is parsed by the
+ * service's ConfirmParams.
+ */
+using System;
+using Torronix.ApciPlus.Communication.ApplicationLayerBase;
+using Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
+using Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer;
+using Torronix.ApciPlus.Communication.Iso15765.NetworkLayer;
+using Torronix.ApciPlus.Handlers.ApplicationLayerBase;
+using Torronix.ApciPlus.Utilities;
+using Result = Torronix.ApciPlus.Communication.Iso15765.NetworkLayer.Result;
+
+namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
+{
+    internal class TesterPresent : ServiceBase<TesterPresent>, ITesterPresent
+    {
+        public TesterPresent(ICoordinator coordinator)
+            : base(coordinator, 0x3E, 0x7E)
+        {
+        }
+
+        public void Request(Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.TesterPresent.RequestParams request)
+        {
+            base.Request(request, null, null);
+        }
+
+        public void Request(Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.TesterPresent.RequestParams request, Action beforeSendingRequest)
+        {
+            base.Request(request, null, beforeSendingRequest);
+        }
+
+        public void Request(Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.TesterPresent.RequestParams request, Action beforeSendingRequest, TimingParameters timingParameters)
+        {
+            base.Request(request, timingParameters, beforeSendingRequest);
+        }
+
+        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result, uint timestamp)
+        {
+            return new Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.TesterPresent.ConfirmParams(ai, messageData, (int)length);
+        }
+    }
+}
