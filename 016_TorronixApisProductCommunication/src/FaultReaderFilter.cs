@@ -18,6 +18,26 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
         /// <summary>Filter VerifiedOk faults</summary>
         IncludeVerifiedOk = 1 << 3,
         /// <summary>No filters should be applied</summary>
-        NoFilter = 1 << 4
+        NoFilter = 1 << 4,
+        /// <summary>Read active faults</summary>
+        ActiveFaults = 1 << 5,
+        /// <summary>Read previously active faults</summary>
+        PreviouslyActiveFaults = 1 << 6,
+        /// <summary>Read pending faults</summary>
+        PendingFaults = 1 << 7,
+        /// <summary>Read historical faults, together with previously active faults</summary>
+        HistoricalFaults = 1 << 8,
+        /// <summary>Read faults of every status, without status filtering</summary>
+        AllFaults = 1 << 9,
+        /// <summary>Include readiness faults</summary>
+        IncludeReadiness = 1 << 10,
+        /// <summary>Include hidden faults</summary>
+        IncludeHidden = 1 << 11,
+        /// <summary>Include the fault history</summary>
+        IncludeHistory = 1 << 12,
+        /// <summary>Read the active, previously active and pending faults</summary>
+        StatusOnly = ActiveFaults | PreviouslyActiveFaults | PendingFaults,
+        /// <summary>Read every fault</summary>
+        All = AllFaults | StatusOnly | HistoricalFaults
     }
 }

@@ -5,7 +5,6 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
     using System.Linq;
     using ApciPlus.Architecture.Commands;
     using Exceptions;
-    using ProductCommunication.Common;
 
     /// <summary>
     /// Picks the CAN channel and identifier type for ISO 15765 from bus scan results. Only 500
@@ -50,11 +49,11 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
                 throw new ArgumentException("CanIdResults");
             }
 
-            // 11-bit identifiers are preferred whenever any result reports them. In every other
-            // case, including an empty CanIdResults, 29-bit is used.
-            CanId = iso15765Result.CanIdResults.Any(result => result.CanId == (uint)ProductCommunication.Common.CanId.Can11Bit500KbaudNormalAddressing)
-                        ? ProductCommunication.Common.CanId.Can11Bit500KbaudNormalAddressing
-                        : ProductCommunication.Common.CanId.Can29Bit500KbaudNormalAddressing;
+            // The internal bus is preferred whenever any result reports it. In every other case,
+            // including an empty CanIdResults, the external bus is used.
+            CanId = iso15765Result.CanIdResults.Any(result => result.CanId == (uint)CanId.InternalBus)
+                        ? CanId.InternalBus
+                        : CanId.ExternalBus;
         }
     }
 }

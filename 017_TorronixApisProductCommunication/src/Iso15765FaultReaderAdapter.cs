@@ -218,13 +218,13 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 // the last one read wins.
                 switch (extendedData.RecordNumber)
                 {
-                    case ExtendedData.FirstOccuredAt:
+                    case ExtendedData.UtcTimestampDtcFirstFailed:
                         firstOccuredAt = GetDateTime(extendedData.InterpretedValue);
                         break;
-                    case ExtendedData.LastOccuredAt:
+                    case ExtendedData.UtcTimestampDtcEveryTimeFailed:
                         lastOccuredAt = GetDateTime(extendedData.InterpretedValue);
                         break;
-                    case ExtendedData.OccurenceCounter:
+                    case ExtendedData.OccurrenceCounter:
                         var record = extendedData.InterpretedValue as IScalarRecord;
                         // The counter is taken only when the scalar holds a ushort; any other
                         // value type leaves the count null.

@@ -325,8 +325,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 // Missing chassis id or part numbers are logged as empty strings so that a single
                 // log line is still written for each node.
                 string chassiId = node.ProductId?.ChassisId?.ToString() ?? "";
-                string hw = node.GetModulesByType(ModuleType.Hw)?.FirstOrDefault()?.PartNumber ?? "";
-                string msw = node.GetModulesByType(ModuleType.Msw)?.FirstOrDefault()?.PartNumber ?? "";
+                string hw = node.GetModulesByType(Domain.Products.ModuleType.Hw)?.FirstOrDefault()?.PartNumber ?? "";
+                string msw = node.GetModulesByType(Domain.Products.ModuleType.Msw)?.FirstOrDefault()?.PartNumber ?? "";
 
                 log.Debug($"Read node: {node}; " +
                         $"ChassisId: {chassiId}; " +
@@ -346,7 +346,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
             // A node passes only when its first MSW module has a part number that is not blank. A
             // node with no MSW module fails.
             return
-                !string.IsNullOrWhiteSpace(node.Modules.FirstOrDefault(x => x.Type == ModuleType.Msw)?.PartNumber);
+                !string.IsNullOrWhiteSpace(node.Modules.FirstOrDefault(x => x.Type == Domain.Products.ModuleType.Msw)?.PartNumber);
         }
 
         /// <summary>

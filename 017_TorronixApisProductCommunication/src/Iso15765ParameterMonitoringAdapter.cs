@@ -125,7 +125,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
         private void SetupProgressSubscriptions()
         {
-            Observable.FromEventPattern<MonitoringProgressChangedEventHandler, IMonitoringProgressChangedEventArgs>(
+            Observable.FromEventPattern<MonitoringProgressChangedEvent, IMonitoringProgressChangedEventArgs>(
                 h => this.parameterMonitoringRequest.ProgressChanged += h,
                 h => this.parameterMonitoringRequest.ProgressChanged -= h)
                 .Subscribe(x =>

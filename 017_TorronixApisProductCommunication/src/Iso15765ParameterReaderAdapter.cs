@@ -22,12 +22,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
     using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
     using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
     using Torronix.Apis.ServicesGateway;
-    using Torronix.ApciPlus.Architecture.Backend.ApiLevel;
     using Torronix.ApciPlus.Architecture.Commands;
     using Torronix.ApciPlus.Architecture.Commands.ParameterRequest;
     using Torronix.ApciPlus.Error;
-    using Torronix.ApciPlus.Tea2Plus.Common.Error;
-    using Torronix.ApciPlus.Tea2Plus.Common.ParameterValueTypes;
     using Torronix.ApciPlus.Architecture.Results;
 
 
@@ -184,7 +181,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
             // Each parameter is cast to ITea2PlusParameter; an element of another type throws
             // InvalidCastException.
             return apciParameters.Select(apciParameter =>
-                                            new Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions.ParameterParsing().ConvertFromApci((ITea2PlusParameter)apciParameter, new List<Node> { this.node })).ToList();
+                                            new Torronix.Apis.ProductCommunication.Adapter.Common.ParameterParsing().ConvertFromApci((ITea2PlusParameter)apciParameter, new List<Node> { this.node })).ToList();
 
         }
 

@@ -9,8 +9,6 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
     using Torronix.Apis.ProductCommunication.Adapter.Common;
     using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter;
     using Torronix.Apis.ProductCommunication.Adapter.Common.Parameters;
-    using Torronix.Apis.ProductCommunication.Adapter.Common.Utils;
-    using Torronix.Apis.ProductCommunication.Adapter.Iso15765.Utils;
     using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
     using Torronix.Apis.ProductCommunication.Infrastructure.Messages.ISO15765;
     using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;

@@ -247,10 +247,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                         new Tea2FaultIdentifier(
                             faultType switch
                             {
-                                FaultType.A => Tea2FaultType.A,
-                                FaultType.E => Tea2FaultType.E,
-                                FaultType.M => Tea2FaultType.M,
-                                FaultType.S => Tea2FaultType.S,
+                                FaultType.PID => Tea2FaultType.A,
+                                FaultType.SID => Tea2FaultType.E,
+                                FaultType.PPID => Tea2FaultType.M,
+                                FaultType.PSID => Tea2FaultType.S,
                                 _ => throw new InvalidOperationException($"Unknown Tea2FaultType: {faultType}")
                             },
                             (ushort)tea2ApciFault.Identifier,
@@ -271,7 +271,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         {
             // Timestamps are only present when the request asked for time data; without that flag
             // no extended data is attached at all.
-            if (!((FaultProperties)this.faultRequest.Properties).HasFlag(FaultProperty.TimeProperty))
+            if (!((FaultProperties)this.faultRequest.Properties).HasFlag(FaultProperty.WantTimes))
             {
                 return null;
             }

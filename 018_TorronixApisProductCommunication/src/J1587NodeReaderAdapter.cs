@@ -3,7 +3,6 @@ using Torronix.Apis.ProductCommunication.Infrastructure.Messages;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.SAEJ1587;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Tea;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
 using System;
@@ -16,13 +15,11 @@ using System.Threading;
 using System.Reactive.Concurrency;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions;
 using Torronix.Apis.Cache;
-using ApciPlus.Interfaces;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter;
 using Torronix.ApciPlus.ApciWrapper;
 using Torronix.ApciPlus.Architecture.Commands;
 using Torronix.ApciPlus.Architecture.Commands.NodeRequest;
 using Torronix.ApciPlus.Architecture.Entities;
-using Torronix.ApciPlus.Architecture.Utilities;
 using Torronix.ApciPlus.Tea2;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.J1587
@@ -85,7 +82,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 			// Subscriptions are attached before the request starts so that no progress or
 			// completion event raised by ExecuteAsync is missed.
 			SetupSubscriptions();
-			ApciWrapper.Apci.ApciPassword = ApciKeys.ApciPassword;
+			Apci.ApciPassword = ApciKeys.ApciPassword;
 			// The request runs when the filter is empty or names at least one J1587 node; a filter
 			// holding only other protocols completes at once with no nodes read.
 			if (!filter.Any() || filter.Any(x => x.Protocol == Protocols.J1587))

@@ -257,7 +257,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
 
         private void AddItemToCache()
         {
-            if (this.cache == null || !(this.request.Properties is ApciPlus.Tea2.NodeRequestProperties properties))
+            if (this.cache == null || !(this.request.Properties is J1939NodeRequestProperties properties))
             {
                 return;
             }

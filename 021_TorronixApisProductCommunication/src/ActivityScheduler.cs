@@ -5,8 +5,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
+using Torronix.Apis.Domain.Parameters.Values;
+using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Extensions;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests;
@@ -74,6 +77,27 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
             // The executor gets both the shared subject and the chosen scheduler, and the
             // observable it returns is what the caller gets back.
             return activityExecutor.EnqueueForExecution(request, subject, cancelToken, subscribeOnSchedular);
+        }
+
+        /// <inheritdoc/>
+        public IRoutineExecutor ExecuteRoutine(Node node, string routineCode, IValue routineInput, IParameterMonitoringOperation parameterMonitoring)
+        {
+            var routineDefinition = new RoutineDefinition
+            {
+                RoutineCode = routineCode,
+                RoutineInput = routineInput,
+                Node = node
+            };
+
+            var routineExecutor = new RoutineWithMonitoringExecutor(this, routineDefinition, parameterMonitoring, log);
+            routineExecutor.Start();
+            return routineExecutor;
+        }
+
+        /// <inheritdoc/>
+        public IRoutineExecutor GetRoutineExecutor(ProductId productId, IParameterMonitoringOperation parameterMonitoring, string routineId, NodeId nodeId)
+        {
+            return ExecuteRoutine(new Node(nodeId) { ProductId = productId }, routineId, null, parameterMonitoring);
         }
 
         /// <inheritdoc/>

@@ -7,6 +7,7 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Torronix.Apis.Domain.Parameters;
+using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.ISO15765;
@@ -44,6 +45,26 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
 
         public void Dispose()
         {
+        }
+
+        public IRoutineExecutor ExecuteRoutine(Node node, string routineCode, IValue routineInput, IParameterMonitoringOperation parameterMonitoring)
+        {
+            // Routines are not simulated: starting one ends in the ArgumentException of ExecuteAsync.
+            var routineDefinition = new RoutineDefinition
+            {
+                RoutineCode = routineCode,
+                RoutineInput = routineInput,
+                Node = node
+            };
+
+            var routineExecutor = new RoutineWithMonitoringExecutor(this, routineDefinition, parameterMonitoring, null);
+            routineExecutor.Start();
+            return routineExecutor;
+        }
+
+        public IRoutineExecutor GetRoutineExecutor(ProductId productId, IParameterMonitoringOperation parameterMonitoring, string routineId, NodeId nodeId)
+        {
+            return ExecuteRoutine(new Node(nodeId) { ProductId = productId }, routineId, null, parameterMonitoring);
         }
 
         public Task ReconnectWithoutArchitectureRequest()

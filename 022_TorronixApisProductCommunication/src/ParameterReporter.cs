@@ -10,6 +10,7 @@ using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
+using LoggingRules = Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.LoggingRules;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters.Exceptions;
 

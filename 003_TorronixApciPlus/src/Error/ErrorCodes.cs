@@ -7,6 +7,7 @@ namespace Torronix.ApciPlus.Error
     public enum ErrorCodes : short
     {
         None = 0,
+        NO_ERROR = None,
 
         ErrDllNotInitialized = 128,
         ErrInvalidClientId = 129,

@@ -91,9 +91,9 @@ namespace Torronix.ApciPlus.Error
         public Rp1210Exception(Rp1210Function function, IAdapter adapter, string problem)
         {
             this.function = function;
-            // None makes Message take the problem branch, so the function and problem text are
+            // NO_ERROR makes Message take the problem branch, so the function and problem text are
             // reported instead of an error code.
-            this.errorCode = ErrorCodes.None;
+            this.errorCode = ErrorCodes.NO_ERROR;
             this.adapter = adapter;
             this.problem = problem;
 
@@ -115,9 +115,9 @@ namespace Torronix.ApciPlus.Error
             : base(null, inner)
         {
             this.function = function;
-            // None routes Message to the fixed problem text, which points the reader to the
+            // NO_ERROR routes Message to the fixed problem text, which points the reader to the
             // inner exception.
-            this.errorCode = ErrorCodes.None;
+            this.errorCode = ErrorCodes.NO_ERROR;
             this.adapter = adapter;
             this.problem = "RP1210 access error (see inner exception for details).";
         }
@@ -147,7 +147,7 @@ namespace Torronix.ApciPlus.Error
             get
             {
                 // Zero is taken as "no RP1210 error"; every constructor that has no driver code
-                // stores None.
+                // stores NO_ERROR.
                 if (this.errorCode == 0)
                 {
                     return this.GetProblemMessage();

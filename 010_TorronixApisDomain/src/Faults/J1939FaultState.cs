@@ -7,6 +7,7 @@ namespace Torronix.Apis.Domain.Faults
     {
         Undefined = 0,
         Active,
-        Inactive
+        Inactive,
+        Pending
     }
 }

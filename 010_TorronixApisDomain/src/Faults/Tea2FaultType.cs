@@ -9,5 +9,15 @@ namespace Torronix.Apis.Domain.Faults
         Sid = 1,
         Ppid = 2,
         Psid = 3,
+
+        // The stored fault that marks invalidated software is a SID fault.
+        Stored = Sid,
+        Tea2InvalidationFaultType = Sid,
+
+        // Names the J1587 adapter maps the driver's fault types to, in the same order.
+        A = Pid,
+        E = Sid,
+        M = Ppid,
+        S = Psid,
     }
 }

@@ -5,6 +5,10 @@ namespace Torronix.Apis.Nams.OrderSoftware
         Kit,
         Campaign,
         Replace,
-        Update
+        Update,
+
+        // Names the programming flows order a kit by.
+        InstallToKit = Kit,
+        StandardInstallKit = Kit
     }
 }

@@ -20,7 +20,7 @@ namespace Torronix.Apis.Nams.ReportProgrammingChanges
             get;
         }
 
-        public ProgrammingErrorReport(ProgrammingErrorSeverity severity, string message, int resultCode)
+        public ProgrammingErrorReport(ProgrammingErrorSeverity severity, string message, int resultCode = 0)
         {
             Severity = severity;
             Message = message;

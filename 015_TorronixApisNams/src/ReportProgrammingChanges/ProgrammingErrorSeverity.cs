@@ -4,6 +4,10 @@ namespace Torronix.Apis.Nams.ReportProgrammingChanges
     {
         Information,
         Warning,
-        Error
+        Error,
+
+        // Names the programming flows report their errors by.
+        Failure = Error,
+        JobCritical = Error
     }
 }

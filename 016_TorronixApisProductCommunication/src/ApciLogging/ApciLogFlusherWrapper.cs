@@ -2,7 +2,7 @@
  * Forwards Flush to the static ModuleLog, so callers can depend on IApciLogFlusher and substitute
  * it.
  */
-using Torronix.ApciPlus.Logging.LogOffice;
+using static Torronix.ApciPlus.Logging.LogOffice;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.Common.ApciLogging
 {

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using System.Text.RegularExpressions;
-using Torronix.ApciPlus.Logging.LogOffice;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.Common.ApciLogging
 {

@@ -4,13 +4,13 @@ using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Extensions;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter;
-using Torronix.Apis.ProductCommunication.Adapter.Common.ProductIdentification.Services;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.ApciPlus.Communication;
 using Torronix.ApciPlus.Tools;
 using Torronix.ApciPlus.Utilities;
 using System.Reactive.Subjects;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
+using IAdapter = Torronix.ApciPlus.Communication.IAdapter;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.Common.Builders
 {

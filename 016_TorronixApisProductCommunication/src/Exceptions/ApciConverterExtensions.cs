@@ -68,19 +68,19 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions
             // Each control type maps to its own exception. A routine result with any other control
             // type, or none, falls through to the generic ApciException.
             if (ex is RoutineResultException routineResultException
-             && routineResultException.ControlType == RoutineControlType.Start)
+             && routineResultException.ControlType == RoutineControlType.startRoutine)
             {
                 return new FailureToStartRoutineException(routineResultException.ActualValue);
             }
 
             if (ex is RoutineResultException stopRoutineResultExcpetion
-             && stopRoutineResultExcpetion.ControlType == RoutineControlType.Stop)
+             && stopRoutineResultExcpetion.ControlType == RoutineControlType.stopRoutine)
             {
                 return new FailureToStopRoutineException(stopRoutineResultExcpetion.Message);
             }
 
             if (ex is RoutineResultException runningRoutineResultExcpetion
-                && runningRoutineResultExcpetion.ControlType == RoutineControlType.Result)
+                && runningRoutineResultExcpetion.ControlType == RoutineControlType.requestRoutineResults)
             {
                 return new RoutineExecutionException(runningRoutineResultExcpetion.ActualValue);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Parameters;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Parameters.Formatters;
 using Torronix.Apis.ServicesGateway.Extensions;
 using Torronix.ApciPlus.Architecture.Entities;
 

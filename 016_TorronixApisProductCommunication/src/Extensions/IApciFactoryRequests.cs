@@ -18,6 +18,7 @@ using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 using Torronix.ApciPlus.Communication;
 using System.IO;
+using ISoftwareDownload = Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.ISoftwareDownload;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.Common.Extensions
 {

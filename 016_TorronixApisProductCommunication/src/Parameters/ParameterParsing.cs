@@ -6,10 +6,11 @@ using Torronix.Apis.Domain.Parameters.MetaData;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Extensions;
+using Torronix.Apis.ProductCommunication.Adapter.Common.Parameters;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Tea2Plus.Entities;
 
-namespace Torronix.Apis.ProductCommunication.Adapter.Common.Parameters
+namespace Torronix.Apis.ProductCommunication.Adapter.Common
 {
 	/// <summary>
 	/// Helper class to convert between the Parameter classes in the Domain and the Parameters used in ApciPlus
@@ -43,7 +44,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Parameters
 			var metaData = GetMetadata(parameter.Value);
 			var value = GetValue(parameter.Value);
 			var accessModeType = parameter.AccessMode;
-			return new Parameter(parameterId, parameterGroups, metaData, value, accessModeType, sourceNodes?.Select(node => node.NodeId).ToList());
+			return new Parameter(parameterId, parameterGroups, metaData, value, (Domain.Parameters.AccessModeType)accessModeType, sourceNodes?.Select(node => node.NodeId).ToList());
 		}
 
 		/// <summary>

@@ -7,7 +7,6 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Parameters
     using System.Linq;
     using System.Collections.Generic;
     using System.Globalization;
-    using Torronix.Apis.Domain.Parameters.Address;
     using Torronix.Apis.Domain.Parameters;
     using Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions;
 
@@ -152,7 +151,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Parameters
         private MetaData.AxisMetaData CreateAxisMetadata(ValueRecord.IAxisRecord axisRecord)
         {
             var metadata = GetMetadata(axisRecord.ElementType);
-            return new MetaData.AxisMetaData(axisRecord.Size, metadata, axisRecord.Axis);
+            return new MetaData.AxisMetaData(axisRecord.Size, metadata, (MetaData.AxisType)axisRecord.Axis);
         }
 
         private MetaData.IMetaData CreateMatrixMetaData(ValueRecord.IMatrixRecord matrixRecord)

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace Torronix.Apis.ProductCommunication.Adapter.Common.Parameters
+namespace Torronix.Apis.ProductCommunication.Adapter.Common.Extensions
 {
     /// <summary>
     /// Extension class for throw if null

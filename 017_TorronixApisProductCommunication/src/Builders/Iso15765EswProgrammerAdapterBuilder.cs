@@ -114,7 +114,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
                                         node,
                                         Fingerprint,
                                         streamReferences,
-                                        dataSource);
+                                        dataSource, null, null);
 
                 // Node, stream references and specification XML are passed as currently set; none
                 // of them is checked here, so Build may run with a null node.

@@ -145,7 +145,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
 
             if (this.faultReaderFilter.HasFlag(FaultReaderFilter.PreviouslyActiveFaults))
             {
-                states.Add(Status.PreviouslyActive);
+                states.Add(Status.Healed);
             }
 
             if (this.faultReaderFilter.HasFlag(FaultReaderFilter.PendingFaults))

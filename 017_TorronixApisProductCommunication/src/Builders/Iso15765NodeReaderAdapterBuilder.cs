@@ -11,6 +11,7 @@ using Torronix.Apis.ProductCommunication.Adapter.Common.Extensions;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter;
 using Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
+using NodeProperties = Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties.NodeProperties;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
 {

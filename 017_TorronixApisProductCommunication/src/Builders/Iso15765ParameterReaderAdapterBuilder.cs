@@ -161,7 +161,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
         /// <inheritdoc/>
         public IParameterReaderAdapterBuilder WithParameterContext()
         {
-            context = new ParameterContext { Scope = ParameterContextScope.Vehicle };
+            context = new ParameterContext { Scope = ParameterContextScope.Complete };
             return this;
         }
 

@@ -140,9 +140,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
 
             var reqModel = ApciFactoryRequests.GetParameterUpdateRequest(nodeWithParametersToUpdate,
                 listOfParameters, nodes);
-            // Each update request asks for results at the Result level.
+            // Each update request asks for results at the parameter result level.
             var props = new Tea2PlusParameterUpdateProperties
-                { ResultLevel = ParameterUpdateResultLevel.Result };
+                { ResultLevel = ParameterUpdateResultLevel.ParameterResultLevel };
 
             reqModel.Properties = props;
             var adapter = new Iso15765ParameterWriterAdapter(ApciFactoryRequests.Log, reqModel, Subject, Identifier,

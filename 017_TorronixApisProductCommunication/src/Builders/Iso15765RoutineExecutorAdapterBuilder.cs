@@ -7,8 +7,6 @@ using Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Extensions;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter;
 using Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions;
-using TorronixLogging;
-using TorronixLogging.Extensions;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
 {

@@ -37,7 +37,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
             
             if (RequestedNodeProperties.All == properties.Properties)
             {
-                nodeRequestProperties.Flags = NodeProperties.All;
+                nodeRequestProperties.Flags = NodeProperties.AllWithCaptions;
                 return nodeRequestProperties;
             }
 
@@ -185,7 +185,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
             // The base chain always runs SetBaseParams first; the flag-specific links are appended
             // after it.
             var nodeBaseChain = new ChainOfResponsibility<INodeEx, Node>(SetBaseParams, false);
-            if ((nodeProperties.Flags & (NodeProperties.All)) == (NodeProperties.All))
+            if ((nodeProperties.Flags & (NodeProperties.AllWithCaptions)) == (NodeProperties.AllWithCaptions))
             {
                 return AllWithCaptions();
             }

@@ -26,7 +26,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
     using Torronix.ApciPlus.Utilities;
     using Torronix.ApciPlus.Tea2Plus;
 
-    internal class Iso15765SoftwareDownload : IIso15765SoftwareDownload, ISoftwareDownload, IDataStreamSource
+    internal class Iso15765SoftwareDownload : IIso15765SoftwareDownload, Infrastructure.Messages.Common.ISoftwareDownload, IDataStreamSource
     {
         #region Constants
 
@@ -114,9 +114,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
 
         #region Implementation of ISoftwareDownload
 
-        public event EventHandler<SoftwareDownloadProgressChangedArgs> ProgressChanged;
+        public event EventHandler<Infrastructure.Messages.Common.SoftwareDownloadProgressChangedArgs> ProgressChanged;
 
-        public event EventHandler<SoftwareDownloadAsyncCompletedArgs> AsyncOperationCompleted;
+        public event EventHandler<Infrastructure.Messages.Common.SoftwareDownloadAsyncCompletedArgs> AsyncOperationCompleted;
 
         #endregion
 
@@ -141,9 +141,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
             // Passing this as the stream source means the package's stream ids must be keys in the
             // stream references dictionary.
             SoftwarePackage package = SoftwarePackage.CreateFromXml(programmingSpecificationXml, this, string.Empty);
-            package.SecurityData = new OnlineFlashLoginData(this.securityData
+            package.SecurityData = new ApciOnlineStorageClientData.OnlineFlashLoginData(this.securityData
                 as ApciOnlineStorageClientData.OnlineDataSource,
-                this.node.Modules.Where(n => n.Type == ModuleType.R)
+                this.node.Modules.Where(n => n.Type == Domain.Products.ModuleType.R)
                     .Select(m => m.PartNumber)
                     .FirstOrDefault());
             softwareDownload.Specification.Packages.Add(teaNode, package);

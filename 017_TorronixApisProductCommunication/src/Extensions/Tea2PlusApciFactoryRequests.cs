@@ -29,9 +29,9 @@ using Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
-using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Pyros;
 using Torronix.Apis.ServicesGateway;
 using NodeName = Torronix.ApciPlus.Tea2Plus.Entities.NodeName;
+using ModuleType = Torronix.Apis.Domain.Products.ModuleType;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
 {
@@ -404,7 +404,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
                                     (ITestFilter)new TestCodeFilter(new string[] { routineCode }),
                                     (ITestFilter)new TestMswFilter(new string[] { apciNode.MswPartnumber }));
                 request.DataSources.Add(new ApciOnlineStorageClientData.OnlineDataSource(GetClientAdapter(new List<Node>() { node })));
-                request.Properties = new Tea2PlusTestProperties(TestProperty.RequestData);
+                request.Properties = new Tea2PlusTestProperties(TestProperty.Definition | TestProperty.Binding);
                 Log.Trace();
 
                 return request;
@@ -622,7 +622,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
             {
                 // Only inner exceptions are checked. A conflict exception stored directly in
                 // Errors, or nested more deeply, is not picked up.
-                var results = apciParametersResults.Errors.Where(error => error.InnerException != null).Select(error => error.InnerException).OfType<ParameterValueConflictException>().ToList();
+                var results = apciParametersResults.Errors.Where(error => error.InnerException != null).Select(error => error.InnerException).OfType<ApciPlus.Error.ParameterValueConflictException>().ToList();
 
                 if (results.Any())
                 {
@@ -655,7 +655,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
             throw new NotSupportedException("This is a Tea2 specific command. Added in interface in order to be able to mock it.");
         }
 
-        public ISoftwareDownload CreateSoftwareDownload(Node node, string fingerPrintParam, IDictionary<string, Stream> streamReferences,
+        public Infrastructure.Messages.Common.ISoftwareDownload CreateSoftwareDownload(Node node, string fingerPrintParam, IDictionary<string, Stream> streamReferences,
             IDataSource dataSource, IEnumerable<Parameter> transferableParameters, IEnumerable<IParameter> apciParameters,
             bool shouldOverrideToLowSpeedProgramming)
         {

@@ -35,7 +35,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Factories
             // The custom fields are used only when the flag is set; otherwise their default values
             // are ignored and the connection adapter chooses its own settings.
             return this.useCustomSettings
-                   ? new Iso15765ConnectionAdapter(communicationInterfaceAdapter, log, this.canId, this.speed, this.channel)
+                   ? new Iso15765ConnectionAdapter(communicationInterfaceAdapter, log, (ApciPlus.Tea2Plus.TorronixCanIdMask)this.canId, this.speed, this.channel)
                    : new Iso15765ConnectionAdapter(communicationInterfaceAdapter, log);
         }
     }

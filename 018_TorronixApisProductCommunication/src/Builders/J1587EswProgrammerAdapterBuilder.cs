@@ -6,7 +6,6 @@ using Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions;
 using Torronix.ApciPlus.Architecture;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Architecture.Results;
-using Torronix.ApciPlus.Tea2.Commands.EcuProgram;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -6,7 +6,6 @@ using System.Reactive.Subjects;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Extensions;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.IPCJ1587;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.SAEJ1587;

@@ -4,7 +4,6 @@ using System.Linq;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Extensions;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.IPCJ1587;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.SAEJ1587;
@@ -135,7 +134,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Builders
 
             if (includeExtendedData)
             {
-                property |= FaultProperty.IncludeExtendedData;
+                property |= FaultProperty.WantTimes;
             }
 
             return new FaultProperties(property);

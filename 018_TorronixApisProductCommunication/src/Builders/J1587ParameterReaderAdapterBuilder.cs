@@ -5,7 +5,6 @@ using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Extensions;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces;
-using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.IPCJ1587;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter;
 using Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
@@ -105,7 +104,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Builders
         {
             // Without this call the context stays null and is passed as null to the request
             // factory.
-            context = new ParameterContext { Scope = ParameterContextScope.DiagnosticSession };
+            context = new ParameterContext { Scope = ParameterContextScope.Complete };
 
             return this;
         }

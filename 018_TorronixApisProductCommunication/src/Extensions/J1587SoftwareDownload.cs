@@ -15,7 +15,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Communication;
-using Torronix.ApciPlus.ApciWrapper.ApciDef;
+using static Torronix.ApciPlus.ApciWrapper.ApciDef;
 using Torronix.ApciPlus.Tea2;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using TeaSoftwareDownload = Torronix.ApciPlus.Tea2.SoftwareDownload;
@@ -29,8 +29,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
         private Torronix.ApciPlus.Tea2.ISoftwareDownload softwareDownload;
         private static readonly Encoding Utf8Encoding = new UTF8Encoding(encoderShouldEmitUTF8Identifier: false, throwOnInvalidBytes: true);
         /// <summary>
-        /// Keys come from the last run of digits in each ProgrammingBusSpeed name, so PBS_250KBPS
-        /// maps from 250, and a name with no digits maps from 0. Each name must give a distinct
+        /// Keys come from the last run of digits in each ProgrammingBusSpeed name, so APCI_BAUDRATE_9600
+        /// maps from 9600, and a name with no digits maps from 0. Each name must give a distinct
         /// number, or ToDictionary throws when the type is first used.
         /// </summary>
         private static readonly IDictionary<uint, ProgrammingBusSpeed> BaudRates = Enum.GetValues(typeof(ProgrammingBusSpeed))
@@ -54,7 +54,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
         /// <summary>
         /// Used when low speed is forced and when the unit reports no supported rates.
         /// </summary>
-        private const ProgrammingBusSpeed MinimumProgrammingBusSpeed = ProgrammingBusSpeed.PBS_250KBPS;
+        private const ProgrammingBusSpeed MinimumProgrammingBusSpeed = ProgrammingBusSpeed.APCI_BAUDRATE_9600;
 
         /// <summary>
         /// Each patch call replaces this list rather than adding to it.

@@ -28,6 +28,8 @@ using Torronix.ApciPlus.Tea2.DataSource;
 using Torronix.ApciPlus.Utilities;
 using ApciDef = Torronix.ApciPlus.ApciWrapper.ApciDef;
 using CommonConnection = Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.IConnectionAdapter;
+using ISoftwareDownload = Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.ISoftwareDownload;
+using NodeProperties = Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties.NodeProperties;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
 {
@@ -435,7 +437,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
                 // Only conflicts wrapped as an InnerException are gathered here. A
                 // ParameterValueConflictException at the top level of Errors is not.
                 var valueConflicts = apciParametersResults.Errors.Where(error => error.InnerException != null)
-                    .Select(error => error.InnerException).OfType<ParameterValueConflictException>().ToList();
+                    .Select(error => error.InnerException).OfType<ApciPlus.Error.ParameterValueConflictException>().ToList();
                 if (valueConflicts.Any())
                 {
                     foreach (var apciParameter in valueConflicts.SelectMany(x => x.NodeParameters.Values))
@@ -464,6 +466,22 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
             catch (Exception ex)
             {
                 Log.Error($"Unable to create Vehicle fault request {ex}");
+                throw apciConverterExtensions.GetExceptionFromApciError(ex);
+            }
+        }
+
+        public IVehicleFaultClearing GetVehicleFaultClearingRequest()
+        {
+            try
+            {
+                Log.Trace("Entering");
+                var request = apciArchitectureAnalyzer.DetectFactory(Connection).CreateVehicleFaultClearing(Connection);
+                Log.Trace("Leaving");
+                return request;
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Unable to create Vehicle fault clearing request {ex}");
                 throw apciConverterExtensions.GetExceptionFromApciError(ex);
             }
         }
@@ -529,6 +547,31 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
                 Log.Error($"Could not create Apci Traffic Request: {ex}");
                 throw apciConverterExtensions.GetExceptionFromApciError(ex);
             }
+        }
+
+        /// <summary>
+        /// Routines have no J1587 adapter, so this always throws NotImplementedException.
+        /// </summary>
+        public IOnVehicleTestRequest GetRoutineRequest(string routineCode, Node node)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Routines have no J1587 adapter, so this always throws NotImplementedException.
+        /// </summary>
+        public IOnVehicleTestRun GetRoutineRun(Node node)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Parameter monitoring has no J1587 adapter, so this always throws
+        /// NotImplementedException.
+        /// </summary>
+        public IParameterMonitoring GetParameterMonitoring(Node node, uint interval, List<IParameter> parameters)
+        {
+            throw new NotImplementedException();
         }
     }
 }

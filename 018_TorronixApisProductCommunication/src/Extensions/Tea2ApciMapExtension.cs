@@ -94,11 +94,11 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
                             case Torronix.ApciPlus.Tea2.Entities.ModuleType.USL:
                                 j1587NodeResult.AddModule(new Tea2HardwareModule(component.ModuleType.Cast(),
                                     component.PartNumber.Sanitize(),
-                                    tea2Node.Identification.SerialNumber.Sanitize()));
+                                    tea2Node.Identification.SerialNumber.Sanitize(), null));
                                 break;
                             default:
                                 j1587NodeResult.AddModule(new Tea2Module(component.ModuleType.Cast(),
-                                    component.PartNumber.Sanitize()));
+                                    component.PartNumber.Sanitize(), null));
                                 break;
                         }
                     }

@@ -12,7 +12,6 @@ using Torronix.Apis.ProductCommunication.Adapter.J1939.OnlineStorageClientData;
 using Torronix.ApciPlus.Architecture;
 using Torronix.ApciPlus.Architecture.Commands;
 using Torronix.ApciPlus.Architecture.Commands.NodeRequest;
-using Torronix.ApciPlus.Architecture.Extensions;
 using Torronix.ApciPlus.Architecture.Results;
 using Torronix.ApciPlus.Communication;
 using INodeRequest = Torronix.ApciPlus.Architecture.Commands.INodeRequest;

@@ -21,6 +21,7 @@ using Torronix.ApciPlus.Architecture.Commands.NodeRequest;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Architecture.Results;
 using Torronix.ApciPlus.Communication;
+using ISoftwareDownload = Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.ISoftwareDownload;
 
 namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Extensions
 {

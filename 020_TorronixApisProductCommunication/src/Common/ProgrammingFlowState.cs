@@ -51,9 +51,13 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         KeyCyclingStateDtcPostCondition = KeyCyclingDtcPostCondition,
 
         /// <summary>
+        /// A new programming job starts here, which is where every flow factory begins.
+        /// </summary>
+        Idle = OrderSoftware,
+
+        /// <summary>
         /// Further flow states that the states hand on to.
         /// </summary>
-        Idle = 21,
         Cancel = 22,
         Completed = 23,
         DataTransferComplete = 24,

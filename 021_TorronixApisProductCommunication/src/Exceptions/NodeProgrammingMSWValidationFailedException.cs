@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Torronix.Apis.Domain.Extensions;
 using Torronix.Apis.Domain.Products;
 
 namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Exceptions

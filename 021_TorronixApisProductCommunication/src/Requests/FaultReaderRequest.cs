@@ -6,7 +6,6 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
     using Adapter.Common.Interfaces;
     using Adapter.Common.Interfaces.VehicleAdapter;
     using Domain.Products;
-    using ApciPlus.Target.Exceptions;
     using Infrastructure.Messages.Common;
     using Infrastructure.Messages.Common.Properties;
     using Infrastructure.Messages.Interfaces;
@@ -92,7 +91,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
                 if (includeExtendedData)
                 {
                     // The builder may return a new instance, so the result is reassigned.
-                    faultReaderAdapterBuilder = faultReaderAdapterBuilder.WithExtendedData();
+                    faultReaderAdapterBuilder = ((IFaultReaderAdapterBuilder)faultReaderAdapterBuilder).WithExtendedData();
                 }
 
                 adapterBuildableList.Add(faultReaderAdapterBuilder);

@@ -89,7 +89,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
             Log.Trace($"Building activity sequence for protocol: {communicationHolder.Protocol}");
 
             // Any other protocol adds no builders, so the single returned sequence is empty.
-            if (communicationHolder.Protocol == Domain.Products.Protocols.J1939)
+            if (communicationHolder.Protocol == Domain.Products.Protocols.ISO15765)
             {
                 this.BuildForTea2Plus(communicationHolder, builderSequence, this.errorGate);
             }

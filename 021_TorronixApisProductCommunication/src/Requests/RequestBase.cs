@@ -11,7 +11,6 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
     using Infrastructure.Messages.Common;
     using Interfaces;
     using Logging;
-    using Priorities;
     using SubscriptionProxies;
     using Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces;
 

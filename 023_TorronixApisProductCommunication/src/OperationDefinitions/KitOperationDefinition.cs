@@ -9,8 +9,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Operat
     using Logging;
     using System;
     using System.Collections.Generic;
-    using ProductProgramming.ProgrammingStates.FlowFactories;
-    using ProductProgramming.ProgrammingStates;
+    using ProgrammingStates.FlowFactories;
+    using ProgrammingStates;
 
     public class KitOperationDefinition : OperationDefinition
     {

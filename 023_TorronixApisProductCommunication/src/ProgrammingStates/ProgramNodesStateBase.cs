@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.ProgrammingPackages;
+using Common = Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.SAEJ1587;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.ErrorHandlers;
 
 namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.ProgrammingStates
 {

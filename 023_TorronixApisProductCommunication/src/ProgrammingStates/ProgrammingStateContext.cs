@@ -32,7 +32,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
         public IFileDownloader FileDownloader { get; }
         public IFileRepository FileRepository { get; }
         public Domain.Products.Product Product { get; }
-        public bool IsLastState => StateData.CurrentState == ProgrammingFlowState.DataTransferComplete;
+        // A state the factory does not handle ends the flow, as Execute reports it (see there).
+        public bool IsLastState => StateData.CurrentState == ProgrammingFlowState.DataTransferComplete || !stateFactory.IsStateSupported(StateData.CurrentState);
         public bool IsCanceled { get; set; }
         public Guid Identifier { get; }
         public Exception ExceptionOnCancel { get; set; }
@@ -222,7 +223,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
         public void AddProgrammingErrorReport(ProgrammingErrorSeverity warning, string message, int resultCode)
         {
             // Always stored as a warning; the severity argument is not used.
-            StateData.ProgrammingErrorReports.Add(new ProgrammingErrorReport(_severity: ProgrammingErrorSeverity.Warning, message: message, resultCode: resultCode));
+            StateData.ProgrammingErrorReports.Add(new ProgrammingErrorReport(severity: ProgrammingErrorSeverity.Warning, message: message, resultCode: resultCode));
         }
 
         public void SaveInPersistentCache()
@@ -253,7 +254,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
             errorReports.ForEach(p =>
             {
                 programmingErrorReports.Remove(p);
-                programmingErrorReports.Add(new ProgrammingErrorReport(_severity: ProgrammingErrorSeverity.Warning, message: p.Message, resultCode: 0));
+                programmingErrorReports.Add(new ProgrammingErrorReport(severity: ProgrammingErrorSeverity.Warning, message: p.Message, resultCode: 0));
             });
         }
     }

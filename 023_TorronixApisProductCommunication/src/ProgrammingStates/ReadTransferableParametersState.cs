@@ -5,7 +5,6 @@ using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using System.Linq;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests;
 using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Exceptions;
-using Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.ErrorHandlers;
 
 namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.ProgrammingStates
 {

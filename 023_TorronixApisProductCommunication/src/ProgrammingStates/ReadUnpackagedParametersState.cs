@@ -2,13 +2,10 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
 {
     using System.Linq;
     using System.Reactive.Linq;
-    using Activity.Activities.Base;
     using Activity.Requests;
     using Infrastructure.Messages.Common;
-    using Infrastructure.Messages.Common.ErrorHandling;
     using Infrastructure.Messages.Common.Properties;
     using Infrastructure.Messages.Interfaces;
-    using Interfaces;
 
     /// <summary>
     /// State for reading unpackaged parameters

@@ -4,17 +4,14 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
     using System.Collections.Generic;
     using System.Linq;
     using System.Reactive.Linq;
-    using Activity.Activities.Base;
     using Activity.Requests;
     using Activity.StateController;
     using Adapter.Common.Exceptions;
     using Domain.Products;
     using Infrastructure.Messages.Common;
-    using Infrastructure.Messages.Common.ErrorHandling;
     using Infrastructure.Messages.Common.Filters;
     using Infrastructure.Messages.Common.Properties;
     using Infrastructure.Messages.Interfaces;
-    using Interfaces;
     using Logging;
 
     /// <summary>
@@ -101,7 +98,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
 
                     var request = new NodeReaderRequest(new NodePropertyMetadata(NodeProperties.SerialNumber),
                         new NodeFilterMetadata<List<NodeId>>(new List<NodeId>() { nodeToReadOut.NodeId }),
-                        stateContext.Identifier, stateContext.Log, failWithError: true);
+                        stateContext.Identifier, stateContext.Log, forcedReadOut: true);
 
                     // The subscription is made before ExecuteAsync so that no response to the
                     // request can arrive before a handler is listening.

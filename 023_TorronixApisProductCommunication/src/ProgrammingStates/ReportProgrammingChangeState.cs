@@ -3,17 +3,13 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
     using System;
     using System.Collections.Generic;
     using System.Reactive.Linq;
-    using Activity.Activities.Base;
     using Activity.Exceptions;
     using Activity.Requests;
     using Activity.StateController;
     using Domain.Products;
-    using Domain.ProductServices.Exceptions;
     using Exceptions;
     using Infrastructure.Messages.Common;
-    using Infrastructure.Messages.Common.ErrorHandling;
     using Infrastructure.Messages.Common.Properties;
-    using Interfaces;
     using Logging;
     using OperationDefinitions;
     using IRequest = Activity.Requests.IRequest;

@@ -7,7 +7,7 @@ using Torronix.Apis.Nams.OrderSoftware;
 
 namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.StateDataParsers
 {
-    internal class StateCacheJsonDeserializer
+    internal partial class StateCacheJsonDeserializer
     {
         /// <summary>
         /// Returns one entry per recognised format per element, in input order; an empty input

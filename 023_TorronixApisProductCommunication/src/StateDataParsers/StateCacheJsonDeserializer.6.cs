@@ -60,5 +60,37 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.StateD
            operation.OperationId =  operationDefinition.operationId;
             return operation;
         }
+
+        /// <summary>
+        /// Reads the operation definition and product of every cached state; a state that could not
+        /// be read or parsed gives an entry holding the error instead.
+        /// </summary>
+        /// <param name="cachedStates">The cached states, unreadable ones holding only "errorMessage".</param>
+        /// <returns>One entry per cached state, in input order.</returns>
+        public List<CachedOperationDefinition> ListCachedOperationDefinitions(List<dynamic> cachedStates)
+        {
+            var cachedOperationDefinitions = new List<CachedOperationDefinition>();
+            foreach (var cachedState in cachedStates)
+            {
+                try
+                {
+                    if (cachedState.errorMessage != null)
+                    {
+                        cachedOperationDefinitions.Add(new CachedOperationDefinition(new Exception(cachedState.errorMessage.ToString())));
+                        continue;
+                    }
+
+                    OperationDefinition operation = GetOperationDefinition(cachedState.operationDefinition);
+                    ProductId productId = GetProductIdentifier(cachedState.productIdentifier);
+                    cachedOperationDefinitions.Add(new CachedOperationDefinition(operation, productId));
+                }
+                catch (Exception e)
+                {
+                    cachedOperationDefinitions.Add(new CachedOperationDefinition(e));
+                }
+            }
+
+            return cachedOperationDefinitions;
+        }
     }
 }

@@ -1,0 +1,9 @@
+/*
+ * The vehicle adapter that reads parameter values.
+ */
+namespace Torronix.Apis.ProductCommunication.Adapter.Common.Interfaces.VehicleAdapter
+{
+    public interface IParameterReaderAdapter : IAdapter
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
+
+namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
+{
+    /// <summary>
+    /// Writes parameters to the vehicle and reports the written ones to the product services.
+    /// </summary>
+    public interface IParameterWriter
+    {
+        /// <summary>
+        /// Gets the response observable.
+        /// </summary>
+        IObservable<IResponse> Observable { get; }
+
+        /// <summary>
+        /// Sends the request to the scheduler; the outcome arrives through the observable.
+        /// </summary>
+        void ExecuteAsync();
+    }
+}
