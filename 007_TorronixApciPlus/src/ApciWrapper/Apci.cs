@@ -19,7 +19,7 @@ namespace Torronix.ApciPlus.ApciWrapper
     /// <summary>
     /// Main-class for communication.
     /// </summary>
-    public static class Apci
+    public static partial class Apci
     {
         /// <summary>
         /// Declared as a uint so it has the same type as the version that GetInterfaceVersion reads
@@ -59,7 +59,7 @@ namespace Torronix.ApciPlus.ApciWrapper
         /// returns the code so the caller decides what to do. The static helpers of Apci use the
         /// same imports but throw ApciException instead.
         /// </summary>
-        internal class DllWrapper : IApci
+        internal partial class DllWrapper : IApci
         {
             /// <summary>
             /// Size of the output arrays that the test and log-reset methods allocate for the

@@ -26,7 +26,7 @@ namespace Torronix.ApciPlus.ApciWrapper
     /// data carried in out and ref parameters. The port belongs to the instance, but the login, the
     /// log and the blocked flag are static, so every instance of this class shares them.
     /// </summary>
-    internal class ApciPorted : IApci
+    internal partial class ApciPorted : IApci
     {
         /// <summary>
         /// Version appended to the APCI dll version when communication is opened.

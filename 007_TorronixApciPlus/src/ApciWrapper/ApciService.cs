@@ -742,7 +742,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			lock (lockObject)
 			{
 				ApciDef.MidInfo midInfo = null;
-				var ret = APCI.APCIGetSingleMid(mid, ref comProps, ref midInfo);
+				var ret = APCI.APCIGetSingleMid(mid, ref comProps, out midInfo);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -814,7 +814,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 					midsToExcludeInUInt32 = null;
 				}
 				
-				ret = APCI.APCIGetFirstMidExcl(ref comProps, (uint)timeouts.NodeDetectionTimeMs, (uint)timeouts.Pid243Timeout, ref midInfo, numberOfMidsToExclude, midsToExcludeInUInt32, ref numberOfMids);
+				ret = APCI.APCIGetFirstMidExcl(ref comProps, (uint)timeouts.NodeDetectionTimeMs, (uint)timeouts.Pid243Timeout, out midInfo, numberOfMidsToExclude, midsToExcludeInUInt32, out numberOfMids);
 
 				if (ret != ApciDef.ReturnCode.OK)
 				{
@@ -869,7 +869,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			{
 				ApciDef.FaultCode faultCode = null;
 				var numberOfFaultCodes = 0;
-				var ret = APCI.APCIReadFirstFaultCode(mid, ref comProps, Convert.ToByte(wantTimes), ref faultCode, ref numberOfFaultCodes);
+				var ret = APCI.APCIReadFirstFaultCode(mid, ref comProps, Convert.ToByte(wantTimes), out faultCode, out numberOfFaultCodes);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -918,7 +918,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			{
 				ApciDef.FaultCode faultCode = null;
 				var numberOfFaultCodes = 0;
-				var ret = APCI.APCIReadFirstExtendedFaultCode(mid, ref comProps, Convert.ToByte(wantTimes), ref faultCode, ref numberOfFaultCodes);
+				var ret = APCI.APCIReadFirstExtendedFaultCode(mid, ref comProps, Convert.ToByte(wantTimes), out faultCode, out numberOfFaultCodes);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -1152,7 +1152,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			lock (lockObject)
 			{
 				oldFingerPrint = default(ApciDef.Fingerprint);
-				var ret = APCI.APCIWriteNumericParameter(param, ref comProps, ref value, newFingerprint, ref oldFingerPrint);
+				var ret = APCI.APCIWriteNumericParameter(param, ref comProps, ref value, newFingerprint, out oldFingerPrint);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -1186,7 +1186,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			{
 				var value = PadWithNull(param, sValue);
 				oldFingerPrint = default(ApciDef.Fingerprint);
-				var ret = APCI.APCIWriteStringParameter(param, ref comProps, value, newFingerprint, ref oldFingerPrint);
+				var ret = APCI.APCIWriteStringParameter(param, ref comProps, value, newFingerprint, out oldFingerPrint);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -1245,7 +1245,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			{
 				double[] value = new double[pstruct.sXAxisNumberOfData * pstruct.sYAxisNumberOfData];
 
-				var ret = APCI.APCIReadNumericParameter(pstruct, ref comProps, value, ref time, fingerPrint);
+				var ret = APCI.APCIReadNumericParameter(pstruct, ref comProps, value, out time, fingerPrint);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -1362,7 +1362,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			{
 				var stringPid = new StringBuilder(MinStringReadPidAndPpidSize);
 				var checkSumOk = Convert.ToByte(0);
-				var ret = APCI.APCIReadStringPID(mid, param, ref comProps, accessMethod, stringPid, ref checkSumOk);
+				var ret = APCI.APCIReadStringPID(mid, param, ref comProps, accessMethod, stringPid, out checkSumOk);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -1442,7 +1442,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			{
 				var stringPpid = new StringBuilder(MinStringReadPidAndPpidSize);
 				var checkSumOk = Convert.ToByte(0);
-				var ret = APCI.APCIReadStringPPID(mid, param, ref comProps, stringPpid, ref checkSumOk);
+				var ret = APCI.APCIReadStringPPID(mid, param, ref comProps, stringPpid, out checkSumOk);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -1558,7 +1558,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			{
 				var monitoredNumericPid = new double[MinNumericReadPidAndPpidSize];
 				p1Time = 0;
-				var ret = APCI.APCICheckMonitoredNumericPID(mid, param, ref p1Time, ref monitoredNumericPid);
+				var ret = APCI.APCICheckMonitoredNumericPID(mid, param, out p1Time, ref monitoredNumericPid);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					throw log.Both.Error(new ApciException(ret, ApciDef.Function.ApciCheckMonitoredNumericPid));
@@ -1588,7 +1588,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 			{
 				var monitoredNumericPpid = new double[MinNumericReadPidAndPpidSize];
 				p1Time = 0;
-				var ret = APCI.APCICheckMonitoredNumericPPID(mid, param, ref p1Time, ref monitoredNumericPpid);
+				var ret = APCI.APCICheckMonitoredNumericPPID(mid, param, out p1Time, ref monitoredNumericPpid);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					throw log.Both.Error(new ApciException(ret, ApciDef.Function.ApciCheckMonitoredNumericPpid));
@@ -1917,7 +1917,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 		{
 			lock (lockObject)
 			{
-				var ret = APCI.APCITestExecuteTest(mid, ref comProps, testInfo, fingerprint, inData, inDataLength, ref responseCode, ref outData, ref outDataLength);
+				var ret = APCI.APCITestExecuteTest(mid, ref comProps, testInfo, fingerprint, inData, inDataLength, ref responseCode, out outData, ref outDataLength);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -1948,7 +1948,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 		{
 			lock (lockObject)
 			{
-				var ret = APCI.APCITestGetTestResult(mid, ref comProps, testInfo, fingerprint, ref responseCode, ref outData, ref outDataLength);
+				var ret = APCI.APCITestGetTestResult(mid, ref comProps, testInfo, fingerprint, ref responseCode, out outData, ref outDataLength);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -1979,7 +1979,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 		{
 			lock (lockObject)
 			{
-				var ret = APCI.APCITestControlOutput(mid, ref comProps, testInfo, fingerprint, inData, inDataLength, ref responseCode, ref outData, ref outDataLength);
+				var ret = APCI.APCITestControlOutput(mid, ref comProps, testInfo, fingerprint, inData, inDataLength, ref responseCode, out outData, ref outDataLength);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -2011,7 +2011,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 		{
 			lock (lockObject)
 			{
-				var ret = APCI.APCITestGetStatusInput(mid, ref comProps, testInfo, fingerprint, inData, inDataLength, ref responseCode, ref outData, ref outDataLength);
+				var ret = APCI.APCITestGetStatusInput(mid, ref comProps, testInfo, fingerprint, inData, inDataLength, ref responseCode, out outData, ref outDataLength);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					if (ret == ApciDef.ReturnCode.NoP2Detected)
@@ -2043,7 +2043,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 		{
 			lock (lockObject)
 			{
-				var ret = APCI.APCITestExchangeData(mid, ref comProps, inData, inDataLength, ref outData, ref outDataLength);
+				var ret = APCI.APCITestExchangeData(mid, ref comProps, inData, inDataLength, out outData, ref outDataLength);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					throw log.Both.Error(new ApciException(ret, ApciDef.Function.ApciExchangeData));
@@ -2725,7 +2725,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 				var vceLogStruct = new ApciDef.VceLogXStruct();
 				var logDataLength = new byte[maxNumberOfLogEntries];
 
-				var ret = APCI.APCIVCEGetFirstLogData(mid, ref comProps, maxNumberOfLogEntries, ref vceLogStruct, ref logDataLength);
+				var ret = APCI.APCIVCEGetFirstLogData(mid, ref comProps, maxNumberOfLogEntries, ref vceLogStruct, out logDataLength);
 				if (ret != ApciDef.ReturnCode.OK)
 				{
 					throw log.Both.Error(new ApciException(ret, ApciDef.Function.ApciVceGetFirstLogData));
@@ -2757,7 +2757,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 				var vceLogStruct = new ApciDef.VceLogXStruct();
 				byte[] logDataLength = null;
 
-				var ret = APCI.APCIVCEGetNextLogData(ref comProps, maxNumberOfLogEntries, ref vceLogStruct, ref logDataLength);
+				var ret = APCI.APCIVCEGetNextLogData(ref comProps, maxNumberOfLogEntries, ref vceLogStruct, out logDataLength);
 				if (ret == ApciDef.ReturnCode.MonitorNoMonitor)
 				{
 					//No more logs present.

@@ -1515,8 +1515,8 @@ namespace Torronix.ApciPlus.ApciWrapper
             byte uchInPWH,
             byte uchInPWL,
             ApciDef.ComProps pInComStruct,
-            ApciDef.Fingerprint pInFingerPrintStruct,
-            ApciDef.Fingerprint pOutFingerPrintStruct)
+            ApciDef.Fingerprint pInFingerPrintStruct = null,
+            ApciDef.Fingerprint pOutFingerPrintStruct = null)
         {
             // Main entry for a login. It reads the link status, reuses a cached login when
             // possible, logs out any recorded login of another kind, then dispatches by type and

@@ -22,7 +22,16 @@ namespace Torronix.ApciPlus.Tea2
         WantTimes = 0x1,
         TranslatedTexts = 0x2,
         RegularFaultCodes = 0x4,
-        ExtendedFaultCodes = 0x8
+        ExtendedFaultCodes = 0x8,
+        /// <summary>
+        /// Reads the faults that each ECU keeps in its fault table.
+        /// </summary>
+        UseFaultTable = 0x10,
+        /// <summary>
+        /// Stops the ECUs' broadcast messages while the faults are read, and lets them go on
+        /// afterwards.
+        /// </summary>
+        DisableNetworkManagementMessages = 0x20
     }
 
     public enum FaultType
@@ -59,7 +68,21 @@ namespace Torronix.ApciPlus.Tea2
         /// AllCaptions is 0x3, the OR of 0x1 and 0x2, and leaves out SubAssemblies (0x4).
         /// </summary>
         AllCaptions = MidCaption | PartCaptions,
-        SubAssemblies = 0x4
+        SubAssemblies = 0x4,
+        NoProperties = NoCaptions,
+        /// <summary>
+        /// The MID and the identification the ECU reports for it (make, model, serial number,
+        /// part numbers of hardware, software and data sets).
+        /// </summary>
+        BaseProperties = 0x8,
+        /// <summary>
+        /// The components of the ECU: the sub-assemblies and the sub-software (CSW) part numbers.
+        /// </summary>
+        Components = 0x10,
+        /// <summary>
+        /// The ECU's parameters.
+        /// </summary>
+        Parameters = 0x20
     }
 
     public enum ProgrammingBusSpeed

@@ -32,7 +32,7 @@ namespace Torronix.ApciPlus.Architecture.Commands
         /// Starts and executes the noderequest sequence asynchronously
         /// </summary>
         /// <param name="userState">An optional user object that will be passed to the AsyncOpCompleted handler when the process is finished</param>
-        void ExecuteAsync(object userState);
+        void ExecuteAsync(object userState = null);
 
         /// <summary>
         /// Triggered when the asynchronous operation is completed

@@ -53,7 +53,7 @@ namespace Torronix.ApciPlus.Architecture.Commands
         /// Executes the parameterscan asynchronously
         /// </summary>
         /// <param name="userState">An optional user object that will be passed to the AsyncOpCompleted handler when the process is finished</param>
-        void ExecuteAsync(object userState);
+        void ExecuteAsync(object userState = null);
 
         /// <summary>
         /// The properties to use while executing the request

@@ -28,7 +28,7 @@ namespace Torronix.ApciPlus.Architecture.Commands
         /// Starts and executes the request asynchronously
         /// </summary>
         /// <param name="userState">An optional user object that will be passed to the AsyncOpCompleted handler when the process is finished</param>
-        void ExecuteAsync(object userState);
+        void ExecuteAsync(object userState = null);
 
         /// <summary>
         /// The connection to use while executing the request

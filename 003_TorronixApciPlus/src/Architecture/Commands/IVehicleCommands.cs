@@ -36,7 +36,7 @@ namespace Torronix.ApciPlus.Architecture.Commands
         /// The userState object is handed back unchanged in the UserState of the progress and
         /// completion events, so concurrent requests can be told apart.
         /// </summary>
-        void ExecuteAsync(object userState);
+        void ExecuteAsync(object userState = null);
 
         IParameterProperties Properties { get; set; }
 
@@ -134,7 +134,7 @@ namespace Torronix.ApciPlus.Architecture.Commands
 
         IVehicleParameterUpdateResults Execute();
 
-        void ExecuteAsync(object userState);
+        void ExecuteAsync(object userState = null);
 
         event VehicleUpdateAsyncCompletedEvent AsyncOpCompleted;
 
@@ -156,7 +156,7 @@ namespace Torronix.ApciPlus.Architecture.Commands
     {
         IFaultClearingResults Execute();
 
-        void ExecuteAsync(object userState);
+        void ExecuteAsync(object userState = null);
 
         IConnection Connection { get; set; }
 

@@ -8,7 +8,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
 	/// <summary>
 	/// A parameter with its value, its definition texts, its flags and the nodes it comes from.
 	/// </summary>
-	public interface ITea2PlusParameter
+	public interface ITea2PlusParameter : Architecture.Entities.IParameter
 	{
         IValueRecord Value { get; }
         PrimitiveValue PrimitiveValue { get; set; }

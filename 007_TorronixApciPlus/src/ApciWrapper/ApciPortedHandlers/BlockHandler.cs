@@ -1022,5 +1022,16 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
 
             return ApciDef.ReturnCode.ErrorNotConnected;
         }
+
+        /// <summary>
+        ///     ClearBlock-sibling. The managed driver has no block clearing; the data is left as it
+        ///     is.
+        /// </summary>
+        /// <param name="data">Block byte array.</param>
+        /// <returns>Return code.</returns>
+        internal static ApciDef.ReturnCode ClearBlock(byte[] data)
+        {
+            return ApciDef.ReturnCode.ERR_FCT_NOT_SUPPORTED;
+        }
     }
 }

@@ -213,7 +213,7 @@ internal static class PidHandler
 
         // The filter gets the page byte and the full number so that the port can match the reply
         // to this request.
-        MailboxFilter mailboxFilter = new(mid, 0xFE, 0x270F, myMsbPpid, pPPIDStruct.sPPIDNumber);
+        MailboxFilter mailboxFilter = new(mid, 0xFE, 0x270F, myMsbPpid, (ushort)pPPIDStruct.sPPIDNumber);
 
         var J1587Data = new J1587SendMessage(new[] { (byte)0xAC, (byte)0xFE, mid, (byte)0x04, myMsbPpid, (byte)0x80, LsbPpid, mid }, 1);
 
@@ -339,5 +339,19 @@ internal static class PidHandler
         // Checks both the reported Length and the real array size, since the shifted page 2 reply
         // can make them differ.
         return response.Message != null && end <= response.Length && end <= response.Message.Length;
+    }
+
+    /// <summary>
+    /// Programming a PPID value is not part of the managed driver: it gets no port to send the
+    /// request on.
+    /// </summary>
+    internal static ReturnCode ProgramNumericPpid(byte mid, PPIDStruct ppidStruct, byte numberOfBytes, double[] value, ref ComProps comStruct)
+    {
+        return ReturnCode.ERR_FCT_NOT_SUPPORTED;
+    }
+
+    internal static ReturnCode ProgramStringPpid(byte mid, PPIDStruct ppidStruct, System.Text.StringBuilder value, byte length, ref ComProps comStruct)
+    {
+        return ReturnCode.ERR_FCT_NOT_SUPPORTED;
     }
 }

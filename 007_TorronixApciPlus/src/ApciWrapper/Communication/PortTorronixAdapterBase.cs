@@ -396,8 +396,9 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                     SuspendHwStatusThread();
                 }
 
-                // Adds a 100 ms pause after each poll, on top of the wait above.
-                Thread.Sleep(100);
+                // Adds a pause of SleepTimePollingThread ms (100 unless a port sets another) after each
+                // poll, on top of the wait above.
+                Thread.Sleep(this.SleepTimePollingThread);
             }
         }
 

@@ -27,16 +27,16 @@ namespace Torronix.ApciPlus.ApciWrapper.Monitoring
             m_midBroadcastMonitor = new ApciDef.MidMonitorStruct();
             m_ulStartTimeMonitoringMids = 0;
         }
-        internal ApciDef.ReturnCode CheckPid(byte mid, short pidNumber, ConversionDefinition conversionDefinition, bool proprietary,
-            out int pulP1Time, double[] pdValue, StringBuilder pszValue)
+        internal ApciDef.ReturnCode CheckPid(byte mid, short pid, ConversionDefinition definition, bool isPpid,
+            out int p1Time, double[] value, StringBuilder pszValue)
         {
-            pulP1Time = UninitializedP1Time;
+            p1Time = UninitializedP1Time;
             lock (m_cs)
             {
                 var pMidMonitor = GetMidMonitor(mid);
                 return pMidMonitor == null
                     ? ApciDef.ReturnCode.INVALID_APCI_DATA_REQUEST
-                    : pMidMonitor.CheckPid(mid, pidNumber, conversionDefinition, proprietary, out pulP1Time, pdValue, pszValue);
+                    : pMidMonitor.CheckPid(mid, pid, definition, isPpid, out p1Time, value, pszValue);
             }
         }
 

@@ -11,7 +11,7 @@ using System.Text;
 namespace Torronix.ApciPlus.Tea2Plus.Entities
 {
     [Serializable]
-    internal class Tea2PlusHardwareComponents : IHardwareComponents
+    public class Tea2PlusHardwareComponents : IHardwareComponents
     {
         private const string Tag = "TEA2+";
         private static readonly Encoding IsoLatin1 = Encoding.GetEncoding("iso-8859-1");
@@ -34,6 +34,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
                     string revision = IsoLatin1.GetString(data, index, ApplicationComponents.RevisionLength).TrimEnd('\0', ' ');
                     index += ApplicationComponents.RevisionLength;
                     components.Add(partNumber + " " + revision);
+                    Components.Add(new HardwareComponent(i == 0 ? ModuleType.MainHW : ModuleType.SubHW, partNumber));
                 }
             }
             catch (Exception e)
@@ -46,6 +47,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
 
         public bool IsTea2Plus => true;
 
+        /// <summary>
+        /// The hardware components in the order the ECU reports them: the main hardware first.
+        /// </summary>
+        public List<HardwareComponent> Components { get; } = new List<HardwareComponent>();
+
         public byte[] MessageData { get; }
 
         public Exception Exception { get; }
@@ -54,6 +60,26 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
         {
             return string.Join(", ", components);
         }
+    }
+
+    /// <summary>
+    /// One hardware component of an ECU. The serial number is the ECU's (data identifier F18C) and
+    /// is given to the main hardware when it was read.
+    /// </summary>
+    [Serializable]
+    public class HardwareComponent
+    {
+        internal HardwareComponent(ModuleType moduleType, string partNumber)
+        {
+            ModuleType = moduleType;
+            PartNumber = partNumber;
+        }
+
+        public ModuleType ModuleType { get; }
+
+        public string PartNumber { get; }
+
+        public string SerialNumber { get; internal set; }
     }
 
     [Serializable]

@@ -137,6 +137,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
         applicationSoftwareFingerprint = 0xF184,
         applicationDataFingerprint = 0xF185,
         activeDiagnosticSession = 0xF186,
+        ecuSerialNumber = 0xF18C,
         VIN = 0xF190,
         vehicleManufacturerECUHardwareNumber = 0xF191,
         systemNameOrEngineTypeDataIdentification = 0xF197
@@ -391,7 +392,8 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
         Healed,
         InactiveHealed,
         ActiveInactiveHealed,
-        ActiveInactiveHealedPendingConfirmedMalfunctionIndicator
+        ActiveInactiveHealedPendingConfirmedMalfunctionIndicator,
+        Pending
     }
 
     public interface IClearDiagnosticInformation : IServiceBase

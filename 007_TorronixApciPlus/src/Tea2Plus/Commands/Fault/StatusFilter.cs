@@ -90,6 +90,9 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.Fault
                         case Status.ActiveInactiveHealedPendingConfirmedMalfunctionIndicator:
                             isoStatusByte |= (DtcStatusByte)0xD6;
                             break;
+                        case Status.Pending:
+                            isoStatusByte |= DtcStatusByte.PendingDtc;
+                            break;
                         default:
                             // A status outside the handled cases throws only when the mask is
                             // read; the constructors accept any value.

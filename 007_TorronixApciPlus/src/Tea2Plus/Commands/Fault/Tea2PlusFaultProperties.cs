@@ -26,7 +26,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.Fault
         /// </summary>
         /// <param name="flags">The output property Flags (default value: All flags)</param>
         /// <param name="dtcFormat">The output property DtcFormat (default value: null)</param>
-        public Tea2PlusFaultProperties(FaultProperty flags, DtcFormat? dtcFormat)
+        public Tea2PlusFaultProperties(FaultProperty flags, DtcFormat? dtcFormat = null)
             : this(
                 flags,
                 dtcFormat,

@@ -17,6 +17,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.NodeRequest
         NodeNameCaption = 0x20,
         VIN = 0x40,
         ComponentCaptions = 0x80,
+        PhysicalAddress = 0x100,
         /// <summary>
         /// AllExceptCaptions is the complement of 0xA0, so every other bit is set and its int value
         /// is -161. AllWithCaptions sets only the low 16 bits.

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Torronix.ApciPlus.Error;
+using Torronix.ApciPlus.Logging;
+using Torronix.ApciPlus.Rp1210;
+using Torronix.ApciPlus.Utilities;
+using Xunit;
+
+namespace BeldaRen.Tests.ApciPlus
+{
+    public class ApciPlusBaseTests
+    {
+        [Fact]
+        public void Rp1210ReturnCodeBecomesItsExceptionText()
+        {
+            var coded = new Rp1210Exception(Rp1210Function.ClientConnect, (short)ErrorCodes.ErrDeviceInUse, null, "device busy");
+            var problem = new Rp1210Exception(Rp1210Function.ClientConnect, null, "no port");
+
+            Assert.Equal("ClientConnect returned ErrDeviceInUse (0x0087) \"device busy\"", coded.Message);
+            Assert.Equal("Error in ClientConnect: no port", problem.Message);
+            Assert.Equal(ErrorCodes.NO_ERROR, problem.ErrorCode);
+        }
+
+        [Fact]
+        public void BigEndianHelpersWriteAndReadTheSameValue()
+        {
+            var bytes = new List<byte>();
+            bytes.AddBytesToListBigEndian(0x0102030405UL, 5);
+
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, bytes.ToArray());
+            Assert.Equal(0x0102030405UL, BitConverterEx.ToUInt64BigEndian(bytes.ToArray(), 0, 5));
+            Assert.Equal(0x04030201L, BitConverterEx.ToInt64(bytes.ToArray(), 0, 4, false));
+            Assert.Equal(2, 0x1234UL.GetMinNumOfBytes());
+        }
+
+        [Fact]
+        public void TrafficLogReachesTheApplicationLogger()
+        {
+            var captured = new StringWriter();
+            var previous = Console.Error;
+            Console.SetError(captured);
+            try
+            {
+                new DoubleLog("15765-2").Both.Traffic(new Iso157652MessageSend(new AI(0xF1, 0x10, TAType.Physical), new byte[] { 0x22, 0xF1, 0x90 }));
+            }
+            finally
+            {
+                Console.SetError(previous);
+            }
+
+            Assert.Contains("15765-2", captured.ToString());
+            Assert.Contains("22 f1 90", captured.ToString().ToLowerInvariant());
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ApciOnlineStorageClientData;
+using Torronix.ApciPlus.ApciOnlineStorage;
+using Torronix.ApciPlus.ClientCommunication;
+using Torronix.ApciPlus.Architecture.ValueRecord;
+using Torronix.ApciPlus.Architecture.Tasks;
+using Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler;
+using Torronix.ApciPlus.Serialization;
+using Torronix.ApciPlus.Tea2Plus.Entities;
+using Torronix.ApciPlus.Tea2Plus.Tasks;
+using Torronix.ApciPlus.Tea2Plus.ValueRecord;
+using Xunit;
+
+namespace BeldaRen.Tests.ApciPlus
+{
+    public class ArchitectureTests
+    {
+        /// <summary>
+        /// The online storage's side of the wire: decodes each request and answers from a table.
+        /// </summary>
+        private class OnlineStorage : IClientAdapter
+        {
+            public readonly List<RequestWrapper> Requests = new List<RequestWrapper>();
+            public Func<RequestWrapper, ResponseWrapper> Answer;
+
+            public System.Threading.Tasks.Task<IResponse> SendAndRetrieve(IRequest request)
+            {
+                var wrapper = SerializationUtility.BuildObjectFromBinary<RequestWrapper>(request.Payload.Bytes);
+                Requests.Add(wrapper);
+                return System.Threading.Tasks.Task.FromResult<IResponse>(new Response { Bytes = SerializationUtility.BinaryFromObject(Answer(wrapper)) });
+            }
+        }
+
+        [Fact]
+        public void Tea2LookupIsAnsweredFromTheOnlineStorageAndCached()
+        {
+            var storage = new OnlineStorage
+            {
+                Answer = request => SerializationUtility.BuildObjectFromBinary<int>(request.Data) == 42
+                    ? new ResponseWrapper { Data = SerializationUtility.BinaryFromObject(new Dictionary<byte, double> { { 1, 2.5 } }) }
+                    : new ResponseWrapper { ErrorMessage = "unknown enum" }
+            };
+            var source = new OnlineTea2DataSource(storage);
+
+            Assert.Equal(2.5, source.GetEnumValues(42)[1]);
+            Assert.Same(source.GetEnumValues(42), source.GetEnumValues(42));
+            Assert.Single(storage.Requests);
+            Assert.Equal(RequestType.Tea2GetEnumValues, storage.Requests[0].RequestType);
+            Assert.Equal("unknown enum", Assert.Throws<OnlineServerException>(() => source.GetEnumValues(7)).Message);
+        }
+
+        [Fact]
+        public void ScalarValueRecordIsDecodedFromBytesAndScaled()
+        {
+            var formula = new LinearRationalCompuMethodFormula(0.5, 0.0, 10.0, false, "f");
+            var record = new Tea2PlusScalarRecord
+            {
+                PrimitiveDataType = PrimitiveDataType.uInt16,
+                CompuMethod = new CompuMethod(formula, formula.GetReverse())
+            };
+
+            record.SetData(new byte[] { 0x01, 0x00 }, new DataLayout(true));
+            Assert.Equal(138.0, (double)record.DefaultValue);
+            record.SetData(new byte[] { 0x01, 0x00 }, new DataLayout(false));
+            Assert.Equal(10.5, (double)record.DefaultValue);
+
+            record.DefaultValue = 20.0;
+            Assert.Equal(new byte[] { 0x14, 0x00 }, record.GetData(out var layout));
+            Assert.False(layout.IsBigEndian);
+        }
+
+        [Fact]
+        public void NodeSearchTasksRunInSequenceOverTheNetworkLayer()
+        {
+            // Node 0x10 answers tester present positively, node 0x11 negatively; others are silent.
+            var network = new UdsTests.EcuNetworkLayer
+            {
+                Answer = (ai, request) => ai.TA == 0x10 ? new byte[] { 0x7E, 0x00 } : ai.TA == 0x11 ? new byte[] { 0x7F, 0x3E, 0x12 } : null
+            };
+            var services = new DiagnosticServices(network, null);
+            var found = new List<ushort>();
+            var sequence = new SequentialTaskSet(0);
+            foreach (ushort address in new ushort[] { 0x10, 0x11 })
+            {
+                var task = new FindNodeIdTask(services, 0xF2, address, 0);
+                task.NodeAnswerEvent += node => found.Add(address);
+                sequence.Add(task);
+            }
+
+            using (var driver = new TaskDriver(sequence))
+            {
+                driver.Execute();
+            }
+
+            Assert.Equal(new ushort[] { 0x10, 0x11 }, found);
+            Assert.Equal(new byte[] { 0x3E, 0x00 }, network.Requests.First());
+            Assert.Equal(TaskState.Completed, sequence.State);
+        }
+    }
+}

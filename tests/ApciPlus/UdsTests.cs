@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Torronix.ApciPlus.Communication;
+using Torronix.ApciPlus.Communication.ApplicationLayerBase;
+using Torronix.ApciPlus.Communication.Iso15765.NetworkLayer;
+using Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler;
+using Torronix.ApciPlus.Utilities;
+using Xunit;
+using NetResult = Torronix.ApciPlus.Communication.Iso15765.NetworkLayer.Result;
+using Rdbi = Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ReadDataByIdentifier;
+
+namespace BeldaRen.Tests.ApciPlus
+{
+    public class UdsTests
+    {
+        /// <summary>
+        /// A network layer whose ECU answers each request with what <see cref="Answer"/> makes of it.
+        /// </summary>
+        internal class EcuNetworkLayer : ICommunicationServices, IUSData, IUSDataFF
+        {
+            public Func<AI, byte[], byte[]> Answer;
+            public readonly ConcurrentQueue<byte[]> Requests = new ConcurrentQueue<byte[]>();
+
+            public bool IsConnected => true;
+            public IUSData USData => this;
+            public IUSDataFF USDataFF => this;
+            public int MaxMessageLength => 4095;
+            public event USData.IndicationDelegate Indication;
+            public event USData.ConfirmDelegate Confirm;
+            event USDataFF.IndicationDelegate IUSDataFF.Indication { add { } remove { } }
+
+            public void Request(MessageType messageType, AI ai, byte[] messageData, uint length)
+            {
+                var request = messageData.Take((int)length).ToArray();
+                Requests.Enqueue(request);
+                Task.Run(() =>
+                {
+                    Confirm?.Invoke(messageType, ai, NetResult.Ok, 0, null);
+                    var reply = Answer(ai, request);
+                    if (reply != null) Indication?.Invoke(messageType, new AI(ai.TA, ai.SA, TAType.Physical), reply, (uint)reply.Length, NetResult.Ok, 0);
+                });
+            }
+        }
+
+        [Fact]
+        public void ReadDataByIdentifierSendsTheRequestAndParsesPositiveAndNegativeResponses()
+        {
+            var ecu = new EcuNetworkLayer
+            {
+                Answer = (ai, request) => request[1] == 0xF1 && request[2] == 0x90
+                    ? new byte[] { 0x62, 0xF1, 0x90, 0x41, 0x42 }
+                    : new byte[] { 0x7F, 0x22, 0x31 }
+            };
+            var coordinator = TorronixCoordinator.GetInstace(ecu);
+            var service = new ReadDataByIdentifier(coordinator);
+            var confirms = new BlockingCollection<BaseConfirmParams>();
+            ((IServiceBase)service).Confirm += confirms.Add;
+            var ai = new AI(0xF2, 0x10, TAType.Physical);
+
+            service.Request(new Rdbi.RequestParams { AddressInfo = ai, DataIdentifier = new ushort[] { 0xF190 } });
+            Assert.True(confirms.TryTake(out var positive, 5000));
+            service.Request(new Rdbi.RequestParams { AddressInfo = ai, DataIdentifier = new ushort[] { 0xF18C } });
+            Assert.True(confirms.TryTake(out var negative, 5000));
+
+            Assert.Equal(new byte[] { 0x22, 0xF1, 0x90 }, ecu.Requests.First());
+            Assert.Equal(new byte[] { 0xF1, 0x90, 0x41, 0x42 }, Assert.IsType<Rdbi.ConfirmParams>(positive).DataRecord);
+            var nrc = Assert.IsType<NegativeConfirmParams>(negative);
+            Assert.Equal(Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.Negative, nrc.Result);
+            Assert.Equal(0x31, nrc.responseCode);
+        }
+    }
+}
