@@ -1,9 +1,11 @@
 /*
  * What the Tea2Plus commands share: the ISO 14229 application layer and the tester address of
  * their connection, and running a task to its end on the calling thread, where a failed task
- * throws the exception it failed with.
+ * throws the exception it failed with; while it runs, its progress and the items it has ready can
+ * be reported every quarter of a second.
  */
 using System;
+using System.Threading;
 using Torronix.ApciPlus.Architecture.Tasks;
 using Torronix.ApciPlus.Communication;
 using Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer;
@@ -34,15 +36,53 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands
             return ConnectionToAddress<TesterAddress>.Instance.Get(connection);
         }
 
+        private const int ProgressIntervalMs = 250;
+
         /// <summary>
         /// Runs task to its end; a failed task throws its exception.
         /// </summary>
         public static void Run(ITask task)
         {
-            using (var driver = new TaskDriver(task))
+            Run(task, null);
+        }
+
+        /// <summary>
+        /// Runs task to its end, handing its progress in percent and the items it pops to report
+        /// meanwhile and once at the end; a failed task throws its exception.
+        /// </summary>
+        public static void Run(ITask task, Action<int, object> report)
+        {
+            using (var done = new ManualResetEvent(false))
             {
-                driver.Execute();
+                Thread reporter = null;
+                if (report != null)
+                {
+                    reporter = new Thread(() =>
+                    {
+                        while (!done.WaitOne(ProgressIntervalMs))
+                        {
+                            report(task.GetProgress().Percentage, task.PopProgressItems());
+                        }
+                    })
+                    { IsBackground = true, Name = task.GetType().Name + " progress" };
+                    reporter.Start();
+                }
+
+                try
+                {
+                    using (var driver = new TaskDriver(task))
+                    {
+                        driver.Execute();
+                    }
+                }
+                finally
+                {
+                    done.Set();
+                    reporter?.Join();
+                }
             }
+
+            report?.Invoke(task.GetProgress().Percentage, task.PopProgressItems());
 
             if (task.State == TaskState.Failed)
             {

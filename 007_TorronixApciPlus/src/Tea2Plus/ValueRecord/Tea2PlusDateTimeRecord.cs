@@ -93,7 +93,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 
         public override XElement ExportValueItem(bool useDefaultCaptions)
         {
-            return new XElement(XName.Get("DateTime", XmlDefinition.Value.Elem.Boolean.NamespaceName), (DateTime)Value);
+            return new XElement(XmlDefinition.Value.Namespace + "DateTime", (DateTime)Value);
         }
 
         public override XElement ExportValueItem()

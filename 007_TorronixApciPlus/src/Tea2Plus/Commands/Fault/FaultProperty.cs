@@ -17,6 +17,20 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.Fault
         SnapshotDataTranslatedTexts = 0x20,
         ExtendedData = 0x40,
         SnapshotIdentification = 0x80,
-        FailureTypeByteTranslatedTexts = 0x100
+        FailureTypeByteTranslatedTexts = 0x100,
+        /// <summary>
+        /// The faults the ECU keeps in its own fault memory (read by status mask); without it no
+        /// fault is read.
+        /// </summary>
+        EcuOwnedFault = 0x200,
+        /// <summary>
+        /// Orders each ECU's faults by their severity, the most severe first.
+        /// </summary>
+        Priority = 0x400,
+        /// <summary>
+        /// The time stamps of the first and the latest failure (extended data records 0x10 and
+        /// 0x11), also when the other extended data is not asked for.
+        /// </summary>
+        LatestAndOldestOutOfOrderOccurrenceTimespan = 0x800
     }
 }
