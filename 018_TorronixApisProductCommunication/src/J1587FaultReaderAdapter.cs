@@ -307,7 +307,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                         0);
 
                 this.log.Warn(
-                    $"Unable to parse first occurrence {incorrectDateTime} on fault {fault.FaultId}.");
+                    $"Unable to parse first occurrence {incorrectDateTime} on fault {fault.Id}.");
             }
 
             try
@@ -333,7 +333,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                         0);
 
                 this.log.Warn(
-                    $"Unable to parse last occurrence {incorrectDateTime} on fault {fault.FaultId}.");
+                    $"Unable to parse last occurrence {incorrectDateTime} on fault {fault.Id}.");
             }
 
             // The counter is cast to int, so a value above int.MaxValue wraps unless the

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
@@ -98,6 +101,32 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         public IRoutineExecutor GetRoutineExecutor(ProductId productId, IParameterMonitoringOperation parameterMonitoring, string routineId, NodeId nodeId)
         {
             return ExecuteRoutine(new Node(nodeId) { ProductId = productId }, routineId, null, parameterMonitoring);
+        }
+
+        /// <inheritdoc/>
+        public IRoutineExecutor StartRoutine(
+            IRoutine routine,
+            IEnumerable<IParameterMonitoringOperation> parameterMonitorings,
+            ICommand onCompleteCommand,
+            ICommand onCondition,
+            Action<RoutineStatus> onComplete,
+            Action<RoutineStatus> onStatus,
+            Action<MonitoredParameterValue> onMonitor)
+        {
+            return RoutineWithMonitoringExecutor.StartRoutine(this, log, routine, parameterMonitorings, onCompleteCommand, onCondition, onComplete, onStatus, onMonitor);
+        }
+
+        /// <inheritdoc/>
+        public IRoutineExecutor Schedule(IEnumerable<Node> nodes, string routineCode, IValue routineInput, IParameterMonitoringOperation parameterMonitoring)
+        {
+            var routineDefinitions = nodes.Select(node => new RoutineDefinition
+            {
+                RoutineCode = routineCode,
+                RoutineInput = routineInput,
+                Node = node
+            });
+
+            return new RoutineWithMonitoringExecutor(this, routineDefinitions, parameterMonitoring, log);
         }
 
         /// <inheritdoc/>

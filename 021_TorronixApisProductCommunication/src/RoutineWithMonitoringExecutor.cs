@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Input;
 using Newtonsoft.Json.Linq;
+using Torronix.Apis.Domain.Parameters.Values;
+using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.ISO15765;
@@ -14,34 +19,88 @@ using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests;
 namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
 {
     /// <summary>
-    /// Runs a routine with parameter monitoring as one request on an activity scheduler, and hands
-    /// the responses of that request to its stream and its handlers.
+    /// Runs a routine with parameter monitoring as requests on an activity scheduler, one per node
+    /// the routine runs on, and hands the responses of those requests to its stream, its handlers
+    /// and its events.
     /// </summary>
-    internal sealed class RoutineWithMonitoringExecutor : IRoutineExecutor
+    public class RoutineWithMonitoringExecutor : IRoutineExecutor
     {
         private readonly IActivityScheduler activityScheduler;
-        private readonly RoutineWithMonitoringRequest request;
+        private readonly List<IRequest> requests = new List<IRequest>();
 
         /// <summary>
-        /// Shared by the routine and every monitor of the request, so cancelling it stops them
+        /// Shared by the routine and every monitor of the requests, so cancelling it stops them
         /// all; the routine adapter cancels it too when the routine ends.
         /// </summary>
-        private readonly CancellationTokenSource stopObservable = new CancellationTokenSource();
+        private readonly CancellationTokenSource stopObservable;
 
         private readonly Subject<IResponse> subject = new Subject<IResponse>();
+        private readonly TaskCompletionSource<bool> ended = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private string routineCode;
+        private int input;
         private IDisposable subscription;
+        private int requestsRunning;
+        private volatile bool isRunning;
         private RoutineProgressResponse lastProgress;
         private RoutineOutput<uint> lastResult;
+        private int output;
+        private IReadOnlyDictionary<string, RoutineOutputValue> outputs = new Dictionary<string, RoutineOutputValue>();
+        private RoutineStatus lastStatus;
+        private Action<RoutineStatus> statusHandler;
 
-        public RoutineWithMonitoringExecutor(
+        internal RoutineWithMonitoringExecutor(
             IActivityScheduler activityScheduler,
             IRoutineDefinition routineDefinition,
             IParameterMonitoringOperation parameterMonitoring,
             ILog log)
+            : this(activityScheduler, new[] { routineDefinition }, parameterMonitoring, log)
+        {
+        }
+
+        internal RoutineWithMonitoringExecutor(
+            IActivityScheduler activityScheduler,
+            IEnumerable<IRoutineDefinition> routineDefinitions,
+            IParameterMonitoringOperation parameterMonitoring,
+            ILog log)
+            : this(activityScheduler, new CancellationTokenSource())
+        {
+            foreach (var routineDefinition in routineDefinitions)
+            {
+                requests.Add(new RoutineWithMonitoringRequest(routineDefinition, parameterMonitoring, Guid.NewGuid(), null, log, stopObservable));
+
+                // Every definition names the same routine, only the node differs.
+                routineCode = routineDefinition.RoutineCode;
+                input = (int)GetValues(routineDefinition.RoutineInput).FirstOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// Runs the given request; <paramref name="stopObservable"/> is the one the request's
+        /// adapters were given.
+        /// </summary>
+        protected RoutineWithMonitoringExecutor(IActivityScheduler activityScheduler, IRequest request, CancellationTokenSource stopObservable)
+            : this(activityScheduler, stopObservable)
+        {
+            requests.Add(request ?? throw new ArgumentNullException(nameof(request)));
+        }
+
+        private RoutineWithMonitoringExecutor(IActivityScheduler activityScheduler, CancellationTokenSource stopObservable)
         {
             this.activityScheduler = activityScheduler ?? throw new ArgumentNullException(nameof(activityScheduler));
-            request = new RoutineWithMonitoringRequest(routineDefinition, parameterMonitoring, Guid.NewGuid(), null, log, stopObservable);
+            this.stopObservable = stopObservable;
         }
+
+        /// <inheritdoc/>
+        public event EventHandler<RoutineStatus> EntryCompleted;
+
+        /// <inheritdoc/>
+        public event EventHandler<RoutineStatus> RoutineEnded;
+
+        /// <inheritdoc/>
+        public event EventHandler<RoutineStatus> PreconditionNotMet;
+
+        /// <inheritdoc/>
+        public event EventHandler<MonitoredParameterValue> MetadataAvailable;
 
         /// <inheritdoc/>
         public IObservable<IResponse> Observable => subject.AsObservable();
@@ -56,15 +115,83 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         public Action<RoutineFinishedMessage> RoutineFinishedHandler { get; set; }
 
         /// <inheritdoc/>
+        public bool IsRunning => isRunning;
+
+        /// <summary>
+        /// Starts a routine on its node while the parameters of all given monitoring operations
+        /// are monitored, and hands what it reports to the callbacks (see
+        /// <see cref="IActivityScheduler.StartRoutine"/>).
+        /// </summary>
+        internal static RoutineWithMonitoringExecutor StartRoutine(
+            IActivityScheduler activityScheduler,
+            ILog log,
+            IRoutine routine,
+            IEnumerable<IParameterMonitoringOperation> parameterMonitorings,
+            ICommand onCompleteCommand,
+            ICommand onCondition,
+            Action<RoutineStatus> onComplete,
+            Action<RoutineStatus> onStatus,
+            Action<MonitoredParameterValue> onMonitor)
+        {
+            // One request monitors the parameters of every operation together, at the shortest
+            // interval asked for.
+            var monitorings = parameterMonitorings.ToList();
+            var parameterMonitoring = new ParameterMonitoringOperation(
+                monitorings
+                    .SelectMany(monitoring => monitoring.ParameterCodes)
+                    .GroupBy(codes => codes.Key, codes => codes.Value)
+                    .ToDictionary(codes => codes.Key, codes => codes.SelectMany(code => code).ToList()),
+                monitorings.Min(monitoring => monitoring.MonitoringInterval));
+
+            // The monitored node carries the modules that the routine run reads; a node that is
+            // not monitored is known by its id only.
+            var node = parameterMonitoring.ParameterCodes.Keys.FirstOrDefault(monitoredNode => monitoredNode.NodeId.Equals(routine.NodeId))
+                ?? new Node(routine.NodeId);
+
+            var routineDefinition = new RoutineDefinition
+            {
+                RoutineCode = routine.Code,
+                RoutineInput = routine.InputValue,
+                Node = node
+            };
+
+            var routineExecutor = new RoutineWithMonitoringExecutor(activityScheduler, routineDefinition, parameterMonitoring, log);
+            routineExecutor.statusHandler = onStatus;
+            routineExecutor.PreconditionNotMet += (sender, status) => Execute(onCondition, status);
+            routineExecutor.MetadataAvailable += (sender, value) => onMonitor?.Invoke(value);
+            routineExecutor.RoutineEnded += (sender, status) =>
+            {
+                Execute(onCompleteCommand, status);
+                onComplete?.Invoke(status);
+            };
+
+            routineExecutor.Start();
+            return routineExecutor;
+        }
+
+        /// <inheritdoc/>
         public void Start()
         {
+            isRunning = true;
+            requestsRunning = requests.Count;
+
             // The scheduler's stream carries the responses of every request, so only this
-            // request's are taken; subscribing before the request is queued misses none of them.
+            // routine's are taken; subscribing before the requests are queued misses none of them.
             subscription = activityScheduler
-                .Where(response => response.CorrelationId == request.CorrelationId)
+                .Where(response => requests.Any(request => request.CorrelationId == response.CorrelationId))
                 .Subscribe(OnResponse, OnError);
 
-            activityScheduler.ExecuteAsync(request);
+            foreach (var request in requests)
+            {
+                activityScheduler.ExecuteAsync(request);
+            }
+        }
+
+        /// <inheritdoc/>
+        public Task ExecuteAsync()
+        {
+            Start();
+            return ended.Task;
         }
 
         /// <inheritdoc/>
@@ -73,28 +200,65 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
             stopObservable.Cancel();
         }
 
+        /// <inheritdoc/>
+        public void Unsubscribe(IRoutineExecutor subscriber)
+        {
+            if (ReferenceEquals(subscriber, this))
+            {
+                statusHandler = null;
+            }
+        }
+
+        private static void Execute(ICommand command, RoutineStatus status)
+        {
+            if (command != null && command.CanExecute(status))
+            {
+                command.Execute(status);
+            }
+        }
+
         private void OnResponse(IResponse response)
         {
-            // The scheduler reports the end of the request as a completed or an error response
+            // The scheduler reports the end of each request as a completed or an error response
             // carrying the request's identifier.
             switch (response)
             {
-                case CompletedResponse _ when response.Identifier == request.Identifier:
-                    Finish(null);
-                    subject.OnCompleted();
+                case CompletedResponse _ when requests.Any(request => request.Identifier == response.Identifier):
+                    if (Interlocked.Decrement(ref requestsRunning) == 0)
+                    {
+                        Finish(null);
+                        subject.OnCompleted();
+                    }
+
                     return;
-                case ErrorResponse errorResponse when response.Identifier == request.Identifier:
+                case ErrorResponse errorResponse when requests.Any(request => request.Identifier == response.Identifier):
                     OnError(errorResponse.Error);
                     return;
                 case RoutineProgressResponse progressResponse:
                     lastProgress = progressResponse;
+                    var progressStatus = ReportStatus(progressResponse.RoutineStatus);
+                    if (progressStatus.ResponseCode != 0)
+                    {
+                        PreconditionNotMet?.Invoke(this, progressStatus);
+                    }
+
                     break;
                 case ParameterMonitoringResponse monitoringResponse:
                     ParameterMonitoringHandler?.Invoke(monitoringResponse, lastProgress);
+                    foreach (var monitoringValue in monitoringResponse.MonitoringValues)
+                    {
+                        MetadataAvailable?.Invoke(this, new MonitoredParameterValue(monitoringValue.Key.ParameterCode, monitoringValue.Value.Value));
+                    }
+
                     break;
                 case Iso15765RoutineResponse routineResponse:
-                    lastResult = new RoutineOutput<uint>(GetValues(routineResponse.RoutineOutput));
+                    var values = GetValues(routineResponse.RoutineOutput);
+                    lastResult = new RoutineOutput<uint>(values);
                     RoutineResultHandler?.Invoke(lastResult);
+                    output = (int)values.FirstOrDefault();
+                    outputs = GetOutputs(routineResponse.RoutineOutput);
+                    var resultStatus = ReportStatus(routineResponse.StatusByte);
+                    EntryCompleted?.Invoke(this, resultStatus);
                     break;
             }
 
@@ -103,28 +267,60 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
 
         private void OnError(Exception error)
         {
-            Finish(error.Message);
+            Finish(error);
             subject.OnError(error);
         }
 
-        private void Finish(string error)
+        private void Finish(Exception error)
         {
             subscription?.Dispose();
-            RoutineFinishedHandler?.Invoke(new RoutineFinishedMessage(lastResult, error));
+            isRunning = false;
+            RoutineFinishedHandler?.Invoke(new RoutineFinishedMessage(lastResult, error?.Message));
+
+            if (error != null)
+            {
+                ended.TrySetException(error);
+                return;
+            }
+
+            RoutineEnded?.Invoke(this, lastStatus ?? new RoutineStatus(0, input, output, outputs));
+            ended.TrySetResult(true);
+        }
+
+        private RoutineStatus ReportStatus(int responseCode)
+        {
+            lastStatus = new RoutineStatus(responseCode, input, output, outputs);
+            statusHandler?.Invoke(lastStatus);
+            return lastStatus;
         }
 
         /// <summary>
-        /// The numbers of the routine output in the order its JSON form holds them; texts such as
+        /// The elements of a routine output by name, each with its first number; an output without
+        /// named elements is one element named after the routine.
+        /// </summary>
+        private IReadOnlyDictionary<string, RoutineOutputValue> GetOutputs(IValue routineOutput)
+        {
+            var elements = routineOutput is StructValue structValue
+                ? structValue.Value
+                : new Dictionary<string, IValue> { { routineCode ?? string.Empty, routineOutput } };
+
+            return elements.ToDictionary(
+                element => element.Key,
+                element => new RoutineOutputValue(element.Key, (int)GetValues(element.Value).FirstOrDefault()));
+        }
+
+        /// <summary>
+        /// The numbers of a routine value in the order its JSON form holds them; texts such as
         /// units and element names are left out.
         /// </summary>
-        private static uint[] GetValues(Domain.Parameters.Values.IValue routineOutput)
+        private static uint[] GetValues(IValue routineValue)
         {
-            if (routineOutput == null)
+            if (routineValue == null)
             {
                 return new uint[0];
             }
 
-            return routineOutput.ToJsonObject()
+            return routineValue.ToJsonObject()
                 .Descendants()
                 .OfType<JValue>()
                 .Where(value => value.Type == JTokenType.Integer || value.Type == JTokenType.Float)

@@ -6,6 +6,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
@@ -65,6 +66,32 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         public IRoutineExecutor GetRoutineExecutor(ProductId productId, IParameterMonitoringOperation parameterMonitoring, string routineId, NodeId nodeId)
         {
             return ExecuteRoutine(new Node(nodeId) { ProductId = productId }, routineId, null, parameterMonitoring);
+        }
+
+        public IRoutineExecutor StartRoutine(
+            IRoutine routine,
+            IEnumerable<IParameterMonitoringOperation> parameterMonitorings,
+            ICommand onCompleteCommand,
+            ICommand onCondition,
+            Action<RoutineStatus> onComplete,
+            Action<RoutineStatus> onStatus,
+            Action<MonitoredParameterValue> onMonitor)
+        {
+            // Like ExecuteRoutine, this ends in the ArgumentException of ExecuteAsync; so does
+            // running what Schedule returns.
+            return RoutineWithMonitoringExecutor.StartRoutine(this, null, routine, parameterMonitorings, onCompleteCommand, onCondition, onComplete, onStatus, onMonitor);
+        }
+
+        public IRoutineExecutor Schedule(IEnumerable<Node> nodes, string routineCode, IValue routineInput, IParameterMonitoringOperation parameterMonitoring)
+        {
+            var routineDefinitions = nodes.Select(node => new RoutineDefinition
+            {
+                RoutineCode = routineCode,
+                RoutineInput = routineInput,
+                Node = node
+            });
+
+            return new RoutineWithMonitoringExecutor(this, routineDefinitions, parameterMonitoring, null);
         }
 
         public Task ReconnectWithoutArchitectureRequest()

@@ -145,7 +145,7 @@ namespace Torronix.Vocom2Rp1210Client
             {
                 return this.defaultSettings1708;
             }
-            else if (protocol is Iso15765NetworkLayer || protocol is Iso11898DataLinkLayer || protocol is CIO)
+            else if (protocol is Iso15765NetworkLayer || protocol is Iso11898DataLinkLayer || protocol is SaeJ1939 || protocol is CIO)
             {
                 return this.defaultSettingsCan;
             }

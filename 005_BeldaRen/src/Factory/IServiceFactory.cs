@@ -1,8 +1,10 @@
+using System.Threading.Tasks;
 using BeldaRen.Authentication;
 using Torronix.Apis.ClientServices;
 using Torronix.Apis.Configuration;
 using Torronix.Apis.Fido;
 using Torronix.Apis.Logging;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.VciService.Interfaces;
 
 namespace BeldaRen.Factory
@@ -23,5 +25,11 @@ namespace BeldaRen.Factory
         IFileDownloader FileDownloader { get; }
         IFileRepository FileRepository { get; }
         Account Account { get; }
+
+        /// <summary>
+        /// Connects to the dongle at ipAddress and returns the scheduler that talks to the vehicle
+        /// through it.
+        /// </summary>
+        Task<IActivityScheduler> GetActivityScheduler(string ipAddress);
     }
 }

@@ -1,10 +1,15 @@
 using System;
+using System.Threading.Tasks;
 using BeldaRen.Authentication;
 using Torronix.Apis.ClientServices;
 using Torronix.Apis.ClientServices.Factory;
 using Torronix.Apis.Configuration;
 using Torronix.Apis.Fido;
 using Torronix.Apis.Logging;
+using Torronix.Apis.ProductCommunication.Adapter.Common;
+using Torronix.Apis.ProductCommunication.Adapter.Common.Factories;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Factories;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.Security;
 using Torronix.Apis.Security.Jwt;
 using Torronix.Apis.ServicesGateway;
@@ -75,6 +80,13 @@ namespace BeldaRen.Factory
         public IFileRepository FileRepository { get; }
 
         public Account Account { get; }
+
+        public Task<IActivityScheduler> GetActivityScheduler(string ipAddress)
+        {
+            // The dongle is reserved over TLS; the gateway relays its authentication.
+            var deviceMetadata = new Vocom2DongleDeviceMetadata(ipAddress, "VocomII Variant 3 With J1939", "VocomIIV3WithJ1939", AuthenticationMethod.Ssl);
+            return new ActivitySchedulerFactory(Log).CreateActivityScheduler(new Vocom2DongleAdapterFactory(deviceMetadata), pingAccessGateway);
+        }
 
         private static string Setting(string name, string defaultValue)
         {

@@ -701,6 +701,10 @@ namespace Torronix.ApciPlus.GenericRp1210
             {
                 return DoipDirectCommunicationSetting.Default;
             }
+            if (protocol is SaeJ1939)
+            {
+                return SaeJ1939Settings.Default;
+            }
 
             throw log.Both.Error(new ArgumentException("Unsupported Protocol", "protocol"));
         }

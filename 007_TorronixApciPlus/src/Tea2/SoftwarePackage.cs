@@ -1,7 +1,8 @@
 /*
  * The software to download into a Tea2 ECU, as one block of bytes (the packages joined, each led
  * by its header line). The driver checks it before the download and tells what it holds and which
- * bus speeds the ECU's MSW supports.
+ * bus speeds the ECU's MSW supports. Parameter values can be patched into it in the driver
+ * before it is downloaded.
  */
 using System;
 using Torronix.ApciPlus.ApciWrapper;
@@ -19,6 +20,12 @@ namespace Torronix.ApciPlus.Tea2
         }
 
         public byte[] Content { get; }
+
+        /// <summary>
+        /// Set once parameter values were patched into the package in the driver (its patch block,
+        /// CreatePatchBlock and Patch*Parameter): the download then writes the patched block.
+        /// </summary>
+        public bool Patched { get; set; }
 
         public static SoftwarePackage Create(byte[] content)
         {

@@ -20,6 +20,12 @@ namespace Torronix.ApciPlus.Tools
         /// <summary>
         /// Try 500K first.
         /// </summary>
-        Try500KFirst
+        Try500KFirst,
+
+        /// <summary>
+        /// Try 500K first, and take J1939 and J1587 only when the engine control unit is heard on
+        /// them (J1939 source address 0, J1587 MID 128).
+        /// </summary>
+        EngineCheck
     }
 }

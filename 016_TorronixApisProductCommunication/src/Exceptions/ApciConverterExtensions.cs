@@ -44,7 +44,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions
         public Exception GetExceptionFromApciError(Exception ex)
         {
             if (ex is ApciNoDsrException apciException
-             && apciException.ReasonForNoDsr.Reason == ApciDef.NoDsrReason.KeyOff)
+             && apciException.ReasonForNoDsr.Reason == ApciDef.NoDsrReason.ApciNoDsrReasonKeyOff)
             {
                 return new AdapterKeyOffException("Unable to establish connection with adapter due to key OFF.", ex.InnerException);
             }
@@ -53,8 +53,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions
             // wrapped in a connect exception comes out as busy, not as a connection failure.
             if (ex.InnerException is Rp1210Exception rp1210InnerException)
             {
-                if (rp1210InnerException.ErrorCode == Rp1210Error.ERR_ADAPTER_SHARING_VIOLATION
-                    || rp1210InnerException.ErrorCode == Rp1210Error.ERR_ADAPTER_SHARED)
+                if (rp1210InnerException.ErrorCode == ErrorCodes.ErrConnectionInUse
+                    || rp1210InnerException.ErrorCode == ErrorCodes.ErrAdapterReserved)
                 {
                     return new AdapterBusyException("Unable to establish connection with adapter as it is already being used by another connection.", rp1210InnerException);
                 }
@@ -140,7 +140,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions
                 return new ParameterPartialFailExceptionAdapterException(paramFailEx.Message, paramFailEx, this.sourceNodes);
             }
 
-            // Only a no-DSR error with reason ConnectionLost counts here. A no-DSR error with any
+            // Only a no-DSR error with reason HwNotResponding counts here. A no-DSR error with any
             // other reason falls through to the later checks.
             if (IsApciNoDsrException(exception))
             {
@@ -164,7 +164,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions
 
         private bool IsApciNoDsrException(Exception exception)
         {
-            return exception is ApciNoDsrException apciException && apciException.ReasonForNoDsr.Reason == ApciDef.NoDsrReason.ConnectionLost;
+            return exception is ApciNoDsrException apciException && apciException.ReasonForNoDsr.Reason == ApciDef.NoDsrReason.ApciNoDsrReasonHwNotResponding;
         }
     }
 }

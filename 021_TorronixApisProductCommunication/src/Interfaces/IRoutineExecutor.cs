@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 
@@ -41,5 +42,45 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces
         /// Stops the routine and the monitoring.
         /// </summary>
         void Stop();
+
+        /// <summary>
+        /// Gets whether the routine has been started and has not ended yet.
+        /// </summary>
+        bool IsRunning { get; }
+
+        /// <summary>
+        /// Ends the status callback through which <paramref name="subscriber"/> follows this
+        /// routine (<see cref="IActivityScheduler.StartRoutine"/> subscribes it for the executor it
+        /// returns); the other callbacks go on.
+        /// </summary>
+        /// <param name="subscriber">The executor the status callback was subscribed for.</param>
+        void Unsubscribe(IRoutineExecutor subscriber);
+
+        /// <summary>
+        /// Runs the routine. The task ends when the routine has ended and fails with the error
+        /// that ended it.
+        /// </summary>
+        Task ExecuteAsync();
+
+        /// <summary>
+        /// Raised with each result of the routine: the routine has run on one of its nodes.
+        /// </summary>
+        event EventHandler<RoutineStatus> EntryCompleted;
+
+        /// <summary>
+        /// Raised once when the routine has ended without error, with its last status.
+        /// </summary>
+        event EventHandler<RoutineStatus> RoutineEnded;
+
+        /// <summary>
+        /// Raised when the product reports a status other than 0 while the routine runs: a
+        /// condition of the routine is not met.
+        /// </summary>
+        event EventHandler<RoutineStatus> PreconditionNotMet;
+
+        /// <summary>
+        /// Raised with each value of a monitored parameter.
+        /// </summary>
+        event EventHandler<MonitoredParameterValue> MetadataAvailable;
     }
 }

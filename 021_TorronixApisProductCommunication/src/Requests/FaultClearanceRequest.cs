@@ -51,9 +51,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
         {
             Log.Trace("Entering");
             var adapterBuildableList = new List<IBuildable<IAdapter>>();
-            // Each communication holder reports one protocol; a holder for any other protocol gets
-            // a single empty sequence rather than no sequence.
-            if (communicationHolder.Protocol != protocol)
+            // Each communication holder reports one protocol; when a protocol is given, a holder for
+            // any other protocol gets a single empty sequence rather than no sequence.
+            if (protocol != Protocols.NotDefined && communicationHolder.Protocol != protocol)
             {
                 Log.Trace("Leaving");
                 return new List<List<IBuildable<IAdapter>>> { adapterBuildableList };

@@ -1,7 +1,7 @@
 /*
  * Builds the adapter sequence that runs one routine, given by a code and an input value, on one
- * node. A step is built only for J1939, and on any other protocol the single returned sequence is
- * empty. The cancellation source passed in is handed unchanged to the routine executor builder.
+ * node. A step is built only for ISO 15765, and on any other protocol the single returned sequence
+ * is empty. The cancellation source passed in is handed unchanged to the routine executor builder.
  * The base subscription proxy is used, because this class does not override GetSubscriptionProxy.
  */
 namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
@@ -62,9 +62,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
 
             try
             {
-                // On any protocol other than J1939 nothing is added, so the caller receives one
+                // On any protocol other than ISO 15765 nothing is added, so the caller receives one
                 // empty sequence rather than an exception.
-                if (communicationHolder.Protocol == Protocols.J1939)
+                if (communicationHolder.Protocol == Protocols.Iso15765)
                 {
                     this.Log.Trace(
                         $"Building activity sequence for protocol:{communicationHolder.Protocol}");

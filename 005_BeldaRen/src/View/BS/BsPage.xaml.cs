@@ -22,6 +22,7 @@ using Torronix.Apis.Security.Users;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using DTC = BeldaRen.Model.DTC;
 
 namespace BeldaRen.View.BS
 {

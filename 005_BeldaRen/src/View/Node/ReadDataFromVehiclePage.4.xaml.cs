@@ -92,11 +92,11 @@ namespace BeldaRen.View.Node
         /// <returns>
         /// A list of parameters read from the vehicle.
         /// </returns>
-        private Task<List<Parameter>> ReadParametersFromVehicle(List<string> parametersToRead)
+        private Task<List<Torronix.Apis.Domain.Parameters.Parameter>> ReadParametersFromVehicle(List<string> parametersToRead)
         {
             return Task.Run(() =>
             {
-                var parameters = new List<Parameter>();
+                var parameters = new List<Torronix.Apis.Domain.Parameters.Parameter>();
 
                 // The ParameterReader is built inside Task.Run so the blocking wait below never
                 // runs on the UI thread.

@@ -17,6 +17,8 @@ namespace BeldaRen.View.Parameter
             IecuView.IsVisible = false;
 			// The EMS list is shown first, with the IECU view hidden.
 			EmsView.IsVisible = true;
+
+            this.BindingContextChanged += ParameterListPage_BindingContextChanged;
         }		
 	}
 }

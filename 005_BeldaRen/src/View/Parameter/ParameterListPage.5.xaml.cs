@@ -5,16 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BeldaRen.View.Parameter
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ParameterListPage : BasePage
     {
-        public ParameterListPage()
-        {
-            InitializeComponent();
-
-            this.BindingContextChanged += ParameterListPage_BindingContextChanged;
-        }
-
         /// <summary>
         /// Rebuilds the row template on every binding-context change, then resets popup and
         /// selection state on the view model when one is present.

@@ -1,6 +1,6 @@
 /*
- * The faults a fault request read, with the errors of the nodes that could not be read. Filling a
- * node or vehicle adds the faults to it (a node gets only its own).
+ * The faults a fault request read (Tea2Plus or Tea2 faults), with the errors of the nodes that
+ * could not be read. Filling a node or vehicle adds the faults to it (a node gets only its own).
  */
 using System;
 using System.Collections;
@@ -34,7 +34,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Results
 
         public bool Contains(INodeId nodeId)
         {
-            return faults.OfType<IFaultEx>().Any(f => Equals(f.NodeId, nodeId));
+            return faults.Any(f => Equals(NodeIdOf(f), nodeId));
         }
 
         public void ClearErrors()
@@ -44,7 +44,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Results
 
         public void Fill(INode node)
         {
-            foreach (IFaultEx fault in faults.OfType<IFaultEx>().Where(f => Equals(f.NodeId, node.Id)))
+            foreach (IFault fault in faults.Where(f => Equals(NodeIdOf(f), node.Id)))
             {
                 node.Faults.Add(fault);
             }
@@ -56,6 +56,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Results
             {
                 vehicle.Faults.Add(fault);
             }
+        }
+
+        private static INodeId NodeIdOf(IFault fault)
+        {
+            return (INodeId)(fault as IFaultEx)?.NodeId ?? (fault as Tea2.Fault)?.NodeId;
         }
 
         public IEnumerator<IFault> GetEnumerator()

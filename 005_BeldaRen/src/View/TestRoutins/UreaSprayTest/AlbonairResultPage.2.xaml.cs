@@ -13,6 +13,7 @@ using Torronix.Apis.Domain;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -173,6 +174,58 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// A result of the routine carries the status byte of the completed run.
+        /// </summary>
+        private void OnEntryCompleted(object sender, RoutineStatus status)
+        {
+            AddPreCondition(status.ResponseCode, status.Input, status.Output, "OnComplete");
+        }
+
+        private void OnPreconditionNotMet(object sender, RoutineStatus status)
+        {
+            AddPreCondition(status.ResponseCode, status.Input, status.Output, "OnPreCondition");
+        }
+
+        /// <summary>
+        /// Adds each monitored value to Parameters as "code - value" and shows the pressure.
+        /// </summary>
+        private void OnMetadataAvailable(object sender, MonitoredParameterValue value)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Parameters == null)
+                {
+                    Parameters = new List<string>();
+                }
+
+                Parameters.Add(value.Code + " - " + ParameterItem.ValueToString(value.Value));
+                DisplayParameterValue();
+            });
+        }
+
+        private void OnRoutineEnded(object sender, RoutineStatus status)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                // The dosing tests leave both verdict buttons disabled when they end; every other
+                // routine enables them.
+                if (WhichRoutine == "SmallDosingTest" || WhichRoutine == "BigDosingTest")
+                {
+                    btnNotOk.IsEnabled = false;
+                    btnOk.IsEnabled = false;
+                }
+                else
+                {
+                    btnNotOk.IsEnabled = true;
+                    btnOk.IsEnabled = true;
+                }
+
+                BackValue = true;
+                Working = false;
+            });
         }
 
 

@@ -245,7 +245,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 }
                 // The OK and Not OK buttons stay disabled until this await finishes, fails, is
                 // stopped, or the result textbox gets text.
-                await Task.Run(() => RoutineExecution(parameterMonitoring));
+                await StartRoutineWithMonitoring(parameterMonitoring);
                 Working = false;
                 // IsStop is set by the StopRoutine message; it is cleared here so a later run
                 // starts unflagged.
@@ -293,6 +293,26 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             return BackValue;
         }
 
+        /// <summary>
+        /// Schedules the routine and wires its events on a thread-pool thread, so the event
+        /// handlers are raised off the UI thread and must marshal UI changes themselves.
+        /// routineExecutor is assigned here, so it stays null until this task runs; the Stop calls
+        /// elsewhere use ?. for that window.
+        /// </summary>
+        private Task StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
+        {
+            return Task.Run(async () =>
+            {
+                // Schedules on the single node passed in, using whatever routine the constructor
+                // loop assigned last; the routine's own NodeId is not used here.
+                routineExecutor = activityScheduler.Schedule(node.AsEnumerable(), routine.Code, routine.InputValue, parameterMonitoring);
+                routineExecutor.EntryCompleted += OnEntryCompleted;
+                routineExecutor.RoutineEnded += OnRoutineEnded;
+                routineExecutor.PreconditionNotMet += OnPreconditionNotMet;
+                routineExecutor.MetadataAvailable += OnMetadataAvailable;
+                await routineExecutor.ExecuteAsync();
+            });
+        }
         /// <summary>
         /// st is the status code reported by the routine. Only 8, 10, 14 and 15 stop the executor.
         /// 0 counts as success only when WitchType is "OnComplete", and 45 only advises without

@@ -14,6 +14,7 @@ using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Routines;
 using Torronix.Apis.Domain.Parameters;
+using Torronix.Apis.Domain.Parameters.Values;
 using System.Threading;
 using Xamarin.Essentials;
 using BeldaRen.Model.RoutineModel;
@@ -152,6 +153,39 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 }
             }
         }
+
+        /// <summary>
+        /// Keeps only the newest reading of a name in Parameters, as "name - value", and shows the
+        /// pressure.
+        /// </summary>
+        private void TrimOld(string name, object value)
+        {
+            var text = value is IValue parameterValue ? ParameterItem.ValueToString(parameterValue) : Convert.ToString(value);
+
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (Parameters == null)
+                {
+                    Parameters = new List<string>();
+                }
+
+                Parameters.RemoveAll(x => x.StartsWith(name + " - "));
+                Parameters.Add(name + " - " + text);
+                UpdateParameters();
+            });
+        }
+
+        /// <summary>
+        /// Where the routine stands: its status accepted the run (BaseSetValue), or it has
+        /// completed (OnComplete).
+        /// </summary>
+        private enum eventSubType
+        {
+            BaseSetValue,
+            OnComplete
+        }
+
+        private eventSubType eventSType;
     }
 
     public class MaxExpectedVolume

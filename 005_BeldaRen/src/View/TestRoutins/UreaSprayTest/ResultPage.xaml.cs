@@ -213,7 +213,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                     parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item1.Key.Id)), item1.Value);
                 }
 
-                await Task.Run(() => ExecuteRoutine(parameterMonitoring));
+                await StartRoutineWithMonitoring(parameterMonitoring);
 
                 Working = false;
 
@@ -265,6 +265,78 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             return BackValue;
         }
 
+        /// <summary>
+        /// Runs the routine on a worker thread and returns when the executor stops running. The
+        /// first callback handles completion and the second handles status, while the third
+        /// receives every monitored parameter value.
+        /// </summary>
+        private Task StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
+        {
+            return Task.Run(() =>
+            {
+                // Tracks the phase across callbacks. The status callback sets it to
+                // "OnCompleteCommand" when the response code is 0, and "Subscriber" otherwise. The
+                // completion callback only raises the success alert when it sees
+                // "OnCompleteCommand", then moves it to "OnComplete" so the alert is shown once.
+                string OnCompleteOrSubscriber = "";
+                routineExecutor = activityScheduler.StartRoutine(routine, new List<ParameterMonitoringOperation> { parameterMonitoring }, routine?.OnCompleteCommand, routine?.OnCondition, complete =>
+                {
+                    foreach (var item in complete.Outputs)
+                    {
+                        TrimOld(item.Value.Name, item.Value.ResponseCode);
+                    }
+                    if (OnCompleteOrSubscriber == "OnCompleteCommand")
+                    {
+                        eventSType = eventSubType.OnComplete;
+                        OnCompleteOrSubscriber = "OnComplete";
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+
+                            // The three zeros select the success branch in AddPreCondition. Only
+                            // the status code and the type string are read there.
+                            AddPreCondition(0, 0, 0, "OnComplete");
+
+                        });
+                    }
+
+                }, status =>
+                {
+                    foreach (var item in status.Outputs)
+                    {
+                        TrimOld(item.Value.Name, item.Value.ResponseCode);
+                    }
+
+                    // Every status response is passed on with the current routine kind. A code of
+                    // 0 from this path matches no branch in AddPreCondition, because the success
+                    // message needs the type "OnComplete".
+                    AddPreCondition(status.ResponseCode, status.Input, status.Output, WhichRoutine);
+                    // After the first status response the executor unsubscribes itself. Only one
+                    // status is handled per run.
+                    routineExecutor.Unsubscribe(routineExecutor);
+                    if (status.ResponseCode == 0)
+                    {
+                        eventSType = eventSubType.BaseSetValue;
+                        OnCompleteOrSubscriber = "OnCompleteCommand";
+                    }
+                    else
+                        OnCompleteOrSubscriber = "Subscriber";
+                }, monitor =>
+                {
+
+                    TrimOld(monitor.Code, monitor.Value);
+
+                });
+
+                // Busy-waits until the executor reports it is no longer running. The returned task
+                // completes only after this loop exits, so StartRotine re-enables nothing until
+                // the routine ends.
+                while (routineExecutor.IsRunning == true)
+                {
+
+                }
+                Log.Debug("Routine Color ---- : " + routine.Code + "  ----  Has completed Yellow.");
+            });
+        }
         /// <summary>
         /// Maps the control unit's status code st to a message. 0 with type "OnComplete" means
         /// success and 1 means stopped; both only inform. The listed start-condition codes (8, 10,

@@ -1,0 +1,42 @@
+using System;
+using BeldaRen.Factory;
+using BeldaRen.Interfaces;
+using BeldaRen.View.BS6.TestRoutins;
+using BeldaRen.View.Programming;
+using BeldaRen.Views;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
+using Torronix.Apis.Security;
+using Torronix.Apis.Security.Jwt;
+using Torronix.Apis.Security.Users;
+using Xamarin.Forms.Xaml;
+
+namespace BeldaRen.View.BS6.AdvanceDiagnostic
+{
+    /// <summary>
+    /// Entry to the advanced diagnostics of a connected BS6 vehicle: its test routines and the
+    /// programming of its control units.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AdvanceDiagnosticPage : BasePage
+    {
+        private readonly IActivityScheduler activityScheduler;
+
+        public AdvanceDiagnosticPage(IJwtStorage jwtStorage, IDeviceIdReader deviceIdReader, ILoginStarter loginStarter, IActivityScheduler activityScheduler, IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, User user)
+            : base(serviceFactory, vdaProduct, user, physicalProduct)
+        {
+            InitializeComponent();
+            this.activityScheduler = activityScheduler;
+        }
+
+        private async void BtnTestRoutines_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new TestRoutinsPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
+        }
+
+        private async void BtnProgramming_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new ProgramingPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
+        }
+    }
+}
