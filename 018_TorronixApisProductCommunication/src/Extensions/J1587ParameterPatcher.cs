@@ -33,6 +33,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
 
             // A package the driver cannot load as a patch block fails the whole patch.
             apciService.CreatePatchBlock(content, content.Length, mswPartNumber, dst1PartNumber);
+            // The download then writes the driver's patch block instead of the plain package.
+            softwareDownload.SoftwarePackage.Patched = true;
             apciFactoryRequests.Log.Trace($"Patching {parameters.Count} parameter(s) into MSW {mswPartNumber}, DST1 {dst1PartNumber}");
 
             foreach (var parameter in parameters)
