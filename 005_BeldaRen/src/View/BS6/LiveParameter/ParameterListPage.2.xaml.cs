@@ -260,8 +260,8 @@ namespace BeldaRen.View.BS6.LiveParameter
                 //// Create a new parameter monitoring request with a single request object.
                 Parameters = new List<string>();
 
-                // The request asks for the one parameter P1E18 on that node only.
-                var ParameterMonitoring = new ParameterMonitoring(this.activityScheduler, "XW000002", gfj.Log, new ParameterMonitoringOperation(new Dictionary<Node, List<string>>() { { node, new List<string>() { "P1E18" } } }));
+                // The request asks for the one parameter P1E18 on that node only, every 200 ms.
+                var ParameterMonitoring = new ParameterMonitoring(this.activityScheduler, "XW000002", gfj.Log, new ParameterMonitoringOperation(new Dictionary<Node, List<string>>() { { node, new List<string>() { "P1E18" } } }, 200));
 
 
                 // Register a callback with observable (the returned value)

@@ -36,11 +36,11 @@ namespace BeldaRen.View.BS6.LiveParameter
             Parameters = new List<string>();
             // The parameters in Para are polled at 5 Hz over the channel shown. The same instance
             // is the one that the back, exit and snapshot handlers stop.
-            parameterMonitoring = new ParameterMonitoring(activityScheduler: activityScheduler,
-                                                               communicationChannel: "XW000002",
+            parameterMonitoring = new ParameterMonitoring(scheduler: activityScheduler,
+                                                               partnerId: "XW000002",
                                                                             log: gfj.Log,
-                                                                      operation: new ParameterMonitoringOperation(parametersPerNodeCode: Para, frequencyHz: 5),
-                                                                     corelation: default(Guid));
+                                                                      parameterMonitoringOperation: new ParameterMonitoringOperation(parameterCodes: Para, monitoringInterval: 1000 / 5),
+                                                                     id: default(Guid));
             ManualResetEvent signal = new ManualResetEvent(false);
 
             List<IResponse> listOfResponses = new List<IResponse>();
