@@ -36,6 +36,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
         int RoutineTime;
         IRoutineExecutor routineExecutor;
         int ij = 0;
+        DateTime date;
 
         public InjectoreCutOutTestStartPage(IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, IActivityScheduler activityScheduler, Routine _routine, Node node, User user)
             : base(serviceFactory, vdaProduct, user, physicalProduct)
@@ -64,6 +65,175 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                 routineExecutor.Stop();
             }
             base.OnDisappearing();
+        }
+
+        private Task StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
+        {
+            // Runs the executor on a pool thread. The callback fires on each status report, so UI
+            // work inside it is posted to the main thread. Callers never await the returned task,
+            // so an exception thrown by Start stays on that task and is not seen by the page.
+            routineExecutor = activityScheduler.GetRoutineExecutor(physicalProduct.ProductId, parameterMonitoring, routine.Code, node.NodeId);
+            return Task.Run(() => routineExecutor.Start(parameterMonitoring, (status, result, progressPercentage,occurrences) =>
+            {
+                // Runs for every report, whatever the state, so blocking-condition alerts can
+                // appear while the routine is running as well as after it stops.
+                AddData((int)status, (int)result, (int)progressPercentage);
+                // Report progress goes here
+                switch ((RoutineState)status)
+                {
+                    case RoutineState.NotStarted:
+                    case RoutineState.Running:
+                        break;
+
+                    case RoutineState.Finished:
+                        try
+                        {
+                            // This try only covers queuing the lambda. An exception thrown later
+                            // inside the lambda body is not caught here.
+                            Device.BeginInvokeOnMainThread(async () =>
+                            {
+                                // The executor is stopped before any alert is awaited, so no
+                                // further reports arrive while the technician is answering.
+                                routineExecutor.Stop();
+
+                                string test = string.Empty;
+                                var resources = Application.Current.Resources;
+                                
+                                resources.TryGetValue("HexColor", out var myColor);
+                                if (myColor != null)
+                                {
+                                    test = myColor.ToString();
+                                    BeldaRen.Resources.Languages.Translation.Culture = new System.Globalization.CultureInfo(test);
+                                }
+
+                                // True when the technician picks Ok. This answer decides below
+                                // whether a recorded fault is validated or "no faults" is shown.
+                                var alert = await DisplayAlert(string.Empty, BeldaRen.Resources.Languages.Translation.Message_RecordedEngine, BeldaRen.Resources.Languages.Translation.Ok, BeldaRen.Resources.Languages.Translation.Cancel);
+                                var latesresult = JsonConvert.DeserializeObject<BitSegmentModel>(result.ToJsonObject().ToString());
+
+                                // Only the lowest-numbered injector whose result is exactly "ok"
+                                // is named. For example, if injectors 2 and 4 are both "ok", the
+                                // text names injector 2.
+                                if ((string)latesresult.Injector1 == "ok")
+                                {
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject1} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector2 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject2} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector3 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject3} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector4 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject4} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector5 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject5} {BeldaRen.Resources.Languages.Translation.Ok}";
+
+                                }
+                                else if ((string)latesresult.Injector6 == "ok")
+                                {
+
+                                    test = $"{BeldaRen.Resources.Languages.Translation.Inject6} {BeldaRen.Resources.Languages.Translation.Ok}";
+                                }
+
+                                BitSegmentModel bit = JsonConvert.DeserializeObject<BitSegmentModel>(routine.InputValue.ToJsonObject().ToString());
+                                Dictionary<string, BitSegment> bitSegments = new Dictionary<string, BitSegment>();
+                                // A bit is 1 when the result equals "ok" in any letter case, and 0
+                                // otherwise, including when it is null. For example, if Injector2
+                                // is "OK" and the rest are "nok", the segments become 0,1,0,0,0,0.
+                                bitSegments.Add("Injector1", new BitSegment((string)latesresult.Injector1 != null && ((string)latesresult.Injector1).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector2", new BitSegment((string)latesresult.Injector2 != null && ((string)latesresult.Injector2).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector3", new BitSegment((string)latesresult.Injector3 != null && ((string)latesresult.Injector3).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector4", new BitSegment((string)latesresult.Injector4 != null && ((string)latesresult.Injector4).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector5", new BitSegment((string)latesresult.Injector5 != null && ((string)latesresult.Injector5).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector6", new BitSegment((string)latesresult.Injector6 != null && ((string)latesresult.Injector6).ToLower() == "ok" ? 1 : 0));
+
+                                routine.InputValue = new BitfieldValue(bitSegments);
+                                // Restarts the routine with the new input bits, monitoring only
+                                // palameter[0] on this page's node. Because this goes back into
+                                // the same method, the next Finished report repeats this whole
+                                // block.
+                                StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
+
+                                string makeCall = string.Empty;
+                                try
+                                {
+                                    // This check is case-sensitive, unlike the bit building above.
+                                    // A result of "OK" sets its bit but takes the "no faults"
+                                    // branch here.
+                                    if ((String)latesresult.Injector1 == "ok" || (String)latesresult.Injector2 == "ok" || (String)latesresult.Injector3 == "ok" || (String)latesresult.Injector4 == "ok" || (String)latesresult.Injector5 == "ok" || (String)latesresult.Injector6 == "ok")
+                                    {
+                                        // When occurrences is null, the next line throws, and the
+                                        // catch below shows "no faults detected".
+                                        var valPair = occurrences?.BitSegments;
+                                        string bitSegment = valPair.Value;
+                                        if (!String.IsNullOrEmpty(bitSegment))
+                                        {
+                                            makeCall = bitSegment;
+                                            // Fault validation runs only when the technician
+                                            // accepted the first alert and a non-empty bit-segment
+                                            // string was reported.
+                                            if (alert == true && !String.IsNullOrEmpty(makeCall))
+                                            {
+                                                validateRecordedFault(makeCall.ToString());
+                                            }
+                                            else
+                                            {
+                                                await this.DisplayAlert(string.Empty, BeldaRen.Resources.Languages.Translation.No_faults_detected, BeldaRen.Resources.Languages.Translation.Ok);
+                                            }
+                                        }
+                                        
+
+                                    }
+                                    else
+                                    {
+                                        await this.DisplayAlert(string.Empty, BeldaRen.Resources.Languages.Translation.No_faults_detected, BeldaRen.Resources.Languages.Translation.Ok);
+                                    }
+                                }
+                                catch(Exception ex)
+                                {
+                                    await this.DisplayAlert(string.Empty, BeldaRen.Resources.Languages.Translation.No_faults_detected, BeldaRen.Resources.Languages.Translation.Ok);
+                                }
+                                // Set only after every alert in this block has been dismissed.
+                                date = System.DateTime.UtcNow;
+                            });
+
+                        }
+                        catch (Exception ex)
+                        {
+                            // Reached only if posting to the main thread fails. It gives the
+                            // technician back the buttons that the start and stop handlers
+                            // disabled.
+                            btnNotOk.IsEnabled = true;
+                            btnOk.IsEnabled = true;
+                            btnBack.IsEnabled = true;
+                        }
+                        break;
+                    case RoutineState.FinishedWithError:
+                        break;
+                    case RoutineState.Aborted:
+                        break;
+
+                    default:
+                        break;
+
+                }
+
+            }));
+
         }
 
         /// <summary>
@@ -158,6 +328,22 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                     this.DisplayAlert("Alert", "Electrical fault on injector 2", "Ok");
                 }
             });
+        }
+
+        /// <summary>
+        /// Shows the injectors whose recorded fault the reported bit segments hold: one character
+        /// per injector, Injector1 first, "1" for a recorded fault. With none set, no fault is
+        /// detected.
+        /// </summary>
+        private async void validateRecordedFault(string bitSegments)
+        {
+            var injectors = new[]
+            {
+                BeldaRen.Resources.Languages.Translation.Inject1, BeldaRen.Resources.Languages.Translation.Inject2, BeldaRen.Resources.Languages.Translation.Inject3,
+                BeldaRen.Resources.Languages.Translation.Inject4, BeldaRen.Resources.Languages.Translation.Inject5, BeldaRen.Resources.Languages.Translation.Inject6
+            };
+            var faulty = bitSegments.Take(injectors.Length).Select((bit, index) => bit == '1' ? injectors[index] : null).Where(injector => injector != null).ToList();
+            await DisplayAlert(string.Empty, faulty.Any() ? string.Join("\n", faulty) : BeldaRen.Resources.Languages.Translation.No_faults_detected, BeldaRen.Resources.Languages.Translation.Ok);
         }
         async void btnOk_Clicked(System.Object sender, System.EventArgs e)
         {

@@ -27,7 +27,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
         /// completes or errors. The completion handler signals only from the main thread, so
         /// calling this on the main thread would wait forever.
         /// </summary>
-        private void RoutineExecution(ParameterMonitoringOperation parameterMonitoring)
+        private void RoutineExecution()
         {
             BackValue = true;
             Parameters = new List<string>();
@@ -38,6 +38,8 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 RoutineInput = routine.InputValue,
                 Node = node
             };
+
+            var parameterMonitoring = new ParameterMonitoringOperation(Parameters);
 
             routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, gfj.Log, parameterMonitoring);
 

@@ -6,7 +6,10 @@ using System.Threading.Tasks;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Timer = System.Timers.Timer;
+using BeldaRen.Services.AutoSysAPCI;
 using Torronix.Apis.ProductCommunication.Scheduler.Faults;
+using BeldaRen.Helpers;
+using BeldaRen.ViewModels.BS6.TestRoutineViewmodel.FanSpeedTest_OBDII;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BeldaRen.Factory;
@@ -39,6 +42,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
         private Value valueModel;
         private IRoutineExecutor routineExecutor;
         int Status_Byte = -100;
+        private FanSpeedTest_OBDII_ViewModel ViewModel { get; } = new FanSpeedTest_OBDII_ViewModel();
         public List <string> listn { get; set; } = new List<string>();
         StackLayout mainStack = new StackLayout() { Spacing = 15, Orientation = StackOrientation.Vertical };
         int ij = 0;
@@ -199,7 +203,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                     }
                     // Only status 0 goes on to build the result model. Any other code that is not
                     // 126 or 127 falls through and does nothing in this handler.
-                    if (result[5] == 0)
+                    if (result[5] == "0")
                     {
                         string mildew_level = null;
                         double Status_Byteee = Convert.ToDouble(result[9]);
@@ -553,6 +557,26 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
             });
         }
 
+
+        /// <summary>
+        /// The routine has ended, so its Stop button no longer applies.
+        /// </summary>
+        private void UpdateObdButtonContent()
+        {
+            Device.BeginInvokeOnMainThread(() => btnStop.IsEnabled = false);
+        }
+
+        /// <summary>
+        /// Records the nine status slots of the result, decoded from their binary text, in listn,
+        /// one line each.
+        /// </summary>
+        private void BinaryCheck(params int[] statusSlots)
+        {
+            for (int i = 0; i < statusSlots.Length; i++)
+            {
+                listn.Add("Slot " + (i + 5) + " = " + statusSlots[i]);
+            }
+        }
 
         public void AddData(CompressionTestModel data)
         {

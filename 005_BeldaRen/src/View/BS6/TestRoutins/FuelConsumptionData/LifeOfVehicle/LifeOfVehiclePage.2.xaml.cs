@@ -158,7 +158,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
             G1Minus = new Image { Source = "ic_minus", IsVisible = false };
             EmsView.Children.Add(CreateSectionHeader("Time", G1Icon_Tapped, G1Add, G1Minus, resources), 0, 0);
 
-            Time_List = CreateSectionList("TimeList", LoadDataTemplate);
+            Time_List = CreateSectionList("TimeList", CreateValueRowTemplate().CreateContent);
             Time_List.ItemTapped += TimeList_ItemTapped;
             G1MainGrid = new Grid();
             G1MainGrid.Children.Add(Time_List);
@@ -171,7 +171,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
             G2Minus = new Image { Source = "ic_minus", IsVisible = false };
             EmsView.Children.Add(CreateSectionHeader("Fuel", G2Icon_Tapped, G2Add, G2Minus, resources), 0, 3);
 
-            Fuel_List = CreateSectionList("FuelList", LoadDataTemplate);
+            Fuel_List = CreateSectionList("FuelList", CreateValueRowTemplate().CreateContent);
             Fuel_List.ItemTapped += FuelList_ItemTapped;
             G2MainGrid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand };
             G2MainGrid.Children.Add(Fuel_List);
@@ -184,7 +184,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
             G3Minus = new Image { Source = "ic_minus", IsVisible = false };
             EmsView.Children.Add(CreateSectionHeader("Distance", G3Icon_Tapped, G3Add, G3Minus, resources), 0, 6);
 
-            Distance_List = CreateSectionList("DistanceList", LoadDataTemplate);
+            Distance_List = CreateSectionList("DistanceList", CreateValueRowTemplate().CreateContent);
             Distance_List.ItemTapped += DistanceList_ItemTapped;
             G3MainGrid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand };
             G3MainGrid.Children.Add(Distance_List);

@@ -29,6 +29,7 @@ using Xamarin.Forms.Xaml;
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
 {
     using Node = Torronix.Apis.Domain.Products.Node;
+    using RootObject = BeldaRen.View.TestRoutins.UreaSprayTest.RootObject;
     public partial class ServiceTripPage : BasePage
     {
         #region Group Parameter

@@ -19,6 +19,7 @@ using System.CodeDom.Compiler;
 
 namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OBDII
 {
+    using RootObject = BeldaRen.View.TestRoutins.UreaSprayTest.RootObject;
     public partial class ServiceTrip_OBDII_Page : BeldaRen.Views.BasePage
     {
         /// <summary>
