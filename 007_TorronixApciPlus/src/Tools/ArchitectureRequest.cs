@@ -277,7 +277,10 @@ namespace Torronix.ApciPlus.Tools
                 rp1210Settings.SetAllFiltersToPass = true;
             }
 
-            IConnection connection = adapter.Connect(protocol, settings);
+            // A communication settings copy of its own, so that the CAN identifier bases set while
+            // looking for ISO 15765 nodes stay with this connection.
+            var communicationSettings = (ICommunicationSettings)adapter.GetDefaultCommunicationSettings(protocol).Clone();
+            IConnection connection = adapter.Connect(new ConnectionSettings(settings, communicationSettings));
             if (passAllMessages)
             {
                 connection.ApplySettings();

@@ -2,15 +2,18 @@
  * What the Tea2Plus commands share: the ISO 14229 application layer and the tester address of
  * their connection, and running a task to its end on the calling thread, where a failed task
  * throws the exception it failed with; while it runs, its progress and the items it has ready can
- * be reported every quarter of a second.
+ * be reported every quarter of a second; and reading one data identifier of a node.
  */
 using System;
+using System.Linq;
 using System.Threading;
 using Torronix.ApciPlus.Architecture.Tasks;
 using Torronix.ApciPlus.Communication;
 using Torronix.ApciPlus.Communication.Iso15765.ApplicationLayer;
 using Torronix.ApciPlus.CommunicationBroking;
+using Torronix.ApciPlus.Error;
 using Torronix.ApciPlus.Tea2Plus.Tasks;
+using Torronix.ApciPlus.Utilities;
 
 namespace Torronix.ApciPlus.Tea2Plus.Commands
 {
@@ -37,6 +40,29 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands
         }
 
         private const int ProgressIntervalMs = 250;
+
+        /// <summary>
+        /// Reads one data identifier of node ta and gives its data (the answer without the
+        /// identifier); an answer for another identifier throws DidDataException.
+        /// </summary>
+        public static byte[] ReadDataByIdentifier(IDiagnosticServices appLayer, ushort sa, ushort ta, ushort identifier, int priority)
+        {
+            var task = new ReadDataByIdentifierTask(appLayer, sa, ta, TAType.Physical, new[] { identifier }, priority);
+            Run(task);
+            byte[] dataRecord = task.SinglePositiveConfirm?.DataRecord;
+            if (dataRecord == null || dataRecord.Length < 2)
+            {
+                throw new DidDataException(identifier, dataRecord, 0, "No identifier in response when requesting");
+            }
+
+            ushort answered = (ushort)((dataRecord[0] << 8) | dataRecord[1]);
+            if (answered != identifier)
+            {
+                throw new DidDataException(identifier, dataRecord, 0, $"Unexpected response DID {answered} when requesting");
+            }
+
+            return dataRecord.Skip(2).ToArray();
+        }
 
         /// <summary>
         /// Runs task to its end; a failed task throws its exception.

@@ -114,7 +114,6 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands
                                                                     accessLevel, SecurityMode.Enter, Fingerprint, new[] { DataIdentifier.applicationDataFingerprint }, Priority));
             }
 
-            var server = new Iso14229Server(connection, nodeId.PhysicalAddress);
             try
             {
                 do
@@ -123,7 +122,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands
                     for (int i = 0; i < readings.Count; i++)
                     {
                         ParameterHistory history = histories[i];
-                        if (Sample(server, readings[i].Key, readings[i].Value, history))
+                        if (Sample(appLayer, sa, nodeId.PhysicalAddress, readings[i].Key, readings[i].Value, history))
                         {
                             changes[readings[i].Key] = history.LatestChange;
                         }
@@ -151,7 +150,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands
         /// <summary>
         /// Reads one parameter and adds the sample; true when it is to be reported.
         /// </summary>
-        private static bool Sample(Iso14229Server server, IParameter parameter, IDIDParameterBinding binding, ParameterHistory history)
+        private bool Sample(IDiagnosticServices appLayer, ushort sa, ushort ta, IParameter parameter, IDIDParameterBinding binding, ParameterHistory history)
         {
             try
             {
@@ -160,7 +159,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands
                     throw new InvalidOperationException($"Parameter {parameter.Id} has no data identifier.");
                 }
 
-                byte[] data = server.ReadDataByIdentifier(binding.DataIdentifier);
+                byte[] data = CommandTasks.ReadDataByIdentifier(appLayer, sa, ta, binding.DataIdentifier, Priority);
                 var value = (Tea2PlusValueRecord)((Tea2PlusValueRecord)parameter.Value).Clone();
                 value.SetData(data.Take(value.StorageDataSize).ToArray(), new DataLayout(binding.IsBigEndian));
                 return history.AddSample(value, DateTime.Now);

@@ -87,7 +87,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.NodeRequest
             var nodes = new List<INode>();
             for (int i = 0; i < nodeIds.Count && !thread.IsCancelRequested; i++)
             {
-                Tea2PlusNode node = ReadNode(connection, nodeIds[i], flags, nameFilter != null);
+                Tea2PlusNode node = ReadNode(new NodeReader(connection, nodeIds[i].PhysicalAddress, Priority), nodeIds[i], flags, nameFilter != null);
                 if (nameFilter?.NodeNames != null && !nameFilter.NodeNames.Any(name => name.Equals(node.NodeName)))
                 {
                     continue;
@@ -101,9 +101,8 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.NodeRequest
             return new NodeResults(nodes);
         }
 
-        private static Tea2PlusNode ReadNode(IConnection connection, Tea2PlusNodeId nodeId, NodeProperties flags, bool needsNodeName)
+        private static Tea2PlusNode ReadNode(NodeReader server, Tea2PlusNodeId nodeId, NodeProperties flags, bool needsNodeName)
         {
-            var server = new Iso14229Server(connection, nodeId.PhysicalAddress);
             var identification = new EcuIdentification();
             var node = new Tea2PlusNode(nodeId) { Identification = identification };
 
@@ -156,7 +155,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.NodeRequest
         /// Reads one data identifier and builds its entity from the data after the identifier; a
         /// refused or broken read is kept in the identification and gives null.
         /// </summary>
-        private static T Read<T>(Iso14229Server server, DataIdentifier identifier, EcuIdentification identification, Func<byte[], int, T> create)
+        private static T Read<T>(NodeReader server, DataIdentifier identifier, EcuIdentification identification, Func<byte[], int, T> create)
             where T : class
         {
             try
@@ -168,6 +167,28 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.NodeRequest
                 log.Both.Error(e);
                 identification.Exceptions.Add(e);
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Reads the data identifiers of one node.
+        /// </summary>
+        private sealed class NodeReader
+        {
+            private readonly IConnection connection;
+            private readonly ushort address;
+            private readonly int priority;
+
+            public NodeReader(IConnection connection, ushort address, int priority)
+            {
+                this.connection = connection;
+                this.address = address;
+                this.priority = priority;
+            }
+
+            public byte[] ReadDataByIdentifier(ushort identifier)
+            {
+                return CommandTasks.ReadDataByIdentifier(CommandTasks.GetAppLayer(connection), CommandTasks.GetTesterAddress(connection), address, identifier, priority);
             }
         }
 
