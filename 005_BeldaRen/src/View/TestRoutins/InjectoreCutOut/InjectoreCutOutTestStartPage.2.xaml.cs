@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using Acr.UserDialogs;
 using BeldaRen.Model.RoutineModel;
 using BeldaRen.Views;
