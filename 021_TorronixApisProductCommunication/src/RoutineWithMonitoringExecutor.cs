@@ -188,6 +188,30 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         }
 
         /// <inheritdoc/>
+        public void Start(IParameterMonitoringOperation parameterMonitoring, Action<RoutineState, RoutineResult, int, RoutineOccurrences> statusCallback)
+        {
+            // The monitoring was given when this executor was made; the stream reports it.
+            var result = new RoutineResult(0, null);
+            RoutineOccurrences occurrences = null;
+            Observable.Subscribe(
+                response =>
+                {
+                    switch (response)
+                    {
+                        case RoutineProgressResponse progressResponse:
+                            statusCallback((RoutineState)progressResponse.RoutineStatus, result, progressResponse.Progress, occurrences);
+                            break;
+                        case Iso15765RoutineResponse routineResponse:
+                            result = new RoutineResult(routineResponse.StatusByte, routineResponse.RoutineOutput);
+                            occurrences = new RoutineOccurrences(string.Concat(GetValues(routineResponse.RoutineOutput).Select(value => value == 0 ? '0' : '1')));
+                            break;
+                    }
+                },
+                error => statusCallback(RoutineState.FinishedWithError, result, lastProgress?.Progress ?? 0, occurrences),
+                () => statusCallback(stopObservable.IsCancellationRequested ? RoutineState.Aborted : RoutineState.Finished, result, 100, occurrences));
+            Start();
+        }
+
         public Task ExecuteAsync()
         {
             Start();

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
+using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity;
@@ -31,9 +33,19 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Routines
         private RoutineWithMonitoring(IActivityScheduler scheduler, string partnerId, IRoutineDefinition routineDefinition, ILog log, IParameterMonitoringOperation parameterMonitoring, Guid id, CancellationTokenSource stopObservable)
             : base(
                 scheduler,
-                new RoutineWithMonitoringRequest(routineDefinition, parameterMonitoring, id == default(Guid) ? Guid.NewGuid() : id, partnerId, log, stopObservable),
+                new RoutineWithMonitoringRequest(routineDefinition, OnRoutineNode(parameterMonitoring, routineDefinition), id == default(Guid) ? Guid.NewGuid() : id, partnerId, log, stopObservable),
                 stopObservable)
         {
+        }
+
+        private static IParameterMonitoringOperation OnRoutineNode(IParameterMonitoringOperation parameterMonitoring, IRoutineDefinition routineDefinition)
+        {
+            if (parameterMonitoring is ParameterMonitoringOperation operation && operation.ParameterCodes == null && operation.RoutineNodeParameterCodes != null)
+            {
+                operation.ParameterCodes = new Dictionary<Node, List<string>> { { routineDefinition.Node, operation.RoutineNodeParameterCodes } };
+            }
+
+            return parameterMonitoring;
         }
     }
 }

@@ -1,7 +1,10 @@
+using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using BeldaRen.Authentication;
 using Torronix.Apis.ClientServices;
 using Torronix.Apis.Configuration;
+using Torronix.Apis.Domain.Workflows;
 using Torronix.Apis.Fido;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
@@ -31,5 +34,12 @@ namespace BeldaRen.Factory
         /// through it.
         /// </summary>
         Task<IActivityScheduler> GetActivityScheduler(string ipAddress);
+
+        /// <summary>
+        /// Asks the gateway for the registered values of the named parameters of a fault on a
+        /// product of the given production number.
+        /// </summary>
+        Task<RegisteredParameters> GetParametersAsync(string productionNumber, FaultCode fault, IEnumerable<string> parameterIds, ReadOptions clearOptions,
+            CancellationToken token, ReadOptions detailOptions, DeliveryDetails delivery, ReadOptions registrationOptions, int maxCount, string scope);
     }
 }

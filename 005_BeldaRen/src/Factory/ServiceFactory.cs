@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using BeldaRen.Authentication;
 using Torronix.Apis.ClientServices;
 using Torronix.Apis.ClientServices.Factory;
+using Newtonsoft.Json;
 using Torronix.Apis.Configuration;
+using Torronix.Apis.Domain.Workflows;
 using Torronix.Apis.Fido;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
@@ -86,6 +90,14 @@ namespace BeldaRen.Factory
             // The dongle is reserved over TLS; the gateway relays its authentication.
             var deviceMetadata = new Vocom2DongleDeviceMetadata(ipAddress, "VocomII Variant 3 With J1939", "VocomIIV3WithJ1939", AuthenticationMethod.Ssl);
             return new ActivitySchedulerFactory(Log).CreateActivityScheduler(new Vocom2DongleAdapterFactory(deviceMetadata), pingAccessGateway);
+        }
+
+        public async Task<RegisteredParameters> GetParametersAsync(string productionNumber, FaultCode fault, IEnumerable<string> parameterIds, ReadOptions clearOptions,
+            CancellationToken token, ReadOptions detailOptions, DeliveryDetails delivery, ReadOptions registrationOptions, int maxCount, string scope)
+        {
+            var query = new { productionNumber, faultCode = fault.FaultCodeId, parameterIds, options = clearOptions | detailOptions | registrationOptions, delivery, maxCount, scope };
+            var response = await pingAccessGateway.PostAsync(new PingAccessRequest("product-parameters", JsonConvert.SerializeObject(query)), token);
+            return JsonConvert.DeserializeObject<RegisteredParameters>(response.Content);
         }
 
         private static string Setting(string name, string defaultValue)

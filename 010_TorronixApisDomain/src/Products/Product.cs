@@ -30,6 +30,14 @@ namespace Torronix.Apis.Domain.Products
 
         public DateTime? AssemblyDate { get; set; }
 
+        public string SerialNumber { get; set; }
+
+        public string PartNumber { get; set; }
+
+        public string ProductCategoryId { get; set; }
+
+        public ProductModel Model { get; set; }
+
         /// <summary>
         /// Both collections return read-only views over the live lists, so items are added only
         /// through AddNode and AddVariant.

@@ -34,6 +34,21 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         }
 
         /// <summary>
+        /// Constructor for parameters monitored on the node that runs the routine, once a second.
+        /// </summary>
+        /// <param name="parameterCodes">Codes of parameters to be monitored</param>
+        public ParameterMonitoringOperation(IEnumerable<string> parameterCodes)
+        {
+            RoutineNodeParameterCodes = parameterCodes.ToList();
+            MonitoringInterval = 1000;
+        }
+
+        /// <summary>
+        /// Codes of parameters monitored on the node that runs the routine, set by the constructor that takes no node.
+        /// </summary>
+        public List<string> RoutineNodeParameterCodes { get; }
+
+        /// <summary>
         /// Parameterless constructor.
         /// </summary>
         public ParameterMonitoringOperation()

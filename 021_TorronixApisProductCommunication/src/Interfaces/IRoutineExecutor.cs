@@ -39,6 +39,14 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces
         void Start();
 
         /// <summary>
+        /// Runs the routine and reports to <paramref name="statusCallback"/> each status, the last
+        /// result, the progress in percent and what the results reported, then its end.
+        /// </summary>
+        /// <param name="parameterMonitoring">The parameters monitored while the routine runs.</param>
+        /// <param name="statusCallback">The callback of each report.</param>
+        void Start(IParameterMonitoringOperation parameterMonitoring, Action<RoutineState, RoutineResult, int, RoutineOccurrences> statusCallback);
+
+        /// <summary>
         /// Stops the routine and the monitoring.
         /// </summary>
         void Stop();

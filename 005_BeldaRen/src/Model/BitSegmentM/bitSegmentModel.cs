@@ -8,6 +8,14 @@ namespace BeldaRen.Model.BitSegmentM
     public class BitSegmentModel
     {
         public List<BitField> bitField { get; set; }
+
+        // The injector cut-out result: "ok" or not, one per injector.
+        public string Injector1 { get; set; }
+        public string Injector2 { get; set; }
+        public string Injector3 { get; set; }
+        public string Injector4 { get; set; }
+        public string Injector5 { get; set; }
+        public string Injector6 { get; set; }
     }
     public class Name
     {

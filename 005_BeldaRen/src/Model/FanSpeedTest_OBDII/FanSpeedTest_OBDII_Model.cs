@@ -69,6 +69,22 @@ namespace BeldaRen.Model.FanSpeedTest_OBDII
         public DisengagementTimeResultTest DisengagementTimeResultTest { get; set; }
         public EngagementTimeResultTest EngagementTimeResultTest { get; set; }
         public SlipResultTest SlipResultTest { get; set; }
+
+        // The OBD II fan speed test's results, one text per value of the routine's result.
+        public string mildew_level { get; set; }
+        public string Start_Engine_Speed { get; set; }
+        public string End_Engine_Speed { get; set; }
+        public string Fan_Gear_Ratio { get; set; }
+        public string Start_of_test_coolant_temperature { get; set; }
+        public string End_of_test_coolant_temperature { get; set; }
+        public string Fan_Speed_1_Hz { get; set; }
+        public string Fan_Speed_2_Hz { get; set; }
+        public string Target_Clutch_Set_Point { get; set; }
+        public string Fan_Speed_Step_1 { get; set; }
+        public string Fan_Speed_Step_2 { get; set; }
+        public string Speed_Diff_Between_Step_1_and_Step_2 { get; set; }
+        public string Time_to_Reach_Fan_Speed_Step_1_Transition { get; set; }
+        public string Time_to_Reach_Fan_Speed_Step_2_Transition { get; set; }
     }
 
 

@@ -16,6 +16,7 @@ using Newtonsoft.Json.Linq;
 using PCLStorage;
 using Torronix.Apis.Domain.Faults;
 using Torronix.Apis.Domain.Products;
+using Torronix.Apis.Domain.Workflows;
 using Torronix.Apis.ProductCommunication.Scheduler.Faults;
 using Torronix.Apis.ProductCommunication.Scheduler.Nodes;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;

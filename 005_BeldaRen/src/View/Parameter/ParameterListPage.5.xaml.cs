@@ -111,5 +111,27 @@ namespace BeldaRen.View.Parameter
             }
             AttachPopupEvents();
         }
+
+        /// <summary>
+        /// The list whose rows the template builds: the EMS parameters.
+        /// </summary>
+        private ListView ParameterlistView => ems_List;
+
+        /// <summary>
+        /// The view model when the binding context is one; the page binds to itself otherwise.
+        /// </summary>
+        private ParameterListViewModel parameterListViewModel => BindingContext as ParameterListViewModel;
+
+        /// <summary>
+        /// Closes the view model's warning popup when the technician dismisses a popup of the page.
+        /// </summary>
+        private void AttachPopupEvents()
+        {
+            if (parameterListViewModel != null)
+            {
+                MessagingCenter.Unsubscribe<App>(this, "HideAlert");
+                MessagingCenter.Subscribe<App>(this, "HideAlert", sender => parameterListViewModel?.CloseWarningPopup());
+            }
+        }
     }
 }

@@ -1,0 +1,10 @@
+namespace Torronix.Apis.Domain.Products
+{
+    /// <summary>
+    /// The production model of a product.
+    /// </summary>
+    public class ProductModel
+    {
+        public string ProductionNumber { get; set; }
+    }
+}
