@@ -1,0 +1,116 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace BeldaRen.Tests.Helpers
+{
+    /// <summary>
+    /// Runs the app as run.sh does: the server stand-in on a free port of 127.0.0.1, every address
+    /// of the app pointed at it, the phone host fed with the given commands; returns what the
+    /// screen printed. Each session has its own data folder.
+    /// </summary>
+    public static class AppSession
+    {
+        public static string Run(params string[] commands)
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "BeldaRen.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+
+            // The test assembly lies in tests/bin/<configuration>/<framework>/.
+            var configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+            var backendDll = Path.Combine(root, "stubs", "Backend", "bin", configuration, "net10.0", "Backend.dll");
+            var hostDll = Path.Combine(root, "host", "bin", configuration, "net10.0", "BeldaRen.Host.dll");
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var baseUrl = "http://127.0.0.1:" + port;
+
+            var dataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "beldaren-test-" + Guid.NewGuid().ToString("N"))).FullName;
+            using (var backend = Start(backendDll, "--urls " + baseUrl, dataFolder, baseUrl, port))
+            {
+                try
+                {
+                    WaitForPort(port, backend);
+                    using (var host = Start(hostDll, string.Empty, dataFolder, baseUrl, port))
+                    {
+                        var output = new System.Text.StringBuilder();
+                        host.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+                        host.ErrorDataReceived += (sender, e) => { };
+                        host.BeginOutputReadLine();
+                        host.BeginErrorReadLine();
+                        foreach (var command in commands.Concat(new[] { "quit" }))
+                        {
+                            host.StandardInput.WriteLine(command);
+                        }
+
+                        host.StandardInput.Close();
+                        if (!host.WaitForExit(120000))
+                        {
+                            host.Kill(true);
+                        }
+
+                        host.WaitForExit();
+                        lock (output) return output.ToString();
+                    }
+                }
+                finally
+                {
+                    backend.Kill(true);
+                    backend.WaitForExit();
+                    Directory.Delete(dataFolder, true);
+                }
+            }
+        }
+
+        private static Process Start(string dll, string arguments, string dataFolder, string baseUrl, int port)
+        {
+            var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + arguments)
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            info.Environment["BELDAREN_DATA"] = dataFolder;
+            info.Environment["BELDAREN_API_URL"] = baseUrl + "/api/v1/";
+            info.Environment["BELDAREN_GD_API_URL"] = baseUrl + "/api/v1/";
+            foreach (var name in new[] { "APPROVALS", "TICKETS", "DIAGNOSTICS", "PINGFEDERATE", "PINGACCESS" })
+            {
+                info.Environment["BELDAREN_" + name + "_URL"] = baseUrl;
+            }
+
+            info.Environment["BELDAREN_FIDO_URL"] = baseUrl + "/Fido.Server";
+            info.Environment["BELDAREN_REACHABLE_HOST"] = "127.0.0.1:" + port;
+            return Process.Start(info);
+        }
+
+        private static void WaitForPort(int port, Process backend)
+        {
+            for (var i = 0; i < 600 && !backend.HasExited; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                    {
+                        return;
+                    }
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+
+            throw new InvalidOperationException("The server stand-in did not start.");
+        }
+    }
+}
