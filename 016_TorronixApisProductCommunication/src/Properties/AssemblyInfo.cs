@@ -4,3 +4,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Torronix.Apis.ProductCommunication.Adapter.J1587")]
 [assembly: InternalsVisibleTo("Torronix.Apis.ProductCommunication.Adapter.J1939")]
 [assembly: InternalsVisibleTo("Torronix.Apis.ProductCommunication.Scheduler.Activity")]
+[assembly: InternalsVisibleTo("BeldaRen.Tests")]

@@ -34,6 +34,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
         private const int ZeroDtcsGrandfathered = 0x7FFFF;
         private const int FaultDetectionTimeMs = 1500;
         private readonly IDictionary<byte, J1939Lamps> lamps = new Dictionary<byte, J1939Lamps>();
+        /// <summary>
+        /// How many faults of the node being read progress has already reported.
+        /// </summary>
+        private int reportedFaults;
 
         #endregion
 
@@ -274,6 +278,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
             var j1939MessageResponses = new List<IJ1939Message>();
             var j1939FaultList = new List<IJ1939Fault>();
             IJ1939Message dm5Active = null;
+            reportedFaults = 0;
 
             #region DM5
 
@@ -678,7 +683,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
         }
 
         /// <summary>
-        /// Sums up the new progress percentage and notifies subscribers.
+        /// Sums up the new progress percentage and notifies subscribers of the faults read since the
+        /// last report.
         /// </summary>
         /// <param name="j1939FaultList">The j 1939 fault list.</param>
         /// <param name="userState">State of the user.</param>
@@ -695,7 +701,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
             // complete. With a progressEnd of 14, the 7th increment gives 50.
             var percentage = (int)Math.Min(100, 100 * progress / progressEnd);
 
-            RaiseProgressChanged(new J1939FaultRequestProgressChangedArgs(j1939FaultList, percentage, userState));
+            RaiseProgressChanged(new J1939FaultRequestProgressChangedArgs(j1939FaultList.Skip(reportedFaults).ToList(), percentage, userState));
+            reportedFaults = j1939FaultList.Count;
         }
 
         /// <summary>

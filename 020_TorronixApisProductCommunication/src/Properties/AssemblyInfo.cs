@@ -11,3 +11,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Torronix.Apis.ProductCommunication.Scheduler.Nodes")]
 [assembly: InternalsVisibleTo("Torronix.Apis.ProductCommunication.Scheduler.Faults")]
 [assembly: InternalsVisibleTo("Torronix.Apis.ProductCommunication.Scheduler.Products")]
+[assembly: InternalsVisibleTo("BeldaRen.Tests")]
