@@ -56,7 +56,8 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         Idle = OrderSoftware,
 
         /// <summary>
-        /// Further flow states that the states hand on to.
+        /// Further flow states that the states hand on to. Those set to a state above are that
+        /// state under the name the handing state uses.
         /// </summary>
         Cancel = 22,
         Completed = 23,
@@ -72,10 +73,10 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         ParallelStateReadUnpackageParameters = 33,
         ParallelStateSoftwareDownloadReadTransferableParameters = 34,
         TransferableParameters = 35,
-        ReportProgress = 36,
-        WakeupState = 37,
+        ReportProgress = ParallelStateSoftwareDownloadReadTransferableParameters,
+        WakeupState = WriteTransferableParametersState,
         FaultAwareState = 38,
-        CustomersChoise = 39,
+        CustomersChoise = KeyCyclingStateNodeReader,
         Inform = 40,
         CreateSummaryMessages = 41,
         UpdateTea2Db = 42,
@@ -84,9 +85,9 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         Tea2RollbackState = 45,
         CancelRecoveryResponse = 46,
         CancelReprogrammingNodesResponse = 47,
-        StartV5 = 48,
-        KeyCyclingRequired = 49,
-        KeyCyclingRequiredEarlyFlash = 50,
+        StartV5 = WriteUnpackageParametersState,
+        KeyCyclingRequired = ReportProgrammingChangeState,
+        KeyCyclingRequiredEarlyFlash = KeyCyclingStateReportProgrammingChange,
         EarlyFlash = 51,
         Tls = 52
     }
