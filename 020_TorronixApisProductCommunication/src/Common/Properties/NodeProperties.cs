@@ -35,14 +35,17 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Prop
         NodeName = Minimal,
         NodeId = Minimal,
         Nodes = Minimal,
-        Identify = Minimal,
         BaseProperties = Minimal,
-        BusType = Minimal,
-        ClientNodeAddress = Minimal,
         EcuAvailabilities = Minimal,
         StartupNodes = Minimal,
 
         AllExceptCaptions = AllWithoutCaption,
+
+        // Read before faults, parameters and routines, whose requests take only the nodes with a
+        // main software part number.
+        Identify = AllWithoutCaption,
+        BusType = AllWithoutCaption,
+        ClientNodeAddress = AllWithoutCaption,
         Identification = AllWithoutCaption,
         IdentifyingHardwareSoftware = AllWithoutCaption,
         ComponentReadout = AllWithoutCaption,
