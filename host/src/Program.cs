@@ -70,6 +70,7 @@ namespace BeldaRen.Host
             DependencyService.Register<ILogFile, LogFile>();
             DependencyService.Register<IImage, ImageService>();
             DependencyService.Register<IFile, FileService>();
+            DependencyService.Register<IBleFunctions, BleFunctions>();
         }
     }
 }

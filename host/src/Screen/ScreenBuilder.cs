@@ -386,14 +386,23 @@ namespace BeldaRen.Host.Screen
         }
 
         /// <summary>
-        /// A tap on an item uses the tap gesture inside its template; else it selects the item.
+        /// A tap on an item uses the tap gesture inside its template, else its first button; else it selects the item.
         /// </summary>
         static void PickItem(ItemsView itemsView, object item, View view)
         {
             var tapped = view == null ? null : FirstTappable(view);
+            var button = view == null ? null : Descendants(view).OfType<View>().FirstOrDefault(v => v.IsVisible && (v is Button || v is ImageButton));
             if (tapped != null)
             {
                 TapOf(tapped).SendTapped(tapped);
+            }
+            else if (button is Button b)
+            {
+                b.SendClicked();
+            }
+            else if (button is ImageButton ib)
+            {
+                ib.SendClicked();
             }
             else if (itemsView is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
             {

@@ -60,6 +60,7 @@ namespace Backend
             });
             JobCardApi.Map(signedIn, jobCards);
             DatasetsApi.Map(signedIn, data);
+            BatteryAnalyzerApi.Map(signedIn, jobCards);
             LogFilesApi.Map(signedIn, app, new LogFileStore());
 
             JobCardCheckApi.Map(app, data);

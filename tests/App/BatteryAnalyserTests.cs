@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using BeldaRen.Tests.Helpers;
+using Xunit;
+
+namespace BeldaRen.Tests.App
+{
+    public class BatteryAnalyserTests
+    {
+        /// <summary>
+        /// From the start to the vehicle page of the battery-analyser job card, connected to the analyser.
+        /// </summary>
+        private static readonly string[] Connect =
+        {
+            "type txtUserId TX1001", "tap Sign In", "tap menu", "tap Vehicle Health Checkup",
+            "pick gen/2026-12-16/161226062001/000002", "wait 2", "pick Battery Analyser BA-100"
+        };
+
+        private static readonly string[] History = { "tap History", "pick " + DateTime.Now.Year };
+
+        [Fact]
+        public void ConnectsToTheAnalyserAndShowsItsFirmware()
+        {
+            var screen = AppSession.Run(Connect);
+
+            Assert.Contains("Battery Analyser BA-100 | 5C:F2:86:4A:19:C3", After(screen, "> wait 2"));
+            var vehicle = After(screen, "> pick Battery Analyser BA-100");
+            Assert.Contains("(BS6Page)", vehicle);
+            Assert.Contains("V1.2.0", vehicle);
+            Assert.Contains("[button] Vehicle Checkup", vehicle);
+        }
+
+        [Fact]
+        public void BatteryTestShowsTheBatteryAndKeepsItInTheHistory()
+        {
+            var screen = Run("tap Vehicle Checkup", "tap Vehicle Health Test", "tap Battery Test", "tap Continue", "tap OK",
+                "tap Continue", "tap OK", "tap TEST", "wait 2", "back", History[0], History[1]);
+
+            Assert.Contains("State of charge | 78 | %", screen);
+            var result = After(screen, "> wait 2");
+            Assert.Contains("Good Battery", result);
+            Assert.Contains("590A", result);
+            Assert.Contains("12.54V", result);
+            var history = After(screen, "> " + History[1]);
+            Assert.Contains("- SOH | 82%", history);
+            Assert.Contains("- Test Status | Good Battery", history);
+        }
+
+        [Fact]
+        public void StarterMotorTestRecordsTheCrankingDip()
+        {
+            var screen = Run("tap Vehicle Checkup", "tap Vehicle Health Test", "tap Starter Motor Test", "tap Continue", "tap OK",
+                "tap Start", "wait 5", "tap Stop", "wait 3", "back", History[0], History[1]);
+
+            var history = After(screen, "> " + History[1]);
+            Assert.Contains("Starter Motor Test", history);
+            var minimum = Volts(history, "Minimum Voltage");
+            var maximum = Volts(history, "Maximum Voltage");
+            Assert.InRange(minimum, 6, 10.5);
+            Assert.InRange(maximum, 13.5, 14.5);
+            Assert.Contains(minimum.ToString("F2", System.Globalization.CultureInfo.InvariantCulture), After(screen, "> tap Stop"));
+        }
+
+        [Fact]
+        public void AlternatorTestShowsTheChargingVoltages()
+        {
+            var screen = Run("tap Vehicle Checkup", "tap Vehicle Health Test", "tap Alternator Test", "tap Continue", "tap OK",
+                "tap Continue", "tap OK", "tap TEST", "wait 3", "tap OK", "wait 2", "back", History[0], History[1]);
+
+            var result = After(screen, "> wait 2");
+            Assert.Contains("14.06V", result);
+            Assert.Contains("13.99V", result);
+            Assert.Contains("Charging System Normal", result);
+            var history = After(screen, "> " + History[1]);
+            Assert.Contains("- Loaded Voltage | 13.99V", history);
+            Assert.Contains("- Test Status | Charging System Normal", history);
+        }
+
+        [Fact]
+        public void WaveTestSendsTheVoltageRange()
+        {
+            var screen = Run("tap Vehicle Checkup", "tap Waveform Vehicle Value", "tap Continue", "tap Start", "wait 5", "tap Stop",
+                "tap OK", "back", "back", History[0], History[1]);
+
+            Assert.Contains("Data sent to server successfully", After(screen, "> tap Stop"));
+            var history = After(screen, "> " + History[1]);
+            Assert.Contains("Waveform Vehicle Value", history);
+            Assert.InRange(Volts(history, "Minimum Voltage"), 6, 10.5);
+            Assert.InRange(Volts(history, "Maximum Voltage"), 13.5, 14.5);
+        }
+
+        [Fact]
+        public void ContinueWithoutAParameterGetsTheAppsMessage()
+        {
+            var screen = Run("tap Vehicle Parameter", "tap Continue");
+
+            var page = After(screen, "> tap Continue");
+            Assert.Contains("Please select any parameter", page);
+            Assert.Contains("(VehicleParameterPage)", page);
+        }
+
+        [Fact]
+        public async Task GenerateReportWritesThePdf()
+        {
+            // The session's data folder goes when it ends, so the reports are read while it runs.
+            var reports = new ConcurrentDictionary<string, byte[]>();
+            string screen;
+            using (var stop = new CancellationTokenSource())
+            {
+                var reader = Task.Run(() =>
+                {
+                    while (!stop.IsCancellationRequested)
+                    {
+                        try
+                        {
+                            foreach (var folder in Directory.GetDirectories(Path.GetTempPath(), "beldaren-test-*").Select(d => Path.Combine(d, "Documents")).Where(Directory.Exists))
+                            {
+                                foreach (var file in Directory.GetFiles(folder, "*.pdf"))
+                                {
+                                    reports[file] = File.ReadAllBytes(file);
+                                }
+                            }
+                        }
+                        catch (IOException)
+                        {
+                        }
+
+                        Thread.Sleep(100);
+                    }
+                });
+                screen = Run("tap Vehicle Checkup", "tap Vehicle Health Test", "tap Battery Test", "tap Continue", "tap OK",
+                    "tap Continue", "tap OK", "tap TEST", "wait 2", "tap Generate Report", "wait 2");
+                stop.Cancel();
+                await reader;
+            }
+
+            var opened = Regex.Match(After(screen, "> tap Generate Report"), @"\[open file\] (.*Battery Test Report \d{8}_\d{6}\.pdf)");
+            Assert.True(opened.Success, "no report was opened");
+            Assert.True(reports.TryGetValue(opened.Groups[1].Value, out var pdf), "the report was not written");
+            Assert.Equal("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
+        }
+
+        private static string Run(params string[] commands)
+        {
+            return AppSession.Run(Connect.Concat(commands).ToArray());
+        }
+
+        /// <summary>
+        /// The volts of a row "- name | 12.34V" of the screen.
+        /// </summary>
+        private static double Volts(string screen, string name)
+        {
+            var row = Regex.Match(screen, "- " + name + @" \| (\d+\.\d+)V");
+            Assert.True(row.Success, name + " is not shown");
+            return double.Parse(row.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// What the screen printed after the last time the command was given.
+        /// </summary>
+        private static string After(string screen, string command)
+        {
+            var start = screen.LastIndexOf(command + Environment.NewLine, StringComparison.Ordinal);
+            Assert.True(start >= 0, command + " was not run");
+            return screen.Substring(start + command.Length);
+        }
+    }
+}
