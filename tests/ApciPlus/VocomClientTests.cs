@@ -9,6 +9,7 @@ using Xunit;
 
 namespace BeldaRen.Tests.ApciPlus
 {
+    [Collection(BeldaRen.Tests.Helpers.FakeDongle.Collection)]
     public class VocomClientTests
     {
         private static byte[] ReadFrame(Stream stream)

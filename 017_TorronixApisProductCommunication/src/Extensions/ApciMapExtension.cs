@@ -319,6 +319,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
                 case Tea2PlusModuleType.ESD:
                     return ModuleType.ESD;
                 case Tea2PlusModuleType.MicroSoft:
+                case Tea2PlusModuleType.MSW:
                     return ModuleType.MicroSoft;
                 case Tea2PlusModuleType.MechanicalHardware:
                     return ModuleType.MechanicalHardware;
