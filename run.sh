@@ -9,9 +9,12 @@ set -euo pipefail
 root="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 backend_project="$(ls "$root"/stubs/Backend/*.csproj | head -n 1)"
 host_project="$root/host/BeldaRen.Host.csproj"
+vehicle_project="$root/stubs/Vehicle/Vehicle.csproj"
 
 dotnet build "$backend_project" -nologo -v quiet >&2
 dotnet build "$host_project" -nologo -v quiet >&2
+dotnet build "$vehicle_project" -nologo -v quiet >&2
+vehicle_dll="$(dotnet msbuild "$vehicle_project" -nologo -getProperty:TargetPath)"
 backend_dll="$(dotnet msbuild "$backend_project" -nologo -getProperty:TargetPath)"
 host_dll="$(dotnet msbuild "$host_project" -nologo -getProperty:TargetPath)"
 
@@ -25,7 +28,12 @@ base="http://127.0.0.1:$port"
 backend_log="$(mktemp "${TMPDIR:-/tmp}/beldaren-backend.XXXXXX.log")"
 dotnet "$backend_dll" --urls "$base" </dev/null >"$backend_log" 2>&1 &
 backend_pid=$!
-trap 'kill "$backend_pid" 2>/dev/null || true; wait "$backend_pid" 2>/dev/null || true; rm -f "$backend_log"' EXIT
+# The dongle and the vehicle: RP1210 over TCP on 127.0.0.1 (27015 plain, 15027 TLS), SLP announcements
+# sent by unicast to the port the app's dongle finder listens on.
+vehicle_log="$(mktemp "${TMPDIR:-/tmp}/beldaren-vehicle.XXXXXX.log")"
+dotnet "$vehicle_dll" --address 127.0.0.1 --slp-target 127.0.0.1:10427 </dev/null >"$vehicle_log" 2>&1 &
+vehicle_pid=$!
+trap 'kill "$backend_pid" "$vehicle_pid" 2>/dev/null || true; wait "$backend_pid" "$vehicle_pid" 2>/dev/null || true; rm -f "$backend_log" "$vehicle_log"' EXIT
 
 for _ in $(seq 1 600); do
     if (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then

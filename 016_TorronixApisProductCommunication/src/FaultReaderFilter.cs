@@ -29,12 +29,12 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
         HistoricalFaults = 1 << 8,
         /// <summary>Read faults of every status, without status filtering</summary>
         AllFaults = 1 << 9,
-        /// <summary>Include readiness faults</summary>
-        IncludeReadiness = 1 << 10,
-        /// <summary>Include hidden faults</summary>
-        IncludeHidden = 1 << 11,
+        /// <summary>Include readiness faults: those pending confirmation</summary>
+        IncludeReadiness = PendingFaults,
+        /// <summary>Include hidden faults: every status, without status filtering</summary>
+        IncludeHidden = AllFaults,
         /// <summary>Include the fault history</summary>
-        IncludeHistory = 1 << 12,
+        IncludeHistory = HistoricalFaults | PreviouslyActiveFaults,
         /// <summary>Read the active, previously active and pending faults</summary>
         StatusOnly = ActiveFaults | PreviouslyActiveFaults | PendingFaults,
         /// <summary>Read every fault</summary>

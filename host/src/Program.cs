@@ -28,6 +28,8 @@ namespace BeldaRen.Host
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             RegisterServices();
+            // As the Android activity does: the dongle client gets its sockets before any connection.
+            Torronix.ApciPlus.ApciPlus.Init(new Android.Content.Context());
             mainThread.Start();
 
             var logger = new Log4NetManager().GetLogger();
