@@ -6,6 +6,7 @@ using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests;
 
@@ -21,7 +22,6 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Faults
         private readonly ILog log;
         private readonly FaultClearanceRequest request;
         private readonly int timeout;
-        private IDisposable subscription;
 
         /// <summary>
         /// Gets the response observable. It completes when the faults have been cleared and ends
@@ -57,48 +57,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Faults
             log.Trace("Entering");
             log.Trace($"[{LoggingRules.ActivityStarted}] FaultClearer");
 
-            // The scheduler streams the responses of every request, so only this request's are
-            // taken; subscribing before the request is queued misses none of them. The timeout
-            // ends the stream with a TimeoutException when no answer comes in time.
-            subscription = scheduler
-                .Where(response => response.CorrelationId.Equals(request.CorrelationId))
-                .Timeout(TimeSpan.FromMilliseconds(timeout))
-                .Subscribe(response =>
-                {
-                    switch (response)
-                    {
-                        case WarningResponse warning:
-                            log.Warn($"{warning.Error}");
-                            subject.OnNext(warning);
-                            return;
-                        case ErrorResponse error:
-                            log.Error($"ErrorResponse: {error.Error}");
-                            subscription?.Dispose();
-                            subject.OnError(error.Error);
-                            return;
-                    }
-
-                    // The bus type read of the request reports under its own identifier; only the
-                    // clearance's responses are passed on.
-                    if (!response.Identifier.Equals(request.Identifier))
-                    {
-                        return;
-                    }
-
-                    if (response is CompletedResponse)
-                    {
-                        log.Trace("FaultClearer OK");
-                        subscription?.Dispose();
-                        subject.OnCompleted();
-                        return;
-                    }
-
-                    subject.OnNext(response);
-                }, x =>
-                {
-                    log.Error($"Error in {nameof(FaultClearer)}: {x}");
-                    subject.OnError(x);
-                });
+            // The timeout ends the stream with a TimeoutException when no answer comes in time.
+            scheduler.ResponsesOf(request, log, nameof(FaultClearer), TimeSpan.FromMilliseconds(timeout)).Subscribe(subject);
 
             scheduler.ExecuteAsync(request);
             log.Trace("Leaving");

@@ -7,6 +7,7 @@ using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests;
 
@@ -21,7 +22,6 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Faults
         private readonly IActivityScheduler scheduler;
         private readonly ILog log;
         private readonly FaultReaderRequest request;
-        private IDisposable subscription;
 
         /// <summary>
         /// Gets the response observable: progress, warnings and the faults read. It completes when
@@ -57,44 +57,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Faults
             log.Trace("Entering");
             log.Trace($"[{LoggingRules.ActivityStarted}] FaultReader");
 
-            // The scheduler streams the responses of every request, so only this request's are
-            // taken; subscribing before the request is queued misses none of them.
-            subscription = scheduler.Where(response => response.CorrelationId.Equals(request.CorrelationId)).Subscribe(response =>
-            {
-                switch (response)
-                {
-                    case WarningResponse warning:
-                        log.Warn($"{warning.Error}");
-                        subject.OnNext(warning);
-                        return;
-                    case ErrorResponse error:
-                        log.Error($"ErrorResponse: {error.Error}");
-                        subscription?.Dispose();
-                        subject.OnError(error.Error);
-                        return;
-                }
-
-                // The bus type read of the request reports under its own identifier; only the
-                // fault read's responses are passed on.
-                if (!response.Identifier.Equals(request.Identifier))
-                {
-                    return;
-                }
-
-                if (response is CompletedResponse)
-                {
-                    log.Trace("FaultReader OK");
-                    subscription?.Dispose();
-                    subject.OnCompleted();
-                    return;
-                }
-
-                subject.OnNext(response);
-            }, x =>
-            {
-                log.Error($"Error in {nameof(FaultReader)}: {x}");
-                subject.OnError(x);
-            });
+            scheduler.ResponsesOf(request, log, nameof(FaultReader)).Subscribe(subject);
 
             scheduler.ExecuteAsync(request);
             log.Trace("Leaving");

@@ -7,6 +7,7 @@ using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Filters;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests;
 
@@ -21,7 +22,6 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Nodes
         private readonly IActivityScheduler scheduler;
         private readonly ILog log;
         private readonly NodeReaderRequest request;
-        private IDisposable subscription;
 
         /// <summary>
         /// Gets the nodes read, in batches as the adapters report them. It completes when the read
@@ -56,43 +56,10 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Nodes
             log.Trace("Entering");
             log.Trace($"[{LoggingRules.ActivityStarted}] NodeReader");
 
-            // The scheduler streams the responses of every request, so only this request's are
-            // taken; subscribing before the request is queued misses none of them.
-            subscription = scheduler.Where(response => response.CorrelationId.Equals(request.CorrelationId)).Subscribe(response =>
-            {
-                switch (response)
-                {
-                    case WarningResponse warning:
-                        log.Warn($"{warning.Error}");
-                        return;
-                    case ErrorResponse error:
-                        log.Error($"ErrorResponse: {error.Error}");
-                        subscription?.Dispose();
-                        subject.OnError(error.Error);
-                        return;
-                }
-
-                if (!response.Identifier.Equals(request.Identifier))
-                {
-                    return;
-                }
-
-                switch (response)
-                {
-                    case NodeReaderResponseBase nodeReaderResponse:
-                        subject.OnNext(nodeReaderResponse.NodeResults);
-                        break;
-                    case CompletedResponse _:
-                        log.Trace("NodeReader OK");
-                        subscription?.Dispose();
-                        subject.OnCompleted();
-                        break;
-                }
-            }, x =>
-            {
-                log.Error($"Error in {nameof(NodeReader)}: {x}");
-                subject.OnError(x);
-            });
+            scheduler.ResponsesOf(request, log, nameof(NodeReader))
+                .OfType<NodeReaderResponseBase>()
+                .Select(nodeReaderResponse => nodeReaderResponse.NodeResults)
+                .Subscribe(subject);
 
             scheduler.ExecuteAsync(request);
             log.Trace("Leaving");

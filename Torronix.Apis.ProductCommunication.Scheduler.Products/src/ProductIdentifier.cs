@@ -6,6 +6,7 @@ using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests;
 
@@ -21,7 +22,6 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Products
         private readonly IActivityScheduler scheduler;
         private readonly ILog log;
         private readonly ProductIdentifierRequest request;
-        private IDisposable subscription;
 
         /// <summary>
         /// Gets the nodes read, in batches as the adapters report them; each node carries the
@@ -55,43 +55,10 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Products
             log.Trace("Entering");
             log.Trace($"[{LoggingRules.ActivityStarted}] ProductIdentifier");
 
-            // The scheduler streams the responses of every request, so only this request's are
-            // taken; subscribing before the request is queued misses none of them.
-            subscription = scheduler.Where(response => response.CorrelationId.Equals(request.CorrelationId)).Subscribe(response =>
-            {
-                switch (response)
-                {
-                    case WarningResponse warning:
-                        log.Warn($"{warning.Error}");
-                        return;
-                    case ErrorResponse error:
-                        log.Error($"ErrorResponse: {error.Error}");
-                        subscription?.Dispose();
-                        subject.OnError(error.Error);
-                        return;
-                }
-
-                if (!response.Identifier.Equals(request.Identifier))
-                {
-                    return;
-                }
-
-                switch (response)
-                {
-                    case NodeReaderResponseBase nodeReaderResponse:
-                        subject.OnNext(nodeReaderResponse.NodeResults);
-                        break;
-                    case CompletedResponse _:
-                        log.Trace("ProductIdentifier OK");
-                        subscription?.Dispose();
-                        subject.OnCompleted();
-                        break;
-                }
-            }, x =>
-            {
-                log.Error($"Error in {nameof(ProductIdentifier)}: {x}");
-                subject.OnError(x);
-            });
+            scheduler.ResponsesOf(request, log, nameof(ProductIdentifier))
+                .OfType<NodeReaderResponseBase>()
+                .Select(nodeReaderResponse => nodeReaderResponse.NodeResults)
+                .Subscribe(subject);
 
             scheduler.ExecuteAsync(request);
             log.Trace("Leaving");
