@@ -56,6 +56,9 @@ namespace BeldaRen.Host
             });
 
             new Commands(mainThread, network, lifecycle, dialogs, screen).Run();
+
+            // The phone ends the app's process, with the dongle connections' threads still in it.
+            Environment.Exit(0);
             return 0;
         }
 

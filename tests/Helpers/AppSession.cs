@@ -15,16 +15,52 @@ namespace BeldaRen.Tests.Helpers
     /// </summary>
     public static class AppSession
     {
+        /// <summary>
+        /// The commands that sign in as TX1001, open the MDE 1215 BS6 job card and connect to the
+        /// dongle of the vehicle stand-in on 127.0.0.1.
+        /// </summary>
+        public static readonly string[] Connect =
+        {
+            "type txtUserId TX1001", "tap Sign In", "pick gen/2026-12-15/151226061234/000001", "wait 2",
+            "tap BtnDiscoverDongle", "wait 12", "tap OK", "type txtIpAddress 127.0.0.1", "tap BtnConnectDongle", "wait 25"
+        };
+
+        /// <summary>
+        /// Runs the app as <see cref="Run"/> does with the vehicle stand-in (stubs/Vehicle) and its dongle
+        /// on 127.0.0.1 beside it, the vehicle read from the given data file, or its own when null.
+        /// Tests that use it belong to <see cref="FakeDongle.Collection"/>: the dongle's ports are fixed.
+        /// </summary>
+        public static string RunOnVehicle(string vehicleData, params string[] commands)
+        {
+            var vehicleDll = Path.Combine(Root(), "stubs", "Vehicle", "bin", Configuration(), "net10.0", "Vehicle.dll");
+            var arguments = "--address 127.0.0.1" + (vehicleData == null ? string.Empty : " --data \"" + vehicleData + "\"");
+            var info = new ProcessStartInfo("dotnet", "\"" + vehicleDll + "\" " + arguments)
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            using (var vehicle = Process.Start(info))
+            {
+                try
+                {
+                    vehicle.OutputDataReceived += (sender, e) => { };
+                    vehicle.BeginOutputReadLine();
+                    WaitForPort(27015, vehicle);
+                    return Run(commands);
+                }
+                finally
+                {
+                    vehicle.Kill(true);
+                    vehicle.WaitForExit();
+                }
+            }
+        }
+
         public static string Run(params string[] commands)
         {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "BeldaRen.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-
-            // The test assembly lies in tests/bin/<configuration>/<framework>/.
-            var configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+            var root = Root();
+            var configuration = Configuration();
             var backendDll = Path.Combine(root, "stubs", "Backend", "bin", configuration, "net10.0", "Backend.dll");
             var hostDll = Path.Combine(root, "host", "bin", configuration, "net10.0", "BeldaRen.Host.dll");
 
@@ -71,6 +107,23 @@ namespace BeldaRen.Tests.Helpers
             }
         }
 
+        private static string Root()
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "BeldaRen.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+
+            return root;
+        }
+
+        /// <summary>The configuration built: the test assembly lies in tests/bin/&lt;configuration&gt;/&lt;framework&gt;/.</summary>
+        private static string Configuration()
+        {
+            return new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+        }
+
         private static Process Start(string dll, string arguments, string dataFolder, string baseUrl, int port)
         {
             var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + arguments)
@@ -93,9 +146,9 @@ namespace BeldaRen.Tests.Helpers
             return Process.Start(info);
         }
 
-        private static void WaitForPort(int port, Process backend)
+        private static void WaitForPort(int port, Process server)
         {
-            for (var i = 0; i < 600 && !backend.HasExited; i++)
+            for (var i = 0; i < 600 && !server.HasExited; i++)
             {
                 try
                 {

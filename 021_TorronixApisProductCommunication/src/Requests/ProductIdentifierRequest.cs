@@ -1,6 +1,6 @@
 /*
  * Builds the adapter sequence that reads chassis identity and VIN data, choosing the steps by bus
- * protocol. On J1939 a single node reader with forced read-out is enough. On J1587 a node reader
+ * protocol. On J1939 and ISO 15765 a single node reader with forced read-out is enough. On J1587 a node reader
  * passes its responses through a subject to a parameter reader that is filtered to the chassis id
  * parameter code. On any other protocol the inner sequence is empty. GetSubscriptionProxy pairs a
  * progress merger with Tea2ChassisIdAndVinMerger, which is keyed by the request's Identifier and
@@ -56,9 +56,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
             ICommunicationHolder communicationHolder)
         {
             var builderSequence = new List<IBuildable<IAdapter>>();
-            // On J1939 the lone node reader carries the request's own Identifier. Forced read-out
-            // is set, and the configured node properties are read through the cache.
-            if (communicationHolder.Protocol == Protocols.J1939)
+            // On J1939 and ISO 15765 the lone node reader carries the request's own Identifier.
+            // Forced read-out is set, and the configured node properties are read through the cache.
+            if (communicationHolder.Protocol == Protocols.J1939 || communicationHolder.Protocol == Protocols.Iso15765)
             {
                 builderSequence = new List<IBuildable<IAdapter>>
                                       {

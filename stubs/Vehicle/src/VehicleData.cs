@@ -45,6 +45,8 @@ namespace Vehicle
         public string NodeName { get; set; }
         public string SecurityConstant { get; set; }
         public string DataPartNumber { get; set; }
+        /// <summary>The chassis id this ECU holds when it is not the vehicle's (an ECU moved from another vehicle).</summary>
+        public string ChassisId { get; set; }
         public int? J1939Address { get; set; }
         public Dictionary<string, string> Identification { get; set; } = new Dictionary<string, string>();
         public List<FaultData> Faults { get; set; } = new List<FaultData>();
