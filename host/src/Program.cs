@@ -76,6 +76,7 @@ namespace BeldaRen.Host
             DependencyService.Register<IImage, ImageService>();
             DependencyService.Register<IFile, FileService>();
             DependencyService.Register<IBleFunctions, BleFunctions>();
+            DependencyService.Register<IConnectionRP, ConnectionRP>();
         }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using BeldaRen.Tests.Helpers;
 using Xunit;
@@ -12,8 +14,64 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[] { "show" }).ToArray());
 
-            Assert.Contains("=== <- (ReadDataFromVehiclePage) ===", screen);
-            Assert.Contains("MDE12-061234", screen);
+            var page = After(screen, "> show");
+            Assert.Contains("=== <- (ReadDataFromVehiclePage) ===", page);
+            Assert.Contains("Connected to Vocom II (127.0.0.1).", page);
+            Assert.Contains("MDE12-061234", page);
+            // Each ECU lists its part numbers as the central systems know them beside those read from it, and its serial number.
+            Assert.Contains("MHW | 22001001 | 22001001", page);
+            Assert.Contains("MSW | 23002001 | 23002001", page);
+            Assert.Contains("MSW | 23003001 | 23003001", page);
+            Assert.Contains("HWSN | 0061234401 | 0061234401", page);
+        }
+
+        [Fact]
+        public void EcuOfAnotherChassisOpensTheChassisChoiceAndTheChosenChassisConnects()
+        {
+            var screen = AppSession.RunOnVehicle(VehicleFile("vehicle-moved-ecu.json"),
+                AppSession.Connect.Concat(new[] { "show", "pick EMS | MDE12061234", "wait 20", "show" }).ToArray());
+
+            var choice = Between(screen, "> show", "> pick");
+            Assert.Contains("(ChassesIdPage)", choice);
+            Assert.Contains("- IECU | MDE12062001", choice);
+            Assert.Contains("- ACM | MDE12061234", choice);
+            var page = After(screen, "> wait 20");
+            Assert.Contains("=== <- (ReadDataFromVehiclePage) ===", page);
+            Assert.Contains("MDE12-061234", page);
+        }
+
+        [Fact]
+        public void DisconnectingAndClosingTheSessionReturnsToTheJobCards()
+        {
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[] { "tap Disconnect", "wait 3", "tap Close Session", "wait 3", "show" }).ToArray());
+
+            Assert.Contains("(ConnectDonglePage)", Between(screen, "> tap Disconnect", "> tap Close Session"));
+            // The job cards come from the backend again, which lists only the sessions not closed.
+            var jobCards = After(screen, "> show");
+            Assert.Contains("=== JobCard (JobcardPage) ===", jobCards);
+            Assert.DoesNotContain("gen/2026-12-15/151226061234/000001", jobCards);
+        }
+
+        private static string VehicleFile(string name)
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "BeldaRen.sln")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+
+            return Path.Combine(root, "stubs", "Vehicle", "Data", name);
+        }
+
+        private static string After(string screen, string command)
+        {
+            return screen.Substring(screen.LastIndexOf(command, StringComparison.Ordinal));
+        }
+
+        private static string Between(string screen, string command, string next)
+        {
+            var start = screen.IndexOf(command, StringComparison.Ordinal);
+            return screen.Substring(start, screen.IndexOf(next, start, StringComparison.Ordinal) - start);
         }
     }
 }

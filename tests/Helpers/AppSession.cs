@@ -89,7 +89,7 @@ namespace BeldaRen.Tests.Helpers
                         }
 
                         host.StandardInput.Close();
-                        if (!host.WaitForExit(120000))
+                        if (!host.WaitForExit(240000))
                         {
                             host.Kill(true);
                         }

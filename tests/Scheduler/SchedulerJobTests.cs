@@ -94,7 +94,7 @@ namespace BeldaRen.Tests.Scheduler
         }
 
         [Fact]
-        public async Task ProductIdentifierReadsTheTrucksJ1939Nodes()
+        public async Task ProductIdentifierReadsTheTrucksJ1939AndIso15765Nodes()
         {
             using (var truck = Truck())
             {
@@ -105,10 +105,11 @@ namespace BeldaRen.Tests.Scheduler
                     var nodes = Collect(identifier.Observable.SelectMany(n => n));
                     identifier.ExecuteAsync();
 
-                    // On J1939 the nodes are found by their address claims; the UDS bus takes no part in identifying.
-                    var node = Assert.Single(await nodes);
-                    Assert.Equal(new J1939Id("0"), node.NodeId);
-                    Assert.Equal(0, node.PhysicalAddress);
+                    // On J1939 the nodes are found by their address claims, on ISO 15765 by their node names.
+                    var found = await nodes;
+                    Assert.Equal(2, found.Count);
+                    Assert.Equal(0, Assert.Single(found, n => n.NodeId.Equals(new J1939Id("0"))).PhysicalAddress);
+                    Assert.Equal(0x10, Assert.Single(found, n => n.NodeId is NodeNameId).PhysicalAddress);
                 }
             }
         }

@@ -3,6 +3,7 @@
  * security access level and estimated time.
  */
 using System;
+using Newtonsoft.Json;
 
 namespace Torronix.ApciPlus.Architecture
 {
@@ -26,15 +27,26 @@ namespace Torronix.ApciPlus.Architecture
             Rid = rid;
             AccessLevel = securityAccessLevel;
         }
+        [JsonProperty]
         public string Msw { get; internal set; }
+
+        [JsonProperty]
 
         public string TestCode { get; internal set; }
 
+        [JsonProperty]
+
         public ushort Rid { get; internal set; }
+
+        [JsonProperty]
 
         public bool IsBigEndian { get; internal set; }
 
+        [JsonProperty]
+
         public byte AccessLevel { get; internal set; }
+
+        [JsonProperty]
 
         public ulong EstimatedTime { get; internal set; }
     }

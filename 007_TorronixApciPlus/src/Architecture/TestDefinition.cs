@@ -5,6 +5,7 @@
  * that table always exists.
  */
 using System;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 using Torronix.ApciPlus.Architecture.Entities;
 using Torronix.ApciPlus.Architecture.ValueRecord;
@@ -38,6 +39,8 @@ namespace Torronix.ApciPlus.Architecture
             AreTextsTranslated = translated;
         }
 
+        [JsonProperty]
+
         public string TestCode { get; internal set; }
 
         /// <summary>
@@ -50,9 +53,15 @@ namespace Torronix.ApciPlus.Architecture
 
         public ITextPropertyValue Definition { get; internal set; }
 
+        [JsonProperty]
+
         public ExecutionType ExecutionType { get; internal set; }
 
+        [JsonProperty]
+
         public IValueRecord InputDataDefinition { get; internal set; }
+
+        [JsonProperty]
 
         public IValueRecord OutputDataDefinition { get; internal set; }
 
@@ -60,6 +69,8 @@ namespace Torronix.ApciPlus.Architecture
         /// Neither constructor sets this, so it is null until assigned.
         /// </summary>
         public IValueRecord AsyncOutputDataDefinition { get; internal set; }
+
+        [JsonProperty]
 
         public bool IsAutomaticStop { get; internal set; }
 

@@ -19,6 +19,6 @@ namespace Torronix.Apis.Nams.ProductConfiguration
         // Combinations that callers ask for by name.
         All = General | Nodes | Variants | Parameters | CustomerAdaptations | SalesCodes,
         Software = General | Nodes,
-        productId = General
+        productId = General | Nodes
     }
 }

@@ -310,6 +310,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
         {
             switch (tea2Plus)
             {
+                case Tea2PlusModuleType.MainHW:
                 case Tea2PlusModuleType.Core:
                     return ModuleType.Core;
                 case Tea2PlusModuleType.Coding:

@@ -10,12 +10,12 @@ using Xamarin.Forms;
 namespace BeldaRen.Host.Screen
 {
     /// <summary>
-    /// Reads one command a line: show, tap, type, pick, back, wait, quit. After each command the
+    /// Reads one command a line: show, tap, type, pick, back, wait, network, quit. After each command the
     /// host waits until the app has settled (no UI work, no open HTTP request) and shows the screen.
     /// </summary>
     public class Commands
     {
-        const string Help = "commands: show | tap <button text or x:Name> | type <entry x:Name or placeholder> <text> | pick <list item text> | back | wait <seconds> | quit";
+        const string Help = "commands: show | tap <button text or x:Name> | type <entry x:Name or placeholder> <text> | pick <list item text> | back | wait <seconds> | network off|on | quit";
 
         static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(500);
         static readonly TimeSpan MaxSettle = TimeSpan.FromSeconds(60);
@@ -111,10 +111,29 @@ namespace BeldaRen.Host.Screen
 
                     Thread.Sleep(TimeSpan.FromSeconds(seconds));
                     return true;
+                case "network":
+                    return Network(argument);
                 default:
                     Console.WriteLine(Help);
                     return false;
             }
+        }
+
+        /// <summary>
+        /// "network off" or "network on": switches the phone's network as its settings would.
+        /// </summary>
+        static bool Network(string argument)
+        {
+            var on = string.Equals(argument, "on", StringComparison.OrdinalIgnoreCase);
+            if (!on && !string.Equals(argument, "off", StringComparison.OrdinalIgnoreCase))
+            {
+                Console.WriteLine("network needs off or on");
+                return false;
+            }
+
+            Xamarin.Essentials.Connectivity.NetworkAccess = on ? Xamarin.Essentials.NetworkAccess.Internet : Xamarin.Essentials.NetworkAccess.None;
+            ((Plugin.Connectivity.ConnectivityImplementation)Plugin.Connectivity.CrossConnectivity.Current).IsConnected = on;
+            return true;
         }
 
         bool Use(Func<Snapshot, List<Target>> targets, string name, string missing, Action<Target> act)

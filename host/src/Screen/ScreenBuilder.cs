@@ -305,7 +305,13 @@ namespace BeldaRen.Host.Screen
                 {
                     var index = i;
                     var cell = templated[i];
-                    rows.Add(new KeyValuePair<string, Action>(CellText(cell), () => list.NotifyRowTapped(index, cell)));
+                    // A row's check box is ticked; as on an item, a row without a tap gesture whose view holds a
+                    // button is pressed on that button; else the row is tapped.
+                    var cellView = (cell as ViewCell)?.View;
+                    var box = cellView == null ? null : Descendants(cellView).OfType<CheckBox>().FirstOrDefault();
+                    var cellButton = cellView == null || FirstTappable(cellView) != null ? null : Descendants(cellView).OfType<Button>().FirstOrDefault(b => b.IsVisible);
+                    rows.Add(new KeyValuePair<string, Action>(CellText(cell), box != null ? () => box.IsChecked = !box.IsChecked
+                        : cellButton != null ? (Action)cellButton.SendClicked : () => list.NotifyRowTapped(index, cell)));
                 }
             }
             else

@@ -61,7 +61,11 @@ namespace Backend
             JobCardApi.Map(signedIn, jobCards);
             DatasetsApi.Map(signedIn, data);
             BatteryAnalyzerApi.Map(signedIn, jobCards);
+            DtcRecordsApi.Map(signedIn, jobCards);
             LogFilesApi.Map(signedIn, app, new LogFileStore());
+            PidRecordsApi.Map(signedIn, jobCards);
+            FlashRecordsApi.Map(signedIn, jobCards);
+            RemoteApi.Map(signedIn, app, data, jobCards);
 
             JobCardCheckApi.Map(app, data);
             SignInApi.Map(app, data, tokens);

@@ -10,7 +10,7 @@ namespace Plugin.Connectivity
     {
         const string ReachableHostVariable = "BELDAREN_REACHABLE_HOST";
 
-        public bool IsConnected => true;
+        public bool IsConnected { get; set; } = true;
 
         /// <summary>
         /// True when a TCP connection to the endpoint named by BELDAREN_REACHABLE_HOST opens within

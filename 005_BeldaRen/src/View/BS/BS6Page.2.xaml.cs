@@ -338,7 +338,7 @@ namespace BeldaRen.View.BS
         }
         private void BtnRemote_Clicked(object sender, EventArgs e)
         {
-
+            alert1.IsVisible = true;
         }
     }
 }

@@ -624,7 +624,7 @@ namespace BeldaRen.View.ConnectDongle
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     Working = false;
-
+                    IpAddress = txtIpAddress.Text;
                     await Connect(txtIpAddress.Text);
 
                 });

@@ -120,12 +120,10 @@ namespace BeldaRen.View.FaultList
                         else
                         {
                             await ClearAllFaults();
-                            // The clearing is reported with status "fail" even after
-                            // ClearAllFaults returned without throwing.
                             ClearDtc objClearDtc = new ClearDtc
                             {
                                 session = App.SessionId,
-                                status = "fail"
+                                status = "pass"
                             };
                             if (!App.IsOffline)
                             {

@@ -4,6 +4,7 @@ using BeldaRen.Model.FaultM;
 using BeldaRen.Model.ServerModels;
 using BeldaRen.Views;
 using Newtonsoft.Json;
+using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +32,8 @@ namespace BeldaRen.View.FaultList
                 List<FaultModel> iecuItemSource = new List<FaultModel>();
                 List<FaultModel> acmItemSource = new List<FaultModel>();
                 List<FaultModel> tgw2ItemSource = new List<FaultModel>();
+                // Each reading uploads only the faults it found.
+                UploadDTCList.dtc = new List<DtcListModel>();
                 // Only "BS6" and "BS4" load a code list. With any other value LocalDtcList keeps
                 // its previous value, and the description lookup further down relies on it.
                 if (App.Bs == "BS6")
@@ -133,8 +136,6 @@ namespace BeldaRen.View.FaultList
                                 {
                                     // The upload status is Status and LampStatus joined by a
                                     // space, for example "Active LampOn". dtc_record is always 0.
-                                    // UploadDTCList.dtc is appended to and never cleared here, so
-                                    // a second call adds the same faults again.
                                     UploadDTCList.dtc.Add(new DtcListModel() { description = emsItem.Identifier.Discription, dtc_record = 0, status = emsItem.FaultStatus.Status + " " + emsItem.FaultStatus.LampStatus, value = emsItem.Identifier.FailureName });
                                 }
                                 // A group was found for this id, so Faults holds at least one
@@ -382,8 +383,11 @@ namespace BeldaRen.View.FaultList
             finally
             {
 
-                // Working is reset here as well, so it is false on every path out of the method.
+                // Working is reset here as well, so it is false on every path out of the method,
+                // and the loader that FaultButton_OnClicked opened is closed.
                 Working = false;
+                if (PopupNavigation.Instance.PopupStack.Count > 0)
+                    await PopupNavigation.Instance.PopAsync();
             }
 
         }

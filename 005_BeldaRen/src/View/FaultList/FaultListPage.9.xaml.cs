@@ -154,7 +154,7 @@ namespace BeldaRen.View.FaultList {
             Grid.SetColumn(troubleshootButton, 1);
             // Every card's button shares one handler, so the handler has to find which fault was
             // tapped from the sender's binding context rather than from a field.
-            troubleshootButton.Clicked += GdClicked;
+            troubleshootButton.Clicked += GdBtn_Clicked;
             descriptionGrid.Children.Add(troubleshootButton);
 
             cardGrid.Children.Add(descriptionGrid);

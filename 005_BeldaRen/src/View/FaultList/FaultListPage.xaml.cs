@@ -88,8 +88,27 @@ namespace BeldaRen.View.FaultList
            
         }
 
+        /// <summary>
+        /// Adds one tab for each control unit of the vehicle, in the order of its nodes, and
+        /// selects the first.
+        /// </summary>
         public async Task create_node()
         {
+            foreach (var node in physicalProduct.Nodes)
+            {
+                double opacity = grd_tab.Children.Count == 0 ? 1 : .5;
+                switch (GetECU(node.NodeId.Id))
+                {
+                    case "EMS": create_ems_tab(opacity); break;
+                    case "IECU": create_iecu_tab(opacity); break;
+                    case "ACM": create_acm_tab(opacity); break;
+                    case "TGW2": create_tgw2_tab(opacity); break;
+                }
+            }
+            if (grd_tab.Children.Count > 0)
+            {
+                Tab_gesture_Tapped(grd_tab.Children[0], EventArgs.Empty);
+            }
         }
 
         /// <summary>
@@ -356,6 +375,7 @@ namespace BeldaRen.View.FaultList
                         PopupNavigation.Instance.PushAsync(new LoaderPage());
                     }
                     catch { }
+                    GetFaltListAsync();
                 });
                 // The public lists are reset before the read, so a list for an ECU that returns
                 // nothing stays empty rather than showing old faults.

@@ -101,7 +101,7 @@ namespace BeldaRen.View.Node
                         // This finds vehicle nodes absent from the expected configuration. Each
                         // gets rows showing only its own modules, and it is handled on every pass
                         // of the outer loop.
-                        var val_beforecompare = productItem.Nodes.FirstOrDefault(p => p.NodeId == vehicleItem_beforecomparied.NodeId);
+                        var val_beforecompare = productItem.Nodes.FirstOrDefault(p => p.NodeId.Id == vehicleItem_beforecomparied.NodeId.Id);
                         if (val_beforecompare == null)
                         {
                             // A local name is used here so that NodeRepresentName, which selects

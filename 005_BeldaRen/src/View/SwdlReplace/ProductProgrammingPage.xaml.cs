@@ -36,7 +36,7 @@ namespace BeldaRen.View.SwdlReplace
         private IProductProgramming productProgramming;
         private ApiServices apiServices = new ApiServices();
         string EcuType = string.Empty;
-        const string partnerId = "YOUR_PARTNER_ID";
+        const string partnerId = "XW000002";
 
 
         /// <summary>
@@ -163,6 +163,7 @@ namespace BeldaRen.View.SwdlReplace
                                 try
                                 {
                                     var actionErrorResponse = x as ActionErrorResponse;
+                                    System.Console.Error.WriteLine("H14DBG " + actionErrorResponse.Error);
                                     Working = false;
                                     grdMain.IsVisible = false;
                                     if (await DisplayAlertOnMainThread("Error", "An error occured. Please retry or cancel", "Retry", "Cancel"))

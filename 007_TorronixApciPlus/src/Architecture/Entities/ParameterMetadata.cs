@@ -3,6 +3,7 @@
  * starts from PolicyFlags.Default.
  */
 using System;
+using Newtonsoft.Json;
 using Torronix.ApciPlus.Architecture.ValueRecord;
 using Torronix.ApciPlus.Tea2Plus;
 using Torronix.ApciPlus.Tea2Plus.Entities;
@@ -19,7 +20,9 @@ namespace Torronix.ApciPlus.Architecture.Entities
         }
 
         public ParameterPolicy Policy { get; private set; }
+        [JsonProperty]
         public IParameterPresentation Presentation { get; internal set; }
+        [JsonProperty]
         public IParameterDefinition Definition { get; internal set; }
 
         public DiagnosticObjectGroupCollection DiagnosticObjectGroups { get; internal set; }

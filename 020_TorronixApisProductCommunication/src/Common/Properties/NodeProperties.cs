@@ -37,13 +37,13 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Prop
         Nodes = Minimal,
         BaseProperties = Minimal,
         EcuAvailabilities = Minimal,
-        StartupNodes = Minimal,
 
         AllExceptCaptions = AllWithoutCaption,
 
         // Read before faults, parameters and routines, whose requests take only the nodes with a
         // main software part number.
         Identify = AllWithoutCaption,
+        StartupNodes = AllWithoutCaption,
         BusType = AllWithoutCaption,
         ClientNodeAddress = AllWithoutCaption,
         Identification = AllWithoutCaption,

@@ -1,4 +1,4 @@
-// Stands in for the maker's APCI online storage (map/apcionline/api/apci/queryasync): security levels and keys of the ECUs' software, flash login signatures, DTC captions and languages.
+// Stands in for the maker's APCI online storage (map/apcionline/api/apci/queryasync): parameter definitions and bindings, test definitions and bindings, security levels and keys of the ECUs' software, flash login signatures, DTC captions and languages.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +18,12 @@ namespace Backend.Gateway
         /// <summary>The numbers of the request types served, as the client's RequestType enum counts them.</summary>
         private enum RequestType
         {
+            GetParameterBindings = 0,
+            GetParameterMetadata = 4,
+            GetVehicleParameterMetadata = 5,
+            GetDefinitionsForNode = 16,
+            GetDefinitions = 17,
+            GetBindings = 18,
             GetSecurityLevels = 9,
             CalculateKey = 10,
             GetDtcFailureTypeCaptions = 57,
@@ -116,8 +122,158 @@ namespace Backend.Gateway
 
                     return answer;
 
+                // [filter, …, [msw, …], …] → the definitions of the filter's parameter codes held by those MSWs' ECUs.
+                case RequestType.GetParameterMetadata:
+                case RequestType.GetVehicleParameterMetadata:
+                    return new JsonArray(Parameters(data, values).Select(p => (JsonNode)Metadata(p)).ToArray());
+
+                // [filter, [msw, …], preferred access] → where each parameter lies in each MSW: its data identifier.
+                case RequestType.GetParameterBindings:
+                    return new JsonArray(Parameters(data, values).Select(p => (JsonNode)Binding(p)).ToArray());
+
+                // [filter, msw] or filter → {test code: definition}.
+                case RequestType.GetDefinitions:
+                case RequestType.GetDefinitionsForNode:
+                    return Tests(data, values, t => new JsonObject
+                    {
+                        ["$type"] = ApciType("Architecture.TestDefinition"),
+                        ["TestCode"] = (string)t["code"],
+                        ["ExecutionType"] = (string)t["execution"],
+                        ["IsAutomaticStop"] = true
+                    });
+
+                // [filter, msw] → {test code: its routine identifier in that MSW}.
+                case RequestType.GetBindings:
+                    return Tests(data, values, t => new JsonObject
+                    {
+                        ["$type"] = ApciType("Architecture.TestBinding"),
+                        ["TestCode"] = (string)t["code"],
+                        ["Msw"] = (string)t["msw"],
+                        ["Rid"] = Convert.ToUInt16((string)t["rid"], 16),
+                        ["IsBigEndian"] = true,
+                        ["AccessLevel"] = (int)t["access_level"],
+                        ["EstimatedTime"] = (int)t["seconds"] * 1000
+                    });
+
                 default:
                     throw new InvalidOperationException($"Request type {(int)type} is not held by this online storage.");
+            }
+        }
+
+        /// <summary>The type name the client's deserializer builds a result object from.</summary>
+        private static string ApciType(string name)
+        {
+            return "Torronix.ApciPlus." + name + ", Torronix.ApciPlus";
+        }
+
+        /// <summary>
+        /// The parameters of apci-online.json whose code the request's filter names and whose ECU runs one
+        /// of the MSWs the request names (in a list or in the filter's MSW and node family pairs), each
+        /// with the MSW it was asked for.
+        /// </summary>
+        private static IEnumerable<JsonObject> Parameters(GatewayData data, List<JsonNode> values)
+        {
+            var codes = Strings(values[0], "ParameterCodes").ToList();
+            var msws = values.Skip(1).Select(Untyped).OfType<JsonArray>().SelectMany(a => a.Select(m => (string)Untyped(m)))
+                             .Concat(Strings(values[0], "MswsAndFamilies", "First")).Where(m => m != null).Distinct().ToList();
+            foreach (var parameter in data.OnlineTexts["parameters"].AsArray().OfType<JsonObject>())
+            {
+                foreach (var msw in msws.Where(m => codes.Contains((string)parameter["code"]) && data.EcuOfPart(m) == (string)parameter["ecu"]))
+                {
+                    var found = (JsonObject)parameter.DeepClone();
+                    found["msw"] = msw;
+                    yield return found;
+                }
+            }
+        }
+
+        private static JsonObject Metadata(JsonObject parameter)
+        {
+            var identity = new JsonObject { ["$type"] = ApciType("Architecture.ValueRecord.IdenticalCompuMethodFormula"), ["globalId"] = "Identical" };
+            return new JsonObject
+            {
+                ["$type"] = ApciType("Architecture.Entities.ParameterMetadata"),
+                ["Definition"] = new JsonObject
+                {
+                    ["$type"] = ApciType("Architecture.ValueRecord.ParameterDefinition"),
+                    ["parameterCode"] = (string)parameter["code"],
+                    ["accessMode"] = (string)parameter["access"],
+                    ["valueRecord"] = new JsonObject
+                    {
+                        ["$type"] = ApciType("Tea2Plus.ValueRecord.Tea2PlusScalarRecord"),
+                        ["PrimitiveDataType"] = (string)parameter["type"],
+                        ["CompuMethod"] = new JsonObject
+                        {
+                            ["$type"] = ApciType("Architecture.ValueRecord.CompuMethod"),
+                            ["internalToPhysical"] = identity.DeepClone(),
+                            ["physicalToInternal"] = identity.DeepClone()
+                        }
+                    }
+                }
+            };
+        }
+
+        private static JsonObject Binding(JsonObject parameter)
+        {
+            return new JsonObject
+            {
+                ["$type"] = ApciType("Architecture.ValueRecord.DidParameterBinding"),
+                ["parameterCode"] = (string)parameter["code"],
+                ["msw"] = (string)parameter["msw"],
+                ["dataIdentifier"] = Convert.ToUInt16((string)parameter["did"], 16),
+                ["didDataSize"] = (int)parameter["size"],
+                ["isBigEndian"] = true,
+                ["writeAccessTypes"] = (string)parameter["access"] == "ReadOnly" ? "NoAccess" : "Did"
+            };
+        }
+
+        /// <summary>The tests of apci-online.json that the filter names (all without a code filter), of the MSW's ECU when one is named.</summary>
+        private static JsonObject Tests(GatewayData data, List<JsonNode> values, Func<JsonObject, JsonObject> result)
+        {
+            var filter = values.Count > 0 && values[0] is JsonObject ? values[0] : Untyped(values.FirstOrDefault());
+            var codes = Strings(filter, "OvtCodes").ToList();
+            var msw = values.Count > 1 ? (string)Untyped(values[1]) : null;
+            var answer = new JsonObject();
+            foreach (var test in data.OnlineTexts["routines"].AsArray().OfType<JsonObject>())
+            {
+                if ((codes.Count == 0 || codes.Contains((string)test["code"])) && (msw == null || data.EcuOfPart(msw) == (string)test["ecu"]))
+                {
+                    var found = (JsonObject)test.DeepClone();
+                    found["msw"] = msw;
+                    answer[(string)test["code"]] = result(found);
+                }
+            }
+
+            return answer;
+        }
+
+        /// <summary>The strings held under the given property (then sub-property) anywhere in a request's JSON.</summary>
+        private static IEnumerable<string> Strings(JsonNode node, string name, string inner = null)
+        {
+            switch (node)
+            {
+                case JsonObject item:
+                    foreach (var property in item)
+                    {
+                        if (property.Key == name)
+                        {
+                            var held = Untyped(property.Value);
+                            foreach (var value in held is JsonArray list ? list.Select(Untyped) : new[] { held })
+                            {
+                                var text = inner == null ? value : value?[inner];
+                                if (text is JsonValue) yield return (string)text;
+                            }
+                        }
+                        else
+                        {
+                            foreach (var text in Strings(property.Value, name, inner)) yield return text;
+                        }
+                    }
+
+                    break;
+                case JsonArray array:
+                    foreach (var text in array.SelectMany(element => Strings(element, name, inner))) yield return text;
+                    break;
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using BeldaRen.Factory;
 using BeldaRen.Interfaces;
 using BeldaRen.View.BS6.TestRoutins;
+using BeldaRen.View.Caliberation;
 using BeldaRen.View.Programming;
 using BeldaRen.Views;
 using Torronix.Apis.Domain.Products;
@@ -14,8 +15,8 @@ using Xamarin.Forms.Xaml;
 namespace BeldaRen.View.BS6.AdvanceDiagnostic
 {
     /// <summary>
-    /// Entry to the advanced diagnostics of a connected BS6 vehicle: its test routines and the
-    /// programming of its control units.
+    /// Entry to the advanced diagnostics of a connected BS6 vehicle: its test routines, the
+    /// programming and the calibration of its control units.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AdvanceDiagnosticPage : BasePage
@@ -37,6 +38,11 @@ namespace BeldaRen.View.BS6.AdvanceDiagnostic
         private async void BtnProgramming_Clicked(object sender, EventArgs e)
         {
             await Navigation.PushAsync(new ProgramingPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
+        }
+
+        private async void BtnCalibration_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new CaliberationPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user, null));
         }
     }
 }

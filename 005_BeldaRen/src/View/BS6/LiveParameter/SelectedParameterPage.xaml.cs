@@ -340,8 +340,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                     }
                     else if (item.GroupID == "TGW2")
                     {
-                        // The TGW2 group looks up the adapter headers of the entry named "ACM".
-                        NaClass firstOrDefault = ecu_list.FirstOrDefault(x => x.name == "ACM");
+                        NaClass firstOrDefault = ecu_list.FirstOrDefault(x => x.name == "TGW2");
 
                         ObservableCollection<ReadPidPresponseModel> pids = await this.ReadPidValues(new ObservableCollection<Code>(item.ParameterList), firstOrDefault.tx_header, firstOrDefault.rx_header, firstOrDefault.protocol);
                         if (pids != null)

@@ -483,7 +483,7 @@ namespace BeldaRen.View.BS6.TestRoutins
             {
                 try
                 {
-                    var nodeReader = new NodeReader(activityScheduler, serviceFactory.Log, new List<NodeId>(), NodeProperties.NodeName);
+                    var nodeReader = new NodeReader(activityScheduler, serviceFactory.Log, new List<NodeId>(), NodeProperties.Identification);
                     var nodes = new List<Node>();
                     Exception error = null;
                     var autoReset = new AutoResetEvent(false);

@@ -78,7 +78,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.ParameterRequest
             foreach (Tea2PlusNode node in vehicle.Nodes)
             {
                 // add the msw and family to the filter
-                mswsAndFamilies.Add(new Pair<string, ushort>(node.MswPartnumber, node.Identification.NodeName.NodeFamily));
+                mswsAndFamilies.Add(new Pair<string, ushort>(node.MswPartnumber, node.NodeName.NodeFamily));
             }
         }
 
