@@ -163,7 +163,6 @@ namespace BeldaRen.View.SwdlReplace
                                 try
                                 {
                                     var actionErrorResponse = x as ActionErrorResponse;
-                                    System.Console.Error.WriteLine("H14DBG " + actionErrorResponse.Error);
                                     Working = false;
                                     grdMain.IsVisible = false;
                                     if (await DisplayAlertOnMainThread("Error", "An error occured. Please retry or cancel", "Retry", "Cancel"))
