@@ -50,6 +50,7 @@ done
 # Every address of the app and its libraries goes to the stand-in.
 export BELDAREN_API_URL="$base/api/v1/"
 export BELDAREN_GD_API_URL="$base/api/v1/"
+export BELDAREN_GDPROXY_URL="$base/gd-proxy-api/v1/"
 export BELDAREN_APPROVALS_URL="$base"
 export BELDAREN_TICKETS_URL="$base"
 export BELDAREN_DIAGNOSTICS_URL="$base"

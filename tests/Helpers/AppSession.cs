@@ -136,6 +136,7 @@ namespace BeldaRen.Tests.Helpers
             info.Environment["BELDAREN_DATA"] = dataFolder;
             info.Environment["BELDAREN_API_URL"] = baseUrl + "/api/v1/";
             info.Environment["BELDAREN_GD_API_URL"] = baseUrl + "/api/v1/";
+            info.Environment["BELDAREN_GDPROXY_URL"] = baseUrl + "/gd-proxy-api/v1/";
             foreach (var name in new[] { "APPROVALS", "TICKETS", "DIAGNOSTICS", "PINGFEDERATE", "PINGACCESS" })
             {
                 info.Environment["BELDAREN_" + name + "_URL"] = baseUrl;

@@ -256,15 +256,17 @@ namespace BeldaRen.Host.Screen
 
         /// <summary>
         /// Waits until no UI work has run and no HTTP request has been open for a moment, and the
-        /// screen shows no working indicator (for at most MaxBusy, since one may run for good).
+        /// screen shows no working indicator (the UI work and the indicator for at most MaxBusy,
+        /// since a page may work or poll for good).
         /// </summary>
         void Settle()
         {
             var start = DateTime.UtcNow;
             while (DateTime.UtcNow - start < MaxSettle)
             {
-                if (mainThread.IsQuietFor(Quiet) && network.IsQuietFor(Quiet)
-                    && (DateTime.UtcNow - start >= MaxBusy || !mainThread.Invoke(() => screen.Build().Busy)))
+                var busyLong = DateTime.UtcNow - start >= MaxBusy;
+                if ((busyLong || mainThread.IsQuietFor(Quiet)) && network.IsQuietFor(Quiet)
+                    && (busyLong || !mainThread.Invoke(() => screen.Build().Busy)))
                 {
                     return;
                 }

@@ -61,13 +61,15 @@ namespace Backend
             JobCardApi.Map(signedIn, jobCards);
             DatasetsApi.Map(signedIn, data);
             BatteryAnalyzerApi.Map(signedIn, jobCards);
-            DtcRecordsApi.Map(signedIn, jobCards);
+            var records = new RecordStore(jobCards);
+            DtcRecordsApi.Map(signedIn, records);
             LogFilesApi.Map(signedIn, app, new LogFileStore());
-            PidRecordsApi.Map(signedIn, jobCards);
-            FlashRecordsApi.Map(signedIn, jobCards);
+            PidRecordsApi.Map(signedIn, records);
+            FlashRecordsApi.Map(signedIn, records);
             RemoteApi.Map(signedIn, app, data, jobCards);
 
             JobCardCheckApi.Map(app, data);
+            GdProxyApi.Map(app);
             SignInApi.Map(app, data, tokens);
             GatewayApi.Map(app, tokens);
 

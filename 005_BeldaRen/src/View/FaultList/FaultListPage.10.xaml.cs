@@ -174,7 +174,7 @@ namespace BeldaRen.View.FaultList
             Grid.SetColumn(troubleshootButton, 1);
             // Each cell wires its own button to the same handler, so the handler has to work out
             // which fault was tapped from the sender rather than from page state.
-            troubleshootButton.Clicked += GdClicked;
+            troubleshootButton.Clicked += GdBtn_Clicked;
             descriptionGrid.Children.Add(troubleshootButton);
 
             contentGrid.Children.Add(descriptionGrid);

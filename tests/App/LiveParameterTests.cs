@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using BeldaRen.Tests.Helpers;
+using Xunit;
+
+namespace BeldaRen.Tests.App
+{
+    [Collection(FakeDongle.Collection)]
+    public class LiveParameterTests
+    {
+        [Fact]
+        public void LiveParametersMoveAndAreKeptAsSnapshotAndRecording()
+        {
+            // Connected with the network off, the page reads the values over the phone's direct link to the dongle.
+            var connect = AppSession.Connect.Take(8).Concat(new[] { "network off" }).Concat(AppSession.Connect.Skip(8));
+            var screen = AppSession.RunOnVehicle(null, connect.Concat(new[]
+            {
+                "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue",
+                "tap Snapshot", "tap OK", "tap Record", "wait 3", "tap Record"
+            }).ToArray());
+
+            var read = After(screen, "> tap Continue");
+            var snapshot = After(screen, "> tap Snapshot");
+            var recording = After(screen, "> tap Record", true);
+            Assert.Contains("Snapshot Saved Successfully", snapshot);
+            Assert.Contains("Recording Saved Successfully", recording);
+            foreach (var name in new[] { "Engine speed", "Fuel rail pressure" })
+            {
+                var values = new[] { read, snapshot, recording }.Select(s => Regex.Match(s, Regex.Escape(name) + @" \| (\d+) \|").Groups[1].Value).ToList();
+                Assert.DoesNotContain(string.Empty, values);
+                Assert.True(values.Distinct().Count() > 1, name + " did not move: " + string.Join(", ", values));
+            }
+        }
+
+        /// <summary>The screen printed after the given command (its first or last time), up to the next one.</summary>
+        private static string After(string screen, string command, bool last = false)
+        {
+            var start = last ? screen.LastIndexOf(command + Environment.NewLine, StringComparison.Ordinal) : screen.IndexOf(command + Environment.NewLine, StringComparison.Ordinal);
+            Assert.True(start >= 0, "The command " + command + " is not on the screen.");
+            var rest = screen.Substring(start + command.Length);
+            var end = rest.IndexOf(Environment.NewLine + "> ", StringComparison.Ordinal);
+            return end < 0 ? rest : rest.Substring(0, end);
+        }
+    }
+}
