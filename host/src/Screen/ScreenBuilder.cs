@@ -312,6 +312,13 @@ namespace BeldaRen.Host.Screen
                     var cellButton = cellView == null || FirstTappable(cellView) != null ? null : Descendants(cellView).OfType<Button>().FirstOrDefault(b => b.IsVisible);
                     rows.Add(new KeyValuePair<string, Action>(CellText(cell), box != null ? () => box.IsChecked = !box.IsChecked
                         : cellButton != null ? (Action)cellButton.SendClicked : () => list.NotifyRowTapped(index, cell)));
+                    // A row's entry is typed into under the row's first text.
+                    var rowEntry = cellView == null ? null : Descendants(cellView).OfType<InputView>().FirstOrDefault();
+                    var rowName = rowEntry == null ? null : Descendants(cellView).OfType<Label>().Select(LabelText).FirstOrDefault(t => !string.IsNullOrWhiteSpace(t));
+                    if (interactive && rowName != null)
+                    {
+                        snapshot.Entries.Add(new Target(rowName, new[] { rowName }, null, rowEntry.IsEnabled && !rowEntry.IsReadOnly) { Input = rowEntry });
+                    }
                 }
             }
             else

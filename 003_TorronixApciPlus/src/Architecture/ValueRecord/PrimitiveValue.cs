@@ -27,6 +27,7 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         /// <summary>
         /// Create a new PrimitiveValue using the CurrentCulture format provider.
         /// </summary>
+        [Newtonsoft.Json.JsonConstructor]
         private PrimitiveValue(Type t, object value)
         {
             Type = t;

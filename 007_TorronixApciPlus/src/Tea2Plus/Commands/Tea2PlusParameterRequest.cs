@@ -84,7 +84,8 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands
         }
 
         /// <summary>
-        /// Reads the parameters of the vehicle's nodes; report gets the progress and the parameters
+        /// Reads the parameters of the vehicle's nodes with their definitions, bindings and values,
+        /// the other flags of the properties saying how; report gets the progress and the parameters
         /// ready so far (null when none are new).
         /// </summary>
         internal static IParameterResults Read(IConnection connection, IVehicle vehicle, IFilterExpression<IParameterFilter> filter, IParameterProperties properties,
@@ -100,7 +101,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands
                                                 dataSources.OfType<ITextDataSource>().FirstOrDefault(),
                                                 dataSources.OfType<IDiagnosticObjectGroupDataSource>().FirstOrDefault(),
                                                 dataSources.OfType<IParameterCodesSource>().FirstOrDefault(),
-                                                properties ?? new ParameterProperties(ParameterProperty.Definition | ParameterProperty.Binding | ParameterProperty.Value),
+                                                new ParameterProperties((properties?.Flags ?? 0) | ParameterProperty.Definition | ParameterProperty.Binding | ParameterProperty.Value),
                                                 ParameterAccessType.Did,
                                                 priority,
                                                 abortOnError,

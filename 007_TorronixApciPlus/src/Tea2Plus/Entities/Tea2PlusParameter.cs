@@ -326,7 +326,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Entities
 
             IEnumerator<ITea2PlusNodeId> IEnumerable<ITea2PlusNodeId>.GetEnumerator()
             {
-                return this.Cast<ITea2PlusNodeId>().GetEnumerator();
+                return ConvertAll(id => (ITea2PlusNodeId)id).GetEnumerator();
             }
         }
     }

@@ -51,6 +51,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         /// </summary>
         public IDictionary<string, LevelSecurityData> SecurityData { get; set; }
 
+        /// <summary>
+        /// Idle until the reads are built on the first run: a set without children counts as completed.
+        /// </summary>
+        public override TaskState State => isBuilt ? base.State : TaskState.Idle;
+
         public void AddDataIdentifier(string msw, ushort dataIdentifier, int size, byte accessLevel)
         {
             lock (Lock)

@@ -35,10 +35,12 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         /// Lower limit in raw internal units, not physical; when null, ValidateMinMax skips the
         /// lower check.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         private PrimitiveValue minValueInternal;
         /// <summary>
         /// Upper limit in raw internal units; when null, ValidateMinMax skips the upper check.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         private PrimitiveValue maxValueInternal;
         /// <summary>
         /// Decimal count for the default unit; NumberOfDecimals returns an AutoConverter-adjusted
@@ -93,6 +95,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         /// which can differ from DefaultUnit. The setter stores the value with an "as Unit" cast,
         /// so an IUnit of another class is stored as null.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public IUnit Unit
         {
             get

@@ -1,4 +1,4 @@
-// Stands in for the maker's APCI online storage (map/apcionline/api/apci/queryasync): parameter definitions and bindings, test definitions and bindings, security levels and keys of the ECUs' software, flash login signatures, DTC captions and languages.
+// Stands in for the maker's APCI online storage (map/apcionline/api/apci/queryasync): parameter codes, definitions (with unit and limits), bindings and relations (none), test definitions and bindings, security levels and keys of the ECUs' software, flash login signatures, DTC captions and languages.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,8 +19,10 @@ namespace Backend.Gateway
         private enum RequestType
         {
             GetParameterBindings = 0,
+            GetParameterCodes = 1,
             GetParameterMetadata = 4,
             GetVehicleParameterMetadata = 5,
+            GetRelations = 6,
             GetDefinitionsForNode = 16,
             GetDefinitions = 17,
             GetBindings = 18,
@@ -127,6 +129,14 @@ namespace Backend.Gateway
                 case RequestType.GetVehicleParameterMetadata:
                     return new JsonArray(Parameters(data, values).Select(p => (JsonNode)Metadata(p)).ToArray());
 
+                // filter → the codes it names that this storage holds.
+                case RequestType.GetParameterCodes:
+                    return new JsonArray(Strings(values[0], "ParameterCodes").Where(c => data.OnlineTexts["parameters"].AsArray().Any(p => (string)p["code"] == c)).Distinct().Select(c => (JsonNode)c).ToArray());
+
+                // [filter, [msw, …]] → the parameters related to them: none.
+                case RequestType.GetRelations:
+                    return null;
+
                 // [filter, [msw, …], preferred access] → where each parameter lies in each MSW: its data identifier.
                 case RequestType.GetParameterBindings:
                     return new JsonArray(Parameters(data, values).Select(p => (JsonNode)Binding(p)).ToArray());
@@ -202,6 +212,9 @@ namespace Backend.Gateway
                     {
                         ["$type"] = ApciType("Tea2Plus.ValueRecord.Tea2PlusScalarRecord"),
                         ["PrimitiveDataType"] = (string)parameter["type"],
+                        ["Unit"] = new JsonObject { ["$type"] = ApciType("Architecture.ValueRecord.Unit"), ["id"] = (string)parameter["unit"] },
+                        ["minValueInternal"] = new JsonObject { ["t"] = "System.Int64", ["value"] = 0 },
+                        ["maxValueInternal"] = new JsonObject { ["t"] = "System.Int64", ["value"] = (1L << (8 * (int)parameter["size"])) - 1 },
                         ["CompuMethod"] = new JsonObject
                         {
                             ["$type"] = ApciType("Architecture.ValueRecord.CompuMethod"),

@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+using BeldaRen.Tests.Helpers;
+using Torronix.Apis.ClientServices;
+using Torronix.Apis.Domain.Parameters;
+using Torronix.Apis.Domain.Parameters.Values;
+using Torronix.Apis.Domain.Products;
+using Torronix.Apis.Nams;
+using Torronix.Apis.Nams.GetAvailableCampaigns;
+using Torronix.Apis.Nams.OrderSoftware;
+using Torronix.Apis.Nams.ProductConfiguration;
+using Torronix.Apis.Nams.ReportProgrammingChanges;
+using Torronix.Apis.ProductCommunication.Adapter.Common;
+using Torronix.Apis.ProductCommunication.Adapter.Common.Factories;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Factories;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
+using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
+using Torronix.Apis.ServicesGateway;
+using Xunit;
+
+namespace BeldaRen.Tests.Scheduler
+{
+    [Collection(FakeDongle.Collection)]
+    public class ParameterTests
+    {
+        private static readonly TimeSpan Patience = TimeSpan.FromSeconds(40);
+
+        /// <summary>
+        /// The maker's gateway with the online storage of one parameter: P1I80, data identifier F40C
+        /// (two bytes) of the software 23456789.
+        /// </summary>
+        private class OnlineStorage : IPingAccessGateway
+        {
+            public Task<PingAccessResponse> GetAsync(PingAccessRequest request, CancellationToken token = default) => throw new InvalidOperationException(request.RelativePath);
+            public Task<PingAccessResponse> PostAsync(PingAccessRequest request, Dictionary<string, string> extraHeaders, CancellationToken token = default) => PostAsync(request, token);
+
+            public Task<PingAccessResponse> PostAsync(PingAccessRequest request, CancellationToken token = default)
+            {
+                var transfer = JsonNode.Parse(request.Content);
+                var type = (int)JsonNode.Parse(Convert.FromBase64String((string)transfer["Data"]))["RequestType"];
+                string Apci(string name) => "Torronix.ApciPlus." + name + ", Torronix.ApciPlus";
+                JsonNode result;
+                switch (type)
+                {
+                    case 1:
+                        result = new JsonArray("P1I80");
+                        break;
+                    case 0:
+                        result = new JsonArray(new JsonObject
+                        {
+                            ["$type"] = Apci("Architecture.ValueRecord.DidParameterBinding"), ["parameterCode"] = "P1I80", ["msw"] = "23456789",
+                            ["dataIdentifier"] = 0xF40C, ["didDataSize"] = 2, ["isBigEndian"] = true, ["writeAccessTypes"] = "Did"
+                        });
+                        break;
+                    case 4:
+                    case 5:
+                        var identity = new JsonObject { ["$type"] = Apci("Architecture.ValueRecord.IdenticalCompuMethodFormula"), ["globalId"] = "Identical" };
+                        result = new JsonArray(new JsonObject
+                        {
+                            ["$type"] = Apci("Architecture.Entities.ParameterMetadata"),
+                            ["Definition"] = new JsonObject
+                            {
+                                ["$type"] = Apci("Architecture.ValueRecord.ParameterDefinition"), ["parameterCode"] = "P1I80", ["accessMode"] = "ReadWrite",
+                                ["valueRecord"] = new JsonObject
+                                {
+                                    ["$type"] = Apci("Tea2Plus.ValueRecord.Tea2PlusScalarRecord"), ["PrimitiveDataType"] = "Unsigned16Bit",
+                                    ["Unit"] = new JsonObject { ["$type"] = Apci("Architecture.ValueRecord.Unit"), ["id"] = "rpm" },
+                                    ["minValueInternal"] = new JsonObject { ["t"] = "System.Int64", ["value"] = 0 },
+                                    ["maxValueInternal"] = new JsonObject { ["t"] = "System.Int64", ["value"] = 65535 },
+                                    ["CompuMethod"] = new JsonObject
+                                    {
+                                        ["$type"] = Apci("Architecture.ValueRecord.CompuMethod"), ["internalToPhysical"] = identity, ["physicalToInternal"] = identity.DeepClone()
+                                    }
+                                }
+                            }
+                        });
+                        break;
+                    case 9:
+                        result = new JsonObject();
+                        break;
+                    case 6:
+                        result = null;
+                        break;
+                    default:
+                        throw new InvalidOperationException("No online storage request " + type);
+                }
+
+                string Base64(JsonNode node) => Convert.ToBase64String(Encoding.UTF8.GetBytes(node?.ToJsonString() ?? "null"));
+                var answer = new JsonObject { ["MetaData"] = transfer["MetaData"].DeepClone(), ["Data"] = Base64(new JsonObject { ["ErrorMessage"] = null, ["Data"] = Base64(result) }) };
+                return Task.FromResult(new PingAccessResponse(answer.ToJsonString()));
+            }
+        }
+
+        /// <summary>
+        /// NAMS: takes every parameter change reported.
+        /// </summary>
+        private class Nams : IProductServices
+        {
+            public Task<bool> ReportParameterChanges(List<Parameter> parameters, Product product) => Task.FromResult(true);
+
+            public Task<Product> GetProduct(ChassisId chassisId, ContentFilterType contentFilter) => throw new NotSupportedException();
+            public Task<OrderSoftwareResponse> OrderSoftware(Operation operation, Product product, List<Node> nodes, string jobId) => throw new NotSupportedException();
+            public Task ReportProgrammingChanges(ProgrammingStatus status, Product product, List<Node> reportedNodes) => throw new NotSupportedException();
+            public Task<GetAvailableCampaignsResponse> GetAvailableCampaigns(Product product, UpdateFilter updateFilter) => throw new NotSupportedException();
+        }
+
+        private static async Task<List<Parameter>> Read(IActivityScheduler scheduler, TestLog log)
+        {
+            var reader = new ParameterReader(scheduler, "XW000002", log, new List<string> { "P1I80" }, ParameterProperties.ReadFromVehicle);
+            var responses = reader.Observable.ToList().ToTask().WaitAsync(Patience);
+            reader.ExecuteAsync();
+            return (await responses).OfType<ParameterReaderResponseBase>().SelectMany(r => r.ParameterResults).ToList();
+        }
+
+        [Fact]
+        public async Task ParameterIsReadWrittenAndReadBackThroughTheDongle()
+        {
+            var ecu = new UdsEcu(0x10);
+            ecu.Dids[0xF197] = new byte[] { 0x00, 0x01, 0x00, 0x02, 0x00, 0x03 };
+            ecu.Dids[0xF181] = new byte[] { 1, 5 }.Concat(Encoding.ASCII.GetBytes("23456789A01")).ToArray();
+            ecu.Dids[0xF191] = Encoding.ASCII.GetBytes("TEA2+").Concat(new byte[] { 1 }).Concat(Encoding.ASCII.GetBytes("12345678P03")).ToArray();
+            ecu.Dids[0xF40C] = new byte[] { 0x0A, 0xF0 };
+            using (new FakeDongle(ecu))
+            {
+                var log = new TestLog();
+                var metadata = new Vocom2DongleDeviceMetadata("127.0.0.1", "VocomII Variant 3 With J1939", "VocomIIV3WithJ1939", AuthenticationMethod.None);
+                using (var scheduler = await new ActivitySchedulerFactory(log).CreateActivityScheduler(new Vocom2DongleAdapterFactory(metadata), new OnlineStorage()))
+                {
+                    var read = Assert.Single(await Read(scheduler, log));
+                    Assert.Equal((ushort)2800, ((ScalarValue<ushort>)read.Value).Value);
+
+                    var changed = new Parameter(read.ParameterCode, read.ParameterGroup, read.MetaData, new ScalarValue<ushort>(3000, "rpm", "rpm"), read.AccessMode, read.SourceNodes);
+                    var writer = new ParameterWriter(scheduler, "XW000002", new List<Parameter> { changed }, log, new Nams(), new Product(new ProductId("YV2A4C2A1VB123456")));
+                    var written = writer.Observable.ToList().ToTask().WaitAsync(Patience);
+                    writer.ExecuteAsync();
+                    await written;
+
+                    Assert.Contains(ecu.Requests, r => BitConverter.ToString(r) == "2E-F4-0C-0B-B8");
+                    Assert.Equal((ushort)3000, ((ScalarValue<ushort>)Assert.Single(await Read(scheduler, log)).Value).Value);
+                }
+            }
+        }
+    }
+}
