@@ -328,6 +328,10 @@ namespace BeldaRen.Tests.Helpers
         /// <summary>Routines by identifier: how long each runs and the identifier whose value counts up while it runs.</summary>
         public readonly Dictionary<ushort, (TimeSpan Duration, ushort CounterDid)> Routines = new Dictionary<ushort, (TimeSpan, ushort)>();
         public readonly List<byte> Downloaded = new List<byte>();
+        /// <summary>Routines that pass at once when started (status 0), as erasing memory and the programming checks do.</summary>
+        public readonly HashSet<ushort> CheckRoutines = new HashSet<ushort>();
+        /// <summary>The key of a level for a seed; <see cref="KeyOf"/> unless the unit keys another way.</summary>
+        public Func<byte, byte[], byte[]> Key = KeyOf;
         /// <summary>A service that answers this negative response code instead of its positive answer.</summary>
         public readonly Dictionary<byte, byte> Refusals = new Dictionary<byte, byte>();
 
@@ -419,7 +423,7 @@ namespace BeldaRen.Tests.Helpers
                     }
 
                     if (seed == null || seededLevel != sub - 1) return Negative(service, 0x24);
-                    bool match = request.Skip(2).SequenceEqual(KeyOf(seededLevel, seed));
+                    bool match = request.Skip(2).SequenceEqual(Key(seededLevel, seed));
                     seed = null;
                     if (!match) return Negative(service, 0x35);
                     unlocked = seededLevel;
@@ -427,6 +431,7 @@ namespace BeldaRen.Tests.Helpers
                 case 0x31:
                 {
                     ushort routine = (ushort)((request[2] << 8) | request[3]);
+                    if (sub == 0x01 && CheckRoutines.Contains(routine)) return new byte[] { 0x71, sub, request[2], request[3], 0x00 };
                     if (!Routines.TryGetValue(routine, out var definition)) return Negative(service, 0x31);
                     var head = new byte[] { 0x71, sub, request[2], request[3] };
                     bool isRunning = running.TryGetValue(routine, out var clock) && clock.Elapsed < definition.Duration;

@@ -305,12 +305,14 @@ namespace BeldaRen.Host.Screen
                 {
                     var index = i;
                     var cell = templated[i];
-                    // A row's check box is ticked; as on an item, a row without a tap gesture whose view holds a
-                    // button is pressed on that button; else the row is tapped.
+                    // A row's check box is ticked or its switch turned; as on an item, a row without a tap gesture
+                    // whose view holds a button is pressed on that button; else the row is tapped.
                     var cellView = (cell as ViewCell)?.View;
                     var box = cellView == null ? null : Descendants(cellView).OfType<CheckBox>().FirstOrDefault();
+                    var toggle = cellView == null ? null : Descendants(cellView).OfType<Switch>().FirstOrDefault();
                     var cellButton = cellView == null || FirstTappable(cellView) != null ? null : Descendants(cellView).OfType<Button>().FirstOrDefault(b => b.IsVisible);
                     rows.Add(new KeyValuePair<string, Action>(CellText(cell), box != null ? () => box.IsChecked = !box.IsChecked
+                        : toggle != null ? () => toggle.IsToggled = !toggle.IsToggled
                         : cellButton != null ? (Action)cellButton.SendClicked : () => list.NotifyRowTapped(index, cell)));
                 }
             }

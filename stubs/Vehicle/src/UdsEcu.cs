@@ -402,6 +402,11 @@ namespace Vehicle
 
             byte type = (byte)(r[1] & 0x7F);
             ushort id = Word(r, 2);
+            if (type == 1 && (id == 0xFF00 || id == 0x0202 || id == 0xFF01))
+            {
+                return ProgrammingRoutine(id);
+            }
+
             var routine = Data.Routines.FirstOrDefault(x => Hex.Id(x.Id) == id);
             if (routine == null)
             {
@@ -499,6 +504,22 @@ namespace Vehicle
             failedKeys = 0;
             unlockedLevel = level;
             return new byte[] { 0x67, type };
+        }
+
+        /// <summary>The programming routines erase memory (FF00), check the downloaded module (0202) and check programming dependencies (FF01): in the programming session with security access they pass (status 0).</summary>
+        private byte[] ProgrammingRoutine(ushort id)
+        {
+            if (session != 2)
+            {
+                return Nrc(0x31, 0x22);
+            }
+
+            if (unlockedLevel == 0)
+            {
+                return Nrc(0x31, 0x33);
+            }
+
+            return new byte[] { 0x71, 0x01, (byte)(id >> 8), (byte)id, 0x00 };
         }
 
         private byte[] RequestDownload(byte[] r)

@@ -107,6 +107,7 @@ namespace BeldaRen.View.SwdlReplace
                 }
 
                 OperationType = operationType;
+                OnPropertyChanged(nameof(OperationType));
                 NodeList.ItemsSource = Nodes;
             }
             catch (Exception ex)

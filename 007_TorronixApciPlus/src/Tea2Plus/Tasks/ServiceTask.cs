@@ -217,7 +217,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
             if (parameters.Result == Result.Positive)
             {
-                if (SuppressPositiveResponse)
+                if (SuppressPositiveResponse && taType == TAType.Physical)
                 {
                     Complete(null);
                 }

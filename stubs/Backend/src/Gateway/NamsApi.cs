@@ -25,8 +25,8 @@ namespace Backend.Gateway
 
         public static void Map(IEndpointRouteBuilder gateway, GatewayData data)
         {
-            // Software orders by job id: the product and the kit they were ordered for, until their programming is reported.
-            var orders = new ConcurrentDictionary<string, (JsonObject Product, string Kit)>();
+            // Software orders by job id: the product, the kit and the software per ECU they were ordered for, until their programming is reported.
+            var orders = new ConcurrentDictionary<string, (JsonObject Product, string Kit, List<(string Ecu, string Software)> Software)>();
             var nams = gateway.MapGroup("/nams/v3/api/EmbeddedSoftware");
 
             nams.MapPost("/GetProductConfiguration", async (HttpRequest request) =>
@@ -59,6 +59,7 @@ namespace Backend.Gateway
                 var kitNumber = (string)body["Operation"]?["KitNo"];
                 var packages = new JsonArray();
                 var references = new JsonArray();
+                var ordered = new List<(string Ecu, string Software)>();
                 lock (product)
                 {
                     List<(JsonObject Node, JsonObject Software)> targets;
@@ -132,10 +133,11 @@ namespace Backend.Gateway
                                 "</Software></SoftwarePackage>"
                         });
                         references.Add((string)software["part_number"]);
+                        ordered.Add(((string)node["ecu"], (string)software["part_number"]));
                     }
                 }
 
-                orders[(string)body["Requester"]?["JobId"] ?? string.Empty] = (product, type == "GenericUpdate" ? kitNumber : null);
+                orders[(string)body["Requester"]?["JobId"] ?? string.Empty] = (product, type == "GenericUpdate" ? kitNumber : null, ordered);
                 return Answer(message, new JsonObject
                 {
                     ["IsChangesCommitted"] = false,
@@ -146,7 +148,7 @@ namespace Backend.Gateway
                 });
             });
 
-            // A successful report puts the reported modules on the product's ECUs and marks an ordered kit as applied.
+            // A successful report puts the reported modules and then the ordered software on the product's ECUs and marks an ordered kit as applied.
             nams.MapPost("/ReportProgrammingChanges", async (HttpRequest request) =>
             {
                 var message = await ReadMessage(request);
@@ -170,6 +172,15 @@ namespace Backend.Gateway
                                 node["hardware"] = ModulePart(reported, "MainHw") ?? (string)node["hardware"];
                                 node["serial_number"] = ModuleSerial(reported) ?? (string)node["serial_number"];
                                 node["software"] = ModulePart(reported, "Msw") ?? (string)node["software"];
+                            }
+                        }
+
+                        foreach (var (ecu, software) in order.Product == product ? order.Software : new List<(string Ecu, string Software)>())
+                        {
+                            var node = Nodes(product).FirstOrDefault(n => (string)n["ecu"] == ecu);
+                            if (node != null)
+                            {
+                                node["software"] = software;
                             }
                         }
 
