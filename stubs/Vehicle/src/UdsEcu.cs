@@ -402,7 +402,7 @@ namespace Vehicle
 
             byte type = (byte)(r[1] & 0x7F);
             ushort id = Word(r, 2);
-            if (type == 1 && (id == 0xFF00 || id == 0x0202 || id == 0xFF01))
+            if (type == 1 && session == 2 && (id == 0xFF00 || id == 0x0202 || id == 0xFF01))
             {
                 return ProgrammingRoutine(id);
             }
@@ -506,14 +506,9 @@ namespace Vehicle
             return new byte[] { 0x67, type };
         }
 
-        /// <summary>The programming routines erase memory (FF00), check the downloaded module (0202) and check programming dependencies (FF01): in the programming session with security access they pass (status 0).</summary>
+        /// <summary>The programming routines erase memory (FF00), check the downloaded module (0202) and check programming dependencies (FF01): in the programming session, with security access, they pass (status 0).</summary>
         private byte[] ProgrammingRoutine(ushort id)
         {
-            if (session != 2)
-            {
-                return Nrc(0x31, 0x22);
-            }
-
             if (unlockedLevel == 0)
             {
                 return Nrc(0x31, 0x33);
