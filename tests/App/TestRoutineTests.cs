@@ -8,12 +8,13 @@ namespace BeldaRen.Tests.App
     public class TestRoutineTests
     {
         [Fact]
-        public void AdvancedDiagnosticsOpenARoutineOnTheNodeReadFromTheVehicle()
+        public void CompressionTestStartedWhileTheEngineMustStopShowsTheConditionNotMet()
         {
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
                 "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Compression Test", "wait 8",
-                "tap startRoutineButton", "tap CheckBox1", "show"
+                "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5",
+                "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest"
             }).ToArray());
 
             var hub = After(screen, "> tap Advance Diagnostic");
@@ -21,9 +22,10 @@ namespace BeldaRen.Tests.App
             Assert.Contains("[button] Programming", hub);
             Assert.Contains("[button] Calibration", hub);
             Assert.Contains("R1AGX Compression Test on node (1.1.0)", After(screen, "> wait 8"));
-            var precondition = After(screen, "> show");
-            Assert.Contains("(CompressionPreConditionPage)", precondition);
-            Assert.Contains("[button] Next (btnOk) (disabled)", precondition);
+            // The engine control unit answers the routine's start with status 10: the routine does not run.
+            var start = After(screen, "> tap BtnStartTest");
+            Assert.Contains("(CompressionTestStartPage)", start);
+            Assert.Contains("*** alert: Alert ***" + System.Environment.NewLine + "Stop the engine", start);
         }
 
         private static string After(string screen, string command)

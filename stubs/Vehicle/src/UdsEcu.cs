@@ -392,6 +392,7 @@ namespace Vehicle
         /// <summary>
         /// Start, stop, results. The status record is [implementation: 2 async with automatic stop][execution status:
         /// 0 ok, 1 stopped before completed][result]; while the routine runs, results are answered busy (NRC 0x21).
+        /// A routine given a start status answers its start with it and does not run (a condition not met).
         /// </summary>
         private byte[] RoutineControl(byte[] r)
         {
@@ -427,6 +428,11 @@ namespace Vehicle
                     if (run != null && run.EndedAt == null)
                     {
                         return Nrc(0x31, 0x24);
+                    }
+
+                    if (!string.IsNullOrEmpty(routine.Start))
+                    {
+                        return head.Concat(Hex.Parse(routine.Start)).ToArray();
                     }
 
                     runs[id] = new RoutineRun(routine, now, routine.Monitor.ToDictionary(m => Hex.Id(m.Did), m => Decode(Value(Hex.Id(m.Did)) ?? new byte[1])));

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using BeldaRen.Factory;
 using BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr;
+using BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr;
 using BeldaRen.Views;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
@@ -63,6 +64,36 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest
             }
         }
 
+        private async void BtnMechanicalEGRValveTest_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                Working = true;
+                WorkingStatusText = "Test  Starting....";
+
+                var routine = new Models.Routine
+                {
+                    Code = "R1AHQ",
+                    Caption = "Mechanical EGR Valve ",
+                    InputValue = null,
+                    NodeId = new NodeNameId("1", "1", "0"),
+                    ParameterToMonitor = new Dictionary<NodeId, List<string>>
+                    {
+                        { new NodeNameId("1", "1", "0"), new List<string> { "P1FWJ", "P1E2L" } }
+                    }
+                };
+
+                var node = await ReadNodeFromVehicle(routine.NodeId);
+                await Navigation.PushAsync(new MechanicalEGRValveTestPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user, "EMS"));
+                Working = false;
+            }
+            catch (Exception ex)
+            {
+                Working = false;
+                await DisplayAlert("Alert", ex.Message, "Ok");
+            }
+        }
+
         /// <summary>
         /// Reads the nodes of the vehicle on a pool thread and returns the one with the given id.
         /// </summary>
@@ -70,7 +101,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest
         {
             return Task.Run(() =>
             {
-                var nodeReader = new NodeReader(activityScheduler, serviceFactory.Log, new List<NodeId>(), NodeProperties.IncludeNodeInfo);
+                var nodeReader = new NodeReader(activityScheduler, serviceFactory.Log, new List<NodeId>(), NodeProperties.Identification);
                 var nodes = new List<Node>();
                 Exception exception = null;
                 var autoReset = new AutoResetEvent(false);

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using BeldaRen.Tests.Helpers;
+using Xunit;
+
+namespace BeldaRen.Tests.App
+{
+    [Collection(FakeDongle.Collection)]
+    public class EgrValveRoutineTests
+    {
+        [Fact]
+        public void ElectricalEgrValveTestRunsOnTheEngineControlUnitToItsEnd()
+        {
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Electrical EGR Valve Test",
+                "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5",
+                "tap btnOk", "tap BtnStartTest", "wait 55"
+            }).ToArray());
+
+            var end = After(screen, "> wait 55");
+            Assert.Contains("(ElectricalEGRValveTestStartPage)", end);
+            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Completed successfully", end);
+            Assert.Contains("[button] Ok (btnOk)" + Environment.NewLine, end);
+        }
+
+        [Fact]
+        public void MechanicalEgrValveTestStoppedMidwayTellsItStopped()
+        {
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines", "tap BtnEGRValveTest", "tap Mechanical EGR Valve Test",
+                "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5",
+                "tap btnOk", "tap BtnStartTest", "tap BtnStopTest"
+            }).ToArray());
+
+            var stopped = After(screen, "> tap BtnStopTest");
+            Assert.Contains("(MechanicalEGRValveTestStartPage)", stopped);
+            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Stopped", stopped);
+        }
+
+        private static string After(string screen, string command)
+        {
+            return screen.Substring(screen.IndexOf(command));
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Linq;
+using BeldaRen.Tests.Helpers;
+using Xunit;
+
+namespace BeldaRen.Tests.App
+{
+    [Collection(FakeDongle.Collection)]
+    public class NoxConversionRoutineTests
+    {
+        [Fact]
+        public void NoxConversionTestRunsWithItsMonitoredParametersToItsResultPage()
+        {
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap NOx Conversion Test", "tap Next",
+                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap btnStart"
+            }).ToArray());
+
+            var start = screen.Substring(screen.IndexOf("> tap btnOk"));
+            Assert.Contains("(NOxConversionTestStartPage)", start);
+            Assert.Contains("- P1G2X | NOX conversion efficiency (EMS) | %", start);
+            var result = screen.Substring(screen.IndexOf("> tap btnStart"));
+            Assert.Contains("(NoxConversionTestResultPage)", result);
+            Assert.Contains("NOx Conversion Test Result", result);
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using BeldaRen.Tests.Helpers;
+using Xunit;
+
+namespace BeldaRen.Tests.App
+{
+    [Collection(FakeDongle.Collection)]
+    public class ResetRoutineTests
+    {
+        [Fact]
+        public void PressureReleaseValveResetRunsItsRoutineAndReportsTheReset()
+        {
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Pressure Release Valve Reset",
+                "tap startRoutineButton", "tap Start", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK"
+            }).ToArray());
+
+            var reset = After(screen, "> tap OK");
+            Assert.Contains("(PressureReleaseVolveStartPage)", reset);
+            Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", reset);
+        }
+
+        [Fact]
+        public void MaximumEngineSpeedResetRunsItsRoutineAndReportsTheReset()
+        {
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Maximum Engine Speed Reset",
+                "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK"
+            }).ToArray());
+
+            var reset = After(screen, "> tap OK");
+            Assert.Contains("(EngineSpeedResetStartPage)", reset);
+            Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", reset);
+        }
+
+        [Fact]
+        public void DpfValueResetRunsItsRoutineAndReportsItCompleted()
+        {
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap DPF Value Reset",
+                "tap startRoutineButton", "tap Ok", "tap BtnReset", "tap OK"
+            }).ToArray());
+
+            var reset = After(screen, "> tap OK");
+            Assert.Contains("(ResetOfLoggedRoutineStartPage)", reset);
+            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Routine completed successfully", reset);
+        }
+
+        private static string After(string screen, string command)
+        {
+            return screen.Substring(screen.LastIndexOf(command));
+        }
+    }
+}
