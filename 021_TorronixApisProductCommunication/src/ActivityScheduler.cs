@@ -100,7 +100,10 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         /// <inheritdoc/>
         public IRoutineExecutor GetRoutineExecutor(ProductId productId, IParameterMonitoringOperation parameterMonitoring, string routineId, NodeId nodeId)
         {
-            return ExecuteRoutine(new Node(nodeId) { ProductId = productId }, routineId, null, parameterMonitoring);
+            // The monitored node carries the part numbers that the routine request needs.
+            var node = parameterMonitoring.ParameterCodes.Keys.FirstOrDefault(monitoredNode => monitoredNode.NodeId.Equals(nodeId))
+                ?? new Node(nodeId) { ProductId = productId };
+            return new RoutineWithMonitoringExecutor(this, new RoutineDefinition { RoutineCode = routineId, Node = node }, parameterMonitoring, log);
         }
 
         /// <inheritdoc/>

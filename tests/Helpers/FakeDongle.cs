@@ -441,15 +441,16 @@ namespace BeldaRen.Tests.Helpers
                             if (isRunning) return Negative(service, 0x24);
                             running[routine] = Stopwatch.StartNew();
                             Dids[definition.CounterDid] = new byte[2];
-                            return head.Concat(new byte[] { 0x01 }).ToArray();
+                            // Status record: asynchronous with automatic stop, started.
+                            return head.Concat(new byte[] { 0x02, 0x00 }).ToArray();
                         case 0x02:
                             if (!isRunning) return Negative(service, 0x24);
                             running.Remove(routine);
-                            return head.Concat(new byte[] { 0x02 }).ToArray();
+                            return head.Concat(new byte[] { 0x02, 0x01 }).ToArray();
                         case 0x03:
                             if (clock == null) return Negative(service, 0x24);
-                            // Status 1 while running, 2 when completed, then the counter reached.
-                            return head.Concat(new[] { isRunning ? (byte)0x01 : (byte)0x02 }).Concat(Dids[definition.CounterDid]).ToArray();
+                            // Busy while running, then completed.
+                            return isRunning ? Negative(service, 0x21) : head.Concat(new byte[] { 0x02, 0x00 }).ToArray();
                         default:
                             return Negative(service, 0x12);
                     }

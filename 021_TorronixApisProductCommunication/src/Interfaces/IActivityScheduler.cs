@@ -32,14 +32,14 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces
         IRoutineExecutor ExecuteRoutine(Node node, string routineCode, IValue routineInput, IParameterMonitoringOperation parameterMonitoring);
 
         /// <summary>
-        /// Starts a routine without input on the node of a product while the given parameters are
-        /// monitored.
+        /// Prepares a routine without input to run on the node of a product while the given
+        /// parameters are monitored; <see cref="IRoutineExecutor.Start()"/> runs it.
         /// </summary>
         /// <param name="productId">The product the node belongs to.</param>
         /// <param name="parameterMonitoring">The parameters monitored while the routine runs.</param>
         /// <param name="routineId">The routine code.</param>
         /// <param name="nodeId">The node that runs the routine.</param>
-        /// <returns>The executor of the running routine.</returns>
+        /// <returns>The executor of the routine, not started yet.</returns>
         IRoutineExecutor GetRoutineExecutor(ProductId productId, IParameterMonitoringOperation parameterMonitoring, string routineId, NodeId nodeId);
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
 {
     /// <summary>
     /// Built from a routine definition plus a monitoring operation; both are required, while the
-    /// partner id and stop token are stored as given without checks.
+    /// partner id and stop token are stored as given without checks (a null partner id sets no fingerprint).
     /// </summary>
     internal class RoutineWithMonitoringRequest : RequestBase, IBuildersSequence
     {
@@ -83,8 +83,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
                     .WithRoutineInput(routineDefinition.RoutineInput)
                     .WithStopObservable(stopObservable)
                     .WithNode(routineDefinition.Node)
-                    .WithPartnerId(partnerId)
                     .WithIdentifiers(Identifier, CorrelationId);
+                WithPartner(routineExecutorAdapterBuilder);
 
                 // The cast throws InvalidCastException if the configured builder does not also
                 // implement IBuildable<IAdapter>.
@@ -124,8 +124,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
                         .WithFilters(keyValuePair.Value)
                         .WithObserver(subject)
                         .WithAPCISubscription(subjectApci)
-                        .WithPartnerId(partnerId)
                         .WithIdentifiers(Guid.NewGuid(), CorrelationId);
+                    WithPartner(parameterReaderAdapterBuilder);
 
                     monitoringSequence.Add((IBuildable<IAdapter>)parameterReaderAdapterBuilder);
 
@@ -138,8 +138,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
                         .WithFilters(keyValuePair.Value)
                         .WithInterval(parameterMonitoringOperation.MonitoringInterval)
                         .WithParameterReaderAPCISubscription(subjectApci)
-                        .WithPartnerId(partnerId)
                         .WithIdentifiers(Identifier, CorrelationId);
+                    WithPartner(builder);
 
                     monitoringSequence.Add((IBuildable<IAdapter>)builder);
                     builderSequences.Add(monitoringSequence);
@@ -148,6 +148,18 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
 
             Log.Trace("Leaving");
             return builderSequences;
+        }
+
+        /// <summary>
+        /// The partner id sets the fingerprint of the connection; a request made without one (by
+        /// the scheduler itself) keeps the fingerprint that the caller's earlier requests set.
+        /// </summary>
+        private void WithPartner(IAdapterBuilderBase builder)
+        {
+            if (partnerId != null)
+            {
+                builder.WithPartnerId(partnerId);
+            }
         }
     }
 }

@@ -392,6 +392,7 @@ namespace Vehicle
         /// <summary>
         /// Start, stop, results. The status record is [implementation: 2 async with automatic stop][execution status:
         /// 0 ok, 1 stopped before completed][result]; while the routine runs, results are answered busy (NRC 0x21).
+        /// A routine given a start status answers its start with it and does not run (a condition not met).
         /// </summary>
         private byte[] RoutineControl(byte[] r)
         {
@@ -402,7 +403,7 @@ namespace Vehicle
 
             byte type = (byte)(r[1] & 0x7F);
             ushort id = Word(r, 2);
-            if (type == 1 && (id == 0xFF00 || id == 0x0202 || id == 0xFF01))
+            if (type == 1 && session == 2 && (id == 0xFF00 || id == 0x0202 || id == 0xFF01))
             {
                 return ProgrammingRoutine(id);
             }
@@ -432,6 +433,11 @@ namespace Vehicle
                     if (run != null && run.EndedAt == null)
                     {
                         return Nrc(0x31, 0x24);
+                    }
+
+                    if (!string.IsNullOrEmpty(routine.Start))
+                    {
+                        return head.Concat(Hex.Parse(routine.Start)).ToArray();
                     }
 
                     runs[id] = new RoutineRun(routine, now, routine.Monitor.ToDictionary(m => Hex.Id(m.Did), m => Decode(Value(Hex.Id(m.Did)) ?? new byte[1])));
@@ -506,14 +512,9 @@ namespace Vehicle
             return new byte[] { 0x67, type };
         }
 
-        /// <summary>The programming routines erase memory (FF00), check the downloaded module (0202) and check programming dependencies (FF01): in the programming session with security access they pass (status 0).</summary>
+        /// <summary>The programming routines erase memory (FF00), check the downloaded module (0202) and check programming dependencies (FF01): in the programming session, with security access, they pass (status 0).</summary>
         private byte[] ProgrammingRoutine(ushort id)
         {
-            if (session != 2)
-            {
-                return Nrc(0x31, 0x22);
-            }
-
             if (unlockedLevel == 0)
             {
                 return Nrc(0x31, 0x33);

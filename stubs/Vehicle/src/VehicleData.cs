@@ -90,6 +90,7 @@ namespace Vehicle
     {
         public string Id { get; set; }
         public int Seconds { get; set; }
+        public string Start { get; set; }
         public string Result { get; set; }
         public List<MonitorData> Monitor { get; set; } = new List<MonitorData>();
     }

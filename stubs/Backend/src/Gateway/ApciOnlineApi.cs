@@ -149,7 +149,8 @@ namespace Backend.Gateway
                         ["$type"] = ApciType("Architecture.TestDefinition"),
                         ["TestCode"] = (string)t["code"],
                         ["ExecutionType"] = (string)t["execution"],
-                        ["IsAutomaticStop"] = true
+                        ["IsAutomaticStop"] = true,
+                        ["EcuSpecificExecutionStatusValues"] = Statuses(t["statuses"])
                     });
 
                 // [filter, msw] → {test code: its routine identifier in that MSW}.
@@ -238,6 +239,18 @@ namespace Backend.Gateway
                 ["isBigEndian"] = true,
                 ["writeAccessTypes"] = (string)parameter["access"] == "ReadOnly" ? "NoAccess" : "Did"
             };
+        }
+
+        /// <summary>The statuses a test's ECU answers besides 0 and 1 ({status: caption}), each as the client's text.</summary>
+        private static JsonObject Statuses(JsonNode statuses)
+        {
+            var values = new JsonObject();
+            foreach (var status in statuses?.AsObject() ?? new JsonObject())
+            {
+                values[status.Key] = new JsonObject { ["$type"] = ApciType("Tea2Plus.ValueRecord.TextPropertyValue"), ["captionRef"] = 0, ["defaultValue"] = (string)status.Value, ["translatedValue"] = null };
+            }
+
+            return values;
         }
 
         /// <summary>The tests of apci-online.json that the filter names (all without a code filter), of the MSW's ECU when one is named.</summary>

@@ -15,8 +15,6 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII
 {
     public partial class FuelConsumptionData_OBDII_TestPage : BasePage
     {
-        bool WorkingStatus;
-
         private Label txtTitle;
         private ImageButton btn_home;
         private ImageButton btn_exit;
@@ -34,15 +32,6 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII
             // Runs after InitializeComponent, because btnNext is only created there and would be
             // null before that call.
             btnNext.IsEnabled = false;
-        }
-
-        protected async override void OnAppearing()
-        {
-            base.OnAppearing();
-
-            // Re-applied on every appearance, so the button follows WorkingStatus each time the
-            // page is shown, not just the value set in the constructor.
-            btnNext.IsEnabled = WorkingStatus;
         }
 
         private void InitializeComponent()

@@ -235,7 +235,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                                            {
                                                foreach (var item in table)
                                                {
-                                                   if (item.ParametersID == "P1LTK")
+                                                   if (item.ParametersID == "P1UQU")
                                                    {
                                                        var tt = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value,item.Description,item.KeyName);
@@ -252,28 +252,28 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                                                        // decimal separator, the result is "3,14".
                                                        item.Values = string.Format("{0:0.00}", tte);
                                                    }
-                                                   else if (item.ParametersID == "P1FQ9")
+                                                   else if (item.ParametersID == "P1UPQ")
                                                    {
                                                        var tt = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                        var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                        item.Values = string.Format("{0:0.00}", tte);
                                                    }
-                                                   else if (item.ParametersID == "P1FQ3")
+                                                   else if (item.ParametersID == "P1UQV")
                                                    {
                                                        var tt = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                        var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                        item.Values = string.Format("{0:0.00}", tte);
                                                    }
-                                                   else if (item.ParametersID == "P1FSW")
+                                                   else if (item.ParametersID == "P1URA")
                                                    {
                                                        var tt = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                        var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                        item.Values = string.Format("{0:0.00}", tte);
                                                    }
-                                                   else if (item.ParametersID == "P1FQ6")
+                                                   else if (item.ParametersID == "P1UQ0")
                                                    {
                                                        var tt = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description,item.KeyName);

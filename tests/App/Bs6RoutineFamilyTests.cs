@@ -1,0 +1,57 @@
+using System.Linq;
+using BeldaRen.Tests.Helpers;
+using Xunit;
+
+namespace BeldaRen.Tests.App
+{
+    [Collection(FakeDongle.Collection)]
+    public class Bs6RoutineFamilyTests
+    {
+        private static readonly string[] TestRoutines = { "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines" };
+
+        [Fact]
+        public void FuelConsumptionShowsTheLifeOfVehicleAndServiceTripValuesOfTheEngine()
+        {
+            var screen = Run("tap Fuel Consumption Data", "tap btnNext", "tap BtnLifeOfVehicle", "back", "tap BtnServiceTrip");
+
+            var lifeOfVehicle = After(screen, "> tap BtnLifeOfVehicle");
+            Assert.Contains("6. Total | 563.00 | H", lifeOfVehicle);
+            Assert.Contains("4. Total | 33010.00 | Km", lifeOfVehicle);
+            var serviceTrip = After(screen, "> tap BtnServiceTrip");
+            Assert.Contains("(ServiceTripPage)", serviceTrip);
+            Assert.Contains("6. Total | 1102.00 | L", serviceTrip);
+        }
+
+        [Fact]
+        public void FuelConsumptionObdiiShowsTheServiceTripTimesOfItsOwnParameters()
+        {
+            var screen = Run("tap Fuel Consumption Data OBDII Test", "tap btnNext", "tap BtnServiceTrip");
+
+            var serviceTrip = After(screen, "> tap BtnServiceTrip");
+            Assert.Contains("(ServiceTrip_OBDII_Page)", serviceTrip);
+            Assert.Contains("1. Moving / Drive | 44.00 | H", serviceTrip);
+            Assert.Contains("5. PTO | 3.00 | H", serviceTrip);
+        }
+
+        [Fact]
+        public void EngineProtectionDataShowsTemperaturesInCelsiusAndOilPressures()
+        {
+            var screen = Run("tap Engine Protection Data", "wait 5", "show");
+
+            var page = After(screen, "> show");
+            Assert.Contains("Coolant temperature engine protection last time | 103.85 | Deg .C", page);
+            Assert.Contains("Minimum Oil Pressure | 95.00 | kPa", page);
+            Assert.Contains("[button] Ok (btnOk)", page);
+        }
+
+        private static string Run(params string[] commands)
+        {
+            return AppSession.RunOnVehicle(null, AppSession.Connect.Concat(TestRoutines).Concat(commands).ToArray());
+        }
+
+        private static string After(string screen, string command)
+        {
+            return screen.Substring(screen.IndexOf(command));
+        }
+    }
+}
