@@ -33,6 +33,23 @@ namespace BeldaRen.Tests.App
             }
         }
 
+        [Fact]
+        public void OnlineLiveParametersAreReadThroughTheSchedulerAndMoveOnPlay()
+        {
+            // With the network on, the page reads the values through the scheduler's parameter monitoring: once, then on Play.
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue", "tap Play", "wait 3"
+            }).ToArray());
+
+            foreach (var name in new[] { "Engine speed", "Fuel rail pressure" })
+            {
+                var values = new[] { After(screen, "> tap Continue"), After(screen, "> wait 3", true) }.Select(s => Regex.Match(s, Regex.Escape(name) + @" \| (\d+) \|").Groups[1].Value).ToList();
+                Assert.DoesNotContain(string.Empty, values);
+                Assert.True(values[0] != values[1], name + " did not move: " + string.Join(", ", values));
+            }
+        }
+
         /// <summary>The screen printed after the given command (its first or last time), up to the next one.</summary>
         private static string After(string screen, string command, bool last = false)
         {

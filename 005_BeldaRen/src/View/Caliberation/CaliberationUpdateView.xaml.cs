@@ -74,7 +74,7 @@ namespace BeldaRen.View.Caliberation
             return await Task.Run(() =>
             {
                 var changedParameters = changedParameterItems.Select(parameter => parameter.GetChangedParameter()).ToList();
-                var parameterReporter = new ParameterReporter(activityScheduler, "XW000002", changedParameters, serviceFactory.Log, serviceFactory.ProductService, vdaProduct);
+                var parameterReporter = new ParameterWriter(activityScheduler, "XW000002", changedParameters, serviceFactory.Log, serviceFactory.ProductService, vdaProduct);
 
                 Exception exception = null;
                 var autoReset = new AutoResetEvent(false);
