@@ -44,6 +44,17 @@ namespace BeldaRen.Tests.App
             Assert.Contains("[button] Ok (btnOk)", page);
         }
 
+        [Fact]
+        public void DpfRegenerationRunsToItsResultShowingTheAftertreatmentValues()
+        {
+            var screen = Run("tap DPF Regeneration", "wait 2", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3",
+                             "tap CheckBox4", "tap btnOk", "tap btnStart", "wait 12", "show");
+
+            var run = After(screen, "> tap btnStart");
+            Assert.Contains("P1E2C | [1]-Diesel particulate filter bank 1, Delta pressure | 12 | Kpa", run);
+            Assert.Contains("Test Completed successfully", run);
+        }
+
         private static string Run(params string[] commands)
         {
             return AppSession.RunOnVehicle(null, AppSession.Connect.Concat(TestRoutines).Concat(commands).ToArray());

@@ -14,9 +14,10 @@ using RecordType = Torronix.ApciPlus.Architecture.ValueRecord.RecordType;
 
 namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 {
-    [Serializable]
+    [Serializable, Newtonsoft.Json.JsonObject]
     internal sealed class Tea2PlusBitFieldRecord : Tea2PlusValueRecord, IBitFieldRecord
     {
+        [Newtonsoft.Json.JsonProperty]
         private List<Tea2PlusBitFieldMemberRecord> members = new List<Tea2PlusBitFieldMemberRecord>();
 
         public Tea2PlusBitFieldRecord()
@@ -28,6 +29,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         {
         }
 
+        [Newtonsoft.Json.JsonProperty]
         public int Size { get; internal set; }
 
         public override int DataSize => Size;
@@ -110,6 +112,16 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         internal void RemoveAll()
         {
             members.Clear();
+        }
+
+        /// <summary>
+        /// A bit field read from JSON is a built definition: its members take their bits from it.
+        /// </summary>
+        [System.Runtime.Serialization.OnDeserialized]
+        private void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+        {
+            members.ForEach(m => m.Record.BitField = this);
+            BuildParameterDefinition();
         }
 
         internal ulong GetBits(int startBit, int size)
@@ -241,6 +253,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
     {
         internal readonly TextPropertyValue caption;
 
+        [Newtonsoft.Json.JsonConstructor]
         internal Tea2PlusBitFieldMemberRecord(Tea2PlusEnumRecord record, string identifier, TextPropertyValue caption)
         {
             Record = record;

@@ -36,8 +36,10 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         [JsonIgnore]
         internal Tea2PlusBitFieldRecord BitField { get; set; }
 
+        [JsonProperty]
         internal int StartBit { get; set; }
 
+        [JsonProperty]
         internal int BitSize { get; set; }
 
         public override RecordType RecordType => RecordType.Primitive;

@@ -150,7 +150,8 @@ namespace Backend.Gateway
                         ["TestCode"] = (string)t["code"],
                         ["ExecutionType"] = (string)t["execution"],
                         ["IsAutomaticStop"] = true,
-                        ["EcuSpecificExecutionStatusValues"] = Statuses(t["statuses"])
+                        ["EcuSpecificExecutionStatusValues"] = Statuses(t["statuses"]),
+                        ["InputDataDefinition"] = BitField(t["input"])
                     });
 
                 // [filter, msw] → {test code: its routine identifier in that MSW}.
@@ -251,6 +252,30 @@ namespace Backend.Gateway
             }
 
             return values;
+        }
+
+        /// <summary>A test's input given as its bit field members ({name: number of bits}, from bit 0 on), as the client's bit field record; none without them.</summary>
+        private static JsonObject BitField(JsonNode members)
+        {
+            if (members == null)
+            {
+                return null;
+            }
+
+            var records = new JsonArray();
+            int bit = 0;
+            foreach (var member in members.AsObject())
+            {
+                records.Add(new JsonObject
+                {
+                    ["record"] = new JsonObject { ["PrimitiveDataType"] = "Unsigned64Bit", ["StartBit"] = bit, ["BitSize"] = (int)member.Value },
+                    ["identifier"] = member.Key,
+                    ["caption"] = null
+                });
+                bit += (int)member.Value;
+            }
+
+            return new JsonObject { ["$type"] = ApciType("Tea2Plus.ValueRecord.Tea2PlusBitFieldRecord"), ["Size"] = (bit + 7) / 8, ["members"] = records };
         }
 
         /// <summary>The tests of apci-online.json that the filter names (all without a code filter), of the MSW's ECU when one is named.</summary>
