@@ -34,7 +34,15 @@ namespace BeldaRen.Host
 
             var logger = new Log4NetManager().GetLogger();
             var log = new Log4NetLog(new Log4NetProvider(logger));
-            App.TorronixLogFilePath = logger.Logger.Repository.GetAppenders().OfType<FileAppender>().Select(a => a.File).FirstOrDefault() ?? string.Empty;
+            // As on the phone, the log file lies in the app's own folder, not in one file that every session on this machine appends to.
+            var logFile = logger.Logger.Repository.GetAppenders().OfType<FileAppender>().FirstOrDefault();
+            if (logFile != null)
+            {
+                logFile.File = System.IO.Path.Combine(AppDataFolder.Path, "Torronix", "torronix.log");
+                logFile.ActivateOptions();
+            }
+
+            App.TorronixLogFilePath = logFile?.File ?? string.Empty;
 
             Dialogs dialogs = null;
             PageLifecycle lifecycle = null;

@@ -34,19 +34,21 @@ namespace BeldaRen.Tests.App
         }
 
         [Fact]
-        public void OnlineLiveParametersAreReadThroughTheSchedulerAndMoveOnPlay()
+        public void OnlineLiveParametersAreReadThroughTheSchedulerAndMoveOnPlayUntilStop()
         {
-            // With the network on, the page reads the values through the scheduler's parameter monitoring: once, then on Play.
+            // With the network on, the page reads the values through the scheduler's parameter monitoring: once, then on Play until Stop.
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
-                "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue", "tap Play", "wait 3"
+                "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue", "tap Play", "wait 3", "tap Stop", "wait 2"
             }).ToArray());
 
             foreach (var name in new[] { "Engine speed", "Fuel rail pressure" })
             {
-                var values = new[] { After(screen, "> tap Continue"), After(screen, "> wait 3", true) }.Select(s => Regex.Match(s, Regex.Escape(name) + @" \| (\d+) \|").Groups[1].Value).ToList();
+                var values = new[] { After(screen, "> tap Continue"), After(screen, "> wait 3"), After(screen, "> tap Stop"), After(screen, "> wait 2", true) }
+                    .Select(s => Regex.Match(s, Regex.Escape(name) + @" \| (\d+) \|").Groups[1].Value).ToList();
                 Assert.DoesNotContain(string.Empty, values);
                 Assert.True(values[0] != values[1], name + " did not move: " + string.Join(", ", values));
+                Assert.True(values[2] == values[3], name + " moved after Stop: " + string.Join(", ", values));
             }
         }
 

@@ -255,9 +255,9 @@ namespace BeldaRen.Host.Screen
         }
 
         /// <summary>
-        /// Waits until no UI work has run and no HTTP request has been open for a moment, and the
-        /// screen shows no working indicator (the UI work and the indicator for at most MaxBusy,
-        /// since a page may work or poll for good).
+        /// Waits until no UI work has run and no HTTP request has been open for a moment, no work
+        /// waits to start in the background, and the screen shows no working indicator (the UI and
+        /// background work and the indicator for at most MaxBusy, since a page may work or poll for good).
         /// </summary>
         void Settle()
         {
@@ -265,7 +265,7 @@ namespace BeldaRen.Host.Screen
             while (DateTime.UtcNow - start < MaxSettle)
             {
                 var busyLong = DateTime.UtcNow - start >= MaxBusy;
-                if ((busyLong || mainThread.IsQuietFor(Quiet)) && network.IsQuietFor(Quiet)
+                if ((busyLong || mainThread.IsQuietFor(Quiet) && ThreadPool.PendingWorkItemCount == 0) && network.IsQuietFor(Quiet)
                     && (busyLong || !mainThread.Invoke(() => screen.Build().Busy)))
                 {
                     return;

@@ -186,6 +186,12 @@ namespace BeldaRen.Host.Screen
                 {
                     CollectTexts(view, texts, true);
                     ownNames.AddRange(texts);
+                    // An area with no text of its own (an icon) is also named by the captions beside it in its parent.
+                    var beside = (view.Parent as Layout)?.LogicalChildren.Where(c => c != view).ToList();
+                    if (!Descendants(view).OfType<Label>().Any() && beside != null && beside.All(c => c is Label))
+                    {
+                        ownNames.AddRange(beside.Cast<Label>().Select(LabelText));
+                    }
                     AddLineAndTap(indent + "[tap] " + Describe(texts.Concat(new[] { NameOf(view) ?? NameOf(tap) }).ToList()), ownNames, () => tap.SendTapped(view), view.IsEnabled);
                     return;
                 }
