@@ -33,6 +33,7 @@ namespace BeldaRen.Tests.App
 
             var reset = After(screen, "> tap OK");
             Assert.Contains("(EngineSpeedResetStartPage)", reset);
+            Assert.Matches(@"- P1I80 \| Engine Speed \| \d+", reset);
             Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", reset);
         }
 

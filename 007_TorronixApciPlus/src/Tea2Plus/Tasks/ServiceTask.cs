@@ -3,8 +3,9 @@
  * (Busy) for the answers the service reports. A positive answer from the target goes to
  * HandleConfirm and a negative one, with the exception that describes it, to HandleNegativeConfirm;
  * a physical request is done with the first answer it accepts. A functional request collects the
- * answers of every node and is done when the P2 time is over. A request that could not be sent or
- * got no answer fails with the exception the service reports. The addressing comes either as
+ * answers of every node and is done when the P2 time is over. A physical request refused
+ * because its channel still serves another request is sent again shortly after; one that could not be sent
+ * otherwise or got no answer fails with the exception the service reports. The addressing comes either as
  * application layer and tester address, or from a provider whose application layer is looked up
  * when the request is sent (so a switch to DoIP reaches tasks that were built before it).
  */
@@ -23,6 +24,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
     internal abstract class ServiceTask : Task
     {
         private static readonly DoubleLog log = new DoubleLog(typeof(ServiceTask));
+
+        /// <summary>
+        /// How long a request refused by a busy channel waits before it is sent again.
+        /// </summary>
+        private const int ChannelBusyRetryMs = 5;
 
         private readonly IDiagnosticServices appLayer;
         private readonly IApplicationLayerProvider provider;
@@ -91,6 +97,13 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
                 try
                 {
                     SendRequest(service);
+                }
+                catch (Handlers.Iso15765.ApplicationLayer.LocalHandler.CommunicationChannelBusyException) when (taType == TAType.Physical)
+                {
+                    // The node's channel still serves another command's request (e.g. a monitoring read): this
+                    // one waits and is sent again.
+                    Unsubscribe();
+                    System.Threading.Tasks.Task.Delay(ChannelBusyRetryMs).ContinueWith(t => { if (!IsDone()) ResendRequest(); });
                 }
                 catch (Exception e)
                 {
