@@ -28,46 +28,12 @@ namespace BeldaRen.Tests.Scheduler
     {
         private static readonly TimeSpan Patience = TimeSpan.FromSeconds(40);
 
-        /// <summary>
-        /// The online storage behind the maker's gateway: the definition of test R1TST and its binding to
-        /// routine 0x0301 in the main software asked for.
-        /// </summary>
-        private class OnlineStorage : IPingAccessGateway
-        {
-            public Task<PingAccessResponse> GetAsync(PingAccessRequest request, CancellationToken token = default) => throw new InvalidOperationException(request.RelativePath);
-            public Task<PingAccessResponse> PostAsync(PingAccessRequest request, Dictionary<string, string> extraHeaders, CancellationToken token = default) => PostAsync(request, token);
-
-            public Task<PingAccessResponse> PostAsync(PingAccessRequest request, CancellationToken token = default)
-            {
-                var transfer = JsonNode.Parse(request.Content);
-                var query = Decode(transfer["Data"]);
-                var values = Decode(query["Data"]).AsArray();
-                JsonNode result = null;
-                switch ((int)query["RequestType"])
-                {
-                    case 16:
-                        result = new JsonObject { ["R1TST"] = new JsonObject { ["$type"] = "Torronix.ApciPlus.Architecture.TestDefinition, Torronix.ApciPlus", ["TestCode"] = "R1TST", ["ExecutionType"] = "Asynchronous", ["IsAutomaticStop"] = true } };
-                        break;
-                    case 18:
-                        result = new JsonObject { ["R1TST"] = new JsonObject { ["$type"] = "Torronix.ApciPlus.Architecture.TestBinding, Torronix.ApciPlus", ["TestCode"] = "R1TST", ["Msw"] = (string)values[1], ["Rid"] = 0x0301, ["IsBigEndian"] = true, ["AccessLevel"] = 0, ["EstimatedTime"] = 1000 } };
-                        break;
-                }
-
-                var answer = new JsonObject { ["ErrorMessage"] = result == null ? "Not held here." : null, ["Data"] = result == null ? null : Encode(result) };
-                return Task.FromResult(new PingAccessResponse(new JsonObject { ["MetaData"] = transfer["MetaData"].DeepClone(), ["Data"] = Encode(answer) }.ToJsonString()));
-            }
-
-            private static JsonNode Decode(JsonNode base64) => JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String((string)base64)));
-
-            private static string Encode(JsonNode json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json.ToJsonString()));
-        }
-
         [Fact]
         public async Task RoutineWithMonitoringRunsOnTheControlUnitToItsEnd()
         {
             await OnControlUnit(async (scheduler, node, log, ecu) =>
             {
-                var monitoring = new ParameterMonitoringOperation { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>> { { node, new List<string> { "P1TST" } } } };
+                var monitoring = new ParameterMonitoringOperation { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>> { { node, new List<string> { "P1I80" } } } };
                 var routine = new RoutineWithMonitoring(scheduler, "XW000002", new RoutineDefinition { RoutineCode = "R1TST", Node = node }, log, monitoring);
                 var responses = routine.Observable.ToList().ToTask().WaitAsync(Patience);
                 routine.Start();
@@ -83,7 +49,7 @@ namespace BeldaRen.Tests.Scheduler
         {
             await OnControlUnit(async (scheduler, node, log, ecu) =>
             {
-                var monitoring = new ParameterMonitoringOperation { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>> { { node, new List<string> { "P1TST" } } } };
+                var monitoring = new ParameterMonitoringOperation { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>> { { node, new List<string> { "P1I80" } } } };
                 var routine = scheduler.GetRoutineExecutor(node.ProductId, monitoring, "R1TST", node.NodeId);
                 var responses = routine.Observable.ToList().ToTask().WaitAsync(Patience);
                 routine.Start();
@@ -104,6 +70,7 @@ namespace BeldaRen.Tests.Scheduler
             ecu.Dids[0xF190] = Encoding.ASCII.GetBytes("YV2A4C2A1VB123456");
             ecu.Dids[0xF181] = new byte[] { 1, 5 }.Concat(Encoding.ASCII.GetBytes("23456789A01")).ToArray();
             ecu.Dids[0xF191] = Encoding.ASCII.GetBytes("TEA2+").Concat(new byte[] { 1 }).Concat(Encoding.ASCII.GetBytes("12345678P03")).ToArray();
+            ecu.Dids[0xF40C] = new byte[] { 0x0A, 0xF0 };
             ecu.Routines[0x0301] = (TimeSpan.FromSeconds(1), 0xD101);
             using (new FakeDongle(ecu))
             {
