@@ -13,7 +13,7 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
                 "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap NOx Conversion Test", "tap Next",
-                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap btnStart"
+                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap btnStart", "wait 15"
             }).ToArray());
 
             var start = screen.Substring(screen.IndexOf("> tap btnOk"));
