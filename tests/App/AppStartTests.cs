@@ -38,13 +38,13 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Vehicle Health Checkup", "tap menu", "tap My Jobcards");
 
-            var menu = After(screen, "> tap menu");
+            var menu = AppSession.From(screen, "> tap menu", last: true);
             Assert.Contains("asha.kulkarni (M100007)", menu);
             Assert.Contains("[tap] Upload Log", menu);
-            var healthCheckups = After(screen, "> tap Vehicle Health Checkup");
+            var healthCheckups = AppSession.From(screen, "> tap Vehicle Health Checkup", last: true);
             Assert.Contains("=== Vehicle Health Checkup (JobcardPage) ===", healthCheckups);
             Assert.Contains("gen/2026-12-16/161226062001/000002", healthCheckups);
-            var jobCards = After(screen, "> tap My Jobcards");
+            var jobCards = AppSession.From(screen, "> tap My Jobcards", last: true);
             Assert.Contains("=== JobCard (JobcardPage) ===", jobCards);
             Assert.Contains("gen/2026-12-15/151226061234/000001", jobCards);
             Assert.DoesNotContain("161226062001", jobCards);
@@ -58,9 +58,9 @@ namespace BeldaRen.Tests.App
                 "type txtKMSCoveredNo 120500", "type txtComplaints Engine light on", "type txtChassisNo", "tap Continue", "tap OK",
                 "type txtChassisNo MAT448123KZA54321", "tap Continue", "tap Back", "wait 2", "show");
 
-            Assert.Contains("You must enter 17 digit chassis number", After(screen, "> type txtChassisNo"));
-            Assert.Contains("(ConnectDonglePage)", After(screen, "> tap Continue"));
-            var list = After(screen, "> show");
+            Assert.Contains("You must enter 17 digit chassis number", AppSession.From(screen, "> type txtChassisNo", last: true));
+            Assert.Contains("(ConnectDonglePage)", AppSession.From(screen, "> tap Continue", last: true));
+            var list = AppSession.From(screen, "> show", last: true);
             Assert.Contains("[list list] 2 item(s)", list);
             Assert.Contains(DateTime.Now.ToString("ddMMyy") + "A54321", list);
         }
@@ -70,9 +70,9 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Sign Out", "type txtUserId TX1001", "tap Sign In");
 
-            Assert.Contains("=== (Login) ===", After(screen, "> tap Sign Out"));
-            Assert.Contains("[browser]", After(screen, "> tap Sign Out"));
-            Assert.Contains("(JobcardPage)", After(screen, "> tap Sign In"));
+            Assert.Contains("=== (Login) ===", AppSession.From(screen, "> tap Sign Out", last: true));
+            Assert.Contains("[browser]", AppSession.From(screen, "> tap Sign Out", last: true));
+            Assert.Contains("(JobcardPage)", AppSession.From(screen, "> tap Sign In", last: true));
         }
 
         [Fact]
@@ -80,7 +80,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Upload Log");
 
-            Assert.Contains("LOG000001 file uploaded successfully.", After(screen, "> tap Upload Log"));
+            Assert.Contains("LOG000001 file uploaded successfully.", AppSession.From(screen, "> tap Upload Log", last: true));
         }
 
         [Fact]
@@ -88,7 +88,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Update Gd Data");
 
-            Assert.Contains("Gd data updated successfully", After(screen, "> tap Update Gd Data"));
+            Assert.Contains("Gd data updated successfully", AppSession.From(screen, "> tap Update Gd Data", last: true));
         }
 
         [Fact]
@@ -96,17 +96,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Exit", "show");
 
-            Assert.Equal("[app closed]", After(screen, "> tap Exit").Trim());
-        }
-
-        /// <summary>
-        /// What the screen printed after the last time the command was given.
-        /// </summary>
-        private static string After(string screen, string command)
-        {
-            var start = screen.LastIndexOf(command + Environment.NewLine, StringComparison.Ordinal);
-            Assert.True(start >= 0, command + " was not run");
-            return screen.Substring(start + command.Length);
+            Assert.Equal("[app closed]", AppSession.From(screen, "> tap Exit", last: true).Trim());
         }
     }
 }

@@ -29,8 +29,8 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.Run(Connect);
 
-            Assert.Contains("Battery Analyser BA-100 | 5C:F2:86:4A:19:C3", After(screen, "> wait 2"));
-            var vehicle = After(screen, "> pick Battery Analyser BA-100");
+            Assert.Contains("Battery Analyser BA-100 | 5C:F2:86:4A:19:C3", AppSession.From(screen, "> wait 2", last: true));
+            var vehicle = AppSession.From(screen, "> pick Battery Analyser BA-100", last: true);
             Assert.Contains("(BS6Page)", vehicle);
             Assert.Contains("V1.2.0", vehicle);
             Assert.Contains("[button] Vehicle Checkup", vehicle);
@@ -43,11 +43,11 @@ namespace BeldaRen.Tests.App
                 "tap Continue", "tap OK", "tap TEST", "wait 2", "back", History[0], History[1]);
 
             Assert.Contains("State of charge | 78 | %", screen);
-            var result = After(screen, "> wait 2");
+            var result = AppSession.From(screen, "> wait 2", last: true);
             Assert.Contains("Good Battery", result);
             Assert.Contains("590A", result);
             Assert.Contains("12.54V", result);
-            var history = After(screen, "> " + History[1]);
+            var history = AppSession.From(screen, "> " + History[1], last: true);
             Assert.Contains("- SOH | 82%", history);
             Assert.Contains("- Test Status | Good Battery", history);
         }
@@ -58,13 +58,13 @@ namespace BeldaRen.Tests.App
             var screen = Run("tap Vehicle Checkup", "tap Vehicle Health Test", "tap Starter Motor Test", "tap Continue", "tap OK",
                 "tap Start", "wait 5", "tap Stop", "wait 3", "back", History[0], History[1]);
 
-            var history = After(screen, "> " + History[1]);
+            var history = AppSession.From(screen, "> " + History[1], last: true);
             Assert.Contains("Starter Motor Test", history);
             var minimum = Volts(history, "Minimum Voltage");
             var maximum = Volts(history, "Maximum Voltage");
             Assert.InRange(minimum, 6, 10.5);
             Assert.InRange(maximum, 13.5, 14.5);
-            Assert.Contains(minimum.ToString("F2", System.Globalization.CultureInfo.InvariantCulture), After(screen, "> tap Stop"));
+            Assert.Contains(minimum.ToString("F2", System.Globalization.CultureInfo.InvariantCulture), AppSession.From(screen, "> tap Stop", last: true));
         }
 
         [Fact]
@@ -73,11 +73,11 @@ namespace BeldaRen.Tests.App
             var screen = Run("tap Vehicle Checkup", "tap Vehicle Health Test", "tap Alternator Test", "tap Continue", "tap OK",
                 "tap Continue", "tap OK", "tap TEST", "wait 3", "tap OK", "wait 2", "back", History[0], History[1]);
 
-            var result = After(screen, "> wait 2");
+            var result = AppSession.From(screen, "> wait 2", last: true);
             Assert.Contains("14.06V", result);
             Assert.Contains("13.99V", result);
             Assert.Contains("Charging System Normal", result);
-            var history = After(screen, "> " + History[1]);
+            var history = AppSession.From(screen, "> " + History[1], last: true);
             Assert.Contains("- Loaded Voltage | 13.99V", history);
             Assert.Contains("- Test Status | Charging System Normal", history);
         }
@@ -88,8 +88,8 @@ namespace BeldaRen.Tests.App
             var screen = Run("tap Vehicle Checkup", "tap Waveform Vehicle Value", "tap Continue", "tap Start", "wait 5", "tap Stop",
                 "tap OK", "back", "back", History[0], History[1]);
 
-            Assert.Contains("Data sent to server successfully", After(screen, "> tap Stop"));
-            var history = After(screen, "> " + History[1]);
+            Assert.Contains("Data sent to server successfully", AppSession.From(screen, "> tap Stop", last: true));
+            var history = AppSession.From(screen, "> " + History[1], last: true);
             Assert.Contains("Waveform Vehicle Value", history);
             Assert.InRange(Volts(history, "Minimum Voltage"), 6, 10.5);
             Assert.InRange(Volts(history, "Maximum Voltage"), 13.5, 14.5);
@@ -100,7 +100,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run("tap Vehicle Parameter", "tap Continue");
 
-            var page = After(screen, "> tap Continue");
+            var page = AppSession.From(screen, "> tap Continue", last: true);
             Assert.Contains("Please select any parameter", page);
             Assert.Contains("(VehicleParameterPage)", page);
         }
@@ -140,7 +140,7 @@ namespace BeldaRen.Tests.App
                 await reader;
             }
 
-            var opened = Regex.Match(After(screen, "> tap Generate Report"), @"\[open file\] (.*Battery Test Report \d{8}_\d{6}\.pdf)");
+            var opened = Regex.Match(AppSession.From(screen, "> tap Generate Report", last: true), @"\[open file\] (.*Battery Test Report \d{8}_\d{6}\.pdf)");
             Assert.True(opened.Success, "no report was opened");
             Assert.True(reports.TryGetValue(opened.Groups[1].Value, out var pdf), "the report was not written");
             Assert.Equal("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
@@ -159,16 +159,6 @@ namespace BeldaRen.Tests.App
             var row = Regex.Match(screen, "- " + name + @" \| (\d+\.\d+)V");
             Assert.True(row.Success, name + " is not shown");
             return double.Parse(row.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>
-        /// What the screen printed after the last time the command was given.
-        /// </summary>
-        private static string After(string screen, string command)
-        {
-            var start = screen.LastIndexOf(command + Environment.NewLine, StringComparison.Ordinal);
-            Assert.True(start >= 0, command + " was not run");
-            return screen.Substring(start + command.Length);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace BeldaRen.Tests.App
             var screen = Run("tap BtnSwitchStatus", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3",
                              "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap btnStart", "wait 5", "show");
 
-            var page = After(screen, "> show");
+            var page = AppSession.From(screen, "> show");
             Assert.Contains("(SwitchStatusRoutineStartPage)", page);
             Assert.Contains("ON\nPressed\nReleased\n650\n650\nReleased\nActive\nActive\nInactive\n", page);
             Assert.Contains("[button] Stop (btnStart)", page);
@@ -27,7 +27,7 @@ namespace BeldaRen.Tests.App
             var screen = Run("tap BtnDesulpherization", "wait 3", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3",
                              "tap CheckBox4", "tap btnOk", "tap btnStart", "wait 12", "show");
 
-            var run = After(screen, "> tap btnStart");
+            var run = AppSession.From(screen, "> tap btnStart");
             Assert.Contains("(DesulpherizationRoutineStartPage)", run);
             Assert.Contains("Test Completed successfully", run);
         }
@@ -35,11 +35,6 @@ namespace BeldaRen.Tests.App
         private static string Run(params string[] commands)
         {
             return AppSession.RunOnVehicle(null, AppSession.Connect.Concat(TestRoutines).Concat(commands).ToArray());
-        }
-
-        private static string After(string screen, string command)
-        {
-            return screen.Substring(screen.IndexOf(command));
         }
     }
 }

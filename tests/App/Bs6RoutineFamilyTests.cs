@@ -14,10 +14,10 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run("tap Fuel Consumption Data", "tap btnNext", "tap BtnLifeOfVehicle", "back", "tap BtnServiceTrip");
 
-            var lifeOfVehicle = After(screen, "> tap BtnLifeOfVehicle");
+            var lifeOfVehicle = AppSession.From(screen, "> tap BtnLifeOfVehicle");
             Assert.Contains("6. Total | 563.00 | H", lifeOfVehicle);
             Assert.Contains("4. Total | 33010.00 | Km", lifeOfVehicle);
-            var serviceTrip = After(screen, "> tap BtnServiceTrip");
+            var serviceTrip = AppSession.From(screen, "> tap BtnServiceTrip");
             Assert.Contains("(ServiceTripPage)", serviceTrip);
             Assert.Contains("6. Total | 1102.00 | L", serviceTrip);
         }
@@ -27,7 +27,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run("tap Fuel Consumption Data OBDII Test", "tap btnNext", "tap BtnServiceTrip");
 
-            var serviceTrip = After(screen, "> tap BtnServiceTrip");
+            var serviceTrip = AppSession.From(screen, "> tap BtnServiceTrip");
             Assert.Contains("(ServiceTrip_OBDII_Page)", serviceTrip);
             Assert.Contains("1. Moving / Drive | 44.00 | H", serviceTrip);
             Assert.Contains("5. PTO | 3.00 | H", serviceTrip);
@@ -38,7 +38,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run("tap Engine Protection Data", "wait 5", "show");
 
-            var page = After(screen, "> show");
+            var page = AppSession.From(screen, "> show");
             Assert.Contains("Coolant temperature engine protection last time | 103.85 | Deg .C", page);
             Assert.Contains("Minimum Oil Pressure | 95.00 | kPa", page);
             Assert.Contains("[button] Ok (btnOk)", page);
@@ -50,7 +50,7 @@ namespace BeldaRen.Tests.App
             var screen = Run("tap DPF Regeneration", "wait 2", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3",
                              "tap CheckBox4", "tap btnOk", "tap btnStart", "wait 12", "show");
 
-            var run = After(screen, "> tap btnStart");
+            var run = AppSession.From(screen, "> tap btnStart");
             Assert.Contains("P1E2C | [1]-Diesel particulate filter bank 1, Delta pressure | 12 | Kpa", run);
             Assert.Contains("Test Completed successfully", run);
         }
@@ -58,11 +58,6 @@ namespace BeldaRen.Tests.App
         private static string Run(params string[] commands)
         {
             return AppSession.RunOnVehicle(null, AppSession.Connect.Concat(TestRoutines).Concat(commands).ToArray());
-        }
-
-        private static string After(string screen, string command)
-        {
-            return screen.Substring(screen.IndexOf(command));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace BeldaRen.Tests.App
                 "tap btnOk", "tap BtnStartTest", "wait 55"
             }).ToArray());
 
-            var end = After(screen, "> wait 55");
+            var end = AppSession.From(screen, "> wait 55");
             Assert.Contains("(ElectricalEGRValveTestStartPage)", end);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Completed successfully", end);
             Assert.Contains("[button] Ok (btnOk)" + Environment.NewLine, end);
@@ -34,14 +34,9 @@ namespace BeldaRen.Tests.App
                 "tap btnOk", "tap BtnStartTest", "tap BtnStopTest"
             }).ToArray());
 
-            var stopped = After(screen, "> tap BtnStopTest");
+            var stopped = AppSession.From(screen, "> tap BtnStopTest");
             Assert.Contains("(MechanicalEGRValveTestStartPage)", stopped);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Stopped", stopped);
-        }
-
-        private static string After(string screen, string command)
-        {
-            return screen.Substring(screen.IndexOf(command));
         }
     }
 }

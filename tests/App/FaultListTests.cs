@@ -13,12 +13,12 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[] { "tap BS6", "tap Fault", "wait 10", "show", "tap IECU" }).ToArray());
 
-            var ems = After(screen, "> show");
+            var ems = AppSession.After(screen, "> show");
             Assert.Contains("P0087-00 | Active", ems);
             Assert.Contains("Fuel rail pressure too low", ems);
             Assert.Contains("P0401-00 | Inactive", ems);
             Assert.Contains("Exhaust gas recirculation flow insufficient", ems);
-            var iecu = After(screen, "> tap IECU");
+            var iecu = AppSession.After(screen, "> tap IECU");
             Assert.Contains("U0100-00", iecu);
             Assert.Contains("Lost communication with engine control module", iecu);
             Assert.DoesNotContain("P0087-00", iecu);
@@ -30,19 +30,9 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[] { "tap BS6", "tap Fault", "wait 10", "tap Clear", "wait 6", "tap OK", "wait 10", "show" }).ToArray());
 
             Assert.Contains("All faults have been cleared.", screen);
-            var again = After(screen, "> show");
+            var again = AppSession.After(screen, "> show");
             Assert.Contains("No DTC found", again);
             Assert.DoesNotContain("P0087-00", again);
-        }
-
-        /// <summary>The screen printed after the given command, up to the next one.</summary>
-        private static string After(string screen, string command)
-        {
-            var start = screen.IndexOf(command + Environment.NewLine, StringComparison.Ordinal);
-            Assert.True(start >= 0, "The command " + command + " is not on the screen.");
-            var rest = screen.Substring(start + command.Length);
-            var end = rest.IndexOf(Environment.NewLine + "> ", StringComparison.Ordinal);
-            return end < 0 ? rest : rest.Substring(0, end);
         }
     }
 }

@@ -16,23 +16,13 @@ namespace BeldaRen.Tests.App
                 "type txtIpAddress 127.0.0.1", "tap BtnConnectDongle", "wait 25", "tap BS6", "tap Fault", "wait 10",
                 "pick P0087-00", "tap Start", "pick Check the fuel level and the fuel filter", "back", "tap ic_gdimage.png", "pick Fuel rail pressure sensor");
 
-            var info = After(screen, "> pick P0087-00");
+            var info = AppSession.After(screen, "> pick P0087-00");
             Assert.Contains("(InfoPage)", info);
             Assert.Contains("Clogged fuel filter, air in the low-pressure circuit", info);
-            Assert.Contains("Check the feed pump delivery pressure", After(screen, "> tap Start"));
-            Assert.Contains("Filter clogged: replace the filter and bleed the system", After(screen, "> pick Check the fuel level and the fuel filter"));
-            Assert.Contains("gd_p0087_fuel_rail.png | Fuel rail pressure sensor and relief valve", After(screen, "> tap ic_gdimage.png"));
-            Assert.Contains("(ImageZoomingPage)", After(screen, "> pick Fuel rail pressure sensor"));
-        }
-
-        /// <summary>The screen printed after the given command, up to the next one.</summary>
-        private static string After(string screen, string command)
-        {
-            var start = screen.IndexOf(command + Environment.NewLine, StringComparison.Ordinal);
-            Assert.True(start >= 0, "The command " + command + " is not on the screen.");
-            var rest = screen.Substring(start + command.Length);
-            var end = rest.IndexOf(Environment.NewLine + "> ", StringComparison.Ordinal);
-            return end < 0 ? rest : rest.Substring(0, end);
+            Assert.Contains("Check the feed pump delivery pressure", AppSession.After(screen, "> tap Start"));
+            Assert.Contains("Filter clogged: replace the filter and bleed the system", AppSession.After(screen, "> pick Check the fuel level and the fuel filter"));
+            Assert.Contains("gd_p0087_fuel_rail.png | Fuel rail pressure sensor and relief valve", AppSession.After(screen, "> tap ic_gdimage.png"));
+            Assert.Contains("(ImageZoomingPage)", AppSession.After(screen, "> pick Fuel rail pressure sensor"));
         }
     }
 }

@@ -20,9 +20,9 @@ namespace BeldaRen.Tests.App
                 "tap Snapshot", "tap OK", "tap Record", "wait 3", "tap Record"
             }).ToArray());
 
-            var read = After(screen, "> tap Continue");
-            var snapshot = After(screen, "> tap Snapshot");
-            var recording = After(screen, "> tap Record", true);
+            var read = AppSession.After(screen, "> tap Continue");
+            var snapshot = AppSession.After(screen, "> tap Snapshot");
+            var recording = AppSession.After(screen, "> tap Record", true);
             Assert.Contains("Snapshot Saved Successfully", snapshot);
             Assert.Contains("Recording Saved Successfully", recording);
             foreach (var name in new[] { "Engine speed", "Fuel rail pressure" })
@@ -44,22 +44,12 @@ namespace BeldaRen.Tests.App
 
             foreach (var name in new[] { "Engine speed", "Fuel rail pressure" })
             {
-                var values = new[] { After(screen, "> tap Continue"), After(screen, "> wait 3"), After(screen, "> tap Stop"), After(screen, "> wait 2", true) }
+                var values = new[] { AppSession.After(screen, "> tap Continue"), AppSession.After(screen, "> wait 3"), AppSession.After(screen, "> tap Stop"), AppSession.After(screen, "> wait 2", true) }
                     .Select(s => Regex.Match(s, Regex.Escape(name) + @" \| (\d+) \|").Groups[1].Value).ToList();
                 Assert.DoesNotContain(string.Empty, values);
                 Assert.True(values[0] != values[1], name + " did not move: " + string.Join(", ", values));
                 Assert.True(values[2] == values[3], name + " moved after Stop: " + string.Join(", ", values));
             }
-        }
-
-        /// <summary>The screen printed after the given command (its first or last time), up to the next one.</summary>
-        private static string After(string screen, string command, bool last = false)
-        {
-            var start = last ? screen.LastIndexOf(command + Environment.NewLine, StringComparison.Ordinal) : screen.IndexOf(command + Environment.NewLine, StringComparison.Ordinal);
-            Assert.True(start >= 0, "The command " + command + " is not on the screen.");
-            var rest = screen.Substring(start + command.Length);
-            var end = rest.IndexOf(Environment.NewLine + "> ", StringComparison.Ordinal);
-            return end < 0 ? rest : rest.Substring(0, end);
         }
     }
 }

@@ -20,9 +20,9 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run(new[] { "tap Update Software", "pick EMS", "tap updateNodesButton", "tap No", "tap btnProgrammingStart" }.Concat(Finish).ToArray());
 
-            Assert.Contains("Please turn the key off, then on!", After(screen, "> tap btnProgrammingStart"));
+            Assert.Contains("Please turn the key off, then on!", AppSession.After(screen, "> tap btnProgrammingStart", last: true));
             Assert.Contains("Programming completed!", screen);
-            Assert.Contains("MSW | 23001002 | 23001002", After(screen, "> back"));
+            Assert.Contains("MSW | 23001002 | 23001002", AppSession.After(screen, "> back", last: true));
         }
 
         [Fact]
@@ -30,9 +30,9 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run("tap Update Software", "pick IECU", "tap updateNodesButton", "tap No", "tap btnProgrammingStart", "tap Retry", "tap OK", "wait 20");
 
-            Assert.Contains("An error occured. Please retry or cancel", After(screen, "> tap btnProgrammingStart"));
-            Assert.Contains("Please turn the key off, then on!", After(screen, "> tap Retry"));
-            Assert.Contains("Programming completed!", After(screen, "> wait 20"));
+            Assert.Contains("An error occured. Please retry or cancel", AppSession.After(screen, "> tap btnProgrammingStart", last: true));
+            Assert.Contains("Please turn the key off, then on!", AppSession.After(screen, "> tap Retry", last: true));
+            Assert.Contains("Programming completed!", AppSession.After(screen, "> wait 20", last: true));
         }
 
         [Fact]
@@ -40,7 +40,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run("tap Update Software", "pick IECU", "tap updateNodesButton", "tap No", "tap btnProgrammingStart", "tap Cancel");
 
-            var cancelled = After(screen, "> tap Cancel");
+            var cancelled = AppSession.After(screen, "> tap Cancel", last: true);
             Assert.Contains("Failed Programming", cancelled);
             Assert.Contains("An error occurred when downloading software [23002002] from Fido.", cancelled);
             Assert.DoesNotContain("Programming completed!", screen);
@@ -51,9 +51,9 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run(new[] { "tap Replace Hardware", "tap BtnBlankOrDifferentEcu", "pick EMS", "tap Replace", "tap btnProgrammingStart" }.Concat(Finish).ToArray());
 
-            Assert.Contains("Replace node nodes", After(screen, "> tap Replace"));
+            Assert.Contains("Replace node nodes", AppSession.After(screen, "> tap Replace", last: true));
             Assert.Contains("Programming completed!", screen);
-            Assert.Contains("MSW | 23001002 | 23001002", After(screen, "> back"));
+            Assert.Contains("MSW | 23001002 | 23001002", AppSession.After(screen, "> back", last: true));
         }
 
         [Fact]
@@ -61,19 +61,9 @@ namespace BeldaRen.Tests.App
         {
             var screen = Run(new[] { "tap BtnKit", "type KitInput 85004002", "tap Run Kit", "tap btnProgrammingStart" }.Concat(Finish).ToArray());
 
-            Assert.Contains("Program Kit 85004002", After(screen, "> tap Run Kit"));
+            Assert.Contains("Program Kit 85004002", AppSession.After(screen, "> tap Run Kit", last: true));
             Assert.Contains("Programming completed!", screen);
-            Assert.Contains("MSW | 23004002 | 23004002", After(screen, "> back"));
-        }
-
-        /// <summary>The screen printed after the last time the given command was run, up to the next command.</summary>
-        private static string After(string screen, string command)
-        {
-            var start = screen.LastIndexOf(command + Environment.NewLine, StringComparison.Ordinal);
-            Assert.True(start >= 0, "The command " + command + " is not on the screen.");
-            var rest = screen.Substring(start + command.Length);
-            var end = rest.IndexOf(Environment.NewLine + "> ", StringComparison.Ordinal);
-            return end < 0 ? rest : rest.Substring(0, end);
+            Assert.Contains("MSW | 23004002 | 23004002", AppSession.After(screen, "> back", last: true));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace BeldaRen.Tests.App
                 "tap startRoutineButton", "tap Start", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK"
             }).ToArray());
 
-            var reset = After(screen, "> tap OK");
+            var reset = AppSession.From(screen, "> tap OK", last: true);
             Assert.Contains("(PressureReleaseVolveStartPage)", reset);
             Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", reset);
         }
@@ -31,7 +31,7 @@ namespace BeldaRen.Tests.App
                 "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK"
             }).ToArray());
 
-            var reset = After(screen, "> tap OK");
+            var reset = AppSession.From(screen, "> tap OK", last: true);
             Assert.Contains("(EngineSpeedResetStartPage)", reset);
             Assert.Matches(@"- P1I80 \| Engine Speed \| \d+", reset);
             Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", reset);
@@ -46,14 +46,9 @@ namespace BeldaRen.Tests.App
                 "tap startRoutineButton", "tap Ok", "tap BtnReset", "tap OK"
             }).ToArray());
 
-            var reset = After(screen, "> tap OK");
+            var reset = AppSession.From(screen, "> tap OK", last: true);
             Assert.Contains("(ResetOfLoggedRoutineStartPage)", reset);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Routine completed successfully", reset);
-        }
-
-        private static string After(string screen, string command)
-        {
-            return screen.Substring(screen.LastIndexOf(command));
         }
     }
 }

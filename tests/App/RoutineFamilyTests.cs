@@ -21,7 +21,7 @@ namespace BeldaRen.Tests.App
                 "tap btnNext", "tap SCR System Test with Albonair Pump System", "tap BtnSCRSystemDrainTest", "wait 10"
             }).ToArray());
 
-            var end = After(screen, "> wait 10");
+            var end = AppSession.From(screen, "> wait 10");
             Assert.Contains("(AlbonairResultPage)", end);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Completed successfully.", end);
         }
@@ -34,15 +34,10 @@ namespace BeldaRen.Tests.App
                 "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Compression Jacob Brake Test", "tap btnNext"
             }).Concat(Checks.Take(7)).Concat(new[] { "tap btnOk", "tap BtnBigDosingTestCB", "wait 12" }).ToArray());
 
-            var end = After(screen, "> wait 12");
+            var end = AppSession.From(screen, "> wait 12");
             Assert.Contains("(CompressionAndJacobBrakeResultPage)", end);
             Assert.Contains("Compression Break Status : ", end);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Completed successfully.", end);
-        }
-
-        private static string After(string screen, string command)
-        {
-            return screen.Substring(screen.IndexOf(command));
         }
     }
 }

@@ -17,20 +17,15 @@ namespace BeldaRen.Tests.App
                 "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest"
             }).ToArray());
 
-            var hub = After(screen, "> tap Advance Diagnostic");
+            var hub = AppSession.From(screen, "> tap Advance Diagnostic");
             Assert.Contains("(AdvanceDiagnosticPage)", hub);
             Assert.Contains("[button] Programming", hub);
             Assert.Contains("[button] Calibration", hub);
-            Assert.Contains("R1AGX Compression Test on node (1.1.0)", After(screen, "> wait 8"));
+            Assert.Contains("R1AGX Compression Test on node (1.1.0)", AppSession.From(screen, "> wait 8"));
             // The engine control unit answers the routine's start with status 10: the routine does not run.
-            var start = After(screen, "> tap BtnStartTest");
+            var start = AppSession.From(screen, "> tap BtnStartTest");
             Assert.Contains("(CompressionTestStartPage)", start);
             Assert.Contains("*** alert: Alert ***" + System.Environment.NewLine + "Stop the engine", start);
-        }
-
-        private static string After(string screen, string command)
-        {
-            return screen.Substring(screen.IndexOf(command));
         }
     }
 }

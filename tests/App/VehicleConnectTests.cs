@@ -14,7 +14,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[] { "show" }).ToArray());
 
-            var page = After(screen, "> show");
+            var page = AppSession.From(screen, "> show", last: true);
             Assert.Contains("=== <- (ReadDataFromVehiclePage) ===", page);
             Assert.Contains("Connected to Vocom II (127.0.0.1).", page);
             Assert.Contains("MDE12-061234", page);
@@ -35,7 +35,7 @@ namespace BeldaRen.Tests.App
             Assert.Contains("(ChassesIdPage)", choice);
             Assert.Contains("- IECU | MDE12062001", choice);
             Assert.Contains("- ACM | MDE12061234", choice);
-            var page = After(screen, "> wait 20");
+            var page = AppSession.From(screen, "> wait 20", last: true);
             Assert.Contains("=== <- (ReadDataFromVehiclePage) ===", page);
             Assert.Contains("MDE12-061234", page);
         }
@@ -47,7 +47,7 @@ namespace BeldaRen.Tests.App
 
             Assert.Contains("(ConnectDonglePage)", Between(screen, "> tap Disconnect", "> tap Close Session"));
             // The job cards come from the backend again, which lists only the sessions not closed.
-            var jobCards = After(screen, "> show");
+            var jobCards = AppSession.From(screen, "> show", last: true);
             Assert.Contains("=== JobCard (JobcardPage) ===", jobCards);
             Assert.DoesNotContain("gen/2026-12-15/151226061234/000001", jobCards);
         }
@@ -61,11 +61,6 @@ namespace BeldaRen.Tests.App
             }
 
             return Path.Combine(root, "stubs", "Vehicle", "Data", name);
-        }
-
-        private static string After(string screen, string command)
-        {
-            return screen.Substring(screen.LastIndexOf(command, StringComparison.Ordinal));
         }
 
         private static string Between(string screen, string command, string next)

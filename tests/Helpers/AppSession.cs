@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Xunit;
 
 namespace BeldaRen.Tests.Helpers
 {
@@ -145,6 +146,26 @@ namespace BeldaRen.Tests.Helpers
             info.Environment["BELDAREN_FIDO_URL"] = baseUrl + "/Fido.Server";
             info.Environment["BELDAREN_REACHABLE_HOST"] = "127.0.0.1:" + port;
             return Process.Start(info);
+        }
+
+        /// <summary>
+        /// What the screen printed after a command (its first run, or its last), up to the next command.
+        /// </summary>
+        public static string After(string screen, string command, bool last = false)
+        {
+            var rest = From(screen, command, last);
+            var end = rest.IndexOf(Environment.NewLine + "> ", StringComparison.Ordinal);
+            return end < 0 ? rest : rest.Substring(0, end);
+        }
+
+        /// <summary>
+        /// What the screen printed after a command (its first run, or its last), to the end of the session.
+        /// </summary>
+        public static string From(string screen, string command, bool last = false)
+        {
+            var start = last ? screen.LastIndexOf(command + Environment.NewLine, StringComparison.Ordinal) : screen.IndexOf(command + Environment.NewLine, StringComparison.Ordinal);
+            Assert.True(start >= 0, "The command " + command + " is not on the screen.");
+            return screen.Substring(start + command.Length);
         }
 
         private static void WaitForPort(int port, Process server)
