@@ -34,37 +34,22 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest
             this.activityScheduler = activityScheduler;
         }
 
-        private async void BtnElectricalEGRValveTest_Clicked(object sender, EventArgs e)
+        private void BtnElectricalEGRValveTest_Clicked(object sender, EventArgs e)
         {
-            try
-            {
-                Working = true;
-                WorkingStatusText = "Test  Starting....";
-
-                var routine = new Models.Routine
-                {
-                    Code = "R1AHQ",
-                    Caption = "Electrical EGR Valve ",
-                    InputValue = null,
-                    NodeId = new NodeNameId("1", "1", "0"),
-                    ParameterToMonitor = new Dictionary<NodeId, List<string>>
-                    {
-                        { new NodeNameId("1", "1", "0"), new List<string> { "P1EL1" } }
-                    }
-                };
-
-                var node = await ReadNodeFromVehicle(routine.NodeId);
-                await Navigation.PushAsync(new ElectricalEGRValveTestPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user, "EMS"));
-                Working = false;
-            }
-            catch (Exception ex)
-            {
-                Working = false;
-                await DisplayAlert("Alert", ex.Message, "Ok");
-            }
+            OpenTest("Electrical EGR Valve ", new List<string> { "P1EL1" },
+                (routine, node) => new ElectricalEGRValveTestPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user, "EMS"));
         }
 
-        private async void BtnMechanicalEGRValveTest_Clicked(object sender, EventArgs e)
+        private void BtnMechanicalEGRValveTest_Clicked(object sender, EventArgs e)
+        {
+            OpenTest("Mechanical EGR Valve ", new List<string> { "P1FWJ", "P1E2L" },
+                (routine, node) => new MechanicalEGRValveTestPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user, "EMS"));
+        }
+
+        /// <summary>
+        /// Opens the page of an EGR valve test: its routine monitors the given parameters of the EMS.
+        /// </summary>
+        private async void OpenTest(string caption, List<string> parametersToMonitor, Func<Models.Routine, Node, Xamarin.Forms.Page> testPage)
         {
             try
             {
@@ -74,17 +59,17 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest
                 var routine = new Models.Routine
                 {
                     Code = "R1AHQ",
-                    Caption = "Mechanical EGR Valve ",
+                    Caption = caption,
                     InputValue = null,
                     NodeId = new NodeNameId("1", "1", "0"),
                     ParameterToMonitor = new Dictionary<NodeId, List<string>>
                     {
-                        { new NodeNameId("1", "1", "0"), new List<string> { "P1FWJ", "P1E2L" } }
+                        { new NodeNameId("1", "1", "0"), parametersToMonitor }
                     }
                 };
 
                 var node = await ReadNodeFromVehicle(routine.NodeId);
-                await Navigation.PushAsync(new MechanicalEGRValveTestPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user, "EMS"));
+                await Navigation.PushAsync(testPage(routine, node));
                 Working = false;
             }
             catch (Exception ex)
