@@ -41,6 +41,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         private IDisposable subscription;
         private int requestsRunning;
         private volatile bool isRunning;
+        private volatile bool stopped;
         private RoutineProgressResponse lastProgress;
         private RoutineOutput<uint> lastResult;
         private int output;
@@ -208,7 +209,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
                     }
                 },
                 error => statusCallback(RoutineState.FinishedWithError, result, lastProgress?.Progress ?? 0, occurrences),
-                () => statusCallback(stopObservable.IsCancellationRequested ? RoutineState.Aborted : RoutineState.Finished, result, 100, occurrences));
+                () => statusCallback(stopped ? RoutineState.Aborted : RoutineState.Finished, result, 100, occurrences));
             Start();
         }
 
@@ -221,6 +222,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         /// <inheritdoc/>
         public void Stop()
         {
+            stopped = true;
             stopObservable.Cancel();
         }
 

@@ -435,6 +435,11 @@ namespace Vehicle
                         return Nrc(0x31, 0x24);
                     }
 
+                    if (!Accepts(routine, r.Skip(4).ToArray()))
+                    {
+                        return Nrc(0x31, 0x31);
+                    }
+
                     if (!string.IsNullOrEmpty(routine.Start))
                     {
                         return head.Concat(Hex.Parse(routine.Start)).ToArray();
@@ -464,6 +469,21 @@ namespace Vehicle
 
                     return head.Append(run.Stopped ? (byte)0x01 : (byte)0x00).Concat(Hex.Parse(routine.Result)).ToArray();
             }
+        }
+
+        /// <summary>
+        /// A routine given the bits of its option record (input) takes a record of that length that selects
+        /// at least one of them and no other; any other start is out of range. One given none takes any record.
+        /// </summary>
+        private static bool Accepts(RoutineData routine, byte[] option)
+        {
+            if (routine.Input == null)
+            {
+                return true;
+            }
+
+            byte[] bits = Hex.Parse(routine.Input);
+            return option.Length == bits.Length && option.Any(b => b != 0) && !option.Where((b, i) => (b & ~bits[i]) != 0).Any();
         }
 
         /// <summary>Seed for odd sub-functions (zero when the level is open already), key for even ones; a wrong key gets NRC 0x35, the third one 0x36.</summary>

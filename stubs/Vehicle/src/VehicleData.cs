@@ -91,6 +91,7 @@ namespace Vehicle
         public string Id { get; set; }
         public int Seconds { get; set; }
         public string Start { get; set; }
+        public string Input { get; set; }
         public string Result { get; set; }
         public List<MonitorData> Monitor { get; set; } = new List<MonitorData>();
     }

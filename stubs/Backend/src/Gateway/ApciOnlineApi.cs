@@ -151,7 +151,8 @@ namespace Backend.Gateway
                         ["ExecutionType"] = (string)t["execution"],
                         ["IsAutomaticStop"] = true,
                         ["EcuSpecificExecutionStatusValues"] = Statuses(t["statuses"]),
-                        ["InputDataDefinition"] = BitField(t["input"])
+                        ["InputDataDefinition"] = BitField(t["input"]),
+                        ["OutputDataDefinition"] = BitField(t["output"])
                     });
 
                 // [filter, msw] → {test code: its routine identifier in that MSW}.
@@ -254,7 +255,7 @@ namespace Backend.Gateway
             return values;
         }
 
-        /// <summary>A test's input given as its bit field members ({name: number of bits}, from bit 0 on), as the client's bit field record; none without them.</summary>
+        /// <summary>A test's input or output given as its bit field members ({name: number of bits}, from bit 0 on), as the client's bit field record; none without them.</summary>
         private static JsonObject BitField(JsonNode members)
         {
             if (members == null)

@@ -14,6 +14,7 @@ using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
+using Torronix.Apis.ProductCommunication.Scheduler.Routines;
 using Torronix.Apis.Security.Users;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -72,7 +73,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             // Runs the executor on a pool thread. The callback fires on each status report, so UI
             // work inside it is posted to the main thread. Callers never await the returned task,
             // so an exception thrown by Start stays on that task and is not seen by the page.
-            routineExecutor = activityScheduler.GetRoutineExecutor(physicalProduct.ProductId, parameterMonitoring, routine.Code, node.NodeId);
+            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", new RoutineDefinition { RoutineCode = routine.Code, RoutineInput = routine.InputValue, Node = node }, gfj.Log, parameterMonitoring);
             return Task.Run(() => routineExecutor.Start(parameterMonitoring, (status, result, progressPercentage,occurrences) =>
             {
                 // Runs for every report, whatever the state, so blocking-condition alerts can

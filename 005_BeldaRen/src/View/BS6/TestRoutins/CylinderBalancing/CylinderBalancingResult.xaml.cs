@@ -159,13 +159,19 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                     this.routine.Code,
                     this.routine.InputValue,
                     parameterMonitoring);
+                Parameters = new List<string>();
+                this.routineExecutor.MetadataAvailable += (sender, value) => Device.BeginInvokeOnMainThread(() =>
+                {
+                    Parameters.Add($"{value.Code} - {ViewModels.ParameterItem.ValueToString(value.Value)}");
+                    DisplayParameters();
+                });
 
                 bool isCompleted = false;
                 DateTime startTime = DateTime.Now;
 
                 while (!isCompleted)
                 {
-                    if (!this.TimerReturn || !IsStop)
+                    if (!this.TimerReturn || IsStop)
                     {
                         this.routineExecutor.Stop();
                         IsStop = true;
@@ -173,7 +179,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                         return;
                     }
 
-                    IsStop = false;
+                    isCompleted = !this.routineExecutor.IsRunning;
                 }
 
                 Working = false;
@@ -275,7 +281,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
 
                 while (!isCompleted)
                 {
-                    if (!this.TimerReturn || !IsStop)
+                    if (!this.TimerReturn || IsStop)
                     {
                         this.routineExecutor.Stop();
                         IsStop = true;
@@ -283,7 +289,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                         return;
                     }
 
-                    IsStop = false;
+                    isCompleted = !this.routineExecutor.IsRunning;
                 }
 
                 Working = false;

@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using BeldaRen.Tests.Helpers;
+using Xunit;
+
+namespace BeldaRen.Tests.App
+{
+    [Collection(FakeDongle.Collection)]
+    public class InjectorAndCylinderRoutineTests
+    {
+        [Fact]
+        public void InjectorCutOutAndCylinderBalancingRunWithTheirInputToTheirResult()
+        {
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines", "tap BtnInjectorShutOff", "tap startRoutineButton",
+                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "show", "tap CheckBox4", "tap btnOk", "tap btnInjector2Start", "tap Ok", "tap Ok",
+                "tap btnInjector2Stop", "tap btnOk", "back", "back", "back",
+                "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Cylinder Balancing Test", "tap btnNext",
+                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap BtnTestDrive", "wait 12"
+            }).ToArray());
+
+            // Three of the four preconditions checked: the page does not go on.
+            Assert.Contains("R1AGJ Injector Shut-Off on node (1.1.0)", screen);
+            var precondition = AppSession.After(screen, "> show");
+            Assert.Contains("(InjectorCutOutPreConditionPage)", precondition);
+            Assert.Contains("[button] Ok (btnOk) (disabled)", precondition);
+
+            // The control unit runs the cut-out only for the injector it is given; then the page asks and reports.
+            var cutOut = AppSession.After(screen, "> tap btnInjector2Start");
+            Assert.Contains("(InjectoreCutOutTestStartPage)", cutOut);
+            Assert.Contains("*** alert ***" + Environment.NewLine + "Message_RecordedEngine", cutOut);
+            Assert.Contains("*** alert ***" + Environment.NewLine + "No_faults_detected", AppSession.After(screen, "> tap Ok"));
+
+            // Balancing runs with its option while the engine speed moves from the vehicle's 550 towards 650, to its end.
+            var running = AppSession.After(screen, "> tap BtnTestDrive");
+            Assert.Contains("(CylinderBalancingResult)", running);
+            var speed = int.Parse(Regex.Match(running, @"Engine RPM - (\d+)").Groups[1].Value);
+            Assert.InRange(speed, 551, 649);
+            var end = AppSession.From(screen, "> tap BtnTestDrive");
+            Assert.Contains("Engine RPM - ", AppSession.After(end, "> wait 12"));
+            Assert.DoesNotContain("Routine execution stopped", end);
+        }
+    }
+}
