@@ -41,6 +41,10 @@ namespace BeldaRen.Tests.App
             var page = AppSession.From(screen, "> show");
             Assert.Contains("Coolant temperature engine protection last time | 103.85 | Deg .C", page);
             Assert.Contains("Minimum Oil Pressure | 95.00 | kPa", page);
+            // The members of the three protection records: coolant temperature, oil pressure and oil temperature.
+            Assert.Contains("Highest temperature during high coolant temperature error | 107.85 | Deg .C", page);
+            Assert.Contains("Highest Oil Pressure Value | 85.00 | kPa", page);
+            Assert.Contains("Total time protection exceeded | 96.00 | sec.", page);
             Assert.Contains("[button] Ok (btnOk)", page);
         }
 
@@ -58,6 +62,47 @@ namespace BeldaRen.Tests.App
         private static string Run(params string[] commands)
         {
             return AppSession.RunOnVehicle(null, AppSession.Connect.Concat(TestRoutines).Concat(commands).ToArray());
+        }
+
+        [Fact]
+        public void CompressionWithTheEngineStoppedAndFanSpeedObdiiRunToTheirResultsShowingTheirRecords()
+        {
+            // The same vehicle with its engine stopped: the engine control unit runs the compression test.
+            var vehicle = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vehicle-engine-stopped-" + System.Guid.NewGuid().ToString("N") + ".json");
+            var root = System.AppContext.BaseDirectory;
+            while (!System.IO.File.Exists(System.IO.Path.Combine(root, "BeldaRen.sln")))
+            {
+                root = System.IO.Path.GetDirectoryName(root.TrimEnd(System.IO.Path.DirectorySeparatorChar));
+            }
+
+            System.IO.File.WriteAllText(vehicle, System.IO.File.ReadAllText(System.IO.Path.Combine(root, "stubs", "Vehicle", "Data", "vehicle.json")).Replace("\"id\": \"0202\", \"seconds\": 8, \"start\": \"0A\",", "\"id\": \"0202\", \"seconds\": 8,"));
+            string screen;
+            try
+            {
+                screen = AppSession.RunOnVehicle(vehicle, AppSession.Connect.Concat(TestRoutines).Concat(new[]
+                {
+                    "tap Compression Test", "wait 8", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
+                    "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "wait 14", "tap btnOk",
+                    "tap Fan Speed OBDII Test", "wait 3", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
+                    "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "wait 15", "tap OK", "tap OK"
+                }).ToArray());
+            }
+            finally
+            {
+                System.IO.File.Delete(vehicle);
+            }
+
+            var compression = AppSession.After(screen, "> wait 14");
+            Assert.Contains("(CompressionTestStartPage)", compression);
+            Assert.Contains("92%" + System.Environment.NewLine + "Cylinder 1", compression);
+            Assert.Contains("76%" + System.Environment.NewLine + "Cylinder 5", compression);
+            var fanSpeed = AppSession.From(screen, "> wait 15");
+            Assert.Contains("(FanSpeed_OBDI_TestResultPage)", fanSpeed);
+            Assert.Contains("Test Completed successfully", fanSpeed);
+            Assert.Contains("Fan Condition = GOOD", fanSpeed);
+            Assert.Contains("Start Engine Speed = 650 rpm", fanSpeed);
+            Assert.Contains("Fan Speed 2 = 35.00 Hz", fanSpeed);
+            Assert.Contains("Time To Reach Fan Speed Step 2 = 6 s", fanSpeed);
         }
     }
 }

@@ -22,6 +22,9 @@ namespace BeldaRen.Tests.App
             var result = screen.Substring(screen.IndexOf("> tap btnStart"));
             Assert.Contains("(NoxConversionTestResultPage)", result);
             Assert.Contains("NOx Conversion Test Result", result);
+            Assert.Contains("Inlet NOx Zero Response = Not tested", result);
+            Assert.Contains("Outlet NOx Rationality Response = Not Relaible", result);
+            Assert.Contains("Urea Efficiency Response= Ok", result);
         }
     }
 }

@@ -34,6 +34,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
             }
         }
 
+        [Newtonsoft.Json.JsonConstructor]
         internal StructMemberRecord(Tea2PlusValueRecord value, string identifier, TextPropertyValue caption)
         {
             ValueRecord = value;

@@ -15,9 +15,10 @@ using RecordType = Torronix.ApciPlus.Architecture.ValueRecord.RecordType;
 
 namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 {
-    [Serializable]
+    [Serializable, Newtonsoft.Json.JsonObject]
     internal sealed class Tea2PlusStructRecord : Tea2PlusValueRecord, IStructRecord
     {
+        [Newtonsoft.Json.JsonProperty]
         private List<StructMemberRecord> members = new List<StructMemberRecord>();
 
         public Tea2PlusStructRecord()

@@ -151,7 +151,8 @@ namespace Backend.Gateway
                         ["ExecutionType"] = (string)t["execution"],
                         ["IsAutomaticStop"] = true,
                         ["EcuSpecificExecutionStatusValues"] = Statuses(t["statuses"]),
-                        ["InputDataDefinition"] = BitField(t["input"])
+                        ["InputDataDefinition"] = BitField(t["input"]),
+                        ["OutputDataDefinition"] = Struct(t["output"])
                     });
 
                 // [filter, msw] → {test code: its routine identifier in that MSW}.
@@ -201,7 +202,6 @@ namespace Backend.Gateway
 
         private static JsonObject Metadata(JsonObject parameter)
         {
-            var identity = new JsonObject { ["$type"] = ApciType("Architecture.ValueRecord.IdenticalCompuMethodFormula"), ["globalId"] = "Identical" };
             return new JsonObject
             {
                 ["$type"] = ApciType("Architecture.Entities.ParameterMetadata"),
@@ -210,22 +210,55 @@ namespace Backend.Gateway
                     ["$type"] = ApciType("Architecture.ValueRecord.ParameterDefinition"),
                     ["parameterCode"] = (string)parameter["code"],
                     ["accessMode"] = (string)parameter["access"],
-                    ["valueRecord"] = new JsonObject
-                    {
-                        ["$type"] = ApciType("Tea2Plus.ValueRecord.Tea2PlusScalarRecord"),
-                        ["PrimitiveDataType"] = (string)parameter["type"],
-                        ["Unit"] = new JsonObject { ["$type"] = ApciType("Architecture.ValueRecord.Unit"), ["id"] = (string)parameter["unit"] },
-                        ["minValueInternal"] = new JsonObject { ["t"] = "System.Int64", ["value"] = 0 },
-                        ["maxValueInternal"] = new JsonObject { ["t"] = "System.Int64", ["value"] = (1L << (8 * (int)parameter["size"])) - 1 },
-                        ["CompuMethod"] = new JsonObject
-                        {
-                            ["$type"] = ApciType("Architecture.ValueRecord.CompuMethod"),
-                            ["internalToPhysical"] = identity.DeepClone(),
-                            ["physicalToInternal"] = identity.DeepClone()
-                        }
-                    }
+                    ["valueRecord"] = parameter["record"] != null ? Struct(parameter["record"]) : Scalar((string)parameter["type"], (string)parameter["unit"], (int)parameter["size"])
                 }
             };
+        }
+
+        /// <summary>A number of the given type and size in bytes (0 to its largest value), in the unit, as the client's scalar record.</summary>
+        private static JsonObject Scalar(string type, string unit, int size)
+        {
+            var identity = new JsonObject { ["$type"] = ApciType("Architecture.ValueRecord.IdenticalCompuMethodFormula"), ["globalId"] = "Identical" };
+            return new JsonObject
+            {
+                ["$type"] = ApciType("Tea2Plus.ValueRecord.Tea2PlusScalarRecord"),
+                ["PrimitiveDataType"] = type,
+                ["Unit"] = new JsonObject { ["$type"] = ApciType("Architecture.ValueRecord.Unit"), ["id"] = unit },
+                ["minValueInternal"] = new JsonObject { ["t"] = "System.Int64", ["value"] = 0 },
+                ["maxValueInternal"] = new JsonObject { ["t"] = "System.Int64", ["value"] = (1L << (8 * size)) - 1 },
+                ["CompuMethod"] = new JsonObject
+                {
+                    ["$type"] = ApciType("Architecture.ValueRecord.CompuMethod"),
+                    ["internalToPhysical"] = identity.DeepClone(),
+                    ["physicalToInternal"] = identity.DeepClone()
+                }
+            };
+        }
+
+        /// <summary>
+        /// A record given as its members in their order ({name: {type, unit}} for a number of an unsigned type,
+        /// {name: {members}} for a record of its own), as the client's struct record; none without them.
+        /// </summary>
+        private static JsonObject Struct(JsonNode members)
+        {
+            if (members == null)
+            {
+                return null;
+            }
+
+            var records = new JsonArray();
+            foreach (var member in members.AsObject())
+            {
+                var type = (string)member.Value["type"];
+                records.Add(new JsonObject
+                {
+                    ["value"] = type == null ? Struct(member.Value) : Scalar(type, (string)member.Value["unit"], int.Parse(type.Substring(8, type.Length - 11)) / 8),
+                    ["identifier"] = member.Key,
+                    ["caption"] = new JsonObject { ["captionRef"] = 0, ["defaultValue"] = member.Key, ["translatedValue"] = null }
+                });
+            }
+
+            return new JsonObject { ["$type"] = ApciType("Tea2Plus.ValueRecord.Tea2PlusStructRecord"), ["members"] = records };
         }
 
         private static JsonObject Binding(JsonObject parameter)

@@ -58,6 +58,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
             routine = _routine;
             this.activityScheduler = activityScheduler;
             this.node = node;
+            _product = physicalProduct;
             // Starts the test as soon as the page is built. The method is async void, so
             // exceptions after its first await do not reach this try block.
             BtnStart_Clicked();
@@ -189,22 +190,23 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                     // dialogs.
                     if (Resultdata.Data[5] == 127)
                     {
-                        result = Resultdata.Data;
+                        result = ((uint[])Resultdata.Data).Select(value => value.ToString()).ToArray();
                         return;
                     }
                     else if (Resultdata.Data[5] == 126)
                     {
-                        result = Resultdata.Data;
+                        result = ((uint[])Resultdata.Data).Select(value => value.ToString()).ToArray();
                         return;
                     }
                     else
                     {
-                        result = Resultdata.Data;
+                        result = ((uint[])Resultdata.Data).Select(value => value.ToString()).ToArray();
                     }
                     // Only status 0 goes on to build the result model. Any other code that is not
                     // 126 or 127 falls through and does nothing in this handler.
                     if (result[5] == "0")
                     {
+                        Status_Byte = Convert.ToInt32(result[6]);
                         string mildew_level = null;
                         double Status_Byteee = Convert.ToDouble(result[9]);
                         double Test_Status_Byte = Math.Pow(2, 0);
@@ -313,11 +315,11 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                         string[] result = null;
                         var Resultdata = (RoutineOutput<uint>)message.Result;
                         // Codes 127, 126 and 19 each show their own message, clear the working
-                        // state and return early. They skip precondition parsing and the binary
+                        // state and return early. They skip precondition parsing and the slot
                         // conversion, which assume the slot layout of a completed test.
                         if (Resultdata.Data[5] == 127)
                         {
-                            result = Resultdata.Data;
+                            result = ((uint[])Resultdata.Data).Select(value => value.ToString()).ToArray();
                             Working = false;
                             WorkingStatusText = "Test completed";
                             XF.Material.Forms.UI.Dialogs.AlertDialog.Build()
@@ -341,7 +343,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                         }
                         else if (Resultdata.Data[5] == 126)
                         {
-                            result = Resultdata.Data;
+                            result = ((uint[])Resultdata.Data).Select(value => value.ToString()).ToArray();
                             Working = false;
                             WorkingStatusText = "Test completed";
                             XF.Material.Forms.UI.Dialogs.AlertDialog.Build()
@@ -361,7 +363,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                         }
                         else if (Resultdata.Data[5] == 19)
                         {
-                            result = Resultdata.Data;
+                            result = ((uint[])Resultdata.Data).Select(value => value.ToString()).ToArray();
                             Working = false;
                             WorkingStatusText = "Test completed";
                             XF.Material.Forms.UI.Dialogs.AlertDialog.Build()
@@ -381,7 +383,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                         }
                         else
                         {
-                            result = Resultdata.Data;
+                            result = ((uint[])Resultdata.Data).Select(value => value.ToString()).ToArray();
                         }
                         Working = false;
                         WorkingStatusText = "Test completed";
@@ -392,25 +394,22 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                         ij = 4;
                         // Data[8] is the end-of-test condition code. When it is one of the
                         // precondition failures listed below, no quality level is computed.
-                        int Test_end_test_condition = message.Result.Data[8];
+                        int Test_end_test_condition = (int)message.Result.Data[8];
                         string[] strr = null;
                                 // .Result blocks the callback until the task finishes.
                                 // AddPreCondition contains no await, so it completes
                                 // synchronously. Only the first argument, Data[6], chooses the
                                 // message; the other two are ignored.
-                                strr = AddPreCondition(message.Result.Data[6], message.Result.Data[7], message.Result.Data[8]).Result;
+                                strr = AddPreCondition((int)message.Result.Data[6], (int)message.Result.Data[7], (int)message.Result.Data[8]).Result;
+                        Status_Byte = (int)message.Result.Data[6];
 
                         string outputstring2 = "HRB value is : " + message.Result.Data[10].ToString();
 
                         listn.Add("  ");
                         listn.Add("Success");
                         listn.Add("Test Completed successfully");
-                        // Each slot 5..13 is parsed as base-2 text, so a digit other than 0 or 1
-                        // throws FormatException. For example, "101" becomes 5. This runs before
-                        // the result model is built, so a bad slot stops the success dialog from
-                        // appearing.
-                        BinaryCheck(Convert.ToInt32(result[5], 2), Convert.ToInt32(result[6], 2), Convert.ToInt32(result[7], 2), Convert.ToInt32(result[8], 2),
-                        Convert.ToInt32(result[9], 2), Convert.ToInt32(result[10], 2), Convert.ToInt32(result[11], 2), Convert.ToInt32(result[12], 2), Convert.ToInt32(result[13], 2));
+                        BinaryCheck(Convert.ToInt32(result[5]), Convert.ToInt32(result[6]), Convert.ToInt32(result[7]), Convert.ToInt32(result[8]),
+                        Convert.ToInt32(result[9]), Convert.ToInt32(result[10]), Convert.ToInt32(result[11]), Convert.ToInt32(result[12]), Convert.ToInt32(result[13]));
 
 
 
@@ -554,6 +553,8 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 
                     UpdateObdButtonContent();
                 };
+
+                routineExecutor.Start();
             });
         }
 
@@ -567,8 +568,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
         }
 
         /// <summary>
-        /// Records the nine status slots of the result, decoded from their binary text, in listn,
-        /// one line each.
+        /// Records the nine status slots of the result in listn, one line each.
         /// </summary>
         private void BinaryCheck(params int[] statusSlots)
         {

@@ -23,9 +23,10 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 			try
 			{
 				InitializeComponent();
-				// With a null model the verdict and value labels keep their XAML defaults, but the
-				// status line is still set.
-				if (valueModel != null)
+				obdiiValues.BindingContext = valueModel;
+				// Without the clutch test's results (a null model, or the OBD II test's values) the
+				// verdict and value labels keep their XAML defaults, but the status line is still set.
+				if (valueModel?.TestResult != null)
 				{
 					
 					string S_Engagement_Time_Result_Test;
