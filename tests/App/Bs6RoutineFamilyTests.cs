@@ -12,7 +12,7 @@ namespace BeldaRen.Tests.App
         [Fact]
         public void FuelConsumptionShowsTheLifeOfVehicleAndServiceTripValuesOfTheEngine()
         {
-            var screen = Run("tap Fuel Consumption Data", "tap btnNext", "tap BtnLifeOfVehicle", "back", "tap BtnServiceTrip");
+            var screen = Run("tap Fuel Consumption Data", "tap btnNext", "tap BtnLifeOfVehicle", "back", "tap BtnServiceTrip", "tap Reset", "tap Ok", "tap Ok");
 
             var lifeOfVehicle = AppSession.From(screen, "> tap BtnLifeOfVehicle");
             Assert.Contains("6. Total | 563.00 | H", lifeOfVehicle);
@@ -20,6 +20,9 @@ namespace BeldaRen.Tests.App
             var serviceTrip = AppSession.From(screen, "> tap BtnServiceTrip");
             Assert.Contains("(ServiceTripPage)", serviceTrip);
             Assert.Contains("6. Total | 1102.00 | L", serviceTrip);
+            // The reset runs the engine unit's service-trip routine to its result; Ok on it closes the page.
+            Assert.Contains("Reset Completed successfully.", AppSession.After(screen, "> tap Ok"));
+            Assert.Contains("(FuelConsumptionButtonsPage)", AppSession.After(screen, "> tap Ok", last: true));
         }
 
         [Fact]

@@ -60,6 +60,39 @@ namespace BeldaRen.Tests.Scheduler
         private static byte[] Software(string partNumber) => new byte[] { 1, 5 }.Concat(Encoding.ASCII.GetBytes(partNumber + "001")).ToArray();
 
         [Fact]
+        public async Task AnUpdateRunsThroughItsStatesToDone()
+        {
+            using (var truck = Ems())
+            using (var backend = new Backend())
+            {
+                var states = new List<ProgrammingState>();
+                var programming = await Programming(backend, truck, new TestLog());
+                var done = new TaskCompletionSource<Exception>();
+                programming.Observable.Subscribe(
+                    response =>
+                    {
+                        if (response is ProgressResponse progress && !states.Contains(progress.State)) states.Add(progress.State);
+                        if (response is KeyCyclingResponse)
+                        {
+                            // The unit starts the downloaded software when the key is turned.
+                            truck.Uds.Dids[0xF181] = Software("23001002");
+                            programming.Retry();
+                        }
+
+                        if (response is ActionErrorResponse) done.TrySetResult(new Exception("The flow stopped at " + states.LastOrDefault()));
+                    },
+                    e => done.TrySetResult(e),
+                    () => done.TrySetResult(null));
+                programming.ExecuteAsync();
+
+                Assert.Null(await done.Task.WaitAsync(Patience));
+                Assert.Equal(new[] { ProgrammingState.SoftwareDownload, ProgrammingState.ProgramNodes, ProgrammingState.ReportProgrammingChanges },
+                    states.Where(s => s == ProgrammingState.SoftwareDownload || s == ProgrammingState.ProgramNodes || s == ProgrammingState.ReportProgrammingChanges));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(Root(), "stubs", "Backend", "Data", "software", "23001002.bin")), truck.Uds.Downloaded);
+            }
+        }
+
+        [Fact]
         public async Task AStepThatFailsEndsTheFlowAsFailed()
         {
             using (var truck = Ems())

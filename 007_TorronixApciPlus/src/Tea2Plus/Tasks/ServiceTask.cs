@@ -37,6 +37,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         private readonly TAType taType;
         private IServiceBase subscribedService;
         private bool isRequestPending = true;
+        private bool isResendAsked;
 
         protected ServiceTask(IDiagnosticServices appLayer, ushort sa, ushort ta, TAType taType, bool suppressPositiveResponse, int priority)
             : base(priority)
@@ -121,6 +122,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             lock (Lock)
             {
                 isRequestPending = true;
+                isResendAsked = true;
                 Set(TaskState.Idle);
             }
 
@@ -190,6 +192,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
             try
             {
+                isResendAsked = false;
                 var negative = parameters as NegativeConfirmParams;
                 if (negative != null)
                 {
@@ -252,8 +255,9 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
         private void CompleteIfPhysical()
         {
-            // A handler that asked for the request to be sent again keeps the task going.
-            if (taType == TAType.Physical && !isRequestPending)
+            // A handler that asked for the request to be sent again keeps the task going, also when the
+            // request has been sent again meanwhile.
+            if (taType == TAType.Physical && !isResendAsked)
             {
                 Complete(null);
             }
