@@ -13,7 +13,7 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnVehicle(null,
                 "type txtUserId TX1001", "tap Sign In", "tap menu", "tap Update Gd Data", "tap OK", "tap My Jobcards",
                 "pick gen/2026-12-15/151226061234/000001", "wait 2", "tap BtnDiscoverDongle", "wait 12", "tap OK",
-                "type txtIpAddress 127.0.0.1", "tap BtnConnectDongle", "wait 25", "tap BS6", "tap Fault", "wait 10",
+                "type txtIpAddress 127.0.0.1", "tap BtnConnectDongle", "wait 5", "tap BS6", "tap Fault", "wait 10",
                 "pick P0087-00", "tap Start", "pick Check the fuel level and the fuel filter", "back", "tap ic_gdimage.png", "pick Fuel rail pressure sensor");
 
             var info = AppSession.After(screen, "> pick P0087-00");

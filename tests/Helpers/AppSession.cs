@@ -23,7 +23,7 @@ namespace BeldaRen.Tests.Helpers
         public static readonly string[] Connect =
         {
             "type txtUserId TX1001", "tap Sign In", "pick gen/2026-12-15/151226061234/000001", "wait 2",
-            "tap BtnDiscoverDongle", "wait 12", "tap OK", "type txtIpAddress 127.0.0.1", "tap BtnConnectDongle", "wait 25"
+            "tap BtnDiscoverDongle", "wait 12", "tap OK", "type txtIpAddress 127.0.0.1", "tap BtnConnectDongle", "wait 5"
         };
 
         /// <summary>
