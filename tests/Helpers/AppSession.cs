@@ -108,7 +108,8 @@ namespace BeldaRen.Tests.Helpers
             }
         }
 
-        private static string Root()
+        /// <summary>The repository's root folder, where BeldaRen.sln is.</summary>
+        public static string Root()
         {
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "BeldaRen.sln")))

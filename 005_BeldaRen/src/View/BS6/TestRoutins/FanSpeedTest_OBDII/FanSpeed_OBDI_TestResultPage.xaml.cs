@@ -23,10 +23,9 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 			try
 			{
 				InitializeComponent();
-				obdiiValues.BindingContext = valueModel;
-				// Without the clutch test's results (a null model, or the OBD II test's values) the
-				// verdict and value labels keep their XAML defaults, but the status line is still set.
-				if (valueModel?.TestResult != null)
+				// With a null model the verdict and value labels keep their XAML defaults, but the
+				// status line is still set.
+				if (valueModel != null)
 				{
 					
 					string S_Engagement_Time_Result_Test;
