@@ -206,7 +206,6 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                     // 126 or 127 falls through and does nothing in this handler.
                     if (result[5] == "0")
                     {
-                        Status_Byte = Convert.ToInt32(result[6]);
                         string mildew_level = null;
                         double Status_Byteee = Convert.ToDouble(result[9]);
                         double Test_Status_Byte = Math.Pow(2, 0);
@@ -401,7 +400,6 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                 // synchronously. Only the first argument, Data[6], chooses the
                                 // message; the other two are ignored.
                                 strr = AddPreCondition((int)message.Result.Data[6], (int)message.Result.Data[7], (int)message.Result.Data[8]).Result;
-                        Status_Byte = (int)message.Result.Data[6];
 
                         string outputstring2 = "HRB value is : " + message.Result.Data[10].ToString();
 
