@@ -14,6 +14,7 @@ using Torronix.Apis.ProductCommunication.Adapter.Common.Factories;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.ISO15765;
+using Torronix.Apis.ProductCommunication.Scheduler.Activity.Exceptions;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Factories;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Faults;
@@ -131,6 +132,25 @@ namespace BeldaRen.Tests.Scheduler
 
                     var faults = (await responses).OfType<Iso15765FaultReaderResponse>().SelectMany(r => r.FaultResults).ToList();
                     Assert.Equal(new[] { 0xC1F3A2, 0x012345 }, faults.Select(f => ((Tea2PlusFaultIdentifier)f.Identifier).HighByte << 16 | ((Tea2PlusFaultIdentifier)f.Identifier).MiddleByte << 8 | ((Tea2PlusFaultIdentifier)f.Identifier).FailureTypeByte).ToArray());
+                }
+            }
+        }
+
+        [Fact]
+        public async Task FaultClearerReportsThatTheJ1939NodeIsNotCleared()
+        {
+            using (Truck())
+            {
+                var log = new TestLog();
+                using (var scheduler = await Connect(log))
+                {
+                    var clearer = new FaultClearer(scheduler, log, new List<NodeId> { new J1939Id("0") }, 15000);
+                    var outcome = Collect(clearer.Observable);
+                    clearer.ExecuteAsync();
+
+                    // The J1939 adapters clear no faults: the clearer ends with that error instead of completing.
+                    var error = await Assert.ThrowsAsync<ParallelExecutionException>(() => outcome);
+                    Assert.IsType<NotSupportedException>(Assert.Single(error.Exceptions));
                 }
             }
         }

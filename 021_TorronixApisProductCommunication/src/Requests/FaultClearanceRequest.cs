@@ -140,6 +140,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
             catch (Exception e)
             {
                 Log.Trace("Fail to create a FaultClearanceAdapterBuilder for tea2 nodes: " + e.Message);
+                buildAdapter.Add(new FailedBuilder(e));
             }
 
             return buildAdapter;
@@ -196,9 +197,30 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
             catch (Exception e)
             {
                 Log.Trace("Fail to create a VehicleFaultClearanceAdapterBuilder: " + e.Message);
+                buildableAdapter.Add(new FailedBuilder(e));
             }
 
             return buildableAdapter;
+        }
+
+        /// <summary>
+        /// Takes the place of a clearance step that could not be built: building it throws that
+        /// error, so its branch fails and the request ends with the error instead of completing.
+        /// </summary>
+        private sealed class FailedBuilder : IBuildable<IAdapter>
+        {
+            private readonly Exception error;
+
+            public FailedBuilder(Exception error)
+            {
+                this.error = error;
+            }
+
+            public Guid CorrelationID { get; set; }
+
+            public Guid Identifier { get; set; }
+
+            public IAdapter Build() => throw error;
         }
 
         public override ISubscriptionProxy GetSubscriptionProxy(IActivityAgent activityAgent)
