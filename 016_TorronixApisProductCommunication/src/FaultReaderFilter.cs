@@ -20,15 +20,15 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
         /// <summary>No filters should be applied</summary>
         NoFilter = 1 << 4,
         /// <summary>Read active faults</summary>
-        ActiveFaults = 1 << 5,
+        ActiveFaults = IncludeActive,
         /// <summary>Read previously active faults</summary>
-        PreviouslyActiveFaults = 1 << 6,
+        PreviouslyActiveFaults = IncludeInactive,
         /// <summary>Read pending faults</summary>
         PendingFaults = 1 << 7,
         /// <summary>Read historical faults, together with previously active faults</summary>
-        HistoricalFaults = 1 << 8,
+        HistoricalFaults = IncludeInactiveHealed,
         /// <summary>Read faults of every status, without status filtering</summary>
-        AllFaults = 1 << 9,
+        AllFaults = NoFilter,
         /// <summary>Include readiness faults: those pending confirmation</summary>
         IncludeReadiness = PendingFaults,
         /// <summary>Include hidden faults: every status, without status filtering</summary>

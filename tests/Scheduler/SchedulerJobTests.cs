@@ -126,12 +126,21 @@ namespace BeldaRen.Tests.Scheduler
                 var log = new TestLog();
                 using (var scheduler = await Connect(log))
                 {
-                    var reader = new FaultReader(scheduler, log, null, false, FaultReaderFilter.All);
-                    var responses = Collect(reader.Observable);
-                    reader.ExecuteAsync();
+                    async Task<int[]> Read(FaultReaderFilter filter)
+                    {
+                        var reader = new FaultReader(scheduler, log, null, false, filter);
+                        var responses = Collect(reader.Observable);
+                        reader.ExecuteAsync();
 
-                    var faults = (await responses).OfType<Iso15765FaultReaderResponse>().SelectMany(r => r.FaultResults).ToList();
-                    Assert.Equal(new[] { 0xC1F3A2, 0x012345 }, faults.Select(f => ((Tea2PlusFaultIdentifier)f.Identifier).HighByte << 16 | ((Tea2PlusFaultIdentifier)f.Identifier).MiddleByte << 8 | ((Tea2PlusFaultIdentifier)f.Identifier).FailureTypeByte).ToArray());
+                        var faults = (await responses).OfType<Iso15765FaultReaderResponse>().SelectMany(r => r.FaultResults).ToList();
+                        return faults.Select(f => ((Tea2PlusFaultIdentifier)f.Identifier).HighByte << 16 | ((Tea2PlusFaultIdentifier)f.Identifier).MiddleByte << 8 | ((Tea2PlusFaultIdentifier)f.Identifier).FailureTypeByte).ToArray();
+                    }
+
+                    Assert.Equal(new[] { 0xC1F3A2, 0x012345 }, await Read(FaultReaderFilter.All));
+
+                    // The status mask follows the filter: test failed, confirmed and failed since the last clear.
+                    Assert.Equal(new[] { 0xC1F3A2, 0x012345 }, await Read(FaultReaderFilter.IncludeActive | FaultReaderFilter.IncludeInactive | FaultReaderFilter.IncludeInactiveHealed));
+                    Assert.Contains(truck.Uds.Requests, r => BitConverter.ToString(r) == "19-02-29");
                 }
             }
         }
