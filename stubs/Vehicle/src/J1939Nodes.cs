@@ -65,13 +65,13 @@ namespace Vehicle
                     case Vin: return Encoding.ASCII.GetBytes(Ascii(0xF190) + "*");
                     case ComponentId: return Encoding.ASCII.GetBytes($"MDE*{Ascii(0xF187)}*{Ascii(0xF18C)}*{ecu.Data.Name}*");
                     case SoftwareId: return new byte[] { 1 }.Concat(Encoding.ASCII.GetBytes(Ascii(0xF188) + "*")).ToArray();
-                    case Dm1: case Dm12: return Dm(list.Where(f => f.State == "active"));
-                    case Dm2: case Dm23: return Dm(list.Where(f => f.State == "previous"));
-                    case Dm6: case Dm27: return Dm(list.Where(f => f.State == "pending"));
-                    case Dm28: return Dm(Enumerable.Empty<J1939FaultData>());
-                    case Dm29:
-                        byte pending = (byte)list.Count(f => f.State == "pending");
-                        return new byte[] { pending, pending, (byte)list.Count(f => f.State == "active"), (byte)list.Count(f => f.State == "previous"), 0, 0xFF, 0xFF, 0xFF };
+                    case Dm1: return Dm(list.Where(f => f.State == "active"));
+                    case Dm2: return Dm(list.Where(f => f.State == "previous"));
+                    case Dm27: return Dm(list.Where(f => f.State == "pending"));
+                    // Its faults light the amber warning lamp, not the MIL: none is emission-related, so the emission-related lists are empty.
+                    case Dm6: case Dm12: case Dm23: case Dm28: return Dm(Enumerable.Empty<J1939FaultData>());
+                    case Dm29: // regulated DTC counts: emission-related pending, all pending, MIL-on, previously MIL-on, permanent
+                        return new byte[] { 0, (byte)list.Count(f => f.State == "pending"), 0, 0, 0, 0xFF, 0xFF, 0xFF };
                     case Dm11: // clear active (and with them all diagnostic data)
                         list.Clear();
                         acknowledge = true;
