@@ -129,7 +129,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
                                         // Partial node reader results accumulate in a list shared
                                         // by every call of this handler, and the completed
                                         // response passes only its count on.
-                                        nodeResults.AddRange((x as NodeReaderResponseBase)?.NodeResults);
+                                        nodeResults.AddRange((x as NodeReaderResponseBase)?.NodeResults ?? Enumerable.Empty<Node>());
                                         log.Trace("Received response from node reader request: [" + string.Join(", ", nodeResults.Select(node => node.NodeId.Id).ToList()) + "]");
                                     }
                                 }

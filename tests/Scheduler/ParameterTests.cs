@@ -35,15 +35,17 @@ namespace BeldaRen.Tests.Scheduler
         private static readonly TimeSpan Patience = TimeSpan.FromSeconds(40);
 
         /// <summary>
-        /// NAMS: takes every parameter change reported.
+        /// NAMS: takes every parameter change and programming status reported; a kit ordered holds the parameters of <see cref="Kit"/>.
         /// </summary>
         private class Nams : IProductServices
         {
+            public readonly List<Parameter> Kit = new List<Parameter>();
+
             public Task<bool> ReportParameterChanges(List<Parameter> parameters, Product product) => Task.FromResult(true);
+            public Task<OrderSoftwareResponse> OrderSoftware(Operation operation, Product product, List<Node> nodes, string jobId) => Task.FromResult(new OrderSoftwareResponse { Parameters = Kit });
+            public Task ReportProgrammingChanges(ProgrammingStatus status, Product product, List<Node> reportedNodes) => Task.CompletedTask;
 
             public Task<Product> GetProduct(ChassisId chassisId, ContentFilterType contentFilter) => throw new NotSupportedException();
-            public Task<OrderSoftwareResponse> OrderSoftware(Operation operation, Product product, List<Node> nodes, string jobId) => throw new NotSupportedException();
-            public Task ReportProgrammingChanges(ProgrammingStatus status, Product product, List<Node> reportedNodes) => throw new NotSupportedException();
             public Task<GetAvailableCampaignsResponse> GetAvailableCampaigns(Product product, UpdateFilter updateFilter) => throw new NotSupportedException();
         }
 
@@ -73,13 +75,24 @@ namespace BeldaRen.Tests.Scheduler
                     Assert.Equal((ushort)2800, ((ScalarValue<ushort>)read.Value).Value);
 
                     var changed = new Parameter(read.ParameterCode, read.ParameterGroup, read.MetaData, new ScalarValue<ushort>(3000, "rpm", "rpm"), read.AccessMode, read.SourceNodes);
-                    var writer = new ParameterWriter(scheduler, "XW000002", new List<Parameter> { changed }, log, new Nams(), new Product(new ProductId("YV2A4C2A1VB123456")));
+                    var nams = new Nams();
+                    var product = new Product(new ProductId("YV2A4C2A1VB123456"));
+                    var writer = new ParameterWriter(scheduler, "XW000002", new List<Parameter> { changed }, log, nams, product);
                     var written = writer.Observable.ToList().ToTask().WaitAsync(Patience);
                     writer.ExecuteAsync();
                     await written;
 
                     Assert.Contains(ecu.Requests, r => BitConverter.ToString(r) == "2E-F4-0C-0B-B8");
                     Assert.Equal((ushort)3000, ((ScalarValue<ushort>)Assert.Single(await Read(scheduler, log)).Value).Value);
+
+                    // A kit reads the nodes (their minimal read names the unit faulty, as it reads no main software) and writes what NAMS orders.
+                    nams.Kit.Add(new Parameter(read.ParameterCode, read.ParameterGroup, read.MetaData, new ScalarValue<ushort>(3100, "rpm", "rpm"), read.AccessMode, read.SourceNodes));
+                    var kit = new ParameterWriterKit(scheduler, "XW000002", "85004002", new List<Parameter>(), log, nams, product);
+                    var kitWritten = kit.Observable.ToList().ToTask().WaitAsync(Patience);
+                    kit.ExecuteAsync();
+                    await kitWritten;
+
+                    Assert.Contains(ecu.Requests, r => BitConverter.ToString(r) == "2E-F4-0C-0C-1C");
                 }
             }
         }
