@@ -41,7 +41,10 @@ namespace Torronix.Apis.Logging.FileLogProvider
         {
             if (severity >= CurrentSeverity)
             {
-                this.buffer.Add(logMessage);
+                lock (this.lockObject)
+                {
+                    this.buffer.Add(logMessage);
+                }
             }
         }
 

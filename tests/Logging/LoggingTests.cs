@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Torronix.Apis.Logging;
 using Torronix.Apis.Logging.FileLogProvider;
 using Torronix.Apis.Logging.Log4Net;
@@ -71,6 +73,30 @@ namespace BeldaRen.Tests.Logging
             Assert.True(done.Wait(5000));
             Assert.Matches(@"\d{4}-\d{2}-\d{2}_\d{2}_\d{2}_\d{2}\.log$", written);
             Assert.Equal(new[] { "first", "second" }, File.ReadAllLines(written));
+        }
+
+        [Fact]
+        public void FileProviderKeepsEveryLineWrittenFromSeveralThreads()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "filelog-" + Guid.NewGuid());
+            using (var stop = new CancellationTokenSource())
+            {
+                var provider = new FileProvider(new FileProviderSettings(directory, 500), Severity.Info, stop.Token);
+                Parallel.For(0, 4, thread =>
+                {
+                    for (int i = 0; i < 5000; i++) provider.Write($"{thread} {i}", Severity.Info);
+                });
+
+                // Cancelled, the provider writes out what it still holds.
+                stop.Cancel();
+                int Lines()
+                {
+                    try { return Directory.GetFiles(directory).Sum(file => File.ReadAllLines(file).Length); }
+                    catch (IOException) { return -1; }
+                }
+
+                Assert.True(SpinWait.SpinUntil(() => Lines() == 20000, 5000), $"{Lines()} of 20000 lines written");
+            }
         }
 
         [Fact]
