@@ -2,11 +2,14 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using BeldaRen.Tests.Helpers;
 using Torronix.Apis.Logging;
 using Torronix.Apis.Logging.FileLogProvider;
 using Torronix.Apis.Logging.Log4Net;
+using Torronix.Apis.ProductCommunication.Adapter.Common.ApciLogging;
 using Xunit;
 
 namespace BeldaRen.Tests.Logging
@@ -97,6 +100,35 @@ namespace BeldaRen.Tests.Logging
 
                 Assert.True(SpinWait.SpinUntil(() => Lines() == 20000, 5000), $"{Lines()} of 20000 lines written");
             }
+        }
+
+        private class NoFlusher : IApciLogFlusher
+        {
+            public void Flush()
+            {
+            }
+        }
+
+        [Fact]
+        public void ApciModuleLogIntegrationLogsEachApiLineOfAChunkAlone()
+        {
+            // One chunk of 100 lines that starts and ends with an API line.
+            var lines = new[] { "API ReadDtc ExecuteAsync" }.Concat(Enumerable.Range(1, 98).Select(i => "line " + i)).Concat(new[] { "API ReadDtc Completion" });
+            var stream = new ThreadSafeMemoryStream();
+            var bytes = Encoding.UTF8.GetBytes(string.Join("\n", lines) + "\n");
+            stream.Write(bytes, 0, bytes.Length);
+            var log = new TestLog();
+            using (var stop = new CancellationTokenSource())
+            {
+                new ApciModuleLogIntegration(stream, log, new NoFlusher(), stop.Token, 10);
+                SpinWait.SpinUntil(() => stream.Length == 0 && log.Lines.Count >= 3, 5000);
+                Thread.Sleep(100);
+                stop.Cancel();
+            }
+
+            Assert.Equal(new[] { "INFO", "TRACE", "INFO" }, log.Lines.Select(line => line.Split(' ')[0]).ToArray());
+            Assert.EndsWith("API ReadDtc ExecuteAsync", log.Lines.First());
+            Assert.EndsWith("API ReadDtc Completion", log.Lines.Last());
         }
 
         [Fact]

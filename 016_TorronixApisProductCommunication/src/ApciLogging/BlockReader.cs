@@ -1,8 +1,8 @@
 /*
  * Splits log lines into blocks: consecutive ordinary lines form one block, and each line matching
- * the API ExecuteAsync or Completion pattern comes back alone on the following call. Null marks
+ * the API ExecuteAsync or Completion pattern comes back alone as the next block. Null marks
  * the end. Example: [a, b, API ExecuteAsync x, c] yields [a, b], then [API ExecuteAsync x], then
- * [c], then null. A matching first line yields an empty block first.
+ * [c], then null.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -32,16 +32,16 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.ApciLogging
         {
             var logEntries = new List<string>();
 
-            if (position >= logs.Count)
-            {
-                return null;
-            }
-
             if (regexMatch != null)
             {
                 logEntries.Add(regexMatch);
                 regexMatch = null;
                 return logEntries;
+            }
+
+            if (position >= logs.Count)
+            {
+                return null;
             }
             
             for (int i = position; i < logs.Count; i++)
@@ -51,7 +51,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.ApciLogging
                 {
                     regexMatch = logs[i];
                     position++;
-                    return logEntries;
+                    return logEntries.Any() ? logEntries : ReadNextBlock();
                 }
 
                 logEntries.Add(logs[i]);
