@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using BeldaRen.Tests.Helpers;
 using Xunit;
@@ -46,14 +47,25 @@ namespace BeldaRen.Tests.App
             Assert.DoesNotContain("Programming completed!", screen);
         }
 
+        /// <summary>
+        /// The IECU moved from MDE12-062001 (vehicle-moved-ecu.json) is replaced as a unit of another chassis: programmed with the
+        /// software for its hardware (its first download breaks off and is retried), it then holds the vehicle's chassis id, so the
+        /// programming page offers the software update again.
+        /// </summary>
         [Fact]
-        public void ReplacedHardwareIsProgrammedWithTheSoftwareForIt()
+        public void AMovedControlUnitIsReplacedAndThenHoldsTheVehiclesChassis()
         {
-            var screen = Run(new[] { "tap Replace Hardware", "tap BtnBlankOrDifferentEcu", "pick EMS", "tap Replace", "tap btnProgrammingStart" }.Concat(Finish).ToArray());
+            var vehicle = Path.Combine(AppSession.Root(), "stubs", "Vehicle", "Data", "vehicle-moved-ecu.json");
+            var screen = AppSession.RunOnVehicle(vehicle, AppSession.Connect.Concat(new[] { "pick EMS | MDE12061234", "wait 20", "tap BS6", "tap Advance Diagnostic", "tap Programming",
+                "tap Replace Hardware", "tap BtnBlankOrDifferentEcu", "pick IECU", "tap Replace", "tap btnProgrammingStart", "tap Retry" }).Concat(Finish).ToArray());
 
+            Assert.Contains("[button] Update Software (BtnUpdateSoftWare) (disabled)", AppSession.After(screen, "> tap Programming"));
             Assert.Contains("Replace node nodes", AppSession.After(screen, "> tap Replace", last: true));
             Assert.Contains("Programming completed!", screen);
-            Assert.Contains("MSW | 23001002 | 23001002", AppSession.After(screen, "> back", last: true));
+            var programming = AppSession.After(screen, "> tap OK", last: true);
+            Assert.Contains("[button] Update Software (BtnUpdateSoftWare)", programming);
+            Assert.DoesNotContain("[button] Update Software (BtnUpdateSoftWare) (disabled)", programming);
+            Assert.Contains("MSW | 23002002 | 23002002", AppSession.After(screen, "> back", last: true));
         }
 
         [Fact]

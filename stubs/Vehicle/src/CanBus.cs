@@ -20,7 +20,7 @@ namespace Vehicle
         {
             can = data.Can;
             j1939 = data.J1939;
-            Ecus = data.Ecus.Select(e => new UdsEcu(e, data.Vin, e.ChassisId ?? data.ChassisId)).ToList();
+            Ecus = data.Ecus.Select(e => new UdsEcu(e, data.Vin, data.ChassisId)).ToList();
             J1939 = new J1939Nodes(this, Ecus.Where(e => e.Data.J1939Address.HasValue).ToList(), data.Vin);
         }
 

@@ -28,11 +28,14 @@ namespace Vehicle
         private int downloadSize;
         private byte downloadSequence;
 
-        private readonly string chassisId;
+        private readonly string vehicleChassisId;
+        private string chassisId;
 
-        public UdsEcu(EcuData data, string vin, string chassisId)
+        /// <summary>An ECU of the vehicle with the given VIN and chassis id; one moved from another vehicle holds its own chassis id (EcuData.ChassisId) until its memory is erased for programming.</summary>
+        public UdsEcu(EcuData data, string vin, string vehicleChassisId)
         {
-            this.chassisId = chassisId ?? string.Empty;
+            this.vehicleChassisId = vehicleChassisId ?? string.Empty;
+            chassisId = data.ChassisId ?? this.vehicleChassisId;
             Data = data;
             Address = Convert.ToByte(data.Address, 16);
             values[0xF190] = Encoding.ASCII.GetBytes(vin);
@@ -198,15 +201,28 @@ namespace Vehicle
             }
 
             byte type = (byte)(r[1] & 0x7F);
-            if ((type == 0x01 || type == 0x02) && r.Length != 3 || type == 0x0A && r.Length != 2)
+            if ((type == 0x01 || type == 0x02) && r.Length != 3 || type == 0x0A && r.Length != 2 || type == 0x06 && r.Length != 6 || type == 0x08 && r.Length != 4)
             {
-                return Nrc(0x19, type == 0x01 || type == 0x02 || type == 0x0A ? (byte)0x13 : (byte)0x12);
+                return Nrc(0x19, type == 0x01 || type == 0x02 || type == 0x0A || type == 0x06 || type == 0x08 ? (byte)0x13 : (byte)0x12);
             }
 
-            byte mask = type == 0x0A ? (byte)0xFF : r[2];
+            byte mask = type == 0x0A ? (byte)0xFF : type == 0x08 ? r[3] : r[2];
             var matching = faults.Where(f => type == 0x0A || (Hex.Parse(f.Status)[0] & mask) != 0).ToList();
             switch (type)
             {
+                case 0x06:
+                    return ExtendedData(r);
+                case 0x08:
+                    var bySeverity = new List<byte> { 0x59, 0x08, 0xFF };
+                    foreach (var fault in matching.Where(f => (Hex.Parse(f.Severity).FirstOrDefault() & r[2]) != 0))
+                    {
+                        bySeverity.Add(Hex.Parse(fault.Severity)[0]);
+                        bySeverity.Add(0x00);
+                        bySeverity.AddRange(fault.Bytes());
+                        bySeverity.Add(Hex.Parse(fault.Status)[0]);
+                    }
+
+                    return bySeverity.ToArray();
                 case 0x01:
                     return new byte[] { 0x59, 0x01, 0xFF, 0x01, (byte)(matching.Count >> 8), (byte)matching.Count };
                 case 0x02:
@@ -222,6 +238,37 @@ namespace Vehicle
                 default:
                     return Nrc(0x19, 0x12);
             }
+        }
+
+        /// <summary>
+        /// The extended data records of one stored fault (19 06): 10 and 11 the UTC times it first and last failed (seconds
+        /// since 1970), 20 its occurrence counter; FF asks for all. A record the fault holds no value for is left out.
+        /// </summary>
+        private byte[] ExtendedData(byte[] r)
+        {
+            var fault = faults.FirstOrDefault(f => f.Bytes().SequenceEqual(r.Skip(2).Take(3)));
+            byte record = r[5];
+            if (fault == null || record != 0x10 && record != 0x11 && record != 0x20 && record != 0xFF)
+            {
+                return Nrc(0x19, 0x31);
+            }
+
+            var answer = new List<byte> { 0x59, 0x06 };
+            answer.AddRange(fault.Bytes());
+            answer.Add(Hex.Parse(fault.Status)[0]);
+            void Add(byte number, long? value, int length)
+            {
+                if (value.HasValue && (record == number || record == 0xFF))
+                {
+                    answer.Add(number);
+                    answer.AddRange(Encode(value.Value, length));
+                }
+            }
+
+            Add(0x10, fault.FirstFailed?.ToUnixTimeSeconds(), 4);
+            Add(0x11, fault.LastFailed?.ToUnixTimeSeconds(), 4);
+            Add(0x20, fault.Occurrences, 2);
+            return answer.ToArray();
         }
 
         private byte[] ReadDids(byte[] r)
@@ -532,12 +579,22 @@ namespace Vehicle
             return new byte[] { 0x67, type };
         }
 
-        /// <summary>The programming routines erase memory (FF00), check the downloaded module (0202) and check programming dependencies (FF01): in the programming session, with security access, they pass (status 0).</summary>
+        /// <summary>
+        /// The programming routines erase memory (FF00), check the downloaded module (0202) and check programming dependencies (FF01): in the
+        /// programming session, with security access, they pass (status 0). Erasing drops the chassis id an ECU brought from another vehicle:
+        /// from then on it holds the vehicle's, which the vehicle's other ECUs give it.
+        /// </summary>
         private byte[] ProgrammingRoutine(ushort id)
         {
             if (unlockedLevel == 0)
             {
                 return Nrc(0x31, 0x33);
+            }
+
+            if (id == 0xFF00 && chassisId != vehicleChassisId)
+            {
+                chassisId = vehicleChassisId;
+                Console.WriteLine($"{Data.Name}: memory erased, takes the vehicle's chassis id {chassisId}");
             }
 
             return new byte[] { 0x71, 0x01, (byte)(id >> 8), (byte)id, 0x00 };

@@ -59,6 +59,11 @@ namespace Vehicle
     {
         public string Dtc { get; set; }
         public string Status { get; set; }
+        /// <summary>The DTC severity byte (ISO 14229-1: 20 maintenance only, 40 check at next halt, 80 check immediately), or none.</summary>
+        public string Severity { get; set; }
+        public int? Occurrences { get; set; }
+        public DateTimeOffset? FirstFailed { get; set; }
+        public DateTimeOffset? LastFailed { get; set; }
 
         /// <summary>The three DTC bytes of UDS: the SAE J2012 code in two bytes (P/C/B/U in the top bits) and failure type 00.</summary>
         public byte[] Bytes()
