@@ -113,6 +113,10 @@ namespace BeldaRen.View.ConnectDongle
                     // their base model.
                     txtModelName.Text = jobCardSession.vehicle_model.parent == null ? jobCardSession.vehicle_model.name : jobCardSession.vehicle_model.parent.name;
                     txtStatus.Text = jobCardSession.status;
+                    // The flash records name the session's model, its sub model and model year.
+                    App.vehicle_model = txtModelName.Text;
+                    App.sub_model = jobCardSession.vehicle_model.name;
+                    App.model_year = jobCardSession.vehicle_model.model_year;
 
                 }
                 else if (jobCardSession == null && App.IsOffline)

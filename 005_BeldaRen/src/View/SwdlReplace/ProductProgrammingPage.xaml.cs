@@ -83,6 +83,7 @@ namespace BeldaRen.View.SwdlReplace
                 // it receives the current node list and not the one captured when the page was
                 // created.
                 var readProduct = await GetPhysicalProduct();
+                App.before_flash_sw_part_no = readProduct.Nodes.FirstOrDefault(x => x.NodeId.Id == App.ecu_id)?.Modules.FirstOrDefault(x => x.Type == ModuleType.AppSoftware)?.PartNumber;
 
                 if (!isCached)
                 {

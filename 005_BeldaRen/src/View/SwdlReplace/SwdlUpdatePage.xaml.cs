@@ -130,6 +130,9 @@ namespace BeldaRen.View.SwdlReplace
             // With EMS (1.1.0) and ACM (2.1.0) selected, this gives "Update EMS, ACM (1.1.0),
             // (2.1.0)". Order follows physicalProduct.Nodes.
             operationDescription = "Update " + listECU + " " + listNodeid;
+            // The unit picked is the one the flash record names.
+            App.ecu = listECU;
+            App.ecu_id = temp1.FirstOrDefault();
             // An empty selection is caught here, before any operation is built, and the alert
             // names the current operation type.
             if (selectedNodes.Count == 0)

@@ -1,4 +1,4 @@
-// Stands in for the app's backend's flash records of a job-card session (analyze/job-card-session/{id}/flash-record/): kept in the RecordStore.
+// Stands in for the app's backend's flash records of a job-card session (analyze/job-card-session/{id}/flash-record/): kept in the RecordStore and written to the server's log.
 using Microsoft.AspNetCore.Routing;
 
 namespace Backend.AppBackend
@@ -17,6 +17,7 @@ namespace Backend.AppBackend
                 var record = body.DeepClone().AsObject();
                 record["id"] = number;
                 record["job_card_session"] = session.Id;
+                System.Console.WriteLine($"Flash record of session {session.SessionId}: {record.ToJsonString()}");
                 return record;
             });
         }
