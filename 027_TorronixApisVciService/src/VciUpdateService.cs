@@ -362,7 +362,7 @@ namespace Torronix.Apis.VciService
 
         private string GetPackageFilePath(string fileName, bool deleteExisting)
         {
-            var filePath = documentsFolder.TrimEnd('\\') + "\\" + fileName;
+            var filePath = Path.Combine(documentsFolder, fileName);
             if (deleteExisting)
             {
                 TryDeletePackageFile(filePath);

@@ -1,5 +1,16 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Reactive.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using BeldaRen.Tests.Helpers;
+using BeldaRen.Tests.Scheduler;
+using Torronix.Apis.VciService;
 using Torronix.Apis.VciService.Exceptions;
 using Torronix.Apis.VciService.Model;
 using Torronix.Apis.VciService.SlpParser;
@@ -26,6 +37,53 @@ namespace BeldaRen.Tests.Foundation
             Assert.Equal(ConnectionType.Infra, device.ConnectionType);
             Assert.Equal(IPAddress.Loopback, device.IP);
             Assert.Equal(70, Assert.Single(device.WlanSignalStrength).Strength);
+        }
+
+        /// <summary>The dongle of the vehicle stand-in (its web service and RP1210 on free ports of 127.0.0.1) and the gateway's firmware packages of the server stand-in.</summary>
+        [Fact]
+        public async Task TheDongleIsReadRenamedAndGetsTheNewerFirmware()
+        {
+            var ports = Enumerable.Range(0, 3).Select(i => new TcpListener(IPAddress.Loopback, 0)).ToList();
+            ports.ForEach(l => l.Start());
+            var numbers = ports.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToList();
+            ports.ForEach(l => l.Stop());
+            var vehicleDll = Path.Combine(AppSession.Root(), "stubs", "Vehicle", "bin", new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name, "net10.0", "Vehicle.dll");
+            using (var backend = new ProductProgrammingTests.Backend())
+            using (var vehicle = Process.Start(new ProcessStartInfo("dotnet", $"\"{vehicleDll}\" --address 127.0.0.1 --port {numbers[0]} --tls-port {numbers[1]} --http-port {numbers[2]}") { RedirectStandardOutput = true }))
+            {
+                try
+                {
+                    vehicle.BeginOutputReadLine();
+                    var dongle = "127.0.0.1:" + numbers[2];
+                    var inquirer = new DeviceInquirer(new Torronix.Apis.VciService.HttpClient());
+                    VciDevice status = null;
+                    for (var i = 0; i < 300 && status == null; i++)
+                    {
+                        try { status = inquirer.Inquire(dongle); } catch (AggregateException) { Thread.Sleep(100); }
+                    }
+
+                    Assert.Equal(104321, status.SerialNumber);
+                    Assert.Equal("Vocom II", status.DeviceName);
+                    Assert.Equal(DeviceStatus.Idle, status.DeviceStatus);
+
+                    Assert.True(await new VciConfiguration(new TestLog(), new Torronix.Apis.VciService.HttpClient()).SetConfiguration(dongle, "Workshop bay 3"));
+                    Assert.Equal("Workshop bay 3", inquirer.Inquire(dongle).DeviceName);
+
+                    var updates = new VciUpdateService(backend.BaseUrl, new TestLog(), new Torronix.Apis.VciService.HttpClient());
+                    var info = updates.GetUpdateInfo(backend.Token, "104321", status.DeviceVariant, status.PackageVersion);
+                    Assert.True(info.NewerPackageExists);
+                    Assert.Equal("2.6.0", info.ServerPackageVersion);
+                    await updates.DownloadPackage(backend.Token, "104321", status.DeviceVariant).LastAsync();
+                    Assert.True(await updates.InstallPackageTask(dongle));
+                    Assert.Equal("2.6.0", inquirer.Inquire(dongle).PackageVersion);
+                    Assert.False(updates.GetUpdateInfo(backend.Token, "104321", status.DeviceVariant, "2.6.0").NewerPackageExists);
+                }
+                finally
+                {
+                    vehicle.Kill(true);
+                    vehicle.WaitForExit();
+                }
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BeldaRen.Tests.Helpers;
+using BeldaRen.Tests.Scheduler;
 using Newtonsoft.Json.Linq;
 using Torronix.Apis.Configuration;
 using Torronix.Apis.Logging;
@@ -43,6 +44,21 @@ namespace BeldaRen.Tests.Logging
             Assert.Equal(new[] { "dongle lost" }, first["Logs"].Values<string>());
             Assert.Equal("device-1", (string)first["DeviceId"]);
             Assert.Equal(new[] { "voltage low" }, JArray.Parse(uploads[1].Body).Values<string>());
+        }
+
+        [Fact]
+        public async Task UploadedLinesReachTheGatewayStandIn()
+        {
+            using var backend = new ProductProgrammingTests.Backend();
+            using var cancel = new CancellationTokenSource();
+            var provider = new OnlineLoggerProvider(Severity.Info, new TestDeviceIdReader(), 20, cancel.Token);
+            provider.SetPingAccessGateway(new ServicesGatewayFactory(new ProductProgrammingTests.SignedIn(backend.Token), new TestLog(), new PingAccessConfig(backend.BaseUrl, null)).CreatePingAccessGateway());
+
+            provider.Write("dongle lost", Severity.Error);
+            await WaitFor(() => backend.Output.Contains("Online log of device device-1: dongle lost"));
+            cancel.Cancel();
+
+            Assert.Contains("Online log of device device-1: dongle lost", backend.Output);
         }
 
         [Fact]

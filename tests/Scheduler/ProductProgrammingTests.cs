@@ -15,7 +15,9 @@ using BeldaRen.Tests.Helpers;
 using Torronix.Apis.ClientServices.Factory;
 using Torronix.Apis.Configuration;
 using Torronix.Apis.Domain.Products;
+using Torronix.Apis.ClientServices;
 using Torronix.Apis.Fido;
+using Torronix.Apis.Nams.GetAvailableCampaigns;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Factories;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
@@ -93,6 +95,43 @@ namespace BeldaRen.Tests.Scheduler
         }
 
         [Fact]
+        public async Task ACampaignOpenForTheProductIsProgrammedAndThenNoLongerOffered()
+        {
+            using (var truck = Ems())
+            using (var backend = new Backend())
+            {
+                var services = Services(backend, new TestLog());
+                Product product = null;
+                var programming = await Programming(backend, truck, new TestLog(), async read =>
+                {
+                    product = read;
+                    var campaign = Assert.Single((await services.GetAvailableCampaigns(read, UpdateFilter.Campaign)).Campaigns);
+                    Assert.Equal("1100231", campaign.CampaignNo);
+                    return new CampaignOperationDefinition(campaign, read.Nodes.ToList(), false);
+                });
+                var done = new TaskCompletionSource<Exception>();
+                programming.Observable.Subscribe(
+                    response =>
+                    {
+                        if (response is KeyCyclingResponse)
+                        {
+                            truck.Uds.Dids[0xF181] = Software("23001002");
+                            programming.Retry();
+                        }
+
+                        if (response is ActionErrorResponse) done.TrySetResult(new Exception("The campaign's flow stopped"));
+                    },
+                    e => done.TrySetResult(e),
+                    () => done.TrySetResult(null));
+                programming.ExecuteAsync();
+
+                Assert.Null(await done.Task.WaitAsync(Patience));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(Root(), "stubs", "Backend", "Data", "software", "23001002.bin")), truck.Uds.Downloaded);
+                Assert.Empty((await services.GetAvailableCampaigns(product, UpdateFilter.Campaign)).Campaigns);
+            }
+        }
+
+        [Fact]
         public async Task AStepThatFailsEndsTheFlowAsFailed()
         {
             using (var truck = Ems())
@@ -124,8 +163,8 @@ namespace BeldaRen.Tests.Scheduler
             }
         }
 
-        /// <summary>An update of the unit as the app builds it: the product read from the vehicle, the gateway's services and Fido.</summary>
-        private static async Task<IProductProgramming> Programming(Backend backend, FakeDongle truck, TestLog log)
+        /// <summary>An update of the unit (or the operation made for the product) as the app builds it: the product read from the vehicle, the gateway's services and Fido.</summary>
+        private static async Task<IProductProgramming> Programming(Backend backend, FakeDongle truck, TestLog log, Func<Product, Task<OperationDefinition>> operation = null)
         {
             var authentication = new SignedIn(backend.Token);
             var gatewayConfig = new PingAccessConfig(backend.BaseUrl, null);
@@ -143,10 +182,12 @@ namespace BeldaRen.Tests.Scheduler
             }
 
             var repository = new FileStorage();
-            return new ProductProgrammingFactory().CreateProductProgramming(scheduler, "XW000002", new UpdateOperationDefinition(product.Nodes.ToList(), false), log,
-                new ProductServicesFactory(authentication, log, gatewayConfig, new TestDeviceIdReader()).CreateProductServices(),
-                new FileDownloader(repository, new FidoClient(backend.BaseUrl + "/Fido.Server", log), log), repository, product);
+            return new ProductProgrammingFactory().CreateProductProgramming(scheduler, "XW000002", operation == null ? new UpdateOperationDefinition(product.Nodes.ToList(), false) : await operation(product), log,
+                Services(backend, log), new FileDownloader(repository, new FidoClient(backend.BaseUrl + "/Fido.Server", log), log), repository, product);
         }
+
+        private static IProductServices Services(Backend backend, TestLog log) =>
+            new ProductServicesFactory(new SignedIn(backend.Token), log, new PingAccessConfig(backend.BaseUrl, null), new TestDeviceIdReader()).CreateProductServices();
 
         private static string Root()
         {
@@ -159,10 +200,11 @@ namespace BeldaRen.Tests.Scheduler
             return root;
         }
 
-        /// <summary>The server stand-in on a free port of 127.0.0.1, with an access token of its sign-in service.</summary>
-        private sealed class Backend : IDisposable
+        /// <summary>The server stand-in on a free port of 127.0.0.1, with an access token of its sign-in service and what it wrote to its log.</summary>
+        internal sealed class Backend : IDisposable
         {
             private readonly Process process;
+            private readonly StringBuilder output = new StringBuilder();
             private readonly string dataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "beldaren-test-" + Guid.NewGuid().ToString("N"))).FullName;
 
             public Backend()
@@ -177,7 +219,7 @@ namespace BeldaRen.Tests.Scheduler
                 var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + BaseUrl) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
                 info.Environment["BELDAREN_DATA"] = dataFolder;
                 process = Process.Start(info);
-                process.OutputDataReceived += (sender, e) => { };
+                process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
                 process.ErrorDataReceived += (sender, e) => { };
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
@@ -204,6 +246,11 @@ namespace BeldaRen.Tests.Scheduler
 
             public string Token { get; }
 
+            public string Output
+            {
+                get { lock (output) return output.ToString(); }
+            }
+
             public void Dispose()
             {
                 process.Kill(true);
@@ -213,7 +260,7 @@ namespace BeldaRen.Tests.Scheduler
         }
 
         /// <summary>Signed in with the given access token.</summary>
-        private sealed class SignedIn : IAuthenticationService
+        internal sealed class SignedIn : IAuthenticationService
         {
             private readonly string token;
 

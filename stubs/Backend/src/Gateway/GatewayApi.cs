@@ -27,6 +27,8 @@ namespace Backend.Gateway
             ProductHistoryApi.Map(gateway, signedIn, data);
             ApciOnlineApi.Map(gateway, data);
             DongleAuthApi.Map(gateway);
+            OnlineLogsApi.Map(gateway);
+            VciUpdateApi.Map(gateway, data);
             FidoApi.Map(site, data);
         }
 

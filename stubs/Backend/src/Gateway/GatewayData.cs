@@ -22,6 +22,12 @@ namespace Backend.Gateway
 
         public List<JsonObject> Software { get; private set; }
         public List<JsonObject> Kits { get; private set; }
+
+        /// <summary>The service campaigns: number, description and operations (ECU, software it brings).</summary>
+        public List<JsonObject> Campaigns { get; private set; }
+
+        /// <summary>The dongle's firmware packages: device variant, version and file.</summary>
+        public List<JsonObject> VciPackages { get; private set; }
         public JsonObject OnlineTexts { get; private set; }
         public string SoftwareFolder { get; private set; }
 
@@ -44,6 +50,8 @@ namespace Backend.Gateway
                 Products = products["products"].AsArray().OfType<JsonObject>().ToList(),
                 Software = software["software"].AsArray().OfType<JsonObject>().ToList(),
                 Kits = software["kits"].AsArray().OfType<JsonObject>().ToList(),
+                Campaigns = software["campaigns"].AsArray().OfType<JsonObject>().ToList(),
+                VciPackages = software["vci_packages"].AsArray().OfType<JsonObject>().ToList(),
                 OnlineTexts = Read(folder, "apci-online.json").AsObject(),
                 SoftwareFolder = Path.Combine(folder, "software")
             };

@@ -1,4 +1,4 @@
-// Stands in for the maker's NAMS embedded-software service (map/nams/v3/api/EmbeddedSoftware/…): product configuration, software orders and reports of programming and parameter changes.
+// Stands in for the maker's NAMS embedded-software service (map/nams/v3/api/EmbeddedSoftware/…): product configuration, the campaigns open for a product, software orders and reports of programming and parameter changes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,8 +25,8 @@ namespace Backend.Gateway
 
         public static void Map(IEndpointRouteBuilder gateway, GatewayData data)
         {
-            // Software orders by job id: the product, the kit and the software per ECU they were ordered for, until their programming is reported.
-            var orders = new ConcurrentDictionary<string, (JsonObject Product, string Kit, List<(string Ecu, string Software)> Software)>();
+            // Software orders by job id: the product, the kit or campaign (and the product's list it goes on once applied) and the software per ECU they were ordered for, until their programming is reported.
+            var orders = new ConcurrentDictionary<string, (JsonObject Product, string AppliedList, string Applied, List<(string Ecu, string Software)> Software)>();
             var nams = gateway.MapGroup("/nams/v3/api/EmbeddedSoftware");
 
             nams.MapPost("/GetProductConfiguration", async (HttpRequest request) =>
@@ -57,6 +57,7 @@ namespace Backend.Gateway
 
                 var type = (string)body["Operation"]?["Type"];
                 var kitNumber = (string)body["Operation"]?["KitNo"];
+                var campaignNumber = (string)body["Operation"]?["CampaignNo"];
                 var packages = new JsonArray();
                 var references = new JsonArray();
                 var ordered = new List<(string Ecu, string Software)>();
@@ -83,6 +84,16 @@ namespace Backend.Gateway
                         }
 
                         targets = new List<(JsonObject, JsonObject)> { (node, data.FindSoftware((string)kit["software"])) };
+                    }
+                    else if (type == "Campaign")
+                    {
+                        if (!OpenCampaigns(data, product).Any(c => (string)c["campaign_number"] == campaignNumber))
+                        {
+                            return Error(447, "Campaign not applicable.", $"Campaign {campaignNumber} is not open for {GatewayData.ChassisReference(product)}.");
+                        }
+
+                        targets = data.Campaigns.First(c => (string)c["campaign_number"] == campaignNumber)["operations"].AsArray()
+                            .Select(o => (Nodes(product).First(n => (string)n["ecu"] == (string)o["ecu"]), data.FindSoftware((string)o["software"]))).ToList();
                     }
                     else if (type == "Update" || type == "Replace")
                     {
@@ -137,7 +148,8 @@ namespace Backend.Gateway
                     }
                 }
 
-                orders[(string)body["Requester"]?["JobId"] ?? string.Empty] = (product, type == "GenericUpdate" ? kitNumber : null, ordered);
+                orders[(string)body["Requester"]?["JobId"] ?? string.Empty] = type == "GenericUpdate" ? (product, "applied_kits", kitNumber, ordered)
+                    : (product, "applied_campaigns", type == "Campaign" ? campaignNumber : null, ordered);
                 return Answer(message, new JsonObject
                 {
                     ["IsChangesCommitted"] = false,
@@ -148,7 +160,7 @@ namespace Backend.Gateway
                 });
             });
 
-            // A successful report puts the reported modules and then the ordered software on the product's ECUs and marks an ordered kit as applied.
+            // A successful report puts the reported modules and then the ordered software on the product's ECUs and marks an ordered kit or campaign as applied.
             nams.MapPost("/ReportProgrammingChanges", async (HttpRequest request) =>
             {
                 var message = await ReadMessage(request);
@@ -184,14 +196,43 @@ namespace Backend.Gateway
                             }
                         }
 
-                        if (order.Kit != null && order.Product == product)
+                        if (order.Applied != null && order.Product == product)
                         {
-                            (product["applied_kits"] ??= new JsonArray()).AsArray().Add(order.Kit);
+                            (product[order.AppliedList] ??= new JsonArray()).AsArray().Add(order.Applied);
                         }
                     }
                 }
 
                 return Answer(message, new JsonObject());
+            });
+
+            // The campaigns open for the product: each operation names the ECU it programs (node id) and its number.
+            nams.MapPost("/GetAvailableUpdates", async (HttpRequest request) =>
+            {
+                var message = await ReadMessage(request);
+                var product = data.FindProduct(message["Body"]?["ProductId"]);
+                if (product == null)
+                {
+                    return Error(400, "Product not found.", "The product of the request is not known.");
+                }
+
+                lock (product)
+                {
+                    return Answer(message, new JsonObject
+                    {
+                        ["Updates"] = new JsonArray(OpenCampaigns(data, product).Select(c => (JsonNode)new JsonObject
+                        {
+                            ["SccNumber"] = (string)c["campaign_number"],
+                            ["Description"] = (string)c["description"],
+                            ["Operations"] = new JsonArray(c["operations"].AsArray().Select(o => (JsonNode)new JsonObject
+                            {
+                                ["NodeId"] = NodeJson(data, (string)o["ecu"], null, null, null)["NodeId"].DeepClone(),
+                                ["Number"] = (string)o["number"],
+                                ["Description"] = (string)o["description"]
+                            }).ToArray())
+                        }).ToArray())
+                    });
+                }
             });
 
             // The reported values are kept on the product, by parameter code.
@@ -231,6 +272,18 @@ namespace Backend.Gateway
         private static IEnumerable<JsonObject> Nodes(JsonObject product)
         {
             return product["nodes"].AsArray().OfType<JsonObject>();
+        }
+
+        /// <summary>
+        /// The campaigns not yet applied to the product whose every operation finds its ECU on it with hardware its
+        /// software runs on, and at least one of them with other software than that.
+        /// </summary>
+        private static IEnumerable<JsonObject> OpenCampaigns(GatewayData data, JsonObject product)
+        {
+            return data.Campaigns.Where(c => product["applied_campaigns"]?.AsArray().Any(a => (string)a == (string)c["campaign_number"]) != true
+                && c["operations"].AsArray().All(o => Nodes(product).Any(n => (string)n["ecu"] == (string)o["ecu"]
+                    && data.FindSoftware((string)o["software"])["hardware"].AsArray().Any(h => (string)h == (string)n["hardware"])))
+                && c["operations"].AsArray().Any(o => Nodes(product).Any(n => (string)n["ecu"] == (string)o["ecu"] && (string)n["software"] != (string)o["software"])));
         }
 
         private static async Task<JsonNode> ReadMessage(HttpRequest request)
