@@ -7,6 +7,7 @@ using Torronix.ApciPlus.Communication;
 using Torronix.ApciPlus.Communication.ApplicationLayerBase;
 using Torronix.ApciPlus.Communication.Iso15765.NetworkLayer;
 using Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler;
+using Torronix.ApciPlus.Tea2Plus.Tasks;
 using Torronix.ApciPlus.Utilities;
 using Xunit;
 using NetResult = Torronix.ApciPlus.Communication.Iso15765.NetworkLayer.Result;
@@ -70,6 +71,24 @@ namespace BeldaRen.Tests.ApciPlus
             var nrc = Assert.IsType<NegativeConfirmParams>(negative);
             Assert.Equal(Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.Negative, nrc.Result);
             Assert.Equal(0x31, nrc.responseCode);
+        }
+
+        [Fact]
+        public void APhysicalReadStartedWhileAnotherNodesRequestIsOnItsWayIsSentAgain()
+        {
+            var ecu = new EcuNetworkLayer { Answer = (ai, request) => new byte[] { 0x62, request[1], request[2], (byte)ai.TA } };
+            var services = new DiagnosticServices(ecu, null);
+            var read = new ReadDataByIdentifierTask(services, 0xF2, 0x00, TAType.Physical, new ushort[] { 0x0170 }, 0);
+            var driver = new TaskDriver(read);
+            Task reading = null;
+
+            // Node 0x3D's read has taken the network layer's request slot and is not yet sent when node 0x00's read starts.
+            services.ReadDataByIdentifier.Request(new Rdbi.RequestParams { AddressInfo = new AI(0xF2, 0x3D, TAType.Physical), DataIdentifier = new ushort[] { 0xD105 } },
+                () => (reading = Task.Run(driver.Execute)).Wait(100));
+
+            Assert.True(reading.Wait(5000));
+            Assert.Equal(Torronix.ApciPlus.Architecture.Tasks.TaskState.Completed, read.State);
+            Assert.Equal(new byte[] { 0x01, 0x70, 0x00 }, read.SinglePositiveConfirm.DataRecord);
         }
     }
 }

@@ -4,7 +4,8 @@
  * HandleConfirm and a negative one, with the exception that describes it, to HandleNegativeConfirm;
  * a physical request is done with the first answer it accepts. A functional request collects the
  * answers of every node and is done when the P2 time is over. A physical request refused
- * because its channel still serves another request is sent again shortly after; one that could not be sent
+ * because its channel still serves another request, or because another node's request is still on its way to
+ * the network layer, is sent again shortly after; one that could not be sent
  * otherwise or got no answer fails with the exception the service reports. The addressing comes either as
  * application layer and tester address, or from a provider whose application layer is looked up
  * when the request is sent (so a switch to DoIP reaches tasks that were built before it).
@@ -99,10 +100,10 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
                 {
                     SendRequest(service);
                 }
-                catch (Handlers.Iso15765.ApplicationLayer.LocalHandler.CommunicationChannelBusyException) when (taType == TAType.Physical)
+                catch (Exception e) when (taType == TAType.Physical && (e is Handlers.Iso15765.ApplicationLayer.LocalHandler.CommunicationChannelBusyException || e is Handlers.Iso15765.ApplicationLayer.LocalHandler.CommunicationChannelAccessRefusedException))
                 {
-                    // The node's channel still serves another command's request (e.g. a monitoring read): this
-                    // one waits and is sent again.
+                    // The node's channel still serves another command's request (e.g. a monitoring read), or the
+                    // network layer has not yet been handed another node's request: this one waits and is sent again.
                     Unsubscribe();
                     System.Threading.Tasks.Task.Delay(ChannelBusyRetryMs).ContinueWith(t => { if (!IsDone()) ResendRequest(); });
                 }
