@@ -238,7 +238,7 @@ namespace BeldaRen.View.BS
                         App.SessionId = jobCardSession.id;
                         RemoteJobCardModel remoteJobCardModel = new RemoteJobCardModel
                         {
-                            expert_user = 169,
+                            expert_user = expertModel.id,
                             job_card_session = jobCardSession.id,
                             remote_session_status = jobCardSession.status,
                             status = jobCardSession.status,
