@@ -29,6 +29,11 @@ namespace BeldaRen.View.BS6.LiveParameter
 {
     public partial class SelectedParameterPage : BasePage
     {
+        /// <summary>
+        /// The monitoring responses shown so far; a recording pass waits for the next one.
+        /// </summary>
+        private int reads;
+
         private void StartRoutine()
         {
             int taketcount = 0;
@@ -310,6 +315,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                 // Clearing Working after each response lets the device back button
                                 // work again.
                                 Working = false;
+                                reads++;
 
 
 

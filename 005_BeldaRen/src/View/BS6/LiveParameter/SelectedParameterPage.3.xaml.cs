@@ -85,6 +85,16 @@ namespace BeldaRen.View.BS6.LiveParameter
                         // pass, before the values are sampled.
                         await StartLiveParameterRP1210(viewModel.SelectedParameterList);
                     }
+                    else
+                    {
+                        // With internet the parameter monitoring refreshes the readings; each pass
+                        // waits for its next response.
+                        var read = reads;
+                        while (RecordingStart && reads == read)
+                        {
+                            await Task.Delay(50);
+                        }
+                    }
                     await Task.Run(() =>
                     {
                         foreach (Code r in viewModel.SelectedParameterList.ToList())
