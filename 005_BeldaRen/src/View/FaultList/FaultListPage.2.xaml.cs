@@ -32,9 +32,7 @@ namespace BeldaRen.View.FaultList
             var modelList = Xamarin.Essentials.Preferences.Get("ModelList", "");
             if (!string.IsNullOrEmpty(modelList))
             {
-                dynamic modelList_Deserialize = JsonConvert.DeserializeObject(modelList);
-                var modelList_json = modelList_Deserialize["models"];
-                models = modelList_json.ToObject<Dictionary<string, ModelListModel>>();
+                models = StoredModels(modelList);
             }
             if (models != null)
             {
@@ -103,9 +101,7 @@ namespace BeldaRen.View.FaultList
             var modelList = Xamarin.Essentials.Preferences.Get("ModelList", "");
             if (!string.IsNullOrEmpty(modelList))
             {
-                dynamic modelList_Deserialize = JsonConvert.DeserializeObject(modelList);
-                var modelList_json = modelList_Deserialize["models"];
-                models = modelList_json.ToObject<Dictionary<string, ModelListModel>>();
+                models = StoredModels(modelList);
             }
             if (models != null)
             {
@@ -247,6 +243,27 @@ namespace BeldaRen.View.FaultList
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The stored model list (models/get-models/, under "results") keyed by model name, each
+        /// model with the control units of its first sub-model, as the offline reads take them.
+        /// </summary>
+        private Dictionary<string, ModelListModel> StoredModels(string modelList)
+        {
+            return JsonConvert.DeserializeObject<AllModelsRoot>(modelList).results.ToDictionary(model => model.name, model => new ModelListModel
+            {
+                NA_NA = model.sub_models.FirstOrDefault()?.ecus.Select(ecu => new NaClass
+                {
+                    name = ecu.name,
+                    tx_header = ecu.tx_header,
+                    rx_header = ecu.rx_header,
+                    protocol = ecu.protocol?.name,
+                    read_dtc_fn_index = ecu.read_dtc_fn_index?.value,
+                    clear_dtc_fn_index = ecu.clear_dtc_fn_index?.value,
+                    dtc_datasets = ecu.datasets?.Select(dataset => dataset.code).ToList()
+                }).ToList()
+            });
         }
 
         /// <summary>

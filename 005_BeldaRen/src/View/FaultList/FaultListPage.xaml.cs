@@ -77,7 +77,16 @@ namespace BeldaRen.View.FaultList
                 services = new JsonFiles.Services();
                 // Reading starts as soon as the page is built. The loader message shows the
                 // chassis id of the physical product.
-                FaultButton_OnClicked("Reading faults from " + physicalProduct.ProductId.ChassisId + "...");
+                // Without internet the faults are read through the phone's own link to the dongle,
+                // as Refresh reads them.
+                if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                {
+                    RefreshClicked(this, EventArgs.Empty);
+                }
+                else
+                {
+                    FaultButton_OnClicked("Reading faults from " + physicalProduct.ProductId.ChassisId + "...");
+                }
 
                 string n = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
                 string cmnd_msg = DependencyService.Get<IGdLocalFile>().GetLogsData(n + ".2020-03-18.log.look.txt").Result;
@@ -94,10 +103,15 @@ namespace BeldaRen.View.FaultList
         /// </summary>
         public async Task create_node()
         {
-            foreach (var node in physicalProduct.Nodes)
+            // Offline the vehicle is not identified: its control units are those of the job card's
+            // model in the stored model list.
+            var ecus = physicalProduct != null
+                ? physicalProduct.Nodes.Select(node => GetECU(node.NodeId.Id))
+                : StoredModels(Preferences.Get("ModelList", ""))[jobCardSession.vehicle_model.parent.name].NA_NA.Select(ecu => ecu.name);
+            foreach (var ecu in ecus)
             {
                 double opacity = grd_tab.Children.Count == 0 ? 1 : .5;
-                switch (GetECU(node.NodeId.Id))
+                switch (ecu)
                 {
                     case "EMS": create_ems_tab(opacity); break;
                     case "IECU": create_iecu_tab(opacity); break;
