@@ -219,6 +219,8 @@ namespace BeldaRen.View.FaultList
                     try
                     {
                         BeldaRen.Model.ServerModels.GdMainModel gd = null;
+                        // The vehicle's model record in the stored model list.
+                        vinMetadata = JsonConvert.DeserializeObject<BeldaRen.ViewModels.AllModelsRoot>(Preferences.Get("ModelList", "")).results.FirstOrDefault(FindModel);
                         var model = JsonConvert.SerializeObject(vinMetadata);
 
                         // The request body is built by string concatenation; the model is already
@@ -233,7 +235,7 @@ namespace BeldaRen.View.FaultList
                         // The file name joins author, configuration, engine hours, the current
                         // time and a fixed suffix with "&"; with no configuration all separators
                         // are removed.
-                        var filenamestr = gd.author + "&" + ecu_configuration + "&" + startEngineHours + "&" + DateTime.Now + "&ALLG";
+                        var filenamestr = gd?.author + "&" + ecu_configuration + "&" + startEngineHours + "&" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "&ALLG";
                         if (string.IsNullOrEmpty(ecu_configuration))
                         {
                             filenamestr = filenamestr.Replace("&", "");

@@ -230,7 +230,12 @@ namespace BeldaRen.View.FaultList
             rootGrid.Children.Add(Tgw2View);
 
             pbConfig = new ProgressBar { IsVisible = false };
-            BtnFault = new Button();
+            // The fault report (GdClicked) of the vehicle, below the lists.
+            rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            BtnFault = new Button { Text = "Fault Report", Style = GetResource<Style>("BlueBtnStyle"), Margin = new Thickness(10, 0, 10, 5) };
+            Grid.SetRow(BtnFault, 4);
+            BtnFault.Clicked += GdClicked;
+            rootGrid.Children.Add(BtnFault);
             btnDatalogging = new Button();
 
             Content = rootGrid;
