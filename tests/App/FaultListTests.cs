@@ -9,9 +9,12 @@ namespace BeldaRen.Tests.App
     public class FaultListTests
     {
         [Fact]
-        public void ReadingFaultsListsEachControlUnitsFaultsWithTheirDescriptions()
+        public void ReadingFaultsListsEachControlUnitsFaultsWithTheirDescriptionsAndTheirReportIsSavedAsPdf()
         {
-            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[] { "tap BS6", "tap Fault", "wait 10", "show", "tap IECU" }).ToArray());
+            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            {
+                "tap BS6", "tap Fault", "wait 10", "show", "tap IECU", "tap Fault Report", "tap OK", "tap OK", "tap OK", "wait 2"
+            }).ToArray());
 
             var ems = AppSession.After(screen, "> show");
             Assert.Contains("P0087-00 | Active", ems);
@@ -22,6 +25,8 @@ namespace BeldaRen.Tests.App
             Assert.Contains("U0100-00", iecu);
             Assert.Contains("Lost communication with engine control module", iecu);
             Assert.DoesNotContain("P0087-00", iecu);
+            // The fault report comes from the GD proxy as a PDF, saved and opened.
+            Assert.Matches(@"\[open file\] .+ALLG\.pdf", AppSession.From(screen, "> tap Fault Report"));
         }
 
         [Fact]

@@ -10,14 +10,15 @@ namespace BeldaRen.Tests.App
     public class LiveParameterTests
     {
         [Fact]
-        public void LiveParametersMoveAndAreKeptAsSnapshotAndRecording()
+        public void LiveParametersAndFaultsAreReadOverThePhonesLinkToTheDongle()
         {
-            // Connected with the network off, the page reads the values over the phone's direct link to the dongle.
+            // Connected with the network off, the pages read the values and the faults over the phone's direct link to the dongle.
             var connect = AppSession.Connect.Take(8).Concat(new[] { "network off" }).Concat(AppSession.Connect.Skip(8));
             var screen = AppSession.RunOnVehicle(null, connect.Concat(new[]
             {
                 "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue",
-                "tap Snapshot", "tap OK", "tap Record", "wait 3", "tap Record"
+                "tap Snapshot", "tap OK", "tap Record", "wait 3", "tap Record", "tap OK",
+                "tap ic_back_arrow.png", "tap ic_back_arrow.png", "tap Fault", "wait 5", "tap Clear", "wait 8", "tap Refresh", "wait 6", "tap IECU"
             }).ToArray());
 
             var read = AppSession.After(screen, "> tap Continue");
@@ -31,15 +32,24 @@ namespace BeldaRen.Tests.App
                 Assert.DoesNotContain(string.Empty, values);
                 Assert.True(values.Distinct().Count() > 1, name + " did not move: " + string.Join(", ", values));
             }
+
+            // The fault list shows each unit's faults; Clear clears the unit shown, and they stay gone when read again.
+            var faults = AppSession.After(screen, "> wait 5", true);
+            Assert.Contains("P0087 | Active", faults);
+            Assert.Contains("Fuel rail pressure too low", faults);
+            Assert.Contains("[list EmsfaultList] 0 item(s)", AppSession.After(screen, "> wait 8"));
+            Assert.Contains("[list EmsfaultList] 0 item(s)", AppSession.After(screen, "> wait 6"));
+            Assert.Contains("U0100 | Active", AppSession.After(screen, "> tap IECU"));
         }
 
         [Fact]
-        public void OnlineLiveParametersAreReadThroughTheSchedulerAndMoveOnPlayUntilStop()
+        public void OnlineLiveParametersAreReadThroughTheSchedulerMoveOnPlayUntilStopAndAreRecordedOnePerRead()
         {
             // With the network on, the page reads the values through the scheduler's parameter monitoring: once, then on Play until Stop.
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
-                "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue", "tap Play", "wait 3", "tap Stop", "wait 2"
+                "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue", "tap Play", "wait 3", "tap Stop", "wait 2",
+                "tap Record", "wait 3", "tap Record"
             }).ToArray());
 
             foreach (var name in new[] { "Engine speed", "Fuel rail pressure" })
@@ -50,6 +60,13 @@ namespace BeldaRen.Tests.App
                 Assert.True(values[0] != values[1], name + " did not move: " + string.Join(", ", values));
                 Assert.True(values[2] == values[3], name + " moved after Stop: " + string.Join(", ", values));
             }
+
+            // A recording takes one sample per read of the monitoring (5 a second), each pass of its loop printed once.
+            Assert.Contains("Recording Saved Successfully", AppSession.After(screen, "> tap Record", true));
+            var timer = Regex.Match(AppSession.After(screen, "> wait 3", true), @"(\d\d) : (\d\d)");
+            var seconds = int.Parse(timer.Groups[1].Value) * 60 + int.Parse(timer.Groups[2].Value);
+            var samples = Regex.Matches(AppSession.From(screen, "> tap Record"), "Print While Status : True").Count;
+            Assert.InRange(samples, 2, 5 * (seconds + 5));
         }
     }
 }
