@@ -57,6 +57,12 @@ namespace Backend.AppBackend
                     return Results.Json(NotFound, statusCode: 404);
                 }
 
+                var expert = body?["expert_user"]?.ToString();
+                if (!data.Users.OfType<JsonObject>().Any(u => (string)u["role"] == "expert" && u["id"].ToString() == expert))
+                {
+                    return Results.Json(new Dictionary<string, string[]> { ["expert_user"] = new[] { "Invalid pk \"" + expert + "\" - object does not exist." } }, statusCode: 400);
+                }
+
                 lock (gate)
                 {
                     if (remoteSessions.TryGetValue(session, out var existing))
