@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BeldaRen.Model.BitSegmentM
 {
@@ -9,13 +10,20 @@ namespace BeldaRen.Model.BitSegmentM
     {
         public List<BitField> bitField { get; set; }
 
-        // The injector cut-out result: "ok" or not, one per injector.
-        public string Injector1 { get; set; }
-        public string Injector2 { get; set; }
-        public string Injector3 { get; set; }
-        public string Injector4 { get; set; }
-        public string Injector5 { get; set; }
-        public string Injector6 { get; set; }
+        // The injector cut-out result from the ECU's bits: "ok" where the injector's bit is set,
+        // "nok" where it is clear, null where bitField has no bit for it.
+        public string Injector1 => Injector("Injector1");
+        public string Injector2 => Injector("Injector2");
+        public string Injector3 => Injector("Injector3");
+        public string Injector4 => Injector("Injector4");
+        public string Injector5 => Injector("Injector5");
+        public string Injector6 => Injector("Injector6");
+
+        private string Injector(string identifier)
+        {
+            var bit = bitField?.FirstOrDefault(field => field.name?.identifier == identifier);
+            return bit?.value == null ? null : bit.value.enumVal == 1 ? "ok" : "nok";
+        }
     }
     public class Name
     {
