@@ -35,5 +35,10 @@ namespace BeldaRen.View.AdvanceDiagnostic
         {
             await Navigation.PushAsync(new ProgramingPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
         }
+
+        private async void BtnWriteParameter_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new Parameter.ParameterListPage(activityScheduler, vdaProduct, physicalProduct, serviceFactory, user, null));
+        }
     }
 }

@@ -49,6 +49,9 @@ namespace BeldaRen.View.Parameter
             try
             {
                 InitializeComponent();
+                // A number's row, which both lists' template selector picks, is the page's own cell
+                // (LoadDataTemplate): code, description, tick box and the value between its limits.
+                ((template.WriteParameterTemplate)ems_List.ItemTemplate)._NormalTemplate = new DataTemplate(LoadDataTemplate);
                 this.activityScheduler = activityScheduler;
                 manualParameter = _manualParameter;
                 BindingContext = this;

@@ -40,6 +40,11 @@ namespace BeldaRen.View.BS6.AdvanceDiagnostic
             await Navigation.PushAsync(new ProgramingPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
         }
 
+        private async void BtnWriteParameter_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new Parameter.ParameterListPage(activityScheduler, vdaProduct, physicalProduct, serviceFactory, user, null));
+        }
+
         private async void BtnCalibration_Clicked(object sender, EventArgs e)
         {
             await Navigation.PushAsync(new CaliberationPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user, null));
