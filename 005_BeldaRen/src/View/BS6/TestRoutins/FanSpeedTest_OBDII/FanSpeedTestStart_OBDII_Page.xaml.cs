@@ -110,9 +110,10 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                         // The catch below reports that under the "Routine stop error" title.
                         parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
                     }
-                    // Working is cleared once the handlers are registered. The test itself keeps
-                    // running and reports through the callbacks.
-                    await StartRoutineWithMonitoring(parameterMonitoring);
+                    // Working is cleared once the routine is started. The test itself keeps
+                    // running and reports through the callbacks of TaskForKeepReading, which
+                    // enable Stop and hand the routine's result to the result page.
+                    TaskForKeepReading();
                     Working = false;
                 }
                 else
