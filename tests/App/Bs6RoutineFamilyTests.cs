@@ -68,11 +68,15 @@ namespace BeldaRen.Tests.App
         }
 
         [Fact]
-        public void CompressionWithTheEngineStoppedAndFanSpeedObdiiRunToTheirResultsShowingTheirRecords()
+        public void CompressionWithTheEngineStoppedFanSpeedObdiiStoppedAndInjectorCutOutRunToTheirResultsShowingTheirRecords()
         {
-            // The same vehicle with its engine stopped: the engine control unit runs the compression test.
+            // The same vehicle with its engine stopped: the engine control unit runs the compression test; its fan
+            // test runs 30 s, so it can be stopped; its injector cut-out finds injectors 3 and 6 faulty (result 24).
             var vehicle = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vehicle-engine-stopped-" + System.Guid.NewGuid().ToString("N") + ".json");
-            System.IO.File.WriteAllText(vehicle, System.IO.File.ReadAllText(System.IO.Path.Combine(AppSession.Root(), "stubs", "Vehicle", "Data", "vehicle.json")).Replace("\"id\": \"0202\", \"seconds\": 8, \"start\": \"0A\",", "\"id\": \"0202\", \"seconds\": 8,"));
+            System.IO.File.WriteAllText(vehicle, System.IO.File.ReadAllText(System.IO.Path.Combine(AppSession.Root(), "stubs", "Vehicle", "Data", "vehicle.json"))
+                .Replace("\"id\": \"0202\", \"seconds\": 8, \"start\": \"0A\",", "\"id\": \"0202\", \"seconds\": 8,")
+                .Replace("\"id\": \"0220\", \"seconds\": 10,", "\"id\": \"0220\", \"seconds\": 30,")
+                .Replace("\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"00\"", "\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"24\""));
             string screen;
             try
             {
@@ -81,7 +85,9 @@ namespace BeldaRen.Tests.App
                     "tap Compression Test", "wait 8", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
                     "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "wait 14", "tap btnOk",
                     "tap Fan Speed OBDII Test", "wait 3", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
-                    "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "wait 15", "tap OK", "tap OK"
+                    "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "tap Stop", "tap Ok", "tap OK",
+                    "tap btnOk", "tap Injector Shut Off", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
+                    "tap btnOk", "tap btnInjector5Start", "tap Ok"
                 }).ToArray());
             }
             finally
@@ -93,10 +99,21 @@ namespace BeldaRen.Tests.App
             Assert.Contains("(CompressionTestStartPage)", compression);
             Assert.Contains("92%" + System.Environment.NewLine + "Cylinder 1", compression);
             Assert.Contains("76%" + System.Environment.NewLine + "Cylinder 5", compression);
-            var fanSpeed = AppSession.From(screen, "> wait 15");
+            // The fan test runs with Stop to hand; stopped, it tells so and its result page shows the record it read.
+            Assert.Contains("[button] Stop (btnStop)" + System.Environment.NewLine, AppSession.After(screen, "> tap BtnStartTest", true));
+            Assert.Contains("*** alert: Failed ***" + System.Environment.NewLine + "Test Stopped", AppSession.After(screen, "> tap Ok"));
+            var fanSpeed = AppSession.After(screen, "> tap OK", true);
             Assert.Contains("(FanSpeed_OBDI_TestResultPage)", fanSpeed);
-            // The result page opens once the 23 values of the routine's record are read.
-            Assert.Contains("*** alert ***" + System.Environment.NewLine + "Completed successfully", fanSpeed);
+            Assert.Contains("Failed" + System.Environment.NewLine + "Test Stopped", fanSpeed);
+            Assert.Contains("12" + System.Environment.NewLine + "20" + System.Environment.NewLine + "Fan Clutch Slip  = Ok", fanSpeed);
+            Assert.Contains("3" + System.Environment.NewLine + "5" + System.Environment.NewLine + "Engagement Time = Ok", fanSpeed);
+
+            // The cut-out result sets the bits of injectors 3 and 6: unlike the BS4 page's result 00, the page runs the
+            // cut-out of those injectors again and asks once more.
+            var cutOut = AppSession.After(screen, "> tap btnInjector5Start");
+            Assert.Contains("(InjectoreCutOutTestStartPage)", cutOut);
+            Assert.Contains("*** alert ***" + System.Environment.NewLine + "Message_RecordedEngine", cutOut);
+            Assert.Contains("*** alert ***" + System.Environment.NewLine + "Message_RecordedEngine", AppSession.After(screen, "> tap Ok", true));
         }
     }
 }
