@@ -9,12 +9,13 @@ namespace BeldaRen.Tests.App
     public class CalibrationTests
     {
         [Fact]
-        public void CalibrationWritesTwoNewValuesToTheVehicleAfterAskingForAChoiceAndReadsThemBack()
+        public void CalibrationAndWriteParameterWriteNewValuesToTheVehicleAfterAskingForAChoiceAndReadThemBack()
         {
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
                 "tap BS6", "tap Advance Diagnostic", "tap Calibration", "tap Next", "tap OK",
-                "type P1VSL 90", "pick P1VSL", "type P1PRI 60", "pick P1PRI", "tap Next", "tap Update", "tap OK", "back", "tap Calibration"
+                "type P1VSL 90", "pick P1VSL", "type P1PRI 60", "pick P1PRI", "tap Next", "tap Update", "tap OK", "back", "tap Calibration",
+                "back", "tap Write Parameter", "tap ic_add", "type txtId P1ASV", "tap Add", "type P1ASV 500", "pick P1ASV", "tap Next", "tap Update", "tap OK"
             }).ToArray());
 
             Assert.Contains("P1VSL | Vehicle speed limit | [ ] | [80]", AppSession.After(screen, "> tap Calibration"));
@@ -26,6 +27,14 @@ namespace BeldaRen.Tests.App
             Assert.Contains("Parameters successfully updated.", summary);
             Assert.Contains("P1VSL | Vehicle speed limit | [ ] | [90]", AppSession.After(screen, "> tap Calibration", true));
             Assert.Contains("P1PRI | Position report interval | [ ] | [60]", AppSession.After(screen, "> tap Calibration", true));
+
+            // Write Parameter: the parameter added by its code is read from the engine unit, written with its
+            // new value (reported to the product history on the way) and read back.
+            Assert.Contains("P1ASV | NONE | [ ] | Min. : | 0 | [412] | Max. : | 65535", AppSession.After(screen, "> tap Add"));
+            var written = AppSession.After(screen, "> tap Update", true);
+            Assert.Contains("P1ASV | NONE | New Value : 500 | Old Value : 412", written);
+            Assert.Contains("Parameters successfully updated.", written);
+            Assert.Contains("P1ASV | NONE | [ ] | Min. : | 0 | [500] | Max. : | 65535", AppSession.After(screen, "> tap OK", true));
         }
     }
 }

@@ -25,21 +25,44 @@ namespace BeldaRen.Tests.App
         }
 
         [Fact]
-        public void AlbonairPrimingRunsToItsResultAndItsDosingStoppedMidwayTellsItStopped()
+        public void BoschDosingStoppedMidwayTellsItStoppedAndAlbonairPrimingRunsToItsResultAndItsDosingStoppedMidwayTellsItStopped()
         {
-            var screen = Run("tap SCR System Test with Albonair Pump System", "tap BtnSCRSystenTestWithPriming", "tap Ok", "tap btnOk",
-                             "tap BtnSmallDosingTest", "tap Stop", "wait 2");
+            // The same vehicle whose after-treatment unit doses for 30 s (urea dosing, 0302), so a Bosch dosing can be stopped.
+            var vehicle = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vehicle-long-dosing-" + Guid.NewGuid().ToString("N") + ".json");
+            System.IO.File.WriteAllText(vehicle, System.IO.File.ReadAllText(System.IO.Path.Combine(AppSession.Root(), "stubs", "Vehicle", "Data", "vehicle.json"))
+                .Replace("\"id\": \"0302\", \"seconds\": 10,", "\"id\": \"0302\", \"seconds\": 30,"));
+            string screen;
+            try
+            {
+                screen = AppSession.RunOnVehicle(vehicle, AppSession.Connect.Concat(PumpChoice).Concat(new[]
+                {
+                    "tap SCR System Test with Bosch Pump", "tap BtnSmallDosingTest", "tap Stop", "wait 1", "tap Ok", "back", "back",
+                    "tap SCR System Test with Albonair Pump System", "tap BtnSCRSystenTestWithPriming", "tap Ok", "tap btnOk",
+                    "tap BtnSmallDosingTest", "tap Stop", "wait 2"
+                }).ToArray());
+            }
+            finally
+            {
+                System.IO.File.Delete(vehicle);
+            }
+
+            // The Bosch dosing stopped midway: the engine unit answers "stopped", and the page tells so.
+            Assert.Contains("Test in progress....", AppSession.After(screen, "> tap BtnSmallDosingTest"));
+            var boschStopped = AppSession.After(screen, "> wait 1");
+            Assert.Contains("(ResultPage)", boschStopped);
+            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Stopped.", boschStopped);
+            Assert.DoesNotContain("Test Completed successfully.", boschStopped);
 
             var priming = AppSession.After(screen, "> tap BtnSCRSystenTestWithPriming");
             Assert.Contains("(AlbonairResultPage)", priming);
             Assert.Contains(Environment.NewLine + "850 kPa" + Environment.NewLine, priming);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Completed successfully.", priming);
 
-            var dosing = AppSession.After(screen, "> tap BtnSmallDosingTest");
+            var dosing = AppSession.After(screen, "> tap BtnSmallDosingTest", true);
             Assert.Contains("Current Urea Pressure : 850 kPa", dosing);
             Assert.Contains("Test in progress....", dosing);
 
-            var stopped = AppSession.From(screen, "> tap Stop");
+            var stopped = AppSession.From(screen, "> tap Stop", true);
             Assert.Contains("(AlbonairResultPage)", stopped);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Stopped.", stopped);
         }
