@@ -262,10 +262,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
                     return;
                 case RoutineProgressResponse progressResponse:
                     lastProgress = progressResponse;
-                    var progressStatus = ReportStatus(progressResponse.RoutineStatus);
-                    if (progressStatus.ResponseCode != 0)
+                    if (progressResponse.RoutineStatus != 0)
                     {
-                        PreconditionNotMet?.Invoke(this, progressStatus);
+                        PreconditionNotMet?.Invoke(this, ReportStatus(progressResponse.RoutineStatus));
                     }
 
                     break;

@@ -56,8 +56,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces
         /// for none.</param>
         /// <param name="onComplete">Called with the last status when the routine has ended without
         /// error.</param>
-        /// <param name="onStatus">Called with each status the routine reports, until
-        /// <see cref="IRoutineExecutor.Unsubscribe"/> ends it.</param>
+        /// <param name="onStatus">Called with each status the routine reports (a condition not met
+        /// at its start, and the status of its result), until <see cref="IRoutineExecutor.Unsubscribe"/>
+        /// ends it.</param>
         /// <param name="onMonitor">Called with each value of a monitored parameter.</param>
         /// <returns>The executor of the running routine.</returns>
         IRoutineExecutor StartRoutine(
