@@ -8,6 +8,7 @@ using Torronix.Apis.Domain.Workflows;
 using Torronix.Apis.Fido;
 using Torronix.Apis.Logging;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
+using Torronix.Apis.ServicesGateway;
 using Torronix.Apis.VciService.Interfaces;
 
 namespace BeldaRen.Factory
@@ -28,6 +29,11 @@ namespace BeldaRen.Factory
         IFileDownloader FileDownloader { get; }
         IFileRepository FileRepository { get; }
         Account Account { get; }
+
+        /// <summary>
+        /// The gateway to the maker's services that the library clients of this environment call.
+        /// </summary>
+        IPingAccessGateway PingAccessGateway { get; }
 
         /// <summary>
         /// Connects to the dongle at ipAddress and returns the scheduler that talks to the vehicle

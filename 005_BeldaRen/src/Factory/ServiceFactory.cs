@@ -85,6 +85,8 @@ namespace BeldaRen.Factory
 
         public Account Account { get; }
 
+        public IPingAccessGateway PingAccessGateway => pingAccessGateway;
+
         public Task<IActivityScheduler> GetActivityScheduler(string ipAddress)
         {
             // The dongle is reserved over TLS; the gateway relays its authentication.

@@ -31,8 +31,8 @@ namespace BeldaRen.Views
 
         public List<string> Parameters { get; set; }
 
-        public RoutineExecutionPage(IServiceFactory serviceFactory, Product product, IActivityScheduler activityScheduler, Routine routine, Node node, Torronix.Apis.Security.Users.User user)
-                : base(serviceFactory, product, user)
+        public RoutineExecutionPage(IServiceFactory serviceFactory, Product product, Product physicalProduct, IActivityScheduler activityScheduler, Routine routine, Node node, Torronix.Apis.Security.Users.User user)
+                : base(serviceFactory, product, user, physicalProduct)
         {
             InitializeComponent();
 
@@ -75,6 +75,9 @@ namespace BeldaRen.Views
                     routine.InputValue = new ScalarValue<int>(int.Parse(scalarValueEntry.Text), "uint", "Unit_4");
                 }
 
+                // The parameters named in the entry are monitored on the routine's node.
+                routine.ParameterToMonitor[node.NodeId] = parameterMonitoringEntry.Text.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+
                 var parameterMonitoring = new ParameterMonitoringOperation
                 {
                         MonitoringInterval = 10,
@@ -86,6 +89,7 @@ namespace BeldaRen.Views
                     // general catch then reports it.
                     parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
                 }
+                await StartRoutineWithMonitoring(parameterMonitoring);
 
                 await DisplayAlert("Routine completed", $"Routine '{routine.Code} {routine.Caption}' completed.", "OK");
             }

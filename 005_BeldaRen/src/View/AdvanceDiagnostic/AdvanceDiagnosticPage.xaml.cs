@@ -40,5 +40,10 @@ namespace BeldaRen.View.AdvanceDiagnostic
         {
             await Navigation.PushAsync(new Parameter.ParameterListPage(activityScheduler, vdaProduct, physicalProduct, serviceFactory, user, null));
         }
+
+        private async void BtnRoutineList_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new RoutineList.RoutineListPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
+        }
     }
 }

@@ -45,6 +45,11 @@ namespace BeldaRen.View.BS6.AdvanceDiagnostic
             await Navigation.PushAsync(new Parameter.ParameterListPage(activityScheduler, vdaProduct, physicalProduct, serviceFactory, user, null));
         }
 
+        private async void BtnRoutineList_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new RoutineList.RoutineListPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user));
+        }
+
         private async void BtnCalibration_Clicked(object sender, EventArgs e)
         {
             await Navigation.PushAsync(new CaliberationPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, user, null));
