@@ -9,13 +9,14 @@ namespace BeldaRen.Tests.App
     public class CalibrationTests
     {
         [Fact]
-        public void CalibrationAndWriteParameterWriteNewValuesToTheVehicleAfterAskingForAChoiceAndReadThemBack()
+        public void CalibrationAndWriteParameterWriteNewValuesToTheVehicleAndReadThemBackAndARoutineOfTheRoutineListRunsToItsEnd()
         {
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
                 "tap BS6", "tap Advance Diagnostic", "tap Calibration", "tap Next", "tap OK",
                 "type P1VSL 90", "pick P1VSL", "type P1PRI 60", "pick P1PRI", "tap Next", "tap Update", "tap OK", "back", "tap Calibration",
-                "back", "tap Write Parameter", "tap ic_add", "type txtId P1ASV", "tap Add", "type P1ASV 500", "pick P1ASV", "tap Next", "tap Update", "tap OK"
+                "back", "tap Write Parameter", "tap ic_add", "type txtId P1ASV", "tap Add", "type P1ASV 500", "pick P1ASV", "tap Next", "tap Update", "tap OK",
+                "back", "tap Routine List", "pick R1DVN", "type parameterMonitoringEntry P1QCQ", "tap Start routine", "wait 4"
             }).ToArray());
 
             Assert.Contains("P1VSL | Vehicle speed limit | [ ] | [80]", AppSession.After(screen, "> tap Calibration"));
@@ -35,6 +36,17 @@ namespace BeldaRen.Tests.App
             Assert.Contains("P1ASV | NONE | New Value : 500 | Old Value : 412", written);
             Assert.Contains("Parameters successfully updated.", written);
             Assert.Contains("P1ASV | NONE | [ ] | Min. : | 0 | [500] | Max. : | 65535", AppSession.After(screen, "> tap OK", true));
+
+            // Routine List: the routines that the online storage defines for the engine unit (1.1.0) and the
+            // after-treatment unit (2.1.0); R1DVN runs on the engine unit to its end while the parameter named
+            // in the page's entry, P1QCQ, is monitored as the routine brings it down to 0.
+            var routines = AppSession.After(screen, "> tap Routine List");
+            Assert.Contains("R1DVN | (1.1.0)", routines);
+            Assert.Contains("R1AG0 | (2.1.0)", routines);
+            var run = AppSession.From(screen, "> tap Start routine");
+            Assert.Matches("P1QCQ - [1-9]", run);
+            Assert.Contains("P1QCQ - 0", run);
+            Assert.Contains("Routine 'R1DVN ' completed.", run);
         }
     }
 }
