@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BeldaRen.Tests.Helpers;
 using Xunit;
 
@@ -31,9 +32,13 @@ namespace BeldaRen.Tests.App
             {
                 "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines", "tap BtnEGRValveTest", "tap Mechanical EGR Valve Test",
                 "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5",
-                "tap btnOk", "tap BtnStartTest", "tap BtnStopTest"
+                "tap btnOk", "tap BtnStartTest", "wait 3", "tap BtnStopTest"
             }).ToArray());
 
+            // The valve's differential pressure and mass flow, read from the engine control unit while its routine moves them.
+            var running = AppSession.After(screen, "> wait 3", last: true);
+            Assert.InRange(int.Parse(Regex.Match(running, @"EGR Differential Pressure\r?\n(\d+)\r?\nKpa").Groups[1].Value), 12, 34);
+            Assert.InRange(int.Parse(Regex.Match(running, @"EGR Mass Flow\r?\n(\d+)\r?\nkg/h").Groups[1].Value), 120, 410);
             var stopped = AppSession.From(screen, "> tap BtnStopTest");
             Assert.Contains("(MechanicalEGRValveTestStartPage)", stopped);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Stopped", stopped);

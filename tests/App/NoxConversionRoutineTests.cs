@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using BeldaRen.Tests.Helpers;
 using Xunit;
 
@@ -13,7 +14,9 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
                 "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap NOx Conversion Test", "tap Next",
-                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap btnStart", "wait 15"
+                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap btnStart", "wait 15",
+                "tap btnOk", "tap Back", "back", "back", "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines", "tap BtnNOxConversionTest",
+                "tap Next", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap btnStart"
             }).ToArray());
 
             var start = screen.Substring(screen.IndexOf("> tap btnOk"));
@@ -25,6 +28,10 @@ namespace BeldaRen.Tests.App
             Assert.Contains("Inlet NOx Zero Response = Not tested", result);
             Assert.Contains("Outlet NOx Rationality Response = Not Relaible", result);
             Assert.Contains("Urea Efficiency Response= Ok", result);
+            // While the routine runs, the BS4 page shows the exhaust temperature of the after-treatment unit.
+            var bs4 = AppSession.From(screen, "> tap btnStart", last: true);
+            Assert.Contains("(NOxConversionTestStartPage)", bs4);
+            Assert.InRange(int.Parse(Regex.Match(bs4, @"- P1KNJ \| Exhuast temperature BSIV \| (\d+) \| Deg.C").Groups[1].Value), 440, 470);
         }
     }
 }

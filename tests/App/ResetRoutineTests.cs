@@ -17,6 +17,10 @@ namespace BeldaRen.Tests.App
                 "tap startRoutineButton", "tap Start", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK"
             }).ToArray());
 
+            // The valve's last opening (a time stamp) and its count of openings, as the engine control unit holds them.
+            var values = AppSession.After(screen, "> tap btnOk");
+            Assert.Contains("- P1MDX | Time : 09:15:40" + Environment.NewLine, values);
+            Assert.Contains("- P1MDY | 7" + Environment.NewLine, values);
             var reset = AppSession.From(screen, "> tap OK", last: true);
             Assert.Contains("(PressureReleaseVolveStartPage)", reset);
             Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", reset);
@@ -25,16 +29,27 @@ namespace BeldaRen.Tests.App
         [Fact]
         public void MaximumEngineSpeedResetRunsItsRoutineAndReportsTheReset()
         {
+            var reset = new[] { "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK" };
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
-                "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Maximum Engine Speed Reset",
-                "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK"
-            }).ToArray());
+                "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Maximum Engine Speed Reset"
+            }).Concat(reset).Concat(new[]
+            {
+                "tap Ok", "tap btnOk", "tap Back", "back", "back", "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines",
+                "tap BtnMaximumEngineSpeedReset"
+            }).Concat(reset).ToArray());
 
-            var reset = AppSession.From(screen, "> tap OK", last: true);
-            Assert.Contains("(EngineSpeedResetStartPage)", reset);
-            Assert.Matches(@"- P1I80 \| Engine Speed \| \d+", reset);
-            Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", reset);
+            var bs6 = Between(screen, "> tap BtnReset", "> tap Back");
+            Assert.Contains("(EngineSpeedResetStartPage)", bs6);
+            Assert.Matches(@"- P1I80 \| Engine Speed \| \d+", bs6);
+            // The time stamp of the highest engine speed, read from the engine control unit's record.
+            Assert.Contains("- P1QCQ | Date : 28-11-2026 | Time : 16:42:05" + Environment.NewLine, bs6);
+            Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", bs6);
+            // The BS4 page lists the highest engine speed and its time stamp under their own codes.
+            var bs4 = AppSession.After(screen, "> tap btnOk", last: true);
+            Assert.Contains("- P1RZE | Engine Speed | 3150" + Environment.NewLine, bs4);
+            Assert.Contains("- P1RZF | Date : 28-11-2026 | Time : 16:42:05" + Environment.NewLine, bs4);
+            Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", AppSession.From(screen, "> tap OK", last: true));
         }
 
         [Fact]
@@ -43,12 +58,24 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
                 "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap DPF Value Reset",
-                "tap startRoutineButton", "tap Ok", "tap BtnReset", "tap OK"
+                "tap startRoutineButton", "tap Ok", "tap BtnReset", "tap OK", "tap Ok", "tap btnOk",
+                "tap DPF Reset OBDII Test", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK"
             }).ToArray());
 
-            var reset = AppSession.From(screen, "> tap OK", last: true);
+            var reset = Between(screen, "> tap BtnReset", "> tap DPF Reset OBDII Test");
             Assert.Contains("(ResetOfLoggedRoutineStartPage)", reset);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Routine completed successfully", reset);
+            // The OBDII reset lists the ash level of the after-treatment unit and the soot level of the engine control unit.
+            var obdii = AppSession.From(screen, "> tap OK", last: true);
+            Assert.Contains("(DPfValueReset_OBDIIRoutineStartPage)", obdii);
+            Assert.Contains("- 2. DPF soot Level | 46 | %" + Environment.NewLine, obdii);
+            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Routine completed successfully", obdii);
+        }
+
+        private static string Between(string screen, string from, string to)
+        {
+            var rest = AppSession.From(screen, from);
+            return rest.Substring(0, rest.IndexOf(to, StringComparison.Ordinal));
         }
     }
 }
