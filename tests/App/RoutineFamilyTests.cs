@@ -36,7 +36,8 @@ namespace BeldaRen.Tests.App
 
             var end = AppSession.From(screen, "> wait 12");
             Assert.Contains("(CompressionAndJacobBrakeResultPage)", end);
-            Assert.Contains("Compression Break Status : ", end);
+            // The engine control unit reports the compression brake on.
+            Assert.Contains("Compression Break Status : Active", end);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Completed successfully.", end);
         }
     }
