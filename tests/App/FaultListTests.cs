@@ -18,6 +18,8 @@ namespace BeldaRen.Tests.App
 
             var ems = AppSession.After(screen, "> show");
             Assert.Contains("P0087-00 | Active", ems);
+            // Its first and last failure and its occurrence counter, as the control unit keeps them.
+            Assert.Contains("P0087-00 | Active : | LampOff | First Occurence | Last Occurence | Occurence Count | 02-10-2026 | 14-12-2026 | 7 |", ems);
             Assert.Contains("Fuel rail pressure too low", ems);
             Assert.Contains("P0401-00 | Inactive", ems);
             Assert.Contains("Exhaust gas recirculation flow insufficient", ems);

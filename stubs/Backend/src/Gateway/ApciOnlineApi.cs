@@ -210,7 +210,7 @@ namespace Backend.Gateway
                     ["$type"] = ApciType("Architecture.ValueRecord.ParameterDefinition"),
                     ["parameterCode"] = (string)parameter["code"],
                     ["accessMode"] = (string)parameter["access"],
-                    ["valueRecord"] = parameter["record"] != null ? Struct(parameter["record"]) : Scalar((string)parameter["type"], (string)parameter["unit"], (int)parameter["size"])
+                    ["valueRecord"] = parameter["record"] != null ? Struct(parameter["record"]) : (string)parameter["type"] == "Boolean" ? new JsonObject { ["$type"] = ApciType("Tea2Plus.ValueRecord.Tea2PlusBoolRecord") } : Scalar((string)parameter["type"], (string)parameter["unit"], (int)parameter["size"])
                 }
             };
         }
