@@ -16,7 +16,7 @@ namespace BeldaRen.Tests.App
                 "tap BS6", "tap Advance Diagnostic", "tap Calibration", "tap Next", "tap OK",
                 "type P1VSL 90", "pick P1VSL", "type P1PRI 60", "pick P1PRI", "tap Next", "tap Update", "tap OK", "back", "tap Calibration",
                 "back", "tap Write Parameter", "tap ic_add", "type txtId P1ASV", "tap Add", "type P1ASV 500", "pick P1ASV", "tap Next", "tap Update", "tap OK",
-                "back", "tap Routine List", "pick R1DVN", "type parameterMonitoringEntry P1QCQ", "tap Start routine", "wait 4"
+                "back", "tap Routine List", "pick R1DVN", "type parameterMonitoringEntry P1RZE", "tap Start routine", "wait 4"
             }).ToArray());
 
             Assert.Contains("P1VSL | Vehicle speed limit | [ ] | [80]", AppSession.After(screen, "> tap Calibration"));
@@ -39,13 +39,13 @@ namespace BeldaRen.Tests.App
 
             // Routine List: the routines that the online storage defines for the engine unit (1.1.0) and the
             // after-treatment unit (2.1.0); R1DVN runs on the engine unit to its end while the parameter named
-            // in the page's entry, P1QCQ, is monitored as the routine brings it down to 0.
+            // in the page's entry, P1RZE (the highest engine speed), is monitored as the routine brings it down to 0.
             var routines = AppSession.After(screen, "> tap Routine List");
             Assert.Contains("R1DVN | (1.1.0)", routines);
             Assert.Contains("R1AG0 | (2.1.0)", routines);
             var run = AppSession.From(screen, "> tap Start routine");
-            Assert.Matches("P1QCQ - [1-9]", run);
-            Assert.Contains("P1QCQ - 0", run);
+            Assert.Matches("P1RZE - [1-9]", run);
+            Assert.Contains("P1RZE - 0", run);
             Assert.Contains("Routine 'R1DVN ' completed.", run);
         }
     }
