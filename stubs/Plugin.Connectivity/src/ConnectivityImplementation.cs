@@ -13,15 +13,16 @@ namespace Plugin.Connectivity
         public bool IsConnected { get; set; } = true;
 
         /// <summary>
-        /// True when a TCP connection to the endpoint named by BELDAREN_REACHABLE_HOST opens within
-        /// msTimeout; false when the variable is unset or the connection fails. A value without a
+        /// True when the device is connected and a TCP connection to the endpoint named by
+        /// BELDAREN_REACHABLE_HOST opens within msTimeout; false when the device is offline, the
+        /// variable is unset or the connection fails. A value without a
         /// port takes the caller's port. The caller's host is not contacted, so no run reaches the
         /// addresses written in the app.
         /// </summary>
         public async Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000)
         {
             var endpoint = Environment.GetEnvironmentVariable(ReachableHostVariable);
-            if (string.IsNullOrWhiteSpace(endpoint))
+            if (!IsConnected || string.IsNullOrWhiteSpace(endpoint))
             {
                 return false;
             }
