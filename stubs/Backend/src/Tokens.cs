@@ -18,6 +18,12 @@ namespace Backend
         private readonly byte[] key = RandomNumberGenerator.GetBytes(32);
 
         /// <summary>
+        /// The id of the user whom the backend signed in last (accounts/login/torronix/): the one
+        /// who then signs in at the sign-in service in the app's browser.
+        /// </summary>
+        public int? LastSignedInUserId { get; set; }
+
+        /// <summary>
         /// Signs the claims with iss, iat, exp and a jti. The jti is drawn again until the payload's
         /// base64 holds no '+' or '/', so that the payload reads the same as base64url and as plain
         /// base64 (the app's JwtSecurityToken decodes plain base64).

@@ -28,6 +28,7 @@ namespace Backend.AppBackend
                 }
 
                 var id = (int)user["id"];
+                tokens.LastSignedInUserId = id;
                 var token = tokens.Issue(new JsonObject { ["user_id"] = id, ["username"] = (string)user["user_name"] }, Tokens.BackendIssuer, TokenLifetime);
                 var expires = DateTimeOffset.FromUnixTimeSeconds((long)tokens.Read(token, Tokens.BackendIssuer)["exp"]).UtcDateTime;
                 return Results.Json(new

@@ -28,7 +28,7 @@ namespace Backend.SignIn
             var refreshTokens = new ConcurrentDictionary<string, Grant>();
 
             // The browser is sent back to redirect_uri at once: the user is the one named by login_hint,
-            // or the first one in the users file.
+            // or the one whom the app's backend signed in last (the person logging in on the app).
             site.MapGet("/as/authorization.oauth2", (HttpRequest request) =>
             {
                 var query = request.Query;
@@ -39,7 +39,7 @@ namespace Backend.SignIn
                 }
 
                 var hint = (string)query["login_hint"];
-                var user = string.IsNullOrEmpty(hint) ? data.Users[0]?.AsObject() : data.FindUser("user_name", hint);
+                var user = !string.IsNullOrEmpty(hint) ? data.FindUser("user_name", hint) : tokens.LastSignedInUserId is int id ? data.FindUser(id) : null;
                 string answer;
                 if (string.IsNullOrEmpty(clientId))
                 {
