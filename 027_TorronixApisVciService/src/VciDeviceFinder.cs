@@ -132,10 +132,12 @@ namespace Torronix.Apis.VciService
 
             // Sorted by SerialNumber so callers get a stable order regardless of announcement
             // arrival order.
-            List<IVciDevice> devices = (new List<IVciDevice>(this.connectedDevices)).OrderBy(d => d.SerialNumber).ToList();    // Make a copy of latest connected devices with new List
+            List<IVciDevice> devices;
 
             lock (this.objLock)
             {
+                devices = (new List<IVciDevice>(this.connectedDevices)).OrderBy(d => d.SerialNumber).ToList();    // Make a copy of latest connected devices with new List
+
                 // Without observers the subscription only exists for this call, so it is torn down
                 // here; with observers it keeps running for them.
                 if (this.allObservers.Count < 1)
@@ -231,10 +233,6 @@ namespace Torronix.Apis.VciService
                         // so repeated announcements from one unit collapse only if that equality
                         // treats them as equal.
                         var latestVciDevices = new List<IVciDevice>(this.announcementsQueue.Where(message => message.Timestamp >= dtOldestPossible).Distinct().OrderBy(message => message.SerialNumber).ToList());
-                        // Set on every tick before publishing, so a waiting GetConnectedDevices
-                        // returns after the first tick following its refresh, which is roughly
-                        // SamplingFrequency (2000 ms) after a fresh subscription starts.
-                        this.getConnectedDevicesMayFinish = true;    // Let potential GetAllDevices call to continue
                         log.Trace("VCI devices published from announcements queue: [" + string.Join(", ", latestVciDevices.Select(message => message.ToString())) + "]");
 
                         // Both lists empty means nothing to publish; the receive path is rebuilt
@@ -243,6 +241,7 @@ namespace Torronix.Apis.VciService
                         // devices.
                         if (latestVciDevices.Count < 1 && latestVciDevices.Count == this.connectedDevices.Count)   // If no data from UDP client, try to reinitialize servicing it, rebuild multicast group and publish possibly OK
                         {
+                            this.getConnectedDevicesMayFinish = true;    // Let potential GetAllDevices call to continue
                             this.RefreshNetworkInterfaces();
                             this.RefreshUdpClientReceiveSubscription();
                             return;
@@ -253,6 +252,11 @@ namespace Torronix.Apis.VciService
                         // previous set; swapping the order would produce no
                         // Connected/Disconnected/StatusChanged events.
                         this.connectedDevices = latestVciDevices;
+
+                        // Set on every tick before publishing, so a waiting GetConnectedDevices
+                        // returns after the first tick following its refresh, which is roughly
+                        // SamplingFrequency (2000 ms) after a fresh subscription starts.
+                        this.getConnectedDevicesMayFinish = true;    // Let potential GetAllDevices call to continue
 
                         // New observers receive the full current set as Connected events instead
                         // of the diff, because they never saw the previous set. The copy is taken

@@ -14,6 +14,7 @@ using BeldaRen.Models;
 using BeldaRen.ViewModels;
 using Newtonsoft.Json;
 using Torronix.Apis.VciService;
+using Torronix.Apis.VciService.Interfaces;
 using Torronix.Apis.VciService.SlpParser;
 using Torronix.Vocom2Rp1210Client;
 using Xamarin.Essentials;
@@ -42,11 +43,24 @@ namespace BeldaRen.Host.Services
         {
             return Task.Run(() =>
             {
+                // The dongles announce themselves to one UDP port, which only one finder can hold:
+                // where the app has its own finder, the phone asks that one.
+                var appFinder = LoginStarter.Factory?.VciDeviceFinder;
+                if (appFinder != null)
+                {
+                    return Dongles(appFinder);
+                }
+
                 using (var finder = new VciDeviceFinder(new SlpParser(), App.Log))
                 {
-                    return finder.GetConnectedDevices().Select(d => new DongleModel { DongleName = d.DeviceName, IpAddress = d.IP?.ToString() }).ToList();
+                    return Dongles(finder);
                 }
             });
+        }
+
+        static List<DongleModel> Dongles(IVciDeviceFinder finder)
+        {
+            return finder.GetConnectedDevices().Select(d => new DongleModel { DongleName = d.DeviceName, IpAddress = d.IP?.ToString() }).ToList();
         }
 
         public Task<string> ConnectDevice(string ipAddress, string protocol)

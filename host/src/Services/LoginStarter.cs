@@ -20,8 +20,15 @@ namespace BeldaRen.Host.Services
     {
         const int MaxRedirects = 10;
 
+        /// <summary>
+        /// The services the app handed to the phone with its last sign-in (null before one): the
+        /// phone's own services use them where the app holds the only one, such as its dongle finder.
+        /// </summary>
+        public static IServiceFactory Factory { get; private set; }
+
         public void Login(IServiceFactory factory)
         {
+            Factory = factory;
             var flow = factory.Authenticator.GetAuthenticationFlow(AuthenticationFlowType.AuthorizationCode);
             var request = new AuthenticationRequest(flow);
             Console.WriteLine("[browser] " + flow.AuthorizationUrl);
