@@ -22,6 +22,9 @@ namespace BeldaRen.Host
     {
         public static int Main()
         {
+            // The phone gives the app a Documents folder (SpecialFolder.MyDocuments, which .NET here reads
+            // from XDG_DOCUMENTS_DIR): the one inside its data folder, where the PDF reports go too.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", System.IO.Directory.CreateDirectory(System.IO.Path.Combine(AppDataFolder.Path, "Documents")).FullName);
             var mainThread = new MainThread();
             var network = new NetworkActivity();
             Device.PlatformServices = new HostPlatformServices(mainThread);
