@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -463,19 +464,17 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             {
                                 // A running maximum is kept across reads in current_value. The
                                 // first read seeds it. It only changes when both the stored and
-                                // the new value parse as whole numbers, so decimal readings such
-                                // as "12.6" never replace the seed.
+                                // the new value parse as numbers.
                                 if (string.IsNullOrEmpty(x.current_value))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    // For example, a stored "12" and a new "13" gives "13". A
-                                    // stored "12" and a new "12.8" leaves "12".
-                                    if (int.TryParse(x.current_value, out int value))
+                                    // For example, a stored "12.6" and a new "14.08" gives "14.08".
+                                    if (double.TryParse(x.current_value, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                                     {
-                                        if (int.TryParse(BatteryTestResp.Voltage, out int test))
+                                        if (double.TryParse(BatteryTestResp.Voltage, NumberStyles.Float, CultureInfo.InvariantCulture, out double test))
                                         {
                                             if (value < test)
                                             {
@@ -489,16 +488,16 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             else if (x.parameter_name == "Minimum Voltage")
                             {
                                 // This is the mirror image of the maximum: a running minimum with
-                                // the same whole-number parsing rule and the same seeding.
+                                // the same parsing rule and the same seeding.
                                 if (string.IsNullOrEmpty(x.current_value))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    if (int.TryParse(x.current_value, out int value))
+                                    if (double.TryParse(x.current_value, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                                     {
-                                        if (int.TryParse(BatteryTestResp.Voltage, out int test))
+                                        if (double.TryParse(BatteryTestResp.Voltage, NumberStyles.Float, CultureInfo.InvariantCulture, out double test))
                                         {
                                             if (value > test)
                                             {
