@@ -72,6 +72,20 @@ namespace BeldaRen.Host.Platform
         /// </summary>
         public T Invoke<T>(Func<T> function)
         {
+            return Invoke(function, true);
+        }
+
+        /// <summary>
+        /// Runs the function on the UI thread and waits for its result, as a look at the screen
+        /// that is no work of the app's.
+        /// </summary>
+        public T Look<T>(Func<T> function)
+        {
+            return Invoke(function, false);
+        }
+
+        T Invoke<T>(Func<T> function, bool isWork)
+        {
             if (IsCurrent)
             {
                 return function();
@@ -81,7 +95,7 @@ namespace BeldaRen.Host.Platform
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
-                BeginInvoke(() =>
+                queue.Add(new WorkItem(() =>
                 {
                     try
                     {
@@ -95,7 +109,7 @@ namespace BeldaRen.Host.Platform
                     {
                         done.Set();
                     }
-                });
+                }, isWork));
                 done.Wait();
             }
 

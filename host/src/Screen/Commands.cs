@@ -15,11 +15,12 @@ namespace BeldaRen.Host.Screen
     /// </summary>
     public class Commands
     {
-        const string Help = "commands: show | tap <button text or x:Name> | type <entry x:Name or placeholder> <text> | pick <list item text> | back | wait <seconds> | network off|on | quit";
+        const string Help = "commands: show | tap <button text or x:Name>[#n] | type <entry x:Name, placeholder or label beside>[#n] <text> | pick <list item text>[#n] | back | wait <seconds> | network off|on | quit";
 
         static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(500);
         static readonly TimeSpan MaxSettle = TimeSpan.FromSeconds(60);
         static readonly TimeSpan MaxBusy = TimeSpan.FromSeconds(20);
+        static readonly TimeSpan Steady = TimeSpan.FromSeconds(2);
 
         readonly MainThread mainThread;
         readonly NetworkActivity network;
@@ -149,7 +150,7 @@ namespace BeldaRen.Host.Screen
 
                 if (found.Count > 1)
                 {
-                    Console.WriteLine("\"" + name + "\" names " + found.Count + " things: " + string.Join("; ", found.Select(t => t.Label)));
+                    Console.WriteLine("\"" + name + "\" names " + found.Count + " things: " + string.Join("; ", found.Select(t => t.Label)) + " (" + name + "#1 to " + name + "#" + found.Count + " name each of them)");
                     return false;
                 }
 
@@ -190,13 +191,13 @@ namespace BeldaRen.Host.Screen
                     {
                         name = string.Join(" ", words.Take(count));
                         text = string.Join(" ", words.Skip(count));
-                        found = entries.Where(t => t.Names.Any(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase))).ToList();
+                        found = Snapshot.Find(entries, name, exactOnly: true);
                     }
                 }
 
                 if (found == null || found.Count != 1)
                 {
-                    Console.WriteLine(found == null || found.Count == 0 ? "no entry named \"" + argument + "\" on the screen" : "\"" + name + "\" names " + found.Count + " entries");
+                    Console.WriteLine(found == null || found.Count == 0 ? "no entry named \"" + argument + "\" on the screen" : "\"" + name + "\" names " + found.Count + " entries (" + name + "#1 to " + name + "#" + found.Count + " name each of them)");
                     return false;
                 }
 
@@ -255,20 +256,36 @@ namespace BeldaRen.Host.Screen
         }
 
         /// <summary>
-        /// Waits until no UI work has run and no HTTP request has been open for a moment, no work
-        /// waits to start in the background, and the screen shows no working indicator (the UI and
-        /// background work and the indicator for at most MaxBusy, since a page may work or poll for good).
+        /// Waits until no HTTP request has been open for a moment, the screen shows no working
+        /// indicator, and either no UI work has run for a moment and no work waits to start in the
+        /// background, or the screen's controls and progress have stayed the same for Steady (a
+        /// page that polls, such as a running routine, whose Stop must be reachable). The UI and
+        /// background work and the indicator count for at most MaxBusy, since a page may work for good.
         /// </summary>
         void Settle()
         {
             var start = DateTime.UtcNow;
+            var steadySince = start;
+            string controls = null;
             while (DateTime.UtcNow - start < MaxSettle)
             {
                 var busyLong = DateTime.UtcNow - start >= MaxBusy;
-                if ((busyLong || mainThread.IsQuietFor(Quiet) && ThreadPool.PendingWorkItemCount == 0) && network.IsQuietFor(Quiet)
-                    && (busyLong || !mainThread.Invoke(() => screen.Build().Busy)))
+                if (network.IsQuietFor(Quiet))
                 {
-                    return;
+                    var quiet = mainThread.IsQuietFor(Quiet) && ThreadPool.PendingWorkItemCount == 0;
+                    var look = mainThread.Look(() => screen.Build());
+                    var shown = string.Join("\n", look.Taps.Concat(look.Entries).Select(t => t.Label + (t.Enabled ? string.Empty : " (disabled)"))
+                        .Concat(look.Lines.Where(l => l.TrimStart().StartsWith("[progress]", StringComparison.Ordinal))));
+                    if (shown != controls)
+                    {
+                        controls = shown;
+                        steadySince = DateTime.UtcNow;
+                    }
+
+                    if (busyLong || (quiet || DateTime.UtcNow - steadySince >= Steady) && !look.Busy)
+                    {
+                        return;
+                    }
                 }
 
                 Thread.Sleep(50);

@@ -196,6 +196,12 @@ namespace BeldaRen.Host.Screen
                     return;
                 }
 
+                // An area with no name of its own over an entry (a read-only field that opens a choice) is named by that entry.
+                if (ownNames.All(n => n == null))
+                {
+                    ownNames.AddRange(Descendants(view).OfType<InputView>().SelectMany(InputNames));
+                }
+
                 AddLineAndTap(indent + "[tap] " + Describe(ownNames), ownNames, () => tap.SendTapped(view), view.IsEnabled);
             }
 
@@ -289,16 +295,31 @@ namespace BeldaRen.Host.Screen
 
         void ShowInput(InputView input, string indent)
         {
-            var placeholder = input is Entry entry ? entry.Placeholder : input is Editor editor ? editor.Placeholder : input is SearchBar search ? search.Placeholder : null;
             var isPassword = input is Entry secret && secret.IsPassword;
             var shown = isPassword ? new string('*', (input.Text ?? string.Empty).Length) : input.Text;
-            var inputNames = new[] { NameOf(input), placeholder };
+            var inputNames = InputNames(input);
             var state = !input.IsEnabled ? " (disabled)" : input.IsReadOnly ? " (read-only)" : string.Empty;
             snapshot.Lines.Add(indent + "[entry] " + Describe(inputNames) + state + ": " + shown);
             if (interactive)
             {
                 snapshot.Entries.Add(new Target(Describe(inputNames), inputNames, null, input.IsEnabled && !input.IsReadOnly) { Input = input });
             }
+        }
+
+        /// <summary>
+        /// An entry's x:Name and placeholder; one with neither is named by the text of the label
+        /// nearest before it in its layout.
+        /// </summary>
+        string[] InputNames(InputView input)
+        {
+            var placeholder = input is Entry entry ? entry.Placeholder : input is Editor editor ? editor.Placeholder : input is SearchBar search ? search.Placeholder : null;
+            if (NameOf(input) != null || !string.IsNullOrWhiteSpace(placeholder))
+            {
+                return new[] { NameOf(input), placeholder };
+            }
+
+            var beside = (input.Parent as Layout)?.LogicalChildren.TakeWhile(c => c != input).OfType<Label>().Where(l => l.IsVisible).Select(LabelText);
+            return new[] { beside?.LastOrDefault(t => !string.IsNullOrWhiteSpace(t)) };
         }
 
         void ShowListView(ListView list, string indent)

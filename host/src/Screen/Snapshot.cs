@@ -28,14 +28,29 @@ namespace BeldaRen.Host.Screen
 
         /// <summary>
         /// The targets one of whose names is the given text, else (when the text names none) the
-        /// targets whose names contain it; case is ignored.
+        /// targets whose names contain it, unless only exact names count; case is ignored. Where
+        /// the text names nothing, "text#n" is the n-th, from the top of the screen, of the
+        /// targets that text names.
         /// </summary>
-        public static List<Target> Find(IEnumerable<Target> targets, string text)
+        public static List<Target> Find(IEnumerable<Target> targets, string text, bool exactOnly = false)
+        {
+            var list = targets.ToList();
+            var found = Match(list, text, exactOnly);
+            var hash = (text ?? string.Empty).LastIndexOf('#');
+            if (found.Count == 0 && hash > 0 && int.TryParse(text.Substring(hash + 1), out var position) && position >= 1)
+            {
+                var all = Match(list, text.Substring(0, hash), exactOnly);
+                return all.Skip(position - 1).Take(1).ToList();
+            }
+
+            return found;
+        }
+
+        static List<Target> Match(List<Target> list, string text, bool exactOnly)
         {
             var wanted = Normalize(text);
-            var list = targets.ToList();
             var exact = list.Where(t => t.Names.Any(n => Normalize(n) == wanted)).ToList();
-            if (exact.Count > 0 || wanted.Length == 0)
+            if (exact.Count > 0 || wanted.Length == 0 || exactOnly)
             {
                 return exact;
             }
