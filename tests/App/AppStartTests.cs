@@ -66,13 +66,22 @@ namespace BeldaRen.Tests.App
         }
 
         [Fact]
-        public void SignOutEndsTheSessionAndShowsTheLogin()
+        public void SignOutEndsTheSessionAndShowsTheLoginAndOfflineKeepsTheSignIn()
         {
-            var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Sign Out", "type txtUserId TX1001", "tap Sign In");
+            var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Sign Out", "type txtUserId TX1002", "tap Sign In", "tap menu",
+                "network off", "tap Sign Out", "network on", "type txtUserId TX1002", "tap Sign In");
 
-            Assert.Contains("=== (Login) ===", AppSession.From(screen, "> tap Sign Out", last: true));
-            Assert.Contains("[browser]", AppSession.From(screen, "> tap Sign Out", last: true));
-            Assert.Contains("(JobcardPage)", AppSession.From(screen, "> tap Sign In", last: true));
+            Assert.Contains("=== (Login) ===", AppSession.After(screen, "> tap Sign Out"));
+            // Signed out, the next person signs in again in the browser, as themselves.
+            var signedIn = AppSession.After(AppSession.From(screen, "> type txtUserId TX1002"), "> tap Sign In");
+            Assert.Contains("[browser]", signedIn);
+            Assert.Contains("(JobcardPage)", signedIn);
+            Assert.Contains("ravi.menon (M100008)", AppSession.After(screen, "> tap menu", last: true));
+            // Offline, Sign Out shows the login but does not end the sign-in, so the next login needs no browser.
+            Assert.Contains("=== (Login) ===", AppSession.After(screen, "> tap Sign Out", last: true));
+            var again = AppSession.After(screen, "> tap Sign In", last: true);
+            Assert.Contains("(JobcardPage)", again);
+            Assert.DoesNotContain("[browser]", again);
         }
 
         [Fact]

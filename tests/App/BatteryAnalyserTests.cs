@@ -96,13 +96,32 @@ namespace BeldaRen.Tests.App
         }
 
         [Fact]
-        public void ContinueWithoutAParameterGetsTheAppsMessage()
+        public void NewJobCardTakesItsBatteryAndTheVehicleParametersFollowTheVoltage()
         {
-            var screen = Run("tap Vehicle Parameter", "tap Continue");
+            // A job card for one battery, then a second session of it for another; the analyser tests the second one's.
+            var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Vehicle Health Checkup", "tap ic_add", "pick VDE 3718 BS6",
+                "tap Select Model..", "pick VDE 3718 BS6", "type txtRegNo MH12AB1234", "type txtChassisNo MAT448123KZA54321", "type txtEngineNo ENG7788",
+                "type txtVehModel VDE 3718", "type txtKMSCoveredNo 120500", "type txtComplaints Battery weak", "tap Battery Name", "pick EXIDE MHD1500",
+                "tap Battery Voltage", "pick 12V", "tap Battery Position", "pick In-Vehicle", "tap Battery Type", "pick Ordinary Battery", "tap Continue",
+                "back", "tap Battery Name", "pick Amron 75D31R", "tap Battery Voltage", "pick 24V", "tap Continue", "wait 2", "pick Battery Analyser BA-100",
+                // The engine is started for the waveform, and runs on.
+                "tap Vehicle Checkup", "tap Waveform Vehicle Value", "tap Continue", "tap Start", "wait 3", "tap Stop", "tap OK", "back", "back", "back",
+                "tap Vehicle Parameter", "tap Continue", "tap OK", "pick Voltage#1", "pick Maximum Voltage", "pick Minimum Voltage", "tap Continue",
+                "tap PlayPauseItem", "wait 5", "tap PlayPauseItem");
 
-            var page = AppSession.From(screen, "> tap Continue", last: true);
-            Assert.Contains("Please select any parameter", page);
-            Assert.Contains("(VehicleParameterPage)", page);
+            Assert.Contains("(BluetoothDevicesListPage)", AppSession.After(screen, "> tap Continue"));
+            var first = AppSession.After(screen, "> back");
+            Assert.Contains("[entry] BattName (Battery Name) (read-only): EXIDE MHD1500", first);
+            Assert.Contains("[entry] RatedValue (Rated Value) (disabled): 785", first);
+            Assert.Contains("Vehicle Check Up (24V)", AppSession.After(screen, "> tap Vehicle Checkup"));
+            var parameters = AppSession.From(screen, "> tap Vehicle Parameter");
+            Assert.Contains("Please select any parameter", AppSession.After(parameters, "> tap Continue"));
+            var values = AppSession.After(screen, "> tap PlayPauseItem", last: true);
+            var voltage = Volts(values, "Voltage");
+            var maximum = Volts(values, "Maximum Voltage");
+            var minimum = Volts(values, "Minimum Voltage");
+            Assert.InRange(voltage, 26, 29);
+            Assert.True(minimum <= voltage && voltage <= maximum && minimum < maximum, "Maximum and minimum did not follow the voltage: " + values);
         }
 
         [Fact]
@@ -152,11 +171,11 @@ namespace BeldaRen.Tests.App
         }
 
         /// <summary>
-        /// The volts of a row "- name | 12.34V" of the screen.
+        /// The volts of a row "- name | 12.34V" (or, with its unit apart, "- name | 12.34 | V") of the screen.
         /// </summary>
         private static double Volts(string screen, string name)
         {
-            var row = Regex.Match(screen, "- " + name + @" \| (\d+\.\d+)V");
+            var row = Regex.Match(screen, "- " + name + @" \| (\d+\.\d+)( \| )?V");
             Assert.True(row.Success, name + " is not shown");
             return double.Parse(row.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
