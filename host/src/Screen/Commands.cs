@@ -21,6 +21,7 @@ namespace BeldaRen.Host.Screen
         static readonly TimeSpan MaxSettle = TimeSpan.FromSeconds(60);
         static readonly TimeSpan MaxBusy = TimeSpan.FromSeconds(20);
         static readonly TimeSpan Steady = TimeSpan.FromSeconds(2);
+        static readonly TimeSpan LookEvery = TimeSpan.FromMilliseconds(250);
 
         readonly MainThread mainThread;
         readonly NetworkActivity network;
@@ -266,13 +267,16 @@ namespace BeldaRen.Host.Screen
         {
             var start = DateTime.UtcNow;
             var steadySince = start;
+            var lookedAt = DateTime.MinValue;
             string controls = null;
             while (DateTime.UtcNow - start < MaxSettle)
             {
                 var busyLong = DateTime.UtcNow - start >= MaxBusy;
-                if (network.IsQuietFor(Quiet))
+                var quiet = mainThread.IsQuietFor(Quiet) && ThreadPool.PendingWorkItemCount == 0;
+                // A busy UI thread is looked at now and then only, so the look does not slow the app.
+                if (network.IsQuietFor(Quiet) && (quiet || busyLong || DateTime.UtcNow - lookedAt >= LookEvery))
                 {
-                    var quiet = mainThread.IsQuietFor(Quiet) && ThreadPool.PendingWorkItemCount == 0;
+                    lookedAt = DateTime.UtcNow;
                     var look = mainThread.Look(() => screen.Build());
                     var shown = string.Join("\n", look.Taps.Concat(look.Entries).Select(t => t.Label + (t.Enabled ? string.Empty : " (disabled)"))
                         .Concat(look.Lines.Where(l => l.TrimStart().StartsWith("[progress]", StringComparison.Ordinal))));
