@@ -87,7 +87,7 @@ namespace BeldaRen.Tests.App
                     "tap Fan Speed OBDII Test", "wait 3", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
                     "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "tap Stop", "tap Ok", "tap OK",
                     "tap btnOk", "tap Injector Shut Off", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
-                    "tap btnOk", "tap btnInjector5Start", "tap Ok"
+                    "tap btnOk", "tap btnInjector5Start", "wait 11", "tap Ok", "wait 11"
                 }).ToArray());
             }
             finally
@@ -110,10 +110,9 @@ namespace BeldaRen.Tests.App
 
             // The cut-out result sets the bits of injectors 3 and 6: unlike the BS4 page's result 00, the page runs the
             // cut-out of those injectors again and asks once more.
-            var cutOut = AppSession.After(screen, "> tap btnInjector5Start");
-            Assert.Contains("(InjectoreCutOutTestStartPage)", cutOut);
-            Assert.Contains("*** alert ***" + System.Environment.NewLine + "Message_RecordedEngine", cutOut);
-            Assert.Contains("*** alert ***" + System.Environment.NewLine + "Message_RecordedEngine", AppSession.After(screen, "> tap Ok", true));
+            Assert.Contains("(InjectoreCutOutTestStartPage)", AppSession.After(screen, "> tap btnInjector5Start"));
+            Assert.Contains("*** alert ***" + System.Environment.NewLine + "Message_RecordedEngine", AppSession.After(screen, "> wait 11"));
+            Assert.Contains("*** alert ***" + System.Environment.NewLine + "Message_RecordedEngine", AppSession.After(screen, "> wait 11", true));
         }
     }
 }

@@ -15,7 +15,7 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
                 "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines", "tap BtnInjectorShutOff", "tap startRoutineButton",
-                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "show", "tap CheckBox4", "tap btnOk", "tap btnInjector2Start", "tap Ok", "tap Ok",
+                "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "show", "tap CheckBox4", "tap btnOk", "tap btnInjector2Start", "wait 11", "tap Ok", "tap Ok",
                 "tap btnInjector2Stop", "tap btnOk", "back", "back", "back",
                 "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Cylinder Balancing Test", "tap btnNext",
                 "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5", "tap btnOk", "tap BtnTestDrive", "wait 12",
@@ -30,9 +30,8 @@ namespace BeldaRen.Tests.App
 
             // The control unit runs the cut-out only for the injector it is given; then the page asks and reports:
             // its result (00) sets no injector's bit, so nothing is run again.
-            var cutOut = AppSession.After(screen, "> tap btnInjector2Start");
-            Assert.Contains("(InjectoreCutOutTestStartPage)", cutOut);
-            Assert.Contains("*** alert ***" + Environment.NewLine + "Message_RecordedEngine", cutOut);
+            Assert.Contains("(InjectoreCutOutTestStartPage)", AppSession.After(screen, "> tap btnInjector2Start"));
+            Assert.Contains("*** alert ***" + Environment.NewLine + "Message_RecordedEngine", AppSession.After(screen, "> wait 11"));
             Assert.Contains("*** alert ***" + Environment.NewLine + "No_faults_detected", AppSession.After(screen, "> tap Ok"));
             Assert.DoesNotContain("Message_RecordedEngine", AppSession.After(screen, "> tap Ok", true));
 

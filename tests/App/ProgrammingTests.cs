@@ -24,6 +24,9 @@ namespace BeldaRen.Tests.App
             Assert.Contains("Please turn the key off, then on!", AppSession.After(screen, "> tap btnProgrammingStart", last: true));
             Assert.Contains("Programming completed!", screen);
             Assert.Contains("MSW | 23001002 | 23001002", AppSession.After(screen, "> back", last: true));
+            // The flash record names the unit, its software before and after, and the job card's vehicle.
+            Assert.Matches("\"status\":\"pass\",\"before_flash_sw_part_no\":\"23001001\",\"after_flash_sw_part_no\":\"23001002\",\"chassis_id\":\"[^\"]+\",\"ecu\":\"EMS\","
+                + "\"vehicle_model\":\"MDE 1215 BS6\",\"sub_model\":\"MDE 1215 BS6 Cargo\",\"model_year\":\"2021\"", AppSession.ServerLog);
         }
 
         [Fact]

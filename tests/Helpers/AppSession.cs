@@ -58,6 +58,12 @@ namespace BeldaRen.Tests.Helpers
             }
         }
 
+        [ThreadStatic]
+        private static string serverLogOfThisThread;
+
+        /// <summary>What the server stand-in of the last session of this thread printed (the records it took).</summary>
+        public static string ServerLog => serverLogOfThisThread;
+
         public static string Run(params string[] commands)
         {
             var root = Root();
@@ -74,6 +80,9 @@ namespace BeldaRen.Tests.Helpers
             var dataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "beldaren-test-" + Guid.NewGuid().ToString("N"))).FullName;
             using (var backend = Start(backendDll, "--urls " + baseUrl, dataFolder, baseUrl, port))
             {
+                var serverLog = new System.Text.StringBuilder();
+                backend.OutputDataReceived += (sender, e) => { lock (serverLog) serverLog.AppendLine(e.Data); };
+                backend.BeginOutputReadLine();
                 try
                 {
                     WaitForPort(port, backend);
@@ -103,6 +112,7 @@ namespace BeldaRen.Tests.Helpers
                 {
                     backend.Kill(true);
                     backend.WaitForExit();
+                    lock (serverLog) serverLogOfThisThread = serverLog.ToString();
                     Directory.Delete(dataFolder, true);
                 }
             }

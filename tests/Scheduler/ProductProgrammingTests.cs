@@ -230,7 +230,7 @@ namespace BeldaRen.Tests.Scheduler
                     {
                         try
                         {
-                            var answer = client.GetAsync(BaseUrl + "/as/authorization.oauth2?client_id=beldaren&response_type=token&redirect_uri=http://127.0.0.1/").Result;
+                            var answer = client.GetAsync(BaseUrl + "/as/authorization.oauth2?client_id=beldaren&response_type=token&login_hint=asha.kulkarni&redirect_uri=http://127.0.0.1/").Result;
                             var fragment = answer.Headers.Location.Fragment.TrimStart('#');
                             Token = fragment.Split('&').First(p => p.StartsWith("access_token=")).Substring("access_token=".Length);
                         }
