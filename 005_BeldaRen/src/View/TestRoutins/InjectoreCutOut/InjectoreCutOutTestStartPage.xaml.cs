@@ -164,14 +164,10 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
 
                                 routine.InputValue = new BitfieldValue(bitSegments);
                                 // Restarts the routine with the new input bits, monitoring only
-                                // palameter[0] on this page's node, when the ECU set any bit: a
-                                // start that selects no injector is refused. Because this goes back
-                                // into the same method, the next Finished report repeats this whole
+                                // palameter[0] on this page's node. Because this goes back into
+                                // the same method, the next Finished report repeats this whole
                                 // block.
-                                if (bitSegments.Values.Any(segment => segment.Value == 1))
-                                {
-                                    StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
-                                }
+                                StartRoutineWithMonitoring(new ParameterMonitoringOperation() { MonitoringInterval = 10, ParameterCodes = new Dictionary<Node, List<string>>() { { physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(node.NodeId.Id)), new List<string> { palameter[0] } } } });
 
                                 string makeCall = string.Empty;
                                 try
