@@ -39,7 +39,7 @@ namespace BeldaRen.Tests.App
                 "tap BtnMaximumEngineSpeedReset"
             }).Concat(reset).ToArray());
 
-            var bs6 = Between(screen, "> tap BtnReset", "> tap Back");
+            var bs6 = AppSession.Between(screen, "> tap BtnReset", "> tap Back");
             Assert.Contains("(EngineSpeedResetStartPage)", bs6);
             Assert.Matches(@"- P1I80 \| Engine Speed \| \d+", bs6);
             // The time stamp of the highest engine speed, read from the engine control unit's record.
@@ -62,7 +62,7 @@ namespace BeldaRen.Tests.App
                 "tap DPF Reset OBDII Test", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK"
             }).ToArray());
 
-            var reset = Between(screen, "> tap BtnReset", "> tap DPF Reset OBDII Test");
+            var reset = AppSession.Between(screen, "> tap BtnReset", "> tap DPF Reset OBDII Test");
             Assert.Contains("(ResetOfLoggedRoutineStartPage)", reset);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Routine completed successfully", reset);
             // The OBDII reset lists the ash level of the after-treatment unit and the soot level of the engine control unit.
@@ -70,12 +70,6 @@ namespace BeldaRen.Tests.App
             Assert.Contains("(DPfValueReset_OBDIIRoutineStartPage)", obdii);
             Assert.Contains("- 2. DPF soot Level | 46 | %" + Environment.NewLine, obdii);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Routine completed successfully", obdii);
-        }
-
-        private static string Between(string screen, string from, string to)
-        {
-            var rest = AppSession.From(screen, from);
-            return rest.Substring(0, rest.IndexOf(to, StringComparison.Ordinal));
         }
     }
 }

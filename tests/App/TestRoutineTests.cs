@@ -76,22 +76,16 @@ namespace BeldaRen.Tests.App
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Stop the engine", start);
             // A reset, an EGR valve test, a regeneration, the NOx conversion test, the compression brake test and urea dosing,
             // each refused with its status, show their page's message for it.
-            Assert.Contains("*** alert: Error ***" + Environment.NewLine + "Vehicle moving", Between(screen, "> tap BtnReset", "> tap Electrical EGR Valve Test"));
-            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Start the engine", Between(screen, "> tap Electrical EGR Valve Test", "> tap DPF Regeneration"));
-            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Apply park brake", Between(screen, "> tap DPF Regeneration", "> tap NOx Conversion Test"));
-            var nox = Between(screen, "> tap NOx Conversion Test", "> tap Compression Jacob Brake Test");
+            Assert.Contains("*** alert: Error ***" + Environment.NewLine + "Vehicle moving", AppSession.Between(screen, "> tap BtnReset", "> tap Electrical EGR Valve Test"));
+            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Start the engine", AppSession.Between(screen, "> tap Electrical EGR Valve Test", "> tap DPF Regeneration"));
+            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Apply park brake", AppSession.Between(screen, "> tap DPF Regeneration", "> tap NOx Conversion Test"));
+            var nox = AppSession.Between(screen, "> tap NOx Conversion Test", "> tap Compression Jacob Brake Test");
             Assert.Contains("(NoxConversionTestResultPage)", nox);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Await coolant temp increase", nox);
-            Assert.Contains("*** alert: Error ***" + Environment.NewLine + "Release the accelerator pedal", Between(screen, "> tap Compression Jacob Brake Test", "> tap Urea Spray Test"));
+            Assert.Contains("*** alert: Error ***" + Environment.NewLine + "Release the accelerator pedal", AppSession.Between(screen, "> tap Compression Jacob Brake Test", "> tap Urea Spray Test"));
             var dosing = AppSession.From(screen, "> tap BtnSmallDosingTest");
             Assert.Contains("(ResultPage)", dosing);
             Assert.Contains("*** alert: Error ***" + Environment.NewLine + "Battery voltage below threshold", dosing);
-        }
-
-        private static string Between(string screen, string from, string to)
-        {
-            var rest = AppSession.From(screen, from);
-            return rest.Substring(0, rest.IndexOf(to, StringComparison.Ordinal));
         }
     }
 }

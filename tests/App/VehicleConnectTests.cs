@@ -31,7 +31,7 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnVehicle(VehicleFile("vehicle-moved-ecu.json"),
                 AppSession.Connect.Concat(new[] { "show", "pick EMS | MDE12061234", "wait 20", "show" }).ToArray());
 
-            var choice = Between(screen, "> show", "> pick");
+            var choice = AppSession.Between(screen, "> show", "> pick");
             Assert.Contains("(ChassesIdPage)", choice);
             Assert.Contains("- IECU | MDE12062001", choice);
             Assert.Contains("- ACM | MDE12061234", choice);
@@ -45,7 +45,7 @@ namespace BeldaRen.Tests.App
         {
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[] { "tap Disconnect", "wait 3", "tap Close Session", "wait 3", "show" }).ToArray());
 
-            Assert.Contains("(ConnectDonglePage)", Between(screen, "> tap Disconnect", "> tap Close Session"));
+            Assert.Contains("(ConnectDonglePage)", AppSession.Between(screen, "> tap Disconnect", "> tap Close Session"));
             // The job cards come from the backend again, which lists only the sessions not closed.
             var jobCards = AppSession.From(screen, "> show", last: true);
             Assert.Contains("=== JobCard (JobcardPage) ===", jobCards);
@@ -61,12 +61,6 @@ namespace BeldaRen.Tests.App
             }
 
             return Path.Combine(root, "stubs", "Vehicle", "Data", name);
-        }
-
-        private static string Between(string screen, string command, string next)
-        {
-            var start = screen.IndexOf(command, StringComparison.Ordinal);
-            return screen.Substring(start, screen.IndexOf(next, start, StringComparison.Ordinal) - start);
         }
     }
 }

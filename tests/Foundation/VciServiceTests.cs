@@ -47,9 +47,8 @@ namespace BeldaRen.Tests.Foundation
             ports.ForEach(l => l.Start());
             var numbers = ports.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToList();
             ports.ForEach(l => l.Stop());
-            var vehicleDll = Path.Combine(AppSession.Root(), "stubs", "Vehicle", "bin", new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name, "net10.0", "Vehicle.dll");
             using (var backend = new ProductProgrammingTests.Backend())
-            using (var vehicle = Process.Start(new ProcessStartInfo("dotnet", $"\"{vehicleDll}\" --address 127.0.0.1 --port {numbers[0]} --tls-port {numbers[1]} --http-port {numbers[2]}") { RedirectStandardOutput = true }))
+            using (var vehicle = Process.Start(new ProcessStartInfo("dotnet", $"\"{AppSession.VehicleDll}\" --address 127.0.0.1 --port {numbers[0]} --tls-port {numbers[1]} --http-port {numbers[2]}") { RedirectStandardOutput = true }))
             {
                 try
                 {

@@ -33,9 +33,8 @@ namespace BeldaRen.Tests.Helpers
         /// </summary>
         public static string RunOnVehicle(string vehicleData, params string[] commands)
         {
-            var vehicleDll = Path.Combine(Root(), "stubs", "Vehicle", "bin", Configuration(), "net10.0", "Vehicle.dll");
             var arguments = "--address 127.0.0.1" + (vehicleData == null ? string.Empty : " --data \"" + vehicleData + "\"");
-            var info = new ProcessStartInfo("dotnet", "\"" + vehicleDll + "\" " + arguments)
+            var info = new ProcessStartInfo("dotnet", "\"" + VehicleDll + "\" " + arguments)
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -131,6 +130,9 @@ namespace BeldaRen.Tests.Helpers
         }
 
         /// <summary>The configuration built: the test assembly lies in tests/bin/&lt;configuration&gt;/&lt;framework&gt;/.</summary>
+        /// <summary>The vehicle stand-in (stubs/Vehicle) as built with these tests.</summary>
+        public static string VehicleDll => Path.Combine(Root(), "stubs", "Vehicle", "bin", Configuration(), "net10.0", "Vehicle.dll");
+
         private static string Configuration()
         {
             return new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
@@ -177,6 +179,15 @@ namespace BeldaRen.Tests.Helpers
             var start = last ? screen.LastIndexOf(command + Environment.NewLine, StringComparison.Ordinal) : screen.IndexOf(command + Environment.NewLine, StringComparison.Ordinal);
             Assert.True(start >= 0, "The command " + command + " is not on the screen.");
             return screen.Substring(start + command.Length);
+        }
+
+        /// <summary>
+        /// What the screen printed after a command's first run, up to the first run of the given later command.
+        /// </summary>
+        public static string Between(string screen, string command, string next)
+        {
+            var rest = From(screen, command);
+            return rest.Substring(0, rest.IndexOf(next, StringComparison.Ordinal));
         }
 
         private static void WaitForPort(int port, Process server)

@@ -203,7 +203,7 @@ namespace Vehicle
             byte type = (byte)(r[1] & 0x7F);
             if ((type == 0x01 || type == 0x02) && r.Length != 3 || type == 0x0A && r.Length != 2 || type == 0x06 && r.Length != 6 || type == 0x08 && r.Length != 4)
             {
-                return Nrc(0x19, type == 0x01 || type == 0x02 || type == 0x0A || type == 0x06 || type == 0x08 ? (byte)0x13 : (byte)0x12);
+                return Nrc(0x19, 0x13);
             }
 
             byte mask = type == 0x0A ? (byte)0xFF : type == 0x08 ? r[3] : r[2];
