@@ -71,14 +71,18 @@ namespace BeldaRen.Tests.App
             Assert.Contains("MSW | 23002002 | 23002002", AppSession.After(screen, "> back", last: true));
         }
 
+        /// <summary>A kit of software, then a kit of parameters (P1VSL 85, P1PRI 60), which the telematics unit's calibration then reads.</summary>
         [Fact]
-        public void AnAccessoryKitProgramsItsSoftware()
+        public void AnAccessoryKitProgramsItsSoftwareOrItsParameters()
         {
-            var screen = Run(new[] { "tap BtnKit", "type KitInput 85004002", "tap Run Kit", "tap btnProgrammingStart" }.Concat(Finish).ToArray());
+            var screen = Run(new[] { "tap BtnKit", "type KitInput 85004002", "tap Run Kit", "tap btnProgrammingStart" }.Concat(Finish)
+                .Concat(new[] { "tap BS6", "tap Advance Diagnostic", "tap Programming", "tap BtnKit", "type KitInput 85004003", "tap Run Kit", "tap btnProgrammingStart", "tap OK", "back", "tap Calibration" }).ToArray());
 
-            Assert.Contains("Program Kit 85004002", AppSession.After(screen, "> tap Run Kit", last: true));
-            Assert.Contains("Programming completed!", screen);
-            Assert.Contains("MSW | 23004002 | 23004002", AppSession.After(screen, "> back", last: true));
+            Assert.Contains("Program Kit 85004002", AppSession.After(screen, "> tap Run Kit"));
+            Assert.Contains("MSW | 23004002 | 23004002", AppSession.Between(screen, "> tap Run Kit", "> type KitInput 85004003"));
+            Assert.Contains("Programming completed!", AppSession.After(screen, "> tap btnProgrammingStart", last: true));
+            Assert.Contains("P1VSL | Vehicle speed limit | [ ] | [85]", AppSession.After(screen, "> tap Calibration"));
+            Assert.Contains("P1PRI | Position report interval | [ ] | [60]", AppSession.After(screen, "> tap Calibration"));
         }
     }
 }

@@ -190,7 +190,7 @@ namespace BeldaRen.Tests.Helpers
             return rest.Substring(0, rest.IndexOf(next, StringComparison.Ordinal));
         }
 
-        private static void WaitForPort(int port, Process server)
+        internal static void WaitForPort(int port, Process server)
         {
             for (var i = 0; i < 600 && !server.HasExited; i++)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -9,10 +10,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using BeldaRen.Tests.Helpers;
 using Torronix.Apis.ClientServices;
+using Torronix.Apis.ClientServices.Factory;
+using Torronix.Apis.Configuration;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.Nams;
+using Torronix.Apis.Nams.Exceptions;
 using Torronix.Apis.Nams.GetAvailableCampaigns;
 using Torronix.Apis.Nams.OrderSoftware;
 using Torronix.Apis.Nams.ProductConfiguration;
@@ -21,10 +25,12 @@ using Torronix.Apis.ProductCommunication.Adapter.Common;
 using Torronix.Apis.ProductCommunication.Adapter.Common.Factories;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
+using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Factories;
 using Torronix.Apis.ProductCommunication.Scheduler.Activity.Interfaces;
 using Torronix.Apis.ProductCommunication.Scheduler.Parameters;
 using Torronix.Apis.ServicesGateway;
+using Torronix.Apis.ServicesGateway.Factory;
 using Xunit;
 
 namespace BeldaRen.Tests.Scheduler
@@ -35,23 +41,21 @@ namespace BeldaRen.Tests.Scheduler
         private static readonly TimeSpan Patience = TimeSpan.FromSeconds(40);
 
         /// <summary>
-        /// NAMS: takes every parameter change and programming status reported; a kit ordered holds the parameters of <see cref="Kit"/>.
+        /// NAMS: takes every parameter change reported.
         /// </summary>
         private class Nams : IProductServices
         {
-            public readonly List<Parameter> Kit = new List<Parameter>();
-
             public Task<bool> ReportParameterChanges(List<Parameter> parameters, Product product) => Task.FromResult(true);
-            public Task<OrderSoftwareResponse> OrderSoftware(Operation operation, Product product, List<Node> nodes, string jobId) => Task.FromResult(new OrderSoftwareResponse { Parameters = Kit });
-            public Task ReportProgrammingChanges(ProgrammingStatus status, Product product, List<Node> reportedNodes) => Task.CompletedTask;
+            public Task<OrderSoftwareResponse> OrderSoftware(Operation operation, Product product, List<Node> nodes, string jobId) => throw new NotSupportedException();
+            public Task ReportProgrammingChanges(ProgrammingStatus status, Product product, List<Node> reportedNodes) => throw new NotSupportedException();
 
             public Task<Product> GetProduct(ChassisId chassisId, ContentFilterType contentFilter) => throw new NotSupportedException();
             public Task<GetAvailableCampaignsResponse> GetAvailableCampaigns(Product product, UpdateFilter updateFilter) => throw new NotSupportedException();
         }
 
-        private static async Task<List<Parameter>> Read(IActivityScheduler scheduler, TestLog log)
+        private static async Task<List<Parameter>> Read(IActivityScheduler scheduler, TestLog log, params string[] codes)
         {
-            var reader = new ParameterReader(scheduler, "XW000002", log, new List<string> { "P1I80" }, ParameterProperties.ReadFromVehicle);
+            var reader = new ParameterReader(scheduler, "XW000002", log, codes.ToList(), ParameterProperties.ReadFromVehicle);
             var responses = reader.Observable.ToList().ToTask().WaitAsync(Patience);
             reader.ExecuteAsync();
             return (await responses).OfType<ParameterReaderResponseBase>().SelectMany(r => r.ParameterResults).ToList();
@@ -71,7 +75,7 @@ namespace BeldaRen.Tests.Scheduler
                 var metadata = new Vocom2DongleDeviceMetadata("127.0.0.1", "VocomII Variant 3 With J1939", "VocomIIV3WithJ1939", AuthenticationMethod.None);
                 using (var scheduler = await new ActivitySchedulerFactory(log).CreateActivityScheduler(new Vocom2DongleAdapterFactory(metadata), new OnlineStorage()))
                 {
-                    var read = Assert.Single(await Read(scheduler, log));
+                    var read = Assert.Single(await Read(scheduler, log, "P1I80"));
                     Assert.Equal((ushort)2800, ((ScalarValue<ushort>)read.Value).Value);
 
                     var changed = new Parameter(read.ParameterCode, read.ParameterGroup, read.MetaData, new ScalarValue<ushort>(3000, "rpm", "rpm"), read.AccessMode, read.SourceNodes);
@@ -83,16 +87,56 @@ namespace BeldaRen.Tests.Scheduler
                     await written;
 
                     Assert.Contains(ecu.Requests, r => BitConverter.ToString(r) == "2E-F4-0C-0B-B8");
-                    Assert.Equal((ushort)3000, ((ScalarValue<ushort>)Assert.Single(await Read(scheduler, log)).Value).Value);
+                    Assert.Equal((ushort)3000, ((ScalarValue<ushort>)Assert.Single(await Read(scheduler, log, "P1I80")).Value).Value);
+                }
+            }
+        }
 
-                    // A kit reads the nodes (their minimal read names the unit faulty, as it reads no main software) and writes what NAMS orders.
-                    nams.Kit.Add(new Parameter(read.ParameterCode, read.ParameterGroup, read.MetaData, new ScalarValue<ushort>(3100, "rpm", "rpm"), read.AccessMode, read.SourceNodes));
-                    var kit = new ParameterWriterKit(scheduler, "XW000002", "85004002", new List<Parameter>(), log, nams, product);
-                    var kitWritten = kit.Observable.ToList().ToTask().WaitAsync(Patience);
-                    kit.ExecuteAsync();
-                    await kitWritten;
+        /// <summary>
+        /// A kit ordered from the server stand-in's NAMS (stubs/Backend) on the vehicle stand-in (stubs/Vehicle): the nodes are
+        /// read (their minimal read names each unit faulty, as it reads no main software), the kit's parameters written to the
+        /// telematics unit and the kit reported; ordered again, it is already applied; an unknown kit is not found.
+        /// </summary>
+        [Fact]
+        public async Task AKitOfNamsIsWrittenOnceAndAnUnknownKitIsNotFound()
+        {
+            using (var backend = new ProductProgrammingTests.Backend())
+            using (var vehicle = Process.Start(new ProcessStartInfo("dotnet", $"\"{AppSession.VehicleDll}\" --address 127.0.0.1") { RedirectStandardOutput = true }))
+            {
+                try
+                {
+                    vehicle.BeginOutputReadLine();
+                    AppSession.WaitForPort(27015, vehicle);
+                    // The Vocom client's sockets, as the phone gives them (FakeDongle sets them for the other tests).
+                    Torronix.Vocom2Rp1210Client.Architecture.NetFactory = new Torronix.Vocom2Rp1210Client.Droid.NetFactory();
+                    var log = new TestLog();
+                    var authentication = new ProductProgrammingTests.SignedIn(backend.Token);
+                    var gateway = new PingAccessConfig(backend.BaseUrl, null);
+                    var nams = new ProductServicesFactory(authentication, log, gateway, new TestDeviceIdReader()).CreateProductServices();
+                    var product = new Product(new ProductId(new ChassisId("MDE12", "061234")));
+                    var metadata = new Vocom2DongleDeviceMetadata("127.0.0.1", "VocomII Variant 3 With J1939", "VocomIIV3WithJ1939", AuthenticationMethod.None);
+                    using (var scheduler = await new ActivitySchedulerFactory(log).CreateActivityScheduler(new Vocom2DongleAdapterFactory(metadata),
+                        new ServicesGatewayFactory(authentication, log, gateway).CreatePingAccessGateway()))
+                    {
+                        Task<IList<IResponse>> Kit(string number)
+                        {
+                            var kit = new ParameterWriterKit(scheduler, "XW000002", number, new List<Parameter>(), log, nams, product);
+                            var responses = kit.Observable.ToList().ToTask().WaitAsync(Patience);
+                            kit.ExecuteAsync();
+                            return responses;
+                        }
 
-                    Assert.Contains(ecu.Requests, r => BitConverter.ToString(r) == "2E-F4-0C-0C-1C");
+                        Assert.DoesNotContain(await Kit("85004003"), r => r is WarningResponse);
+                        Assert.Equal(new[] { "P1PRI 60", "P1VSL 85" }, (await Read(scheduler, log, "P1VSL", "P1PRI")).Select(p => p.ParameterCode + " " + ((dynamic)p.Value).Value).OrderBy(v => v));
+
+                        Assert.IsType<KitAlreadyAppliedException>(((WarningResponse)Assert.Single(await Kit("85004003"), r => r is WarningResponse)).Error);
+                        Assert.IsType<KitNotFoundException>((await Assert.ThrowsAsync<ClientServicesException>(() => Kit("85009999"))).InnerException);
+                    }
+                }
+                finally
+                {
+                    vehicle.Kill(true);
+                    vehicle.WaitForExit();
                 }
             }
         }

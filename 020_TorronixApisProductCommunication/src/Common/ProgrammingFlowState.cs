@@ -67,7 +67,7 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         AbortFailed = 27,
         TechnicianRejectedNewEcu = 28,
         CampaignSolverState = 29,
-        ParameterProgrammingState = 30,
+        ParameterProgrammingState = WriteUnpackageParametersState,
         DownloadState = 31,
         ParallelStateSoftwareDownload = 32,
         ParallelStateReadUnpackageParameters = 33,

@@ -59,6 +59,7 @@ namespace Backend.Gateway
                 var kitNumber = (string)body["Operation"]?["KitNo"];
                 var campaignNumber = (string)body["Operation"]?["CampaignNo"];
                 var packages = new JsonArray();
+                var parameters = new JsonArray();
                 var references = new JsonArray();
                 var ordered = new List<(string Ecu, string Software)>();
                 lock (product)
@@ -83,7 +84,11 @@ namespace Backend.Gateway
                             return Error(447, "Kit not applicable.", $"Kit {kitNumber} needs an {kit["ecu"]}, which this product does not have.");
                         }
 
-                        targets = new List<(JsonObject, JsonObject)> { (node, data.FindSoftware((string)kit["software"])) };
+                        targets = kit["software"] == null ? new List<(JsonObject, JsonObject)>() : new List<(JsonObject, JsonObject)> { (node, data.FindSoftware((string)kit["software"])) };
+                        foreach (var parameter in kit["parameters"]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+                        {
+                            parameters.Add(ParameterJson(data, parameter));
+                        }
                     }
                     else if (type == "Campaign")
                     {
@@ -153,10 +158,10 @@ namespace Backend.Gateway
                 return Answer(message, new JsonObject
                 {
                     ["IsChangesCommitted"] = false,
-                    ["Parameters"] = new JsonArray(),
+                    ["Parameters"] = parameters,
                     ["SoftwarePackages"] = packages,
                     ["ContentReferences"] = references,
-                    ["IsSwSame"] = packages.Count == 0
+                    ["IsSwSame"] = packages.Count == 0 && parameters.Count == 0
                 });
             });
 
@@ -343,6 +348,19 @@ namespace Backend.Gateway
                     new JsonObject { ["PartNumber"] = hardware, ["Type"] = "MainHw", ["SerialNumber"] = serialNumber },
                     new JsonObject { ["PartNumber"] = software, ["Type"] = "Msw" }
                 }
+            };
+        }
+
+        /// <summary>A kit's parameter (code, ECU, value) as the contract writes it: the value in the unit that the online storage defines for the code on that ECU.</summary>
+        private static JsonObject ParameterJson(GatewayData data, JsonObject parameter)
+        {
+            var ecu = (string)parameter["ecu"];
+            var unit = (string)data.OnlineTexts["parameters"].AsArray().First(p => (string)p["code"] == (string)parameter["code"] && (string)p["ecu"] == ecu)["unit"];
+            return new JsonObject
+            {
+                ["Code"] = (string)parameter["code"],
+                ["Value"] = new JsonObject { ["Numeric"] = (double)parameter["value"], ["Unit"] = unit, ["UnitReference"] = unit },
+                ["NodeIds"] = new JsonArray(NodeJson(data, ecu, null, null, null)["NodeId"].DeepClone())
             };
         }
 
