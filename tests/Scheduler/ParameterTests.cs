@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using BeldaRen.Tests.Helpers;
 using Torronix.Apis.ClientServices;
-using Torronix.Apis.ClientServices.Factory;
 using Torronix.Apis.Configuration;
 using Torronix.Apis.Domain.Parameters;
 using Torronix.Apis.Domain.Parameters.Values;
@@ -112,7 +111,7 @@ namespace BeldaRen.Tests.Scheduler
                     var log = new TestLog();
                     var authentication = new ProductProgrammingTests.SignedIn(backend.Token);
                     var gateway = new PingAccessConfig(backend.BaseUrl, null);
-                    var nams = new ProductServicesFactory(authentication, log, gateway, new TestDeviceIdReader()).CreateProductServices();
+                    var nams = ProductProgrammingTests.Services(backend, log);
                     var product = new Product(new ProductId(new ChassisId("MDE12", "061234")));
                     var metadata = new Vocom2DongleDeviceMetadata("127.0.0.1", "VocomII Variant 3 With J1939", "VocomIIV3WithJ1939", AuthenticationMethod.None);
                     using (var scheduler = await new ActivitySchedulerFactory(log).CreateActivityScheduler(new Vocom2DongleAdapterFactory(metadata),

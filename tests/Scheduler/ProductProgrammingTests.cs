@@ -186,7 +186,7 @@ namespace BeldaRen.Tests.Scheduler
                 Services(backend, log), new FileDownloader(repository, new FidoClient(backend.BaseUrl + "/Fido.Server", log), log), repository, product);
         }
 
-        private static IProductServices Services(Backend backend, TestLog log) =>
+        internal static IProductServices Services(Backend backend, TestLog log) =>
             new ProductServicesFactory(new SignedIn(backend.Token), log, new PingAccessConfig(backend.BaseUrl, null), new TestDeviceIdReader()).CreateProductServices();
 
         private static string Root()
