@@ -159,12 +159,12 @@ namespace ApciOnlineStorageClientData
                 Dictionary<int, string> result = new Dictionary<int, string>();
                 List<int> nonMatched = new List<int>();
 
-                // A duplicate code in enums makes result.Add throw an ArgumentException.
+                // A duplicate cached code in enums yields a single entry in result.
                 foreach( int enumerat in enums )
                 {
                     if( EnumCaptionDictionary.ContainsKey( enumerat ) )
                     {
-                        result.Add( enumerat, EnumCaptionDictionary[enumerat] );
+                        result[enumerat] = EnumCaptionDictionary[enumerat];
                     }
                     else
                     {

@@ -52,6 +52,23 @@ namespace BeldaRen.Tests.ApciPlus
         }
 
         [Fact]
+        public void EnumCaptionsAskedForACachedCodeTwiceAreReturned()
+        {
+            var storage = new OnlineStorage
+            {
+                Answer = request => new ResponseWrapper { Data = SerializationUtility.BinaryFromObject(SerializationUtility.BuildObjectFromBinary<int[]>(request.Data).Distinct().ToDictionary(code => code, code => "Enum " + code)) }
+            };
+            var source = new OnlineTea2DataSource(storage);
+
+            Assert.Equal("Enum 5", source.GetEnumCaptions(5)[5]);
+            var captions = source.GetEnumCaptions(5, 5, 6);
+
+            Assert.Equal(new[] { 5, 6 }, captions.Keys.OrderBy(code => code));
+            Assert.Equal("Enum 6", captions[6]);
+            Assert.Equal(2, storage.Requests.Count);
+        }
+
+        [Fact]
         public void ScalarValueRecordIsDecodedFromBytesAndScaled()
         {
             var formula = new LinearRationalCompuMethodFormula(0.5, 0.0, 10.0, false, "f");
