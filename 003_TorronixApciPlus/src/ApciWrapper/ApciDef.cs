@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -591,7 +592,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 
             protected bool Equals(MidMonitorStruct other)
             {
-                return ulMonitoredTime == other.ulMonitoredTime && object.Equals(ulMIDMessageCount, other.ulMIDMessageCount);
+                return ulMonitoredTime == other.ulMonitoredTime && StructuralComparisons.StructuralEqualityComparer.Equals(ulMIDMessageCount, other.ulMIDMessageCount);
             }
 
             public override bool Equals(object obj)
@@ -606,7 +607,7 @@ namespace Torronix.ApciPlus.ApciWrapper
             {
                 unchecked
                 {
-                    return ((int) ulMonitoredTime * 397) ^ (ulMIDMessageCount != null ? ulMIDMessageCount.GetHashCode() : 0);
+                    return ((int) ulMonitoredTime * 397) ^ (ulMIDMessageCount != null ? StructuralComparisons.StructuralEqualityComparer.GetHashCode(ulMIDMessageCount) : 0);
                 }
             }
 
@@ -783,7 +784,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 
             protected bool Equals(FaultCode other)
             {
-                return type == other.type && identifier == other.identifier && fmi == other.fmi && countIncluded == other.countIncluded && counter == other.counter && active == other.active && timesIncluded == other.timesIncluded && firstTime.Equals(other.firstTime) && lastTime.Equals(other.lastTime) && firstYear == other.firstYear && firstMonth == other.firstMonth && firstDay == other.firstDay && firstHour == other.firstHour && firstMinute == other.firstMinute && lastYear == other.lastYear && lastMonth == other.lastMonth && lastDay == other.lastDay && lastHour == other.lastHour && lastMinute == other.lastMinute && string.Equals(make, other.make) && architecture == other.architecture && diagnosticInfoLength == other.diagnosticInfoLength && object.Equals(diagnosticInfo, other.diagnosticInfo);
+                return type == other.type && identifier == other.identifier && fmi == other.fmi && countIncluded == other.countIncluded && counter == other.counter && active == other.active && timesIncluded == other.timesIncluded && firstTime.Equals(other.firstTime) && lastTime.Equals(other.lastTime) && firstYear == other.firstYear && firstMonth == other.firstMonth && firstDay == other.firstDay && firstHour == other.firstHour && firstMinute == other.firstMinute && lastYear == other.lastYear && lastMonth == other.lastMonth && lastDay == other.lastDay && lastHour == other.lastHour && lastMinute == other.lastMinute && string.Equals(make, other.make) && architecture == other.architecture && diagnosticInfoLength == other.diagnosticInfoLength && StructuralComparisons.StructuralEqualityComparer.Equals(diagnosticInfo, other.diagnosticInfo);
             }
 
             public override bool Equals(object obj)
@@ -820,7 +821,7 @@ namespace Torronix.ApciPlus.ApciWrapper
                     hashCode = (hashCode * 397) ^ (make != null ? make.GetHashCode() : 0);
                     hashCode = (hashCode * 397) ^ architecture.GetHashCode();
                     hashCode = (hashCode * 397) ^ diagnosticInfoLength.GetHashCode();
-                    hashCode = (hashCode * 397) ^ (diagnosticInfo != null ? diagnosticInfo.GetHashCode() : 0);
+                    hashCode = (hashCode * 397) ^ (diagnosticInfo != null ? StructuralComparisons.StructuralEqualityComparer.GetHashCode(diagnosticInfo) : 0);
                     return hashCode;
                 }
             }
