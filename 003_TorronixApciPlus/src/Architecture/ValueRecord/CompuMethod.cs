@@ -51,6 +51,8 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         public Boolean Equals(ICompuMethod other)
         {
             return
+                (other != null)
+                &&
                 this.InternalToPhysicalFormula.Equals(other.InternalToPhysicalFormula)
                 &&
                 this.PhysicalToInternalFormula.Equals(other.PhysicalToInternalFormula);
