@@ -3,7 +3,7 @@
  * resolution, adding an offset and optionally taking the reciprocal. The constructor validates the
  * constants and stores them as doubles. Compute applies them, GetReverse builds the formula that
  * undoes the linear part, and ToString fills numeric constants into a display expression. Equality
- * and hashing depend only on the three constants.
+ * and hashing depend only on the three constants and Invert.
  */
 using Torronix.ApciPlus.Checking;
 using Torronix.ApciPlus.Logging;
@@ -72,9 +72,9 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         /// <copydoc cref="IEquatable&lt;ICompuMethodFormula&gt;.GetHashCode()"/>
         public override Int32 GetHashCode()
         {
-            // XOR of the three constants' hashes, so formulas that are equal under Equals also
-            // hash alike.
-            return this.Resolution.GetHashCode() ^ this.PreOffset.GetHashCode() ^ this.Offset.GetHashCode();
+            // XOR of the three constants' and Invert's hashes, so formulas that are equal under
+            // Equals also hash alike.
+            return this.Resolution.GetHashCode() ^ this.PreOffset.GetHashCode() ^ this.Offset.GetHashCode() ^ this.Invert.GetHashCode();
         }
 
         /// <copydoc cref="IEquatable&lt;ICompuMethodFormula&gt;.Equals(!!0)"/>
@@ -87,9 +87,11 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
             }
 
             LinearRationalCompuMethodFormula o = other as LinearRationalCompuMethodFormula;
-            // Only the three constants decide equality; Invert, Id and the display fields are not
-            // compared.
+            // Only the three constants and Invert decide equality; Id and the display fields are
+            // not compared.
             return
+                (this.Invert == o.Invert)
+                &&
                 (this.Resolution == o.Resolution)
                 &&
                 (this.PreOffset == o.PreOffset)
