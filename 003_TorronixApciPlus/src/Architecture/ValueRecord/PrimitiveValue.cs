@@ -361,10 +361,10 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         // <=
         public static bool operator <=(PrimitiveValue v1, PrimitiveValue v2)
         {
-            // A null on either side gives true only when v1 is non-null: x <= null is true, while
-            // null <= x and null <= null are false.
+            // A null sorts first, as in operator <: null <= x and null <= null are true, while
+            // x <= null is false.
             if (v1 == null || v2 == null)
-                return v1 != null;
+                return v1 == null;
             if (v1.Type == typeof(Boolean) || v2.Type == typeof(Boolean))
                 throw new FormatException("operator '<=' not defined for bool");
 
@@ -402,10 +402,10 @@ namespace Torronix.ApciPlus.Architecture.ValueRecord
         // >=
         public static bool operator >=(PrimitiveValue v1, PrimitiveValue v2)
         {
-            // A null on either side gives true only when v2 is non-null: null >= x is true, while
-            // x >= null and null >= null are false.
+            // Mirrors operator <=: x >= null and null >= null are true, while null >= x is
+            // false.
             if (v1 == null || v2 == null)
-                return v2 != null;
+                return v2 == null;
             if (v1.Type == typeof(Boolean) || v2.Type == typeof(Boolean))
                 throw new FormatException("operator '>=' not defined for bool");
 
