@@ -22,7 +22,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ControlDTCSe
             message.Add(dtcSettingType);
             // The option record is appended only when it is set and its first byte is nonzero.
             // Otherwise the message is just two bytes.
-            if (controlOptionRecord != null && controlOptionRecord[0] != 0)
+            if (controlOptionRecord != null && controlOptionRecord.Length > 0 && controlOptionRecord[0] != 0)
             {
                 message.AddRange(controlOptionRecord);
             }
