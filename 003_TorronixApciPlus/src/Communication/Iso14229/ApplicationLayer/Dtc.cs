@@ -396,12 +396,16 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
             string value = null;
 
             // On an element the value comes from its "dtc" attribute. If that attribute is absent,
-            // GetAttribute returns null, the parse below fails, and the fields stay as they were.
+            // the element's text content, as written by WriteXml, is read instead.
             if (reader.NodeType == XmlNodeType.Element)
             {
                 // Maintain the existing read from an attribute for backwards
                 // compatibility with any existing configuration files
                 value = reader.GetAttribute("dtc");
+                if (value == null)
+                {
+                    value = reader.ReadElementContentAsString();
+                }
             }
             else if (reader.NodeType == XmlNodeType.Attribute)
             {
