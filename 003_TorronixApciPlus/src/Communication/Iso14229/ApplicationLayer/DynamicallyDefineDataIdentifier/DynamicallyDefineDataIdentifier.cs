@@ -319,11 +319,11 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.DynamicallyD
 	public class ConfirmParams : BaseConfirmParams
 	{
 		/// <summary>
-		/// The base constructor reads message[1] before the length check below runs, so a message
-		/// shorter than two bytes fails on the index first.
+		/// The base constructor gets message[1] only when it is present, so a message shorter
+		/// than two bytes reaches the length check below.
 		/// </summary>
 		public ConfirmParams(AI ai, byte[] message) : 
-			base(ai, (byte)0x6C, Result.Positive, message[1])
+			base(ai, (byte)0x6C, Result.Positive, message.Length > 1 ? (byte?)message[1] : null)
 		{
 			if (message.Length < 2)
 			{
@@ -354,9 +354,9 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.DynamicallyD
 				MessageTooShort(length, "definitionType");
 			}
 			this.SubFunction = message[1];
-			// This check uses message.Length, not the length parameter, so bytes past the declared
-			// length can still supply the DID.
-			if (message.Length >= 4)
+			// This check uses the length parameter, so bytes past the declared length never
+			// supply the DID.
+			if (length >= 4)
 			{
 				this.DynamicallyDefinedDataIdentifier =
 					(ushort)((message[2] * 256) + message[3]);
