@@ -40,11 +40,11 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.InputOutputC
         }
 
         /// <summary>
-        /// This overload passes 108 to the base, not 111, and does no identifier check. It also
-        /// sizes the record from message.Length, not from length.
+        /// This overload passes 111 to the base and does no identifier check. It
+        /// sizes the record from length, not from message.Length.
         /// </summary>
         public ConfirmParams(AI ai, byte[] message, uint length)
-            : base(ai, (byte)108, Result.Positive, null)
+            : base(ai, (byte)111, Result.Positive, null)
         {
             if (length < 3)
             {
@@ -53,7 +53,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.InputOutputC
 
             this.DataIdentifier = (ushort)((message[1] << 8) + message[2]);
 
-            this.ControlStatusRecord = new byte[message.Length - 3];
+            this.ControlStatusRecord = new byte[(int)length - 3];
             if (this.ControlStatusRecord.Length > 0)
             {
                 System.Array.Copy(
