@@ -20,16 +20,16 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ReadMemoryBy
         public override byte[] GetMessage(byte SI)
         {
             List<byte> message = new List<byte>() { SI };
-            // The worked-out count is stored back in the field, so later calls keep it even if
-            // Address or Size changes afterwards.
-            if (noBytesInAddress == 0) noBytesInAddress = memoryAddress.GetMinNumOfBytes();
-            if (noBytesInSize == 0) noBytesInSize = memorySize.GetMinNumOfBytes();
+            // The worked-out count is used for this call only, so later calls follow any change
+            // to Address or Size.
+            byte addressBytes = noBytesInAddress != 0 ? noBytesInAddress : memoryAddress.GetMinNumOfBytes();
+            byte sizeBytes = noBytesInSize != 0 ? noBytesInSize : memorySize.GetMinNumOfBytes();
             // The format byte holds the size length in the high nibble and the address length in
             // the low nibble, and only four bits of each count are kept. For example, 4 address
             // bytes and 2 size bytes give 0x24.
-            message.Add((byte)(((noBytesInSize & 0x0f) << 4) + (noBytesInAddress & 0x0f)));
-            message.AddBytesToListBigEndian(memoryAddress, noBytesInAddress);
-            message.AddBytesToListBigEndian(memorySize, noBytesInSize);
+            message.Add((byte)(((sizeBytes & 0x0f) << 4) + (addressBytes & 0x0f)));
+            message.AddBytesToListBigEndian(memoryAddress, addressBytes);
+            message.AddBytesToListBigEndian(memorySize, sizeBytes);
             return message.ToArray();
         }
 
