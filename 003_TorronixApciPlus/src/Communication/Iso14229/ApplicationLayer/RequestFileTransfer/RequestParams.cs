@@ -45,7 +45,8 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.RequestFileT
         /// <summary>
         /// Frame layout: identifier, mode, path length (2 bytes, big-endian), path, data format
         /// identifier, size width, then the uncompressed size and the compressed size, each
-        /// FileSizeParameterLength bytes wide.
+        /// FileSizeParameterLength bytes wide. The delete-file and read-directory modes end the frame
+        /// after the path.
         /// </summary>
         public override byte[] GetMessage(byte SI)
         {
@@ -58,6 +59,11 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.RequestFileT
             message.Add((byte)(FilePathAndNameLength & 0x00ff));
             // data parameter filePathAndName
             message.AddRange(this.FilePathAndName);
+            // delete file (0x02) and read directory (0x05) carry only the path
+            if (this.ModeOfOperation == 0x02 || this.ModeOfOperation == 0x05)
+            {
+                return message.ToArray();
+            }
             // data parameter dataFormatIdentifier
             message.Add(this.DataFormatIdentifier);
             // data parameter fileSizeParameterLength
