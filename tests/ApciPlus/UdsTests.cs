@@ -12,6 +12,7 @@ using Torronix.ApciPlus.Utilities;
 using Xunit;
 using NetResult = Torronix.ApciPlus.Communication.Iso15765.NetworkLayer.Result;
 using Rdbi = Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ReadDataByIdentifier;
+using Wmba = Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.WriteMemoryByAddress;
 
 namespace BeldaRen.Tests.ApciPlus
 {
@@ -71,6 +72,25 @@ namespace BeldaRen.Tests.ApciPlus
             var nrc = Assert.IsType<NegativeConfirmParams>(negative);
             Assert.Equal(Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.Negative, nrc.Result);
             Assert.Equal(0x31, nrc.responseCode);
+        }
+
+        [Fact]
+        public void AWriteMemoryRequestSentAgainWithALargerAddressCarriesTheWholeAddress()
+        {
+            var ecu = new EcuNetworkLayer { Answer = (ai, request) => new byte[] { 0x7D }.Concat(request.Skip(1).Take(request.Length - 3)).ToArray() };
+            var services = new DiagnosticServices(ecu, null);
+            var confirms = new BlockingCollection<BaseConfirmParams>();
+            services.WriteMemoryByAddress.Confirm += confirms.Add;
+            var write = new Wmba.RequestParams { AddressInfo = new AI(0xF2, 0x10, TAType.Physical), Address = 0x1234, Size = 2, DataRecord = new byte[] { 0xAA, 0xBB } };
+
+            services.WriteMemoryByAddress.Request(write);
+            Assert.True(confirms.TryTake(out _, 5000));
+            write.Address = 0x123456;
+            services.WriteMemoryByAddress.Request(write);
+            Assert.True(confirms.TryTake(out var second, 5000));
+
+            Assert.Equal(new byte[] { 0x3D, 0x13, 0x12, 0x34, 0x56, 0x02, 0xAA, 0xBB }, ecu.Requests.Last());
+            Assert.Equal(0x123456UL, Assert.IsType<Wmba.ConfirmParams>(second).Address);
         }
 
         [Fact]

@@ -25,16 +25,17 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.WriteMemoryB
 		{
 			List<byte> message = new List<byte>();
 			message.Add(SI);
-			// A zero width means "not set", and the minimum byte count is then stored back into
-			// the field. After that, a later change to Address or Size keeps the earlier width
-			// unless the width is reset to 0.
-			if (this.noBytesInAddress == 0)
+			// A zero width means "not set", and the minimum byte count is then computed for this
+			// message only, so a later change to Address or Size gets a matching width.
+			byte noBytesInAddress = this.noBytesInAddress;
+			if (noBytesInAddress == 0)
 			{
-				this.noBytesInAddress = memoryAddress.GetMinNumOfBytes();
+				noBytesInAddress = memoryAddress.GetMinNumOfBytes();
 			}
-			if (this.noBytesInSize == 0)
+			byte noBytesInSize = this.noBytesInSize;
+			if (noBytesInSize == 0)
 			{
-				this.noBytesInSize = memorySize.GetMinNumOfBytes();
+				noBytesInSize = memorySize.GetMinNumOfBytes();
 			}
 			// The format byte puts the size width in the high nibble and the address width in the
 			// low nibble. For example, a 4-byte address with a 2-byte size gives 0x24. Widths
