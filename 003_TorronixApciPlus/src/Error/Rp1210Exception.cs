@@ -182,9 +182,9 @@ namespace Torronix.ApciPlus.Error
                 message += string.Format(" subError=0x{0:x8}", this.SubErrorCode);
             }
 
-            // Description must not be null here, otherwise this throws while the message is being
-            // built.
-            if (this.Description.Length > 0)
+            // Description may be null when it was passed in directly; it is appended only if it
+            // has text.
+            if (!string.IsNullOrEmpty(this.Description))
             {
                 message += string.Format(" \"{0}\"", this.Description);
             }
