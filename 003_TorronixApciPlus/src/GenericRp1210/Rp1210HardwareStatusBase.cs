@@ -25,14 +25,13 @@ namespace Torronix.ApciPlus.GenericRp1210
         internal Rp1210HardwareStatusBase(byte[] data)
         {
             Check.NotNull.Require(log, data, nameof(data));
-            Check.InRange.Require(log, data.Length >= 2 * this.numberOfBytePairs, nameof(data.Length), data.Length, "Array must have length >= {0}.", 2 * this.numberOfBytePairs);
+            Check.InRange.Require(log, data.Length >= 18, nameof(data.Length), data.Length, "Array must have length >= {0}.", 18);
             // Each whole pair of input bytes gets one slot, and an odd trailing byte is dropped,
             // so 19 bytes give 9 slots. Slots 0 to 8 are always filled and 9 to 11 only from 24
             // bytes on; any other slot stays null.
             this.numberOfBytePairs = data.Length / 2;
             this.bytePairs = new BytePair[this.numberOfBytePairs];
-            // The fixed pairs read bytes 0 to 17, so input shorter than 18 bytes throws
-            // IndexOutOfRangeException at the first missing index.
+            // The fixed pairs read bytes 0 to 17, which the length check above guarantees.
             this.HardwareDevice = new HardwareDevice(data[0], data[1]);
             this.SaeJ1939Link = new SaeJ1939Link(data[2], data[3]);
             this.SaeJ1708Link = new SaeJ1708Link(data[4], data[5]);
@@ -170,7 +169,7 @@ namespace Torronix.ApciPlus.GenericRp1210
         {
             // XOR keeps equal statuses at equal hashes but ignores order, and identical pairs
             // cancel: two pairs hashing 0x0201 give 0.
-            return this.Aggregate<BytePair, int>(0, (acc, pair) => acc ^ pair.GetHashCode());
+            return this.Aggregate<BytePair, int>(0, (acc, pair) => acc ^ (pair?.GetHashCode() ?? 0));
         }
 
         public override string ToString()
