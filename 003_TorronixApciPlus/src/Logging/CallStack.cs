@@ -33,7 +33,8 @@ namespace Torronix.ApciPlus.Logging
       List<StackFrame> f = new List<StackFrame>();
       foreach (StackFrame frame in stackFrames)
       {
-        Type t = frame.GetMethod().DeclaringType;
+        MethodBase method = frame.GetMethod();
+        Type t = method != null ? method.DeclaringType : null;
         if (t == null || t.Namespace != namespaceToExclude)
           f.Add(frame);
       }
