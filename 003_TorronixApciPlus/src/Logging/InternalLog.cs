@@ -55,15 +55,18 @@ namespace Torronix.ApciPlus.Logging
             {
                 // Shrinking the size drops the oldest events first, so the newest ones remain.
                 // Growing it leaves the buffer untouched.
-                if ((long)value < events.Count)
+                lock (sync)
                 {
-                    long excess = events.Count - (long)value;
-                    for (long i = 0; i < excess; i++)
+                    if ((long)value < events.Count)
                     {
-                        events.RemoveFirst();
+                        long excess = events.Count - (long)value;
+                        for (long i = 0; i < excess; i++)
+                        {
+                            events.RemoveFirst();
+                        }
                     }
+                    size = value;
                 }
-                size = value;
             }
         }
 
@@ -175,8 +178,8 @@ namespace Torronix.ApciPlus.Logging
         }
 
         /// <summary>
-        /// When the configuration is neither a file nor a stream, no RegisterFlushDone runs, so the
-        /// counter stays raised.
+        /// When the configuration is neither a file nor a stream, RegisterFlushDone is called
+        /// directly so the counter stays balanced.
         /// </summary>
         private void DoFlush(FlushReason reason, LinkedList<ApciPlusLoggingEvent> eventsToFlush)
         {
@@ -188,6 +191,10 @@ namespace Torronix.ApciPlus.Logging
             else if(Configuration as ModuleLogStreamConfiguration != null)
             {
                 Flush(streamWriter, eventsToFlush);
+            }
+            else
+            {
+                RegisterFlushDone();
             }
         }
 
@@ -454,6 +461,10 @@ namespace Torronix.ApciPlus.Logging
                     }
                     else
                     {
+                        if (events.Count == 0)
+                        {
+                            return;
+                        }
                         events.RemoveFirst();
                     }
                 }
