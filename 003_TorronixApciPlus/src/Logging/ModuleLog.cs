@@ -225,11 +225,16 @@ namespace Torronix.ApciPlus.Logging
         }
 
         /// <summary>
-        /// The reason parameter is not used here; only the configuration is stored.
+        /// Stores the configuration and, when flushing becomes enabled, starts a remembered flush
+        /// with the given reason without awaiting it.
         /// </summary>
         private void Enable(ModuleLogConfiguration configuration, FlushReason reason)
         {
             this.internalLog.Configuration = configuration;
+            if (this.IsFlushEnabled)
+            {
+                this.FlushPendingAsync(reason);
+            }
         }
 
         private async Task FlushPendingAsync(FlushReason reason)
