@@ -67,6 +67,7 @@ namespace Torronix.ApciPlus.Tea2 {
 
 		internal bool CheckIfEqual(MidMswTuple other) { 
 			if ((object)other == null) return false;
+			if (other.GetType() != GetType()) return false;
 			if (Mid != other.Mid) return false;
 			// A null MSW matches only another null MSW, and names compare with ordinal string
 			// equality, so case differences count.
