@@ -51,9 +51,9 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.DoipEntityRequest
         {
             unchecked
             {
-                // Hashes the array reference and not its contents, so two filters that are equal
-                // by content can hash differently.
-                return ((FilterData != null ? FilterData.GetHashCode() : 0)*397) ^ FilterType.GetHashCode();
+                // Hashes the array contents, so two filters that are equal
+                // by content hash the same.
+                return ((FilterData != null ? FilterData.Aggregate(17, (h, b) => h*31 + b) : 0)*397) ^ FilterType.GetHashCode();
             }
         }
 
