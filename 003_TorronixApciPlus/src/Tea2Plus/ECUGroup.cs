@@ -34,11 +34,11 @@ namespace Torronix.ApciPlus.Tea2Plus
         public bool AreTextsTranslated { get; set; }
 
         /// <summary>
-        /// Passes a null caption, so reading Caption on the copy throws a NullReferenceException.
+        /// Passes the same caption, so reading Caption on the copy returns the original text.
         /// </summary>
         public DiagnosticObjectGroup Clone()
         {
-            return new DiagnosticObjectGroup(Id, Type, null);
+            return new DiagnosticObjectGroup(Id, Type, caption);
         }
 
         #region Overrides
@@ -157,12 +157,12 @@ namespace Torronix.ApciPlus.Tea2Plus
         }
 
         /// <summary>
-        /// Creates a copy of the collection with copies of the groups. Captions are not copied.
+        /// Creates a copy of the collection with copies of the groups. Captions are shared with the originals.
         /// </summary>
         /// <returns></returns>
         public DiagnosticObjectGroupCollection Clone()
         {
-            // The copies hold null captions, as DiagnosticObjectGroup.Clone shows.
+            // The copies share the captions of the originals, as DiagnosticObjectGroup.Clone shows.
             return new DiagnosticObjectGroupCollection(groups.Select(x => x.Clone()).ToArray());
         }
 
