@@ -118,7 +118,16 @@ namespace Torronix.ApciPlus.Utilities
     /// Gets the absolute ticks. The number of ticks may change at any rate. Maybe thousands or millions of ticks each second, depending on the timer hardware. This value should never be used directly. Use the Ticks property instead.
     /// </summary>
     /// <value>The absolute ticks.</value>
-    public static long AbsoluteTicks => DateTime.Now.Ticks;
+    public static long AbsoluteTicks => ToDefaultTicks(System.Diagnostics.Stopwatch.GetTimestamp());
+
+    /// <summary>
+    /// Converts a monotonic timestamp to ticks of DefaultPartsOfSecond per second.
+    /// </summary>
+    private static long ToDefaultTicks(long timestamp)
+    {
+      long freq = System.Diagnostics.Stopwatch.Frequency;
+      return (timestamp / freq) * DefaultPartsOfSecond + (timestamp % freq) * DefaultPartsOfSecond / freq;
+    }
 
     /// <summary>
     /// A busy loop that continue until a certain number of ticks has passed.
