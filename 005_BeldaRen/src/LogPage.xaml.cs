@@ -35,7 +35,7 @@ namespace BeldaRen
             try
             {
                 // Convert.ToInt32 returns 0 for null text, so an empty field shows "0";
-                // non-numeric or out-of-range text throws and is swallowed below, showing nothing.
+                // non-numeric or out-of-range text throws and is reported below in an alert.
                 int value = Convert.ToInt32(txtDedimal.Text);
                 // Negative values print as two's complement, e.g. -1 gives "FFFFFFFF".
                 string hexValue = value.ToString("X");
@@ -46,6 +46,7 @@ namespace BeldaRen
             }
             catch (Exception dex)
             {
+                DisplayAlert("Alert", dex.Message, "OK");
                
 
             }
