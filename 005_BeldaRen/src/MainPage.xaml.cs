@@ -62,7 +62,7 @@ namespace BeldaRen
 
                 // To Convert Days
                 // To Find leap year
-                int year = 2021;
+                int year = dateTime.Year;
                 int month = 3;
                 int day = 2;
                 int totaldaysincurrentmonth;
