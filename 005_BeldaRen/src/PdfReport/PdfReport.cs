@@ -253,7 +253,7 @@ namespace BeldaRen.PdfReport
             // The tab moves to the right-aligned 8cm tab stop set on the Footer style in
             // SetStyles.
             footer.AddTab();
-            footer.AddText("\tDate: ");
+            footer.AddText("Date: ");
             // The date field is filled in at render time, so it shows when the PDF was made, not
             // when the test ran; the test time is in AddText1.
             footer.AddDateField("dddd, MMMM dd, yyyy HH:mm:ss tt");
