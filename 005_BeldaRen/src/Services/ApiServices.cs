@@ -61,6 +61,7 @@ namespace BeldaRen.Services
             }
             catch (Exception ex)
             { 
+                Debug.WriteLine(ex);
                 return null;
             }
         }
@@ -167,9 +168,10 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 var url = BaseUrl + "models/get-models/";
-                HttpResponseMessage response1 = client.GetAsync(url).Result;
-                string responseMessage = response1.Content.ReadAsStringAsync().Result;
-                Preferences.Set("ModelList", responseMessage);
+                HttpResponseMessage response1 = await client.GetAsync(url);
+                string responseMessage = await response1.Content.ReadAsStringAsync();
+                if (response1.IsSuccessStatusCode)
+                    Preferences.Set("ModelList", responseMessage);
 
                 var allModelsRoot = JsonConvert.DeserializeObject<AllModelsRoot>(responseMessage);
                 for (int i = 0; i < allModelsRoot.results.Count; i++)
@@ -229,9 +231,10 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 string apiUrl = BaseUrl + "oem/get-dtc/";
-                var httpResponse = client.GetAsync(apiUrl).Result;
-                var jrespnseMesg = httpResponse.Content.ReadAsStringAsync().Result;
-                Preferences.Set("DtcDatasets", jrespnseMesg);
+                var httpResponse = await client.GetAsync(apiUrl);
+                var jrespnseMesg = await httpResponse.Content.ReadAsStringAsync();
+                if (httpResponse.IsSuccessStatusCode)
+                    Preferences.Set("DtcDatasets", jrespnseMesg);
                 return "";
             }
             catch (Exception ex)
@@ -254,8 +257,9 @@ namespace BeldaRen.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 string apiUrl = BaseUrl + "datasets/get-pid-datasets/";
                 var httpResponse = await client.GetAsync(apiUrl);
-                var jrespnseMesg = httpResponse.Content.ReadAsStringAsync().Result;
-                Preferences.Set("PidDatasets", jrespnseMesg);
+                var jrespnseMesg = await httpResponse.Content.ReadAsStringAsync();
+                if (httpResponse.IsSuccessStatusCode)
+                    Preferences.Set("PidDatasets", jrespnseMesg);
                 return "";
             }
             catch (Exception ex)
@@ -276,6 +280,7 @@ namespace BeldaRen.Services
 
             try
             {
+                client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", App.JwtToken);
                 string url = BaseUrl + "datasets/get-vehicle-parameter-list/";
                 var response = await client.GetAsync(url);
@@ -314,6 +319,7 @@ namespace BeldaRen.Services
 
             try
             {
+                client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", App.JwtToken);
                 string url = BaseUrl + "datasets/get-vehicle-health-test/";
                 var response = await client.GetAsync(url);
@@ -674,7 +680,7 @@ namespace BeldaRen.Services
                 client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
 
-                string Request_mainjson = JsonConvert.SerializeObject(FR).Replace("]", "").Replace("[", "");
+                string Request_mainjson = FR?.Count == 1 ? JsonConvert.SerializeObject(FR[0]) : JsonConvert.SerializeObject(FR);
 
                 var data = new StringContent(Request_mainjson, Encoding.UTF8, "application/json");
 
@@ -1001,7 +1007,9 @@ namespace BeldaRen.Services
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                Acr.UserDialogs.UserDialogs.Instance.Alert(ex.Message, "Alert", "OK");
+            }
         }
 
         /// <summary>
