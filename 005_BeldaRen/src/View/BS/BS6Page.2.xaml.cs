@@ -147,9 +147,11 @@ namespace BeldaRen.View.BS
             }
             catch (Exception ex)
             {
-                // Any failure only clears the busy state and shows no alert, so the user gets no
-                // message.
+                // Any failure clears the busy state and shows an alert telling the user the case
+                // was not registered.
                 Working = false;
+                alert.IsVisible = true;
+                txt.Text = "Case could not be registered, please try again.";
             }
         }
 
@@ -224,7 +226,7 @@ namespace BeldaRen.View.BS
             Working = true;
             alert.IsVisible = false;
             alert1.IsVisible = false;
-            // A null reply leaves Working set and shows no alert, so the busy state stays on.
+            // A null reply clears the busy state and shows an alert.
             OnlineExpertModel onlineExpertModel = await services.GetOnlineExpert(App.JwtToken);
             if (onlineExpertModel != null)
             {
@@ -245,12 +247,18 @@ namespace BeldaRen.View.BS
                             request_status = false
                         };
 
-                        // .Result blocks the UI thread until the request finishes, unlike the
-                        // awaited calls elsewhere on this page.
-                        var CreateMessage = services.CreateRemoteJobCard(remoteJobCardModel, App.SessionId).Result;
-                        // Only the exact text "Already Exist" counts as a repeat. Any other
-                        // status, error replies included, is reported as a newly created case.
-                        if (CreateMessage.status == "Already Exist")
+                        // The request is awaited, like the other calls on this page.
+                        var CreateMessage = await services.CreateRemoteJobCard(remoteJobCardModel, App.SessionId);
+                        // A null reply is reported as a failure. Only the exact text "Already
+                        // Exist" counts as a repeat. Any other status is reported as a newly
+                        // created case.
+                        if (CreateMessage == null)
+                        {
+                            Working = false;
+                            alert.IsVisible = true;
+                            txt.Text = "Case could not be created, please try again.";
+                        }
+                        else if (CreateMessage.status == "Already Exist")
                         {
                             Working = false;
                             alert.IsVisible = true;
@@ -276,6 +284,12 @@ namespace BeldaRen.View.BS
                     alert.IsVisible = true;
                     txt.Text = "Expert not found.";
                 }
+            }
+            else
+            {
+                Working = false;
+                alert.IsVisible = true;
+                txt.Text = "Expert service not reachable, please try again.";
             }
         }
 
