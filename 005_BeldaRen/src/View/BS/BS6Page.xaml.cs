@@ -93,7 +93,8 @@ namespace BeldaRen.View.BS
             }
             catch (Exception ex)
             {
-
+                System.Diagnostics.Debug.WriteLine(ex);
+                Device.BeginInvokeOnMainThread(async () => await DisplayAlert("Alert", ex.Message, "Ok"));
             }
            
 
@@ -121,8 +122,8 @@ namespace BeldaRen.View.BS
         }
 
         /// <summary>
-        /// This is async void, so callers cannot await it, and every failure is swallowed by the
-        /// catch below with no UI shown.
+        /// This is async void, so callers cannot await it, and every failure is caught below and
+        /// shown to the user in an alert.
         /// </summary>
         public async void InitDtc(string ECU, string dataset, ReadDtcResponseModel dtc_response)
         {
@@ -291,7 +292,8 @@ namespace BeldaRen.View.BS
             }
             catch (Exception ex)
             {
-
+                System.Diagnostics.Debug.WriteLine(ex);
+                Device.BeginInvokeOnMainThread(async () => await DisplayAlert("Alert", ex.Message, "Ok"));
             }
         }
 
