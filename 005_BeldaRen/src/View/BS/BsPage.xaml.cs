@@ -128,7 +128,7 @@ namespace BeldaRen.View.BS
                 NeedHelpPostModel Diagnosticmodel = new NeedHelpPostModel
                 {
                     password = "<password>",
-                    jcno = jobCardSession.job_card.job_card_name,
+                    jcno = jobCardSession.job_card?.job_card_name,
                     ContactPerson = LoginUser.Username + " ( " + LoginUser.UserId + " )",
                     ContactNo = App.UserContactNo,
                     Remarks = jobCardSession.job_card != null ? jobCardSession.job_card.complaints : string.Empty,
@@ -161,6 +161,7 @@ namespace BeldaRen.View.BS
             catch (Exception ex)
             {
                 Working = false;
+                await DisplayAlert("Alert", "Unable to send diagnostic request.", "Ok");
             }
         }
         private async void BtnBack_Clicked(object sender, EventArgs e)
