@@ -47,7 +47,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
             catch (Exception)
             {
-                return;
+                throw;
             }
         }
 
@@ -57,6 +57,10 @@ namespace BeldaRen.View.BS6.LiveParameter
             {
                 Working = true;
                 WorkingStatusText = "Reading parameters...";
+                ems_parameter_list = new List<ParameterDetailModel>();
+                iecu_parameter_list = new List<ParameterDetailModel>();
+                acm_parameter_list = new List<ParameterDetailModel>();
+                tgw2_parameter_list = new List<ParameterDetailModel>();
                 AddParameter();
                 var parameters = await ReadParametersFromVehicle(parameter_list);
                 // Serializing the reader results and reading them back as WriteParameterModel
@@ -68,11 +72,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                 var group = parameters.GroupBy(u => u.SourceNodes[0].Id)
                    .Select(grp => new { GroupID = grp.Key, ParameterList = grp.ToList() })
                    .ToList();
-                foreach (var remove_data in physicalProduct.Nodes)
-                {
-
-                    group.Where(x => x.GroupID != remove_data.NodeId.Id);
-                }
+                group = group.Where(x => physicalProduct.Nodes.Any(remove_data => remove_data.NodeId.Id == x.GroupID)).ToList();
                 foreach (var item in group)
                 {
                     string data = item.GroupID;
@@ -128,8 +128,8 @@ namespace BeldaRen.View.BS6.LiveParameter
                     }
                  
                  }
-                // The lists are fields, so pressing Continue again on this page adds the new
-                // results to those already there, and the same lists are sent again.
+                // The lists are fields; they are replaced at the start of each press of Continue,
+                // so only the results of this read are sent.
                 liveParameterModel.EMS = ems_parameter_list;
                 liveParameterModel.IECU = iecu_parameter_list;
                 liveParameterModel.ACM = acm_parameter_list;
@@ -152,9 +152,10 @@ namespace BeldaRen.View.BS6.LiveParameter
       /// </summary>
       public void AddParameter()
         {
-            // The same block is repeated for each of the ten boxes. Nothing clears the two lists
-            // first, so every press of Continue appends the codes again; pressing twice with the
-            // same two codes sends four codes to the reader.
+            // The same block is repeated for each of the ten boxes. The two lists are cleared
+            // first, so each press of Continue sends only the codes now in the boxes.
+            parameter_list.Clear();
+            manual_parameter_list.Clear();
             if (!string.IsNullOrEmpty(pid_1.Text))
             {
                 AddParameterModel data = new AddParameterModel();
