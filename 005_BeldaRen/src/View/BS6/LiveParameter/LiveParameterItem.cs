@@ -430,7 +430,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                         changedParameter.Value = new ScalarValue<double>(double.Parse(value), s.Unit, s.UnitGlobalDataRef);
                         break;
                     case ScalarValue<float> s:
-                        changedParameter.Value = new ScalarValue<double>(double.Parse(value), s.Unit, s.UnitGlobalDataRef);
+                        changedParameter.Value = new ScalarValue<float>(float.Parse(value), s.Unit, s.UnitGlobalDataRef);
                         break;
                     case StringValue _:
                         changedParameter.Value = new StringValue(value);
