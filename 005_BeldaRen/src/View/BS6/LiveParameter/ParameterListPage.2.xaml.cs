@@ -99,7 +99,8 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
             catch (Exception ex)
             {
-
+                Working = false;
+                DisplayAlert("Alert", ex.Message, "Ok");
             }
 
         }
@@ -564,6 +565,10 @@ namespace BeldaRen.View.BS6.LiveParameter
                     tgw_List.ItemsSource = null;
                     tgw_List.ItemsSource = TGW2List;
                 }
+                if (!String.IsNullOrEmpty(txtSearch.Text))
+                {
+                    txtSearch_TextChanged(txtSearch, new TextChangedEventArgs(txtSearch.Text, txtSearch.Text));
+                }
             }
             catch (Exception ex)
             {
@@ -581,7 +586,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
             catch (Exception ex)
             {
-
+                DisplayAlert("Alert", ex.Message, "Ok");
             }
         }
         private async void BtnExitClicked(object sender, EventArgs e)
