@@ -36,10 +36,11 @@ namespace BeldaRen.View.BS6.LiveParameter
         {
             try
             {
-                StartRoutine();
+                await StartRoutine();
             }
             catch (Exception IpException)
             {
+                System.Diagnostics.Debug.WriteLine(IpException);
             }
         }
         #endregion
