@@ -191,9 +191,8 @@ namespace BeldaRen.View.BS6.LiveParameter
                                                         create_ems_tab(opacity);
                                                         // Only the first PID dataset code of the unit is
                                                         // looked up. A unit with an empty pid_datasets
-                                                        // throws here, and the constructor's catch swallows
-                                                        // it.
-                                                        var p = pidVal.results.FirstOrDefault(x => x.code == NA.pid_datasets[0].code);
+                                                        // gets no list bound.
+                                                        var p = NA.pid_datasets.Any() ? pidVal.results.FirstOrDefault(x => x.code == NA.pid_datasets[0].code) : null;
                                                         if (p != null)
                                                         {
                                                             // Sets ECUType on the cached Code objects themselves
@@ -212,7 +211,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                                             IecuView.IsVisible = true;
                                                         }
                                                         create_iecu_tab(opacity);
-                                                        var p = pidVal.results.FirstOrDefault(x => x.code == NA.pid_datasets[0].code);
+                                                        var p = NA.pid_datasets.Any() ? pidVal.results.FirstOrDefault(x => x.code == NA.pid_datasets[0].code) : null;
                                                         if (p != null)
                                                         {
                                                             p.codes.ForEach(x => x.ECUType = "IECU");
@@ -228,7 +227,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                                             AcmView.IsVisible = true;
                                                         }
                                                         create_acm_tab(opacity);
-                                                        var p = pidVal.results.FirstOrDefault(x => x.code == NA.pid_datasets[0].code);
+                                                        var p = NA.pid_datasets.Any() ? pidVal.results.FirstOrDefault(x => x.code == NA.pid_datasets[0].code) : null;
                                                         if (p != null)
                                                         {
                                                             p.codes.ForEach(x => x.ECUType = "ACM");
@@ -270,6 +269,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                     }
                                 }
                             }
+                    }
                             // Runs whether or not any data was found. It can queue before or after
                             // the indicator set above, but both are queued on the main thread in
                             // call order.
@@ -278,7 +278,6 @@ namespace BeldaRen.View.BS6.LiveParameter
                                     Working = false;
                                     WorkingStatusText = "";
                                 });
-                    }
             }
             else
             {
@@ -523,7 +522,7 @@ namespace BeldaRen.View.BS6.LiveParameter
         }
 
         /// <summary>
-        /// A new subscription is made each time the page appears, and this file never unsubscribes.
+        /// Any earlier subscription is removed and a new one made each time the page appears.
         /// Each message reaching the handler rebuilds all four lists from the message contents.
         /// </summary>
         protected override void OnAppearing()
@@ -532,6 +531,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             SelectedParameterList = new List<Code>();
                 // Must be registered before AddParameterPage sends "live_parameter" with
                 // LiveParameterModel. Any other sender type or message name is not received.
+                MessagingCenter.Unsubscribe<AddParameterPage, LiveParameterModel>(this, "live_parameter");
                 MessagingCenter.Subscribe<AddParameterPage, LiveParameterModel>(this, "live_parameter", (sender, arg) =>
                 {
                     // Clears the bindings first so the views drop the old items. The lists are
