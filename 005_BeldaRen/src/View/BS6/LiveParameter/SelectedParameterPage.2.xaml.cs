@@ -89,6 +89,8 @@ namespace BeldaRen.View.BS6.LiveParameter
                                     {
                                         foreach (var p in TopTenlist)
                                         {
+                                            try
+                                            {
                                             if (p.code == "P1H6B")
                                             {
                                                 var jjon = JsonConvert.SerializeObject(seItem.Value.Value);
@@ -125,11 +127,11 @@ namespace BeldaRen.View.BS6.LiveParameter
                                                                 string denominator = i.ToString("X2");
 
                                                                 // "X2" pads only to two digits, so a code shorter
-                                                                // than four hex digits gets a single leading zero.
+                                                                // than four hex digits gets leading zeros.
                                                                 // For example, 0x1A2 gives "1A2", which becomes
                                                                 // "01A2", and the row reads "P01A2-xx". A two-digit
-                                                                // code such as "1A" becomes only "01A".
-                                                                if (numerator.Length < 4)
+                                                                // code such as "1A" becomes "001A".
+                                                                while (numerator.Length < 4)
                                                                 {
                                                                     numerator = "0" + numerator;
                                                                 }
@@ -160,9 +162,9 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             {
                                                 p.Values = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 // double.Parse throws if the formatted value is not
-                                                // a number. The surrounding catch then drops the
-                                                // rest of this response, and the items not yet
-                                                // updated keep their previous values.
+                                                // a number. The surrounding catch then skips the
+                                                // rest of this item, which keeps the formatted text,
+                                                // and the other items are still updated.
                                                 double fanTemp = double.Parse(p.Values, CultureInfo.InvariantCulture);
                                                 // Readings above 300 are shown as "---" and the unit
                                                 // becomes "%". That unit stays in place for later
@@ -308,6 +310,10 @@ namespace BeldaRen.View.BS6.LiveParameter
 
                                             else
                                                 p.Values = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                            }
+                                            catch (Exception)
+                                            {
+                                            }
                                         }
                                     }
                                 }
@@ -372,10 +378,9 @@ namespace BeldaRen.View.BS6.LiveParameter
         {
             try
             {
-                // Monitoring is only stopped when internet access exists, because the snapshot
-                // starts parameterMonitoring only on that path. Offline reads go through the
-                // RP1210 routine.
-                if (Xamarin.Essentials.Connectivity.NetworkAccess == NetworkAccess.Internet)
+                // Monitoring is stopped whenever it has been created, because network access may
+                // have changed since it started. Offline reads go through the RP1210 routine.
+                if (parameterMonitoring != null)
                 {
                     parameterMonitoring.Stop();
                 }
@@ -422,7 +427,7 @@ namespace BeldaRen.View.BS6.LiveParameter
         {
             try
             {
-                if (Xamarin.Essentials.Connectivity.NetworkAccess == NetworkAccess.Internet)
+                if (parameterMonitoring != null)
                 {
                     parameterMonitoring.Stop();
                 }
@@ -480,6 +485,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                     {
                         if (p.code == "P1UFO")
                         {
+                            code = p.code;
                             if (p.Sublist != null)
                             {
                                 if (p.Sublist.Count > 0)
@@ -526,9 +532,8 @@ namespace BeldaRen.View.BS6.LiveParameter
                         if (p.short_name.Length > 40)
                         {
 
-                            // In this branch a long name keeps the short name itself followed by
-                            // "NA", and the code is not included.
-                            code = p.short_name + "  NA";
+                            // In this branch too, a long name is replaced by "NA" after the code.
+                            code = p.code + "  NA";
                         }
                         else
                         {
@@ -599,14 +604,13 @@ namespace BeldaRen.View.BS6.LiveParameter
                 }
 
                 // The success alert is shown on both the online and the offline path. Any
-                // exception above skips it without any message.
+                // exception above skips it and shows an error message instead.
                 await DisplayAlert("NO ERROR", "Snapshot Saved Successfully", "OK");
 
             }
             catch (Exception ex)
             {
-
-
+                await DisplayAlert("Error", "Exception duiring snapshot save", "Ok");
             }
 
         }
