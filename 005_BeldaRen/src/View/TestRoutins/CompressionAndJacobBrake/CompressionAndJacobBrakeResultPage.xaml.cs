@@ -222,6 +222,7 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
                 // handler sets the signal. If the observable never ends, the task never completes
                 // and the Ok and Not Ok buttons stay disabled.
                 signal.WaitOne();
+                signal.Dispose();
 
                 if (exception != null)
                 {
@@ -256,6 +257,7 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
 
                     reader.ExecuteAsync();
                     autoReset.WaitOne();
+                    autoReset.Dispose();
                     if (exception != null) throw exception;
 
                     // Ids are compared by their string form, so two ids that print the same count

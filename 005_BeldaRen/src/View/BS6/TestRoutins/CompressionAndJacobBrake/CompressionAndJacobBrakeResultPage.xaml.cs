@@ -154,8 +154,12 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
             this.routine = routine;
 
             // ReadNodeFromVehicle returns null on any failure, including a missing node. The
-            // routine definition is then built with a null Node.
+            // routine is then not started.
             this.node = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
+            if (this.node == null)
+            {
+                return;
+            }
 
             StartRotine();
         }
@@ -303,7 +307,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
                         {
                             var _routinemodel = JsonConvert.DeserializeObject<BeldaRen.Model.RoutineModel.RoutineModel>(jsonString);
 
-                            Console.WriteLine("$$OutputValue$$ :  "+Parameters.LastOrDefault());
+                            Device.BeginInvokeOnMainThread(() => Console.WriteLine("$$OutputValue$$ :  "+Parameters.LastOrDefault()));
                             
                             AddPreCondition(_routinemodel.RoutineStatus, _routinemodel.State, _routinemodel.Progress, "OnPreCondition");
 
@@ -321,9 +325,12 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
                 }, x =>
                 {
                     // This error callback runs on the executor's thread, not on the main thread,
-                    // so these bound properties are set off the UI thread.
-                    Working = false;
-                    ButtonStatus = true;
+                    // so these bound properties are set through the UI thread.
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Working = false;
+                        ButtonStatus = true;
+                    });
                     exception = x;
                     signal.Set();
                 }, () =>
@@ -382,8 +389,10 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
                     }
                     return myNode;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Log.Error(ex.ToString());
+                    Device.BeginInvokeOnMainThread(() => DisplayAlert("Routine execution error", ex.Message, "OK"));
                     return null;
                 }
             });
@@ -413,13 +422,15 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 
         private void BtnBackClicked(object sender, EventArgs e)
         {
-            // Back does not stop the routine, unlike Ok, Not Ok and Exit.
+            // Back stops the routine, like Ok, Not Ok and Exit.
+            routineExecutor?.Stop();
             Navigation.PopAsync();
         }
 
         private async void BtnHomeClicked(object sender, EventArgs e)
         {
             //exit from test rotines
+            routineExecutor?.Stop();
             for (int i = 1; i < 6; i++)
 
             {
