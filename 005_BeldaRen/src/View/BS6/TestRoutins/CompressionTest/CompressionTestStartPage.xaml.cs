@@ -510,6 +510,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionTest
 
         private void BackClicked(object sender, EventArgs e)
         {
+            routineExecutor?.Stop();
             base.Navigation.PopAsync();
         }
 
