@@ -155,11 +155,13 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
 
         private void BackClicked(object sender, EventArgs e)
         {
+            stopwatch?.Stop();
             Navigation.PopAsync();
         }
 
         private async void BtnExitClicked(object sender, EventArgs e)
         {
+            stopwatch?.Stop();
             routineExecutor?.Stop();
 
             // Exit removes only two pages under this one, so it returns one level shallower than
@@ -224,23 +226,27 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
         {
             try
             {
-                // This local stopwatch hides the page's stopwatch field, so stopping the field in
-                // the Ok or Not Ok handlers does not stop this count.
-                var stopwatch = new System.Diagnostics.Stopwatch();
+                // The page's stopwatch field is used, so stopping it in the Ok or Not Ok handlers
+                // stops this count. Any earlier stopwatch is stopped so its timer ends.
+                stopwatch?.Stop();
+                stopwatch = new System.Diagnostics.Stopwatch();
+                var current = stopwatch;
                 stopwatch.Reset();
                 stopwatch.Start();
-                // The callback returns true, so the timer repeats every second for the life of the
-                // app and is never cancelled here. Only minutes and seconds are shown, so the
+                // The timer repeats every second while its stopwatch runs and ends once it is
+                // stopped. Only minutes and seconds are shown, so the
                 // display wraps after 59:59; for example, 61 minutes 5 seconds shows as "01 : 05".
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                 {
+                    if (!current.IsRunning)
+                        return false;
                     // The label is changed on the main thread because the timer callback is not
                     // guaranteed to run there.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        // Calling this again starts a second timer beside the first, and both
-                        // write to the same label.
-                        txtTimer.Text = "TIME - " + stopwatch.Elapsed.Minutes.ToString("00") + " : " + stopwatch.Elapsed.Seconds.ToString("00");
+                        // Calling this again stops the earlier stopwatch, so only one timer
+                        // writes to the label.
+                        txtTimer.Text = "TIME - " + current.Elapsed.Minutes.ToString("00") + " : " + current.Elapsed.Seconds.ToString("00");
                     });
                     return true;
                 });
