@@ -23,6 +23,8 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
 {
     public partial class CylinderBalancingResult : BasePage
     {
+        private readonly object parametersLock = new object();
+
         private void ExecuteXWF001Async(ParameterMonitoringOperation parameterMonitoring)
         {
             Parameters = new List<string>();
@@ -44,7 +46,8 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                     try
                     {
                         if (response is ParameterMonitoringResponse monitoring)
-                            Parameters.AddRange(monitoring.MonitoringValues.Select(x => $"{x.Key.ParameterCode} - {ParameterItem.ValueToString(x.Value.Value)}"));
+                            lock (parametersLock)
+                                Parameters.AddRange(monitoring.MonitoringValues.Select(x => $"{x.Key.ParameterCode} - {ParameterItem.ValueToString(x.Value.Value)}"));
 
                         responses.Add(response);
                         Device.BeginInvokeOnMainThread(DisplayParameters);
@@ -76,13 +79,16 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
 
         private void DisplayParameters()
         {
-            var routineStatus = Parameters.LastOrDefault(x => x.Contains("P1E1L"));
+            List<string> snapshot;
+            lock (parametersLock)
+                snapshot = Parameters.ToList();
+            var routineStatus = snapshot.LastOrDefault(x => x.Contains("P1E1L"));
             if (!string.IsNullOrEmpty(routineStatus))
             {
                 string[] result = routineStatus.Split(' ');
                 txtEngineRPM.Text = $"Engine RPM - {result[2]}";
             }
-            var rotationSpeedString = Parameters.LastOrDefault(x => x.Contains("P1H8L"));
+            var rotationSpeedString = snapshot.LastOrDefault(x => x.Contains("P1H8L"));
             if (!string.IsNullOrEmpty(rotationSpeedString))
             {
                 AddData(rotationSpeedString);
@@ -108,12 +114,16 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                 response =>
                 {
                     if (response is ParameterMonitoringResponse monitoring)
-                        Parameters.AddRange(monitoring.MonitoringValues.Select(x => $"{x.Key.ParameterCode} - {ParameterItem.ValueToString(x.Value.Value)}"));
+                        lock (parametersLock)
+                            Parameters.AddRange(monitoring.MonitoringValues.Select(x => $"{x.Key.ParameterCode} - {ParameterItem.ValueToString(x.Value.Value)}"));
 
                     responses.Add(response);
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        var rotationSpeedString = Parameters.LastOrDefault(x => x.Contains("P1H8L"));
+                        List<string> snapshot;
+                        lock (parametersLock)
+                            snapshot = Parameters.ToList();
+                        var rotationSpeedString = snapshot.LastOrDefault(x => x.Contains("P1H8L"));
 
                         if (!string.IsNullOrEmpty(rotationSpeedString))
                         {
