@@ -174,7 +174,7 @@ namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
             {
                 valueChanged = value;
                 OnPropertyChanged();
-                OnPropertyChanged("ValueChanged");
+                OnPropertyChanged(nameof(FormattedValue));
             }
         }
 
@@ -350,11 +350,11 @@ namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
                     changedParameter.Value = new ScalarValue<int>(int.Parse(value), intValue.Unit, intValue.UnitGlobalDataRef);
                     break;
                 case ScalarValue<double> doubleValue:
-                    changedParameter.Value = new ScalarValue<double>(double.Parse(value), doubleValue.Unit, doubleValue.UnitGlobalDataRef);
+                    changedParameter.Value = new ScalarValue<double>(double.Parse(value, System.Globalization.CultureInfo.InvariantCulture), doubleValue.Unit, doubleValue.UnitGlobalDataRef);
                     break;
                 case ScalarValue<float> floatValue:
-                    // This branch builds a ScalarValue<double> from the text.
-                    changedParameter.Value = new ScalarValue<double>(double.Parse(value), floatValue.Unit, floatValue.UnitGlobalDataRef);
+                    // This branch builds a ScalarValue<float> from the text.
+                    changedParameter.Value = new ScalarValue<float>(float.Parse(value, System.Globalization.CultureInfo.InvariantCulture), floatValue.Unit, floatValue.UnitGlobalDataRef);
                     break;
                 case StringValue stringValue:
                     changedParameter.Value = new StringValue(value);
