@@ -98,7 +98,7 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
                                                     // separator parses the same on any device locale.
                                                     // Text that is not numeric throws, and the inner
                                                     // catch then skips the rest of this response,
-                                                    // including the first-response setup.
+                                                    // but still runs the first-response setup.
                                                     double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
 
                                                     // This uses the current culture, so the separator
@@ -356,7 +356,22 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
                                 }
                                 catch (Exception)
                                 {
+                                    // A value that cannot be parsed still ends the wait and shows
+                                    // the groups from the first response.
+                                    Working = false;
+                                    if (IsFirstTime)
+                                    {
+                                        IsFirstTime = false;
+                                        try
+                                        {
+                                            FinalGroupedParameterList();
+                                        }
+                                        catch (Exception)
+                                        {
 
+                                        }
+                                        parameterMonitoring.Stop();
+                                    }
                                 }
                             });
                         }
