@@ -108,7 +108,7 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
             rootGrid.Children.Add(headerGrid);
 
             // Test groups
-            var scrollView = new ScrollView { InputTransparent = true, VerticalOptions = LayoutOptions.Fill };
+            var scrollView = new ScrollView { InputTransparent = false, VerticalOptions = LayoutOptions.Fill };
             Grid.SetRow(scrollView, 1);
 
             EmsView = new Grid { IsVisible = true, RowSpacing = 0, Padding = new Thickness(2, 15, 10, 0) };
