@@ -121,16 +121,16 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
             // BS6 check in the constructor only shows the oil temperature controls.
             OilTemperatureParameterList = new List<ParameterSelectedModel>()
                 {
-                    new ParameterSelectedModel(){ Description="Oil tempterature during last protection",ECUType="EMS",ParametersID="P1JEA",Selected=false,Unit="Deg .C",Values="",KeyName="highestErrorAtAction",GroupName="OilTemperatureParameter"},
-                    new ParameterSelectedModel(){ Description="Highest temperature during high coolant temperature error",ECUType="EMS",ParametersID="P1K6Z",Selected=false,Unit="",Values="",KeyName="highestErrorAtAction", GroupName="OilTemperatureParameter"},
+                    new ParameterSelectedModel(){ Description="Oil tempterature during last protection",ECUType="EMS",ParametersID="P1JEA",Selected=false,Unit="Deg .C",Values="",KeyName="",GroupName="OilTemperatureParameter"},
+                    new ParameterSelectedModel(){ Description="Highest temperature during high oil temperature error",ECUType="EMS",ParametersID="P1K6Z",Selected=false,Unit="Deg .C",Values="",KeyName="highestErrorAtAction", GroupName="OilTemperatureParameter"},
                     new ParameterSelectedModel(){ Description="highest temperature reached.",ECUType="EMS",ParametersID="P1K6Z",Selected=false,Unit="Deg .C",Values="", KeyName="highestOutsideLimit", GroupName="OilTemperatureParameter"},
                     new ParameterSelectedModel(){ Description="Over temperature time duration with error",ECUType="EMS",ParametersID="P1K6Z",Selected=false,Unit="sec.",Values="", KeyName="latestActionDuration", GroupName="OilTemperatureParameter"},
                     new ParameterSelectedModel(){ Description="Latest duration outside limit",ECUType="EMS",ParametersID="P1K6Z",Selected=false,Unit="sec.",Values="", KeyName="latestDurationOutsideLimit", GroupName="OilTemperatureParameter"},
                     new ParameterSelectedModel(){ Description="Total number of protections",ECUType="EMS",ParametersID="P1K6Z",Selected=false,Unit="",Values="", KeyName="totalNumberOfActions", GroupName="OilTemperatureParameter"},
                     new ParameterSelectedModel(){ Description="Total number of protection exceeded",ECUType="EMS",ParametersID="P1K6Z",Selected=false,Unit="",Values="", KeyName="totalNumberOfOutsideLimit", GroupName="OilTemperatureParameter"},
                     new ParameterSelectedModel(){ Description="Total time protection exceeded",ECUType="EMS",ParametersID="P1K6Z",Selected=false,Unit="sec.",Values="", KeyName="totalTimeOutsideLimit", GroupName="OilTemperatureParameter"},
-                    new ParameterSelectedModel(){ Description="Oil tempterature engine protection last time",ECUType="EMS",ParametersID="P1JEB",Selected=false,Unit="sec.",Values="",KeyName="highestErrorAtAction", GroupName="OilTemperatureParameter"},
-                    new ParameterSelectedModel(){ Description="Life Time Extreme value",ECUType="EMS",ParametersID="P1ANN",Selected=false,Unit="Deg .C",Values="",KeyName="highestErrorAtAction", GroupName="OilTemperatureParameter"}
+                    new ParameterSelectedModel(){ Description="Oil tempterature engine protection last time",ECUType="EMS",ParametersID="P1JEB",Selected=false,Unit="sec.",Values="",KeyName="", GroupName="OilTemperatureParameter"},
+                    new ParameterSelectedModel(){ Description="Life Time Extreme value",ECUType="EMS",ParametersID="P1ANN",Selected=false,Unit="Deg .C",Values="",KeyName="", GroupName="OilTemperatureParameter"}
                 };
             // Copies every entry rather than sharing references, so values written into
             // AllParameterList do not reach the three group lists, and the reverse.
