@@ -41,6 +41,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 			}
 			catch (System.Exception)
 			{
+				throw;
 			}
 		}
 
@@ -54,6 +55,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 			}
 			catch (System.Exception)
 			{
+				await DisplayAlert("Error", "Unable to start the test.", "OK");
 			}
 		}
 		void BackClicked(object sender, EventArgs e)
