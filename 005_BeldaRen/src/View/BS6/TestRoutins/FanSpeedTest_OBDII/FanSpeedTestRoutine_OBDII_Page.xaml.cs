@@ -47,6 +47,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
