@@ -39,8 +39,11 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                 Parameters = new List<string>();
                 returnValue = true;
 
-                txtMessage.IsVisible = true;
-                txtMessage.Text = "Test Running";
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    txtMessage.IsVisible = true;
+                    txtMessage.Text = "Test Running";
+                });
 
                 var routineDefinition = new RoutineDefinition()
                 {
@@ -70,9 +73,9 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 
                         if (monitoringResponse != null)
                         {
-                            // Each entry has the form "CODE - value", and the labels below rely on
-                            // the first '-' separating the code from the value. If a value itself
-                            // contains '-', the split index shifts.
+                            // Each entry has the form "CODE - value", and the labels below split
+                            // only on the first '-', which separates the code from the value, so a
+                            // value that itself contains '-' stays whole.
                             Parameters.AddRange(monitoringResponse.MonitoringValues.Select(x => x.Key.ParameterCode + " - " + ViewModels.ParameterItem.ValueToString(x.Value.Value)));
                         }
 
@@ -93,7 +96,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                 var p1E1L = Parameters.LastOrDefault(x => x.Contains("P1E1L"));
                                 if (!string.IsNullOrEmpty(p1E1L))
                                 {
-                                    var split = p1E1L.Split('-');
+                                    var split = p1E1L.Split(new[] { '-' }, 2);
 
                                     txtEngineRPM.Text =  "Engine RPM - " + split[1]+" rpm";
 
@@ -102,7 +105,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                 var p160 = Parameters.LastOrDefault(x => x.Contains("P1E18"));
                                 if (!string.IsNullOrEmpty(p160))
                                 {
-                                    var split = p160.Split('-');
+                                    var split = p160.Split(new[] { '-' }, 2);
                                     if (split != null && split.Any())
                                     {
                                         // The value part is expected as "name:value" with one
@@ -117,7 +120,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                 var p1AL1 = Parameters.LastOrDefault(x => x.Contains("P1AL1"));
                                 if (!string.IsNullOrEmpty(p1AL1))
                                 {
-                                    var split = p1AL1.Split('-');
+                                    var split = p1AL1.Split(new[] { '-' }, 2);
                                     var gearRatio = Convert.ToDouble(split[1]);
                                     txtFanGearRatio.Text =  "Fan Gear Ratio - " + gearRatio.ToString("N0") + "%";
 
@@ -131,7 +134,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                     var splitFirst = p1IMO.Split(',');
                                     if (splitFirst != null && splitFirst.Any())
                                     {
-                                        var split = splitFirst[0].Split('-');
+                                        var split = splitFirst[0].Split(new[] { '-' }, 2);
 
                                         if (split != null && split.Any())
                                         {
@@ -147,7 +150,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                     var splitFirst = p1IMP.Split(',');
                                     if (splitFirst != null && splitFirst.Any())
                                     {
-                                        var split = splitFirst[0].Split('-');
+                                        var split = splitFirst[0].Split(new[] { '-' }, 2);
 
                                         if (split != null && split.Any())
                                         {
