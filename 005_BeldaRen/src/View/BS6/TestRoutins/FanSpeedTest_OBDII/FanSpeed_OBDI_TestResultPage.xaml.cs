@@ -19,7 +19,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
         : base(serviceFactory, vdaProduct, user, physicalProduct)
         {
 			// Any exception, such as a null TestResult, stops filling at that point and is
-			// swallowed, leaving later labels at their defaults.
+			// reported in an alert, leaving later labels at their defaults.
 			try
 			{
 				InitializeComponent();
@@ -121,6 +121,10 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 			}
 			catch (Exception ex)
 			{
+				Device.BeginInvokeOnMainThread(async () =>
+				{
+					await DisplayAlert("Alert", "Unable to read the test result. " + ex.Message, "OK");
+				});
 			}
 		}
 		/// <summary>
