@@ -25,7 +25,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData
             }
             catch (Exception)
             {
-                // ignored
+                throw;
             }
         }
 
