@@ -194,7 +194,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
 
             var scrollView = new ScrollView
             {
-                InputTransparent = true,
+                InputTransparent = false,
                 VerticalOptions = LayoutOptions.Fill,
                 Content = EmsView
             };
