@@ -172,7 +172,11 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
                             para);
                     }
                 }
-                StartRoutine();
+                StartRoutine().ContinueWith(t => Device.BeginInvokeOnMainThread(() =>
+                {
+                    Working = false;
+                    DisplayAlert("Error", t.Exception.GetBaseException().Message + t.Exception.GetBaseException().StackTrace, "Ok");
+                }), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
@@ -259,9 +263,10 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     // ValueToString must yield an invariant-culture
                                                     // number such as "1234.5678"; anything else makes
-                                                    // double.Parse throw, the catch below swallows it,
-                                                    // and Working, IsFirstTime and the stop step are all
-                                                    // skipped for that response.
+                                                    // double.Parse throw; the catch below clears Working,
+                                                    // shows the error and does the one-time grouping and
+                                                    // stop, and the remaining rows of that response are
+                                                    // skipped.
                                                     double myDouble = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     // The format uses the current culture, so 1234.5678
                                                     // is shown as "1234.57", or "1234,57" where a comma
@@ -395,6 +400,14 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.LifeOfVehicle
                                 }
                                 catch (Exception e)
                                 {
+                                    Working = false;
+                                    if (IsFirstTime)
+                                    {
+                                        IsFirstTime = false;
+                                        FinalGroupedParameterList();
+                                        parameterMonitoring.Stop();
+                                    }
+                                    DisplayAlert("Error", e.Message, "Ok");
                                 }
                             });
                         }
