@@ -145,7 +145,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
 
             var scrollView = new ScrollView
             {
-                InputTransparent = true,
+                InputTransparent = false,
                 VerticalOptions = LayoutOptions.Fill
             };
             Grid.SetRow(scrollView, 0);
