@@ -115,9 +115,9 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
             //3.Total
             DistanceList = new List<ParameterSelectedModel>
             {
-                new ParameterSelectedModel{ Description = "2. Cruise Control", ECUType = "EMS", ParametersID = "P1FRD", Selected = false, Unit = "Km", Values="", KeyName = "highestErrorAtAction", GroupName="DistanceParameter" },
-                new ParameterSelectedModel{ Description = "3. Highest Gear", ECUType = "EMS", ParametersID = "P1FSV", Selected = false, Unit = "Km", Values="", KeyName = "highestOutsideLimit" , GroupName="DistanceParameter"},
-                new ParameterSelectedModel{ Description = "4. Total", ECUType = "EMS", ParametersID = "P1FTX", Selected = false, Unit = "Km", Values="" ,KeyName = "latestActionDuration" , GroupName="DistanceParameter"},
+                new ParameterSelectedModel{ Description = "1. Cruise Control", ECUType = "EMS", ParametersID = "P1FRD", Selected = false, Unit = "Km", Values="", KeyName = "highestErrorAtAction", GroupName="DistanceParameter" },
+                new ParameterSelectedModel{ Description = "2. Highest Gear", ECUType = "EMS", ParametersID = "P1FSV", Selected = false, Unit = "Km", Values="", KeyName = "highestOutsideLimit" , GroupName="DistanceParameter"},
+                new ParameterSelectedModel{ Description = "3. Total", ECUType = "EMS", ParametersID = "P1FTX", Selected = false, Unit = "Km", Values="" ,KeyName = "latestActionDuration" , GroupName="DistanceParameter"},
             };
 
             // Order here is time, then fuel, then distance, 15 entries in all. The response
@@ -234,7 +234,11 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                 }
                 // The returned Task is not awaited. Exceptions inside Task.Run do not reach the
                 // catch below; only failures in building Para do.
-                StartRoutine();
+                StartRoutine().ContinueWith(t => Device.BeginInvokeOnMainThread(() =>
+                {
+                    Working = false;
+                    DisplayAlert("Error", t.Exception.GetBaseException().Message + t.Exception.GetBaseException().StackTrace, "Ok");
+                }), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
@@ -324,9 +328,9 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                                                     // Parsing uses the invariant culture, so the text
                                                     // must use '.' as the decimal separator. A
                                                     // FormatException here jumps to the catch below. The
-                                                    // remaining entries are then skipped, and so are
-                                                    // FinalGroupedParameterList and Stop on this
-                                                    // response.
+                                                    // remaining entries are then skipped; the catch
+                                                    // reports the error and, on the first response,
+                                                    // builds the grouped list and stops monitoring.
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     // String.Format uses the current culture. On a
                                                     // device set to a comma-decimal culture, 12.3456
@@ -454,8 +458,16 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                                         this.parameterMonitoring.Stop();
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception e)
                                 {
+                                    Working = false;
+                                    if (IsFirstTime)
+                                    {
+                                        IsFirstTime = false;
+                                        FinalGroupedParameterList();
+                                        this.parameterMonitoring.Stop();
+                                    }
+                                    DisplayAlert("Error", e.Message, "Ok");
                                 }
                             });
                         }
@@ -470,11 +482,15 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                 },
                 x =>
                 {
-                    // In the error callback, Working is set from the monitoring thread, not
-                    // marshalled to the main thread.
+                    // In the error callback, Working is cleared and the error shown on the main
+                    // thread.
                     signal.Set();
-                    Working = false;
                     error = x;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Working = false;
+                        DisplayAlert("Error", x.Message, "Ok");
+                    });
                 },
                 () =>
                 {
