@@ -217,7 +217,11 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
                     }
 
                 }
-                this.StartRoutine();
+                this.StartRoutine().ContinueWith(t => Device.BeginInvokeOnMainThread(() =>
+                {
+                    this.Working = false;
+                    DisplayAlert("Error", t.Exception.GetBaseException().Message, "Ok");
+                }), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
@@ -391,7 +395,16 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
                                     }
                                 }
                                 catch (Exception ex)
-                                { }
+                                {
+                                    Working = false;
+                                    if (IsFirstTime)
+                                    {
+                                        IsFirstTime = false;
+                                        FinalGroupedParameterList();
+                                        parameterMonitoring.Stop();
+                                        DisplayAlert("Error", ex.Message, "Ok");
+                                    }
+                                }
                             });
                         }
 
@@ -408,6 +421,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
                         signal.Set();
                         Working = false;
                         error = x;
+                        Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", x.Message, "Ok"));
                     },
                     () =>
                     {
