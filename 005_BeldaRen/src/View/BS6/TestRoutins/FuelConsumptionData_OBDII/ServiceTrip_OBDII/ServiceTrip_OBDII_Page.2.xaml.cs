@@ -193,6 +193,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
         {
             try
             {
+                routineExecutor?.Stop();
                 parameterMonitoring.Stop();
                 return false;
             }
@@ -206,11 +207,11 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
         {
             try
             {
-                // The continue button stays disabled until the routine finishes or fails. If the
-                // user cancels the confirmation, it remains disabled.
-                BtnContinue.IsEnabled = false;
+                // Once confirmed, the continue button stays disabled until the routine finishes or
+                // fails. If the user cancels the confirmation, it stays as it was.
                 if (await DisplayAlert("Alert", "Do you want to reset Service Trip Data", "Ok", "Cancel"))
                 {
+                    BtnContinue.IsEnabled = false;
                     this.Working = true;
                     this.WorkingStatusText = "Proccessing..";
                     BackValue = true;
@@ -227,8 +228,8 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                         },
                     };
                     this.node = await this.ReadNodeFromVehicle(this.activityScheduler, this.routine.NodeId);
-                    // This monitoring operation is a local variable. OnBackButtonPressed stops the
-                    // parameterMonitoring field instead, not this instance.
+                    // This monitoring operation is a local variable. It runs inside routineExecutor,
+                    // which OnBackButtonPressed stops together with the parameterMonitoring field.
                     var parameterMonitoring = new ParameterMonitoringOperation()
                     {
                         MonitoringInterval = 10,
