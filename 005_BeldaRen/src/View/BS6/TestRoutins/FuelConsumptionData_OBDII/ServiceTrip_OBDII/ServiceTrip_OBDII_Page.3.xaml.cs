@@ -156,7 +156,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
 
             var scrollView = new ScrollView();
             Grid.SetRow(scrollView, 0);
-            scrollView.InputTransparent = true;
+            scrollView.InputTransparent = false;
             scrollView.VerticalOptions = LayoutOptions.Fill;
 
             Grid.SetRow(EmsView, 1);
