@@ -92,9 +92,9 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
             // Only three distance rows are defined, so this group has no drive or idle entry.
             DistanceList = new List<ParameterSelectedModel>()
                     {
-                        new ParameterSelectedModel(){Description = "2. Cruise Control", ECUType = "EMS", ParametersID = "P1FRD",Selected = false,Unit= "Km",Values="",KeyName="highestErrorAtAction",GroupName="DistanceParameter"},
-                        new ParameterSelectedModel(){Description = "3. Highest Gear", ECUType = "EMS", ParametersID = "P1FSV",Selected = false,Unit= "Km",Values="",KeyName="highestOutsideLimit",GroupName="DistanceParameter"},
-                        new ParameterSelectedModel(){Description = "4. Total", ECUType = "EMS", ParametersID = "P1FTX",Selected = false,Unit= "Km",Values="",KeyName="latestActionDuration",GroupName="DistanceParameter"},
+                        new ParameterSelectedModel(){Description = "1. Cruise Control", ECUType = "EMS", ParametersID = "P1FRD",Selected = false,Unit= "Km",Values="",KeyName="highestErrorAtAction",GroupName="DistanceParameter"},
+                        new ParameterSelectedModel(){Description = "2. Highest Gear", ECUType = "EMS", ParametersID = "P1FSV",Selected = false,Unit= "Km",Values="",KeyName="highestOutsideLimit",GroupName="DistanceParameter"},
+                        new ParameterSelectedModel(){Description = "3. Total", ECUType = "EMS", ParametersID = "P1FTX",Selected = false,Unit= "Km",Values="",KeyName="latestActionDuration",GroupName="DistanceParameter"},
                     };
             AllParameterList = new List<ParameterSelectedModel>();
             // The order here is time, then fuel, then distance, and AllParameterList follows that
@@ -174,9 +174,13 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                         Para.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals("(12.1.0)")), parameterList);
                     }
                 }
-                // The Task returned by StartRoutine is discarded, so this method returns before
-                // any value has been read.
-                this.StartRoutine();
+                // This method returns before any value has been read; a failure inside the Task
+                // returned by StartRoutine is shown by the continuation.
+                this.StartRoutine().ContinueWith(t => Device.BeginInvokeOnMainThread(() =>
+                {
+                    Working = false;
+                    DisplayAlert("Error", t.Exception.GetBaseException().Message + t.Exception.GetBaseException().StackTrace, "Ok");
+                }), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
@@ -187,7 +191,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
         /// <summary>
         /// Returns without waiting for the monitoring to produce anything, and the caller does not
         /// await the task. An exception thrown inside Task.Run therefore never reaches the catch in
-        /// StartLiveParameter.
+        /// StartLiveParameter; the caller's continuation shows it.
         /// </summary>
         private Task StartRoutine()
         {
@@ -241,10 +245,10 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value,item.Description,item.KeyName);
                                                        // The text from ValueToString must parse as an
                                                        // invariant-culture number, for example "12.5". If
-                                                       // it cannot be parsed, the exception is swallowed by
+                                                       // it cannot be parsed, the exception is handled by
                                                        // the catch below. The rest of this response is then
-                                                       // skipped, including the reset of Working and the
-                                                       // stop.
+                                                       // skipped, and the catch clears Working and stops
+                                                       // monitoring.
                                                        var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                        // Rounds to two decimals using the current culture.
                                                        // For example, 3.14159 becomes "3.14" and 7 becomes
@@ -372,7 +376,14 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                                    }
                                    catch (Exception ex)
                                    {
-
+                                       Working = false;
+                                       if (IsFirstTime)
+                                       {
+                                           IsFirstTime = false;
+                                           FinalGroupedParameterList();
+                                           parameterMonitoring.Stop();
+                                       }
+                                       DisplayAlert("Error", ex.Message, "Ok");
                                    }
                                });
                            }
@@ -385,7 +396,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
 
                        }
                    },
-                   x => { signal.Set(); Working = false; error = x; },
+                   x => { signal.Set(); error = x; Device.BeginInvokeOnMainThread(() => { Working = false; DisplayAlert("Error", x.Message, "Ok"); }); },
                     () => { signal.Set(); isCompleted = true; });
                 this.parameterMonitoring.Start();
             });
