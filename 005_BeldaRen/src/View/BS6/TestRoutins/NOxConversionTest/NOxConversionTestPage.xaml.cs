@@ -40,6 +40,7 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
             }
             catch (System.Exception)
             {
+                throw;
             }
 
         }
