@@ -30,6 +30,7 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
             }
             catch (Exception)
             {
+                throw;
             }
         }
         async void CancelClicked(System.Object sender, System.EventArgs e)
