@@ -94,7 +94,7 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
              {
                  new ParameterClass() { Description="Exhuast temperature BSIV",ECUType="ACM",NodeType=null,ParametersID="P1KNJ",Unit="Deg.C",Values="",KeyName="EGT11"},
                 new ParameterClass() { Description="[1]-Nox concentration bank1 sensor1 BSIV",ECUType="EMS",NodeType=null,ParametersID="P1J6L",Unit="ppm",Values="",KeyName="NOX11"},
-                 new ParameterClass() { Description="Engine Speed",ECUType="EMS",NodeType=null,ParametersID="P1E1L",Unit="Deg.C",Values="",KeyName="EGT11"},
+                 new ParameterClass() { Description="Engine Speed",ECUType="EMS",NodeType=null,ParametersID="P1E1L",Unit="RPM",Values="",KeyName="EGT11"},
                 new ParameterClass() { Description="NOX conversion efficiency (EMS)",ECUType="EMS",NodeType=null,ParametersID="P1G2X",Unit="%",Values="",KeyName=""},
                 new ParameterClass() { Description="[1]-Engine coolant temperature 1",ECUType="EMS",NodeType=null,ParametersID="P1E18",Unit="Deg.C",Values="",KeyName="Temp1"},
                 new ParameterClass() { Description="Output Torque (EMS)",ECUType="EMS",NodeType=null,ParametersID="P1FVQ",Unit="Nm",Values="",KeyName=""},
@@ -137,16 +137,17 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
                         par.ParameterCodes.Add
                             (physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
                     }
-                    // Not awaited, so the click handler returns while the routine runs on a worker
-                    // thread. Errors raised inside that task do not reach the catch below.
-                    StartRoutineWithMonitoring(par);
+                    // The routine runs on a worker thread. The task is awaited below, so errors
+                    // raised inside it reach the catch below.
+                    var routineTask = StartRoutineWithMonitoring(par);
                     btnStart.Text = "Stop";
                     TestRunning = true;
+                    await routineTask;
                 }
                 else
                 {
-                    btnStart.Text = "Stop";
-                    TestRunning = true;
+                    btnStart.Text = "Start";
+                    TestRunning = false;
                     routineExecutor?.Stop();
                 }
             }
@@ -181,11 +182,6 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
                     {
                         // Counts monitoring responses for the console trace only.
                         System.Console.WriteLine(string.Format("$Routine Working {0}", index++));
-                        Parameters.AddRange
-                        (
-                          parameterResponse.MonitoringValues
-                              .Select(x => $"{x.Key.ParameterCode} - {ParameterItem.ValueToString(x.Value.Value)}")
-                        );
                         // List entries are data-bound, so their values are changed on the main
                         // thread.
                         Device.BeginInvokeOnMainThread(() =>
@@ -218,8 +214,8 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
                                                 // text already set by ValueToString.
                                                 var pValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                 // An efficiency above 300 is shown as "---" and its
-                                                // unit is cleared. Nothing restores the unit, so it
-                                                // stays blank for later readings on this page.
+                                                // unit is cleared. A later valid reading restores
+                                                // the percent unit.
                                                 if (pValue > 300)
                                                 {
                                                     item.Values = "---";
@@ -230,6 +226,7 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
                                                     // Shown with two decimals, so 87.456 displays as
                                                     // "87.46".
                                                     item.Values = string.Format("{0:0.00}", pValue);
+                                                    item.Unit = "%";
                                                 }
                                             }
                                             else if (item.ParametersID == "P1RJT")//Nox concentration bank1 sensor2
@@ -270,7 +267,7 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
                     {
                         // Reached only when an exception is thrown before the main-thread work is
                         // queued. Failures inside that queued block are not caught here.
-                        DisplayAlert("", e.Message, "Ok");
+                        Device.BeginInvokeOnMainThread(() => DisplayAlert("", e.Message, "Ok"));
                     }
 
                 }
