@@ -154,7 +154,7 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
 
                 // The handlers run on the thread-pool task and only record the outcome; signalling
                 // the event lets the blocked task resume and rethrow or finish.
-                routineExecutor.Observable.Subscribe(response =>
+                var subscription = routineExecutor.Observable.Subscribe(response =>
                 {
                 },
                     x =>
@@ -178,6 +178,8 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
 
                 // Wait for completion of the routine
                 signal.WaitOne();
+                subscription.Dispose();
+                signal.Dispose();
 
                 // Rethrowing inside Task.Run faults the returned task, so the awaiting
                 // BtnReset_Clicked reaches its catch block and stops the executor.
@@ -201,7 +203,7 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
 
                 // A WarningResponse records its error but does not end the wait; only OnError or
                 // OnCompleted releases it, and the recorded error is thrown afterwards.
-                parameterReader.Observable.Subscribe(x =>
+                var subscription = parameterReader.Observable.Subscribe(x =>
                 {
                     var warningResponse = x as WarningResponse;
                     var parameterReaderResponseBase = x as ParameterReaderResponseBase;
@@ -234,6 +236,8 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
 
                 // Wait for completion
                 autoReset.WaitOne();
+                subscription.Dispose();
+                autoReset.Dispose();
 
                 // Check for completion result
                 if (otherException != null)
