@@ -139,6 +139,7 @@ namespace BeldaRen.View.TestRoutins
                 });
                 this.routineExecutor.Start();
                 signal.WaitOne();
+                signal.Dispose();
                 if (exception != null)
                 {
                     throw exception;

@@ -160,7 +160,7 @@ namespace BeldaRen.View.BS6.TestRoutins
                 var signal = new System.Threading.ManualResetEvent(false);
                 var exception = default(Exception);
                 var responses = new List<IResponse>();
-                routineExecutor.Observable.Subscribe(onNext: response =>
+                var subscription = routineExecutor.Observable.Subscribe(onNext: response =>
                 {
                     var parameterResponse = response as ParameterMonitoringResponse;
                     if (parameterResponse != null)
@@ -194,6 +194,8 @@ namespace BeldaRen.View.BS6.TestRoutins
                 // completes or fails. If neither happens, the awaiting click handler never resumes
                 // and Working stays true.
                 signal.WaitOne();
+                subscription.Dispose();
+                signal.Dispose();
 
                 if (exception != null)
                 {
