@@ -106,7 +106,7 @@ namespace BeldaRen.View.BS6.TestRoutins
             {
                 Working = false;
                 serviceFactory.Log.Error(Ex.ToString());
-                // Unlike the fan test, a failure here is logged and shown to the technician.
+                // As in the fan test, a failure here is logged and shown to the technician.
                 await DisplayAlert("error", Ex.Message, "OK");
             }
         }
@@ -140,9 +140,11 @@ namespace BeldaRen.View.BS6.TestRoutins
                 await Navigation.PushAsync(new FanSpeedTestRoutine_OBDII_Page(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, node, user));
                 Working = false;
             }
-            catch (Exception)
+            catch (Exception Ex)
             {
                 Working = false;
+                serviceFactory.Log.Error(Ex.ToString());
+                await DisplayAlert("error", Ex.Message, "OK");
             }
         }
     }
