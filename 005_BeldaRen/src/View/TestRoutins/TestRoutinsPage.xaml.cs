@@ -293,6 +293,7 @@ namespace BeldaRen.View.TestRoutins
                 readParams.ExecuteAsync();
                 // Released only by the error or completion callback.
                 autoReset.WaitOne();
+                autoReset.Dispose();
 
                 if (exception != null)
                 {
@@ -330,6 +331,7 @@ namespace BeldaRen.View.TestRoutins
                 // Released only by the error or completion callback. If the reader never
                 // completes, this call and the awaiting button handler wait indefinitely.
                 autoReset.WaitOne();
+                autoReset.Dispose();
 
                 if (exception != null)
                 {

@@ -94,7 +94,7 @@ namespace BeldaRen.View.BS6.TestRoutins
                     }
                 };
 
-                // If the node read fails, physicalnode is null and is still passed to the page.
+                // If the node read fails, the awaited read throws and the page is not opened.
                 Node physicalnode = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
                 await Navigation.PushAsync(new InjectoreCutOutTestRoutinePage(serviceFactory, vdaProduct, physicalProduct, activityScheduler, routine, physicalnode, user));
                 // Working is cleared only after the pushed page's navigation task completes.
@@ -103,6 +103,8 @@ namespace BeldaRen.View.BS6.TestRoutins
             catch (Exception ex)
             {
                 Working = false;
+                serviceFactory.Log.Error(ex.ToString());
+                await this.DisplayAlert("error", ex.Message, "OK");
             }
         }
 
@@ -134,6 +136,8 @@ namespace BeldaRen.View.BS6.TestRoutins
             catch (Exception ex)
             {
                 Working = false;
+                serviceFactory.Log.Error(ex.ToString());
+                await this.DisplayAlert("error", ex.Message, "OK");
             }
         }
 
@@ -178,6 +182,8 @@ namespace BeldaRen.View.BS6.TestRoutins
             catch (Exception ex)
             {
                 Working = false;
+                serviceFactory.Log.Error(ex.ToString());
+                await this.DisplayAlert("error", ex.Message, "OK");
             }
         }
 
@@ -325,6 +331,8 @@ namespace BeldaRen.View.BS6.TestRoutins
             catch (Exception ex)
             {
                 Working = false;
+                serviceFactory.Log.Error(ex.ToString());
+                await this.DisplayAlert("error", ex.Message, "OK");
             }
         }
 
@@ -353,9 +361,8 @@ namespace BeldaRen.View.BS6.TestRoutins
                 Node physicalnode = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
 
 
-                // physicalnode comes from ReadNodeFromVehicle, which returns null on failure. In
-                // that case this dereference throws, and the catch below shows that exception's
-                // message.
+                // physicalnode comes from ReadNodeFromVehicle, which faults on failure, and the
+                // catch below shows that exception's message.
                 string ECUName = this.GetECUName(physicalnode.NodeId.Id);
                 await Navigation.PushAsync(new ElectricalEGRValveTestPage(activityScheduler, serviceFactory, vdaProduct, physicalProduct, routine, physicalnode, user, ECUName));
                 Working = false;
@@ -475,7 +482,7 @@ namespace BeldaRen.View.BS6.TestRoutins
         /// <summary>
         /// Reads all nodes from the vehicle, because the empty id list is passed to the reader. It
         /// then picks the one whose id string matches nodeId. Any failure inside, including a read
-        /// error or no match, is caught here and turns into a null result, not a faulted task.
+        /// error or no match, is logged here and faults the returned task.
         /// </summary>
         private Task<Node> ReadNodeFromVehicle(IActivityScheduler activityScheduler, NodeId nodeId)
         {
@@ -513,15 +520,16 @@ namespace BeldaRen.View.BS6.TestRoutins
                     // equal text match even if they are different objects.
                     Node node = nodes.FirstOrDefault(n => n.NodeId.Id.ToString() == nodeId.Id.ToString());
 
-                    // This exception is caught by the enclosing catch below. The message therefore
-                    // never leaves this method, and callers receive null.
+                    // This exception is logged by the enclosing catch below and then rethrown to
+                    // the caller.
                     if (node == null) throw new Exception("Node " + nodeId.Id + " not found in the product.");
 
                     return node;
                 }
                 catch (Exception ex)
                 {
-                    return null;
+                    serviceFactory.Log.Error(ex.ToString());
+                    throw;
                 }
             });
         }
