@@ -12,6 +12,7 @@ namespace BeldaRen.View.BatteryAnalyser
     {
         private Animation _animation;
         private AlternatorTestViewModel VM = null;
+        private bool _processCompleted;
 
         public AlternatorTestPage(JobCardSession jobCardSession, System.Collections.ObjectModel.ObservableCollection<StepPid> PreConditionResultList, System.Collections.ObjectModel.ObservableCollection<StepPid> PidInfoList, BAPreCondResult preconds, int currProcessIndex)
         {
@@ -32,6 +33,7 @@ namespace BeldaRen.View.BatteryAnalyser
         private void VM_ProcessCompleted(object sender, EventArgs e)
         {
             VM.IsBtnVisible = true;
+            _processCompleted = true;
 
             if (_animation != null)
                 UnloadedProgressBar.AbortAnimation("Percentage");
@@ -46,7 +48,7 @@ namespace BeldaRen.View.BatteryAnalyser
                 {
                     UnloadedProgressBar.Percentage = (float)(v / 30);
                 }
-            }, 0, Convert.ToInt32(Convert.ToDecimal(VM.AlternatorTestModel.UnLoadedVoltage)), Easing.SinInOut);
+            }, 0, Convert.ToDouble(Convert.ToDecimal(VM.AlternatorTestModel.UnLoadedVoltage)), Easing.SinInOut);
 
             _animation.Commit(UnloadedProgressBar, "Percentage", 16, 2000, null, (l, c) => _animation = null);
 
@@ -63,7 +65,7 @@ namespace BeldaRen.View.BatteryAnalyser
                 {
                     LoadedProgressBar.Percentage = (float)(v / 30);
                 }
-            }, 0, Convert.ToInt32(Convert.ToDecimal(VM.AlternatorTestModel.LoadedVoltage)), Easing.SinInOut);
+            }, 0, Convert.ToDouble(Convert.ToDecimal(VM.AlternatorTestModel.LoadedVoltage)), Easing.SinInOut);
 
             _animation.Commit(LoadedProgressBar, "Percentage", 16, 2000, null, (l, c) => _animation = null);
 
@@ -90,6 +92,8 @@ namespace BeldaRen.View.BatteryAnalyser
       try
       {
         base.OnAppearing();
+        if (_processCompleted)
+          return;
         int actualVol = 0;
         int targetVol = 0;
         if (_animation != null)
