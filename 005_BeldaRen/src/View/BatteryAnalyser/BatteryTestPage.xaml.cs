@@ -198,6 +198,10 @@ namespace BeldaRen.View.BatteryAnalyser
                 SKPath progressPath = new SKPath();
                 progressPath.AddArc(rect, rectXStartDeg, (float)sweepAngleSlider.Value);
                 canvas.DrawPath(progressPath, progressPaint);
+                strokePath.Dispose();
+                progressPath.Dispose();
+                strokePaint.Dispose();
+                progressPaint.Dispose();
 
                 using (var paint = new SKPaint())
                 {
@@ -358,8 +362,9 @@ namespace BeldaRen.View.BatteryAnalyser
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                UserDialogs.Instance.Alert(ex.Message, "Alert!", "Ok");
             }
         }
 
