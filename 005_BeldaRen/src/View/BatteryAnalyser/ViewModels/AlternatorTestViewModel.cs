@@ -318,6 +318,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    UserDialogs.Instance.Alert(ex.Message, "Alert!", "Ok");
                 }
                 finally
                 {
@@ -461,6 +462,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    UserDialogs.Instance.Alert(ex.Message, "Alert!", "Ok");
                 }
             });
 
@@ -510,17 +512,18 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             else if (x.pid_code?.parameter_name == "Maximum Voltage")
                             {
                                 // Maximum Voltage keeps the largest reading seen so far. The first
-                                // reading seeds it, and a later one replaces it only when both
-                                // values parse as integers and the new value is larger.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                // reading, or the first after a failed read, seeds it, and a later
+                                // one replaces it only when both values parse as numbers and the
+                                // new value is larger.
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    if (int.TryParse(x.current_value, out var value1))
+                                    if (double.TryParse(x.current_value, out var value1))
                                     {
-                                        if (int.TryParse(BatteryTestResp.Voltage, out var value2))
+                                        if (double.TryParse(BatteryTestResp.Voltage, out var value2))
                                         {
                                             if (value1 < value2)
                                             {
@@ -535,17 +538,17 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             else if (x.pid_code?.parameter_name == "Minimum Voltage")
                             {
                                 // Minimum Voltage mirrors the maximum: it is seeded by the first
-                                // reading and lowered only when both values parse as integers and
-                                // the new value is smaller.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                // reading, or the first after a failed read, and lowered only when
+                                // both values parse as numbers and the new value is smaller.
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    if (int.TryParse(x.current_value, out var value1))
+                                    if (double.TryParse(x.current_value, out var value1))
                                     {
-                                        if (int.TryParse(BatteryTestResp.Voltage, out var value2))
+                                        if (double.TryParse(BatteryTestResp.Voltage, out var value2))
                                         {
                                             if (value1 > value2)
                                             {
