@@ -301,6 +301,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                     }
                     catch (Exception r)
                     {
+                        await UserDialogs.Instance.AlertAsync("Failed to continue to the next step", "Alert!");
                     }
                 });
             }
@@ -308,7 +309,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
 
         /// <summary>
         /// async void: callers cannot await it or see its exceptions, and any failure, including
-        /// PreConditionList being null, silently ends polling.
+        /// PreConditionList being null, ends polling and shows an alert.
         /// </summary>
         async void ReadParameterValues()
         {
@@ -354,18 +355,17 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             }
                             else if (x.pid_code?.parameter_name == "Maximum Voltage")
                             {
-                                // Maximum Voltage keeps the highest reading seen; an empty value
-                                // takes the first reading as its starting point. Only whole-number
-                                // strings parse as int, so with readings such as "12.6" the stored
-                                // value never changes after the first one.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                // Maximum Voltage keeps the highest reading seen; an empty value,
+                                // or "ERR" left by a failed read, takes the next reading as its
+                                // starting point. Readings are compared as decimal numbers.
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    int value1, value2;
-                                    if (int.TryParse(x.current_value, out value1) && int.TryParse(BatteryTestResp.Voltage, out value2))
+                                    double value1, value2;
+                                    if (double.TryParse(x.current_value, out value1) && double.TryParse(BatteryTestResp.Voltage, out value2))
                                     {
                                         if (value1 < value2)
                                             x.current_value = BatteryTestResp.Voltage;
@@ -376,15 +376,15 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             else if (x.pid_code?.parameter_name == "Minimum Voltage")
                             {
                                 // Minimum Voltage mirrors the maximum logic, keeping the lowest
-                                // reading, with the same whole-number-only comparison.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                // reading, with the same decimal comparison.
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    int value1, value2;
-                                    if (int.TryParse(x.current_value, out value1) && int.TryParse(BatteryTestResp.Voltage, out value2))
+                                    double value1, value2;
+                                    if (double.TryParse(x.current_value, out value1) && double.TryParse(BatteryTestResp.Voltage, out value2))
                                     {
                                         if (value1 > value2)
                                             x.current_value = BatteryTestResp.Voltage;
@@ -416,6 +416,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
             }
             catch (Exception t)
             {
+                await UserDialogs.Instance.AlertAsync("Failed to read battery values", "Alert!");
             }
         }
     }
