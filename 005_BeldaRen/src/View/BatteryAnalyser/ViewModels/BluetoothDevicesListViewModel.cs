@@ -100,6 +100,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                 catch (Exception j)
                 {
                     IsBleLoading = false;
+                    UserDialogs.Instance.Alert(j.Message, "Alert!", "Ok");
                 }
             });
         }
@@ -140,7 +141,8 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                         IsBleLoading = false;
                         IsBleDeviceListTimerActive = false;
                         BLEDeviceModel device = (BLEDeviceModel)arg;
-                        using (UserDialogs.Instance.Loading($"Connecting to \n{device.Name}, \n{device.Address}", null, null, true, MaskType.Black))
+                        bool fwCancelled = false;
+                        using (UserDialogs.Instance.Loading($"Connecting to \n{device.Name}, \n{device.Address}", () => fwCancelled = true, "Cancel", true, MaskType.Black))
                         {
                             await Task.Delay(200);
                             var response = await DependencyService.Get<IBleFunctions>().BleConnectDevice(device);
@@ -152,15 +154,15 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                 fwVersion = await DependencyService.Get<IBleFunctions>().GetFWVersion();
                                 // Retries with no limit until a firmware version string arrives,
                                 // stopping any running test and voltage collection between tries;
-                                // an analyser that never answers keeps the user waiting on the
-                                // loading screen.
-                                while (string.IsNullOrEmpty(fwVersion))
+                                // the user can cancel the wait from the loading screen.
+                                while (string.IsNullOrEmpty(fwVersion) && !fwCancelled)
                                 {
                                     fwVersion = await DependencyService.Get<IBleFunctions>().GetFWVersion();
                                     if (string.IsNullOrEmpty(fwVersion))
                                     {
                                         await DependencyService.Get<IBleFunctions>().StopTest();
                                         await DependencyService.Get<IBleFunctions>().StopVoltageCollection();
+                                        await Task.Delay(200);
                                     }
                                 }
                                 if (!string.IsNullOrEmpty(fwVersion))
