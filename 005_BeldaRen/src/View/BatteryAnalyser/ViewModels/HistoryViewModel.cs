@@ -64,7 +64,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
         }
 
         /// <summary>
-        /// async void: any failure is swallowed by the catch, so the user sees no alert and the
+        /// async void: any failure is caught and shown to the user in an alert, and the
         /// list stays unset.
         /// </summary>
         public async void GetHistoryData()
@@ -95,6 +95,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                 }
                 catch (Exception t)
                 {
+                    UserDialogs.Instance.Alert("Unable to load history. " + t.Message, "Alert!", "Ok");
                 }
             }
         }
