@@ -108,17 +108,16 @@ ObservableCollection<StepPid> PreConditionResultList, BAPreCondResult Preconditi
             // The first PID step is loaded on a worker thread, and the read loop is started on the
             // main thread because ReadParameterValues updates bound properties. The loop goes
             // through MainPreConditionList, which stays null when no PID step has pids; the first
-            // pass then throws, the catch swallows it and polling ends.
+            // pass then throws, the catch shows an alert and polling ends.
             Task.Run(async () =>
             {
-                // The description and pid list always come from the first step whose type is
-                // "PID", whatever currProcIndex points at. A later PID page therefore shows the
-                // first PID step's list again.
-                var firstPreConditionList = Preconditions.battery_test_step.FirstOrDefault(x => x.step_type == "PID");
+                // The description and pid list come from the step that currProcIndex points at.
+                var firstPreConditionList = Preconditions.battery_test_step[currProcIndex];
                 if (firstPreConditionList != null && firstPreConditionList.step_pid != null && firstPreConditionList.step_pid.Any())
                 {
                     Discription = firstPreConditionList.description;
                     MainPreConditionList = new ObservableCollection<StepPid>(firstPreConditionList.step_pid);
+                    PidInfoList = MainPreConditionList;
                     if (!string.IsNullOrEmpty(Discription))
                     {
                         UserDialogs.Instance.AlertAsync(Discription, "Info:", "Ok");
@@ -332,6 +331,7 @@ null, Precondition, currProcIndex+1));
             }
             catch (Exception ex)
             {
+                await UserDialogs.Instance.AlertAsync(ex.Message, "Alert!");
             }
         });
         private async void ReadParameterValues()
@@ -376,7 +376,7 @@ null, Precondition, currProcIndex+1));
                                 // stays open: the first read seeds it, and later reads replace it
                                 // only when both strings parse and the new one is higher. Reads of
                                 // 12.4, 12.9 and 12.6 leave 12.9.
-                                if (string.IsNullOrEmpty(item.current_value))
+                                if (string.IsNullOrEmpty(item.current_value) || !double.TryParse(item.current_value, out _))
                                 {
                                     item.current_value = BatteryTestResp.Voltage;
                                 }
@@ -398,10 +398,8 @@ null, Precondition, currProcIndex+1));
                             {
                                 // Minimum Voltage mirrors the maximum: reads of 12.4, 11.8 and
                                 // 12.1 leave 11.8. A value that does not parse, such as "ERR" left
-                                // by a failed read, is never replaced by a later good read,
-                                // because the empty check fails and TryParse on the stored value
-                                // fails too.
-                                if (string.IsNullOrEmpty(item.current_value))
+                                // by a failed read, is replaced by the next good read.
+                                if (string.IsNullOrEmpty(item.current_value) || !double.TryParse(item.current_value, out _))
                                 {
                                     item.current_value = BatteryTestResp.Voltage;
                                 }
@@ -435,8 +433,7 @@ null, Precondition, currProcIndex+1));
                     {
                         // A reply whose message is anything but "Success" marks every row failed
                         // and overwrites its value with "ERR". That also wipes any tracked peak or
-                        // lowest voltage, and the peak rows then stay "ERR" on later reads (see
-                        // the Minimum Voltage note).
+                        // lowest voltage, and the next good read seeds the peak rows again.
                         MainPreConditionList.ForEach(x=> {
                         x.statusImage = "ic_false.png";
                             x.current_value = "ERR";
@@ -457,6 +454,7 @@ null, Precondition, currProcIndex+1));
             }
             catch (Exception ect)
             {
+                await UserDialogs.Instance.AlertAsync("Failed to read parameter values", "Alert!");
             }
         }
 
@@ -506,15 +504,14 @@ null, Precondition, currProcIndex+1));
                         };
 
                         // The extra status row is added only when a status text exists.
-                        // AlternatorTestModel here is the instance made by the constructor, not
-                        // the object read from Preferences.
-                        if (!string.IsNullOrEmpty(AlternatorTestModel.AlternatorStatusTxt))
+                        // The status text is taken from the object read from Preferences.
+                        if (!string.IsNullOrEmpty(AlternatorTest.AlternatorStatusTxt))
                         {
                             data.battery_analyzer.Add(new HistoryDetailModel
                             {
                                 parameter = "Test Status",
-                                vehicle_value = AlternatorTestModel.AlternatorStatusTxt,
-                                status = AlternatorTestModel.AlternatorStatusTxt.Contains("Normal")? "Ok" : "Not Ok"
+                                vehicle_value = AlternatorTest.AlternatorStatusTxt,
+                                status = AlternatorTest.AlternatorStatusTxt.Contains("Normal")? "Ok" : "Not Ok"
                             });
                         }
                      // confugure pdf to make pdf
