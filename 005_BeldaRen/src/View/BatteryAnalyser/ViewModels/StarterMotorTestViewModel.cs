@@ -47,6 +47,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
         /// true.
         /// </summary>
         public bool IsVoltageWaveRunning = false;
+        private int testCommandBusy = 0;
         /// <summary>
         /// Set true while a ReadData call is awaiting the device, and set false once the call
         /// returns or fails.
@@ -329,6 +330,8 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                 {
                     try
                     {
+                        if (Interlocked.CompareExchange(ref testCommandBusy, 1, 0) != 0)
+                            return;
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             NavigationPage.SetHasBackButton((page), false);
@@ -545,21 +548,19 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             }
                             else if (x.pid_code?.parameter_name == "Maximum Voltage")
                             {
-                                // The first reading seeds the row. After that, it is only replaced
-                                // by a higher one.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                // The first reading, or the first after a failed read, seeds the
+                                // row. After that, it is only replaced by a higher one.
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    // The comparison works on whole numbers only. A value like
-                                    // "12.4" fails int.TryParse, and then the stored value is
-                                    // kept. Example: stored "11", new "12" → 11 < 12, so "12" is
-                                    // stored.
-                                    int Voltage = 0;
-                                    int MinVolt = 0;
-                                    if (int.TryParse(x.current_value, out Voltage) && int.TryParse(BatteryTestResp.Voltage, out MinVolt))
+                                    // The comparison works on decimal numbers. Example: stored
+                                    // "11.8", new "12.4" → 11.8 < 12.4, so "12.4" is stored.
+                                    double Voltage = 0;
+                                    double MinVolt = 0;
+                                    if (double.TryParse(x.current_value, out Voltage) && double.TryParse(BatteryTestResp.Voltage, out MinVolt))
                                     {
                                         if (Voltage < MinVolt)
                                         {
@@ -571,19 +572,19 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             }
                             else if (x.pid_code?.parameter_name == "Minimum Voltage")
                             {
-                                // The first reading seeds the row. After that, it is only replaced
-                                // by a lower one.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                // The first reading, or the first after a failed read, seeds the
+                                // row. After that, it is only replaced by a lower one.
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    // As above, both strings must parse as whole numbers. Example:
-                                    // stored "11", new "10" → 11 > 10, so "10" is stored.
-                                    int Voltage = 0;
-                                    int MaxVolt = 0;
-                                    if (int.TryParse(x.current_value, out Voltage) && int.TryParse(BatteryTestResp.Voltage, out MaxVolt))
+                                    // As above, both strings must parse as numbers. Example:
+                                    // stored "11.8", new "10.5" → 11.8 > 10.5, so "10.5" is stored.
+                                    double Voltage = 0;
+                                    double MaxVolt = 0;
+                                    if (double.TryParse(x.current_value, out Voltage) && double.TryParse(BatteryTestResp.Voltage, out MaxVolt))
                                     {
                                         if (Voltage > MaxVolt)
                                         {
@@ -776,6 +777,11 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                 {
                     NavigationPage.SetHasBackButton((page), true);
                 });
+                UserDialogs.Instance.Alert("Failed to stop the test or send the result", "Alert!", "Ok");
+            }
+            finally
+            {
+                Interlocked.Exchange(ref testCommandBusy, 0);
             }
         }
         /// <summary>
@@ -817,7 +823,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                               }
                               else
                               {
-                                  if (Convert.ToDecimal(BatteryTestModel.MinVoltage) > Convert.ToDecimal(BatteryTestModel.Voltage))
+                                  if (Convert.ToDecimal(BatteryTestModel.MinVoltage, CultureInfo.InvariantCulture) > Convert.ToDecimal(BatteryTestModel.Voltage, CultureInfo.InvariantCulture))
                                   {
                                       BatteryTestModel.MinVoltage = BatteryTestModel.Voltage;
                                   }
@@ -830,7 +836,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                               }
                               else
                               {
-                                  if (Convert.ToDecimal(BatteryTestModel.MaxVoltage) < Convert.ToDecimal(BatteryTestModel.Voltage))
+                                  if (Convert.ToDecimal(BatteryTestModel.MaxVoltage, CultureInfo.InvariantCulture) < Convert.ToDecimal(BatteryTestModel.Voltage, CultureInfo.InvariantCulture))
                                   {
                                       BatteryTestModel.MaxVoltage = BatteryTestModel.Voltage;
                                   }
