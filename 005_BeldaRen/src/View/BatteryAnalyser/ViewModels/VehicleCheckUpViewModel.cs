@@ -222,10 +222,15 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                 });
                             }
                             Console.WriteLine(SelectTest);
-                            // When no "Starter Test" definition matches, type is null and the loop
-                            // below throws. The catch swallows that exception, so the tap does
-                            // nothing.
+                            // When no "Starter Test" definition matches, type is null and the user
+                            // is told that the test is not available.
                             var type = SelectTest.FirstOrDefault(x => x.symptom_name == "Starter Test");
+                            if (type == null)
+                            {
+                                dialog.Dispose();
+                                await UserDialogs.Instance.AlertAsync("Starter Test is not available for this battery voltage.");
+                                return;
+                            }
 
                             ObservableCollection<BatteryTestStep> step = new ObservableCollection<BatteryTestStep>();
 
@@ -315,9 +320,14 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             Console.WriteLine(SelectTest);
                             var TestStepCount = 0;
                             // When no "Alternator Test" definition matches, type is null and the
-                            // loop below throws. The catch swallows that exception, so the tap
-                            // does nothing.
+                            // user is told that the test is not available.
                             var type = SelectTest.FirstOrDefault(x => x.symptom_name == "Alternator Test");
+                            if (type == null)
+                            {
+                                dialog.Dispose();
+                                await UserDialogs.Instance.AlertAsync("Alternator Test is not available for this battery voltage.");
+                                return;
+                            }
 
                             ObservableCollection<BatteryTestStep> step = new ObservableCollection<BatteryTestStep>();
 
@@ -406,9 +416,14 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                 Console.WriteLine(SelectTest);
                                 var TestStepCount = 0;
                                 // When no "Battery Test" definition matches, type is null and the
-                                // loop below throws. The catch swallows that exception, so the tap
-                                // does nothing.
+                                // user is told that the test is not available.
                                 var type = SelectTest.FirstOrDefault(x => x.symptom_name == "Battery Test");
+                                if (type == null)
+                                {
+                                    dialog.Dispose();
+                                    await UserDialogs.Instance.AlertAsync("Battery Test is not available for this battery voltage.");
+                                    return;
+                                }
 
                                 ObservableCollection<BatteryTestStep> step = new ObservableCollection<BatteryTestStep>();
 
