@@ -94,7 +94,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                     {
                         // Only ParameterList is checked, so items selected in StaticParameterList
                         // but hidden from the current list are not passed on.
-                        if (ParameterList.Any(x => x.Selected))
+                        if (ParameterList != null && ParameterList.Any(x => x.Selected))
                         {
                             var tempParaList = ParameterList.Where(x => x.Selected).ToList();
                             // The selected items are wrapped in a new collection, but the items
@@ -125,6 +125,8 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                     {
                         // The label doubles as the toggle state. Changing these strings, for
                         // example through translation, would break the toggle.
+                        if (ParameterList == null || StaticParameterList == null)
+                            return;
                         if (SelectAlltext.Contains("Select All"))
                         {
                             SelectAlltext = "Select None";
@@ -187,8 +189,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
             try
             {
                 // Both lists start as one shared collection instance, so they stay null when there
-                // is no saved data, and the commands then fail silently through their catch
-                // blocks.
+                // is no saved data, and the commands then have nothing to act on.
                 var data = DependencyService.Get<ISaveLocalData>().GetData("VehicleParameters_LocalList");
                 if (!string.IsNullOrEmpty(data))
                 {
@@ -203,6 +204,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
             }
             catch (Exception)
             {
+                UserDialogs.Instance.Alert("Unable to load the saved parameters", "Alert", "OK");
             }
         }
 
