@@ -224,8 +224,10 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             {
                                 IsBtnVisible = false;
                                 // The lists are cleared on every start, so each run charts only
-                                // its own samples. MinVoltage and MaxVoltage are not reset here,
-                                // so they carry over from an earlier run.
+                                // its own samples. MinVoltage and MaxVoltage are reset to "0",
+                                // so each run reports only its own values.
+                                BatteryTestModel.MinVoltage = "0";
+                                BatteryTestModel.MaxVoltage = "0";
                                 _Seconds.Clear();
                                 _Voltage.Clear();
                                 _ChargesData.Clear();
@@ -386,7 +388,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                         _Seconds.Add(Convert.ToString(PastSeconds) + "s");
                         // The whole chart is rebuilt on every sample, so the cost grows with the
                         // length of the run.
-                        InitData();
+                        Device.BeginInvokeOnMainThread(InitData);
                         await Task.Delay(200);
                     }
                 }
