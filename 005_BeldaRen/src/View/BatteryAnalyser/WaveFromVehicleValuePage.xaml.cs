@@ -30,7 +30,7 @@ namespace BeldaRen.View.BatteryAnalyser
 
                 txtChassis.Text = "Chassis Id : " + jobCardSession.job_card.chasis_id;
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
         }
 
         void VM_ProcessCompleted(object sender, EventArgs e)
