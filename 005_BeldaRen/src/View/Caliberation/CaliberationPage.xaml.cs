@@ -177,6 +177,7 @@ namespace BeldaRen.View.Caliberation
                 // Blocks the pool thread until the reader's observable completes or errors; a
                 // stream that never terminates leaves this task waiting forever.
                 autoReset.WaitOne();
+                autoReset.Dispose();
 
                 // A WarningResponse only records its error and does not signal, so a warning ends
                 // up thrown here once the stream completes, discarding any parameters already
