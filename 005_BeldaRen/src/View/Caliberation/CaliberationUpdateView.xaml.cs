@@ -93,6 +93,7 @@ namespace BeldaRen.View.Caliberation
                 parameterReporter.ExecuteAsync();
 
                 autoReset.WaitOne();
+                autoReset.Dispose();
                 if (exception != null)
                 {
                     throw exception;
