@@ -40,6 +40,7 @@ namespace BeldaRen.View.FaultList
                 }
                 catch (Exception eX)
                 {
+                    DisplayAlert("Email", eX.Message, "OK");
                 }
             });
 
