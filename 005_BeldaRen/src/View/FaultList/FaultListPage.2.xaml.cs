@@ -280,7 +280,7 @@ namespace BeldaRen.View.FaultList
                 var autoReset = new AutoResetEvent(false);
                 Exception exception = null;
 
-                reader.Observable.Subscribe(
+                var subscription = reader.Observable.Subscribe(
                     (Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces.IResponse x) =>
                     {
                         var faultReaderResponse = x as FaultReaderResponseBase;
@@ -289,7 +289,10 @@ namespace BeldaRen.View.FaultList
                             // A read can produce several responses. Faults from every
                             // FaultReaderResponseBase are added to one list, and other response
                             // types are ignored.
-                            faults.AddRange(faultReaderResponse.FaultResults);
+                            lock (faults)
+                            {
+                                faults.AddRange(faultReaderResponse.FaultResults);
+                            }
                         }
                     },
                     (Exception x) =>
@@ -306,6 +309,8 @@ namespace BeldaRen.View.FaultList
                 // Waits at most 200000 ms, which is 200 s. On timeout with no error, the faults
                 // received so far are returned.
                 autoReset.WaitOne(200000);
+                subscription.Dispose();
+                autoReset.Dispose();
 
                 if (exception != null)
                 {
@@ -313,7 +318,10 @@ namespace BeldaRen.View.FaultList
                     // exception.
                     throw exception;
                 }
-                return faults;
+                lock (faults)
+                {
+                    return new List<Fault>(faults);
+                }
             });
         }
 
