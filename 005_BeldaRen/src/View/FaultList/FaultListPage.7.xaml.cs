@@ -56,6 +56,8 @@ namespace BeldaRen.View.FaultList
                     return;
                 }
 
+                try
+                {
                 var gd_model = await GetGdauthor(App.JwtToken, ef.Identifier.FailureName, litdata, gd_data.Result);
                 // A null model means no page is opened. Working is cleared on every path that
                 // reaches the end of this block.
@@ -63,6 +65,10 @@ namespace BeldaRen.View.FaultList
                 {
                     await Navigation.PushAsync(new InfoPage(activityScheduler, gfj, vdaProduct, physicalProduct, gfk, gd_model
                     , ef.Identifier.Discription, ef.Identifier.FailureName));
+                }
+                }
+                catch (Exception)
+                {
                 }
                 Working = false;
             });                              
@@ -81,10 +87,10 @@ namespace BeldaRen.View.FaultList
                 token = string.Empty;
                 HttpClientGd httpobj = new HttpClientGd();
                 string authorlink = App.GetAuthorByFailureCodeUrl;
-                string json2 = "{\"failureCode\": \"" + fcode + "\",";
-                json2 = json2 + "\"litData\": \"" + LitData + "\",";
-                json2 = json2 + "\"gdData\": \"" + GdData + "\",";
-                json2 = json2 + "\"jwtToken\": \"" + token + "\"}";
+                string json2 = "{\"failureCode\": " + JsonConvert.ToString(fcode ?? "") + ",";
+                json2 = json2 + "\"litData\": " + JsonConvert.ToString(LitData ?? "") + ",";
+                json2 = json2 + "\"gdData\": " + JsonConvert.ToString(GdData ?? "") + ",";
+                json2 = json2 + "\"jwtToken\": " + JsonConvert.ToString(token ?? "") + "}";
                 var json = await httpobj.QueryPostNormal(json2, authorlink);
                 // Starts as an empty model, so this path returns a non-null model even when the
                 // response is empty or the P-code step does not return 1.
