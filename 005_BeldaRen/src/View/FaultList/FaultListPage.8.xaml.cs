@@ -104,11 +104,11 @@ namespace BeldaRen.View.FaultList
                             {
                                 for (int i = 0; i < submodels.Count; i++)
                                 {
-                                    // The list is recreated for each sub-model, so only the units
-                                    // of the last sub-model reach the tab-building loop. Units
-                                    // from earlier sub-models still get their GUI and fault-code
-                                    // setup.
-                                    carlink_connect = new List<string>();
+                                    // The list is started fresh before the first sub-model only,
+                                    // so the units of every sub-model reach the tab-building loop,
+                                    // which gives a unit listed by several sub-models one tab.
+                                    if (i == 0)
+                                        carlink_connect = new List<string>();
                                     foreach (Ecu ecu in submodels[i].ecus)
                                     {
                                         if (ecu.name == "EMS")
@@ -228,7 +228,7 @@ namespace BeldaRen.View.FaultList
                     // The first unit found gets increment 1.0 and its view is made visible. Every
                     // later unit gets 0.5 and stays hidden. For example, with ACM and TGW2 found,
                     // ACM gets 1.0 and is shown, while TGW2 gets 0.5.
-                    foreach (var carlink in carlink_connect)
+                    foreach (var carlink in carlink_connect.Distinct())
                     {
                         countIn++;
                         if (countIn == 1)
@@ -264,13 +264,14 @@ namespace BeldaRen.View.FaultList
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure only closes the progress dialog. Tabs already built remain, and
-                // nothing is shown to the user about the error.
+                // Any failure closes the progress dialog and shows the error to the user. Tabs
+                // already built remain.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     UserDialogs.Instance.HideLoading();
+                    UserDialogs.Instance.Alert(ex.Message);
                 });
             }
         }
