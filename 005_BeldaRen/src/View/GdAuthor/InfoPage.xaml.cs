@@ -40,9 +40,9 @@ namespace BeldaRen.View.GdAuthor
 
                 txtTitle.Text = Code;
                 txtDescription.Text = Description;
-                txtCauses.Text = main.info.causes;
-                txtRemAction.Text = main.info.remedial_actions;
-                txtEffOnVehicle.Text = main.info.effects_on_vehicle;
+                txtCauses.Text = main.info?.causes;
+                txtRemAction.Text = main.info?.remedial_actions;
+                txtEffOnVehicle.Text = main.info?.effects_on_vehicle;
                 trees = main.tree;
             }
             catch (Exception ex)
