@@ -54,11 +54,19 @@ namespace BeldaRen.Tests.App
         public void CreatedJobCardShowsInTheListAndAShortChassisNumberIsRefused()
         {
             var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap ic_add", "pick VDE 3718 BS6", "tap Select Model..", "pick VDE 3718 BS6",
+                "type txtModelNumber DMS2612001", "tap Check", "wait 2", "type txtModelNumber EOS2612007", "tap Check", "wait 2",
                 "type txtRegNo MH12AB1234", "type txtChassisNo MAT448123KZA54321", "type txtEngineNo ENG7788", "type txtVehModel VDE 3718",
-                "type txtKMSCoveredNo 120500", "type txtComplaints Engine light on", "type txtChassisNo", "tap Continue", "tap OK",
+                "type txtKMSCoveredNo 120500", "type txtComplaints Engine light on", "type txtChassisNo MAT448123", "tap Continue", "tap OK",
+                "type txtComplaints", "tap Continue", "type txtComplaints Engine light on",
                 "type txtChassisNo MAT448123KZA54321", "tap Continue", "tap Back", "wait 2", "show");
 
-            Assert.Contains("You must enter 17 digit chassis number", AppSession.From(screen, "> type txtChassisNo", last: true));
+            // A ticket found only on the second server names no engine number: the first server's engine number is not kept.
+            var second = AppSession.After(AppSession.From(screen, "> type txtModelNumber EOS2612007"), "> wait 2");
+            Assert.Contains("txtChassisNo (Chassis No.): MC2CCKRC0MJ071122", second);
+            Assert.DoesNotContain("E474CDLJ012345", second);
+            Assert.Contains("You must enter 17 digit chassis number", AppSession.From(screen, "> type txtChassisNo MAT448123"));
+            // A cleared field disables Continue again.
+            Assert.Contains("is disabled", AppSession.After(AppSession.From(screen, "> type txtComplaints"), "> tap Continue"));
             Assert.Contains("(ConnectDonglePage)", AppSession.From(screen, "> tap Continue", last: true));
             var list = AppSession.From(screen, "> show", last: true);
             Assert.Contains("[list list] 2 item(s)", list);

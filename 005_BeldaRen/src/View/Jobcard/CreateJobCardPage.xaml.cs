@@ -258,13 +258,16 @@ namespace BeldaRen.View.Jobcard
                 // below sees only errors from the code before it.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    try
+                    {
                     if (string.IsNullOrEmpty(txtModelNumber.Text))
                     {
                         await DisplayAlert("Alert", "Please Enter UDAA /EOS Jobcard No.", "Ok");
                         return;
                     }
-                    // Reading Result waits for the call to finish before the fields are filled.
+                    // The call is awaited before Result is read and the fields are filled.
                     var response = services.CheckJobCard(App.JwtToken, txtModelNumber.Text);
+                    await response;
                     // A record only counts as found when it has a non-empty Vhvin, which goes into
                     // the chassis field.
                     if (response.Result.d != null && !string.IsNullOrEmpty(response.Result.d.Vhvin))
@@ -281,6 +284,7 @@ namespace BeldaRen.View.Jobcard
                         // Reached both when the first server returns no record and when its record
                         // has an empty Vhvin.
                         var response1 = services.CheckJobCardSecondAPI(App.JwtToken, txtModelNumber.Text);
+                        await response1;
                         // Only the first item of the returned list is used; this source gives no
                         // engine number, so txtEngineNo must be typed in by hand before Continue
                         // can be enabled.
@@ -288,6 +292,7 @@ namespace BeldaRen.View.Jobcard
                         {
                             txtRegNo.Text = response1.Result[0].VehicleRegisterNumber;
                             txtChassisNo.Text = response1.Result[0].ChassisNo;
+                            txtEngineNo.Text = string.Empty;
                             txtVehModel.Text = response1.Result[0].ModelNumber;
                             // The covered distance arrives as a non-string value and is converted
                             // for the text field.
@@ -321,6 +326,11 @@ namespace BeldaRen.View.Jobcard
                         BtnContinue.IsEnabled = true;
                     }
                     Working = false;
+                    }
+                    catch (Exception)
+                    {
+                        Working = false;
+                    }
 
                 });
             }
@@ -335,12 +345,13 @@ namespace BeldaRen.View.Jobcard
         }
 
         /// <summary>
-        /// Each of these TextChanged handlers repeats the same check; all of them only ever set the
-        /// button to enabled. Example: with all six text fields filled but txtModel still reading
-        /// "Select Model..", the check fails and the button stays as it was.
+        /// Each of these TextChanged handlers repeats the same check; each disables the button and
+        /// enables it again when the check passes. Example: with all six text fields filled but txtModel still reading
+        /// "Select Model..", the check fails and the button stays disabled.
         /// </summary>
         private void txtRegNo_TextChanged(object sender, TextChangedEventArgs e)
         {
+            BtnContinue.IsEnabled = false;
             if (!string.IsNullOrEmpty(txtRegNo.Text) && !string.IsNullOrEmpty(txtChassisNo.Text)
                && !string.IsNullOrEmpty(txtEngineNo.Text) && !string.IsNullOrEmpty(txtVehModel.Text)
                && !string.IsNullOrEmpty(txtKMSCoveredNo.Text) && !string.IsNullOrEmpty(txtComplaints.Text)
@@ -352,6 +363,7 @@ namespace BeldaRen.View.Jobcard
 
         private void txtChassisNo_TextChanged(object sender, TextChangedEventArgs e)
         {
+            BtnContinue.IsEnabled = false;
             if (!string.IsNullOrEmpty(txtRegNo.Text) && !string.IsNullOrEmpty(txtChassisNo.Text)
               && !string.IsNullOrEmpty(txtEngineNo.Text) && !string.IsNullOrEmpty(txtVehModel.Text)
               && !string.IsNullOrEmpty(txtKMSCoveredNo.Text) && !string.IsNullOrEmpty(txtComplaints.Text)
@@ -363,6 +375,7 @@ namespace BeldaRen.View.Jobcard
 
         private void txtEngineNo_TextChanged(object sender, TextChangedEventArgs e)
         {
+            BtnContinue.IsEnabled = false;
             if (!string.IsNullOrEmpty(txtRegNo.Text) && !string.IsNullOrEmpty(txtChassisNo.Text)
                && !string.IsNullOrEmpty(txtEngineNo.Text) && !string.IsNullOrEmpty(txtVehModel.Text)
                && !string.IsNullOrEmpty(txtKMSCoveredNo.Text) && !string.IsNullOrEmpty(txtComplaints.Text)
@@ -374,6 +387,7 @@ namespace BeldaRen.View.Jobcard
 
         private void txtVehModel_TextChanged(object sender, TextChangedEventArgs e)
         {
+            BtnContinue.IsEnabled = false;
             if (!string.IsNullOrEmpty(txtRegNo.Text) && !string.IsNullOrEmpty(txtChassisNo.Text)
               && !string.IsNullOrEmpty(txtEngineNo.Text) && !string.IsNullOrEmpty(txtVehModel.Text)
               && !string.IsNullOrEmpty(txtKMSCoveredNo.Text) && !string.IsNullOrEmpty(txtComplaints.Text)
@@ -385,6 +399,7 @@ namespace BeldaRen.View.Jobcard
 
         private void txtKMSCoveredNo_TextChanged(object sender, TextChangedEventArgs e)
         {
+            BtnContinue.IsEnabled = false;
             if (!string.IsNullOrEmpty(txtRegNo.Text) && !string.IsNullOrEmpty(txtChassisNo.Text)
                && !string.IsNullOrEmpty(txtEngineNo.Text) && !string.IsNullOrEmpty(txtVehModel.Text)
                && !string.IsNullOrEmpty(txtKMSCoveredNo.Text) && !string.IsNullOrEmpty(txtComplaints.Text)
@@ -396,6 +411,7 @@ namespace BeldaRen.View.Jobcard
 
         private void txtComplaints_TextChanged(object sender, TextChangedEventArgs e)
         {
+            BtnContinue.IsEnabled = false;
             if (!string.IsNullOrEmpty(txtRegNo.Text) && !string.IsNullOrEmpty(txtChassisNo.Text)
              && !string.IsNullOrEmpty(txtEngineNo.Text) && !string.IsNullOrEmpty(txtVehModel.Text)
              && !string.IsNullOrEmpty(txtKMSCoveredNo.Text) && !string.IsNullOrEmpty(txtComplaints.Text)
