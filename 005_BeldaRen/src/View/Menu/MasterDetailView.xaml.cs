@@ -78,7 +78,8 @@ namespace BeldaRen.View.Menu
                             await Task.Delay(100);
                             string fileURL = (Environment.GetEnvironmentVariable("BELDAREN_GD_API_URL") ?? "https://dal-api.example/api/v1/") + "oem/get-gdauthor/";
 
-                            HttpClient httpClient = new HttpClient();
+                            using (HttpClient httpClient = new HttpClient())
+                            {
                             // The whole guided-diagnostics payload arrives in one response, so the
                             // timeout is raised to 45 minutes instead of the HttpClient default of
                             // 100 seconds.
@@ -95,6 +96,7 @@ namespace BeldaRen.View.Menu
                             await DependencyService.Get<IGdLocalFile>().SaveGdData(json);
 
                             Acr.UserDialogs.UserDialogs.Instance.Alert("Gd data updated successfully", "Alert", "OK");
+                            }
                         }
                         else
                         {
@@ -167,6 +169,7 @@ namespace BeldaRen.View.Menu
                 }
                 catch (Exception ex)
                 {
+                    await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(ex.Message, "Error", "Ok");
                 }
             }
         }
@@ -179,7 +182,13 @@ namespace BeldaRen.View.Menu
                 {
                     // Server-side logout happens only when the network is reachable; local cleanup
                     // and the return to the login page happen either way.
-                    await serviceFactory.Authenticator.LogOut();
+                    try
+                    {
+                        await serviceFactory.Authenticator.LogOut();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 DependencyService.Get<IRemoveIntentData>().DeleteIntentData();
                 // Replacing MainPage throws away this menu and its whole detail navigation stack.
