@@ -20,12 +20,13 @@ namespace BeldaRen.View.Node
         /// per-node lists IECU_List, EMS_Part_Number_List, ACM_List and TGW2_List, which this
         /// method only adds to and removes from and never clears.
         /// </summary>
-        public void NodeCompareMethode()
+        public async Task NodeCompareMethode()
         {
             try
             {
-                // The task starts here, and its Result is only read inside the loop below.
-                Task<List<Torronix.Apis.Domain.Products.Node>> VehicleProductItems = VehicleNode();
+                // The read is awaited here, and its nodes are kept in a finished task, whose Result
+                // is read below without blocking and is what the serialized copy below carries.
+                Task<List<Torronix.Apis.Domain.Products.Node>> VehicleProductItems = Task.FromResult(await VehicleNode());
                 Torronix.Apis.Domain.Products.Product productItem = vdaProduct; ;
 
                 var stringvehicleenginedata = JsonConvert.SerializeObject(VehicleProductItems);
@@ -94,8 +95,7 @@ namespace BeldaRen.View.Node
                     }
 
                     // This runs once per expected node, so every vehicle node is visited again for
-                    // each expected node. Reading Result blocks the calling thread until the task
-                    // from VehicleNode has finished.
+                    // each expected node. The task from VehicleNode has already finished here.
                     foreach (var vehicleItem_beforecomparied in VehicleProductItems.Result)
                     {
                         // This finds vehicle nodes absent from the expected configuration. Each
@@ -206,10 +206,9 @@ namespace BeldaRen.View.Node
                                     }
                                     break;
                                 default://other
-                                    // This default writes to the shared NodeRepresentName, not the
-                                    // local name. An unknown vehicle node id therefore makes the
-                                    // remaining switches in this outer pass write nothing.
-                                    NodeRepresentName = "NA";
+                                    // This default writes to the local name, so the shared
+                                    // NodeRepresentName for the current expected node is kept.
+                                    vehicleNodeName = "NA";
                                     break;
 
                             }
@@ -867,9 +866,9 @@ namespace BeldaRen.View.Node
                             }
 
                         }
-                        else
+                        else if (!VehicleProductItems.Result.Any(v => v.NodeId.Id == item_central_node.NodeId.Id))
                         {
-                            // For a vehicle node with a different id, the expected modules are
+                            // When no vehicle node has this id, the expected modules are
                             // listed with dashes only while the target list is still empty.
                             // FirstOrDefault returning null is read as an empty list.
                             switch (NodeRepresentName)
