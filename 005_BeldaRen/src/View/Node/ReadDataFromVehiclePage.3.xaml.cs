@@ -347,9 +347,9 @@ namespace BeldaRen.View.Node
                 Working = true;
                 WorkingStatusText = $"Reading nodes from {physicalProduct.ProductId.ChassisId}...";
 
-                // .Result blocks the calling thread until the whole vehicle read finishes. The
+                // The whole vehicle read is awaited without blocking the calling thread. The
                 // read itself runs on a pool thread.
-                var nodes = ReadNodesFromVehicle().Result;
+                var nodes = await ReadNodesFromVehicle();
                 return nodes;
 
             }
@@ -384,7 +384,7 @@ namespace BeldaRen.View.Node
                 AutoResetEvent autoReset = new AutoResetEvent(false);
                 // The subscription is made before ExecuteAsync so that no early batch or
                 // completion signal is missed.
-                readFromVehicle.Observable.Subscribe(
+                var subscription = readFromVehicle.Observable.Subscribe(
                         x => { nodes.AddRange(x); },
                         ex =>
                         {
@@ -395,6 +395,8 @@ namespace BeldaRen.View.Node
                     );
                 readFromVehicle.ExecuteAsync();
                 autoReset.WaitOne();
+                subscription.Dispose();
+                autoReset.Dispose();
                 if (exception != null)
                 {
                     // The stored error is rethrown inside the task so that it faults the Task. An
