@@ -125,6 +125,7 @@ namespace BeldaRen.View.Node
                 // Blocks this pool thread until the observable completes or errors; a reader that
                 // never signals either would leave the returned task pending forever.
                 autoReset.WaitOne();
+                autoReset.Dispose();
                 // Whichever error was recorded last, from a warning or from OnError, is the one
                 // rethrown; the task then faults instead of returning a partial list.
                 if (ex != null)
