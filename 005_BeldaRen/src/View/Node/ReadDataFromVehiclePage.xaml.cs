@@ -132,7 +132,7 @@ namespace BeldaRen.View.Node
                         {
                             // Part and serial comparison runs only when online. When offline the
                             // lists stay empty, but they are still bound below.
-                            NodeCompareMethode();
+                            await NodeCompareMethode();
                             GetSerialNumber();
                         }
 
@@ -154,8 +154,9 @@ namespace BeldaRen.View.Node
                         ChessisId = App.ChessisNumber;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DisplayAlert("Alert", ex.Message, "Ok");
                 }
             });
         }
