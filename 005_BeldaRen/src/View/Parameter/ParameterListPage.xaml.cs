@@ -289,6 +289,7 @@ namespace BeldaRen.View.Parameter
                 // both callbacks set the event, so a sequence that never ends would leave the task
                 // waiting.
                 autoReset.WaitOne();
+                autoReset.Dispose();
 
                 if (error != null)
                 {
