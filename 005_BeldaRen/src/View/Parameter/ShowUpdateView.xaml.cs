@@ -111,7 +111,8 @@ namespace BeldaRen.View.Parameter
 
             parameterWriter.ExecuteAsync();
 
-            autoReset.WaitOne();
+            await Task.Run(() => autoReset.WaitOne());
+            autoReset.Dispose();
 
             var parameterProgramming = CreateParameterProgramming(changedParameterItems, failedParameters, parameters, startUTC);
             await productHistoryService.ParameterProgramming(parameterProgramming, sessionId, vdaProduct);
