@@ -68,6 +68,8 @@ namespace BeldaRen.View.Programming
             }
             catch (Exception ex)
             {
+                Working = false;
+                await DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
@@ -81,6 +83,7 @@ namespace BeldaRen.View.Programming
             }
             catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
@@ -134,6 +137,7 @@ namespace BeldaRen.View.Programming
 
 
                 autoReset.WaitOne();
+                autoReset.Dispose();
 
                 if (exception != null)
                 {
