@@ -43,7 +43,7 @@ namespace BeldaRen.View.Programming
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
