@@ -32,6 +32,8 @@ namespace BeldaRen.View.RemoteDiagnostic
                 await System.Threading.Tasks.Task.Delay(200);
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                  try
+                  {
                     var user = (sender as Button).BindingContext as ExpertModel;
                     if (user == null)
                         return;
@@ -40,18 +42,26 @@ namespace BeldaRen.View.RemoteDiagnostic
 
                     var remoteJobCard = new RemoteJobCardModel() { expert_user = user.id, job_card_session = jobCardSession.id, remote_session_status = jobCardSession.status, status = jobCardSession.status, request_status = false};
 
-                    var response = services.CreateRemoteJobCard(remoteJobCard, App.SessionId);
+                    var response = await services.CreateRemoteJobCard(remoteJobCard, App.SessionId);
 
-                    if (response.Result.status == "Already Exist")
+                    if (response.status == "Already Exist")
                     {
-                        var res_id = response.Result.badRequestResponseModel.non_field_errors[0].remote_session_id;
-                        services.UpdateRemoteJobCard(remoteJobCard, App.SessionId, res_id);
+                        var res_id = response.badRequestResponseModel.non_field_errors[0].remote_session_id;
+                        if (await services.UpdateRemoteJobCard(remoteJobCard, App.SessionId, res_id) == null)
+                        {
+                            Working = false;
+                            return;
+                        }
                     }
 
                     Working = false;
                     alert.IsVisible = true;
                     txt.Text = "Your request has been submitted sucessfully.\n\nKindly open AnyDesk in your device and wait for call from Uptime center.";
-
+                  }
+                  catch (Exception)
+                  {
+                    Working = false;
+                  }
                 });
             }
             catch (Exception ex)
