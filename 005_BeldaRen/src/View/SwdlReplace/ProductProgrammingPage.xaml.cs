@@ -34,6 +34,7 @@ namespace BeldaRen.View.SwdlReplace
         private readonly OperationDefinition operationDefinition;
         private readonly bool isCached;
         private IProductProgramming productProgramming;
+        private bool isStarting;
         private ApiServices apiServices = new ApiServices();
         string EcuType = string.Empty;
         const string partnerId = "XW000002";
@@ -67,18 +68,18 @@ namespace BeldaRen.View.SwdlReplace
         {
             try
             {
+                // This check sits before StartTimer, so a second tap, even while the nodes are
+                // still being read, neither starts another timer nor restarts programming.
+                if (this.productProgramming != null || isStarting)
+                {
+                    return;
+                }
+                isStarting = true;
                 StartTimer();
                 Working = true;
                 grdMain.IsVisible = true;
                 WorkingStatusText = $"Reading nodes from {vdaProduct.ProductId.ChassisId}...";
 
-                // This check sits after StartTimer, so a second tap still starts another
-                // one-second timer that bumps the same flash_timer, even though programming does
-                // not restart.
-                if (this.productProgramming != null)
-                {
-                    return;
-                }
                 // Nodes are read from the vehicle before the programming object is built, so that
                 // it receives the current node list and not the one captured when the page was
                 // created.
@@ -220,8 +221,15 @@ namespace BeldaRen.View.SwdlReplace
                                 countinue_timer = false;
                                 // The node list is read again after the failure, so the reported
                                 // after-flash part number reflects what the unit now holds.
-                                physicalProduct = await GetPhysicalProduct();
-                                GetSoftwarePartNumber();
+                                try
+                                {
+                                    physicalProduct = await GetPhysicalProduct();
+                                    GetSoftwarePartNumber();
+                                }
+                                catch (Exception readEx)
+                                {
+                                    gfj.Log.Error(readEx.ToString());
+                                }
 
                                 List<FlashRecord> flashLogwithEcu = new List<FlashRecord>();
                                 flashLogwithEcu.Add(new FlashRecord
@@ -260,8 +268,9 @@ namespace BeldaRen.View.SwdlReplace
                             imgCompleted.IsVisible = true;
                             loaderCompleted.IsVisible = false;
                             // Reporting and navigation run only when the user taps OK. If the user
-                            // taps Cancel, the page stays open, the result is not reported and the
-                            // timer keeps counting.
+                            // taps Cancel, the page stays open and the result is not reported; the
+                            // timer stops either way.
+                            countinue_timer = false;
                             if (await DisplayAlertOnMainThread("Product Programming", "Programming completed!", "OK", "Cancel"))
                             {
                                 try
@@ -286,7 +295,7 @@ namespace BeldaRen.View.SwdlReplace
                                             break;
                                         }
                                         else if (
-                                        physicalProduct.Nodes.Where(x => x.ProductId.ChassisId.ChassisNumber == item.ProductId.ChassisId.ChassisNumber
+                                        physicalProduct.Nodes.Where(x => x.ProductId.ChassisId != null && x.ProductId.ChassisId.ChassisNumber == item.ProductId.ChassisId.ChassisNumber
                                         && x.ProductId.ChassisId.ChassisSeries == item.ProductId.ChassisId.ChassisSeries).ToList().Count < 2)
                                         {
                                             App.ChassisIdDiversion = "Blank_EcuAndDifferentChassisId";
@@ -371,6 +380,8 @@ namespace BeldaRen.View.SwdlReplace
             }
             catch (Exception ee)
             {
+                isStarting = false;
+                countinue_timer = false;
                 gfj.Log.Error(ee.ToString());
                 await DisplayAlertOnMainThread("Failed Programming", ee.ToString(), "OK");
             }
@@ -496,6 +507,7 @@ namespace BeldaRen.View.SwdlReplace
                 productIdentifier.ExecuteAsync();
 
                 autoReset.WaitOne();
+                autoReset.Dispose();
                 // The error is rethrown on the pool thread, so awaiting callers see it as the
                 // task's exception.
                 if (exception != null)
