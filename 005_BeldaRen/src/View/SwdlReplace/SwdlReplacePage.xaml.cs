@@ -115,9 +115,9 @@ namespace BeldaRen.View.SwdlReplace
                         // Awaited before navigating, so the next page opens only after the user
                         // has dismissed the completion alert.
                         await DisplayAlertOnMainThread("Reading transferables", "Reading transferables completed! Please replace the ECU and start programming", "OK");
-                        Working = false;
                         Device.BeginInvokeOnMainThread(async () =>
                         {
+                            Working = false;
                             var operation = new ReplaceOperationDefinition(replaceNode, parameters);
                             // Shadows the field: on success the description passed on is built
                             // here from the node id, and the constructor's operationDescription is
@@ -129,7 +129,7 @@ namespace BeldaRen.View.SwdlReplace
                     catch (Exception x)
                     {
                         serviceFactory.Log.Error(x.ToString());
-                        Working = false;
+                        Device.BeginInvokeOnMainThread(() => Working = false);
                     }
                 });
 
