@@ -72,7 +72,18 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
             };
             // The routine cannot start until the node has been read from the vehicle, which is why
             // the start is awaited here rather than run in the constructor.
-            node = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
+            try
+            {
+                node = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e.ToString());
+                btnNotOk.IsEnabled = true;
+                btnOk.IsEnabled = true;
+                await DisplayAlert("Routine execution error", e.Message, "OK");
+                return;
+            }
             StartRotine();
 
         }
@@ -81,8 +92,8 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
         {
             try
             {
-                // Ok and Not Ok are re-enabled only in the catch blocks. After a normal finish
-                // they stay disabled, so the technician must leave with back, home or exit.
+                // Ok and Not Ok stay disabled while the test runs and are re-enabled when it
+                // finishes or fails.
                 btnNotOk.IsEnabled = false;
                 btnOk.IsEnabled = false;
                 Working = true;
@@ -98,6 +109,8 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
 
                 await StartRoutineWithMonitoring(parameterMonitoring);
                 Working = false;
+                btnNotOk.IsEnabled = true;
+                btnOk.IsEnabled = true;
                 if (IsStop)
                 {
                     IsStop = false;
@@ -269,10 +282,9 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
                 }
                 catch (Exception)
                 {
-                    // Every failure, including a missing node, becomes a null result. The caller
-                    // then starts the routine with a null Node and sees only whatever error that
-                    // produces later.
-                    return null;
+                    // Every failure, including a missing node, is passed on to the caller, which
+                    // reports it and does not start the routine.
+                    throw;
                 }
             });
         }
@@ -294,11 +306,13 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
 
         private void BtnBackClicked(object sender, EventArgs e)
         {
+            routineExecutor?.Stop();
             Navigation.PopAsync();
         }
 
         private async void BtnHomeClicked(object sender, EventArgs e)
         {
+            routineExecutor?.Stop();
             for (int i = 1; i < 6; i++)
             {
                 // Removes the page just below the top five times and then pops, which unwinds six
