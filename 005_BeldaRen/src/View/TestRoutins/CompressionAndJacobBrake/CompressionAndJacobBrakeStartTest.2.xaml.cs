@@ -25,7 +25,6 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
           
             InitializeComponent();
             txtTitle.Text = "Compression/Jacob Brake Test";
-            btn_exit.Clicked += BtnExitClicked;
         }
 
         private void InitializeComponent()
