@@ -41,7 +41,7 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
