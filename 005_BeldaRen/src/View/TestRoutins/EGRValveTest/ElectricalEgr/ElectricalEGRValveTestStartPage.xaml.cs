@@ -184,6 +184,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
                // awaiting click handler resumes only after the routine has finished. Task.Run
                // keeps this wait off the UI thread.
                signal.WaitOne();
+               signal.Dispose();
 
                if (exception != null)
                {
@@ -413,6 +414,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
         {
             try
             {
+                routineExecutor?.Stop();
                 for (int i = 1; i < 2 + 1; i++)
                 {
                     Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
@@ -428,7 +430,8 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
         {
             // Pops only this page, unlike the other exits, which also remove the two pages beneath
             // it.
-            Navigation.PopAsync();
+            routineExecutor?.Stop();
+            await Navigation.PopAsync();
         }
     }
 }
