@@ -46,7 +46,7 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
                 }
 
             }
-            catch (Exception e) { System.Diagnostics.Debug.WriteLine(e); }
+            catch (Exception e) { System.Diagnostics.Debug.WriteLine(e); throw; }
         }
 
         bool IsScalarRoutine()
