@@ -140,6 +140,7 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
                     btnOk.IsEnabled = true;
                     BtnReset.IsEnabled = true;
                 }
+                BackValue = false;
                 Working = false;
             }
         }
@@ -166,7 +167,7 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
                 List<Torronix.ApciPlus.ApciOnlineStorage.IResponse> adapterResponses = new List<Torronix.ApciPlus.ApciOnlineStorage.IResponse>();
 
                 // Execute in a 'slow and synchrounous' way.
-                routineExecutor.Observable.Subscribe(response =>
+                var subscription = routineExecutor.Observable.Subscribe(response =>
                 {
                     ParameterMonitoringResponse parameterResponse = response as ParameterMonitoringResponse;
                     if (parameterResponse != null)
@@ -214,6 +215,8 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
                 // wait the caller's await would finish before the routine does and the readback
                 // would run early.
                 signal.WaitOne();
+                subscription.Dispose();
+                signal.Dispose();
                 // The stored error is rethrown on this thread so the awaiting click handler's
                 // catch sees it and re-enables the buttons.
                 if (exception != null) { throw exception; }
@@ -276,7 +279,7 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
                 // Set once by either the error or the completion callback, whichever comes first.
                 AutoResetEvent autoReset = new AutoResetEvent(false);
 
-                operation.Observable.Subscribe(
+                var subscription = operation.Observable.Subscribe(
                     x =>
                     {
                         if (x is WarningResponse)
@@ -308,6 +311,8 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
 
                 operation.ExecuteAsync();
                 autoReset.WaitOne();
+                subscription.Dispose();
+                autoReset.Dispose();
                 if (exception != null) { throw exception; }
                 return parameters;
             });
