@@ -37,6 +37,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
         int RoutineTime;
         IRoutineExecutor routineExecutor;
         int ij = 0;
+        Task alertTask;
         DateTime date;
 
         public InjectoreCutOutTestStartPage(IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, IActivityScheduler activityScheduler, Routine _routine, Node node, User user)
@@ -172,10 +173,8 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                                 string makeCall = string.Empty;
                                 try
                                 {
-                                    // This check is case-sensitive, unlike the bit building above.
-                                    // A result of "OK" sets its bit but takes the "no faults"
-                                    // branch here.
-                                    if ((String)latesresult.Injector1 == "ok" || (String)latesresult.Injector2 == "ok" || (String)latesresult.Injector3 == "ok" || (String)latesresult.Injector4 == "ok" || (String)latesresult.Injector5 == "ok" || (String)latesresult.Injector6 == "ok")
+                                    // This check ignores letter case, like the bit building above.
+                                    if (string.Equals((String)latesresult.Injector1, "ok", StringComparison.OrdinalIgnoreCase) || string.Equals((String)latesresult.Injector2, "ok", StringComparison.OrdinalIgnoreCase) || string.Equals((String)latesresult.Injector3, "ok", StringComparison.OrdinalIgnoreCase) || string.Equals((String)latesresult.Injector4, "ok", StringComparison.OrdinalIgnoreCase) || string.Equals((String)latesresult.Injector5, "ok", StringComparison.OrdinalIgnoreCase) || string.Equals((String)latesresult.Injector6, "ok", StringComparison.OrdinalIgnoreCase))
                                     {
                                         // When occurrences is null, the next line throws, and the
                                         // catch below shows "no faults detected".
@@ -295,38 +294,40 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             Device.BeginInvokeOnMainThread(() =>
             {
                 // Each listed status code shows its own message. Any other code shows nothing.
-                // These alerts are not awaited, so repeated reports can stack several alerts.
+                // While one of these alerts is still open, further reports show no new alert.
+                if (alertTask != null && !alertTask.IsCompleted)
+                    return;
                 if (st == 9)
                 {
-                    this.DisplayAlert("Alert", "Engine not running", "Ok");
+                    alertTask = this.DisplayAlert("Alert", "Engine not running", "Ok");
                 }
                 else if (st == 13)
                 {
-                    this.DisplayAlert("Alert", "Key off", "Ok");
+                    alertTask = this.DisplayAlert("Alert", "Key off", "Ok");
                 }
                 else if (st == 21)
                 {
-                    this.DisplayAlert("Alert", "Test not supported", "Ok");
+                    alertTask = this.DisplayAlert("Alert", "Test not supported", "Ok");
                 }
                 else if (st == 8)
                 {
-                    this.DisplayAlert("Alert", "Vehicle moving", "Ok");
+                    alertTask = this.DisplayAlert("Alert", "Vehicle moving", "Ok");
                 }
                 else if (st == 15)
                 {
-                    this.DisplayAlert("Alert", "Park brake not applied", "Ok");
+                    alertTask = this.DisplayAlert("Alert", "Park brake not applied", "Ok");
                 }
                 else if (st == 26)
                 {
-                    this.DisplayAlert("Alert", "Other related test ongoing", "Ok");
+                    alertTask = this.DisplayAlert("Alert", "Other related test ongoing", "Ok");
                 }
                 else if (st == 37)
                 {
-                    this.DisplayAlert("Alert", "Electrical fault on injector 1", "Ok");
+                    alertTask = this.DisplayAlert("Alert", "Electrical fault on injector 1", "Ok");
                 }
                 else if (st == 38)
                 {
-                    this.DisplayAlert("Alert", "Electrical fault on injector 2", "Ok");
+                    alertTask = this.DisplayAlert("Alert", "Electrical fault on injector 2", "Ok");
                 }
             });
         }
