@@ -202,6 +202,7 @@ namespace BeldaRen.View.TestRoutins
                 // Blocks this pool thread until the observable errors or completes; if neither
                 // happens, the returned task never finishes and Working stays true.
                 signal.WaitOne();
+                signal.Dispose();
                 if (exception != null)
                 {
                     // Rethrowing here faults the returned task, so the awaiting click handler
