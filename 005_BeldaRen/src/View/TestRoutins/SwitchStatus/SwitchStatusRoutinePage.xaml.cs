@@ -31,7 +31,7 @@ namespace BeldaRen.View.TestRoutins.SwitchStatus
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
