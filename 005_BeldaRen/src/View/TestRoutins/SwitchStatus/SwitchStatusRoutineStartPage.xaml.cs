@@ -125,9 +125,9 @@ namespace BeldaRen.View.TestRoutins.SwitchStatus
                     }
                     Para.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals("(6.2.0)")), quickTestIECU);
 
-                    // This call is not awaited, so the caption switches to "Stop" before the
-                    // background task has created parameterMonitoring.
-                    StartRoutine();
+                    // This call is awaited, so the caption switches to "Stop" only after the
+                    // background task has created and started parameterMonitoring.
+                    await StartRoutine();
                     btnStart.Text = "Stop";
                     btnNotOk.IsEnabled = false;
                     btnOk.IsEnabled = false;
@@ -398,6 +398,13 @@ namespace BeldaRen.View.TestRoutins.SwitchStatus
                           signal.Set();
                           Working = false;
                           error = x;
+                          Device.BeginInvokeOnMainThread(async () =>
+                          {
+                              btnStart.Text = "Start";
+                              btnNotOk.IsEnabled = true;
+                              btnOk.IsEnabled = true;
+                              await DisplayAlert("Routine error", x.Message, "OK");
+                          });
                       },
                       () =>
                       {
@@ -481,8 +488,9 @@ namespace BeldaRen.View.TestRoutins.SwitchStatus
         }
         async void BtnExitClicked(object sender, EventArgs e)
         {
-            // This removes the same two underlying pages as the other exit handlers but does not
-            // stop parameterMonitoring.
+            // This removes the same two underlying pages as the other exit handlers and stops
+            // parameterMonitoring first.
+            parameterMonitoring?.Stop();
             for (int i = 1; i < 3; i++)
             {
                 Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
