@@ -128,6 +128,7 @@ namespace BeldaRen.View.TestRoutins
             catch (Exception ex)
             {
                 Working = false;
+                await DisplayAlert("Alert", ex.Message, "Ok");
             }
         }
 
@@ -165,6 +166,7 @@ namespace BeldaRen.View.TestRoutins
             catch (Exception ex)
             {
                 Working = false;
+                await DisplayAlert("Alert", ex.Message, "Ok");
             }
         }
 
