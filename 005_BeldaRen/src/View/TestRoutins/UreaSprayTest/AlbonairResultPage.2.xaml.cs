@@ -128,6 +128,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             // Released by the error handler directly or by the completion handler once it has run
             // on the main thread.
             signal.WaitOne();
+            signal.Dispose();
 
             if (exception != null)
             {
