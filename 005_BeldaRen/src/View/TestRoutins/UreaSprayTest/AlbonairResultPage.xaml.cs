@@ -383,6 +383,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
         }
         private async void BtnHomeClicked(object sender, EventArgs e)
         {
+            routineExecutor?.Stop();
 
             // Removes the five pages just below this one, then pops this page. This throws if the
             // stack holds fewer than seven pages.
