@@ -170,6 +170,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
 
                 // wait until routine finish
                 autoReset.WaitOne();
+                autoReset.Dispose();
 
                 // failed
                 if (exception != null)
