@@ -43,19 +43,21 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 {
                     if (response is ParameterMonitoringResponse parameterResponse)
                     {
-                        // Parameters is filled on the main thread, while the count check below
-                        // runs on the observable's thread, so that check may still see the
-                        // previous count for this response.
+                        // Parameters is filled on the main thread, and the count check below is
+                        // queued there too, so it runs after this append.
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             Parameters.AddRange(parameterResponse.MonitoringValues.Select(x => $"{x.Key.ParameterCode} - {ParameterItem.ValueToString(x.Value.Value)}"));
                             string params_list = JsonConvert.SerializeObject(parameterResponse.MonitoringValues.Select(x => x.Key).ToArray());
                         });
                     }
-                    if (Parameters.Count > 0)
+                    Device.BeginInvokeOnMainThread(() =>
                     {
-                        Device.BeginInvokeOnMainThread(() => UpdateParameters());
-                    }
+                        if (Parameters.Count > 0)
+                        {
+                            UpdateParameters();
+                        }
+                    });
 
                     responses.Add(response);
                     string responseType = JsonConvert.SerializeObject(response);
@@ -113,6 +115,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             // signal. The completion path sets it only from a main-thread callback, so calling
             // this on the UI thread would never return.
             signal.WaitOne();
+            signal.Dispose();
 
             if (exception != null)
             {
