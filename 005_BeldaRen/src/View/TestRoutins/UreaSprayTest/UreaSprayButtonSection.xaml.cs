@@ -185,6 +185,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 // Blocks the Task.Run worker, not the UI thread, until the observable errors or
                 // completes.
                 signal.WaitOne();
+                signal.Dispose();
 
                 if (exception != null)
 
