@@ -51,7 +51,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
