@@ -63,8 +63,8 @@ namespace BeldaRen.ViewModels
 
         /// <summary>
         /// Every step runs inside one try, so a failure partway leaves later members at their
-        /// defaults. For example, an empty SourceNodes list makes index 0 throw, leaving NodeId
-        /// null and Description empty. The lists are searched in the order EMS, IECU, TGW, and a
+        /// defaults. For example, an empty SourceNodes list leaves NodeId null while the
+        /// Description lookups still run. The lists are searched in the order EMS, IECU, TGW, and a
         /// later match overwrites Description, so when the same code appears in EMS and TGW, the
         /// TGW name wins.
         /// </summary>
@@ -83,7 +83,7 @@ namespace BeldaRen.ViewModels
                 Code = originalParameter.ParameterCode;
 
                 // Only the first source node is used.
-                var id0 = originalParameter.SourceNodes[0].Id;
+                var id0 = originalParameter.SourceNodes?.FirstOrDefault()?.Id;
                 NodeId = id0;
                 // A null or empty list is skipped, and a matching entry with an empty name gives
                 // the description NONE.
@@ -421,11 +421,11 @@ namespace BeldaRen.ViewModels
                         break;
 
                     case ScalarValue<double> original:
-                        changedParameter.Value = new ScalarValue<double>(double.Parse(value), original.Unit, original.UnitGlobalDataRef);
+                        changedParameter.Value = new ScalarValue<double>(double.Parse(value, CultureInfo.InvariantCulture), original.Unit, original.UnitGlobalDataRef);
                         break;
 
                     case ScalarValue<float> original:
-                        changedParameter.Value = new ScalarValue<double>(double.Parse(value), original.Unit, original.UnitGlobalDataRef);
+                        changedParameter.Value = new ScalarValue<float>(float.Parse(value, CultureInfo.InvariantCulture), original.Unit, original.UnitGlobalDataRef);
                         break;
 
                     case StringValue _:
