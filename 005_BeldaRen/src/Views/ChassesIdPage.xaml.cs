@@ -71,6 +71,7 @@ namespace BeldaRen.Views
                 // false so a retry is accepted after a failure.
                 if (!FirstTimeTap)
                 {
+                    FirstTimeTap = true;
                     Working = true;
                     ChassisIsClass chassis = e.Item as ChassisIsClass;
                     foreach (Node node in physicalProduct.Nodes)
@@ -103,7 +104,7 @@ namespace BeldaRen.Views
                             App.ChassisIdDivergence = true;
                         }
                     }
-                    Working = false;
+                    Working = false; FirstTimeTap = false;
                 }
 
             }
