@@ -74,8 +74,12 @@ namespace BeldaRen.Views
 				await NavigateToVehicleConnectionPage(factory);
 				Working = false;
 			}
-			catch
+			catch (Exception e)
 			{
+				Working = false;
+				factory.Log.Error("Error while launching app:\n " + e.Message);
+				alert.IsVisible = true;
+				txt.Text = e.Message;
 			}
 		}
 
