@@ -1522,7 +1522,7 @@ namespace Torronix.ApciPlus.ApciWrapper
             
             tmppath.Append("J1708");
 
-            if (protocol != null && string.IsNullOrEmpty(protocol))
+            if (protocol != null && !string.IsNullOrEmpty(protocol))
             {
                 if (string.Compare(tmppath.ToString(), protocol) != 0)
                 {
@@ -1552,7 +1552,7 @@ namespace Torronix.ApciPlus.ApciWrapper
                                    rp1210DllVersion, rp1210ApiVersion, currentFwVersion, recommendedFwVersion, out rtCode);
                 }
                 else if (string.Compare(filename, 0, "vcomII32", 0, 8, StringComparison.OrdinalIgnoreCase) == 0 ||
-                         filename.Equals("MSMQ", StringComparison.OrdinalIgnoreCase))
+                         string.Equals(filename, "MSMQ", StringComparison.OrdinalIgnoreCase))
                 {
 
                     MyPort = new PortVocomII(connection, rp1210DllVersion, rp1210ApiVersion, currentFwVersion, recommendedFwVersion,
@@ -1618,6 +1618,8 @@ namespace Torronix.ApciPlus.ApciWrapper
             // adapter counts as closed; the log stays so the error can be recorded.
             if (!ParameterHandler.InitCache())
             {
+                MyLogin.Dispose();
+
                 MyLogin = null;
 
                 MyPort.Close();
