@@ -357,8 +357,8 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
                 puchBlock = new byte[lSize + 10]
             };
 
-            // From this point _myPatchBlock is set even if a later step returns an error. The
-            // patch calls then work on whatever state had been built up to that point.
+            // From this point _myPatchBlock is set, and a later step that returns an error sets
+            // it back to null, so the patch calls need a new successful load.
             Array.Copy(puchBlock, _myPatchBlock.puchBlock, lSize);
 
             // These are built the same way as the keywords in ApciCheckBlockEx. The section_info
@@ -481,6 +481,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
                             // line is accepted.
                             if (offset_sw1 != -1)
                             {
+                                _myPatchBlock = null;
                                 return ApciDef.ReturnCode.ErrorPatchInputSoftware;
                             }
 
@@ -494,6 +495,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
                                 // belong to a single occurrence of that section.
                                 if (offset_dt2 != -1)
                                 {
+                                    _myPatchBlock = null;
                                     return ApciDef.ReturnCode.ErrorPatchInputData;
                                 }
 
@@ -682,6 +684,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
                 var returnCode = _myPatchBlock.m_EEPROM.AddArea(ad_dst[index], dc_dsw[index], dc_msw[index]);
                 if (returnCode != ApciDef.ReturnCode.Ok)
                 {
+                    _myPatchBlock = null;
                     return returnCode;
                 }
             }
@@ -691,6 +694,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
             var apciReturnCode = _myPatchBlock.m_EEPROM.ParseDataset2FromIntelHex(_myPatchBlock.puchBlock, offset_dt2);
             if(apciReturnCode != ApciDef.ReturnCode.Ok)
             {
+                _myPatchBlock = null;
                 return apciReturnCode;
             }
 
@@ -801,10 +805,14 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
 
             // The buffer has exactly the parameter's data size and starts zero-filled, so a
             // shorter string is padded with zeros. For example, size 8 and "ABC" give three text
-            // bytes followed by five zeros. A string whose bytes are longer than bDataSize makes
-            // CopyTo throw ArgumentException.
+            // bytes followed by five zeros. A string whose bytes are longer than bDataSize is
+            // rejected with ErrorInvalidArguments.
             var expectedSizeData = new byte[pDescrParameterStruct.bDataSize];
             var stringBytes = pszString.ToLatin1ByteArray();
+            if (stringBytes.Length > expectedSizeData.Length)
+            {
+                return ApciDef.ReturnCode.ErrorInvalidArguments;
+            }
             stringBytes.CopyTo(expectedSizeData, 0);
             return _myPatchBlock.m_EEPROM.PatchParameter(pDescrParameterStruct, expectedSizeData, pDescrParameterStruct.bDataSize);
         }
