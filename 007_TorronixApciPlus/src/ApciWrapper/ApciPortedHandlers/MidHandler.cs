@@ -325,7 +325,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
 
 						// A signalled semaphore with no readable message is logged with outCode
 						// and ends the scan as an unexpected error.
-						if ((ApciDef.ReturnCode)myPort.MailboxGetNextMessage(myMailBoxNumber, out J1587ReceiveMessage recMessage) == ApciDef.ReturnCode.APCI_OK)
+						if ((outCode = (ApciDef.ReturnCode)myPort.MailboxGetNextMessage(myMailBoxNumber, out J1587ReceiveMessage recMessage)) == ApciDef.ReturnCode.APCI_OK)
 						{
 							// Messages from MIDs already stored, from the tool itself or from
 							// excluded MIDs are dropped. Any other sender is marked in
@@ -548,6 +548,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
 
 			var latinMessageWithoutHeader =
 				uchHwMessage
+					.Take(uchHwMessageLength)
 					.Skip(APCI_PID243_ASCII_POS)
 					.ToArray();
 
@@ -611,6 +612,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
 				{
 					var message =
 						uchSwMessage
+							.Take(uchSwMessageLength)
 							.Skip(3)
 							.ToArray();
 
