@@ -951,9 +951,9 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
                 J1587SendMessage sendMessage = new J1587SendMessage(sendBuffer, 1);
 
                 rc = ApciDef.ReturnCode.RTN_SENDMSG_H_NO_RESPONSE;
-                // Reads take numberOfRetries + 1 tries, counted from the caller's struct, which
-                // matches the one added to the login copy.
-                byte j = ((byte)(pComStruct.numberOfRetries + 1));
+                // Reads take numberOfRetries + 1 tries, taken from the login copy, which already
+                // holds the added one.
+                byte j = localComStruct.numberOfRetries;
 
                 J1587ReceiveMessage rcvMessage = null;
                 while (((rc == ApciDef.ReturnCode.RTN_SENDMSG_H_NO_RESPONSE) || (rc == ApciDef.ReturnCode.RTN_SENDMSG_H_CHECKSUM_ERROR)) && (j > 0))
