@@ -208,9 +208,9 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
             });
             if (uchInDataLength > 0)
             {
-                // The whole array is appended, so the count byte matches the bytes sent only when
-                // puchInData holds exactly uchInDataLength bytes.
-                list.AddRange(puchInData);
+                // Only the first uchInDataLength bytes are appended, so the count byte matches
+                // the bytes sent.
+                list.AddRange(System.Linq.Enumerable.Take(puchInData, uchInDataLength));
             }
 
             // The request is built once; SendRecieve resends the same object as often as the
@@ -663,7 +663,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
             // touched.
             if (uchInDataLength != 0)
             {
-                list.AddRange(puchInData);
+                list.AddRange(System.Linq.Enumerable.Take(puchInData, uchInDataLength));
             }
 
             var sendMessage = new J1587SendMessage(list.ToArray(), 1);
