@@ -1128,6 +1128,7 @@ namespace Torronix.ApciPlus.ApciWrapper
 					{
 						throw log.Both.Error(new ApciNoDsrException(ret, ApciDef.Function.ApciCheckWriteBlockProgressEx, reasonForNoDsr));
 					}
+					throw log.Both.Error(new ApciException(ret, ApciDef.Function.ApciCheckWriteBlockProgressEx));
 				}
 				else
 				{
