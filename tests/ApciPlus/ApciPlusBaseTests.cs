@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Torronix.ApciPlus.Error;
 using Torronix.ApciPlus.Logging;
 using Torronix.ApciPlus.Rp1210;
@@ -51,6 +52,42 @@ namespace BeldaRen.Tests.ApciPlus
 
             Assert.Contains("15765-2", captured.ToString());
             Assert.Contains("22 f1 90", captured.ToString().ToLowerInvariant());
+        }
+
+        [Fact]
+        public void FullCachePageIsAHitOnlyAfterItWasWritten()
+        {
+            var type = typeof(Rp1210Exception).Assembly.GetType("Torronix.ApciPlus.ApciWrapper.Cache.CacheDataSegment", true);
+            var page = Activator.CreateInstance(type, true);
+            var getData = type.GetMethod("GetData");
+
+            var empty = new object[] { 0x1200u, (ushort)256, null };
+            Assert.False((bool)getData.Invoke(page, empty));
+
+            var written = Enumerable.Range(0, 256).Select(i => (byte)i).ToList();
+            type.GetMethod("AddData").Invoke(page, new object[] { 0x1200u, written });
+            var full = new object[] { 0x1200u, (ushort)256, null };
+            Assert.True((bool)getData.Invoke(page, full));
+            Assert.Equal(written, (List<byte>)full[2]);
+        }
+
+        [Fact]
+        public void MidInfoRawTextStopsAtTheReplyLength()
+        {
+            var type = typeof(Rp1210Exception).Assembly.GetType("Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers.MidHandler", true);
+            // Replies in 256-byte buffers: PID 234 "XYZ" and PID 243 from a unit of make ABCDE.
+            var sw = new byte[256];
+            new byte[] { 0x80, 0xEA, 3, (byte)'X', (byte)'Y', (byte)'Z' }.CopyTo(sw, 0);
+            var hw = new byte[256];
+            new byte[] { 0x80, 0xF3, 10, 1, (byte)'A', (byte)'B', (byte)'C', (byte)'D', (byte)'E', (byte)'*', (byte)'1', (byte)'2', (byte)'3' }.CopyTo(hw, 0);
+
+            var args = new object[] { sw, (byte)6, hw, (byte)13, null };
+            type.GetMethod("GetMidInfo").Invoke(null, args);
+            var info = (Torronix.ApciPlus.ApciWrapper.ApciDef.MidInfo)args[4];
+
+            Assert.Equal("ABCDE", info.make);
+            Assert.Equal("123", info.rawHwInfo);
+            Assert.Equal("XYZ", info.rawSwInfo);
         }
     }
 }

@@ -33,14 +33,19 @@ namespace Torronix.ApciPlus.ApciWrapper.Cache
 			var offset = (byte) (address & 0x000000FF);
 			System.Array.Copy(dataToAdd.ToArray(), 0, _data, offset, dataToAdd.Count);
 
-			SetBits(_isCached, offset, (byte) dataToAdd.Count);
+			SetBits(_isCached, offset, (byte) System.Math.Min(dataToAdd.Count, 128));
+			if (dataToAdd.Count > 128)
+			{
+				SetBits(_isCached, (byte) (offset + 128), (byte) (dataToAdd.Count - 128));
+			}
 		}
 
 		public override bool GetData(uint address, ushort dataLength, out List<byte> dataToGet)
 		{
 			byte offset = (byte) (address & 0x000000FF);
 
-			if (CheckBits(_isCached, offset, (byte) dataLength))
+			if (CheckBits(_isCached, offset, (byte) System.Math.Min((int) dataLength, 128))
+				&& (dataLength <= 128 || CheckBits(_isCached, (byte) (offset + 128), (byte) (dataLength - 128))))
 			{
 				dataToGet = _data.Skip(offset).Take(dataLength).ToList();
 				return true;
