@@ -757,6 +757,11 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                                 }
                                 else if (Message.Message[uchDataLocation] < PID_254)
                                 {
+                                    if (Message.Message[(uchDataLocation + 1)] + 2 > PID_255)
+                                    {
+                                        //The PPID cannot fit in the message, the rest of the message is discarded
+                                        return;
+                                    }
                                     uchDestPpid = (byte)(Message.Message[(uchDataLocation + 1)] + 2);
                                 }
                                 else
