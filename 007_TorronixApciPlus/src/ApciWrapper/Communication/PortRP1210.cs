@@ -527,10 +527,13 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                     // uchClear clears it, so a clearing caller sees a down event once.
                     pComStatusStruct.currentDsrStatus = 1;
                     DSRHandler.Instance().SetLastKnownDsr(true);
-                    pComStatusStruct.dsrHasBeenDown = Convert.ToByte(DSRHandler.Instance().GetDsrHasBeenDown());
-                    if (Convert.ToBoolean(uchClear))
+                    lock (csDSRState)
                     {
-                        lock (csDSRState) { DSRHandler.Instance().SetDsrHasBeenDown(false); }
+                        pComStatusStruct.dsrHasBeenDown = Convert.ToByte(DSRHandler.Instance().GetDsrHasBeenDown());
+                        if (Convert.ToBoolean(uchClear))
+                        {
+                            DSRHandler.Instance().SetDsrHasBeenDown(false);
+                        }
                     }
                 }
                 else
@@ -640,6 +643,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                 }
 
                 m_csTimeoutIsSet = true;
+                m_ulCurrentTimeout = timeout;
             }
 
             return ApciDef.ReturnCode.NO_ERRORS;
