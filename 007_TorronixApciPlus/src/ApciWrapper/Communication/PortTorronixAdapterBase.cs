@@ -289,7 +289,8 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
             {
                 // Only a no-response error tears the connection down; other Rp1210Exception codes
                 // are swallowed, and exceptions of other types propagate to the caller.
-                if (((uint) exp.ErrorCode) == RP1210AnswerValues.ERR_VAD_NO_RESPONSE)
+                if ((((uint) exp.ErrorCode) == RP1210AnswerValues.ERR_VAD_NO_RESPONSE) ||
+                    (((uint) exp.ErrorCode) == RP1210AnswerValues.ERR_VAD_SYS_NO_RESPONSE))
                 {
                     HandleHWNotResponding();
                 }
@@ -444,10 +445,10 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                 DSRHandler.Instance().SetLastKnownDsr(true);
                 // Has-been-down is reported before any clearing, so with uchClear true a past drop
                 // is seen by this call and then reset under csDSRState.
-                pComStatusStruct.dsrHasBeenDown = Convert.ToByte(DSRHandler.Instance().GetDsrHasBeenDown());
-                if (uchClear)
+                lock (this.csDSRState)
                 {
-                    lock (this.csDSRState)
+                    pComStatusStruct.dsrHasBeenDown = Convert.ToByte(DSRHandler.Instance().GetDsrHasBeenDown());
+                    if (uchClear)
                     {
                         DSRHandler.Instance().SetDsrHasBeenDown(false);
                     }
@@ -504,10 +505,10 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                 DSRHandler.Instance().SetLastKnownDsr(true);
                 // Read before the optional clear, so a caller passing uchClear true sees a past
                 // drop once before it is reset.
-                pComStatusStruct.dsrHasBeenDown = Convert.ToByte(DSRHandler.Instance().GetDsrHasBeenDown());
-                if (uchClear)
+                lock (this.csDSRState)
                 {
-                    lock (this.csDSRState)
+                    pComStatusStruct.dsrHasBeenDown = Convert.ToByte(DSRHandler.Instance().GetDsrHasBeenDown());
+                    if (uchClear)
                     {
                         DSRHandler.Instance().SetDsrHasBeenDown(false);
                     }
