@@ -120,10 +120,10 @@ namespace Torronix.ApciPlus.ApciWrapper
                     OpenLogFile();
                     GetLocalTime(ref current_time);
                     OutputStr = string.Format("{0} {1}:{2}:{3} UE {4}\n", 
-                        ulUECount.ToString("%lu"),
-                        current_time.wHour.ToString("%02lu"),
-                        current_time.wMinute.ToString("%02lu"), 
-                        current_time.wSecond.ToString("%02lu"), 
+                        ulUECount.ToString(),
+                        current_time.wHour.ToString("D2"),
+                        current_time.wMinute.ToString("D2"), 
+                        current_time.wSecond.ToString("D2"), 
                         pszText);
                     Myostream.Write(OutputStr);
                 }
@@ -156,10 +156,10 @@ namespace Torronix.ApciPlus.ApciWrapper
                     OpenLogFile();
                     GetLocalTime(ref current_time);
                     OutputStr = string.Format("{0} {1}:{2}:{3} IE {4}\n", 
-                        ulIECount.ToString("%lu"),
-                        current_time.wHour.ToString("%02lu"),
-                        current_time.wMinute.ToString("%02lu"), 
-                        current_time.wSecond.ToString("%02lu"), 
+                        ulIECount.ToString(),
+                        current_time.wHour.ToString("D2"),
+                        current_time.wMinute.ToString("D2"), 
+                        current_time.wSecond.ToString("D2"), 
                         pszText);
                     Myostream.Write(OutputStr);
                 }
@@ -189,10 +189,10 @@ namespace Torronix.ApciPlus.ApciWrapper
                     OpenLogFile();
                     GetLocalTime(ref current_time);
                     OutputStr = string.Format("{0} {1}:{2}:{3} TR {4}\n", 
-                        ulTraceCount.ToString("%lu"),
-                        current_time.wHour.ToString("%02lu"),
-                        current_time.wMinute.ToString("%02lu"), 
-                        current_time.wSecond.ToString("%02lu"), 
+                        ulTraceCount.ToString(),
+                        current_time.wHour.ToString("D2"),
+                        current_time.wMinute.ToString("D2"), 
+                        current_time.wSecond.ToString("D2"), 
                         pszText);
                     Myostream.Write(OutputStr);
                     ulTraceCount++;
@@ -450,20 +450,20 @@ namespace Torronix.ApciPlus.ApciWrapper
                     if (uchCSOK)
                     {
                         OutputStr = string.Format("{0} {1}:{2}:{3} TM {4} - ",
-                            ulTraceCount.ToString(" %lu"),
-                            current_time.wHour.ToString("%02lu"),
-                            current_time.wMinute.ToString("%02lu"),
-                            current_time.wSecond.ToString("%02lu"),
-                            ulStartTime.ToString(" %lu"));
+                            ulTraceCount.ToString(" 0"),
+                            current_time.wHour.ToString("D2"),
+                            current_time.wMinute.ToString("D2"),
+                            current_time.wSecond.ToString("D2"),
+                            ulStartTime.ToString(" 0"));
                     }
                     else
                     {
                         OutputStr = string.Format("{0} {1}:{2}:{3} TM {4} + ",   
-                            ulTraceCount.ToString(" %lu"),
-                            current_time.wHour.ToString("%02lu"),
-                            current_time.wMinute.ToString("%02lu"),
-                            current_time.wSecond.ToString("%02lu"),
-                            ulStartTime.ToString(" %lu"));
+                            ulTraceCount.ToString(" 0"),
+                            current_time.wHour.ToString("D2"),
+                            current_time.wMinute.ToString("D2"),
+                            current_time.wSecond.ToString("D2"),
+                            ulStartTime.ToString(" 0"));
                     }
                     // uiLength remembers where the header ends, so the byte text can be placed and
                     // measured after it.
@@ -475,7 +475,7 @@ namespace Torronix.ApciPlus.ApciWrapper
                         // Expanded format, I.E. every byte by itself with space-delimiter
                         for (int i = 0; i < uchMessageLength; i++)
                         {
-                            OutputStr2 = string.Format("{0} ", ((uint)puchMessage[i]).ToString("%03lu"));
+                            OutputStr2 = string.Format("{0} ", ((uint)puchMessage[i]).ToString("D3"));
                             OutputStr += OutputStr2;
                         }
                         OutputStr += "\n";
@@ -487,15 +487,15 @@ namespace Torronix.ApciPlus.ApciWrapper
                     else
                     {
                         // The bracketed layout appends "<", inserts the formatted bytes just after
-                        // it, and then places ">" and the newline at offsets counted from
-                        // uchMessageLength.
+                        // it, and then places ">" and the newline at offsets counted from the
+                        // length of the formatted byte text.
                         OutputStr += "<";
-                        // The whole puchMessage array is formatted here, not only the first
-                        // uchMessageLength bytes.
-                        Utilities.FormattedArray<byte> formattedArray = new Utilities.FormattedArray<byte>(puchMessage);
-                        OutputStr = OutputStr.Insert((int)uiLength + 1, formattedArray.ToString());
-                        OutputStr = OutputStr.Insert((int)uiLength + 1 + uchMessageLength, ">");
-                        OutputStr = OutputStr.Insert((int)uiLength + 1 + uchMessageLength + 1, "\n");
+                        // Only the first uchMessageLength bytes of puchMessage are formatted here.
+                        Utilities.FormattedArray<byte> formattedArray = new Utilities.FormattedArray<byte>(puchMessage, uchMessageLength);
+                        string formattedText = formattedArray.ToString();
+                        OutputStr = OutputStr.Insert((int)uiLength + 1, formattedText);
+                        OutputStr = OutputStr.Insert((int)uiLength + 1 + formattedText.Length, ">");
+                        OutputStr = OutputStr.Insert((int)uiLength + 1 + formattedText.Length + 1, "\n");
                         Myostream.Write(OutputStr, uiLength + uchMessageLength + 1u + 2u);
                     }
                     // Increments only when the line was written, just as in IntWriteTrace.
@@ -515,22 +515,22 @@ namespace Torronix.ApciPlus.ApciWrapper
 
         public void InsertUnexpectedError(string pszText, uint ulValue1)
         {
-            this.IntInsertUnexpectedError(string.Format("{0}:{1}", pszText, ulValue1.ToString("%lu")));
+            this.IntInsertUnexpectedError(string.Format("{0}:{1}", pszText, ulValue1.ToString()));
         }
 
         public void InsertUnexpectedError(string pszText, uint ulValue1, uint ulValue2)
         {
-            this.IntInsertUnexpectedError(string.Format("{0}:{1}:{2}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu")));
+            this.IntInsertUnexpectedError(string.Format("{0}:{1}:{2}", pszText, ulValue1.ToString(), ulValue2.ToString()));
         }
 
         public void InsertUnexpectedError(string pszText, uint ulValue1, uint ulValue2, uint ulValue3)
         {
-            this.IntInsertUnexpectedError(string.Format("{0}:{1}:{2}:{3}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu"), ulValue3.ToString("%lu")));
+            this.IntInsertUnexpectedError(string.Format("{0}:{1}:{2}:{3}", pszText, ulValue1.ToString(), ulValue2.ToString(), ulValue3.ToString()));
         }
 
         public void InsertUnexpectedError(string pszText, uint ulValue1, uint ulValue2, uint ulValue3, uint ulValue4)
         {
-            this.IntInsertUnexpectedError(string.Format("{0}:{1}:{2}:{3}:{4}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu"), ulValue3.ToString("%lu"), ulValue4.ToString("%lu")));
+            this.IntInsertUnexpectedError(string.Format("{0}:{1}:{2}:{3}:{4}", pszText, ulValue1.ToString(), ulValue2.ToString(), ulValue3.ToString(), ulValue4.ToString()));
         }
 
         public void InsertInternalError(string pszText)
@@ -540,22 +540,22 @@ namespace Torronix.ApciPlus.ApciWrapper
 
         public void InsertInternalError(string pszText, uint ulValue1)
         {
-            this.IntInsertInternalError(string.Format("{0}:{1}", pszText, ulValue1.ToString("%lu")));
+            this.IntInsertInternalError(string.Format("{0}:{1}", pszText, ulValue1.ToString()));
         }
 
         public void InsertInternalError(string pszText, uint ulValue1, uint ulValue2)
         {
-            this.IntInsertInternalError(string.Format("{0}:{1}:{2}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu")));
+            this.IntInsertInternalError(string.Format("{0}:{1}:{2}", pszText, ulValue1.ToString(), ulValue2.ToString()));
         }
 
         public void InsertInternalError(string pszText, uint ulValue1, uint ulValue2, uint ulValue3)
         {
-            this.IntInsertInternalError(string.Format("{0}:{1}:{2}:{3}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu"), ulValue3.ToString("%lu")));
+            this.IntInsertInternalError(string.Format("{0}:{1}:{2}:{3}", pszText, ulValue1.ToString(), ulValue2.ToString(), ulValue3.ToString()));
         }
 
         public void InsertInternalError(string pszText, uint ulValue1, uint ulValue2, uint ulValue3, uint ulValue4)
         {
-            this.IntInsertInternalError(string.Format("{0}:{1}:{2}:{3}:{4}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu"), ulValue3.ToString("%lu"), ulValue4.ToString("%lu")));
+            this.IntInsertInternalError(string.Format("{0}:{1}:{2}:{3}:{4}", pszText, ulValue1.ToString(), ulValue2.ToString(), ulValue3.ToString(), ulValue4.ToString()));
         }
 
         public void WriteTrace(string pszText)
@@ -565,22 +565,22 @@ namespace Torronix.ApciPlus.ApciWrapper
 
         public void WriteTrace(string pszText, uint ulValue1)
         {
-            this.IntWriteTrace(string.Format("{0}:{1}", pszText, ulValue1.ToString("%lu")));
+            this.IntWriteTrace(string.Format("{0}:{1}", pszText, ulValue1.ToString()));
         }
 
         public void WriteTrace(string pszText, uint ulValue1, uint ulValue2)
         {
-            this.IntWriteTrace(string.Format("{0}:{1}:{2}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu")));
+            this.IntWriteTrace(string.Format("{0}:{1}:{2}", pszText, ulValue1.ToString(), ulValue2.ToString()));
         }
 
         public void WriteTrace(string pszText, uint ulValue1, uint ulValue2, uint ulValue3)
         {
-            this.IntWriteTrace(string.Format("{0}:{1}:{2}:{3}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu"), ulValue3.ToString("%lu")));
+            this.IntWriteTrace(string.Format("{0}:{1}:{2}:{3}", pszText, ulValue1.ToString(), ulValue2.ToString(), ulValue3.ToString()));
         }
 
         public void WriteTrace(string pszText, uint ulValue1, uint ulValue2, uint ulValue3, uint ulValue4)
         {
-            this.IntWriteTrace(string.Format("{0}:{1}:{2}:{3}:{4}", pszText, ulValue1.ToString("%lu"), ulValue2.ToString("%lu"), ulValue3.ToString("%lu"), ulValue4.ToString("%lu")));
+            this.IntWriteTrace(string.Format("{0}:{1}:{2}:{3}:{4}", pszText, ulValue1.ToString(), ulValue2.ToString(), ulValue3.ToString(), ulValue4.ToString()));
         }
 
         /// <summary>
@@ -599,16 +599,16 @@ namespace Torronix.ApciPlus.ApciWrapper
                 if (!bLogOpen)
                 {
                     // open Logfile:
-                    Myostream = new StreamWriter(File.OpenWrite(szFile));
+                    Myostream = new StreamWriter(szFile, true);
                     GetLocalTime(ref current_time);
                     OutputStr = 
                         string.Format("----- Start {0}-{1}-{2} {3}:{4}:{5} APCI.DLL version {6} ------\n", 
-                        current_time.wYear.ToString("%02lu"),
-                        current_time.wMonth.ToString("%02lu"),
-                        current_time.wDay.ToString("%02lu"),
-                        current_time.wHour.ToString("%02lu"),
-                        current_time.wMinute.ToString("%02lu"),
-                        current_time.wSecond.ToString("%02lu"),
+                        current_time.wYear.ToString("D2"),
+                        current_time.wMonth.ToString("D2"),
+                        current_time.wDay.ToString("D2"),
+                        current_time.wHour.ToString("D2"),
+                        current_time.wMinute.ToString("D2"),
+                        current_time.wSecond.ToString("D2"),
                         "0.39.25.4");
                     Myostream.Write(OutputStr, OutputStr.Length);
                     // Set only after the start banner has been written, so a failure to open
@@ -633,12 +633,12 @@ namespace Torronix.ApciPlus.ApciWrapper
                 {
                     GetLocalTime(ref current_time);
                     OutputStr = string.Format("----- End   {0}-{1}-{2} {3}:{4}:{5} -------------------------------\n", 
-                        current_time.wYear.ToString("%02lu"),
-                        current_time.wMonth.ToString("%02lu"),
-                        current_time.wDay.ToString("%02lu"),
-                        current_time.wHour.ToString("%02lu"),
-                        current_time.wMinute.ToString("%02lu"),
-                        current_time.wSecond.ToString("%02lu"));
+                        current_time.wYear.ToString("D2"),
+                        current_time.wMonth.ToString("D2"),
+                        current_time.wDay.ToString("D2"),
+                        current_time.wHour.ToString("D2"),
+                        current_time.wMinute.ToString("D2"),
+                        current_time.wSecond.ToString("D2"));
                     Myostream.Write(OutputStr, OutputStr.Length);
                     // Flushes before closing so the end banner and any buffered lines reach the
                     // file.
