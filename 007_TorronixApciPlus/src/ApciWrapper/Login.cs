@@ -233,7 +233,7 @@ namespace Torronix.ApciPlus.ApciWrapper
                         {
                             // The unexpected code is logged under this method's tag before ERROR
                             // is returned.
-                            MyLog.InsertUnexpectedError("M5004 C0001" + ReceiveMessage.Message[4]);
+                            MyLog.InsertUnexpectedError("M5004 C0001", ReceiveMessage.Message[4]);
                             return ApciDef.ReturnCode.RETURNCODE_ERROR;
                         }
                 }
@@ -454,6 +454,10 @@ namespace Torronix.ApciPlus.ApciWrapper
 
             if (ApciReturnCode == ApciDef.ReturnCode.RETURNCODE_OK)
             {
+                if (null == ReceiveMessage)
+                {
+                    return ApciDef.ReturnCode.RETURNCODE_ERROR;
+                }
                 // Reply code at Message[4]. The cases match the four filters above.
                 switch (ReceiveMessage.Message[4])
                 {
@@ -1580,7 +1584,7 @@ namespace Torronix.ApciPlus.ApciWrapper
                 {
                     // For all other types a recorded login of the same type is enough. The area is
                     // not compared.
-                    if (pOutFingerPrintStruct != null)
+                    if (pOutFingerPrintStruct != null && SavedFingerPrintStruct[uchInMID] != null)
                     {
                         pOutFingerPrintStruct.value = SavedFingerPrintStruct[uchInMID].value;
                         pOutFingerPrintStruct.day = SavedFingerPrintStruct[uchInMID].day;
