@@ -171,6 +171,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Monitoring
             if (pid == 0xFE)
             {
                 ProcessProprietaryMsg(pMsg);
+                pMsg.Clear(); //Proprietary block takes the rest of the message
                 return;
             }
             var pPidMonitor = GetPidMonitor(pidPage, pid);
