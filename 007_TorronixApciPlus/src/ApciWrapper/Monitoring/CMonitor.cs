@@ -108,12 +108,14 @@ namespace Torronix.ApciPlus.ApciWrapper.Monitoring
                     return ApciDef.ReturnCode.INVALID_APCI_DATA_REQUEST;
                 }
 
+                var ulNow = Helper.GetTickCount();
                 pMidMonitorStruct = new ApciDef.MidMonitorStruct
                 {
                     ulMIDMessageCount = m_midBroadcastMonitor.ulMIDMessageCount.ToArray(),
-                    ulMonitoredTime = Helper.GetTickCount() - m_ulStartTimeMonitoringMids
+                    ulMonitoredTime = ulNow - m_ulStartTimeMonitoringMids
                 };
-                m_ulStartTimeMonitoringMids = 0;
+                m_midBroadcastMonitor = new ApciDef.MidMonitorStruct();
+                m_ulStartTimeMonitoringMids = ulNow;
                 return ApciDef.ReturnCode.OK;
             }
         }
