@@ -579,11 +579,12 @@ namespace Torronix.ApciPlus.Architecture.Entities
         }
 
         /// <summary>
-        /// Returns the smaller of the two; on a tie pv2 is returned.
+        /// Returns the smaller of the two; on a tie, or when pv1 is missing (no limit), pv2 is
+        /// returned.
         /// </summary>
         private PrimitiveValue Min(PrimitiveValue pv1, PrimitiveValue pv2)
         {
-            if (pv1 >= pv2)
+            if (pv1 == null || pv1 >= pv2)
             {
                 return pv2;
             }

@@ -595,21 +595,19 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             else if (x.pid_code?.parameter_name == "Maximum Voltage")
                             {
                                 // The first reading seeds the running maximum; an empty value
-                                // means no reading has been stored yet for this row.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                // means no reading has been stored yet for this row, and "ERR"
+                                // from a failed read is replaced by the next reading.
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    // Maximum Voltage keeps the highest reading seen. The
-                                    // comparison uses int.TryParse, so a decimal reading such as
-                                    // "12.6" fails to parse and the stored value is never replaced
-                                    // after the first reading; only whole-number strings take part
-                                    // in the comparison.
-                                    if (int.TryParse(x.current_value, out int comparedValue))
+                                    // Maximum Voltage keeps the highest reading seen, compared
+                                    // as decimal numbers such as "12.6".
+                                    if (double.TryParse(x.current_value, out double comparedValue))
                                     {
-                                        if (int.TryParse(BatteryTestResp.Voltage, out int BatteryCurrentValue))
+                                        if (double.TryParse(BatteryTestResp.Voltage, out double BatteryCurrentValue))
                                         {
                                             if (comparedValue < BatteryCurrentValue)
                                             {
@@ -624,19 +622,18 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             {
                                 // The first reading seeds the running minimum, in the same way as
                                 // the maximum above.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
                                     // Minimum Voltage keeps the lowest reading seen, for example a
-                                    // stored "12" followed by a reading of "11" gives "11". The
-                                    // same int.TryParse rule applies, so non-integer strings leave
-                                    // the stored value unchanged.
-                                    if (int.TryParse(x.current_value, out int comparedValue))
+                                    // stored "12" followed by a reading of "11" gives "11", with
+                                    // the same decimal comparison.
+                                    if (double.TryParse(x.current_value, out double comparedValue))
                                     {
-                                        if (int.TryParse(BatteryTestResp.Voltage, out int BatteryCurrentValue))
+                                        if (double.TryParse(BatteryTestResp.Voltage, out double BatteryCurrentValue))
                                         {
                                             if (comparedValue > BatteryCurrentValue)
                                             {
@@ -727,15 +724,15 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             }
                             else if (x.pid_code?.parameter_name == "Maximum Voltage")
                             {
-                                if (string.IsNullOrEmpty(x.current_value))
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    if (int.TryParse(x.current_value, out int comparedValue))
+                                    if (double.TryParse(x.current_value, out double comparedValue))
                                     {
-                                        if (int.TryParse(BatteryTestResp.Voltage, out int BatteryCurrentValue))
+                                        if (double.TryParse(BatteryTestResp.Voltage, out double BatteryCurrentValue))
                                         {
                                             if (comparedValue < BatteryCurrentValue)
                                             {
@@ -748,15 +745,15 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             }
                             else if (x.pid_code?.parameter_name == "Minimum Voltage")
                             {
-                                if (string.IsNullOrEmpty(x.current_value))
+                                if (string.IsNullOrEmpty(x.current_value) || !double.TryParse(x.current_value, out _))
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
                                 else
                                 {
-                                    if (int.TryParse(x.current_value, out int comparedValue))
+                                    if (double.TryParse(x.current_value, out double comparedValue))
                                     {
-                                        if (int.TryParse(BatteryTestResp.Voltage, out int BatteryCurrentValue))
+                                        if (double.TryParse(BatteryTestResp.Voltage, out double BatteryCurrentValue))
                                         {
                                             if (comparedValue > BatteryCurrentValue)
                                             {

@@ -151,7 +151,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 
             var scrollView = new ScrollView
             {
-                InputTransparent = true,
+                InputTransparent = false,
                 VerticalOptions = LayoutOptions.Fill
             };
             Grid.SetRow(scrollView, 0);
