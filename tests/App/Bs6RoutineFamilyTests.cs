@@ -20,6 +20,7 @@ namespace BeldaRen.Tests.App
             var serviceTrip = AppSession.From(screen, "> tap BtnServiceTrip");
             Assert.Contains("(ServiceTripPage)", serviceTrip);
             Assert.Contains("6. Total | 1102.00 | L", serviceTrip);
+            Assert.Matches(@"3\. Total \| [\d.]+ \| Km", serviceTrip);
             // The reset runs the engine unit's service-trip routine to its result; Ok on it closes the page.
             Assert.Contains("Reset Completed successfully.", AppSession.After(screen, "> tap Ok"));
             Assert.Contains("(FuelConsumptionButtonsPage)", AppSession.After(screen, "> tap Ok", last: true));
@@ -28,12 +29,15 @@ namespace BeldaRen.Tests.App
         [Fact]
         public void FuelConsumptionObdiiShowsTheServiceTripTimesOfItsOwnParameters()
         {
-            var screen = Run("tap Fuel Consumption Data OBDII Test", "tap btnNext", "tap BtnServiceTrip");
+            var screen = Run("tap Fuel Consumption Data OBDII Test", "tap btnNext", "tap BtnServiceTrip", "tap Reset", "tap Cancel");
 
             var serviceTrip = AppSession.From(screen, "> tap BtnServiceTrip");
             Assert.Contains("(ServiceTrip_OBDII_Page)", serviceTrip);
             Assert.Contains("1. Moving / Drive | 44.00 | H", serviceTrip);
             Assert.Contains("5. PTO | 3.00 | H", serviceTrip);
+            Assert.Matches(@"3\. Total \| [\d.]+ \| Km", serviceTrip);
+            // A reset that is not confirmed leaves Continue as it was.
+            Assert.DoesNotContain("Continue (BtnContinue) (disabled)", AppSession.After(screen, "> tap Cancel"));
         }
 
         [Fact]
@@ -48,6 +52,9 @@ namespace BeldaRen.Tests.App
             Assert.Contains("Highest temperature during high coolant temperature error | 107.85 | Deg .C", page);
             Assert.Contains("Highest Oil Pressure Value | 85.00 | kPa", page);
             Assert.Contains("Total time protection exceeded | 96.00 | sec.", page);
+            Assert.Contains("Oil tempterature during last protection | 127.85 | Deg .C", page);
+            Assert.Contains("Highest temperature during high oil temperature error | 127.85 | Deg .C", page);
+            Assert.Contains("Life Time Extreme value | 130.85 | Deg .C", page);
             Assert.Contains("[button] Ok (btnOk)", page);
         }
 

@@ -32,6 +32,7 @@ namespace BeldaRen.Tests.App
             var bs4 = AppSession.From(screen, "> tap btnStart", last: true);
             Assert.Contains("(NOxConversionTestStartPage)", bs4);
             Assert.InRange(int.Parse(Regex.Match(bs4, @"- P1KNJ \| Exhuast temperature BSIV \| (\d+) \| Deg.C").Groups[1].Value), 440, 470);
+            Assert.Matches(@"- P1E1L \| Engine Speed \| \d+ \| RPM", bs4);
         }
     }
 }

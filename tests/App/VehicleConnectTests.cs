@@ -43,8 +43,20 @@ namespace BeldaRen.Tests.App
         [Fact]
         public void DisconnectingAndClosingTheSessionReturnsToTheJobCards()
         {
-            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[] { "tap Disconnect", "wait 3", "tap Close Session", "wait 3", "show" }).ToArray());
+            // The same vehicle whose IECU holds other software than the central systems know.
+            var vehicle = Path.Combine(Path.GetTempPath(), "vehicle-iecu-other-software-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(vehicle, File.ReadAllText(VehicleFile("vehicle.json")).Replace("\"F188\": \"23002001\"", "\"F188\": \"23002099\""));
+            string screen;
+            try
+            {
+                screen = AppSession.RunOnVehicle(vehicle, AppSession.Connect.Concat(new[] { "show", "tap Disconnect", "wait 3", "tap Close Session", "wait 3", "show" }).ToArray());
+            }
+            finally
+            {
+                File.Delete(vehicle);
+            }
 
+            Assert.Contains("MSW | 23002001 | 23002099", AppSession.Between(screen, "> show", "> tap Disconnect"));
             Assert.Contains("(ConnectDonglePage)", AppSession.Between(screen, "> tap Disconnect", "> tap Close Session"));
             // The job cards come from the backend again, which lists only the sessions not closed.
             var jobCards = AppSession.From(screen, "> show", last: true);
