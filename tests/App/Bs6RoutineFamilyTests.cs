@@ -79,15 +79,11 @@ namespace BeldaRen.Tests.App
         {
             // The same vehicle with its engine stopped: the engine control unit runs the compression test; its fan
             // test runs 30 s, so it can be stopped; its injector cut-out finds injectors 3 and 6 faulty (result 24).
-            var vehicle = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vehicle-engine-stopped-" + System.Guid.NewGuid().ToString("N") + ".json");
-            System.IO.File.WriteAllText(vehicle, System.IO.File.ReadAllText(System.IO.Path.Combine(AppSession.Root(), "stubs", "Vehicle", "Data", "vehicle.json"))
+            var screen = AppSession.RunOnChangedVehicle(data => data
                 .Replace("\"id\": \"0202\", \"seconds\": 8, \"start\": \"0A\",", "\"id\": \"0202\", \"seconds\": 8,")
                 .Replace("\"id\": \"0220\", \"seconds\": 10,", "\"id\": \"0220\", \"seconds\": 30,")
-                .Replace("\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"00\"", "\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"24\""));
-            string screen;
-            try
-            {
-                screen = AppSession.RunOnVehicle(vehicle, AppSession.Connect.Concat(TestRoutines).Concat(new[]
+                .Replace("\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"00\"", "\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"24\""),
+                AppSession.Connect.Concat(TestRoutines).Concat(new[]
                 {
                     "tap Compression Test", "wait 8", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
                     "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "wait 14", "tap btnOk",
@@ -96,11 +92,6 @@ namespace BeldaRen.Tests.App
                     "tap btnOk", "tap Injector Shut Off", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
                     "tap btnOk", "tap btnInjector5Start", "wait 11", "tap Ok", "wait 11"
                 }).ToArray());
-            }
-            finally
-            {
-                System.IO.File.Delete(vehicle);
-            }
 
             var compression = AppSession.After(screen, "> wait 14");
             Assert.Contains("(CompressionTestStartPage)", compression);

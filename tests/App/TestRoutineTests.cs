@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using BeldaRen.Tests.Helpers;
@@ -16,19 +15,17 @@ namespace BeldaRen.Tests.App
             // The vehicle with its engine running, its vehicle moving, its engine stopped, its park brake released, its coolant
             // cold, the accelerator pressed and its battery low: each engine control unit routine (and the after-treatment
             // unit's urea dosing) answers its start with that status and does not run.
-            var vehicle = Path.Combine(Path.GetTempPath(), "vehicle-conditions-not-met-" + Guid.NewGuid().ToString("N") + ".json");
-            var data = File.ReadAllText(Path.Combine(AppSession.Root(), "stubs", "Vehicle", "Data", "vehicle.json"));
-            foreach (var (routine, status) in new[] { ("0205", "08"), ("0206", "09"), ("020C", "0F"), ("020A", "0D"), ("020D", "0E"), ("0302", "10") })
-            {
-                data = Regex.Replace(data, "(\"id\": \"" + routine + "\", \"seconds\": \\d+,)", "$1 \"start\": \"" + status + "\",");
-            }
-
-            File.WriteAllText(vehicle, data);
             var checks = Enumerable.Range(1, 8).Select(i => "tap CheckBox" + i).ToArray();
-            string screen;
-            try
-            {
-                screen = AppSession.RunOnVehicle(vehicle, AppSession.Connect.Concat(new[]
+            var screen = AppSession.RunOnChangedVehicle(data =>
+                {
+                    foreach (var (routine, status) in new[] { ("0205", "08"), ("0206", "09"), ("020C", "0F"), ("020A", "0D"), ("020D", "0E"), ("0302", "10") })
+                    {
+                        data = Regex.Replace(data, "(\"id\": \"" + routine + "\", \"seconds\": \\d+,)", "$1 \"start\": \"" + status + "\",");
+                    }
+
+                    return data;
+                },
+                AppSession.Connect.Concat(new[]
                 {
                     "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Compression Test", "wait 8", "tap startRoutineButton"
                 }).Concat(checks).Concat(new[]
@@ -59,11 +56,6 @@ namespace BeldaRen.Tests.App
                 {
                     "tap btnNext", "tap SCR System Test with Bosch Pump", "tap BtnSmallDosingTest", "wait 2"
                 }).ToArray());
-            }
-            finally
-            {
-                File.Delete(vehicle);
-            }
 
             var hub = AppSession.From(screen, "> tap Advance Diagnostic");
             Assert.Contains("(AdvanceDiagnosticPage)", hub);

@@ -28,23 +28,13 @@ namespace BeldaRen.Tests.App
         public void BoschDosingStoppedMidwayTellsItStoppedAndAlbonairPrimingRunsToItsResultAndItsDosingStoppedMidwayTellsItStopped()
         {
             // The same vehicle whose after-treatment unit doses for 30 s (urea dosing, 0302), so a Bosch dosing can be stopped.
-            var vehicle = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vehicle-long-dosing-" + Guid.NewGuid().ToString("N") + ".json");
-            System.IO.File.WriteAllText(vehicle, System.IO.File.ReadAllText(System.IO.Path.Combine(AppSession.Root(), "stubs", "Vehicle", "Data", "vehicle.json"))
-                .Replace("\"id\": \"0302\", \"seconds\": 10,", "\"id\": \"0302\", \"seconds\": 30,"));
-            string screen;
-            try
-            {
-                screen = AppSession.RunOnVehicle(vehicle, AppSession.Connect.Concat(PumpChoice).Concat(new[]
+            var screen = AppSession.RunOnChangedVehicle(data => data.Replace("\"id\": \"0302\", \"seconds\": 10,", "\"id\": \"0302\", \"seconds\": 30,"),
+                AppSession.Connect.Concat(PumpChoice).Concat(new[]
                 {
                     "tap SCR System Test with Bosch Pump", "tap BtnSmallDosingTest", "tap Stop", "wait 1", "tap Ok", "back", "back",
                     "tap SCR System Test with Albonair Pump System", "tap BtnSCRSystenTestWithPriming", "tap Ok", "tap btnOk",
                     "tap BtnSmallDosingTest", "tap Stop", "wait 2"
                 }).ToArray());
-            }
-            finally
-            {
-                System.IO.File.Delete(vehicle);
-            }
 
             // The Bosch dosing stopped midway: the engine unit answers "stopped", and the page tells so.
             Assert.Contains("Test in progress....", AppSession.After(screen, "> tap BtnSmallDosingTest"));

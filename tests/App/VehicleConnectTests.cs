@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using BeldaRen.Tests.Helpers;
@@ -44,17 +43,8 @@ namespace BeldaRen.Tests.App
         public void DisconnectingAndClosingTheSessionReturnsToTheJobCards()
         {
             // The same vehicle whose IECU holds other software than the central systems know.
-            var vehicle = Path.Combine(Path.GetTempPath(), "vehicle-iecu-other-software-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(vehicle, File.ReadAllText(VehicleFile("vehicle.json")).Replace("\"F188\": \"23002001\"", "\"F188\": \"23002099\""));
-            string screen;
-            try
-            {
-                screen = AppSession.RunOnVehicle(vehicle, AppSession.Connect.Concat(new[] { "show", "tap Disconnect", "wait 3", "tap Close Session", "wait 3", "show" }).ToArray());
-            }
-            finally
-            {
-                File.Delete(vehicle);
-            }
+            var screen = AppSession.RunOnChangedVehicle(data => data.Replace("\"F188\": \"23002001\"", "\"F188\": \"23002099\""),
+                AppSession.Connect.Concat(new[] { "show", "tap Disconnect", "wait 3", "tap Close Session", "wait 3", "show" }).ToArray());
 
             Assert.Contains("MSW | 23002001 | 23002099", AppSession.Between(screen, "> show", "> tap Disconnect"));
             Assert.Contains("(ConnectDonglePage)", AppSession.Between(screen, "> tap Disconnect", "> tap Close Session"));
@@ -66,13 +56,7 @@ namespace BeldaRen.Tests.App
 
         private static string VehicleFile(string name)
         {
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "BeldaRen.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
-
-            return Path.Combine(root, "stubs", "Vehicle", "Data", name);
+            return Path.Combine(AppSession.Root(), "stubs", "Vehicle", "Data", name);
         }
     }
 }

@@ -57,6 +57,24 @@ namespace BeldaRen.Tests.Helpers
             }
         }
 
+        /// <summary>
+        /// Runs the app as <see cref="RunOnVehicle"/> does, on the vehicle stand-in's own data file as the given
+        /// change leaves it, written to a file of this session's own.
+        /// </summary>
+        public static string RunOnChangedVehicle(Func<string, string> change, params string[] commands)
+        {
+            var vehicle = Path.Combine(Path.GetTempPath(), "vehicle-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(vehicle, change(File.ReadAllText(Path.Combine(Root(), "stubs", "Vehicle", "Data", "vehicle.json"))));
+            try
+            {
+                return RunOnVehicle(vehicle, commands);
+            }
+            finally
+            {
+                File.Delete(vehicle);
+            }
+        }
+
         [ThreadStatic]
         private static string serverLogOfThisThread;
 
