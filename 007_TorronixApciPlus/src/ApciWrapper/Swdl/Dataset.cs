@@ -72,16 +72,18 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     // The loop keeps the first area whose range contains the address, so with
                     // overlapping ranges the earlier entry wins.
                     uchArea = byte.MaxValue; // Nothing to compare with
+                    var bAreaFound = false;
                     for (var i = 0; i < MyWriteBlockStruct.uchNumberOfAreas; i++)
                     {
                         if ((MyWriteBlockStruct.ulAreaStartAdress[i] <= ulAddress) && (ulAddress <= MyWriteBlockStruct.ulAreaEndAdress[i]))
                         {
                             uchArea = MyWriteBlockStruct.uchAreaId[i];
+                            bAreaFound = true;
                             break;
                         }
                         // else error will be forced below
                     }
-                    if (uchArea == byte.MaxValue)
+                    if (!bAreaFound)
                     {
                         return (byte)ApciDef.ReturnCode.ERROR_UNKNOWN_AREA;
                     }
