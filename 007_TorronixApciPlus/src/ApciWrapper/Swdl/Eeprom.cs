@@ -58,6 +58,8 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
             Areas[NoOfAreas - 1] = new EepromArea(out uchRet,uchArea, usStartAddress, usEndAddress);
             if (uchRet != ApciDef.ReturnCode.ERROR_OK)
             {
+                NoOfAreas--;
+                Areas[NoOfAreas] = null;
                 return ApciDef.ReturnCode.ERROR_ADD_AREA_FAIL;
             }
             return ApciDef.ReturnCode.APCIDLL_RESULT_OK;
@@ -99,7 +101,8 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
         /// Walks the text from startIndex record by record until the 01 record. In each data
         /// record, every byte lying in an area is replaced with the area's value and the others are
         /// kept, then the record checksum is recomputed. Records 02 and 04 set the base added to
-        /// record addresses, as in IntelHex, and any other record type is treated as data.
+        /// record addresses, as in IntelHex, start address records 03 and 05 are skipped, and any
+        /// other record type is treated as data.
         /// </summary>
         private void WriteDatasetToIntelHex(byte[] data, int startIndex)
         {
@@ -129,6 +132,11 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     currentPage <<= 16;
                     searchIndex++;
                 }
+                else if (recordType.Equals("03") || recordType.Equals("05")) // StartAddress
+                {
+                    // Start address records carry no data and are left as they are.
+                    searchIndex++;
+                }
                 else
                 {
                     // Skips the colon; the count and address follow.
@@ -147,10 +155,11 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     }
                     for (var i = 0; i < byteCount; i++)
                     {
-                        byte data3;
-                        // The address is cut to 16 bits, so only the low 16 bits of page plus
-                        // offset are matched against the areas.
-                        var returnValue = ReadDataByte((ushort)(eepromAddress + i + currentPage), out data3);
+                        byte data3 = 0;
+                        // The full address of page plus offset is matched against the areas;
+                        // addresses above 16 bits lie in no area.
+                        var fullAddress = eepromAddress + i + currentPage;
+                        var returnValue = (fullAddress <= 0xFFFF) ? ReadDataByte((ushort)fullAddress, out data3) : ApciDef.ReturnCode.ERROR_ADD_AREA_FAIL;
                         if (returnValue==ApciDef.ReturnCode.ERROR_OK)
                         {
                             data[searchIndex] = HexCharacters[data3 >> 4];
