@@ -77,6 +77,11 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     uchPos = byte.MaxValue;
                     return 4;	// End of file
                 }
+                else
+                {
+                    uchPos = byte.MaxValue;
+                    return 3;	// New line to read
+                }
             }
             if (uchPos == byte.MaxValue)
             {
