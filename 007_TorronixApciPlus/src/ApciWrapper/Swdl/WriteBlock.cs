@@ -809,6 +809,8 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
             // after the loop.
             int currentPosition = 0;
             int lineBreakPosition = Array.IndexOf(pMyBlock, (byte)'\n', currentPosition);
+            try
+            {
             while (lineBreakPosition != -1)
             {
                 // Two adjacent line feeds give an empty row, which is skipped without splitting.
@@ -1266,6 +1268,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                                         }
                                         else
                                         {
+                                            m_progress.EndFail(ApciDef.ReturnCode.ERROR_WriteBlock_Invalid_Baudrate);
                                             return ApciDef.ReturnCode.ERROR_WriteBlock_Invalid_Baudrate;
                                         }
                                     }
@@ -1288,6 +1291,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                                         }
                                         else
                                         {
+                                            m_progress.EndFail(ApciDef.ReturnCode.ERROR_WriteBlock_Invalid_Baudrate);
                                             return ApciDef.ReturnCode.ERROR_WriteBlock_Invalid_Baudrate;
                                         }
                                     }
@@ -1309,6 +1313,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                                         }
                                         else
                                         {
+                                            m_progress.EndFail(ApciDef.ReturnCode.ERROR_WriteBlock_Invalid_Baudrate);
                                             return ApciDef.ReturnCode.ERROR_WriteBlock_Invalid_Baudrate;
                                         }
                                     }
@@ -1341,6 +1346,17 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                 iTokenCount = 0;
                 currentPosition = lineBreakPosition + 1;
                 lineBreakPosition = Array.IndexOf(pMyBlock, (byte)'\n', currentPosition);
+            }
+            }
+            catch (FormatException)
+            {
+                m_progress.EndFail(ApciDef.ReturnCode.ERROR_WriteBlock_InternalError);
+                return ApciDef.ReturnCode.ERROR_WriteBlock_InternalError;
+            }
+            catch (OverflowException)
+            {
+                m_progress.EndFail(ApciDef.ReturnCode.ERROR_WriteBlock_InternalError);
+                return ApciDef.ReturnCode.ERROR_WriteBlock_InternalError;
             }
 
             // Bytes after the last line feed that begin a hex record mean the final record lacked
@@ -1387,10 +1403,11 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                         iFirstLoLim -= COMPRESSION_OFFSET;
                         iFirstHiLim -= COMPRESSION_OFFSET;
                     }
-                    // A CSW whose low or high limit lies inside the MSW range fails with
-                    // ERROR_WriteBlock_SW_Overlapping.
+                    // A CSW whose low or high limit lies inside the MSW range, or whose range
+                    // encloses it, fails with ERROR_WriteBlock_SW_Overlapping.
                     if ((iFirstLoLim >= ulLoLimitMSW && iFirstLoLim <= ulHiLimitMSW) ||
-                        (iFirstHiLim >= ulLoLimitMSW && iFirstHiLim <= ulHiLimitMSW))
+                        (iFirstHiLim >= ulLoLimitMSW && iFirstHiLim <= ulHiLimitMSW) ||
+                        (iFirstLoLim < ulLoLimitMSW && iFirstHiLim > ulHiLimitMSW))
                     {
                         m_progress.EndFail(ApciDef.ReturnCode.ERROR_WriteBlock_SW_Overlapping);
                         return ApciDef.ReturnCode.ERROR_WriteBlock_SW_Overlapping;
