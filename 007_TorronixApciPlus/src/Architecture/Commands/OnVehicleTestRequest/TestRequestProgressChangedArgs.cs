@@ -14,6 +14,14 @@ namespace Torronix.ApciPlus.Architecture.Commands.OnVehicleTestRequest
         internal TestRequestProgressChangedArgs(IList<IOnVehicleTestDefinition> tests, Int32 progressPercentage, Object userState) 
             : base(progressPercentage, userState)
         {
+            this.tests = tests;
+        }
+
+        private readonly IList<IOnVehicleTestDefinition> tests;
+
+        public IList<IOnVehicleTestDefinition> Tests
+        {
+            get { return this.tests; }
         }
 
 
