@@ -55,11 +55,12 @@ namespace Torronix.ApciPlus.Architecture.Commands.ParameterRequest
             foreach (string argument in arguments)
             {
                 AccessModeType enumValue;
-                // Matching ignores case. Text that matches no name leaves enumValue at the enum's
-                // default value, which is still added; an empty argument list "()" therefore
-                // yields one such entry.
-                System.Enum.TryParse<AccessModeType>(argument, true, out enumValue);
-                accessModes.Add(enumValue);
+                // Matching ignores case. Text that matches no name is skipped; an empty argument
+                // list "()" therefore yields no entries.
+                if (System.Enum.TryParse<AccessModeType>(argument, true, out enumValue))
+                {
+                    accessModes.Add(enumValue);
+                }
             }
 
             return new ParameterAccessModeFilter(accessModes);
