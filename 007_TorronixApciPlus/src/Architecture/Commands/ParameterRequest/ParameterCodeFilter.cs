@@ -59,7 +59,8 @@ namespace Torronix.ApciPlus.Architecture.Commands.ParameterRequest
             // Arguments are kept as raw strings with no trimming or validation, so
             // "ParameterCodeFilter(A, B)" gives "A" and " B". With no '(' the whole string becomes
             // the argument text.
-            string[] arguments = expressionString.Substring(index + 1).TrimEnd(new char[] { ')' }).Split(new char[] { ',' });
+            string argumentText = expressionString.Substring(index + 1).TrimEnd(new char[] { ')' });
+            string[] arguments = argumentText.Length == 0 ? new string[0] : argumentText.Split(new char[] { ',' });
 
             return new ParameterCodeFilter(arguments);
         }
