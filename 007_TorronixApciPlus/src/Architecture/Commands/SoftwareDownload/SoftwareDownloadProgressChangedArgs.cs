@@ -131,7 +131,7 @@ namespace Torronix.ApciPlus.Architecture.Commands.SoftwareDownload
         public override int GetHashCode()
         {
             // Sums the three component hashes, using 0 for a null node list or stage.
-            return (this.nodeProgress == null ? 0 : this.nodeProgress.GetHashCode()) +
+            return (this.nodeProgress == null ? 0 : this.nodeProgress.Aggregate(0, (h, n) => unchecked(h * 31 + (n == null ? 0 : n.GetHashCode())))) +
                 (this.stage == null ? 0 : this.stage.GetHashCode()) + this.ProgressPartsPerTenThousand.GetHashCode();
         }
 
