@@ -107,6 +107,8 @@ namespace Torronix.ApciPlus.Architecture.Conditions
 
                     if (propName != null)
                     {
+                        if (contextValue == null) return null;
+
                         BoundContextVariable bound = new BoundContextVariable("",contextValue.GetType(), propName, contextValue);
 
                         // Fetch the property of the context value as the actual value of this variable
@@ -149,6 +151,8 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                 {
                     // Retrieve the context variables value
                     var contextValue = variables[varName].Value;
+
+                    if (contextValue == null) return false;
 
                     BoundContextVariable bound = new BoundContextVariable("", contextValue.GetType(), propName, contextValue);
 
