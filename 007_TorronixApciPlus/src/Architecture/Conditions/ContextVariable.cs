@@ -288,7 +288,7 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                 if (pi != null)
                 {
                     // Convert indexer params to the right type
-                    if (index != null)
+                    if (index != null && !pi.PropertyType.IsArray)
                         for (int i = 0; i < index.Length; i++)
                             index[i] = Convert.ChangeType(index[i], pi.GetMethod.GetParameters()[i].ParameterType);
 
@@ -320,7 +320,7 @@ namespace Torronix.ApciPlus.Architecture.Conditions
 
         /// <summary>
         /// Mirrors GetPropertyValue for writes and ignores any failure. A property receives the
-        /// value converted with Convert.ChangeType, so writing the int 5 to a double property
+        /// value converted to its type, so writing the int 5 to a double property
         /// stores 5.0. A field receives the value unconverted, so a mismatched type makes SetValue
         /// throw and the write is dropped.
         /// </summary>
@@ -336,14 +336,14 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                 if (pi != null)
                 {
                     // Convert indexer params to the right type
-                    if (index != null)
+                    if (index != null && !pi.PropertyType.IsArray)
                         for (int i = 0; i < index.Length; i++)
                             index[i] = Convert.ChangeType(index[i], pi.GetMethod.GetParameters()[i].ParameterType);
 
                     // The conversion happens before the write. A value that cannot be converted,
-                    // or null for a value-type property, therefore aborts the write through the
-                    // catch.
-                    object val = Convert.ChangeType(value, pi.PropertyType);
+                    // or null for a non-nullable value-type property, therefore aborts the write
+                    // through the catch.
+                    object val = ConvertValue(value, (pi.PropertyType.IsArray && (index != null)) ? pi.PropertyType.GetElementType() : pi.PropertyType);
 
                     if (pi.PropertyType.IsArray && (index != null))
                         ((Array)pi.GetValue(obj, null)).SetValue (val, (int)index[0]);
@@ -365,6 +365,19 @@ namespace Torronix.ApciPlus.Architecture.Conditions
             {
                 // Ignore any reflection errors..
             }
+        }
+
+        private static object ConvertValue(object value, Type type)
+        {
+            Type target = Nullable.GetUnderlyingType(type) ?? type;
+
+            if (value == null && target != type)
+                return null;
+
+            if (value != null && target.GetTypeInfo().IsEnum)
+                return Enum.ToObject(target, value);
+
+            return Convert.ChangeType(value, target);
         }
 
         #endregion
