@@ -50,13 +50,13 @@ namespace Torronix.ApciPlus.Architecture.Conditions
         /// <summary>
         /// Turns a literal token into an Expression token in place. The checks run in order, so a
         /// token starting with a letter or '$' becomes a variable reference unless it is true or
-        /// false in any case, or new.
+        /// false in any case, new or null.
         /// </summary>
         private static void BuildLiteralExpression(ExpressionToken t)
         {
             t.token = Token.Expression;
             if ((Char.IsLetter(t.value, 0) || ((t.value[0] == '$')))
-                && !((t.value.ToLower().Equals("true")) || (t.value.ToLower().Equals("false")) || (t.value.Equals("new"))))
+                && !((t.value.ToLower().Equals("true")) || (t.value.ToLower().Equals("false")) || (t.value.Equals("new")) || (t.value.Equals("null"))))
             {
                 t.expression = new VariableExpression(t.value);
             }
@@ -150,7 +150,8 @@ namespace Torronix.ApciPlus.Architecture.Conditions
 
         /// <summary>
         /// Builds nodes for one deepest run. Operators are first ordered by precedence, highest
-        /// first, with ties kept in source order, so "a - b - c" becomes (a - b) - c.
+        /// first, with ties kept in source order except prefix operators, which go right to left,
+        /// so "a - b - c" becomes (a - b) - c.
         /// </summary>
         private static void BuildSubExpression(List<ExpressionToken> expressions)
         {
@@ -184,12 +185,14 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                     }
 
 
-                    // Inserts before the first entry with lower precedence, so ties stay left to
-                    // right; "a = b + c * d" is ordered *, +, = from the table's 11, 10 and 0.
+                    // Inserts before the first entry with lower precedence, so binary ties stay left
+                    // to right; "a = b + c * d" is ordered *, +, = from the table's 11, 10 and 0.
+                    // A prefix operator also goes before earlier prefix operators, so "!!a" folds
+                    // the inner one first.
                     int j;
                     for (j = 0; j < prioritizedOperators.Count; j++)
                     {
-                        if (prioritizedOperators[j].precedence < t.precedence)
+                        if ((prioritizedOperators[j].precedence < t.precedence) || ((t.precedence == 12) && (prioritizedOperators[j].precedence == 12)))
                         {
                             break;
                         }
@@ -258,6 +261,10 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                         finishedTokens.Add(subExpressions[location - 1]);
                         finishedTokens.Add(subExpressions[location + 1]);
                     }
+                    else
+                    {
+                        throw new Exception("Parse Error! Missing left operand!");
+                    }
                 }
 
                 // Consumed operand tokens are removed from both the run and the shared list, so
@@ -310,7 +317,8 @@ namespace Torronix.ApciPlus.Architecture.Conditions
         /// Scans left to right, trying operators at each position before anything else; a literal
         /// runs until an operator, a space or a closing parenthesis. level counts grouping
         /// parentheses, while quoteLevel counts parentheses opened inside a literal, so a call such
-        /// as Foo(1, 2) stays one literal.
+        /// as Foo(1, 2) stays one literal. new is an operator only as a whole word outside a
+        /// literal, so names such as newValue or renew stay literals.
         /// </summary>
         private static List<ExpressionToken> Tokenize(string expression)
         {
@@ -328,7 +336,7 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                 Int32 op = -1;
                 for (Int32 j = 0; j < operators.Length; j++)
                 {
-                    if (expression.Substring(i).StartsWith(operators[j]))
+                    if (expression.Substring(i).StartsWith(operators[j]) && !(operators[j].Equals("new") && ((tokenStart > -1) || ((i + 3 < expression.Length) && (Char.IsLetterOrDigit(expression[i + 3]) || (expression[i + 3] == '_'))))))
                     {
                         op = j;
                         break;
