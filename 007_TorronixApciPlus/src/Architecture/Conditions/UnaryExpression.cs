@@ -183,8 +183,9 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                                     // Each comma-separated argument is parsed and evaluated as its
                                     // own expression against the same context, and its runtime
                                     // type, or Object for null, is recorded; "Foo(1, 'x')" gives
-                                    // Int64 1 and the string x.
-                                    string[] parameters = operandText.Substring(openIndex + 1, closeIndex - openIndex - 1).Split(',');
+                                    // Int64 1 and the string x. A comma inside quotes or inner
+                                    // brackets stays in its argument.
+                                    string[] parameters = SplitArguments(operandText.Substring(openIndex + 1, closeIndex - openIndex - 1));
                                     paramList = new object[parameters.Length];
                                     paramTypes = new Type[parameters.Length];
                                     for (int i = 0; i < parameters.Length; i++)
@@ -233,11 +234,12 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                                             {
                                                 Int32 index = 0;
                                                 bool error = false;
+                                                object[] converted = (object[])paramList.Clone();
                                                 foreach (ParameterInfo parameter in constructor.GetParameters())
                                                 {
                                                     try
                                                     {
-                                                        paramList[index] = Convert.ChangeType(paramList[index], parameter.ParameterType);
+                                                        converted[index] = Convert.ChangeType(paramList[index], parameter.ParameterType);
                                                     }
                                                     catch (Exception)
                                                     {
@@ -248,6 +250,7 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                                                 }
                                                 if (!error)
                                                 {
+                                                    paramList = converted;
                                                     typeConstructor = constructor;
                                                     break;
                                                 }
@@ -326,6 +329,32 @@ namespace Torronix.ApciPlus.Architecture.Conditions
             }
 
             return ToString(string.Format("{0}{1}", oper, this.operand.ToString()));
+        }
+
+        private static string[] SplitArguments(string text)
+        {
+            System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
+            int depth = 0;
+            char quote = '\0';
+            int start = 0;
+            for (int i = 0; i < text.Length; i++)
+            {
+                char c = text[i];
+                if (quote != '\0')
+                {
+                    if (c == quote) quote = '\0';
+                }
+                else if (c == '\'' || c == '"') quote = c;
+                else if (c == '(' || c == '[' || c == '{') depth++;
+                else if (c == ')' || c == ']' || c == '}') depth--;
+                else if (c == ',' && depth == 0)
+                {
+                    parts.Add(text.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(text.Substring(start));
+            return parts.ToArray();
         }
     }
 }
