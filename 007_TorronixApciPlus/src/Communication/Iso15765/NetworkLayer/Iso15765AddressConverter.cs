@@ -365,6 +365,11 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
 		/// <returns><c>true</c> if the specified <see cref="Iso15765AddressConverter" /> is equal to this instance; otherwise, <c>false</c>.</returns>
 		public bool Equals(Iso15765AddressConverter other)
 		{
+			if (ReferenceEquals(other, null))
+			{
+				return false;
+			}
+
 			// Equal counts, together with every key of this being found in other, mean that both
 			// tables hold the same keys.
 			if ((this.addressFormats.Count != other.addressFormats.Count) ||
@@ -416,7 +421,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
 		/// <returns>A hash code for this instance.</returns>
 		public override int GetHashCode()
 		{
-			return this.addressFormats.GetHashCode() ^ this.periodicAddressFormats.GetHashCode();
+			return this.addressFormats.Count ^ (this.periodicAddressFormats.Count << 16);
 		}
     }
 }
