@@ -92,8 +92,10 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
                 return false;
             }
 
-            // SA comes from bits 8-15 and TA from bits 0-7, the reverse of TryGetCanId. For
-            // example, 0x18DA_F110 with the default pattern gives SA 0xF1, TA 0x10 and physical.
+            // The local sa holds bits 8-15 and ta bits 0-7, and the AI constructor takes SA
+            // first, so the AI gets SA from bits 0-7 and TA from bits 8-15, as in TryGetCanId.
+            // For example, 0x18DA_F110 with the default pattern gives SA 0x10, TA 0xF1 and
+            // physical.
             byte sa = (byte)((canId.Value & 0x0000_FF00) >> 8);
             byte ta = (byte)(canId.Value & 0x0000_00FF);
             TAType taType = ((canId.Value & 0x0001_0000) == 0) ? TAType.Physical : TAType.Functional;
@@ -204,6 +206,11 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
 		public bool Equals(Iso15765NormalExtendedAddressFormat other)
 		{
 			// Compares the patterns only, which agrees with GetHashCode below.
+			if (ReferenceEquals(other, null))
+			{
+				return false;
+			}
+
 			return Pattern.Equals(other.Pattern);
 		}
 
