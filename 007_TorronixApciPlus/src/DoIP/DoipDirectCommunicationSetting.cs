@@ -50,7 +50,9 @@ namespace Torronix.ApciPlus.DoIP
         {
             // Rebuilding from the address bytes gives the copy its own IPAddress object. A null
             // address in other throws here.
-            IpAddress = new IPAddress(other.IpAddress.GetAddressBytes());
+            IpAddress = other.IpAddress.AddressFamily == AddressFamily.InterNetworkV6
+                ? new IPAddress(other.IpAddress.GetAddressBytes(), other.IpAddress.ScopeId)
+                : new IPAddress(other.IpAddress.GetAddressBytes());
             applicationLayerSettings = (DoipApplicationLayerSettings)other.ApplicationLayerSettings.Clone();
         }
 
