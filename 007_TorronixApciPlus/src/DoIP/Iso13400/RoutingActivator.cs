@@ -80,6 +80,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
                 isStopped = true;
                 DisposeTimer();
                 iso13400Tcp.RoutingResponse -= RoutingResponse;
+                iso13400Tcp.AuthenticationResponse -= AuthenticationResponse;
             }
         }
 
@@ -151,6 +152,7 @@ namespace Torronix.ApciPlus.DoIP.Iso13400
         {
             // Authentication replies arrive through this handler, which moves from the seed step
             // to the key step.
+            iso13400Tcp.AuthenticationResponse -= AuthenticationResponse;
             iso13400Tcp.AuthenticationResponse += AuthenticationResponse;
             iso13400Tcp.SendAuthenticationRequest(SecurityAccessType.RequestSeed, null);
         }
