@@ -87,13 +87,13 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
                         // Byte 1 is the reset type. A third byte, if the buffer has one, becomes
                         // PowerDownTime, and otherwise the value is 0xFF; for example, 51 04 0A
-                        // gives reset type 0x04 and power-down time 10. The check uses the array
-                        // length, not the received length.
+                        // gives reset type 0x04 and power-down time 10. The check uses the
+                        // received length, not the array length.
                         ConfirmParams confirmToClient = new ConfirmParams(
                             ai,
                             messageData[1])
                         {
-                            PowerDownTime = messageData.Length > 2 ? messageData[2] : (byte)0xff //test if there is additional byte
+                            PowerDownTime = length > 2 ? messageData[2] : (byte)0xff //test if there is additional byte
                         };
 
                         ConfirmService(confirmToClient);
