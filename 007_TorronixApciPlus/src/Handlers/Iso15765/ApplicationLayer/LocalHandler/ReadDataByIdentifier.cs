@@ -120,7 +120,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                         return;
                     }
                 }
-                else if (messageData[0] == 0x7F && messageData[1] == 0x22)
+                else if (messageData[0] == 0x7F && length >= 3 && messageData[1] == 0x22)
                 {
                     // A negative reply is 0x7F, then the rejected service identifier, then a
                     // response code. NegativeResponseSI is taken from byte 0, so it always holds
