@@ -210,7 +210,10 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 {
                     // BeginInvoke queues the handler call, so this method returns without waiting
                     // for subscribers.
-                    uudtIndication.BeginInvoke(indicationParams, null, null);
+                    foreach (Iso14229Service.UUDTIndicationDelegate handler in uudtIndication.GetInvocationList())
+                    {
+                        handler.BeginInvoke(indicationParams, null, null);
+                    }
                 }
             }            
         }
@@ -237,24 +240,27 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                     // In USDT mode, a positive reply longer than the service identifier is
                     // periodic data, not a confirm. Byte 1 is the identifier and any remaining
                     // bytes are the record. It is raised to USDTIndication and the method returns
-                    // without confirming. Lengths on this path come from messageData.Length rather
-                    // than from length.
-                    if (periodicIndicationType == PeriodicIndicationType.USDTIndication && messageData.Length > 1)
+                    // without confirming. Lengths on this path come from the received length, not
+                    // the array length.
+                    if (periodicIndicationType == PeriodicIndicationType.USDTIndication && length > 1)
                     { 
                         Iso14229Service.PeriodicUSDTIndicationParams confirmParams = new Iso14229Service.PeriodicUSDTIndicationParams(ai)
                         {
                             PeriodicDataIdentifier = messageData[1]
                         };
-                        if (messageData.Length > 2)
+                        if (length > 2)
                         {
-                            confirmParams.DataRecord = new byte[messageData.Length - 2];
+                            confirmParams.DataRecord = new byte[length - 2];
                             Array.Copy(messageData, 2, confirmParams.DataRecord, 0, confirmParams.DataRecord.Length);
                         }
                         lock (EventSync)
                         {
                             if (usdtIndication != null)
                             {
-                                usdtIndication.BeginInvoke(confirmParams, null, null);
+                                foreach (Iso14229Service.USDTIndicationDelegate handler in usdtIndication.GetInvocationList())
+                                {
+                                    handler.BeginInvoke(confirmParams, null, null);
+                                }
                             }
                         }
                         return;
