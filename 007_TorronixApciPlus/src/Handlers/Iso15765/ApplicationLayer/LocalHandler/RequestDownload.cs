@@ -58,9 +58,10 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler {
                             return;
                         }
                     }
-                    else if (messageData[0] == 0x7F && messageData[1] == si) {
-                        // A reply that starts with 0x7F and has si in its second byte is confirmed
-                        // as a negative response, with its third byte as the response code.
+                    else if (length >= 3 && messageData[0] == 0x7F && messageData[1] == si) {
+                        // A reply of at least three bytes that starts with 0x7F and has si in its
+                        // second byte is confirmed as a negative response, with its third byte as
+                        // the response code.
                         confirmParams = new NegativeConfirmParams() { Result = Communication.ApplicationLayerBase.Result.Negative, responseCode = messageData[2], SI = messageData[1] };
                     }
                     else {
