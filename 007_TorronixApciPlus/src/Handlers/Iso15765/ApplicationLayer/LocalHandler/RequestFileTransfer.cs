@@ -69,7 +69,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler {
                             return;
                         }
                     }
-                    else if (messageData[0] == 0x7F && messageData[1] == si) {
+                    else if (length >= 3 && messageData[0] == 0x7F && messageData[1] == si) {
                         confirmParams = new NegativeConfirmParams() { Result = Communication.ApplicationLayerBase.Result.Negative, responseCode = messageData[2], SI = messageData[1] };
                     }
                     else {
