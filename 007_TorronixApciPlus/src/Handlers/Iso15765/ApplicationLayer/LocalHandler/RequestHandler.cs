@@ -171,7 +171,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
         private bool breakOnTimeoutAOrError;
         /// <summary>
         /// Set once this handler holds the request or functional semaphore; the Release helpers
-        /// release only when the matching flag is set.
+        /// release only when the matching flag is set, and clear it.
         /// </summary>
         protected bool IHaveTheRequestSynchronization;
         protected bool IHaveTheFunctionalSynchronisation;
@@ -261,6 +261,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             {
                 isStarted = false;
                 isConfirmedToReceiver = false;
+                LastConfirmInDetectionMode = null;
 
                 this.request = request;
                 this.receiver = receiver;
@@ -394,7 +395,8 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
         /// <summary>
         /// On success, the semaphore is later released by ReleaseFunctionalSynchronization, which
         /// acts only for functional requests. That happens on confirm failure or confirm timeout,
-        /// on P3 expiry, at the end of detection, and in Dispose or ResetAndReleaseBlocks.
+        /// on P3 expiry, at the end of detection, or in Dispose or ResetAndReleaseBlocks, whichever
+        /// comes first.
         /// Exceptions are logged and give false.
         /// </summary>
         public bool BlockNewFunctionalRequests(int timeoutMs)
@@ -461,6 +463,8 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 UnsubscribeNetworkLayerEvents();
                 DisposeTimers();
                 functionalSynchronization.Close();
+                requestSynchronization.Close();
+                isIdle.Close();
                 networkLayer = null;
                 networkLayerProvider = null;
             }
@@ -895,6 +899,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                         result == Result.BusOff))
                     {
                         ConcludeDetectionTimeout();
+                        return;
                     }
                     else
                     {
@@ -1504,6 +1509,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             {
                 if (IsFunctional() && FunctionalSynchronization != null && IHaveTheFunctionalSynchronisation)
                 {
+                    IHaveTheFunctionalSynchronisation = false;
                     FunctionalSynchronization.Release();
                 }
             }
@@ -1518,6 +1524,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             {
                 if (this.IHaveTheRequestSynchronization)
                 {
+                    this.IHaveTheRequestSynchronization = false;
                     RequestSynchronization.Release();
                 }
             }
@@ -1564,8 +1571,9 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
 
         /// <summary>
         /// The repeat is counted before sending, so the next comparison with MaxNumberOfRepeats
-        /// includes it. SendRequest runs the full path again: the baud-rate delegate, the confirm
-        /// timer and the release of the request reservation.
+        /// includes it. SendRequest runs the full path again: the baud-rate delegate and the
+        /// confirm timer. The request reservation was released after the first send, so a repeat
+        /// releases nothing.
         /// </summary>
         private void RepeatRequestNormalTimeout(object o)
         {
