@@ -546,7 +546,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                 log.Private.DebugDebug("Got Confirm({0}). Result: {1}.", ai, result);
 
                 // Session handling is told first, as in Indication.
-                sessionHandling.RequestConfirm(messageType, ai, result);
+                sessionHandling?.RequestConfirm(messageType, ai, result);
 
                 IReceiver handler;
                 // A functional confirm goes to exactly one handler: the session functional handler
@@ -693,11 +693,12 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                             newHandler = sessionFunctionalHandler;
                         }
 
-                        // If the new handler cannot block new requests, its blocks are released
-                        // and the caller gets null.
+                        // If the new handler cannot block new requests, its blocks are released,
+                        // it is freed and the caller gets null.
                         if (!newHandler.BlockNewRequests())
                         {
                             newHandler.ResetAndReleaseBlocks();
+                            FreeSessionRequestHandler(newHandler);
                             newHandler = null;
                         }
                     }
@@ -855,6 +856,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
             {
                 functionalHandler.ResetAndReleaseBlocks();
                 exception = log.Private.Warn(new CommunicationChannelAccessRefusedException(request.AI.TA, request.AI.TAType, "The previous request has not managed to send within the block request timeout."));
+                return null;
             }
             
             return functionalHandler;
