@@ -868,7 +868,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.NetworkLayer.LocalHandler
                                 // it moves to the back and the CF to B is tried next.
                                 if (m_pduQueue.Count > list.Count)
                                 {
-                                    if (transmission == null)
+                                    if ((transmission == null) || (pdu is FlowControlFrame))
                                     {
                                         // Reception (FlowControl), Put at end, and try some other
                                         foreach (N_PDU other in list)
