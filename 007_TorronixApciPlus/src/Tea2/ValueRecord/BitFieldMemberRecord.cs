@@ -53,6 +53,8 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
         {
             Identifier = other.Identifier;
             Caption = other.Caption;
+            StartBit = other.StartBit;
+            Size = other.Size;
             // The value record is cloned onto the parent's storage, so the copy reads its new
             // owner's bytes.
             ValueRecord = other.ValueRecord.Clone(parentStorage);
