@@ -190,7 +190,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
 
 		public bool IsAnyValueChanged(int index, int count)
 		{
-			return changed != null && this.changed.Skip(index + 1).Take(count).Any(b => b);
+			return changed != null && this.changed.Skip(index).Take(count).Any(b => b);
 		}
 
 		public bool IsValueChanged(int index)
@@ -243,7 +243,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
 		{
 			unchecked
 			{
-				return (size*397) ^ (this.dataArray != null ? this.dataArray.GetHashCode() : 0);
+				return (size*397) ^ (this.dataArray != null ? this.dataArray.Aggregate(17, (h, d) => h * 31 + d.GetHashCode()) : 0);
 			}
 		}
 
