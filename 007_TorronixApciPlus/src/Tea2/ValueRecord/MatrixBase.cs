@@ -80,7 +80,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
         {
             if (obj == null) return false;
             if (ReferenceEquals(this, obj)) return true;
-            if (obj.GetType() != typeof(MatrixBase)) return false;
+            if (obj.GetType() != GetType()) return false;
             return Equals((MatrixBase) obj);
         }
 
@@ -125,8 +125,8 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
         public int Size { get { return size; } }
 
         /// <summary>
-        /// Index 0 clears every flag in storage. Any other index clears size × TotalSize flags
-        /// starting at index, for example 12 flags for size 3 and TotalSize 4.
+        /// Index 0 clears every flag in storage. Any other index clears TotalSize flags
+        /// starting at index, for example 4 flags for TotalSize 4.
         /// </summary>
         public void ResetValueChanged()
         {
@@ -135,7 +135,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
                 storage.ResetAllChanged(false);
                 return;
             }
-            var totalSize = size * TotalSize;
+            var totalSize = TotalSize;
             storage.ResetChanged(index, totalSize, false);
         }
 
@@ -149,7 +149,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
                 storage.ResetAllChanged(true);
                 return;
             }
-            var totalSize = size * TotalSize;
+            var totalSize = TotalSize;
             this.storage.ResetChanged(index, totalSize, true);
         }
 
