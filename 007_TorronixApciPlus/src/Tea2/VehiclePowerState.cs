@@ -46,7 +46,7 @@ namespace Torronix.ApciPlus.Tea2
                 var comStatus = this.Value;
                 description += string.Format("Dsr={0}, Dsr has been down = {1}", comStatus.currentDsrStatus,
                     comStatus.dsrHasBeenDown);
-                if (comStatus.currentDsrStatus == 0)
+                if (comStatus.currentDsrStatus == 0 && reason != null)
                 {
                     description += string.Format(" Reason: {0} ({1} {2})", reason.ReasonText, reason.Reason,
                         reason.ComProvider);
