@@ -43,9 +43,9 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.FingerprintRequest
 
         public FingerprintFilter Clone()
         {
-            // Passes the same list to the new filter, so the clone and this filter share one list
-            // and a change made through either is seen by both.
-            return new FingerprintFilter(DataIdentifiers);
+            // Passes a copy of the list to the new filter, so the clone and this filter each hold
+            // their own list and a change made through one is not seen by the other.
+            return new FingerprintFilter(DataIdentifiers == null ? null : new List<DataIdentifier>(DataIdentifiers));
         }
     }
 }
