@@ -24,7 +24,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.NodeRequest
 
         public bool HasFlag(NodeProperties parameterPropertyMask)
         {
-            return (Flags & parameterPropertyMask) > 0;
+            return (Flags & parameterPropertyMask) != 0;
         }
 
         public bool HasAllFlags(NodeProperties parameterPropertyMask)
