@@ -101,7 +101,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.ParameterRequest
                 var policy = (PolicyFlags)0;
                 if (expression.Contains(','))
                 {
-                    foreach (var subExpression in expression.Split(','))
+                    foreach (var subExpression in expression.Trim('[', ']').Split(','))
                     {
                         PolicyFlags polPlus;
                         // A name that TryParse does not recognise leaves polPlus at zero, so it
