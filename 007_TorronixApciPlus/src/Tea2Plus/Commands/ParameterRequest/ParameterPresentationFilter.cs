@@ -98,7 +98,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Commands.ParameterRequest
                 {
                     // A part such as "Q,R" is split on commas and each recognised name is ORed in.
                     // A name that TryParse rejects contributes zero and so changes nothing.
-                    foreach (var subExpression in expression.Split(','))
+                    foreach (var subExpression in expression.Trim('[', ']').Split(','))
                     {
                         PresentationFlags presPlus;
                         Enum.TryParse(subExpression, true, out presPlus);
