@@ -417,9 +417,10 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             if (IsUsingDoip)
             {
                 var sessionTask = new DiagnosticSessionControlTask(provider, Ta, TAType.Physical, false, SessionType.ExtendedDiagnosticSession, Priority);
-                Add(new Shield<DiagnosticSessionControlTask>(sessionTask));
+                var sessionShield = new Shield<DiagnosticSessionControlTask>(sessionTask);
+                Add(sessionShield);
 
-                var cliff = new Cliff<Shield<DiagnosticSessionControlTask>>(new Shield<DiagnosticSessionControlTask>(sessionTask), EvaluateEnterExtendedSession);
+                var cliff = new Cliff<Shield<DiagnosticSessionControlTask>>(sessionShield, EvaluateEnterExtendedSession);
                 Add(cliff);
             }
             else
@@ -456,6 +457,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             foreach (var task in TransferTasks)
             {
                 transfered += task.Transfered;
+            }
+
+            if (BytesToTransfer == 0)
+            {
+                return new Progress(IsDone() ? 10000 : 0, true, null);
             }
 
             return new Progress((int)(10000 * transfered / BytesToTransfer), true, null);
