@@ -236,7 +236,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         /// </summary>
         private bool GotoProgrammingSessionBeforeDoipSwitch()
         {
-            return this.programming.DoipAdapter != null
+            return this.programming?.DoipAdapter != null
                 && this.sequenceControl is AdvancedSequenceControl acs
                 && acs.GotoProgrammingSessionBeforeSwitchToDoip;
         }
@@ -442,10 +442,10 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
                 else if (task is ModuleDownloadTask)
                 {
                     // The first ModuleDownloadTask is labelled as the secondary boot loader
-                    // transfer when the package has one, because AddSecondaryBootloader adds it
+                    // transfer when its download was added, because AddSecondaryBootloader adds it
                     // ahead of all module downloads. Every later download counts as software
                     // transfer.
-                    if (this.package.SecondaryBootloader != null && !this.isSecondaryBootloaderStarted)
+                    if (this.secondaryBootloaderTask != null && !this.isSecondaryBootloaderStarted)
                     {
                         this.isSecondaryBootloaderStarted = true;
                         this.newDetails = new SoftwareDownloadDetails(
@@ -492,9 +492,12 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         {
             if (task is CheckDownloadOfModuleTask)
             {
-                this.newDetails = new SoftwareDownloadDetails(
-                    ProgrammingTask.MemoryBlockValidation,
-                    this.newDetails == null ? 0 : this.newDetails.TotalBytesDownloaded);
+                lock (this.Lock)
+                {
+                    this.newDetails = new SoftwareDownloadDetails(
+                        ProgrammingTask.MemoryBlockValidation,
+                        this.newDetails == null ? 0 : this.newDetails.TotalBytesDownloaded);
+                }
             }
         }
 
