@@ -633,8 +633,8 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         }
 
         /// <summary>
-        /// Writes the definition with the raw min/max as text, so both limits must be non-null here
-        /// or ToString fails. The unit and each formula appear only as global-data ids, with each
+        /// Writes the definition with the raw min/max as text, and a limit that is null is left
+        /// out. The unit and each formula appear only as global-data ids, with each
         /// formula's constants listed as name/value pairs. The full unit and formula objects come
         /// from ExportGlobalObjectsFromRecord.
         /// </summary>
@@ -663,8 +663,8 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 
             return new XElement(namespaceAppender.Get("Scalar"),
                         new XAttribute(ValueRecord.XmlDefinition.DataDef1_2.Attr.datatype, PrimitiveDataTypeToXmlString(PrimitiveDataType)),
-                        new XAttribute(ValueRecord.XmlDefinition.DataDef1_2.Attr.minValue, getInternalMinValue() .ToString()),
-                        new XAttribute(ValueRecord.XmlDefinition.DataDef1_2.Attr.maxValue, getInternalMaxValue().ToString()),
+                        getInternalMinValue() == null ? null : new XAttribute(ValueRecord.XmlDefinition.DataDef1_2.Attr.minValue, getInternalMinValue() .ToString()),
+                        getInternalMaxValue() == null ? null : new XAttribute(ValueRecord.XmlDefinition.DataDef1_2.Attr.maxValue, getInternalMaxValue().ToString()),
                         new XAttribute(ValueRecord.XmlDefinition.DataDef1_2.Attr.numberOfDecimals, numberOfDecimals.ToString()),
                         new XElement(namespaceAppender.Get("Unit"), 
                             new XAttribute(ValueRecord.XmlDefinition.DataDef1_2.Attr.globalDataRef, unit.Id)),
