@@ -282,6 +282,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
     {
         private readonly Tea2PlusBitFieldRecord record;
         private readonly List<IEnumRecordBuilder> builders = new List<IEnumRecordBuilder>();
+        private readonly List<string> identifiers = new List<string>();
 
         public Tea2PlusBitFieldRecordBuilder()
         {
@@ -303,18 +304,28 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         {
             var builder = Tea2PlusEnumRecordBuilder.For(record.AddMember(identifier, text as TextPropertyValue, startbit, size));
             builders.Add(builder);
+            identifiers.Add(identifier);
             return builder;
         }
 
         public void Remove(string name)
         {
             record.Remove(name);
+            for (int index = identifiers.Count - 1; index >= 0; index--)
+            {
+                if (identifiers[index] == name)
+                {
+                    identifiers.RemoveAt(index);
+                    builders.RemoveAt(index);
+                }
+            }
         }
 
         public void RemoveAll()
         {
             record.RemoveAll();
             builders.Clear();
+            identifiers.Clear();
         }
 
         public IEnumerator<IEnumRecordBuilder> GetEnumerator()

@@ -24,6 +24,10 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         /// yields.
         /// </summary>
         private readonly List<IValueRecordBuilder> builders;
+        /// <summary>
+        /// Names of the added members, kept at the same positions as their builders.
+        /// </summary>
+        private readonly List<string> names = new List<string>();
 
         public Tea2PlusStructRecordBuilder()
         {
@@ -109,13 +113,23 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         {
             Record.Add(name, text as TextPropertyValue, result.Record as Tea2PlusValueRecord);
             builders.Add(result);
+            names.Add(name);
         }
 
         public void Remove(ITextPropertyValue name)
         {
             // The label is cast to TextPropertyValue and then converted to a string to find the
-            // member in the record.
-            record.Remove((string)(name as TextPropertyValue));
+            // member in the record; the builders of the members removed there leave the list too.
+            string key = (string)(name as TextPropertyValue);
+            record.Remove(key);
+            for (int index = names.Count - 1; index >= 0; index--)
+            {
+                if (names[index] == key)
+                {
+                    names.RemoveAt(index);
+                    builders.RemoveAt(index);
+                }
+            }
         }
 
         public void RemoveAll()
@@ -123,6 +137,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
             // Clearing both together keeps enumeration matched to the emptied record.
             record.RemoveAll();
             builders.Clear();
+            names.Clear();
         }
 
         public IEnumerator<IValueRecordBuilder> GetEnumerator()
