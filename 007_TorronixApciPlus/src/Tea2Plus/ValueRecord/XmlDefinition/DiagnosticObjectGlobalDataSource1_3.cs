@@ -171,7 +171,7 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord.XmlDefinition
 
             // An empty CaptionRef, such as <CaptionRef/>, is rejected with ArgumentException
             // naming the unit id.
-            if (String.IsNullOrEmpty(captionRef.Value))
+            if (captionRef == null || String.IsNullOrEmpty(captionRef.Value))
             {
                 throw new ArgumentException($"CaptionRef must not be null or empty. Unit with id {unitGlobalId}");
             }
