@@ -29,7 +29,18 @@ namespace Torronix.Apis.Domain.Parameters.MetaData
 
         public override int GetHashCode()
         {
-            return 1573927372 + EqualityComparer<IReadOnlyDictionary<string, BitSegmentMetaData>>.Default.GetHashCode(Elements);
+            int hash = 1573927372;
+            if (Elements != null)
+            {
+                foreach (var element in Elements)
+                {
+                    unchecked
+                    {
+                        hash += element.Key.GetHashCode() * 31 + EqualityComparer<BitSegmentMetaData>.Default.GetHashCode(element.Value);
+                    }
+                }
+            }
+            return hash;
         }
     }
 }
