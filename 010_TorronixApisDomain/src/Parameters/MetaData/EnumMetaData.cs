@@ -30,7 +30,16 @@ namespace Torronix.Apis.Domain.Parameters.MetaData
 
         public override int GetHashCode()
         {
-            return 1573927372 + EqualityComparer<IReadOnlyDictionary<long, string>>.Default.GetHashCode(Elements);
+            unchecked
+            {
+                int hash = 1573927372;
+                foreach (var element in Elements.OrderBy(k => k.Key))
+                {
+                    hash = hash * -1521134295 + element.Key.GetHashCode();
+                    hash = hash * -1521134295 + EqualityComparer<string>.Default.GetHashCode(element.Value);
+                }
+                return hash;
+            }
         }
     }
 }
