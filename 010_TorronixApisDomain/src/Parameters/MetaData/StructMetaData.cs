@@ -25,8 +25,8 @@ namespace Torronix.Apis.Domain.Parameters.MetaData
 
         public override int GetHashCode()
         {
-            // This hashes the dictionary reference, not its contents.
-            return -871779264 + EqualityComparer<IReadOnlyDictionary<string, IMetaData>>.Default.GetHashCode(MetaData);
+            // Member hashes are combined independently of dictionary enumeration order.
+            return MetaData.Aggregate(-871779264, (hash, kv) => unchecked(hash + (kv.Key.GetHashCode() ^ (kv.Value?.GetHashCode() ?? 0))));
         }
     }
 }
