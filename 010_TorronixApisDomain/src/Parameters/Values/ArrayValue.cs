@@ -39,9 +39,20 @@ namespace Torronix.Apis.Domain.Parameters.Values
 
         public override int GetHashCode()
         {
-            // The hash comes from the list reference, not its elements, so two equal arrays backed
-            // by different lists can hash differently.
-            return -1937169414 + EqualityComparer<IReadOnlyList<IValue>>.Default.GetHashCode(Value);
+            // The hash comes from the elements in order, so two equal arrays backed by different
+            // lists hash the same.
+            unchecked
+            {
+                var hash = -1937169414;
+                if (Value != null)
+                {
+                    foreach (var v in Value)
+                    {
+                        hash = hash * -1521134295 + EqualityComparer<IValue>.Default.GetHashCode(v);
+                    }
+                }
+                return hash;
+            }
         }
     }
 }
