@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 
@@ -28,12 +29,24 @@ namespace Torronix.Apis.Domain.Parameters.Values
     public override bool Equals(object obj)
     {
       return obj is BlobValue other
-             && this.Value == other.Value;
+             && (ReferenceEquals(this.Value, other.Value)
+                 || (this.Value != null && other.Value != null && this.Value.SequenceEqual(other.Value)));
     }
 
     public override int GetHashCode()
     {
-      return -1937169414 + EqualityComparer<byte[]>.Default.GetHashCode(Value);
+      unchecked
+      {
+        int hash = -1937169414;
+        if (Value != null)
+        {
+          foreach (byte b in Value)
+          {
+            hash = hash * 31 + b;
+          }
+        }
+        return hash;
+      }
     }
   }
 }
