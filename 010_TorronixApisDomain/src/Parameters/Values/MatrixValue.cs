@@ -38,7 +38,15 @@ namespace Torronix.Apis.Domain.Parameters.Values
 
     public override int GetHashCode()
     {
-      return -1937169414 + EqualityComparer<IReadOnlyList<IValue>>.Default.GetHashCode(Value);
+      unchecked
+      {
+        int hash = -1937169414;
+        foreach (var entry in this.Value)
+        {
+          hash = hash * 31 + EqualityComparer<IValue>.Default.GetHashCode(entry);
+        }
+        return hash;
+      }
     }
   }
 }
