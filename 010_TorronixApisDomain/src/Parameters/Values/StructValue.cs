@@ -57,7 +57,12 @@ namespace Torronix.Apis.Domain.Parameters.Values
 
         public override int GetHashCode()
         {
-            return -1937169414 + EqualityComparer<IReadOnlyDictionary<string, IValue>>.Default.GetHashCode(this.Value);
+            int hash = -1937169414;
+            foreach (var pair in this.Value)
+            {
+                hash = unchecked(hash + ((pair.Key.GetHashCode() * 31) ^ (pair.Value?.GetHashCode() ?? 0)));
+            }
+            return hash;
         }
     }
 }
