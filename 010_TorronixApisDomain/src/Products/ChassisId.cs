@@ -102,7 +102,7 @@ namespace Torronix.Apis.Domain.Products
         }
 
         /// <summary>
-        /// Trims, then rejects more than six characters, non-numeric text and zero; for example "
+        /// Trims, then rejects more than six characters, non-numeric text, zero and negatives; for example "
         /// 42" becomes "000042".
         /// </summary>
         internal static string ParseChassisNumber(string chassisNumber, out bool validChassisNumber)
@@ -133,7 +133,7 @@ namespace Torronix.Apis.Domain.Products
                 validChassisNumber = false;
             }
 
-            if (parsedChassisNumber == 0)
+            if (parsedChassisNumber <= 0)
             {
                 validChassisNumber = false;
                 return string.Empty;
@@ -145,7 +145,7 @@ namespace Torronix.Apis.Domain.Products
         }
 
         /// <summary>
-        /// Blank input or characters outside ASCII letters and digits mark it invalid, but the
+        /// Blank input, more than five characters or characters outside ASCII letters and digits mark it invalid, but the
         /// padded upper-case text is still returned, so callers must check the flag.
         /// </summary>
         internal static string ParseChassisSeries(string chassisSeries, out bool validChassisSeries)
@@ -159,7 +159,7 @@ namespace Torronix.Apis.Domain.Products
 
             chassisSeries = chassisSeries.Trim();
 
-            if (chassisSeries == string.Empty)
+            if (chassisSeries == string.Empty || chassisSeries.Length > 5)
             {
                 validChassisSeries = false;
             }
