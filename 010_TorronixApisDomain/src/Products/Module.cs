@@ -27,9 +27,10 @@ namespace Torronix.Apis.Domain.Products
         {
             var other = obj as Module;
 
-            // Accepts any Module, so a derived module can equal a plain one when compared from the
-            // base side.
+            // Accepts only a Module of the same concrete type, so a derived module never equals a
+            // plain one.
             return other != null &&
+                    GetType() == other.GetType() &&
                     Type == other.Type &&
                    string.Equals(PartNumber, other.PartNumber);
         }

@@ -22,8 +22,8 @@ namespace Torronix.Apis.Domain.Products
 
         public override bool Equals(object obj)
         {
-            // Only another Tea2Module matches here, though the base Module comparison alone would
-            // accept it.
+            // Only another Tea2Module matches here; the base Module comparison also requires the
+            // same concrete type.
             var other = obj as Tea2Module;
             if (other == null)
             {
