@@ -168,8 +168,9 @@ namespace Torronix.Apis.Fido
                                     log.Error($"Error when reading from download stream. {e}");
                                     exception = e;
                                     // After a failed read, the stream is reopened at the current
-                                    // offset and the read is tried again. The failed stream is not
-                                    // disposed here.
+                                    // offset and the read is tried again. The failed stream is
+                                    // disposed first.
+                                    stream?.Dispose();
                                     stream = GetDownloadStream(downloadedSize, fileId, httpClient);
                                     log.Trace($"Download stream resumed from byte {downloadedSize}.");
                                 }
@@ -234,7 +235,17 @@ namespace Torronix.Apis.Fido
                 stream.ReadTimeout = Timeout;
             }
 
-            MoveStreamPositionToBinaryData(stream);
+            try
+            {
+                MoveStreamPositionToBinaryData(stream);
+            }
+            catch
+            {
+                stream.Dispose();
+                httpResponseMessage.Dispose();
+                throw;
+            }
+
             return stream;
         }
 
