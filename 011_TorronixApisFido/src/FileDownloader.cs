@@ -37,11 +37,10 @@ namespace Torronix.Apis.Fido
                 throw new ArgumentNullException(nameof(fileIds));
             }
 
-            // This is captured per DownloadFiles call, not per subscription. Once a second
-            // subscription sees a failure, it stays false.
-            bool downloadCompleted = true;
             return Observable.Create<int>(observer =>
             {
+                // This is captured per subscription, so each new subscription starts as true.
+                bool downloadCompleted = true;
                 try
                 {
                     if (!fileIds.Any())
@@ -51,8 +50,7 @@ namespace Torronix.Apis.Fido
                     }
 
                     var fileInfos = fidoClient.GetFileInformation(fileIds);
-                    // If every size is 0, this sum is zero, and each division gives NaN, which
-                    // casts to an undefined int.
+                    // If every size is 0, this sum is zero, and progress is reported as 100.
                     var totalDownloadSize = fileInfos.Select(fileInfo => fileInfo.Size).Sum();
                     // A one-element array so that the lambdas below can change the running total.
                     var totalBytesDownloaded = new[] {0};
@@ -67,7 +65,7 @@ namespace Torronix.Apis.Fido
                             totalBytesDownloaded[0] += fileInfo.Size;
                             // The cast truncates. For example, with 300 of 1000 bytes done this
                             // gives (int)30.0 = 30.
-                            var percentageProgress = (int) (totalBytesDownloaded[0] / (double) totalDownloadSize * 100);
+                            var percentageProgress = totalDownloadSize == 0 ? 100 : (int) (totalBytesDownloaded[0] / (double) totalDownloadSize * 100);
                             log.Info(
                                 $"Skipped file {fileId} as it is already present in file repository. Total progress so far = {percentageProgress}%");
                             observer.OnNext(percentageProgress);
@@ -89,7 +87,7 @@ namespace Torronix.Apis.Fido
 
                                     totalBytesDownloaded[0] += fileBytes.Length;
                                     downloadedFileSize += fileBytes.Length;
-                                    var percentageProgress = (int) (totalBytesDownloaded[0] / (double) totalDownloadSize * 100);
+                                    var percentageProgress = totalDownloadSize == 0 ? 100 : (int) (totalBytesDownloaded[0] / (double) totalDownloadSize * 100);
                                     log.Trace($"File {fileId}: Downloaded {downloadedFileSize} of {fileInfo.Size} bytes. Total progress so far = {percentageProgress}%.");
                                     observer.OnNext(percentageProgress);
                                 },
