@@ -39,7 +39,8 @@ namespace Torronix.Apis.Fido
 
         public List<string> ListFiles()
         {
-            return Directory.GetFiles(storageDirectory).Select(Path.GetFileName).ToList();
+            return Directory.GetFiles(string.IsNullOrEmpty(storageDirectory) ? "." : storageDirectory)
+                .Select(Path.GetFileName).ToList();
         }
 
         public void DeleteFile(List<string> fileIds)
