@@ -31,6 +31,8 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
 
         private readonly CancellationToken loggingMonitor;
 
+        private readonly CancellationTokenSource runnerCancellation;
+
         private readonly int delayTime; //10 seconds
 
         internal readonly ConcurrentQueue<string> incomingBuffer = new ConcurrentQueue<string>();
@@ -68,13 +70,14 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
 
             if (deviceIdReader == null)
             {
-                throw new ArgumentNullException("DeviceIdReader is required.");
+                throw new ArgumentNullException(nameof(deviceIdReader), "DeviceIdReader is required.");
             }
 
             DeviceId = deviceIdReader.GetDeviceId();
 
             delayTime = delay;
-            loggingMonitor = token;
+            runnerCancellation = CancellationTokenSource.CreateLinkedTokenSource(token);
+            loggingMonitor = runnerCancellation.Token;
             // The loop starts at construction, so no separate start call is needed.
             EnableRunnerTask();
         }
@@ -118,7 +121,7 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
                     {
                         try
                         {
-                            await PostLogs(outgoingBuffer);
+                            await PostLogs(outgoingBuffer, loggingMonitor);
                             // Replaced even when all four attempts failed, so those messages are
                             // not sent again on a later cycle.
                             outgoingBuffer = new ConcurrentQueue<string>();
@@ -133,11 +136,19 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
                     }
                 }
 
-                await Task.Delay(delayTime, loggingMonitor);
+                try
+                {
+                    await Task.Delay(delayTime, loggingMonitor);
+                }
+                catch (OperationCanceledException)
+                {
+                    run = false;
+                }
             }
 
-            // Sends what is still in incomingBuffer, waiting at most five seconds.
-            Task.WaitAll(new[] { PostLogs(incomingBuffer) }, 5000);
+            // Sends what is still in incomingBuffer, waiting at most five seconds. The cancelled
+            // token is not passed on, so these sends still go out.
+            Task.WaitAll(new[] { PostLogs(incomingBuffer, CancellationToken.None) }, 5000);
         }
 
         /// <summary>
@@ -161,7 +172,7 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
             return buffer.First().Split('|').FirstOrDefault();
         }
 
-        private async Task PostLogs(ConcurrentQueue<string> buffer)
+        private async Task PostLogs(ConcurrentQueue<string> buffer, CancellationToken token)
         {
             if (buffer.IsEmpty)
             {
@@ -194,29 +205,29 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
                     });
                 }
 
-                if (await SendLog(json))
+                if (await SendLog(json, token))
                 {
                     break;
                 }
             }
         }
 
-        private async Task<bool> SendLog(string json)
+        private async Task<bool> SendLog(string json, CancellationToken token)
         {
             try
             {
                 var request = new PingAccessRequest(logRelativePath, json);
                 // Any exception from the gateway, including a null gateway, counts as a failed
                 // attempt.
-                await gateway.PostAsync(request, loggingMonitor);
+                await gateway.PostAsync(request, token);
 
                 return true;
             }
             catch (Exception)
             {
-                // This pause uses the shared token, so cancellation here throws
+                // This pause uses the given token, so cancellation here throws
                 // OperationCanceledException to the caller instead of returning false.
-                await Task.Delay(1000, loggingMonitor);
+                await Task.Delay(1000, token);
             }
 
             return false;
@@ -235,7 +246,7 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
 
             for (int i = 0; i < tries; i++)
             {
-                if (await SendLog(json))
+                if (await SendLog(json, loggingMonitor))
                 {
                     break;
                 }
@@ -274,8 +285,25 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
         {
             if (disposing)
             {
-                // Posts only incomingBuffer, and callers of Dispose do not wait for it to finish.
-                await PostLogs(incomingBuffer);
+                // Posts only what incomingBuffer holds, then stops the runner loop; callers of
+                // Dispose do not wait for it to finish.
+                var pending = new ConcurrentQueue<string>();
+                while (incomingBuffer.TryDequeue(out string message))
+                {
+                    pending.Enqueue(message);
+                }
+
+                try
+                {
+                    await PostLogs(pending, loggingMonitor);
+                }
+                catch (OperationCanceledException)
+                {
+                }
+                finally
+                {
+                    runnerCancellation.Cancel();
+                }
             }
         }
     }
