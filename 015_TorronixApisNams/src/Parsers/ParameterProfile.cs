@@ -107,7 +107,7 @@ namespace Torronix.Apis.Nams.Parsers
                     // Unhandled types land here, and so does a null value, because no type pattern
                     // matches null.
                     default:
-                        throw new ArgumentException("value", $"{value}");
+                        throw new ArgumentException($"{value}", nameof(value));
                 }
             }
         }
@@ -153,7 +153,7 @@ namespace Torronix.Apis.Nams.Parsers
                         return new Domain.Parameters.Values.StringValue(strval.Text);
                     // A null or unknown service value throws here instead of returning null.
                     default:
-                        throw new ArgumentException("serviceValue", $"{serviceValue}");
+                        throw new ArgumentException($"{serviceValue}", nameof(serviceValue));
                 }
             }
         }
