@@ -143,7 +143,7 @@ namespace Torronix.Apis.Nams.Parsers
                         // Any OperationType outside the four cases stops the mapping with an
                         // exception naming the unknown value, rather than sending an unmapped
                         // action type.
-                        throw new ArgumentNullException("Type", $"{src.Type}");
+                        throw new ArgumentOutOfRangeException("Type", $"{src.Type}");
 
                 }
                 // Parameter keys are compared case-insensitively through ToLower, so "CampaignNo"
