@@ -135,7 +135,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.ApciOnline
             var innerException = Regex.Match(httpError, "\"(InnerException)\":[ ]*{(( |[^ \\}])*)");
 
             var additionalInformation = string.Empty;
-            if (innerException.Groups.Count == 4)
+            if (innerException.Success)
             {
                 var serializedInnerServerException = innerException.Groups[2].Value;
                 httpError = httpError.Replace("{" + innerException.Groups[2].Value + "}", "null");
