@@ -13,6 +13,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
     internal sealed class ArchitectureDetectorAdapter : AdapterBase<IArchitectureDetectorAdapter>, IArchitectureDetectorAdapter
     {
         private bool alreadyDisposed;
+        private IDisposable completedSubscription;
         private readonly ILog log;
         private IArchitectureRequest ArchitectureRequest { get; }
         internal ArchitectureDetectorAdapter(IArchitectureRequest architectureRequest, ISubject<IResponse> subject, ILog log) : base(subject)
@@ -27,7 +28,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
             log.Trace("Entering");
             // The subscription is made before the request starts so a completion raised during the
             // call is not missed.
-            Observable.FromEventPattern<ArchitectureRequestAsyncCompletedEvent, IArchitectureRequestAsyncCompletedArgs>(
+            completedSubscription?.Dispose();
+            completedSubscription = Observable.FromEventPattern<ArchitectureRequestAsyncCompletedEvent, IArchitectureRequestAsyncCompletedArgs>(
                 h => ArchitectureRequest.AsyncOpCompleted += h, h => ArchitectureRequest.AsyncOpCompleted -= h)
                       .Subscribe(x =>
                                  {
@@ -86,6 +88,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
             }
 
             alreadyDisposed = true;
+            completedSubscription?.Dispose();
             // Dispose base class objects
             base.Dispose(true);
             log.Trace("Leaving");
