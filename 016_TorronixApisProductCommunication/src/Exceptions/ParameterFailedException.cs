@@ -61,8 +61,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions
 
         /// <summary>
         /// Tea2 ids map straight to a MidId. Tea2Plus ids are looked up by physical address and
-        /// give null when no source node matches. Any other type throws. A Tea2Plus id with an
-        /// empty source list also throws.
+        /// give null when no source node matches, as with an empty source list. Any other type
+        /// throws.
         /// </summary>
         protected NodeId GetNodeId(INodeId apciNode)
         {
@@ -71,7 +71,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions
                 return new MidId(tea2Node.Mid.ToString());
             }
 
-            if (apciNode is ITea2PlusNodeId apciTea2PlusNode && this.sourceNodes.Any())
+            if (apciNode is ITea2PlusNodeId apciTea2PlusNode)
             {
                 return this.sourceNodes.FirstOrDefault(node => node.PhysicalAddress == apciTea2PlusNode.PhysicalAddress)?.NodeId;
             }

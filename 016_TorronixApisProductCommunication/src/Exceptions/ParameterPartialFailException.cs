@@ -21,8 +21,15 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Exceptions
             : base(message, ex, sourceNodes, ex.OkNodes)
         {
             // Failed node ids are resolved here, after the base constructor has stored the source
-            // nodes. Two ids that resolve to null, or to the same node, make ToDictionary throw.
-            this.NodeException = ex.FailedNodes.ToDictionary(pair => GetNodeId(pair.Key), pair => pair.Value.GetRootException());
+            // nodes. Ids that resolve to null are skipped, and only the first id resolving to a node is kept.
+            this.NodeException = new Dictionary<NodeId, Exception>();
+            foreach (var pair in ex.FailedNodes)
+            {
+                if (GetNodeId(pair.Key) is NodeId nodeId && !this.NodeException.ContainsKey(nodeId))
+                {
+                    this.NodeException.Add(nodeId, pair.Value.GetRootException());
+                }
+            }
         }
     }
 }
