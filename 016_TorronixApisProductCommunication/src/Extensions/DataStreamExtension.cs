@@ -32,7 +32,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Extensions
                     // waiting-for-execution response.
                     return new BehaviorSubject<IResponse>(new WaitingForExecutionResponse());
                 default:
-                    throw new ArgumentException(nameof(metadata), $"The parameter data stream was of an unknown type {metadata.DataStreamOption}");
+                    throw new ArgumentException($"The parameter data stream was of an unknown type {metadata.DataStreamOption}", nameof(metadata));
             }
         }
     }
