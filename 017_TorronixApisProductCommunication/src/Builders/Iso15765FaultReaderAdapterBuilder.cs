@@ -19,7 +19,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
     sealed class Iso15765FaultReaderAdapterBuilder : AdapterBuilderBase, IFaultReaderAdapterBuilder
     {
         private List<Node> nodesList = new List<Node>();
-        private List<NodeId> nodes;
+        private List<NodeId> nodes = new List<NodeId>();
         private bool includeExtendedData;
         private FaultReaderFilter faultReaderFilter;
 
@@ -74,8 +74,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
                 {
                     if (result is Iso15765NodeReaderResponse iso15765NodeReaderResponse)
                     {
-                        // Requires WithNodeIds to have been called first, or nodes is null and
-                        // this throws. An empty id list accepts every node reported.
+                        // Without WithNodeIds the id list stays empty. An empty id list accepts
+                        // every node reported.
                         var subset = this.nodes.Any()
                             ? iso15765NodeReaderResponse.NodeResults.Where(n => this.nodes.Contains(n.NodeId))
                             : iso15765NodeReaderResponse.NodeResults;
