@@ -126,8 +126,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
                 () =>
                 {
                     // If the subject completes without ever delivering a result, the list is still
-                    // null and this line throws.
-                    Log.Trace($"Received parameters:{parameters.Count}");
+                    // null and a count of zero is logged.
+                    Log.Trace($"Received parameters:{parameters?.Count ?? 0}");
                 });
             return this;
         }
