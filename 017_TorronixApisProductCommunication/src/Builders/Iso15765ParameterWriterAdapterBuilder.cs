@@ -25,7 +25,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
     internal class Iso15765ParameterWriterAdapterBuilder : AdapterBuilderBase, IParameterWriterAdapterBuilder
     {
         /// <summary>
-        /// Keeps the last error from any parameter reader stream so Build can rethrow it.
+        /// Keeps the last error from any node or parameter reader stream so Build can rethrow it.
         /// </summary>
         private Exception parameterReaderException;
         private Dictionary<Node, List<Parameter>> nodeWithParametersToUpdate;
@@ -97,13 +97,14 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
                 {
                     if (result is Iso15765NodeReaderResponse nodeReaderResponse)
                     {
-                        // Node responses are appended. Errors from this stream are ignored, unlike
+                        // Node responses are appended. Errors from this stream are kept, like
                         // errors from the parameter streams.
                         nodes.AddRange(nodeReaderResponse?.NodeResults);
                     }
                 },
                 error =>
                 {
+                    parameterReaderException = error;
                 },
                 () =>
                 {

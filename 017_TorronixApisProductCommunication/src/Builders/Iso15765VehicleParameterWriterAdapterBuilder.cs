@@ -19,7 +19,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
     internal class Iso15765VehicleParameterWriterAdapterBuilder : AdapterBuilderBase, IParameterWriterAdapterBuilder
     {
         /// <summary>
-        /// Keeps the last error from the parameter reader stream so Build can rethrow it.
+        /// Keeps the last error from the node or parameter reader stream so Build can rethrow it.
         /// </summary>
         private Exception parameterReaderException;
         private IParameterResults parameterResults;
@@ -69,6 +69,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Builders
                 },
                 error =>
                 {
+                    parameterReaderException = error;
                 },
                 () =>
                 {
