@@ -278,7 +278,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
             // Hardware entries are kept when they have a part number or a non-default module type,
             // so a typed entry with no part number still becomes a module.
             return node.Identification.HardwareComponents != null ? ((Tea2PlusHardwareComponents)node.Identification.HardwareComponents).Components
-                .Where(x => !string.IsNullOrWhiteSpace(x.PartNumber) || (!x.ModuleType.Equals(default(Tea2ModuleType)))).Select(hardwareComponent =>
+                .Where(x => !string.IsNullOrWhiteSpace(x.PartNumber) || (!x.ModuleType.Equals(default(Tea2PlusModuleType)))).Select(hardwareComponent =>
                     new Tea2PlusHardwareModule(hardwareComponent.ModuleType.Cast(), hardwareComponent.PartNumber, hardwareComponent.SerialNumber)).ToList() : new List<Tea2PlusHardwareModule>();
         }
 
