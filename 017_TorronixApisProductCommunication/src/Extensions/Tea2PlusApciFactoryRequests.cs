@@ -451,7 +451,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
                 IFaultClearing request = ArchitectureAnalyzer.DetectFactory(apciPlusConnection).CreateFaultClearing();
                 request.Connection = apciPlusConnection;
                 // Only the first node is cleared. An empty list passes null to SetNode.
-                request.SetNode(ConvertToApciNode(nodes.FirstOrDefault()));
+                request.SetNode(nodes.FirstOrDefault() is { } firstNode ? ConvertToApciNode(firstNode) : null);
 
                 Log.Trace();
 
