@@ -177,6 +177,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                         if (eventArgs.IsCancelled)
                         {
                             this.CompleteWithCancel();
+                            return;
                         }
 
                         // A download exception takes precedence over the per-unit results. The
@@ -299,6 +300,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
             var result = new Iso15765EswProgrammerCompletedResponse(nodeNameId, true);
 
             this.OnNext(result);
+            this.OnCompleted();
         }
 
         /// <summary>
