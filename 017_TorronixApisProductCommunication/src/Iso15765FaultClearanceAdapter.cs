@@ -23,6 +23,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
     internal class Iso15765FaultClearanceAdapter : AdapterBase<IFaultClearanceAdapter>, IFaultClearanceAdapter
     {
         private readonly ILog log;
+        private IDisposable progressSubscription;
+        private IDisposable completedSubscription;
 
         internal Iso15765FaultClearanceAdapter(ILog log, IFaultClearing request, Guid identifier, Guid correlationId, ProgressStatus progress)
             : base(new Subject<IResponse>(), progress, null)
@@ -40,8 +42,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         #region SetupSubscriptions
         private void SetupSubscriptions()
         {
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
             // Forwards progress events from the request; no fault data travels on this stream.
-            Observable.FromEventPattern<FaultClearingProgressChangedEvent, IFaultClearingProgressChangedArgs>
+            progressSubscription = Observable.FromEventPattern<FaultClearingProgressChangedEvent, IFaultClearingProgressChangedArgs>
                 (
                     h => FaultClearingRequest.ProgressChanged += h,
                     h => FaultClearingRequest.ProgressChanged -= h
@@ -58,13 +62,15 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                     OnError(x);
                 });
 
-            Observable.FromEventPattern<FaultClearingAsyncCompletedEvent, IFaultClearingAsyncCompletedArgs>
+            completedSubscription = Observable.FromEventPattern<FaultClearingAsyncCompletedEvent, IFaultClearingAsyncCompletedArgs>
                 (
                     h => FaultClearingRequest.AsyncOpCompleted += h,
                     h => FaultClearingRequest.AsyncOpCompleted -= h
                 )
                 .Subscribe(x =>
                 {
+                    progressSubscription?.Dispose();
+                    completedSubscription?.Dispose();
                     // A completion event that carries an error ends the stream with OnError
                     // instead of OnCompleted, so observers get exactly one terminal notification
                     // from it.
