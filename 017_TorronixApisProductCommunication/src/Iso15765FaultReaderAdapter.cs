@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -33,6 +34,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         private readonly ILog log;
         private bool alreadyDisposed;
         private readonly List<Node> nodes;
+        private readonly CompositeDisposable requestSubscriptions = new CompositeDisposable();
 
         /// <summary>
         /// Creates a new instance of <see cref="Iso15765FaultReaderAdapter"/>
@@ -101,7 +103,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
         private void SetupSubscriptions()
         {
-            Observable.FromEventPattern<FaultRequestProgressChangedEvent, IFaultRequestProgressChangedArgs>
+            requestSubscriptions.Add(Observable.FromEventPattern<FaultRequestProgressChangedEvent, IFaultRequestProgressChangedArgs>
                 (
                     h => FaultRequest.ProgressChanged += h,
                     h => FaultRequest.ProgressChanged -= h
@@ -138,9 +140,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 {
                     log.Warn($"Received error event: {x}");
                     OnError(x);
-                });
+                }));
 
-            Observable.FromEventPattern<FaultRequestAsyncCompletedEvent, IFaultRequestAsyncCompletedArgs>
+            requestSubscriptions.Add(Observable.FromEventPattern<FaultRequestAsyncCompletedEvent, IFaultRequestAsyncCompletedArgs>
                 (
                     h => FaultRequest.AsyncOpCompleted += h,
                     h => FaultRequest.AsyncOpCompleted -= h
@@ -161,7 +163,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 {
                     log.Warn($"Received error event: {x}");
                     OnError(x);
-                });
+                }));
         }
 
         /// <summary>
@@ -264,6 +266,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 return;
 
             alreadyDisposed = true;
+            requestSubscriptions.Dispose();
             // The base is always disposed with true, whatever value this method received.
             base.Dispose(true);
             log.Trace("Leaving");
