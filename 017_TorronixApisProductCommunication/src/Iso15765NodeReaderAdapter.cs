@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -39,6 +40,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         private readonly List<Node> nodes;
         private INodeRequest nodeRequest;
         private readonly ICache cache;
+        private readonly CompositeDisposable subscriptions = new CompositeDisposable();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Iso15765NodeReaderAdapter"/> class.
@@ -149,7 +151,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         private void SetupSubscriptions()
         {
             // Subscribes to callback created by Tea2Plus
-            Observable
+            subscriptions.Add(Observable
                 .FromEventPattern<NodeRequestProgressChangedEvent, INodeRequestProgressChangedArgs>(
                     h => nodeRequest.ProgressChanged += h,
                     h => nodeRequest.ProgressChanged -= h)
@@ -206,10 +208,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                     {
                         this.log.Error($"Received error event: {x}");
                         this.OnError(x);
-                    });
+                    }));
 
             // Subscribes to callback created by Tea2Plus
-            Observable
+            subscriptions.Add(Observable
                 .FromEventPattern<NodeRequestAsyncCompletedEvent, INodeRequestAsyncCompletedArgs>(
                     h => nodeRequest.AsyncOpCompleted += h,
                     h => nodeRequest.AsyncOpCompleted -= h)
@@ -241,7 +243,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                     {
                         this.log.Error($"Received error event: {x}");
                         this.OnError(x);
-                    });
+                    }));
         }
 
         private void AddNodesFromCompletedAndOnNext(List<Node> completedNodes)
@@ -381,6 +383,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
             alreadyDisposed = true;
 
+            subscriptions.Dispose();
             base.Dispose(true);
             log.Trace(LogMessage.LEAVING);
         }
