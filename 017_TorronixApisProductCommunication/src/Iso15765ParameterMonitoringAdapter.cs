@@ -39,7 +39,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
         private readonly CancellationToken stopObservable;
 
-        private readonly IDisposable disposeStopObservable;
+        private IDisposable disposeStopObservable;
 
 
         internal Iso15765ParameterMonitoringAdapter(ILog log, IParameterMonitoring request,
@@ -104,7 +104,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         private void SetupStopSubscription()
         {
             // The callback runs synchronously inside this call if the token is already cancelled.
-            stopObservable.Register(() =>
+            disposeStopObservable = stopObservable.Register(() =>
             {
                 try
                 {
