@@ -26,6 +26,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
     {
         private readonly ILog log;
         private bool alreadyDisposed;
+        private IDisposable progressSubscription;
+        private IDisposable completedSubscription;
 
         private IParameterUpdate ParameterRequest { get; }
 
@@ -86,7 +88,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
         private void SetupSubscriptions()
         {
-            Observable.FromEventPattern<ParameterUpdateProgressChangedEvent, IParameterUpdateProgressChangedArgs>(
+            DisposeSubscriptions();
+            progressSubscription = Observable.FromEventPattern<ParameterUpdateProgressChangedEvent, IParameterUpdateProgressChangedArgs>(
                 h => ParameterRequest.ProgressChanged += h,
                 h => ParameterRequest.ProgressChanged -= h)
                 .Subscribe(x =>
@@ -99,7 +102,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                     }
                 }, x => OnError(x));
 
-            Observable.FromEventPattern<ParameterUpdateAsyncCompletedEvent, IParameterUpdateAsyncCompletedArgs>(
+            completedSubscription = Observable.FromEventPattern<ParameterUpdateAsyncCompletedEvent, IParameterUpdateAsyncCompletedArgs>(
                 h => ParameterRequest.AsyncOpCompleted += h,
                 h => ParameterRequest.AsyncOpCompleted -= h)
                 .Subscribe(x =>
@@ -165,6 +168,15 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         private void OperationCompleted()
         {
             OnCompleted();
+            DisposeSubscriptions();
+        }
+
+        private void DisposeSubscriptions()
+        {
+            progressSubscription?.Dispose();
+            progressSubscription = null;
+            completedSubscription?.Dispose();
+            completedSubscription = null;
         }
 
         protected override void Dispose(bool isCallerDisposeMethod)
@@ -177,6 +189,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
             alreadyDisposed = true;
 
+            DisposeSubscriptions();
             base.Dispose(true);
         }
     }
