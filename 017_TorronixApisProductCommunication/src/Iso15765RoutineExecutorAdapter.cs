@@ -2,6 +2,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 {
     using System;
     using System.Linq;
+    using System.Reactive.Disposables;
     using System.Reactive.Linq;
     using System.Reactive.Subjects;
     using System.Threading;
@@ -34,6 +35,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         private readonly CancellationTokenSource cancelationSource;
         private readonly CancellationToken cancelationToken;
         private readonly IDisposable disposeObservable;
+        private readonly CompositeDisposable subscriptions = new CompositeDisposable();
 
         private readonly ISetApciParametersService apciParametersService;
 
@@ -67,6 +69,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
             // OnCompleted, so finishing the stream also triggers the stop callback.
             this.cancelationToken = cancelationSource.Token;
             this.apciParametersService = apciParametersService;
+            this.disposeObservable = this.subscriptions;
         }
 
         /// <summary>Execute the command.</summary>
@@ -78,6 +81,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
             // Handlers are attached before the request is started, so a completion event raised
             // during or right after ExecuteAsync is not missed.
             this.SetupSubscriptions();
+            this.subscriptions.Add(cancelToken.Register(() => this.cancelationSource.Cancel()));
 
             try
             {
@@ -100,7 +104,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
             // This is registered before the request starts, so a stop reaches the routine run in
             // every later phase. If the token is already cancelled, Register runs the callback at
             // once on this thread.
-            this.cancelationToken.Register(() =>
+            this.subscriptions.Add(this.cancelationToken.Register(() =>
             {
                 try
                 {
@@ -112,7 +116,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                     log.Error("APCI return Error on IOnVehicleTestRun Stop call");
                     this.OnCompleted();
                 }
-            });
+            }));
 
             this.SubscribeToTestRequest();
             this.SubscribeToTestRun();
@@ -120,7 +124,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
         private void SubscribeToTestRun()
         {
-            Observable.FromEventPattern<TestRunAsyncCompletedEvent, ITestRunAsyncCompletedArgs>(
+            this.subscriptions.Add(Observable.FromEventPattern<TestRunAsyncCompletedEvent, ITestRunAsyncCompletedArgs>(
                 handler => this.routineRun.AsyncOpCompleted += handler,
                 handler => this.routineRun.AsyncOpCompleted -= handler)
                     .Subscribe(
@@ -174,9 +178,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 log.Trace($"[{LoggingRules.TraceError}] {nameof(Iso15765RoutineExecutorAdapter)} Error");
                 log.Error($"Received error event: {x}");
                 this.OnError(x);
-            });
+            }));
 
-            Observable.FromEventPattern<TestRunProgressChangedEvent, ITestRunProgressChangedArgs>(
+            this.subscriptions.Add(Observable.FromEventPattern<TestRunProgressChangedEvent, ITestRunProgressChangedArgs>(
                 handler => this.routineRun.ProgressChanged += handler,
                 handler => this.routineRun.ProgressChanged -= handler)
                     .Subscribe(
@@ -202,12 +206,12 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
             {
                 log.Error($"Received error event: {x}");
                 this.OnError(x);
-            });
+            }));
         }
 
         private void SubscribeToTestRequest()
         {
-            Observable.FromEventPattern<TestRequestAsyncCompletedEvent, ITestRequestAsyncCompletedArgs>(
+            this.subscriptions.Add(Observable.FromEventPattern<TestRequestAsyncCompletedEvent, ITestRequestAsyncCompletedArgs>(
                 handler => this.routineRequest.AsyncOpCompleted += handler,
                 handler => this.routineRequest.AsyncOpCompleted -= handler)
                     .Subscribe(
@@ -235,7 +239,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                         log.Trace($"[{LoggingRules.TraceError}] {nameof(Iso15765RoutineExecutorAdapter)} Error");
                         log.Error("APCI return Error on completed event");
                         this.OnError(ApciConverterExtensions.GetExceptionFromApciError(x));
-                    });
+                    }));
         }
 
         private void ExecuteTestRun(IOnVehicleTestDefinition test)
