@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -21,6 +22,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
     {
         private readonly ILog log;
 
+        private readonly CompositeDisposable subscriptions = new CompositeDisposable();
+
         private IVehicleFaultClearing VehicleFaultClearingRequest { get; }
 
         public Protocols Protocol => Protocols.Iso15765;
@@ -40,7 +43,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         /// </summary>
         private void SetupSubscriptions()
         {
-            Observable.FromEventPattern<VehicleFaultClearingProgressChangedEvent, IVehicleFaultClearingProgressChangedArgs>(
+            subscriptions.Add(Observable.FromEventPattern<VehicleFaultClearingProgressChangedEvent, IVehicleFaultClearingProgressChangedArgs>(
                 handler => VehicleFaultClearingRequest.ProgressChanged += handler, handler => VehicleFaultClearingRequest.ProgressChanged -= handler)
                 .Subscribe(x =>
                 {
@@ -53,9 +56,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 {
                     this.log.Error($"Received error event: {x}");
                     OnError(x);
-                });
+                }));
 
-            Observable.FromEventPattern<VehicleFaultClearingAsyncCompletedEvent, IVehicleFaultClearingAsyncCompletedArgs>(
+            subscriptions.Add(Observable.FromEventPattern<VehicleFaultClearingAsyncCompletedEvent, IVehicleFaultClearingAsyncCompletedArgs>(
                 handler => VehicleFaultClearingRequest.AsyncOpCompleted += handler, handler => VehicleFaultClearingRequest.AsyncOpCompleted -= handler).
                 Subscribe(x =>
                 {
@@ -66,17 +69,19 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                         this.log.Trace($"[{LoggingRules.DebugHigh}] Iso15765VehicleFaultClearanceAdapter Error");
                         this.log.Error("APCI return Error on completed event");
                         OnError(x.EventArgs.Error.GetExceptionFromApciError());
+                        subscriptions.Dispose();
                         return;
                     }
 
                     this.log.Trace($"[{LoggingRules.DebugHigh}] Iso15765VehicleFaultClearanceAdapter");
                     OnCompleted();
+                    subscriptions.Dispose();
                 },
                 x =>
                 {
                     this.log.Error($"Received error event: {x}");
                     OnError(x);
-                });
+                }));
         }
 
         public IObservable<IResponse> ExecuteAsync(CancellationToken cancelToken = default, System.Reactive.Concurrency.IScheduler subscribeOnScheduler = null)
@@ -94,6 +99,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
             {
                 this.log.Trace($"[{LoggingRules.DebugHigh}] Iso15765VehicleFaultClearanceAdapter");
                 OnError(ex.GetExceptionFromApciError());
+                subscriptions.Dispose();
             }
 
             // The observable is returned after the request has started; events raised before the
