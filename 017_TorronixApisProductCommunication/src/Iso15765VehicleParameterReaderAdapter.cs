@@ -30,6 +30,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
     {
         private bool alreadyDisposed;
 
+        private IDisposable progressSubscription;
+
+        private IDisposable completedSubscription;
+
         private readonly ILog log;
 
         private readonly ISubject<IParameterResults> apciSubject;
@@ -94,7 +98,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
         private void SetupSubscriptions()
         {
-            Observable
+            progressSubscription = Observable
                 .FromEventPattern<ParameterRequestProgressChangedEvent, IParameterRequestProgressChangedArgs>(
                     handler => parameterRequest.ProgressChanged += handler,
                     handler => parameterRequest.ProgressChanged -= handler).
@@ -122,7 +126,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 },
                     x => OnError(x));
 
-            Observable
+            completedSubscription = Observable
                 .FromEventPattern<ParameterRequestAsyncCompletedEvent, IParameterRequestAsyncCompletedArgs>(
                     handler => parameterRequest.AsyncOpCompleted += handler,
                     handler => parameterRequest.AsyncOpCompleted -= handler).
@@ -192,6 +196,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
 
         private void OperationCompleted()
         {
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
             OnCompleted();
         }
 
@@ -202,6 +208,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 return;
 
             alreadyDisposed = true;
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
             base.Dispose(true);
         }
     }
