@@ -162,13 +162,14 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         }
 
         /// <summary>
-        /// A null or empty error list emits nothing, and in that case the invalid parameters passed
-        /// at construction are not sent either.
+        /// A null or empty error list emits no device errors; the invalid parameters passed at
+        /// construction are still sent.
         /// </summary>
         private void HandleResultErrors(IEnumerable<ParameterException> errors)
         {
             if (errors == null)
             {
+                this.SendParameterErrorResponse();
                 return;
             }
 
@@ -180,9 +181,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 {
                     this.OnNext(new ParameterErrorResponse(item.ParameterId.Code, item));
                 }
-
-                this.SendParameterErrorResponse();
             }
+
+            this.SendParameterErrorResponse();
         }
 
         private void SendParameterErrorResponse()
