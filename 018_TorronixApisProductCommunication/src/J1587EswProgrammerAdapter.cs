@@ -158,11 +158,12 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                         var args = eventPattern.EventArgs;
                         this.log.Trace($"Apci software download Completed: {args}");
 
-                        // A cancel emits the cancelled response but does not return: exception and
-                        // result checks still run, and they may then complete or fail the stream.
+                        // A cancel emits the cancelled response and returns: exception and result
+                        // checks are not run.
                         if (args.IsCancelled)
                         {
                             this.CompleteWithCancel();
+                            return;
                         }
 
                         if (args.Exception != null)
@@ -285,9 +286,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         {
             this.log.Trace($"[{LoggingRules.PerfEnd}] {nameof(J1587EswProgrammerAdapter)} completed with cancel for mid {this.midId}");
 
-            // Parameter results are null on cancel, and the stream is not completed here.
+            // Parameter results are null on cancel.
             var completeResponse = new J1587EswProgrammerCompletedResponse(this.midId, null, true);
             this.OnNext(completeResponse);
+            this.OnCompleted();
         }
 
         /// <summary>
