@@ -3,6 +3,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
     using System;
     using System.Reactive;
     using System.Reactive.Concurrency;
+    using System.Reactive.Disposables;
     using System.Reactive.Linq;
     using System.Reactive.Subjects;
     using System.Threading;
@@ -32,6 +33,11 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         /// The fault clearing request.
         /// </summary>
         private readonly IFaultClearing faultClearingRequest;
+
+        /// <summary>
+        /// The current event subscriptions on the request.
+        /// </summary>
+        private readonly SerialDisposable subscriptions = new SerialDisposable();
         
         /// <summary>
         /// Initializes a new instance of the <see cref="J1587FaultClearanceAdapter"/> class.
@@ -64,9 +70,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         /// </summary>
         private void SetupSubscriptions()
         {
-            // The subscription handles are not stored, so these handlers stay attached to the
-            // request for as long as it lives and are added again on every ExecuteAsync call.
-            Observable.FromEventPattern<FaultClearingProgressChangedEvent, IFaultClearingProgressChangedArgs>(
+            // The subscription handles are stored and replace those of any earlier ExecuteAsync call;
+            // they are released when the request completes.
+            var progressSubscription = Observable.FromEventPattern<FaultClearingProgressChangedEvent, IFaultClearingProgressChangedArgs>(
                     h => this.faultClearingRequest.ProgressChanged += h,
                     h => this.faultClearingRequest.ProgressChanged -= h)
                 .Subscribe(x =>
@@ -83,11 +89,13 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                     this.OnError(x);
                 });
 
-            Observable.FromEventPattern<FaultClearingAsyncCompletedEvent, IFaultClearingAsyncCompletedArgs>(
+            var completedSubscription = Observable.FromEventPattern<FaultClearingAsyncCompletedEvent, IFaultClearingAsyncCompletedArgs>(
                     h => this.faultClearingRequest.AsyncOpCompleted += h,
                     h => this.faultClearingRequest.AsyncOpCompleted -= h)
                 .Subscribe(x =>
                 {
+                    this.subscriptions.Disposable = null;
+
                     // An error on completion fails the stream; otherwise the stream completes with
                     // no value pushed, so callers see only completion.
                     if (x.EventArgs.Error != null)
@@ -107,6 +115,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                     this.log.Error($"Received error event: {x}");
                     this.OnError(x);
                 });
+
+            this.subscriptions.Disposable = new CompositeDisposable(progressSubscription, completedSubscription);
         }
 
         /// <summary>
@@ -132,6 +142,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
             }
             catch (Exception ex)
             {
+                this.subscriptions.Disposable = null;
                 this.OnError(ex.GetExceptionFromApciError());
                 this.log.Trace($"[{LoggingRules.PerfEnd}] {nameof(J1587FaultClearanceAdapter)}");
             }
