@@ -47,6 +47,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         private readonly List<Node> nodes;
 
+        private IDisposable progressSubscription;
+
+        private IDisposable completedSubscription;
+
         /// <summary>
         /// Gets the Protocol.
         /// </summary>
@@ -134,7 +138,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         private void SetupSubscriptions()
         {
-            Observable
+            this.DisposeSubscriptions();
+            this.progressSubscription = Observable
                 .FromEventPattern<FaultRequestProgressChangedEvent, IFaultRequestProgressChangedArgs>(
                     h => this.faultRequest.ProgressChanged += h,
                     h => this.faultRequest.ProgressChanged -= h)
@@ -185,7 +190,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                             this.OnError(x);
                         });
 
-            Observable
+            this.completedSubscription = Observable
                 .FromEventPattern<FaultRequestAsyncCompletedEvent, IFaultRequestAsyncCompletedArgs>(
                     h => this.faultRequest.AsyncOpCompleted += h,
                     h => this.faultRequest.AsyncOpCompleted -= h)
@@ -206,12 +211,22 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                                 this.log.Trace($"[{LoggingRules.Functions}] J1587FaultReaderAdapter");
                                 this.OnCompleted();
                             }
+
+                            this.DisposeSubscriptions();
                         },
                     x =>
                         {
                             this.log.Error($"Received error event: {x}");
                             this.OnError(x);
                         });
+        }
+
+        private void DisposeSubscriptions()
+        {
+            this.progressSubscription?.Dispose();
+            this.completedSubscription?.Dispose();
+            this.progressSubscription = null;
+            this.completedSubscription = null;
         }
 
         private List<Fault> GetFaultResults(IList<IFault> apciFaults)
@@ -405,6 +420,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
             }
 
             this.alreadyDisposed = true;
+
+            this.DisposeSubscriptions();
 
             base.Dispose(true);
 
