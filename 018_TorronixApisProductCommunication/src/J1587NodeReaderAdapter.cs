@@ -37,6 +37,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 		private readonly IEnumerable<NodeId> filter;
 		private readonly bool forcedReadOut;
 		private readonly List<Node> nodes;
+		private IDisposable progressSubscription;
+		private IDisposable completedSubscription;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="J1587NodeReaderAdapter"/> class.
@@ -133,7 +135,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
 		private void SetupSubscriptions()
 		{
-			Observable.FromEventPattern<NodeRequestProgressChangedEvent, INodeRequestProgressChangedArgs>(
+			progressSubscription?.Dispose();
+			completedSubscription?.Dispose();
+
+			progressSubscription = Observable.FromEventPattern<NodeRequestProgressChangedEvent, INodeRequestProgressChangedArgs>(
 				h => nodeRequest.ProgressChanged += h,
 					h => nodeRequest.ProgressChanged -= h)
 				.Subscribe(x =>
@@ -173,7 +178,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 					OnError(x);
 				});
 
-			Observable.FromEventPattern<NodeRequestAsyncCompletedEvent, INodeRequestAsyncCompletedArgs>(
+			completedSubscription = Observable.FromEventPattern<NodeRequestAsyncCompletedEvent, INodeRequestAsyncCompletedArgs>(
 				h => nodeRequest.AsyncOpCompleted += h,
 					h => nodeRequest.AsyncOpCompleted -= h)
 				.Subscribe(x =>
@@ -317,6 +322,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 			}
 
 			alreadyDisposed = true;
+			progressSubscription?.Dispose();
+			completedSubscription?.Dispose();
 
 			// Guarded by alreadyDisposed, so repeated Dispose calls release the base resources
 			// only once.
