@@ -32,6 +32,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         private readonly ISubject<IParameterResults> apciSubject;
         private readonly Node node;
         private readonly IParameterRequest ParameterRequest;
+        private IDisposable progressSubscription;
+        private IDisposable completedSubscription;
 
         /// <summary>
         ///     Gets the protocol for this adapter.
@@ -111,12 +113,14 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         /// <summary>
         /// Wires the request's progress and completion events to this adapter's stream. It is
-        /// called once per ExecuteAsync, so each call adds a new pair of handlers.
+        /// called once per ExecuteAsync, so each call replaces the previous pair of handlers.
         /// </summary>
         private void SetupSubscriptions()
         {
+            DisposeSubscriptions();
+
             // ParameterRequest event handlers for progress changes.
-            Observable.FromEventPattern<ParameterRequestProgressChangedEvent, IParameterRequestProgressChangedArgs>(
+            progressSubscription = Observable.FromEventPattern<ParameterRequestProgressChangedEvent, IParameterRequestProgressChangedArgs>(
                 h => ParameterRequest.ProgressChanged += h,
                 h => ParameterRequest.ProgressChanged -= h).Subscribe(x =>
             {
@@ -149,16 +153,17 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
             }, x => OnError(x));
 
             // ParameterRequest event handlers for the asynchronous completion
-            Observable.FromEventPattern<ParameterRequestAsyncCompletedEvent, IParameterRequestAsyncCompletedArgs>(
+            completedSubscription = Observable.FromEventPattern<ParameterRequestAsyncCompletedEvent, IParameterRequestAsyncCompletedArgs>(
                 h => ParameterRequest.AsyncOpCompleted += h,
                 h => ParameterRequest.AsyncOpCompleted -= h).Subscribe(x =>
                 {
-                    // An error on completion ends the stream with an error. apciSubject is then
-                    // neither fed nor completed, and no parameter error responses are emitted.
+                    // An error on completion ends the stream and apciSubject with an error, and no
+                    // parameter error responses are emitted.
                     if (x.EventArgs.Error != null)
                     {
                         log.Error($"APCI return Error on completed event on node [{node.NodeId}]", @"D:\agents\buildagent01.2\_work\50\s\CSDK\ProductCommunication\Adapter\Torronix.Apis.ProductCommunication.Adapter.J1587\J1587ParameterReaderAdapter.cs", @"SetupSubscriptions", 110);
                         log.Trace($@"[{LoggingRules.Completed}] {nameof(J1587ParameterReaderAdapter)} Error", @"D:\agents\buildagent01.2\_work\50\s\CSDK\ProductCommunication\Adapter\Torronix.Apis.ProductCommunication.Adapter.J1587\J1587ParameterReaderAdapter.cs", @"SetupSubscriptions", 111);
+                        apciSubject?.OnError(x.EventArgs.Error.GetExceptionFromApciError());
                         OnError(x.EventArgs.Error.GetExceptionFromApciError());
                         return;
                     }
@@ -205,7 +210,16 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         private void OperationCompleted()
         {
+            DisposeSubscriptions();
             OnCompleted();
+        }
+
+        private void DisposeSubscriptions()
+        {
+            progressSubscription?.Dispose();
+            progressSubscription = null;
+            completedSubscription?.Dispose();
+            completedSubscription = null;
         }
 
         /// <summary>
@@ -220,6 +234,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                 return;
             }
             alreadyDisposed = true; //prevents disposing more than once.  Can easily happen b/c some methods can be called multiple times
+            DisposeSubscriptions();
             base.Dispose(true);
         }
     }
