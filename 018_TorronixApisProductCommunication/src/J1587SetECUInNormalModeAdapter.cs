@@ -1,6 +1,7 @@
 using System;
 using System.Reactive;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -27,6 +28,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
     {
         private readonly ILog log;
         private bool alreadyDisposed;
+        private readonly CompositeDisposable subscriptions = new CompositeDisposable();
 
         private ISetEcuNormalMode Request { get; }
 
@@ -88,7 +90,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         private void SetupSubscriptions()
         {
-            Observable.FromEventPattern<SetEcuNormalModeProgressChangedEvent, ISetEcuNormalModeProgressChangedArgs>(
+            this.subscriptions.Add(Observable.FromEventPattern<SetEcuNormalModeProgressChangedEvent, ISetEcuNormalModeProgressChangedArgs>(
                     h => this.Request.ProgressChanged += h,
                     h => this.Request.ProgressChanged -= h)
                 .Subscribe(
@@ -104,9 +106,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                     {
                         this.log.Error($"Recieved error event. {x}");
                         this.OnError(x);
-                    });
+                    }));
 
-            Observable.FromEventPattern<SetEcuNormalModeAsyncCompletedEvent, ISetEcuNormalModeAsyncCompletedArgs>(
+            this.subscriptions.Add(Observable.FromEventPattern<SetEcuNormalModeAsyncCompletedEvent, ISetEcuNormalModeAsyncCompletedArgs>(
                     h => this.Request.AsyncOpCompleted += h,
                     h => this.Request.AsyncOpCompleted -= h)
                 .Subscribe(
@@ -119,6 +121,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                             this.log.Error("Apci returned error on completed event");
                             this.log.Trace($"[{LoggingRules.ProtocolResult}] J1587SetECUInNormalMode");
                             this.OnError(x.EventArgs.Error.GetExceptionFromApciError());
+                            this.subscriptions.Clear();
                             return;
                         }
 
@@ -131,12 +134,13 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                         // Exactly one response is sent, then the stream completes.
                         this.OnNext(r);
                         this.OnCompleted();
+                        this.subscriptions.Clear();
                     },
                     x =>
                     {
                         this.log.Error($"Failed to Set ECU in normal mode, {x}");
                         this.OnError(x);
-                    });
+                    }));
         }
 
         /// <summary>
@@ -155,6 +159,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
             }
 
             this.alreadyDisposed = true;
+            this.subscriptions.Dispose();
 
             // The base is always called with true, whatever the caller passed.
             base.Dispose(true);
