@@ -20,6 +20,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
     {
         private readonly ILog log;
         private bool alreadyDisposed;
+        private IDisposable progressSubscription;
+        private IDisposable completedSubscription;
 
         public Protocols Protocol => Protocols.J1587;
 
@@ -70,12 +72,15 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         }
 
         /// <summary>
-        /// Each call attaches a fresh pair of handlers to Request. The subscriptions are not kept,
-        /// so a second ExecuteAsync would add a second set.
+        /// Each call attaches a fresh pair of handlers to Request. The subscriptions are kept,
+        /// and any previous pair is detached first, so a second ExecuteAsync does not add a second set.
         /// </summary>
         private void SetupSubscriptions()
         {
-            Observable.FromEventPattern<TrafficRequestProgressChangedEvent, ITrafficRequestProgressChangedArgs>(
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
+
+            progressSubscription = Observable.FromEventPattern<TrafficRequestProgressChangedEvent, ITrafficRequestProgressChangedArgs>(
               h => Request.ProgressChanged += h,
               h => Request.ProgressChanged -= h)
               .Subscribe(
@@ -95,7 +100,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                   OnError(e);
               });
 
-            Observable.FromEventPattern<TrafficRequestAsyncCompletedEvent, ITrafficRequestAsyncCompletedArgs>(
+            completedSubscription = Observable.FromEventPattern<TrafficRequestAsyncCompletedEvent, ITrafficRequestAsyncCompletedArgs>(
                 h => Request.AsyncOpCompleted += h,
                 h => Request.AsyncOpCompleted -= h)
                 .Subscribe(
@@ -144,6 +149,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
             alreadyDisposed = true;
 
             // dispose any needed managed resources
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
             base.Dispose(true);
  
             log.Trace("Leaving");
