@@ -36,6 +36,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 		private readonly List<Node> sourceNodes;
 		private readonly ICache cache;
 		private readonly bool forcedReadOut;
+		private IDisposable progressSubscription;
+		private IDisposable completedSubscription;
 
 		internal readonly IVehicleParameterRequest parameterRequest;
 
@@ -194,14 +196,19 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 			// The flag is set before the base dispose, so a re-entrant or repeated call returns at
 			// once.
 			this.alreadyDisposed = true;
+			this.progressSubscription?.Dispose();
+			this.completedSubscription?.Dispose();
 
 			base.Dispose(true);
 		}
 
 		private void SetupSubscriptions()
 		{
+			this.progressSubscription?.Dispose();
+			this.completedSubscription?.Dispose();
+
 			// progress
-			Observable.
+			this.progressSubscription = Observable.
 				FromEventPattern<ParameterRequestProgressChangedEvent, IParameterRequestProgressChangedArgs>(h => this.parameterRequest.ProgressChanged += h, h => this.parameterRequest.ProgressChanged -= h)
 				.Subscribe(x =>
 					{
@@ -236,15 +243,16 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 				);
 
 			// progress completed
-			Observable.FromEventPattern<ParameterRequestAsyncCompletedEvent, IParameterRequestAsyncCompletedArgs>(h => this.parameterRequest.AsyncOpCompleted += h, h => this.parameterRequest.AsyncOpCompleted -= h)
+			this.completedSubscription = Observable.FromEventPattern<ParameterRequestAsyncCompletedEvent, IParameterRequestAsyncCompletedArgs>(h => this.parameterRequest.AsyncOpCompleted += h, h => this.parameterRequest.AsyncOpCompleted -= h)
 				.Subscribe(x =>
 					{
-						// A completion error ends the stream, and nothing is cached or forwarded
-						// to the raw-results subject.
+						// A completion error ends the stream and the raw-results subject, and
+						// nothing is cached.
 						if (x.EventArgs.Error != null)
 						{
 							this.log.Error("APCI return Error on completed event");
 							this.log.Trace($"[{LoggingRules.ParameterRequestCompleted}] J1587VehicleParameterReaderAdapter Error");
+							this.apciSubject?.OnError(x.EventArgs.Error.GetExceptionFromApciError());
 							this.OnError(x.EventArgs.Error.GetExceptionFromApciError());
 							return;
 						}
