@@ -36,6 +36,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         private readonly ILog log;
         private readonly IVehicleParameterUpdate ParameterUpdateRequest;
         private readonly List<Exception> invalidParameters;
+        private IDisposable progressSubscription;
+        private IDisposable completedSubscription;
 
         internal J1587VehicleParameterWriterAdapter(
             ILog log,
@@ -98,7 +100,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         private void SetupSubscriptions()
         {
-            Observable.FromEventPattern<VehicleParameterUpdateProgressChangedEvent, IVehicleParameterUpdateProgressChangedArgs>(
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
+
+            progressSubscription = Observable.FromEventPattern<VehicleParameterUpdateProgressChangedEvent, IVehicleParameterUpdateProgressChangedArgs>(
                     h => { ParameterUpdateRequest.ProgressChanged += h; },
                     h => { ParameterUpdateRequest.ProgressChanged -= h; })
                 .Subscribe(x =>
@@ -114,7 +119,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                         OnError(x);
                     });
             
-            Observable.FromEventPattern<VehicleUpdateAsyncCompletedEvent, IVehicleUpdateAsyncCompletedEventArgs>(
+            completedSubscription = Observable.FromEventPattern<VehicleUpdateAsyncCompletedEvent, IVehicleUpdateAsyncCompletedEventArgs>(
                     h => { ParameterUpdateRequest.AsyncOpCompleted += h; },
                     h => { ParameterUpdateRequest.AsyncOpCompleted -= h; })
                 .Subscribe(x =>
@@ -151,10 +156,11 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         /// </summary>
         private void HandleResultErrors(IEnumerable<ParameterException> errors)
         {
-            // A null error list returns here, so the validation errors from construction are not
-            // sent on that path.
+            // A null error list returns here, after the validation errors from construction are
+            // sent.
             if (errors == null) // should be Empty but maybe there's a bug in APCI so its better to be safe then sorry
             {
+                SendParameterErrorResponse();
                 return;
             }
 
@@ -244,6 +250,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
             }
 
             this.alreadyDisposed = true;
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
             base.Dispose(true);
         }
     }
