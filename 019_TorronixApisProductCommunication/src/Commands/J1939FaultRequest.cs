@@ -132,9 +132,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
         /// </summary>
         public void CancelAsync()
         {
-            // This requires that ExecuteAsync has already run, because task and
-            // cancellationTokenSource are only created there.
-            if (task.IsCompleted)
+            // Task and cancellationTokenSource are only created in ExecuteAsync, so there is
+            // nothing to cancel before it has run.
+            if (task == null || task.IsCompleted)
             {
                 return;
             }
@@ -144,8 +144,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
                 return;
             }
 
-            // The token is only passed to the Task constructor, so cancelling stops a task that
-            // has not started yet but is not checked inside ExecuteFaultResults.
+            // The token stops a task that has not started yet and is checked between the
+            // progress steps inside ExecuteFaultResults.
             cancellationTokenSource.Cancel();
         }
 
@@ -166,6 +166,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
         {
             this.Log.Trace(Constants.Trace.Entering);
             this.Log.Trace(Constants.Trace.Leaving);
+
+            cancellationToken = CancellationToken.None;
 
             return this.ExecuteFaultResults();
         }
@@ -213,14 +215,17 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
 
             var result = new J1939FaultResults();
             var j1939FaultList = new List<IJ1939Fault>();
+            progress = 0;
+            lamps.Clear();
 
             try
             {
-                // Without a connection an empty result is returned and no completion event is
-                // raised.
+                // Without a connection an empty result is returned and reported through the
+                // completion event.
                 if (this.Connection == null)
                 {
-                    return new J1939FaultResults();
+                    this.RaiseAsyncOpCompleted(new J1939FaultRequestAsyncCompletedArgs(result, false, null, userState));
+                    return result;
                 }
 
                 // 255 is the J1939 global address. It is used when no vehicle nodes are known, so
@@ -252,6 +257,11 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
                 result = new J1939FaultResults(j1939FaultList, lamps);
 
                 var eventArgs = new J1939FaultRequestAsyncCompletedArgs(result, false, null, userState);
+                this.RaiseAsyncOpCompleted(eventArgs);
+            }
+            catch (OperationCanceledException)
+            {
+                var eventArgs = new J1939FaultRequestAsyncCompletedArgs(null, true, null, userState);
                 this.RaiseAsyncOpCompleted(eventArgs);
             }
             catch (Exception ex)
@@ -603,7 +613,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
                 this.Log.Error($"{ex}");
             }
 
-            return default;
+            return Enumerable.Empty<IJ1939Fault>();
         }
 
         /// <summary>
@@ -690,6 +700,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
         /// <param name="userState">State of the user.</param>
         private void IncrementProgress(List<IJ1939Fault> j1939FaultList, object userState)
         {
+            cancellationToken.ThrowIfCancellationRequested();
+
             progress++;
 
             if (progress > progressEnd)
