@@ -94,10 +94,11 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
         {
             // Nothing to cancel when no background run was started or it already finished; the
             // finally block in ExecuteNodeRequest clears task, so a finished run also lands here.
-            if (task == null || task.IsCompleted)
+            var currentTask = task;
+            if (currentTask == null || currentTask.IsCompleted)
                 return;
 
-            if (task.IsCanceled)
+            if (currentTask.IsCanceled)
                 return;
 
             // The token is checked only before the task starts, so a scan already under way still
@@ -172,9 +173,14 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Commands
             finally
             {
                 // Clearing these lets CancelAsync treat the request as idle and lets the next
-                // ExecuteAsync start cleanly.
-                task = null;
-                cancellationTokenSource = null;
+                // ExecuteAsync start cleanly. Only the background run that owns them clears them.
+                var currentSource = cancellationTokenSource;
+                var currentTask = task;
+                if (currentTask != null && currentTask.Id == Task.CurrentId)
+                {
+                    Interlocked.CompareExchange(ref task, null, currentTask);
+                    Interlocked.CompareExchange(ref cancellationTokenSource, null, currentSource);
+                }
             }
 
             Log.Trace("Leaving");
