@@ -448,7 +448,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
                     var random = new Random();
 
                     var cmdMsg = new byte[10];
-                    cmdMsg[0] = 249;
+                    cmdMsg[0] = ClientAddress;
 
                     for (var i = 1; i <= 8; i++)
                     {
