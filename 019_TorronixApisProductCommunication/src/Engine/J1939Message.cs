@@ -31,9 +31,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
         {
             get
             {
-                // Assumes Response is set, which holds only for parsed frames of at least 10
-                // bytes; error entries have no Response.
-                if (Pgn == (int)J1939Pids.ACK)
+                // Response is set only for parsed frames of at least 10 bytes (11 in echo mode);
+                // error entries have no Response.
+                if (Pgn == (int)J1939Pids.ACK && Response != null)
                 {
                     if (Response.Data[0] == (byte)J1939Response.ACK)
                     {
@@ -82,8 +82,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
                 dataOffset++;
             }
 
-            // Length under 10 leaves Pgn at -1 and Response null.
-            if (message == null || length < 10)
+            // Length under the data offset leaves Pgn at -1 and Response null.
+            if (message == null || length < dataOffset)
             {
                 return;
             }
@@ -98,7 +98,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
 
             SourceAddress = message[sourceAdrOffset];
 
-            // In echo mode a 10-byte frame gives length 10 - 11 = -1 and throws here.
+            // The guard above keeps this length at zero or more.
             var data = new byte[length - dataOffset];
             Array.Copy(message, dataOffset, data, 0, length - dataOffset);
 
@@ -120,7 +120,17 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
         /// </summary>
         public bool Equals(J1939Message other)
         {
-            if (other == null || other.Pgn != Pgn || other.SourceAddress != SourceAddress || other.Response.Data.Length != Response.Data.Length)
+            if (other == null || other.Pgn != Pgn || other.SourceAddress != SourceAddress || (other.Response == null) != (Response == null))
+            {
+                return false;
+            }
+
+            if (Response == null)
+            {
+                return true;
+            }
+
+            if (other.Response.Data.Length != Response.Data.Length)
             {
                 return false;
             }
