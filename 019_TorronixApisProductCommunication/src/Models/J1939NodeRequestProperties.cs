@@ -18,11 +18,11 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Models
             Flags = flags;
         }
         /// <summary>
-        /// Ignores Flags and is true only when asked about All itself.
+        /// True when every flag in the mask is set in Flags.
         /// </summary>
         public bool HasAllFlags(J1939NodeProperties nodePropertyMask)
         {
-            return nodePropertyMask == J1939NodeProperties.All;
+            return (Flags & nodePropertyMask) == nodePropertyMask;
         }
 
         public bool HasFlag(J1939NodeProperties nodePropertyMask)
