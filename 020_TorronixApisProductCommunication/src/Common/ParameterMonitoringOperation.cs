@@ -61,9 +61,9 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         /// </summary>
         public bool IsValid()
         {
-            // Throws when ParameterCodes is null, which is the case after the parameterless
+            // Invalid when ParameterCodes is null, which is the case after the parameterless
             // constructor. A map containing nodes with empty code lists still counts as valid.
-            return this.ParameterCodes.Any();
+            return this.ParameterCodes != null && this.ParameterCodes.Any();
         }
     }
 }
