@@ -19,9 +19,9 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         {
             // The node may be null, and ToString then leaves out the node part.
             Node = node;
-            // This hides the Errors property of the base class, so code typed as the base reads a
-            // different list from this one.
-            Errors = new List<Exception>();
+            // This hides the Errors property of the base class, and starts with the base list so code
+            // typed as the base reads the same errors.
+            Errors = base.Errors;
         }
 
         /// <summary>
