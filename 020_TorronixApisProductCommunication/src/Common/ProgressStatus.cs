@@ -54,7 +54,9 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
         public bool UpdateProgress(int progressValue)
         {
             // Lower or equal values are dropped, so progress never decreases through this path.
-            if (progressValue > this.Progress)
+            // With children present, their average is the value compared.
+            int candidate = subProgressStatus.Any() ? subProgressStatus.Sum(x => x.Progress) / subProgressStatus.Count : progressValue;
+            if (candidate > this.Progress)
             {
                 this.Progress = progressValue;
                 // With children present, the published value is their average and replaces the
