@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
 {
@@ -31,8 +32,9 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
 		public void Stop()
 		{
 			// Completes every subscriber before marking the observable as finished, so later
-			// subscribers complete at once.
-			observers?.ForEach(observer => observer.OnCompleted());
+			// subscribers complete at once. A copy of the list is walked, so a subscriber may
+			// dispose its subscription while it completes.
+			observers?.ToList().ForEach(observer => observer.OnCompleted());
 			isCompleted = true;
 		}
 
@@ -50,7 +52,24 @@ namespace Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common
 			}
 
 			observers.Add(observer);
-			return this;
+			return new Subscription(observers, observer);
+		}
+
+		private sealed class Subscription : IDisposable
+		{
+			private readonly List<IObserver<bool>> list;
+			private readonly IObserver<bool> observer;
+
+			public Subscription(List<IObserver<bool>> list, IObserver<bool> observer)
+			{
+				this.list = list;
+				this.observer = observer;
+			}
+
+			public void Dispose()
+			{
+				list.Remove(observer);
+			}
 		}
 	}
 }
