@@ -97,14 +97,25 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
             {
                 this.log.Error($"Error while creating an adapter: {ex}");
                 this.OnErrorAction(ex);
+                return;
             }
 
-            // A node whose context is not buildable gives no adapter, so the branch neither
-            // continues nor reports, and the count never reaches zero.
-            if (executer != null)
+            // A node whose context is not buildable gives no adapter, so the branch does not
+            // continue and is counted as finished.
+            if (executer == null)
+            {
+                this.OnCompletedAction();
+            }
+            else
             {
                 executer.Subscribe(
-                    result => this.Subject.OnNext(result),
+                    result =>
+                    {
+                        lock (this.lockObject)
+                        {
+                            this.Subject.OnNext(result);
+                        }
+                    },
                     (error => this.OnErrorAction(error)),
                     () =>
                     {
