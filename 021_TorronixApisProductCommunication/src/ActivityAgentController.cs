@@ -21,6 +21,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         private readonly BlockingCollection<IActivityAgent> agentsWaitingForExecution = new BlockingCollection<IActivityAgent>();
         private readonly BlockingCollection<IActivityAgent> executingAgents = new BlockingCollection<IActivityAgent>();
         private readonly byte numberOfConcurrentAgentsPerChannel;
+        private readonly object executionLock = new object();
 
         public bool IsActivated => this.isActivated;
 
@@ -64,11 +65,14 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
         {
             // Does nothing once the executing count reaches the per-channel limit; a finishing
             // agent starts the next.
-            if (!this.isActivated || this.executingAgents.Count >= this.numberOfConcurrentAgentsPerChannel)
+            lock (this.executionLock)
             {
-                return;
+                if (!this.isActivated || this.executingAgents.Count >= this.numberOfConcurrentAgentsPerChannel || this.agentsWaitingForExecution.Count == 0)
+                {
+                    return;
+                }
+                this.ProcessNextAgentActivity();
             }
-            this.ProcessNextAgentActivity();
         }
 
         private void ProcessNextAgentActivity()
