@@ -67,12 +67,11 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Factories
         /// <param name="log">Logging interface.</param>
         public ConnectionAdapterInitializer(IAdapterFactory adapterFactory, IPingAccessGateway pingAccessGateway, IPingAccessGateway customPingAccessGateway, ILog log)
         {
-            // The custom gateway parameter is not stored; this overload behaves the same as the
-            // three-argument one.
+            // The custom gateway is stored and used for authentication and all requests.
             CommunicationInterfaceAdapter = adapterFactory.CreateCommunicationInterfaceAdapter();
 
             this.log = log;
-            this.pingAccessGateway = pingAccessGateway;
+            this.pingAccessGateway = customPingAccessGateway;
             this.cache = new LocalCache();
         }
 
