@@ -45,11 +45,17 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity
             // throwing. The catch therefore only turns an exception from the waited task into a
             // TimeoutException.
             var notifyTask = new[] { task };
+            bool completed;
             try
             {
-                Task.WaitAll(notifyTask, timeoutMilliseconds);
+                completed = Task.WaitAll(notifyTask, timeoutMilliseconds);
             }
             catch
+            {
+                throw new System.TimeoutException("Timeout expired!");
+            }
+
+            if (!completed)
             {
                 throw new System.TimeoutException("Timeout expired!");
             }
