@@ -99,7 +99,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
             catch (Exception e)
             {
                 Log.Error(e.Message);
-                return new List<List<IBuildable<IAdapter>>>();
+                throw;
             }
 
             this.AddProgressToAllBuilders(adapterBuildableList);
