@@ -75,7 +75,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.SubscriptionProx
                     {
                         // An error for a parameter counts as an answer, so it is not reported
                         // missing at completion.
-                        readParameter.Add(responseError.ErrorCode);
+                        readParameter.Add(responseError.ErrorCode?.Replace(" ", string.Empty));
                     }
 
                     subject.OnNext(result);
@@ -125,7 +125,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.SubscriptionProx
                 // Uses the stored value's Equals, so a null stored value would throw here.
                 if (!mismatchedParam.Value.Equals(param.Value))
                 {
-                    paramsWithMismatch.Add(mismatchedParam.ParameterCode, new MismatchException("Value mismatch for parameter:" + mismatchedParam.ParameterCode));
+                    paramsWithMismatch[mismatchedParam.ParameterCode] = new MismatchException("Value mismatch for parameter:" + mismatchedParam.ParameterCode);
                 }
             }
             return paramsWithMismatch;
