@@ -159,9 +159,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.SubscriptionProx
                 if (chassisIdMismatchException.NodeToParameters.ContainsKey(node.NodeId))
                 {
                     var parameter = chassisIdMismatchException.NodeToParameters[node.NodeId];
-                    // This returns from the whole method rather than skipping the node, so later
-                    // nodes keep their old product id.
-                    if (!(parameter?.Value is StringValue chassis)) return;
+                    // A node without a string value is skipped, and later nodes are still
+                    // overridden.
+                    if (!(parameter?.Value is StringValue chassis)) continue;
 
                     try
                     {
