@@ -73,7 +73,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
         {
             log.Trace("Entering");
             log.Trace($"[{LoggingRules.ServicesProperties}] RoutineWithMonitoring");
-            scheduler.Subscribe(x =>
+            IDisposable subscription = null;
+            subscription = scheduler.Subscribe(x =>
             {
                 // Response types not listed below are dropped without any log entry or
                 // notification.
@@ -95,12 +96,14 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
                         // not only for observers.
                         stopObservable.Cancel();
                         subject.OnError(errorResponse.Error);
+                        subscription?.Dispose();
                         break;
                     case CompletedResponse _:
                         log.Trace($"[{LoggingRules.ServicesPropertiesOk}] RoutineWithMonitoring OK");
                         // Completion does not cancel the token; only Stop and the two error paths
                         // do.
                         subject.OnCompleted();
+                        subscription?.Dispose();
                         break;
                 }
             }, x =>

@@ -77,7 +77,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
             // and drops or mismatches responses.
             SetRequestIdentifier();
 
-            scheduler.Subscribe(response =>
+            IDisposable subscription = null;
+            subscription = scheduler.Subscribe(response =>
             {
                 // The scheduler broadcasts responses for all requests; anything with another
                 // correlation id belongs to a different request.
@@ -99,6 +100,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
                         // The error is not rethrown, so observers that subscribed without an error
                         // handler will see it raised instead.
                         subject.OnError(error.Error);
+                        subscription?.Dispose();
                         return;
                 }
 
@@ -122,6 +124,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
                         case CompletedResponse _:
                             log.Trace($"[{LoggingRules.ServicesPropertiesOk}] ParameterReader OK");
                             subject.OnCompleted();
+                            subscription?.Dispose();
                             break;
                         default:
                             log.Trace("OnNext of type " + response.GetType().Name + " is sent.");
