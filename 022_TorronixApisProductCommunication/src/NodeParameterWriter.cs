@@ -76,12 +76,13 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
             log.Trace($"[{LoggingRules.ServicesProperties}] NodeParameterWriter");
             // The scheduler subscription is added before the request is sent, so a response that
             // arrives at once is not lost; calling this method twice adds a second subscription
-            // and forwards each response twice.
-            scheduler.Subscribe(x => OnNextHandler(x, subject), x =>
+            // and forwards each response twice. It is disposed once the subject completes or errors.
+            var schedulerSubscription = scheduler.Subscribe(x => OnNextHandler(x, subject), x =>
             {
                 log.Error($"Error in {nameof(NodeParameterWriter)}: {x}");
                 subject.OnError(x);
             });
+            _ = subject.Subscribe(_ => { }, _ => schedulerSubscription.Dispose(), () => schedulerSubscription.Dispose());
 
             (scheduler as IExecutable<IRequest, IResponse>)?.ExecuteAsync(request);
             log.Trace("Leaving");

@@ -78,8 +78,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
             }
 
             // Subscribes before starting the request so no response for it is missed; the
-            // subscription is never disposed.
-            _ = scheduler.Subscribe(OnNext, OnError);
+            // subscription is disposed once the subject completes or errors.
+            var schedulerSubscription = scheduler.Subscribe(OnNext, OnError);
+            _ = subject.Subscribe(_ => { }, _ => schedulerSubscription.Dispose(), () => schedulerSubscription.Dispose());
             // If the scheduler is not executable, nothing starts and the subject never completes
             // or errors.
             _ = (scheduler as Infrastructure.Messages.Interfaces.IExecutable<IRequest, Infrastructure.Messages.Interfaces.IResponse>)?.ExecuteAsync(request);

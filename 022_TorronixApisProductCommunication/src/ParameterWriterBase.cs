@@ -64,8 +64,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
 
                 case ErrorResponse errorResponse:
                     log.Error($"Received error: {errorResponse.Error}");
-                    // Errors end the observable; any later responses from the scheduler are still
-                    // handled and may call the observer after it has terminated.
+                    // Errors end the observable, and the writer then stops taking responses from
+                    // the scheduler.
                     observer.OnError(errorResponse.Error);
                     break;
 
