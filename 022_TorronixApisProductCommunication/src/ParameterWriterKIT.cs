@@ -38,6 +38,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
         private OrderSoftwareResponse orderSoftwareResponse;
         private bool programmingStatus;
         private readonly string jobId;
+        private List<Node> receivedNodeResults = new List<Node>();
+        private IDisposable nodeReaderSubscription;
+        private IDisposable parameterWriterKitSubscription;
 
         public ParameterWriterKit(IActivityScheduler scheduler, string partnerId, string operation, List<Parameter> tunableParameters, Guid id,
                                     ILog log, Apis.ClientServices.IProductServices productServices, Product product)
@@ -60,6 +63,13 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
             // One job id per instance ties the order software call to the later programming status
             // report.
             jobId = Guid.NewGuid().ToString();
+            subject.Subscribe(_ => { }, _ => ReleaseSubscriptions(), ReleaseSubscriptions);
+        }
+
+        private void ReleaseSubscriptions()
+        {
+            nodeReaderSubscription?.Dispose();
+            parameterWriterKitSubscription?.Dispose();
         }
 
         public ParameterWriterKit(IActivityScheduler scheduler, string partnerId, string operation, List<Parameter> tunableParameters,
@@ -84,8 +94,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
                 // exists; a kit parameter error clears it later, and the completed handler reports
                 // it as the programming status.
                 programmingStatus = true;
-                // Both subscriptions stay attached to the same scheduler for the life of this
-                // object, so each handler filters on its own request's correlation id.
+                // Both subscriptions stay attached to the same scheduler until this object's
+                // stream ends, so each handler filters on its own request's correlation id.
                 SubscribeToParameterWriterKit();
                 log.Trace("Leaving");
             }
@@ -99,7 +109,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
         private void SubscribeToNodeReader()
         {
             List<Node> nodeResults = new List<Node>();
-            scheduler.Subscribe(
+            receivedNodeResults = nodeResults;
+            nodeReaderSubscription = scheduler.Subscribe(
                     onNext: async x =>
                     {
                         try
@@ -127,8 +138,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
                                     else
                                     {
                                         // Partial node reader results accumulate in a list shared
-                                        // by every call of this handler, and the completed
-                                        // response passes only its count on.
+                                        // by every call of this handler, and the order software
+                                        // call sends that list once the reader completes.
                                         nodeResults.AddRange((x as NodeReaderResponseBase)?.NodeResults ?? Enumerable.Empty<Node>());
                                         log.Trace("Received response from node reader request: [" + string.Join(", ", nodeResults.Select(node => node.NodeId.Id).ToList()) + "]");
                                     }
@@ -157,9 +168,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
             Dictionary<string, string> parameter;
             try
             {
-                // An empty node list is sent to the order call; the nodes collected by the node
-                // reader are used only for their count.
-                List<Node> nodeResults = new List<Node>();
+                // The nodes collected by the node reader are sent to the order call.
+                List<Node> nodeResults = receivedNodeResults;
                 log.Trace($"[{LoggingRules.ServiceCallStarted}] OrderSoftware");
                 // The operation string is sent as the kit number.
                 parameter = new Dictionary<string, string> { { "KitNo", operation } };
@@ -186,7 +196,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
         {
             List<string> writtenParameters = new List<string>();
             List<Parameter> parametersToReport = new List<Parameter>();
-            scheduler.Subscribe(ParameterWriterKitOnNext(writtenParameters, parametersToReport), ParameterWriterKitOnError());
+            parameterWriterKitSubscription = scheduler.Subscribe(ParameterWriterKitOnNext(writtenParameters, parametersToReport), ParameterWriterKitOnError());
         }
 
         private Action<Exception> ParameterWriterKitOnError()
