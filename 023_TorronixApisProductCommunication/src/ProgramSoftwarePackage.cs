@@ -27,6 +27,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming
 
         private readonly Subject<IResponse> subject;
 
+        private IDisposable schedulerSubscription;
+
         public ProgramSoftwarePackage(
             IActivityScheduler activityScheduler,
             string partnerId,
@@ -61,7 +63,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming
             // The scheduler stream is shared by many requests, so responses are first filtered by
             // correlation id; error, progress and warning responses are forwarded on that match
             // alone.
-            this.activityScheduler.Subscribe(
+            this.schedulerSubscription = this.activityScheduler.Subscribe(
                 x =>
                 {
                     if (!x.CorrelationId.Equals(this.request.CorrelationId))
@@ -73,6 +75,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming
                     {
                         this.log.Error($"Received error response from program software package: {errorResponse.Error}");
                         this.subject.OnError(errorResponse.Error);
+                        this.schedulerSubscription?.Dispose();
                         return;
                     }
 
@@ -109,12 +112,14 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming
                         this.log.Trace($"ProgramSoftwarePackage request completed.");
                         this.log.Trace($"[{LoggingRules.Scheduled}] ProgramSoftwarePackage");
                         this.subject.OnCompleted();
+                        this.schedulerSubscription?.Dispose();
                     }
                 },
                 x =>
                 {
                     this.log.Error("Received error response in ProgramSoftwarePackage request " + x.ToString());
                     this.subject.OnError(x);
+                    this.schedulerSubscription?.Dispose();
                 });
 
             // A scheduler that cannot execute requests gets only the subscription, and no request
