@@ -20,8 +20,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
     {
         public DtcPostconditionCheckState() : base(nameof(DtcPostconditionCheckState))
         {
-            // NextState points at this same state.
-            NextState = ProgrammingFlowState.DtcPostconditionCheck;
+            // NextState points at the Tls state.
+            NextState = ProgrammingFlowState.Tls;
         }
 
         protected override bool IsStateInputValid()
@@ -29,6 +29,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
             // Nodes flagged earlier with active faults are moved back into the programmed list, so
             // a retry of this state checks them again.
             stateContext.StateData.SuccessfullyProgrammedNodes.AddRange(stateContext.StateData.NodesWithActiveDts);
+            stateContext.StateData.NodesWithActiveDts.Clear();
+            failedNodesId.Clear();
             // The state runs only if at least one Tea2 node is in the programmed list.
             return stateContext.StateData.SuccessfullyProgrammedNodes.Any(x => x.Protocol == Protocols.Tea2);
         }
@@ -61,7 +63,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
             if (failedNodesId.Any())
             {
                 stateContext.Log.Trace($"[{LoggingRules.VEHICLE_STATUS_DTC}] {Name} NOK");
-                foreach (var failedNodeId in failedNodesId)
+                foreach (var failedNodeId in failedNodesId.Distinct())
                 {
                     // Failed nodes move from the programmed list to the active-fault list; on a
                     // retry, IsStateInputValid moves them back.
