@@ -192,9 +192,15 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
         /// </summary>
         protected override bool IsStateInputValid()
         {
-            // Failed nodes are moved back so a retry validates them again; the list is not
-            // deduplicated, so a node can appear twice if it is on both lists.
-            stateContext.StateData.SuccessfullyProgrammedNodes.AddRange(stateContext.StateData.ValidationFailedProgrammedNodes);
+            // Failed nodes are moved back so a retry validates them again; a node already on the
+            // programmed list is not added a second time.
+            foreach (var nodeId in stateContext.StateData.ValidationFailedProgrammedNodes)
+            {
+                if (!stateContext.StateData.SuccessfullyProgrammedNodes.Contains(nodeId))
+                {
+                    stateContext.StateData.SuccessfullyProgrammedNodes.Add(nodeId);
+                }
+            }
             return stateContext.StateData.SuccessfullyProgrammedNodes.Any(); 
         }        
     }
