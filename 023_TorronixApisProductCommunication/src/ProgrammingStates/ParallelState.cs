@@ -98,7 +98,13 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
 		{
 			stateContext.Log.Trace($"Entering");
 			state.Execute(stateContext).Subscribe(
-				x => observer.OnNext(x),
+				x =>
+				{
+					lock (lockObject)
+					{
+						observer.OnNext(x);
+					}
+				},
 				(Exception x) =>
 				{
 					// Callbacks from different tasks change the counter and the error list, so
