@@ -58,10 +58,10 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
             var filteredNodes = GetNodesToBeProgrammed();
             var programmingPackages = new List<NodeProgrammingPackage>();
 
-            // The match uses Contains on the id string, not equality, so a package whose node id
-            // includes a pending node's id as a substring is also selected.
+            // The match compares the id strings for equality, so only packages of pending nodes
+            // are selected.
             foreach (var package in stateContext.StateData.OrderSoftwareData.SoftwarePackages.Where(nodePackage =>
-                filteredNodes.Any(filteredNode => nodePackage.Node.NodeId.Id.Contains(filteredNode.NodeId.Id))))
+                filteredNodes.Any(filteredNode => nodePackage.Node.NodeId.Id.Equals(filteredNode.NodeId.Id))))
             {
                 programmingPackages.Add(GetNodeProgrammingPackage(package));
             }
