@@ -103,7 +103,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
                                 // Progress 100 is always reported on completion, even if the
                                 // downloader's last value was lower.
                                 ReportProgress(observer, 100);
-                                stateContext.Log.Trace($"[{LoggingRules.Error}] {Name} OK");
+                                stateContext.Log.Trace($"[{LoggingRules.Out}] {Name} OK");
                                 observer.OnCompleted();
                             });
 

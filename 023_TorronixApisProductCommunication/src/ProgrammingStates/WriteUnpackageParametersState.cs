@@ -134,7 +134,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
             this.stateContext.OnCompletedAction();
             // Here the trace is written after the context is notified, unlike the base class
             // order.
-            this.stateContext.Log.Trace($"[{LoggingRules.Error}] {this.Name} OK");
+            this.stateContext.Log.Trace($"[{LoggingRules.Out}] {this.Name} OK");
 
             observer.OnCompleted();
         }
