@@ -124,7 +124,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
                         // The observable returned here is never subscribed to. Responses arrive
                         // only through the scheduler's own stream.
                         ExecuteRequest(request);
-                        return Disposable.Empty;
+                        return this.subscription ?? Disposable.Empty;
                     });
         }
 
@@ -303,7 +303,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
         {
             this.ReportFullProgress(observer);
             this.stateContext.Log.Trace(this.Name + " request completed.");
-            stateContext.Log.Trace($"[{LoggingRules.Error}] {Name} OK");
+            stateContext.Log.Trace($"[{LoggingRules.Out}] {Name} OK");
             Unsubscribe();
             // The next state is set before OnCompletedAction and OnCompleted, so whatever reacts
             // to completion already sees the new state.
@@ -334,7 +334,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
             this.ReportFullProgress(observer);
             stateContext.Log.Info(string.Format(
                 "State {0} is completed without execution due the empty input", Name));
-            stateContext.Log.Trace($"[{LoggingRules.Error}] {Name} OK. State is completed without execution due the empty input");
+            stateContext.Log.Trace($"[{LoggingRules.Out}] {Name} OK. State is completed without execution due the empty input");
             Unsubscribe();
             this.stateContext.SetState(this.NextState);
             this.stateContext.OnCompletedAction();
