@@ -58,9 +58,9 @@ namespace Torronix.Apis.Security.Jwt
             catch (Exception e)
             {
                 logger.Error(e.ToString());
-                // The full token is placed in the exception message, so it reaches anywhere the
-                // exception is logged.
-                throw new JwtTokenDecodingException("Unable to extract expiry time from JWT. See inner exception for more details. Token:" + jwt, e);
+                // The token is not placed in the exception message, so it does not reach anywhere
+                // the exception is logged.
+                throw new JwtTokenDecodingException("Unable to extract expiry time from JWT. See inner exception for more details.", e);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Torronix.Apis.Security.Jwt
             catch (Exception e)
             {
                 logger.Error($"Unable to extract user information. {e}");
-                throw new JwtTokenDecodingException("Unable to extract user information from JWT. See inner exception for more details. Token:" + jwt, e);
+                throw new JwtTokenDecodingException("Unable to extract user information from JWT. See inner exception for more details.", e);
             }
 
         }
