@@ -35,7 +35,8 @@ namespace Torronix.Apis.Security.Jwt
             }
 
             // Convert.FromBase64String does not accept the '-' and '_' characters of base64url, so
-            // payloads containing them throw a FormatException here.
+            // they are mapped to '+' and '/' first.
+            base64 = base64.Replace('-', '+').Replace('_', '/');
             var bytes = Convert.FromBase64String(base64);
             return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
         }
