@@ -37,36 +37,39 @@ namespace Torronix.Apis.Security.Jwt
         {
             try
             {
-                // A new HttpClient is created for every call and never disposed.
-                var httpClient = new HttpClient();
-
-                // Setting Necessary Headers
-                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", jwt);
-                // The subscription key header is sent only when a key is configured.
-                if (!string.IsNullOrWhiteSpace(azureSubscriptionKey))
+                // A new HttpClient is created for every call and disposed afterwards.
+                using (var httpClient = new HttpClient())
                 {
-                    httpClient.DefaultRequestHeaders.Add("x-gdsp-application-api-key", azureSubscriptionKey);
+                    // Setting Necessary Headers
+                    httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", jwt);
+                    // The subscription key header is sent only when a key is configured.
+                    if (!string.IsNullOrWhiteSpace(azureSubscriptionKey))
+                    {
+                        httpClient.DefaultRequestHeaders.Add("x-gdsp-application-api-key", azureSubscriptionKey);
+                    }
+
+                    using (HttpResponseMessage response = await httpClient.GetAsync(url))
+                    {
+                        if (response.IsSuccessStatusCode)
+                            return;
+
+
+                        // IF unsuccessful , Throw appropiate exceptions
+                        string errorMsg = await response.Content.ReadAsStringAsync();
+
+                        // Only a 401 response counts as an invalid token; every other failure, including
+                        // 403 and 5xx, is reported as an HttpRequestException.
+                        if (response.StatusCode == HttpStatusCode.Unauthorized)
+                        {
+                            throw new InvalidJwtTokenException($"Ping Access denied the ping request. Access " +
+                                                               $"token is invalid. Status: {response.StatusCode}. Response = {errorMsg}");
+                        }
+
+                        throw new HttpRequestException($"Unable to validate access token due to network issues. " +
+                                                       $"Status: {response.StatusCode}. Response = {errorMsg}");
+                    }
                 }
-
-                HttpResponseMessage response = await httpClient.GetAsync(url);
-                if (response.IsSuccessStatusCode)
-                    return;
-
-
-                // IF unsuccessful , Throw appropiate exceptions
-                string errorMsg = await response.Content.ReadAsStringAsync();
-
-                // Only a 401 response counts as an invalid token; every other failure, including
-                // 403 and 5xx, is reported as an HttpRequestException.
-                if (response.StatusCode == HttpStatusCode.Unauthorized)
-                {
-                    throw new InvalidJwtTokenException($"Ping Access denied the ping request. Access " +
-                                                       $"token is invalid. Status: {response.StatusCode}. Response = {errorMsg}");
-                }
-
-                throw new HttpRequestException($"Unable to validate access token due to network issues. " +
-                                               $"Status: {response.StatusCode}. Response = {errorMsg}");
 
             }
             catch (Exception e)
