@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Torronix.Apis.VciService.Exceptions;
 using Torronix.Apis.VciService.Interfaces;
 using Torronix.Apis.VciService.Model;
@@ -21,7 +22,7 @@ namespace Torronix.Apis.VciService
         {
             // Blocks on the async post; a failed request surfaces wrapped in an AggregateException
             // rather than the inner exception.
-            HttpResponseMessage response = httpClient.PostAsync(ipAddress, "GetStatusEx").Result;
+            HttpResponseMessage response = Task.Run(() => httpClient.PostAsync(ipAddress, "GetStatusEx")).Result;
             string body = GetRawBody(response);
 
             // A body not starting with "202" is treated as no status data, even when the HTTP

@@ -202,7 +202,7 @@ namespace Torronix.Apis.VciService
                     HttpResponseMessage responseMessage;
                     using (var fileStream = new FileStream(packageFilePath, FileMode.Open))
                     {
-                        var putResult = httpClient.PutAsync(new Uri(deviceBaseUri, destinationFileName), fileStream);
+                        var putResult = Task.Run(() => httpClient.PutAsync(new Uri(deviceBaseUri, destinationFileName), fileStream));
                         putResult.Wait();
                         responseMessage = putResult.Result;
                         log.Trace($"Transferring package to device completed. Status code: {(int) responseMessage.StatusCode} ({responseMessage.StatusCode})");
@@ -214,7 +214,7 @@ namespace Torronix.Apis.VciService
 
                     observer.OnNext(InstallProgress.RunningUpdate);
 
-                    var runUpdateResult = httpClient.PostAsync(deviceBaseUri, "RunUpdate " + destinationFileName);
+                    var runUpdateResult = Task.Run(() => httpClient.PostAsync(deviceBaseUri, "RunUpdate " + destinationFileName));
                     runUpdateResult.Wait();
                     responseMessage = runUpdateResult.Result;
                     log.Trace($"Run update completed. Status code: {(int) responseMessage.StatusCode} ({responseMessage.StatusCode})");
@@ -225,7 +225,7 @@ namespace Torronix.Apis.VciService
 
                     observer.OnNext(InstallProgress.Rebooting);
 
-                    var rebootResult = httpClient.PostAsync(deviceBaseUri, "Reboot");
+                    var rebootResult = Task.Run(() => httpClient.PostAsync(deviceBaseUri, "Reboot"));
                     rebootResult.Wait();
                     responseMessage = rebootResult.Result;
                     log.Trace($"Reboot completed. Status code: {(int) responseMessage.StatusCode} ({responseMessage.StatusCode})");
