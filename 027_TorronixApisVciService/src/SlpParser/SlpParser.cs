@@ -121,17 +121,16 @@ namespace Torronix.Apis.VciService.SlpParser
 
         private PhysicalAddress GetWlanMac(Dictionary<string, dynamic> properties)
         {
-            // The MAC text's ASCII characters become the address bytes, so "aa:bb" gives five
-            // bytes including the colons, not two parsed octets.
-            return new PhysicalAddress(Encoding.ASCII.GetBytes(properties["WlanMac"]));
+            // The colon-separated MAC text is parsed as hex, so "aa:bb" gives two octets.
+            return new PhysicalAddress(HexStringToBytes(((string) properties["WlanMac"]).Replace(":", "")));
         }
 
         private List<MacStrength> GetWlanSignalStrength(Dictionary<string, dynamic> properties)
         {
             var wlanStrings = (string) properties["WlanSignalStrength"];
-            // Matches "MAC=strength" pairs with six two-digit groups, e.g. "00:11:22:33:44:55=70";
-            // letters a-f are not matched, so such entries are skipped.
-            var regex = new Regex(@"(([0-9]{2}:){5}[0-9]{2})=([0-9]{1,3})");
+            // Matches "MAC=strength" pairs with six two-hex-digit groups, e.g. "00:11:22:33:44:55=70";
+            // hex letters a-f are matched in either case.
+            var regex = new Regex(@"(([0-9a-fA-F]{2}:){5}[0-9a-fA-F]{2})=([0-9]{1,3})");
             var matches = regex.Matches(wlanStrings);
             var strengths = new List<MacStrength>();
             // Text that matches nowhere yields an empty list, not an error.
@@ -139,7 +138,7 @@ namespace Torronix.Apis.VciService.SlpParser
             {
                 strengths.Add(new MacStrength
                 {
-                    Mac = new PhysicalAddress(Encoding.ASCII.GetBytes(match.Groups[1].Value)),
+                    Mac = new PhysicalAddress(HexStringToBytes(match.Groups[1].Value.Replace(":", ""))),
                     Strength = int.Parse(match.Groups[3].Value)
                 });
             }
