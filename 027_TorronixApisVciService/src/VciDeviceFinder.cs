@@ -44,6 +44,7 @@ namespace Torronix.Apis.VciService
         private readonly ISlpParser slpParser;
 
         private bool getConnectedDevicesMayFinish = false; // Stop (delay) GetConnectedDevices call only if there are no new announcements from VCI devices
+        private int pendingGetConnectedDevicesCalls = 0;   // Number of GetConnectedDevices calls currently relying on the announcements subscription
         private Exception fatalException = null; // Hold info about any fatal error that occurs within managed announcements subscription and will publish it to all subscribers
 
         public VciDeviceFinder(ISlpParser slpParser, ILog log)
@@ -113,6 +114,7 @@ namespace Torronix.Apis.VciService
             {
                 this.RefreshAnnouncementsSubscription();
                 this.getConnectedDevicesMayFinish = false;
+                this.pendingGetConnectedDevicesCalls++;
             }
 
             // Polls every GetAllDevicesWaitMs (100 ms) until the sampling tick sets the flag, a
@@ -138,9 +140,10 @@ namespace Torronix.Apis.VciService
             {
                 devices = (new List<IVciDevice>(this.connectedDevices)).OrderBy(d => d.SerialNumber).ToList();    // Make a copy of latest connected devices with new List
 
-                // Without observers the subscription only exists for this call, so it is torn down
-                // here; with observers it keeps running for them.
-                if (this.allObservers.Count < 1)
+                // Without observers the subscription only exists for these calls, so the last one
+                // tears it down here; with observers it keeps running for them.
+                this.pendingGetConnectedDevicesCalls--;
+                if (this.allObservers.Count < 1 && this.pendingGetConnectedDevicesCalls < 1)
                 {
                     this.DisposeAnnouncementsSubscription();
                 }
@@ -517,9 +520,9 @@ namespace Torronix.Apis.VciService
         {
             try
             {
-                for (int i = 0; i < joinMulticastGroupInvocations; i++)
+                foreach (Nic ni in this.multicastReceivers.Take(joinMulticastGroupInvocations))
                 {
-                    udpClient.DropMulticastGroup(multicastAddress);
+                    udpClient.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership, new MulticastOption(multicastAddress, IPAddress.Parse(ni.IpV4Address)));
                 }
             }
             catch (Exception e)
