@@ -11,6 +11,7 @@ namespace Torronix.GDSP.NAMS.Contract.AvailableUpdates
         public ProductId ProductId { get; set; }
 
         [Required]
+        [EnumDataType(typeof(UpdateFilterType))]
         public UpdateFilterType UpdateFilter { get; set; }
     }
 }
