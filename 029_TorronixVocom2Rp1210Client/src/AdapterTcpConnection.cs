@@ -58,6 +58,9 @@ namespace Torronix.Vocom2Rp1210Client
             // failed connect.
             if (!connection.IsConnected)
             {
+               stream.Dispose();
+               IDisposable disposableClient = client as IDisposable;
+               if (disposableClient != null) disposableClient.Dispose();
                throw new Exception("Could not connect.");
             }
 
