@@ -276,6 +276,13 @@ namespace Torronix.Vocom2Rp1210Client
          {
             retMessage = null;
 
+            // discard any reply left over from an earlier request that timed out
+            lock (syncObject)
+            {
+               GetHwStatusQueue.Clear();
+               receivedGetHwStatusMessage.Reset();
+            }
+
             short ret = this.Send(message);
 
             if (ret != 0)
@@ -292,6 +299,13 @@ namespace Torronix.Vocom2Rp1210Client
          lock (clientConnectSync)
          {
             retMessage = null;
+
+            // discard any reply left over from an earlier request that timed out
+            lock (syncObject)
+            {
+               ClientConnectQueue.Clear();
+               receivedClientConnectMessage.Reset();
+            }
 
             short ret = this.Send(message);
 
@@ -328,6 +342,13 @@ namespace Torronix.Vocom2Rp1210Client
          {
             retMessage = null;
 
+            // discard any reply left over from an earlier request that timed out
+            lock (syncObject)
+            {
+               ReadDetailedQueue.Clear();
+               receivedReadDetailedMessage.Reset();
+            }
+
             short ret = this.Send(message);
 
             if (ret != 0)
@@ -345,6 +366,13 @@ namespace Torronix.Vocom2Rp1210Client
          lock (sendCommandSync)
          {
             retMessage = null;
+
+            // discard any reply left over from an earlier request that timed out
+            lock (syncObject)
+            {
+               SendCommandQueue.Clear();
+               receivedSendCommandMessage.Reset();
+            }
 
             short ret = this.Send(message);
 
@@ -377,8 +405,8 @@ namespace Torronix.Vocom2Rp1210Client
             lock (syncObject)
             {
                retMessage = ClientConnectQueue.Dequeue();
-               // Dequeue throws if the event was left set with an empty queue, for example by a
-               // late reply after an earlier timeout.
+               // A late reply after an earlier timeout was discarded before sending, so the event
+               // is set only while the queue holds a reply.
                return (ERR_CODES.SUCCESS);
             }
          }
