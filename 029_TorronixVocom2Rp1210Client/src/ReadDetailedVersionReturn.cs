@@ -21,9 +21,9 @@ namespace Torronix.Vocom2Rp1210Client
             if (length < 10 || startIndex < 0 || length > data.Length - startIndex)
                 throw new ArgumentOutOfRangeException(nameof(length));
 
-            // Decoded as UTF-8, while GetMessageBytes encodes as ISO-8859-1; non-ASCII text
-            // therefore does not keep its byte count across a round trip.
-            FwVersion = Encoding.UTF8.GetString(data, 10 + startIndex, length - 10);
+            // Decoded as ISO-8859-1, matching GetMessageBytes; the text
+            // therefore keeps its byte count across a round trip.
+            FwVersion = Encoding.GetEncoding("iso-8859-1").GetString(data, 10 + startIndex, length - 10);
         }
 
         public string FwVersion { get; private set; }
