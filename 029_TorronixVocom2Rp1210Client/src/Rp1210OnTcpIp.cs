@@ -304,8 +304,8 @@ namespace Torronix.Vocom2Rp1210Client
             clientHandler.SendReceive(sendData, out message);
             
             clientHandler.Close();
-            ClientIds.FreeClientId(clientID);
             RemoveHandler(clientHandler.ClientId);
+            ClientIds.FreeClientId(clientID);
 
             return 0;
         }
@@ -390,7 +390,8 @@ namespace Torronix.Vocom2Rp1210Client
 
             var sendData = new SendCommandSend(clientId, commandNumber, clientCommand);
             Rp1210Message message;
-            if( 0 == clientHandler.SendReceive(sendData, out message))
+            var status = clientHandler.SendReceive(sendData, out message);
+            if( 0 == status)
             {
                 var commandMessage = message as SendCommandReturn;
                 // The echoed command bytes are copied back into the caller's buffer, clipped to
@@ -399,8 +400,8 @@ namespace Torronix.Vocom2Rp1210Client
                 Array.Copy(commandMessage.ClientCommand, clientCommand, len);
                 return (short)commandMessage.ReturnValue;
             }
-            // A failed send/receive also returns 0.
-            return 0;
+            // A failed send/receive returns its status.
+            return status;
         }
 
         /// <summary>
@@ -596,14 +597,9 @@ namespace Torronix.Vocom2Rp1210Client
                 }
                 else
                 {
-                    // Reading stops on a zero-byte result whether or not the socket still reports
-                    // connected.
-                    if (!socket.Connected)
-                    {
-                        log.Info("Socket Closed at other end.");
-                        this.Disconnect();
-                    }
-                    log.Error($"Got {bytesRead} bytes, but socket is still connected. Stopped Receiving.");    
+                    // A zero-byte result means the peer closed the socket; reading stops.
+                    log.Info("Socket Closed at other end.");
+                    this.Disconnect();
                 }
             }
             catch (System.ObjectDisposedException ex)
@@ -686,9 +682,12 @@ namespace Torronix.Vocom2Rp1210Client
 
         public bool SendData(byte[] data)
         {
-            if (socket == null)
-                return false;
-            socket.send(data);
+            lock (socketLock)
+            {
+                if (socket == null)
+                    return false;
+                socket.send(data);
+            }
             log.Info(string.Format("Send   : {0}", FormattedArray<byte>.Format("{0:X2}", " ", data, Math.Min(data.Length, 20))));
             return true;
         }
