@@ -142,12 +142,9 @@ namespace Torronix.Vocom2Rp1210Client
           }
           else
           {
-            if (!stream.CanRead)
-            {
-              Log.Private.Debug("Socket Closed at other end.");
-              Disconnect();
-            }
-            Log.Private.Debug($"Error: Got {bytesRead} bytes, but socket is still connected. Stopped Receiving.");
+            Log.Private.Debug("Socket Closed at other end.");
+            Disconnect();
+            Log.Private.Debug($"Got {bytesRead} bytes. Stopped Receiving.");
           }
         }
         catch (ObjectDisposedException e)
@@ -272,12 +269,13 @@ namespace Torronix.Vocom2Rp1210Client
         buff = data;
       }
 
-      if (stream == null)
-      {
-        return false;
-      }
       lock (writeLock)
+      lock (streamlock)
       {
+        if (stream == null)
+        {
+          return false;
+        }
         stream.Write(buff, 0, buff.Length);
 
       }
