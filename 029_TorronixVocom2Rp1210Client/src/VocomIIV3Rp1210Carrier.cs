@@ -58,6 +58,7 @@ namespace Torronix.Vocom2Rp1210Client
         catch (Exception e)
         {
           log.Private.Error(e);
+          throw;
         }
         finally
         {
