@@ -95,9 +95,12 @@ namespace Torronix.Vocom2Rp1210Client.Droid
 
 		public void Close ()
 		{
-			// Shutdown throws on a socket that never connected, so Close is only meant for a
-			// connected client.
-			embeddedClient.Client.Shutdown (SocketShutdown.Both);
+			// Shutdown throws on a socket that never connected or was reset; the socket and
+			// client are closed regardless.
+			try {
+				embeddedClient.Client.Shutdown (SocketShutdown.Both);
+			} catch (SocketException) {
+			}
 			embeddedClient.Client.Close ();
 			embeddedClient.Close ();
 		}
