@@ -24,6 +24,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         private bool alreadyDisposed;
 
+        private IDisposable progressSubscription;
+
+        private IDisposable completedSubscription;
+
         internal J1587BroadcastAdapter(ILog log, IBroadcastControl request, ISubject<IResponse> subject, ProgressStatus progress)
             : base(subject, progress)
         {
@@ -68,7 +72,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         private void SetupSubscriptions()
         {
-            Observable.FromEventPattern<BroadcastControlProgressChangedEvent, ApciPlus.Architecture.Commands.BroadcastControl.IBroadcastControlProgressChangedEventArgs>(
+            this.progressSubscription?.Dispose();
+            this.completedSubscription?.Dispose();
+
+            this.progressSubscription = Observable.FromEventPattern<BroadcastControlProgressChangedEvent, ApciPlus.Architecture.Commands.BroadcastControl.IBroadcastControlProgressChangedEventArgs>(
                 h => this.BroadcastRequest.ProgressChanged += h,
                 h => this.BroadcastRequest.ProgressChanged -= h).Subscribe(
                     x =>
@@ -86,7 +93,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                             this.OnError(x);
                         });
 
-            Observable.FromEventPattern<BroadcastControlAsyncCompletedEvent, ApciPlus.Architecture.Commands.BroadcastControl.IBroadcastControlAsyncCompletedEventArgs>(
+            this.completedSubscription = Observable.FromEventPattern<BroadcastControlAsyncCompletedEvent, ApciPlus.Architecture.Commands.BroadcastControl.IBroadcastControlAsyncCompletedEventArgs>(
                  h => this.BroadcastRequest.AsyncOpCompleted += h,
                  h => this.BroadcastRequest.AsyncOpCompleted -= h).Subscribe(
                     x =>
@@ -122,6 +129,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
             }
 
             this.alreadyDisposed = true;
+            this.progressSubscription?.Dispose();
+            this.completedSubscription?.Dispose();
 
             // Always passes true to the base, whatever the caller passed in.
             base.Dispose(true);

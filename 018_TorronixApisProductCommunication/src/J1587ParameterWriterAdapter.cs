@@ -30,6 +30,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         private bool alreadyDisposed;
         private readonly IParameterUpdate ParameterRequest;
         private readonly ILog log;
+        private IDisposable progressSubscription;
+        private IDisposable completedSubscription;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="J1587ParameterWriterAdapter"/> class.
@@ -104,9 +106,12 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
         private void SetupSubscriptions()
         {
+            this.progressSubscription?.Dispose();
+            this.completedSubscription?.Dispose();
+
             // Progress events only produce a trace entry when UpdateProgress reports a change, so
             // repeated percentages are not logged again.
-            Observable.FromEventPattern<ParameterUpdateProgressChangedEvent, IParameterUpdateProgressChangedArgs>(
+            this.progressSubscription = Observable.FromEventPattern<ParameterUpdateProgressChangedEvent, IParameterUpdateProgressChangedArgs>(
                     h => this.ParameterRequest.ProgressChanged += h,
                     h => this.ParameterRequest.ProgressChanged -= h)
                 .Subscribe(
@@ -122,7 +127,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                         this.OnError(x);
                     });
 
-            Observable.FromEventPattern<ParameterUpdateAsyncCompletedEvent, IParameterUpdateAsyncCompletedArgs>(
+            this.completedSubscription = Observable.FromEventPattern<ParameterUpdateAsyncCompletedEvent, IParameterUpdateAsyncCompletedArgs>(
                     h => this.ParameterRequest.AsyncOpCompleted += h,
                     h => this.ParameterRequest.AsyncOpCompleted -= h)
                 .Subscribe(
@@ -217,6 +222,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
             }
 
             this.alreadyDisposed = true;
+            this.progressSubscription?.Dispose();
+            this.completedSubscription?.Dispose();
 
             // The base is always called with true, whatever the caller passed.
             base.Dispose(true);

@@ -18,6 +18,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
     internal class J1587VehicleFaultClearanceAdapter : AdapterBase<IVehicleFaultClearAdapter>, IVehicleFaultClearAdapter
     {
         private readonly ILog log;
+        private IDisposable progressSubscription;
+        private IDisposable completedSubscription;
 
         public Protocols Protocol => Protocols.J1587;
 
@@ -40,11 +42,15 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
         }
 
         /// <summary>
-        /// Handlers are attached once for each ExecuteAsync call and are never detached here.
+        /// Handlers are attached once for each ExecuteAsync call, replacing any earlier pair, and
+        /// are detached when the request completes.
         /// </summary>
         private void SetupSubscriptions()
             {
-                Observable.FromEventPattern<VehicleFaultClearingProgressChangedEvent, IVehicleFaultClearingProgressChangedArgs>(
+                progressSubscription?.Dispose();
+                completedSubscription?.Dispose();
+
+                progressSubscription = Observable.FromEventPattern<VehicleFaultClearingProgressChangedEvent, IVehicleFaultClearingProgressChangedArgs>(
                         h => VehicleFaultClearingRequest.ProgressChanged += h,
                         h => VehicleFaultClearingRequest.ProgressChanged -= h)
                         .Subscribe(
@@ -64,12 +70,15 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
                                     OnError(x);
                                 });
 
-                Observable.FromEventPattern<VehicleFaultClearingAsyncCompletedEvent, IVehicleFaultClearingAsyncCompletedArgs>(
+                completedSubscription = Observable.FromEventPattern<VehicleFaultClearingAsyncCompletedEvent, IVehicleFaultClearingAsyncCompletedArgs>(
                         h => VehicleFaultClearingRequest.AsyncOpCompleted += h,
                         h => VehicleFaultClearingRequest.AsyncOpCompleted -= h)
                         .Subscribe(
                                 x =>
                                 {
+                                    progressSubscription?.Dispose();
+                                    completedSubscription?.Dispose();
+
                                     // A completion error ends the stream with OnError and skips
                                     // the OnCompleted call.
                                     if (x.EventArgs.Error != null)

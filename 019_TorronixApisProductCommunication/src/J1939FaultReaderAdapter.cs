@@ -35,6 +35,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
 
         private readonly List<Node> nodes;
 
+        private IDisposable progressSubscription;
+
+        private IDisposable completedSubscription;
+
         /// <summary>
         /// A null request throws at once; a null node list is accepted and makes every fault batch
         /// come out empty.
@@ -82,7 +86,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
 
         private void SetupSubscriptions()
         {
-            Observable
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
+
+            progressSubscription = Observable
                 .FromEventPattern<FaultRequestProgressChangedEvent, IFaultRequestProgressChangedArgs>(
                     h => faultRequest.ProgressChanged += h, h => faultRequest.ProgressChanged -= h)
                 .Subscribe(x =>
@@ -121,7 +128,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
                     OnError(x);
                 });
 
-            Observable
+            completedSubscription = Observable
                 .FromEventPattern<FaultRequestAsyncCompletedEvent, IFaultRequestAsyncCompletedArgs>(
                     h => faultRequest.AsyncOpCompleted += h, h => faultRequest.AsyncOpCompleted -= h)
                 .Subscribe(x =>
@@ -202,6 +209,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
                 return;
             }
 
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
             base.Dispose(disposing);
             this.isDisposed = true;
         }

@@ -38,6 +38,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
         private readonly List<Node> nodes = new List<Node>();
         private readonly IEnumerable<NodeId> filter;
         private readonly bool forcedReadOut;
+        private IDisposable progressSubscription;
+        private IDisposable completedSubscription;
 
         public J1939NodeReaderAdapter(
             ILog log,
@@ -147,7 +149,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
         {
             log.Trace("Entering");
 
-            Observable.FromEventPattern<NodeRequestProgressChangedEvent, INodeRequestProgressChangedArgs>(
+            progressSubscription?.Dispose();
+            completedSubscription?.Dispose();
+
+            progressSubscription = Observable.FromEventPattern<NodeRequestProgressChangedEvent, INodeRequestProgressChangedArgs>(
                     h => { this.request.ProgressChanged += h; },
                     h => { this.request.ProgressChanged -= h; })
                 .Subscribe(x =>
@@ -199,11 +204,14 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
                     this.OnError(x);
                 });
 
-            Observable.FromEventPattern<NodeRequestAsyncCompletedEvent, INodeRequestAsyncCompletedArgs>(
+            completedSubscription = Observable.FromEventPattern<NodeRequestAsyncCompletedEvent, INodeRequestAsyncCompletedArgs>(
                     h => { this.request.AsyncOpCompleted += h; },
                     h => { this.request.AsyncOpCompleted -= h; })
                 .Subscribe(x =>
                 {
+                    progressSubscription?.Dispose();
+                    completedSubscription?.Dispose();
+
                     // An error on completion ends the stream. No final nodes are emitted and
                     // nothing is cached.
                     if (x.EventArgs.Error != null)
