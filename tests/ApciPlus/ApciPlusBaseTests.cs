@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Torronix.ApciPlus.ApciWrapper;
+using Torronix.ApciPlus.ApciWrapper.Swdl;
 using Torronix.ApciPlus.Error;
 using Torronix.ApciPlus.Logging;
 using Torronix.ApciPlus.Rp1210;
@@ -88,6 +90,27 @@ namespace BeldaRen.Tests.ApciPlus
             Assert.Equal("ABCDE", info.make);
             Assert.Equal("123", info.rawHwInfo);
             Assert.Equal("XYZ", info.rawSwInfo);
+        }
+
+        [Fact]
+        public void DatasetWithAStartAddressRecordIsQueuedForItsArea()
+        {
+            // One area with id 255 from 0x1000 to 0x10FF; the data record is preceded by a start linear address record.
+            var settings = new WRITEBLOCKSTRUCT { uchMID = 128, uchMSW_MaxMessageLength = 21, uchNumberOfAreas = 1 };
+            settings.uchAreaId[0] = 255;
+            settings.ulAreaStartAdress[0] = 0x1000;
+            settings.ulAreaEndAdress[0] = 0x10FF;
+            var dataset = new Dataset(settings);
+            uint numberOfData = 0;
+
+            foreach (var line in new[] { ":0400000500001000E7", ":02100000AABB89", ":00000001FF" })
+            {
+                Assert.Equal((byte)ApciDef.ReturnCode.APCIDLL_RESULT_OK, dataset.PutIntelhexLine(line, ref numberOfData));
+            }
+
+            Assert.Equal(2u, numberOfData);
+            Assert.True(dataset.GetNextMessage(255, out var message));
+            Assert.Equal(new byte[] { 0x10, 0x00, 0xAA, 0xBB }, message.MessageData.Skip(6).Take(message.Length - 6).ToArray());
         }
     }
 }

@@ -4,10 +4,12 @@ using System.Linq;
 using ApciOnlineStorageClientData;
 using Torronix.ApciPlus.ApciOnlineStorage;
 using Torronix.ApciPlus.ClientCommunication;
+using Torronix.ApciPlus.Architecture.Conditions;
 using Torronix.ApciPlus.Architecture.ValueRecord;
 using Torronix.ApciPlus.Architecture.Tasks;
 using Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler;
 using Torronix.ApciPlus.Serialization;
+using Torronix.ApciPlus.Tea2.ValueRecord;
 using Torronix.ApciPlus.Tea2Plus.Entities;
 using Torronix.ApciPlus.Tea2Plus.Tasks;
 using Torronix.ApciPlus.Tea2Plus.ValueRecord;
@@ -31,6 +33,19 @@ namespace BeldaRen.Tests.ApciPlus
                 Requests.Add(wrapper);
                 return System.Threading.Tasks.Task.FromResult<IResponse>(new Response { Bytes = SerializationUtility.BinaryFromObject(Answer(wrapper)) });
             }
+        }
+
+        /// <summary>
+        /// Answers conditions from a table and, as the parameter context does, refuses a name it does not hold.
+        /// </summary>
+        private class ParameterValues : IEvaluationContext
+        {
+            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+            public void Add(IContextVariable variable) => throw new InvalidOperationException();
+            public object GetValue(string variable) => Values[variable];
+            public bool SetValue(string variable, object value) => throw new InvalidOperationException();
+            public object Clone() => this;
         }
 
         [Fact]
@@ -86,6 +101,37 @@ namespace BeldaRen.Tests.ApciPlus
             record.DefaultValue = 20.0;
             Assert.Equal(new byte[] { 0x14, 0x00 }, record.GetData(out var layout));
             Assert.False(layout.IsBigEndian);
+        }
+
+        [Fact]
+        public void ConditionsWithNullDoubleNegationAndNamesHoldingNewAreEvaluated()
+        {
+            var context = new ParameterValues { Values = { { "count", 2L }, { "isOn", true }, { "renewCount", 2L }, { "newValue", 3L } } };
+
+            Assert.Equal(true, ExpressionParser.Parse("count != null").Evaluate(context, true));
+            Assert.Equal(true, ExpressionParser.Parse("count == 2 && !!isOn").Evaluate(context, true));
+            Assert.Equal(5L, ExpressionParser.Parse("renewCount + newValue").Evaluate(context, true));
+        }
+
+        [Fact]
+        public void MatrixRowsTrackAndResetTheChangesOfTheirOwnValues()
+        {
+            // Two rows of three values in one storage; row 1 starts at slot 3.
+            var storage = new DataStorage(6);
+            storage.CreateInitialStorage();
+            var unit = new Unit("0", new TextPropertyValue("N/A"), new PhysicalDimension("0", new TextPropertyValue("N/A"), true), true);
+            var matrix = new MatrixDimension(0, 2, null, new MatrixDimensionLeaf(0, 3, null, new ScalarRecord(0, 100, 1, unit, 0, storage, 0), storage), storage);
+            var firstRow = (MatrixDimensionLeaf)matrix[0];
+            var secondRow = (MatrixDimensionLeaf)matrix[1];
+
+            ((ScalarRecord)secondRow[0]).DefaultValue = 7;
+            Assert.True(secondRow.IsValueChanged);
+            Assert.False(firstRow.IsValueChanged);
+
+            ((ScalarRecord)firstRow[2]).DefaultValue = 9;
+            secondRow.ResetValueChanged();
+            Assert.False(secondRow.IsValueChanged);
+            Assert.True(firstRow.IsValueChanged);
         }
 
         [Fact]

@@ -110,5 +110,29 @@ namespace BeldaRen.Tests.ApciPlus
             Assert.Equal(Torronix.ApciPlus.Architecture.Tasks.TaskState.Completed, read.State);
             Assert.Equal(new byte[] { 0x01, 0x70, 0x00 }, read.SinglePositiveConfirm.DataRecord);
         }
+
+        [Fact]
+        public void AReadSentAgainAfterNoAnswerLeavesTheRequestSlotToTheNodeThatHoldsIt()
+        {
+            // Node 0x10 answers only the second time it is asked.
+            int askedNode10 = 0;
+            var ecu = new EcuNetworkLayer { Answer = (ai, request) => ai.TA == 0x10 && Interlocked.Increment(ref askedNode10) == 1 ? null : new byte[] { 0x62, request[1], request[2], 0x01 } };
+            var services = new DiagnosticServices(ecu, null);
+            var confirms = new BlockingCollection<BaseConfirmParams>();
+            services.ReadDataByIdentifier.Confirm += confirms.Add;
+            Exception third = null;
+
+            services.ReadDataByIdentifier.Request(new Rdbi.RequestParams { AddressInfo = new AI(0xF2, 0x10, TAType.Physical), DataIdentifier = new ushort[] { 0xF190 } });
+            // Node 0x3D's read holds the request slot, not yet sent, while node 0x10's read is sent again after P2 and answered.
+            services.ReadDataByIdentifier.Request(new Rdbi.RequestParams { AddressInfo = new AI(0xF2, 0x3D, TAType.Physical), DataIdentifier = new ushort[] { 0xD105 } }, () =>
+            {
+                Assert.True(confirms.TryTake(out _, 5000));
+                third = Record.Exception(() => services.ReadDataByIdentifier.Request(new Rdbi.RequestParams { AddressInfo = new AI(0xF2, 0x11, TAType.Physical), DataIdentifier = new ushort[] { 0xF190 } }));
+            });
+
+            Assert.IsType<CommunicationChannelAccessRefusedException>(third);
+            Assert.True(confirms.TryTake(out _, 5000));
+            Assert.Equal(3, ecu.Requests.Count);
+        }
     }
 }

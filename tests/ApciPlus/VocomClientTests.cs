@@ -82,5 +82,44 @@ namespace BeldaRen.Tests.ApciPlus
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void WhenTheDongleClosesTheLinkAWaitingReadAndALaterCommandFail()
+        {
+            Architecture.NetFactory = new Torronix.Vocom2Rp1210Client.Droid.NetFactory();
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 27015);
+            listener.Start();
+            var dongle = Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    var connectFrame = ReadFrame(stream);
+                    int id = (connectFrame[4] << 8) | connectFrame[5];
+                    var reply = new ClientConnectReturn(id, 0).GetMessageBytes();
+                    stream.Write(reply, 0, reply.Length);
+                    // Gives the client time to block in ReadMessage, then goes away.
+                    System.Threading.Thread.Sleep(1000);
+                }
+            });
+
+            try
+            {
+                var rp1210 = new Rp1210OnTcpIp();
+                short clientId = rp1210.ClientConnect(0, 0, "ISO15765:Baud=500,TCPIPAddress=127.0.0.1,UseSSL=False", 16384, 16384, 0);
+                Assert.InRange(clientId, (short)0, (short)127);
+                var read = Task.Run(() => rp1210.ReadMessage(clientId, new byte[64], 64, 1));
+
+                Assert.True(read.Wait(5000), "A blocking read still waits after the dongle closed the link.");
+                Assert.True(read.Result < 0);
+                Assert.NotEqual(0, rp1210.SendCommand(19, clientId, new byte[] { 0 }, 1));
+                rp1210.ClientDisconnect(clientId);
+                dongle.Wait(5000);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using Torronix.Apis.Domain.Parameters.MetaData;
+using Torronix.Apis.Domain.Parameters.Values;
 using Torronix.Apis.Domain.Products;
 using Xunit;
 
@@ -27,6 +30,31 @@ namespace BeldaRen.Tests.Foundation
             Assert.False(ChassisId.TryParse(text, out var parsed));
             Assert.Null(parsed);
             Assert.Throws<InvalidChassisIdException>(() => ChassisId.Parse(text));
+        }
+
+        [Fact]
+        public void ParameterValuesAndMetaDataBuiltTwiceAreEqualAndHashAlike()
+        {
+            IValue Value() => new StructValue(new Dictionary<string, IValue>
+            {
+                ["blob"] = new BlobValue(new byte[] { 1, 2 }),
+                ["list"] = new ArrayValue(new List<IValue> { new EnumValue(3) }),
+                ["bits"] = new BitfieldValue(new Dictionary<string, BitSegment> { ["low"] = new BitSegment(1) }),
+                ["cells"] = new MatrixValue(new List<IValue> { new BoolValue(true) })
+            });
+            IMetaData MetaData() => new StructMetaData(new Dictionary<string, IMetaData>
+            {
+                ["mode"] = new EnumMetaData(new Dictionary<long, string> { [0] = "off" }),
+                ["bits"] = new BitfieldMetaData(new Dictionary<string, BitSegmentMetaData>
+                {
+                    ["low"] = new BitSegmentMetaData(new Dictionary<int, string> { [1] = "on" }, 0, 1)
+                })
+            });
+
+            Assert.Equal(Value(), Value());
+            Assert.Equal(Value().GetHashCode(), Value().GetHashCode());
+            Assert.Equal(MetaData(), MetaData());
+            Assert.Equal(MetaData().GetHashCode(), MetaData().GetHashCode());
         }
     }
 }

@@ -62,5 +62,21 @@ namespace BeldaRen.Tests.Foundation
             Assert.Contains("CRC32", error.Message);
             Assert.False(repository.ContainsFile("sw-2"));
         }
+
+        [Fact]
+        public void ADownloadSubscribedAgainAfterAFailureCompletes()
+        {
+            var fido = new ServedFiles();
+            fido.Files["sw-3"] = (Crc("software"), Encoding.ASCII.GetBytes("softwarf"));
+            var repository = new InMemoryFileRepository();
+            var download = new FileDownloader(repository, fido, new TestLog()).DownloadFiles(new List<string> { "sw-3" });
+            Assert.Throws<FileDownloadCorruptException>(() => download.ToList().Wait());
+
+            fido.Files["sw-3"] = (Crc("software"), Encoding.ASCII.GetBytes("software"));
+            var progress = download.ToList().Timeout(TimeSpan.FromSeconds(10)).Wait();
+
+            Assert.Equal(new[] { 37, 100 }, progress);
+            Assert.True(repository.ContainsFile("sw-3"));
+        }
     }
 }

@@ -28,6 +28,17 @@ namespace BeldaRen.Tests.Foundation
         }
 
         [Fact]
+        public void TokensInBase64UrlAreDecoded()
+        {
+            var decoder = new PingFederateJwtDecoder(new TestLog());
+            // This payload's base64 holds a '/', which base64url writes as '_'.
+            var jwt = Jwt("{\"userName\":\"Chloë Brontë\",\"UserId\":\"42\",\"exp\":1900000000}").Replace('+', '-').Replace('/', '_');
+
+            Assert.Equal("Chloë Brontë", decoder.GetUserInfo(jwt).Username);
+            Assert.Equal(1900000000L, decoder.GetExpiryTime(jwt));
+        }
+
+        [Fact]
         public void TokensWithoutClaimsOrDotsAreRefused()
         {
             var decoder = new PingFederateJwtDecoder(new TestLog());

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reactive.Linq;
 using System.Text;
@@ -36,7 +37,8 @@ namespace BeldaRen.Tests.Foundation
             Assert.Equal(DeviceStatus.Idle, device.DeviceStatus);
             Assert.Equal(ConnectionType.Infra, device.ConnectionType);
             Assert.Equal(IPAddress.Loopback, device.IP);
-            Assert.Equal(70, Assert.Single(device.WlanSignalStrength).Strength);
+            Assert.Equal(new[] { "001122334455=70", "AABBCCDDEEFF=20" }, device.WlanSignalStrength.Select(s => s.Mac + "=" + s.Strength));
+            Assert.Equal(PhysicalAddress.Parse("00-11-22-33-44-55"), device.WlanMac);
         }
 
         /// <summary>The dongle of the vehicle stand-in (its web service and RP1210 on free ports of 127.0.0.1) and the gateway's firmware packages of the server stand-in.</summary>

@@ -78,5 +78,28 @@ namespace BeldaRen.Tests.Logging
             Assert.Equal("dongle lost", last[0]);
             Assert.Contains("Attempt 4 in progress", last[3]);
         }
+
+        [Fact]
+        public async Task QueuedLinesAreUploadedOnceWhenTheProviderStops()
+        {
+            using var server = new LocalHttpServer(r => (200, "{}"));
+            var factory = new ServicesGatewayFactory(new TestAuthentication(), new TestLog(), new PingAccessConfig(server.BaseUrl, null));
+            using var cancel = new CancellationTokenSource();
+            var cancelled = new OnlineLoggerProvider(Severity.Info, new TestDeviceIdReader(), 500, cancel.Token);
+            var disposed = new OnlineLoggerProvider(Severity.Info, new TestDeviceIdReader(), 500);
+            cancelled.SetPingAccessGateway(factory.CreatePingAccessGateway());
+            disposed.SetPingAccessGateway(factory.CreatePingAccessGateway());
+            await Task.Delay(100);
+
+            cancelled.Write("dongle lost", Severity.Error);
+            disposed.Write("ignition off", Severity.Error);
+            cancel.Cancel();
+            disposed.Dispose();
+            await WaitFor(() => server.Requests.Count == 2);
+            await Task.Delay(1000);
+
+            var lines = server.Requests.SelectMany(r => JObject.Parse(r.Body)["Logs"].Values<string>()).OrderBy(l => l);
+            Assert.Equal(new[] { "dongle lost", "ignition off" }, lines);
+        }
     }
 }

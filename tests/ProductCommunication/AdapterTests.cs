@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Subjects;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using BeldaRen.Tests.Helpers;
+using Torronix.ApciPlus.Architecture.Results;
 using Torronix.Apis.Domain.Faults;
 using Torronix.Apis.Domain.Products;
 using Torronix.Apis.ProductCommunication.Adapter.Common;
@@ -18,6 +21,7 @@ using Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions;
 using Torronix.Apis.ProductCommunication.Adapter.J1587.Factories;
 using Torronix.Apis.ProductCommunication.Adapter.J1939.Extensions;
 using Torronix.Apis.ProductCommunication.Adapter.J1939.Factories;
+using Torronix.Apis.ProductCommunication.Adapter.J1939.Models;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties;
 using Torronix.Apis.ProductCommunication.Infrastructure.Messages.Interfaces;
@@ -97,6 +101,51 @@ namespace BeldaRen.Tests.ProductCommunication
             }
         }
 
+        /// <summary>
+        /// Two units with the same software hold different values of P1I80: the vehicle read reports the conflict as
+        /// that parameter's error and completes.
+        /// </summary>
+        [Fact]
+        public void Iso15765VehicleParameterReadOfTwoUnitsThatDisagreeReportsTheConflictAndCompletes()
+        {
+            UdsEcu Unit(byte address, byte position, byte[] value)
+            {
+                var unit = new UdsEcu(address);
+                unit.Dids[0xF197] = new byte[] { 0x00, 0x01, 0x00, 0x02, 0x00, position };
+                unit.Dids[0xF181] = new byte[] { 1, 5 }.Concat(Encoding.ASCII.GetBytes("23456789A01")).ToArray();
+                unit.Dids[0xF191] = Encoding.ASCII.GetBytes("TEA2+").Concat(new byte[] { 1 }).Concat(Encoding.ASCII.GetBytes("12345678P03")).ToArray();
+                unit.Dids[0xF40C] = value;
+                return unit;
+            }
+
+            var log = new TestLog();
+            using (new FakeDongle(Unit(0x10, 3, new byte[] { 0x0A, 0xF0 }), Unit(0x11, 4, new byte[] { 0x0B, 0xB8 })))
+            {
+                var connectionAdapter = new Iso15765CommunicationInterfaceFactory(CanId.ExternalBus, 500000, 1).CreateConnectionAdapter(Vocom(), log);
+                var requests = new Tea2PlusApciFactoryRequests(connectionAdapter, new OnlineStorage(), log, new SetApciParametersService(), new ApciParameterValidationService());
+                var builders = new Iso15765AdapterBuilderFactory();
+                var nodeReaderResults = new Subject<IResponse>();
+                var nodeReader = ((IAdapterBuilderBase)builders.NodeReaderAdapterBuilder(requests).WithProperties(new NodePropertyMetadata(NodeProperties.Identify)))
+                    .WithSubscriber(nodeReaderResults)
+                    .WithProgress(new ProgressStatus());
+                var parameterReader = builders.ParameterReaderAdapterBuilder(requests)
+                    .WithFilters(new List<string> { "P1I80" })
+                    .WithObserver(nodeReaderResults)
+                    .WithProperties(new ParameterReaderPropertyMetadata(ParameterProperties.ReadFromVehicle));
+                ((IAdapterBuilderBase)parameterReader).WithProgress(new ProgressStatus());
+
+                Execute(((IAdapter)nodeReader.Build()).ExecuteAsync(), out var nodeReaderError);
+                var responses = Execute(((IAdapter)parameterReader.Build()).ExecuteAsync(), out var error);
+                requests.CloseConnection();
+
+                Assert.Null(nodeReaderError);
+                Assert.Null(error);
+                var conflict = Assert.Single(responses.OfType<ParameterErrorResponse>());
+                Assert.Equal("P1I80", conflict.ErrorCode);
+                Assert.IsType<ParameterValueConflictException>(conflict.ParameterError);
+            }
+        }
+
         [Fact]
         public void J1939Dm1OfTheEngineBecomesActiveFaultsWithSpnAndFmi()
         {
@@ -129,6 +178,40 @@ namespace BeldaRen.Tests.ProductCommunication
         }
 
         [Fact]
+        public void J1939FaultRequestStopsWhenCancelledWhileReadingAndRunsAgainFromTheStart()
+        {
+            var log = new TestLog();
+            var engine = new J1939Ecu(0x00) { Bus = (500, 1), ActiveDtcs = { (100, 1, 3) } };
+            using (new FakeDongle(engine))
+            {
+                var connectionAdapter = new J1939CommunicationInterfaceFactory(500000, 1).CreateConnectionAdapter(Vocom(), log);
+                var requests = new J1939FactoryRequests(connectionAdapter, null, log, new ApciArchitectureAnalyzer());
+                var request = requests.GetVehicleFaultRequest(new List<Node>());
+                request.Properties = new J1939FaultRequestProperties(J1939FaultProperties.Active);
+                var percentages = new List<int>();
+                request.ProgressChanged += (sender, args) => percentages.Add(args.ProgressPercentage);
+
+                // Before the first run there is nothing to cancel.
+                request.CancelAsync();
+                request.Execute();
+                var firstRun = percentages.ToList();
+                percentages.Clear();
+
+                // The second run of the same request is cancelled at its first progress step.
+                var cancelled = new TaskCompletionSource<bool>();
+                request.ProgressChanged += (sender, args) => request.CancelAsync();
+                request.AsyncOpCompleted += (sender, args) => cancelled.TrySetResult(args.Cancelled);
+                request.ExecuteAsync(null);
+
+                Assert.True(cancelled.Task.Wait(TimeSpan.FromSeconds(30)), "the fault request never completed");
+                Assert.True(cancelled.Task.Result);
+                Assert.Equal(100, firstRun.Last());
+                Assert.Equal(firstRun.Take(1), percentages);
+                requests.CloseConnection();
+            }
+        }
+
+        [Fact]
         public void J1587ParameterReadEndsAtTheLicenceCheckAndTheRefusalReachesTheCaller()
         {
             var log = new TestLog();
@@ -154,6 +237,47 @@ namespace BeldaRen.Tests.ProductCommunication
                 Assert.Contains("ErrorLicense", refusal.ToString());
                 Assert.Throws<WrongTypeOfNodeException>(() => parameterReader.Build());
                 Assert.StartsWith("J1708", dongle.Connects.First());
+                requests.CloseConnection();
+            }
+        }
+
+        [Fact]
+        public void J1587ParameterReadsThatFailEndTheirRawResultsWithTheSameError()
+        {
+            var log = new TestLog();
+            using (new FakeDongle())
+            {
+                var connectionAdapter = new J1587CommunicationInterfaceFactory().CreateConnectionAdapter(Vocom(), log);
+                var requests = new Tea2ApciFactoryRequests(connectionAdapter, null, log, new ApciArchitectureAnalyzer(), new SetApciParametersService());
+                var builders = new J1587AdapterBuilderFactory();
+                var nodeReaderResults = new Subject<IResponse>();
+                var vehicleRawResults = new Subject<IParameterResults>();
+                var nodeRawResults = new Subject<IParameterResults>();
+                var vehicleReader = builders.ParameterReaderAdapterBuilder(requests)
+                    .WithFilters(new List<string> { "P1ABC" })
+                    .WithObserver(nodeReaderResults)
+                    .WithAPCISubscription(vehicleRawResults);
+                var nodeReader = builders.ParameterReaderAdapterBuilder(requests)
+                    .WithNode(new MidId("128"))
+                    .WithFilters(new List<string> { "P1ABC" })
+                    .WithObserver(nodeReaderResults)
+                    .WithAPCISubscription(nodeRawResults);
+                nodeReaderResults.OnNext(new J1587NodeReaderResponse(new List<Node> { new Node(new MidId("128")) }));
+
+                // The readers fail in the APCI driver; the parameter writers build on what the
+                // readers pass to these subjects, so a failed read has to end them as well.
+                foreach (var (reader, rawResults) in new[] { (vehicleReader, vehicleRawResults), (nodeReader, nodeRawResults) })
+                {
+                    Exception rawError = null;
+                    rawResults.Subscribe(_ => { }, e => rawError = e);
+                    ((IAdapterBuilderBase)reader).WithProgress(new ProgressStatus());
+
+                    Execute(((IAdapter)reader.Build()).ExecuteAsync(), out var error);
+
+                    Assert.IsType<ApciException>(error);
+                    Assert.Equal(error.Message, Assert.IsType<ApciException>(rawError).Message);
+                }
+
                 requests.CloseConnection();
             }
         }

@@ -40,12 +40,20 @@ namespace BeldaRen.Tests.Scheduler
         private static readonly TimeSpan Patience = TimeSpan.FromSeconds(40);
 
         /// <summary>
-        /// NAMS: takes every parameter change reported.
+        /// NAMS: takes every parameter change reported; an order is refused, after noting the nodes it names.
         /// </summary>
         private class Nams : IProductServices
         {
+            public readonly List<Node> OrderedNodes = new List<Node>();
+
             public Task<bool> ReportParameterChanges(List<Parameter> parameters, Product product) => Task.FromResult(true);
-            public Task<OrderSoftwareResponse> OrderSoftware(Operation operation, Product product, List<Node> nodes, string jobId) => throw new NotSupportedException();
+
+            public Task<OrderSoftwareResponse> OrderSoftware(Operation operation, Product product, List<Node> nodes, string jobId)
+            {
+                OrderedNodes.AddRange(nodes);
+                throw new NotSupportedException();
+            }
+
             public Task ReportProgrammingChanges(ProgrammingStatus status, Product product, List<Node> reportedNodes) => throw new NotSupportedException();
 
             public Task<Product> GetProduct(ChassisId chassisId, ContentFilterType contentFilter) => throw new NotSupportedException();
@@ -87,6 +95,29 @@ namespace BeldaRen.Tests.Scheduler
 
                     Assert.Contains(ecu.Requests, r => BitConverter.ToString(r) == "2E-F4-0C-0B-B8");
                     Assert.Equal((ushort)3000, ((ScalarValue<ushort>)Assert.Single(await Read(scheduler, log, "P1I80")).Value).Value);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task AKitIsOrderedForTheNodesReadFromTheVehicle()
+        {
+            var ecu = new UdsEcu(0x10);
+            ecu.Dids[0xF197] = new byte[] { 0x00, 0x01, 0x00, 0x02, 0x00, 0x03 };
+            using (new FakeDongle(ecu))
+            {
+                var log = new TestLog();
+                var metadata = new Vocom2DongleDeviceMetadata("127.0.0.1", "VocomII Variant 3 With J1939", "VocomIIV3WithJ1939", AuthenticationMethod.None);
+                using (var scheduler = await new ActivitySchedulerFactory(log).CreateActivityScheduler(new Vocom2DongleAdapterFactory(metadata), new OnlineStorage()))
+                {
+                    var nams = new Nams();
+                    var kit = new ParameterWriterKit(scheduler, "XW000002", "85004003", new List<Parameter>(), log, nams, new Product(new ProductId("YV2A4C2A1VB123456")));
+                    var responses = kit.Observable.ToList().ToTask().WaitAsync(Patience);
+                    kit.ExecuteAsync();
+
+                    // This NAMS takes no order; the order names the control unit that was read.
+                    await Assert.ThrowsAsync<NotSupportedException>(() => responses);
+                    Assert.Equal(0x10, Assert.Single(nams.OrderedNodes).PhysicalAddress);
                 }
             }
         }

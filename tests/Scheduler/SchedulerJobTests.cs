@@ -146,6 +146,23 @@ namespace BeldaRen.Tests.Scheduler
         }
 
         [Fact]
+        public async Task FaultReaderFailsOnAFilterTheControlUnitCannotReadInsteadOfListingNoFaults()
+        {
+            using (var truck = Truck())
+            {
+                truck.Uds.Dtcs[0xC1F3A2] = 0x09;
+                var log = new TestLog();
+                using (var scheduler = await Connect(log))
+                {
+                    // On ISO 15765 historical faults are read only together with the previously active ones.
+                    var reader = new FaultReader(scheduler, log, null, false, FaultReaderFilter.HistoricalFaults);
+
+                    Assert.Throws<NotSupportedException>(() => reader.ExecuteAsync());
+                }
+            }
+        }
+
+        [Fact]
         public async Task FaultClearerReportsThatTheJ1939NodeIsNotCleared()
         {
             using (Truck())
