@@ -267,6 +267,19 @@ namespace Torronix.Vocom2Rp1210Client
          }
       }
 
+      /// <summary>
+      /// Discards any reply left over from an earlier request that timed out, so the next wait
+      /// pairs only with the reply to the request about to be sent.
+      /// </summary>
+      private void DiscardStaleReply(Queue<Rp1210Message> queue, AutoResetEvent received)
+      {
+         lock (syncObject)
+         {
+            queue.Clear();
+            received.Reset();
+         }
+      }
+
       // don't allow multiple outstanding calls to this
       private short SendReceiveHardwareStatus(Rp1210Message message, out Rp1210Message retMessage)
       {
@@ -276,12 +289,7 @@ namespace Torronix.Vocom2Rp1210Client
          {
             retMessage = null;
 
-            // discard any reply left over from an earlier request that timed out
-            lock (syncObject)
-            {
-               GetHwStatusQueue.Clear();
-               receivedGetHwStatusMessage.Reset();
-            }
+            DiscardStaleReply(GetHwStatusQueue, receivedGetHwStatusMessage);
 
             short ret = this.Send(message);
 
@@ -300,12 +308,7 @@ namespace Torronix.Vocom2Rp1210Client
          {
             retMessage = null;
 
-            // discard any reply left over from an earlier request that timed out
-            lock (syncObject)
-            {
-               ClientConnectQueue.Clear();
-               receivedClientConnectMessage.Reset();
-            }
+            DiscardStaleReply(ClientConnectQueue, receivedClientConnectMessage);
 
             short ret = this.Send(message);
 
@@ -342,12 +345,7 @@ namespace Torronix.Vocom2Rp1210Client
          {
             retMessage = null;
 
-            // discard any reply left over from an earlier request that timed out
-            lock (syncObject)
-            {
-               ReadDetailedQueue.Clear();
-               receivedReadDetailedMessage.Reset();
-            }
+            DiscardStaleReply(ReadDetailedQueue, receivedReadDetailedMessage);
 
             short ret = this.Send(message);
 
@@ -367,12 +365,7 @@ namespace Torronix.Vocom2Rp1210Client
          {
             retMessage = null;
 
-            // discard any reply left over from an earlier request that timed out
-            lock (syncObject)
-            {
-               SendCommandQueue.Clear();
-               receivedSendCommandMessage.Reset();
-            }
+            DiscardStaleReply(SendCommandQueue, receivedSendCommandMessage);
 
             short ret = this.Send(message);
 
