@@ -73,9 +73,10 @@ namespace BeldaRen.Tests.Helpers
             }
         }
 
+        // Close alone: Stop before it would let Close bind the freed port once more, which fails
+        // when another test holds the port by then.
         public void Dispose()
         {
-            listener.Stop();
             listener.Close();
         }
     }
