@@ -41,7 +41,7 @@ namespace Torronix.Apis.Domain.Parameters.MetaData
         public override int GetHashCode()
         {
             var hashCode = -977272849;
-            hashCode = hashCode * -1521134295 + (Variations?.OrderBy(x => x.Key).Aggregate(0, (h, x) => (h * 31 + x.Key.GetHashCode()) ^ EqualityComparer<string>.Default.GetHashCode(x.Value)) ?? 0);
+            hashCode = hashCode * -1521134295 + ContentHash.ByKey(0, Variations);
             hashCode = hashCode * -1521134295 + StartBit.GetHashCode();
             hashCode = hashCode * -1521134295 + LengthInBits.GetHashCode();
             return hashCode;

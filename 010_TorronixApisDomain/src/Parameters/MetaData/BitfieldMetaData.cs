@@ -29,18 +29,7 @@ namespace Torronix.Apis.Domain.Parameters.MetaData
 
         public override int GetHashCode()
         {
-            int hash = 1573927372;
-            if (Elements != null)
-            {
-                foreach (var element in Elements)
-                {
-                    unchecked
-                    {
-                        hash += element.Key.GetHashCode() * 31 + EqualityComparer<BitSegmentMetaData>.Default.GetHashCode(element.Value);
-                    }
-                }
-            }
-            return hash;
+            return ContentHash.ByKey(1573927372, Elements);
         }
     }
 }

@@ -30,16 +30,7 @@ namespace Torronix.Apis.Domain.Parameters.MetaData
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                int hash = 1573927372;
-                foreach (var element in Elements.OrderBy(k => k.Key))
-                {
-                    hash = hash * -1521134295 + element.Key.GetHashCode();
-                    hash = hash * -1521134295 + EqualityComparer<string>.Default.GetHashCode(element.Value);
-                }
-                return hash;
-            }
+            return ContentHash.ByKey(1573927372, Elements);
         }
     }
 }

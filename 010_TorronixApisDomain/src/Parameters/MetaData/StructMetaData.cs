@@ -25,8 +25,7 @@ namespace Torronix.Apis.Domain.Parameters.MetaData
 
         public override int GetHashCode()
         {
-            // Member hashes are combined independently of dictionary enumeration order.
-            return MetaData.Aggregate(-871779264, (hash, kv) => unchecked(hash + (kv.Key.GetHashCode() ^ (kv.Value?.GetHashCode() ?? 0))));
+            return ContentHash.ByKey(-871779264, MetaData);
         }
     }
 }

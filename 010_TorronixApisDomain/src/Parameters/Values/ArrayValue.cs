@@ -41,18 +41,7 @@ namespace Torronix.Apis.Domain.Parameters.Values
         {
             // The hash comes from the elements in order, so two equal arrays backed by different
             // lists hash the same.
-            unchecked
-            {
-                var hash = -1937169414;
-                if (Value != null)
-                {
-                    foreach (var v in Value)
-                    {
-                        hash = hash * -1521134295 + EqualityComparer<IValue>.Default.GetHashCode(v);
-                    }
-                }
-                return hash;
-            }
+            return ContentHash.Ordered(-1937169414, Value);
         }
     }
 }

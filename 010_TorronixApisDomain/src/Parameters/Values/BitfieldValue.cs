@@ -50,16 +50,7 @@ namespace Torronix.Apis.Domain.Parameters.Values
 
     public override int GetHashCode()
     {
-      unchecked
-      {
-        int hash = -1937169414;
-        foreach (var kv in Value.OrderBy(kv => kv.Key))
-        {
-          hash = hash * -1521134295 + EqualityComparer<string>.Default.GetHashCode(kv.Key);
-          hash = hash * -1521134295 + EqualityComparer<BitSegment>.Default.GetHashCode(kv.Value);
-        }
-        return hash;
-      }
+      return ContentHash.ByKey(-1937169414, Value);
     }
   }
 }

@@ -35,18 +35,7 @@ namespace Torronix.Apis.Domain.Parameters.Values
 
     public override int GetHashCode()
     {
-      unchecked
-      {
-        int hash = -1937169414;
-        if (Value != null)
-        {
-          foreach (byte b in Value)
-          {
-            hash = hash * 31 + b;
-          }
-        }
-        return hash;
-      }
+      return ContentHash.Ordered(-1937169414, Value);
     }
   }
 }

@@ -38,15 +38,7 @@ namespace Torronix.Apis.Domain.Parameters.Values
 
     public override int GetHashCode()
     {
-      unchecked
-      {
-        int hash = -1937169414;
-        foreach (var entry in this.Value)
-        {
-          hash = hash * 31 + EqualityComparer<IValue>.Default.GetHashCode(entry);
-        }
-        return hash;
-      }
+      return ContentHash.Ordered(-1937169414, this.Value);
     }
   }
 }

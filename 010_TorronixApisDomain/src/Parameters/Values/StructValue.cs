@@ -57,12 +57,7 @@ namespace Torronix.Apis.Domain.Parameters.Values
 
         public override int GetHashCode()
         {
-            int hash = -1937169414;
-            foreach (var pair in this.Value)
-            {
-                hash = unchecked(hash + ((pair.Key.GetHashCode() * 31) ^ (pair.Value?.GetHashCode() ?? 0)));
-            }
-            return hash;
+            return ContentHash.ByKey(-1937169414, this.Value);
         }
     }
 }
