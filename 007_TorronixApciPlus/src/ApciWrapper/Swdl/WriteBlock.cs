@@ -1348,12 +1348,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                 lineBreakPosition = Array.IndexOf(pMyBlock, (byte)'\n', currentPosition);
             }
             }
-            catch (FormatException)
-            {
-                m_progress.EndFail(ApciDef.ReturnCode.ERROR_WriteBlock_InternalError);
-                return ApciDef.ReturnCode.ERROR_WriteBlock_InternalError;
-            }
-            catch (OverflowException)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
                 m_progress.EndFail(ApciDef.ReturnCode.ERROR_WriteBlock_InternalError);
                 return ApciDef.ReturnCode.ERROR_WriteBlock_InternalError;
