@@ -54,6 +54,9 @@ namespace Torronix.Apis.Fido
                     var totalDownloadSize = fileInfos.Select(fileInfo => fileInfo.Size).Sum();
                     // A one-element array so that the lambdas below can change the running total.
                     var totalBytesDownloaded = new[] {0};
+                    // The cast truncates. For example, with 300 of 1000 bytes done this
+                    // gives (int)30.0 = 30.
+                    int PercentageProgress() => totalDownloadSize == 0 ? 100 : (int) (totalBytesDownloaded[0] / (double) totalDownloadSize * 100);
 
                     log.Info($"Download started for files [{string.Join(", ", fileIds)}]");
                     foreach (var fileInfo in fileInfos)
@@ -63,9 +66,7 @@ namespace Torronix.Apis.Fido
                         if (FileAlreadyCached(fileInfo))
                         {
                             totalBytesDownloaded[0] += fileInfo.Size;
-                            // The cast truncates. For example, with 300 of 1000 bytes done this
-                            // gives (int)30.0 = 30.
-                            var percentageProgress = totalDownloadSize == 0 ? 100 : (int) (totalBytesDownloaded[0] / (double) totalDownloadSize * 100);
+                            var percentageProgress = PercentageProgress();
                             log.Info(
                                 $"Skipped file {fileId} as it is already present in file repository. Total progress so far = {percentageProgress}%");
                             observer.OnNext(percentageProgress);
@@ -87,7 +88,7 @@ namespace Torronix.Apis.Fido
 
                                     totalBytesDownloaded[0] += fileBytes.Length;
                                     downloadedFileSize += fileBytes.Length;
-                                    var percentageProgress = totalDownloadSize == 0 ? 100 : (int) (totalBytesDownloaded[0] / (double) totalDownloadSize * 100);
+                                    var percentageProgress = PercentageProgress();
                                     log.Trace($"File {fileId}: Downloaded {downloadedFileSize} of {fileInfo.Size} bytes. Total progress so far = {percentageProgress}%.");
                                     observer.OnNext(percentageProgress);
                                 },
