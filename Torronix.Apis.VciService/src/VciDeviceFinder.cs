@@ -108,7 +108,7 @@ namespace Torronix.Apis.VciService
         {
             // Elapsed times here are wall-clock milliseconds; a system clock change during the
             // wait can shorten or lengthen the timeout.
-            long dtStart = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond, dtEnd = 0;
+            long dtStart = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond, dtEnd = 0;
 
             lock (this.objLock)
             {
@@ -124,7 +124,7 @@ namespace Torronix.Apis.VciService
             {
                 Thread.Sleep(GetAllDevicesWaitMs);   // Let managed announcements subscription do its job, wait a bit for it to process streams and fill up devices list
 
-                dtEnd = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                dtEnd = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 if (dtEnd - dtStart > GetAllDevicesWaitMaxMs) // GetAllDevices may still be waiting on managed announcements subscription to publish just one more device, producing incomplete list of devices in case the last one is missing
                 {
                     log.Warn($"GetConnectedDevices (Timeout). Max delay ({GetAllDevicesWaitMaxMs} ms) was reached when waiting for latest connected devices");
@@ -151,7 +151,7 @@ namespace Torronix.Apis.VciService
 
             if (this.fatalException != null)    // Check flag again outside of lock for possible new exceptions
             {
-                dtEnd = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                dtEnd = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 var exError = new VciCommunicationException("Failed to get connected devices. A Fatal (internal) error previously occurred which is preventing device announcements from being published. " + this.fatalException.Message);
                 log.Error($"GetConnectedDevices (Fatal error). Call completed in {dtEnd - dtStart} ms. {exError.Message}");
                 throw exError;
@@ -163,7 +163,7 @@ namespace Torronix.Apis.VciService
 
         public IVciDevice GetConnectedDevice(string ip)
         {
-            long dtStart = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond, dtEnd = 0;
+            long dtStart = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond, dtEnd = 0;
 
             DeviceInquirer connectedDevice = new DeviceInquirer(new HttpClient());
             VciDevice connectedDeviceDetails = connectedDevice.Inquire(ip);
@@ -172,7 +172,7 @@ namespace Torronix.Apis.VciService
             // answered.
             if (connectedDeviceDetails.DeviceStatus != DeviceStatus.Idle)
             {
-                dtEnd = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                dtEnd = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 log.Trace($"GetConnectedDevice (Error). Call completed in {dtEnd - dtStart} ms");
                 throw new VciCommunicationException($"Failed to get connected device. Device current status: {connectedDeviceDetails.DeviceStatus}. Expected device to be IDLE");
             }
@@ -180,12 +180,12 @@ namespace Torronix.Apis.VciService
             // Only DeviceVariant 1 and 3 are accepted; every other value throws.
             if (connectedDeviceDetails.DeviceVariant != 1 && connectedDeviceDetails.DeviceVariant != 3)
             {
-                dtEnd = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                dtEnd = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 log.Trace($"GetConnectedDevice (Error). Call completed in {dtEnd - dtStart} ms");
                 throw new VciCommunicationException($"Failed to get connected device. Device variant not supported: {connectedDeviceDetails.DeviceVariant}");
             }
 
-            dtEnd = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            dtEnd = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             log.Trace($"GetConnectedDevice (Success). Call completed in {dtEnd - dtStart} ms");
             return connectedDeviceDetails;
         }
@@ -266,8 +266,8 @@ namespace Torronix.Apis.VciService
                         // before newObservers is cleared so the old-observer filter below can
                         // still exclude them.
                         var tmpNewObservers = new List<IObserver<DeviceEvent>>(this.newObservers);  // Copy new observer (ones that didn't get notified for current connected device set) list by value into a tmp list to base publishing decision and avoid changing same list object by publish
-                        var ConnectedDevices = new List<DeviceEvent>(this.connectedDevices.Select(d => new DeviceEvent(DeviceEventType.Connected, d)).ToList());
-                        this.PublishDeviceEventsToSubscribers(tmpNewObservers, ConnectedDevices);
+                        var connectedDeviceEvents = new List<DeviceEvent>(this.connectedDevices.Select(d => new DeviceEvent(DeviceEventType.Connected, d)).ToList());
+                        this.PublishDeviceEventsToSubscribers(tmpNewObservers, connectedDeviceEvents);
                                                 
                         this.newObservers.Clear();  // All new observers have been notified
 
@@ -323,7 +323,7 @@ namespace Torronix.Apis.VciService
                     // happens under objLock.
                     if (this.announcementsQueue.Count == QueueBound) // If queue is full discard oldest messages
                     {
-                        this.announcementsQueue.TryDequeue(out VciDevice obj);
+                        this.announcementsQueue.TryDequeue(out VciDevice droppedDevice);
                     }
 
                     this.announcementsQueue.Enqueue(vciDevice);
