@@ -34,7 +34,7 @@ namespace Torronix.Apis.VciService
             return await ApplyChanges(ip, "DeviceName=" + newHexDeviceName);
         }
 
-        private async Task<bool> ApplyChanges(string ip, string newHexDeviceName)
+        private async Task<bool> ApplyChanges(string ip, string configFileContent)
         {
             // A random file name keeps each upload separate from files already on the unit.
             var fileName = Path.GetRandomFileName();
@@ -46,7 +46,7 @@ namespace Torronix.Apis.VciService
                 // sequence before the configuration is applied.
                 var response = await this.httpClient.PutAsync(
                     new Uri(baseUri, fileName),
-                    newHexDeviceName);
+                    configFileContent);
 
                 if (response.StatusCode != HttpStatusCode.Created)
                 {

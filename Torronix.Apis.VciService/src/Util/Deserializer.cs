@@ -7,25 +7,23 @@ namespace Torronix.Apis.VciService.Util
 {
     public class Deserializer
     {
-        public static VciDevice FromStringDataToDevice(string obj)
+        public static VciDevice FromStringDataToDevice(string rawData)
         {
-            if (obj == null)
+            if (rawData == null)
             {
                 return null;
             }
 
-            VciDevice vciDevice = new VciDevice(GetDeviceFieldAsInt(obj, "SerialNumber"))
+            return new VciDevice(GetDeviceFieldAsInt(rawData, "SerialNumber"))
             {
-                ConnectionType = GetDeviceFieldAsConnectionType(obj, "ConnectionType"),
-                DeviceId = GetDeviceFieldAsInt(obj, "DeviceId"),
-                DeviceName = GetDeviceFieldAsString(obj, "DeviceName"),
-                DeviceStatus = GetDeviceFieldAsDeviceStatus(obj, "DeviceStatus"),
-                DeviceVariant = GetDeviceFieldAsInt(obj, "DeviceVariant"),
-                IP = GetDeviceFieldAsIp(obj, "IP"),
-                PackageVersion = GetDeviceFieldAsString(obj, "SF2 Version")
+                ConnectionType = GetDeviceFieldAsConnectionType(rawData, "ConnectionType"),
+                DeviceId = GetDeviceFieldAsInt(rawData, "DeviceId"),
+                DeviceName = GetDeviceFieldAsString(rawData, "DeviceName"),
+                DeviceStatus = GetDeviceFieldAsDeviceStatus(rawData, "DeviceStatus"),
+                DeviceVariant = GetDeviceFieldAsInt(rawData, "DeviceVariant"),
+                IP = GetDeviceFieldAsIp(rawData, "IP"),
+                PackageVersion = GetDeviceFieldAsString(rawData, "SF2 Version")
             };
-
-            return vciDevice;
         }
 
         private static IPAddress GetDeviceFieldAsIp(string rawData, string fieldName)
@@ -64,11 +62,9 @@ namespace Torronix.Apis.VciService.Util
 
         private static string GetDeviceFieldAsString(string rawData, string fieldName)
         {
-            string debug = rawData.Substring(rawData.IndexOf(fieldName, StringComparison.Ordinal) + fieldName.Length +
-                                             1);
-            var value = debug.Substring(0, debug.IndexOf(")", StringComparison.Ordinal));
-
-            return value;
+            string valueAndRest = rawData.Substring(rawData.IndexOf(fieldName, StringComparison.Ordinal) + fieldName.Length +
+                                                    1);
+            return valueAndRest.Substring(0, valueAndRest.IndexOf(")", StringComparison.Ordinal));
         }
     }
 }
