@@ -128,8 +128,7 @@ namespace Torronix.Apis.Nams
                 };
                 PingAccessResponse response = await pingAccessGateway.PostAsync(new PingAccessRequest(NamsPath + "/OrderSoftware", SerializeRequest<OrderSoftwareRequest, GDSP.NAMS.Contract.OrderSoftware.OrderSoftwareRequest>(orderSoftwareRequest)));
                 logger.Debug("Successfully ordered software.");
-                var dto = DeserializeResponse<GDSP.NAMS.Contract.OrderSoftware.OrderSoftwareResponse, OrderSoftwareResponse>(response.Content);
-                return dto;
+                return DeserializeResponse<GDSP.NAMS.Contract.OrderSoftware.OrderSoftwareResponse, OrderSoftwareResponse>(response.Content);
             }
             catch(Exception ex)
             {
@@ -188,8 +187,7 @@ namespace Torronix.Apis.Nams
                 };
                 PingAccessResponse response = await pingAccessGateway.PostAsync(new PingAccessRequest(NamsPath + "/GetAvailableUpdates", SerializeRequest<GetAvailableCampaignsRequest, GDSP.NAMS.Contract.AvailableUpdates.AvailableUpdatesRequest>(getAvailableCampaignsRequest)));
                 logger.Debug("Successfully received available campaigns.");
-                var clientResponse = DeserializeResponse<GDSP.NAMS.Contract.AvailableUpdates.AvailableUpdatesResponse, GetAvailableCampaignsResponse>(response.Content);
-                return clientResponse;
+                return DeserializeResponse<GDSP.NAMS.Contract.AvailableUpdates.AvailableUpdatesResponse, GetAvailableCampaignsResponse>(response.Content);
             }
             catch (Exception ex)
             {
