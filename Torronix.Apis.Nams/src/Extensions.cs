@@ -28,26 +28,26 @@ namespace Torronix.Apis.Nams
                     // means product not found.
                     switch (code)
                     {
-                        case 400:
+                        case ProductNotFoundException.NamsCode:
                             return new ProductNotFoundException(message)
                             {
                                 Category = category,
                                 Description = description
                             };
-                        case 460:
+                        case KitAlreadyAppliedException.NamsCode:
                             return new KitAlreadyAppliedException(message)
                             {
                                 Category = category,
                                 Description = description
                             };
 
-                        case 850:
+                        case SoftwareLockAlreadyExistsException.NamsCode:
                             return new SoftwareLockAlreadyExistsException(message)
                             {
                                 Category = category,
                                 Description = description
                             };
-                        case 443:
+                        case KitNotFoundException.NamsCode:
                             return new KitNotFoundException(message)
                             {
                                 Category = category,
@@ -55,8 +55,8 @@ namespace Torronix.Apis.Nams
                             };
 
                         // Both 447 and 203 map to the same not-applicable error.
-                        case 447:
-                        case 203:
+                        case KitNotApplicableException.NamsCode:
+                        case ReportingToNamsException.NamsCode:
                             return new KitNotApplicableException(message)
                             {
                                 Category = category,
