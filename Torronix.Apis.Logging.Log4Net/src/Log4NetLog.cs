@@ -128,9 +128,7 @@ namespace Torronix.Apis.Logging.Log4Net
       // When there is no ".cs" match, the full path is used. The result is "[CSDK]", then a tab,
       // then "file.member", then a tab, a dash, a tab, and the message. The line number is not
       // included.
-      var logMessage = $"[CSDK]\t{fileName ?? filePath}.{member}\t-\t{message}";
-
-      return logMessage;
+      return $"[CSDK]\t{fileName ?? filePath}.{member}\t-\t{message}";
     }
 
     private void LogUsingProvider(string logMessage, Severity severity)

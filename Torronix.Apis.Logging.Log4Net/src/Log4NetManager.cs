@@ -25,7 +25,7 @@ namespace Torronix.Apis.Logging.Log4Net
       var assembly = typeof(Log4NetManager).Assembly;
       loggerRepository = LoggerManager.GetRepository(assembly);
 
-      var log4secConfig = new System.Xml.XmlDocument();
+      var log4netConfig = new System.Xml.XmlDocument();
       // The resource name is the namespace followed by ".Log4net.xml", so the embedded file must
       // be compiled under that exact logical name.
       var path = $"{typeof(Log4NetManager).Namespace}.Log4net.xml";
@@ -38,19 +38,19 @@ namespace Torronix.Apis.Logging.Log4Net
           throw new FileNotFoundException("Could not load embedded resource stream for log4net.", path);
         }
 
-        log4secConfig.Load(stream);
+        log4netConfig.Load(stream);
       }
 
-      XmlConfigurator.Configure(loggerRepository, log4secConfig.DocumentElement);
+      XmlConfigurator.Configure(loggerRepository, log4netConfig.DocumentElement);
     }
 
     public ILog GetLogger()
     {
       // This is the name of this library's own assembly, not the entry assembly, so all loggers
       // share one name.
-      var entryAssemblyName = typeof(Log4NetManager).Assembly.GetName().Name;
+      var libraryAssemblyName = typeof(Log4NetManager).Assembly.GetName().Name;
 
-      return LogManager.GetLogger(loggerRepository.Name, entryAssemblyName);
+      return LogManager.GetLogger(loggerRepository.Name, libraryAssemblyName);
     }
   }
 }
