@@ -112,9 +112,9 @@ namespace Torronix.Apis.Logging.OnlineLogProvider
                 {
                     // Drains only what is queued now; messages written during a post wait for the
                     // next cycle.
-                    while (incomingBuffer.TryDequeue(out string ar))
+                    while (incomingBuffer.TryDequeue(out string message))
                     {
-                        outgoingBuffer.Enqueue(ar);
+                        outgoingBuffer.Enqueue(message);
                     }
 
                     if (outgoingBuffer.Count > 0)
