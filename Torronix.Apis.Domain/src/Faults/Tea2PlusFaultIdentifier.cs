@@ -33,7 +33,7 @@ namespace Torronix.Apis.Domain.Faults
                 // minus the group base. Example: high byte 0x52, middle byte 0x34 gives nibble 5,
                 // so "C1" then "234", result "C1234".
                 var systemCategory = (FailureComponentIdentifier & 0xF000) >> 12;
-                var conutiveNumber = FailureComponentIdentifier & 0x0FFF;
+                var consecutiveNumber = FailureComponentIdentifier & 0x0FFF;
 
                 StringBuilder strBuilder = new StringBuilder();
 
@@ -58,7 +58,7 @@ namespace Torronix.Apis.Domain.Faults
                     strBuilder.Append(string.Format("{0:X1}", systemCategory - 12));
                 }
 
-                strBuilder.Append(string.Format("{0:X3}", conutiveNumber));
+                strBuilder.Append(string.Format("{0:X3}", consecutiveNumber));
                 return strBuilder.ToString();
             }
         }

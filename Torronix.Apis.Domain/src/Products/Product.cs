@@ -78,7 +78,7 @@ namespace Torronix.Apis.Domain.Products
 
         public override int GetHashCode()
         {
-            return (ProductId).GetHashCode();
+            return ProductId.GetHashCode();
         }
     }
 }
