@@ -31,18 +31,18 @@ namespace Torronix.Apis.ProductHistory.Requests
         private static JObject GetNodeId(Node node)
         {
             dynamic obj = new JObject();
-            if (node.NodeId is NodeNameId id)
+            if (node.NodeId is NodeNameId nameId)
             {
                 // uint.Parse throws FormatException on non-numeric text and OverflowException on
                 // negative values or values above uint.MaxValue, so a malformed identifier fails
                 // the whole request.
-                obj.family = uint.Parse(id.Family);
-                obj.type = uint.Parse(id.Type);
-                obj.position = uint.Parse(id.Position);
+                obj.family = uint.Parse(nameId.Family);
+                obj.type = uint.Parse(nameId.Type);
+                obj.position = uint.Parse(nameId.Position);
             }
-            else if (node.NodeId is MidId id1)
+            else if (node.NodeId is MidId midId)
             {
-                    obj.mId = uint.Parse(id1.Mid);
+                    obj.mId = uint.Parse(midId.Mid);
             }
             // A node id that is neither NodeNameId nor MidId yields an empty nodeId object.
             return obj;
