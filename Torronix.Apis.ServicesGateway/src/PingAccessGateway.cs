@@ -57,9 +57,9 @@ namespace Torronix.Apis.ServicesGateway
             // Dictionary.Add throws if a log id or an extra header repeats the Authorization key.
             additionalHeaders.Add(securityTokenHeader.Key, securityTokenHeader.Value);
 
-            foreach (var logIds in GetLogIds())
+            foreach (var logId in GetLogIds())
             {
-                additionalHeaders.Add(logIds.Key, logIds.Value);
+                additionalHeaders.Add(logId.Key, logId.Value);
             }
 
             // The subscription key header is only sent when the configured key has non-whitespace
