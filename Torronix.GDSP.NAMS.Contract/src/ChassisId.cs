@@ -49,9 +49,7 @@ namespace Torronix.GDSP.NAMS.Contract
 
             // Inputs longer than the maximum lengths are not truncated, so the key is then longer
             // than eleven characters. A null Series or Number throws here.
-            var file = paddedseries + paddednumber;
-
-            return file;
+            return paddedseries + paddednumber;
         }
     }
 }

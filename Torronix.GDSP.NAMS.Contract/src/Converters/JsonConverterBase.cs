@@ -49,9 +49,7 @@ namespace Torronix.GDSP.NAMS.Contract.Converters
             }
 
             var jObject = JObject.Load(reader);
-            var singleValue = Deserialize(jObject, GetMemberNames(jObject));
-
-            return singleValue;
+            return Deserialize(jObject, GetMemberNames(jObject));
         }
 
         /// <summary>
@@ -66,9 +64,7 @@ namespace Torronix.GDSP.NAMS.Contract.Converters
         {
             // Names are lower-cased and de-duplicated, so callers must compare against lower-case
             // keys. For example, "SerialNumber" becomes "serialnumber".
-            var memberNames = jObject.Properties().Select(x => x.Name.ToLowerInvariant()).Distinct().ToList();
-
-            return memberNames;
+            return jObject.Properties().Select(x => x.Name.ToLowerInvariant()).Distinct().ToList();
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
