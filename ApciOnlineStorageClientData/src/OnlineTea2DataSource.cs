@@ -160,15 +160,15 @@ namespace ApciOnlineStorageClientData
                 List<int> nonMatched = new List<int>();
 
                 // A duplicate cached code in enums yields a single entry in result.
-                foreach( int enumerat in enums )
+                foreach( int enumCode in enums )
                 {
-                    if( EnumCaptionDictionary.ContainsKey( enumerat ) )
+                    if( EnumCaptionDictionary.ContainsKey( enumCode ) )
                     {
-                        result[enumerat] = EnumCaptionDictionary[enumerat];
+                        result[enumCode] = EnumCaptionDictionary[enumCode];
                     }
                     else
                     {
-                        nonMatched.Add( enumerat );
+                        nonMatched.Add( enumCode );
                     }
                 }
 
