@@ -10,11 +10,7 @@ namespace Torronix.Apis.Cache
         {
             // The update delegate ignores the stored value and returns the new one, so a later
             // call for an existing key always replaces it.
-            Cache.AddOrUpdate(key, value, (tKey, existingVal)=>
-                {
-                    existingVal = value;
-                    return existingVal;
-                });
+            Cache.AddOrUpdate(key, value, (tKey, existingVal) => value);
         }
 
         public void Clear()
