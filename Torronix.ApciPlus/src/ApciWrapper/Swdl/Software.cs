@@ -70,13 +70,13 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                 if (uchRetval == 0) // Characters in data buffer
                 {
                     if (ulAddress < ulLowestAddress)
-                        ulLowestAddress = (uint)ulAddress;
+                        ulLowestAddress = ulAddress;
                     if (ulAddress > ulHighestAddress)
-                        ulHighestAddress = (uint)ulAddress;
+                        ulHighestAddress = ulAddress;
                     if (ulAddress <= 0x7ffff)
                     {
                         // Example: address 0x3ABCD gives command 0x53 with address bytes AB CD.
-                        uchCommand = (byte)((((uint)ulAddress) & 0xff0000) >> 16);
+                        uchCommand = (byte)((ulAddress & 0xff0000) >> 16);
                         uchCommand += 0x50; // 16x Symboltabellen
                     }
                     else if (ulAddress <= 0xffffff)
@@ -93,16 +93,16 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                         if (uchCommand == 0x4f)
                         {
                             MSWMessage.MessageData[4] = uchCommand;
-                            MSWMessage.MessageData[5] = (byte)(((uint)ulAddress & 0xff0000) >> 16);
-                            MSWMessage.MessageData[6] = (byte)(((uint)ulAddress & 0xff00) >> 8);
-                            MSWMessage.MessageData[7] = (byte)(((uint)ulAddress & 0xff));
+                            MSWMessage.MessageData[5] = (byte)((ulAddress & 0xff0000) >> 16);
+                            MSWMessage.MessageData[6] = (byte)((ulAddress & 0xff00) >> 8);
+                            MSWMessage.MessageData[7] = (byte)(ulAddress & 0xff);
                             MSWMessage.Length = 8;
                         }
                         else
                         {
                             MSWMessage.MessageData[4] = uchCommand;
-                            MSWMessage.MessageData[5] = (byte)(((uint)ulAddress & 0xff00) >> 8);
-                            MSWMessage.MessageData[6] = (byte)(((uint)ulAddress & 0xff));
+                            MSWMessage.MessageData[5] = (byte)((ulAddress & 0xff00) >> 8);
+                            MSWMessage.MessageData[6] = (byte)(ulAddress & 0xff);
                             MSWMessage.Length = 7;
                         }
                         bFirst = false;
@@ -133,16 +133,16 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                             if (uchCommand == 0x4f)
                             {
                                 MSWMessage.MessageData[4] = uchCommand;
-                                MSWMessage.MessageData[5] = (byte)(((uint)ulAddress & 0xff0000) >> 16);
-                                MSWMessage.MessageData[6] = (byte)(((uint)ulAddress & 0xff00) >> 8);
-                                MSWMessage.MessageData[7] = (byte)(((uint)ulAddress & 0xff));
+                                MSWMessage.MessageData[5] = (byte)((ulAddress & 0xff0000) >> 16);
+                                MSWMessage.MessageData[6] = (byte)((ulAddress & 0xff00) >> 8);
+                                MSWMessage.MessageData[7] = (byte)(ulAddress & 0xff);
                                 MSWMessage.Length = 8;
                             }
                             else
                             {
                                 MSWMessage.MessageData[4] = uchCommand;
-                                MSWMessage.MessageData[5] = (byte)(((uint)ulAddress & 0xff00) >> 8);
-                                MSWMessage.MessageData[6] = (byte)(((uint)ulAddress & 0xff));
+                                MSWMessage.MessageData[5] = (byte)((ulAddress & 0xff00) >> 8);
+                                MSWMessage.MessageData[6] = (byte)(ulAddress & 0xff);
                                 MSWMessage.Length = 7;
                             }
                         }

@@ -1524,7 +1524,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     for (byte iRetry = MyComStruct.numberOfRetries; ((uchRet == ApciDef.ReturnCode.ERROR_J1587_NO_RESPONSE || uchRet == ApciDef.ReturnCode.ERROR_J1587_RESPONSE_IGNORED) && iRetry > 0); iRetry--)
                     {
                         MailboxFilter[] MFilter = new MailboxFilter[2] { CondChecksumMFilter, ErrorMFilter };
-                        uchRet = (ApciDef.ReturnCode)MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout, MFilter, 2, MyComStruct.receiveTimeout,
+                        uchRet = MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout, MFilter, 2, MyComStruct.receiveTimeout,
                             out pRecMess);
                         if (m_progress.IsActive())
                         {
@@ -1621,7 +1621,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     }
                 }
                 MailboxFilter[] MFilter = new MailboxFilter[2] { CondChecksumMFilter, ErrorMFilter };
-                uchRet = (ApciDef.ReturnCode)MyPort.SendReceive(pSendMess,
+                uchRet = MyPort.SendReceive(pSendMess,
                     MyComStruct.sendTimeout,
                     MFilter, 2,
                     MyWriteBlockStruct.ulFLASHChecksumCalculationDelay, out pRecMess);
@@ -1719,7 +1719,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                             iRetry--;
                         }
                         MailboxFilter[] MFilter = new MailboxFilter[3] { CondChecksumMFilter, ErrorMFilter, ProcessingMFilter };
-                        uchRet = (ApciDef.ReturnCode)MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout, MFilter, 3, MyComStruct.receiveTimeout, out pRecMess);
+                        uchRet = MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout, MFilter, 3, MyComStruct.receiveTimeout, out pRecMess);
                         if (m_progress.IsActive())
                         {
                             m_progress.MessageSent(pSendMess.MessageData[4], pSendMess.MessageData[5], pSendMess.MessageData[6], pSendMess.MessageData[7], (iRetryCounter++) != 0);
@@ -1905,7 +1905,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     for (byte iRetry = MyComStruct.numberOfRetries; ((uchRet == ApciDef.ReturnCode.ERROR_J1587_NO_RESPONSE || uchRet == ApciDef.ReturnCode.ERROR_J1587_RESPONSE_IGNORED) && iRetry > 0);)
                     {
                         MailboxFilter[] MFilter = new MailboxFilter[] { CondChecksumMFilter, ErrorMFilter };
-                        uchRet = (ApciDef.ReturnCode)MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout, MFilter, 2, MyComStruct.receiveTimeout, out pRecMess);
+                        uchRet = MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout, MFilter, 2, MyComStruct.receiveTimeout, out pRecMess);
                         if (m_progress.IsActive())
                         {
                             m_progress.MessageSent(pSendMess.MessageData[4], (iRetryCounter++) != 0);
@@ -2035,7 +2035,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                             for (uchRetry = MyComStruct.numberOfRetries; ((uchRet == ApciDef.ReturnCode.ERROR_J1587_NO_RESPONSE || uchRet == ApciDef.ReturnCode.ERROR_J1587_RESPONSE_IGNORED) && uchRetry > 0); uchRetry--)
                             {
                                 MailboxFilter[] MFilter = new MailboxFilter[2] { CondChecksumMFilter, ErrorMFilter };
-                                uchRet = (ApciDef.ReturnCode)MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout,
+                                uchRet = MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout,
                                     MFilter, 2, MyComStruct.receiveTimeout, out pRecMess);
                                 if (m_progress.IsActive())
                                 {
@@ -2168,7 +2168,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     }
                 }
                 MailboxFilter[] MFilter = new MailboxFilter[3] { CondChecksumMFilter, ErrorMFilter, ProcessingMFilter };
-                uchRet = (ApciDef.ReturnCode)MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout,
+                uchRet = MyPort.SendReceive(pSendMess, MyComStruct.sendTimeout,
                     MFilter, uchRetries, ulChosenTimeout, out pRecMess);
                 if (m_progress.IsActive())
                 {
