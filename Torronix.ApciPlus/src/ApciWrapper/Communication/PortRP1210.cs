@@ -763,7 +763,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
             MailboxFilter TempFilter;
             for (int i = 0; i < uchNumberOfMailboxFilters; i++)
             {
-                TempFilter = (MailboxFilter)pMailboxFilter[i];
+                TempFilter = pMailboxFilter[i];
                 MailBoxAddFilter(uchSendReceiveMailbox, TempFilter);
             }
 

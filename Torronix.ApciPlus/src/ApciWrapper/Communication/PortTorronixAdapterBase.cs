@@ -33,7 +33,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                 return ApciDef.ReturnCode.ENTER_EOL_FAILED;
             }
 
-            command[0] = (Byte)DRIVER_ENTER_LEAVE_EOL;
+            command[0] = DRIVER_ENTER_LEAVE_EOL;
             command[1] = (Byte)1;
 
             // The flag is set before the send, so it reads true even when the command then fails.
@@ -84,7 +84,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                 return ApciDef.ReturnCode.LEAVE_EOL_FAILED;
             }
 
-            command[0] = (Byte)DRIVER_ENTER_LEAVE_EOL;
+            command[0] = DRIVER_ENTER_LEAVE_EOL;
             command[1] = (Byte)0;
 
             // Cleared before the send, so it reads false even if the adapter never confirms
@@ -414,7 +414,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
 
             Byte[] Status = new Byte[16];
 
-            if ((readVoltage = RP1210_GetHardwareStatus(this.m_nClient, out Status, 16, 0)) != (short)RP1210AnswerValues.CMD_SUCCESS)
+            if ((readVoltage = RP1210_GetHardwareStatus(this.m_nClient, out Status, 16, 0)) != RP1210AnswerValues.CMD_SUCCESS)
             {
                 MyLog.WriteTrace(string.Format("GetCommunicationStatus: DSR = 0; RP1210_GetHardwareStatus returned {0}", readVoltage));
                 pComStatusStruct.currentDsrStatus = 0;
@@ -426,10 +426,10 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                 // code on both branches.
                 switch (readVoltage)
                 {
-                    case (short)RP1210AnswerValues.ERR_PORTBUSY:
+                    case RP1210AnswerValues.ERR_PORTBUSY:
                         Reconnect();
                         break;
-                    case (short)RP1210AnswerValues.ERR_VAD_NO_RESPONSE:
+                    case RP1210AnswerValues.ERR_VAD_NO_RESPONSE:
                     default:
                         this.HandleHWNotResponding();
                         break;
@@ -474,7 +474,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                        
             TorronixAdapterPowerState ups;
 
-            if ((readVoltage = GetVehiclePower(out ups)) != (short)RP1210AnswerValues.CMD_SUCCESS)
+            if ((readVoltage = GetVehiclePower(out ups)) != RP1210AnswerValues.CMD_SUCCESS)
             {
                 MyLog.WriteTrace(string.Format("GetCommunicationStatus: DSR = 0; RP1210_IOCTL(GetAdapterPowerState) returned {0}", readVoltage));
                 pComStatusStruct.currentDsrStatus = 0;
@@ -486,10 +486,10 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                 // ERR_VAD_NO_RESPONSE, treats the adapter as lost.
                 switch (readVoltage)
                 {
-                    case (short)RP1210AnswerValues.ERR_PORTBUSY:
+                    case RP1210AnswerValues.ERR_PORTBUSY:
                         Reconnect();
                         break;
-                    case (short)RP1210AnswerValues.ERR_VAD_NO_RESPONSE:
+                    case RP1210AnswerValues.ERR_VAD_NO_RESPONSE:
                     default:
                         this.HandleHWNotResponding();
                         break;

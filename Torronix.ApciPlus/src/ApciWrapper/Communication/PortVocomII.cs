@@ -52,8 +52,8 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
 
             // Seven-byte IOCTL: bytes 0 and 1 both hold DRIVER_SET_KEYON, byte 2 holds
             // VAD_SET_KEYON, and bytes 3 to 6 carry the timeout, most significant byte first.
-            command[0] = (Byte)DRIVER_SET_KEYON;
-            command[1] = (Byte)DRIVER_SET_KEYON;
+            command[0] = DRIVER_SET_KEYON;
+            command[1] = DRIVER_SET_KEYON;
             command[2] = VAD_SET_KEYON;
             // Example: timeout 120000 (0x0001D4C0) puts 0x00, 0x01, 0xD4, 0xC0 into bytes 3 to 6.
             command[3] = (Byte)((timeout & 0xff000000) >> 24);
@@ -130,8 +130,8 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
 
             // Key off keeps the two DRIVER_SET_KEYON header bytes and zeroes the VAD_SET_KEYON
             // byte and all timeout bytes.
-            command[0] = (Byte)DRIVER_SET_KEYON;
-            command[1] = (Byte)DRIVER_SET_KEYON;
+            command[0] = DRIVER_SET_KEYON;
+            command[1] = DRIVER_SET_KEYON;
             command[2] = 0;
             command[3] = 0;
             command[4] = 0;
