@@ -92,7 +92,7 @@ namespace Torronix.ApciPlus.Utilities
       multi <<= ((length - 1) * 8);
       for (int i = 0; i < length; i++)
       {
-        returnValue += value[i + startIndex] * ((ulong)multi);
+        returnValue += value[i + startIndex] * multi;
         multi >>= 8;
       }
 

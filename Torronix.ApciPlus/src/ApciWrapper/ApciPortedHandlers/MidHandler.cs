@@ -917,7 +917,7 @@ namespace Torronix.ApciPlus.ApciWrapper.ApciPortedHandlers
 				{
 					if ((uchMsgPos - uchPos) <= 20)
 					{
-						szSerialNumber = System.Text.Encoding.GetEncoding(28591).GetString(uchMessage, uchPos, (int)(uchMsgPos - uchPos));
+						szSerialNumber = System.Text.Encoding.GetEncoding(28591).GetString(uchMessage, uchPos, uchMsgPos - uchPos);
 					}
 					else
 					{

@@ -63,10 +63,10 @@ namespace Torronix.ApciPlus.ApciWrapper.Cache
 		/// </summary>
 		private static bool CheckBits(byte[] puchBitString, byte uchAddressByte, byte uchNoOfBits)
 		{
-			int index = (int) (uchAddressByte / 8);
-			int bitOffset = (int) (uchAddressByte % 8);
-			int searchBits = (int) (uchNoOfBits < (8 - bitOffset) ? uchNoOfBits : 8 - bitOffset);
-			int mask = (int) (0xFF >> (8 - searchBits));
+			int index = uchAddressByte / 8;
+			int bitOffset = uchAddressByte % 8;
+			int searchBits = uchNoOfBits < (8 - bitOffset) ? uchNoOfBits : 8 - bitOffset;
+			int mask = 0xFF >> (8 - searchBits);
 			mask <<= bitOffset;
 
 			if ((puchBitString[index] & mask) != mask)
