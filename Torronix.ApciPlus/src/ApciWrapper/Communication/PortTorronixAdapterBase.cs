@@ -410,21 +410,21 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
         /// </summary>
         protected void GetCommunicationStatusFromHwStatus(bool uchClear, ref ApciDef.ComStatus pComStatusStruct)
         {
-            Int16 readVoltage;
+            Int16 returnCode;
 
             Byte[] Status = new Byte[16];
 
-            if ((readVoltage = RP1210_GetHardwareStatus(this.m_nClient, out Status, 16, 0)) != RP1210AnswerValues.CMD_SUCCESS)
+            if ((returnCode = RP1210_GetHardwareStatus(this.m_nClient, out Status, 16, 0)) != RP1210AnswerValues.CMD_SUCCESS)
             {
-                MyLog.WriteTrace(string.Format("GetCommunicationStatus: DSR = 0; RP1210_GetHardwareStatus returned {0}", readVoltage));
+                MyLog.WriteTrace(string.Format("GetCommunicationStatus: DSR = 0; RP1210_GetHardwareStatus returned {0}", returnCode));
                 pComStatusStruct.currentDsrStatus = 0;
                 pComStatusStruct.dsrHasBeenDown = 1;
 
-                string str = string.Format("GetHWStatus returned {0}", readVoltage);
+                string str = string.Format("GetHWStatus returned {0}", returnCode);
                 SetDSRDown((uint)StatusReasonCode.DLL_NOT_TALKING_TO_VIM, str);
                 // The reason is recorded before the recovery is chosen, so it holds the failing
                 // code on both branches.
-                switch (readVoltage)
+                switch (returnCode)
                 {
                     case RP1210AnswerValues.ERR_PORTBUSY:
                         Reconnect();
@@ -470,21 +470,21 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
         /// </summary>
         protected void GetCommunicationStatusFromVehiclePower(bool uchClear, ref ApciDef.ComStatus pComStatusStruct)
         {
-            Int16 readVoltage;
+            Int16 returnCode;
                        
             TorronixAdapterPowerState ups;
 
-            if ((readVoltage = GetVehiclePower(out ups)) != RP1210AnswerValues.CMD_SUCCESS)
+            if ((returnCode = GetVehiclePower(out ups)) != RP1210AnswerValues.CMD_SUCCESS)
             {
-                MyLog.WriteTrace(string.Format("GetCommunicationStatus: DSR = 0; RP1210_IOCTL(GetAdapterPowerState) returned {0}", readVoltage));
+                MyLog.WriteTrace(string.Format("GetCommunicationStatus: DSR = 0; RP1210_IOCTL(GetAdapterPowerState) returned {0}", returnCode));
                 pComStatusStruct.currentDsrStatus = 0;
                 pComStatusStruct.dsrHasBeenDown = 1;
 
-                string str = string.Format("Power State Unknown. returned {0}", readVoltage);
+                string str = string.Format("Power State Unknown. returned {0}", returnCode);
                 SetDSRDown((uint)StatusReasonCode.DLL_NOT_TALKING_TO_VIM, str);
                 // ERR_PORTBUSY leads to Reconnect; every other code, including
                 // ERR_VAD_NO_RESPONSE, treats the adapter as lost.
-                switch (readVoltage)
+                switch (returnCode)
                 {
                     case RP1210AnswerValues.ERR_PORTBUSY:
                         Reconnect();
