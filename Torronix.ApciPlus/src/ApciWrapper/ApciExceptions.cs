@@ -126,8 +126,7 @@ namespace Torronix.ApciPlus.ApciWrapper
         {
             // ToString is overridden, so its output has no exception type name and no stack trace,
             // only this sentence.
-            string msg = string.Format("APCI function {0} returned {1}.", m_function.ToString(), m_returnCode.ToString());
-            return msg;
+            return string.Format("APCI function {0} returned {1}.", m_function.ToString(), m_returnCode.ToString());
         }
     }
 

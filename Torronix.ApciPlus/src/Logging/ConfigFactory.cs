@@ -144,8 +144,7 @@ namespace Torronix.ApciPlus.Logging
         /// </summary>
         internal static XDocument GetConfig()
         {
-            XDocument result = new XDocument(new XElement(logCongfig.Elem.log4net));
-            return result;
+            return new XDocument(new XElement(logCongfig.Elem.log4net));
         }
 
         /// <summary>

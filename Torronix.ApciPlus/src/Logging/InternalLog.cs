@@ -403,8 +403,7 @@ namespace Torronix.ApciPlus.Logging
                 {
                     loggers.Add(type.ToString(), new ApciPlusPrivateLog(this, rootLevel, type.ToString()));
                 }
-                var logger = loggers[type.ToString()];
-                return logger;
+                return loggers[type.ToString()];
             }
         }
 
@@ -416,8 +415,7 @@ namespace Torronix.ApciPlus.Logging
                 {
                     loggers.Add(name, new ApciPlusPrivateLog(this, rootLevel, name));
                 }
-                var logger = loggers[name];
-                return logger;
+                return loggers[name];
             }
         }
         #endregion

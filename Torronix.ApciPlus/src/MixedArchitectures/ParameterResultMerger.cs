@@ -274,8 +274,7 @@ namespace Torronix.ApciPlus.MixedArchitectures
         {
             MixedPair tea2Pair = new MixedPair {Exception = tea2Error};
             MixedPair tea2PlusPair = new MixedPair {Exception = tea2PlusError};
-            MergeException mergeException = new MergeException(tea2Pair, tea2PlusPair, parameterId, MergeExceptionType.Tea2AndTea2PlusError);
-            return mergeException;
+            return new MergeException(tea2Pair, tea2PlusPair, parameterId, MergeExceptionType.Tea2AndTea2PlusError);
         }
 
         /// <summary>
@@ -289,8 +288,7 @@ namespace Torronix.ApciPlus.MixedArchitectures
             AddNodeParameters(nodeParameters, innerTea2Plus.NodeParameters);
             AddNodeParameters(nodeParameters, innerTea2.NodeParameters);
 
-            ParameterException valueConflictException = new ParameterException(parameterId, new ParameterValueConflictException(nodeParameters));
-            return valueConflictException;
+            return new ParameterException(parameterId, new ParameterValueConflictException(nodeParameters));
         }
 
         /// <summary>

@@ -616,8 +616,7 @@ namespace Torronix.ApciPlus.Architecture.Entities
         /// </summary>
         public object Clone()
         {
-            var clone = new ParameterContext(this.RelatedParameters.ToList(), this.RequestedParameters.ToList(), this.Relations.ToList()) { contextType = contextType, vehicleRef = vehicleRef, nodeRef = nodeRef, scope = scope };
-            return clone;
+            return new ParameterContext(this.RelatedParameters.ToList(), this.RequestedParameters.ToList(), this.Relations.ToList()) { contextType = contextType, vehicleRef = vehicleRef, nodeRef = nodeRef, scope = scope };
         }
 
         #region IEvaluationContext
