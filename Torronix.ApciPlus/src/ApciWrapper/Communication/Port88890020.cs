@@ -55,9 +55,9 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
                 return ApciDef.ReturnCode.SET_KEYON_FAILED;
             }
 
-            // Six-byte IOCTL: byte 0 is 44, byte 1 is VAD_SET_KEYON, and bytes 2 to 5 carry the
+            // Six-byte IOCTL: byte 0 is DRIVER_SET_KEYON, byte 1 is VAD_SET_KEYON, and bytes 2 to 5 carry the
             // timeout, most significant byte first.
-            command[0] = (Byte)44;
+            command[0] = DRIVER_SET_KEYON;
             command[1] = VAD_SET_KEYON;
             // Example: timeout 5000 (0x00001388) puts 0x00, 0x00, 0x13, 0x88 into bytes 2 to 5.
             command[2] = (Byte)((timeout & 0xff000000) >> 24);
@@ -133,7 +133,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Communication
             }
 
             // Same layout as key on, with the VAD_SET_KEYON byte and the timeout bytes all zero.
-            command[0] = (Byte)44;
+            command[0] = DRIVER_SET_KEYON;
             command[1] = 0;
             command[2] = 0;
             command[3] = 0;
