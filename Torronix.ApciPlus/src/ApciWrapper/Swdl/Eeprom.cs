@@ -155,16 +155,16 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     }
                     for (var i = 0; i < byteCount; i++)
                     {
-                        byte data3 = 0;
+                        byte dataByte = 0;
                         // The full address of page plus offset is matched against the areas;
                         // addresses above 16 bits lie in no area.
                         var fullAddress = eepromAddress + i + currentPage;
-                        var returnValue = (fullAddress <= 0xFFFF) ? ReadDataByte((ushort)fullAddress, out data3) : ApciDef.ReturnCode.ERROR_ADD_AREA_FAIL;
+                        var returnValue = (fullAddress <= 0xFFFF) ? ReadDataByte((ushort)fullAddress, out dataByte) : ApciDef.ReturnCode.ERROR_ADD_AREA_FAIL;
                         if (returnValue==ApciDef.ReturnCode.ERROR_OK)
                         {
-                            data[searchIndex] = HexCharacters[data3 >> 4];
-                            data[searchIndex + 1] = HexCharacters[data3 & 0xf];
-                            controlSumRead += data3;
+                            data[searchIndex] = HexCharacters[dataByte >> 4];
+                            data[searchIndex + 1] = HexCharacters[dataByte & 0xf];
+                            controlSumRead += dataByte;
                         }
                         else
                         {
@@ -250,21 +250,21 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
                     ret = IntelHex.GetDataArray(out ulAddress, out uchData);
                     if (ret == 0)
                     {
-                        int flag;
+                        int areaIndex;
                         // Finds the first area whose inclusive range holds the address; bytes
                         // outside every area are dropped.
-                        for (flag = 0; (flag < NoOfAreas) && ((Areas[flag].StartAddress > ulAddress) || (Areas[flag].EndAddress < ulAddress)); flag++)
+                        for (areaIndex = 0; (areaIndex < NoOfAreas) && ((Areas[areaIndex].StartAddress > ulAddress) || (Areas[areaIndex].EndAddress < ulAddress)); areaIndex++)
                             ;
-                        if (flag < NoOfAreas)
+                        if (areaIndex < NoOfAreas)
                         {
-                            if (Areas[flag] == null) return ApciDef.ReturnCode.ERROR_ADD_AREA_FAIL;
-                            var area = Areas[flag];
-                            if (m_TempArea[flag] == null)
+                            if (Areas[areaIndex] == null) return ApciDef.ReturnCode.ERROR_ADD_AREA_FAIL;
+                            var area = Areas[areaIndex];
+                            if (m_TempArea[areaIndex] == null)
                             {
                                 int blockSize = area.EndAddress - area.StartAddress + 1;
-                                m_TempArea[flag] = new byte[blockSize];
+                                m_TempArea[areaIndex] = new byte[blockSize];
                             }
-                            m_TempArea[flag][ulAddress - area.StartAddress] = uchData;
+                            m_TempArea[areaIndex][ulAddress - area.StartAddress] = uchData;
                         }
                     }
                 } while (ret == 0);
