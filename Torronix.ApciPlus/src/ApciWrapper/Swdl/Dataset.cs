@@ -32,22 +32,22 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
         {
             // Eight-byte header template; the code treats the first eight bytes of every message
             // as header and counts data bytes as Length minus 8.
-            var dummy = new byte[8];
+            var header = new byte[8];
 
             for (var i = 0; i < MyQueue.Length; i++)
             {
                 MyQueue[i] = new WriteblockQueue();
             }
             MyWriteBlockStruct = InWriteBlockStruct;
-            dummy[0] = 172;
-            dummy[1] = 254;
-            dummy[2] = MyWriteBlockStruct.uchMID;
-            dummy[3] = 0;
-            dummy[4] = 59; // 3B
-            dummy[5] = 0;
-            dummy[6] = 0;
-            dummy[7] = 0;
-            MSWMessage = new J1587SendMessage(dummy, 1);
+            header[0] = 172;
+            header[1] = 254;
+            header[2] = MyWriteBlockStruct.uchMID;
+            header[3] = 0;
+            header[4] = 59; // 3B
+            header[5] = 0;
+            header[6] = 0;
+            header[7] = 0;
+            MSWMessage = new J1587SendMessage(header, 1);
             bFirst = true;
             ulLastAddress = 0;
             MyIntelHex = new IntelHex();

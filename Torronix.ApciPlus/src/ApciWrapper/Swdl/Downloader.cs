@@ -38,16 +38,16 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
             bAnyData = false;
             // Eight-byte header template; bytes 6 and 7 receive the start address, and data bytes
             // are counted as Length minus 8.
-            var dummy = new byte[8];
-            dummy[0] = 172;
-            dummy[1] = 254;
-            dummy[2] = MyWriteBlockStruct.uchMID;
-            dummy[3] = 0;
-            dummy[4] = 66; // 42
-            dummy[5] = 0;
-            dummy[6] = 0;
-            dummy[7] = 0;
-            MSWMessage = new J1587SendMessage(dummy, 1);
+            var header = new byte[8];
+            header[0] = 172;
+            header[1] = 254;
+            header[2] = MyWriteBlockStruct.uchMID;
+            header[3] = 0;
+            header[4] = 66; // 42
+            header[5] = 0;
+            header[6] = 0;
+            header[7] = 0;
+            MSWMessage = new J1587SendMessage(header, 1);
             bFirstTime = true;
             ulLastAddress = 0;
             MyIntelHex = new IntelHex();

@@ -37,15 +37,15 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
             ulHighestAddress = 0;
             // Seven-byte template; the header is rebuilt to 7 or 8 bytes whenever a message
             // starts.
-            var dummy = new byte[7];
-            dummy[0] = 172;
-            dummy[1] = 254;
-            dummy[2] = MyWriteBlockStruct.uchMID;
-            dummy[3] = 0;
-            dummy[4] = 80; // 50
-            dummy[5] = 0;
-            dummy[6] = 0;
-            MSWMessage = new J1587SendMessage(dummy, 1);
+            var header = new byte[7];
+            header[0] = 172;
+            header[1] = 254;
+            header[2] = MyWriteBlockStruct.uchMID;
+            header[3] = 0;
+            header[4] = 80; // 50
+            header[5] = 0;
+            header[6] = 0;
+            MSWMessage = new J1587SendMessage(header, 1);
             bFirst = true;
             ulLastAddress = 0;
             m_uchId = 0;
