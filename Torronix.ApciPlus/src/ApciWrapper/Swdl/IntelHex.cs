@@ -51,24 +51,24 @@ namespace Torronix.ApciPlus.ApciWrapper.Swdl
             {
                 if (szTempLine.Substring(7).StartsWith("02"))
                 {
-                    var szTemp2 = szTempLine.Substring(9, 4);
-                    ulOffset = uint.Parse(szTemp2, NumberStyles.AllowHexSpecifier);
+                    var szOffset = szTempLine.Substring(9, 4);
+                    ulOffset = uint.Parse(szOffset, NumberStyles.AllowHexSpecifier);
                     ulOffset *= 16;
                     uchPos = 255;
                     return 3;	// New line to read
                 }
                 else if (szTempLine.Substring(7).StartsWith("04"))
                 {
-                    var szTemp2 = szTempLine.Substring(9, 4);
-                    ulOffset = uint.Parse(szTemp2, NumberStyles.AllowHexSpecifier);
+                    var szOffset = szTempLine.Substring(9, 4);
+                    ulOffset = uint.Parse(szOffset, NumberStyles.AllowHexSpecifier);
                     ulOffset <<= 16;
                     uchPos = byte.MaxValue;
                     return 3;	// New line to read
                 }
                 else if (szTempLine.Substring(7).StartsWith("00"))
                 {
-                    var szTemp = szTempLine.Substring(3, 4);
-                    ulAddress = uint.Parse(szTemp, NumberStyles.AllowHexSpecifier);
+                    var szAddress = szTempLine.Substring(3, 4);
+                    ulAddress = uint.Parse(szAddress, NumberStyles.AllowHexSpecifier);
                     ulAddress += ulOffset;
                     uchPos = 9;
                 }
