@@ -216,7 +216,7 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                 // With a child, this segment is only read to find the object the child writes
                 // into. With no child, the last segment is written on context itself. If an
                 // intermediate object is null, the write is skipped without notice.
-                object value2 = null;
+                object childContext = null;
 
                 // Do we have a child variable to recurse through?
                 if (child != null)
@@ -225,18 +225,18 @@ namespace Torronix.ApciPlus.Architecture.Conditions
                     if (index != null)
                     {
                         //Index property, as an array or an indexer
-                        value2 = GetPropertyValue(context, property, new object[] { index.Value });
+                        childContext = GetPropertyValue(context, property, new object[] { index.Value });
                     }
                     else
                     {
                         // Standard property, just return the value
-                        value2 = GetPropertyValue(context, property, null);
+                        childContext = GetPropertyValue(context, property, null);
                     }
 
-                    if (value2 != null)
+                    if (childContext != null)
                     {
                         // Recurse set
-                        child.context = value2;
+                        child.context = childContext;
                         child.Value = value;
                         child.context = null;
                     }
