@@ -463,29 +463,29 @@ namespace Torronix.ApciPlus.Logging
                             // Marks only the connection being started, so only its file appender
                             // receives the connection-specific context.
                             ConfigFactory.Connection = !isNewConnection && (log.Key == connection) ? connection : null;
-                            ApplicationLogStreamConfiguration steamConfig2 = log.Value.Configuration as ApplicationLogStreamConfiguration;
-                            ApplicationLogFileConfiguration fileConfig2 = log.Value.Configuration as ApplicationLogFileConfiguration;
+                            ApplicationLogStreamConfiguration connectionStreamConfig = log.Value.Configuration as ApplicationLogStreamConfiguration;
+                            ApplicationLogFileConfiguration connectionFileConfig = log.Value.Configuration as ApplicationLogFileConfiguration;
 
                             // A connection without its own configuration defaults to the ERROR
                             // flag, which matches none of the evaluated logger flags, so it gets
                             // no connection appender.
                             LogCategory categories = LogCategory.Error;
-                            XElement appender2 = null;
+                            XElement connectionAppender = null;
                             string appenerName = "";
                             if (log.Value.Configuration != null)
                             {
                                 categories = log.Value.Configuration.Categories;
-                                if (steamConfig2 != null)
+                                if (connectionStreamConfig != null)
                                 {
-                                    appender2 = ConfigFactory.GetStreamAppender(this.GetAppenderName(log.Key));
+                                    connectionAppender = ConfigFactory.GetStreamAppender(this.GetAppenderName(log.Key));
                                 }
-                                if (fileConfig2 != null)
+                                if (connectionFileConfig != null)
                                 {
-                                    appender2 = ConfigFactory.GetFileAppender(this.GetAppenderName(log.Key), fileConfig2);
+                                    connectionAppender = ConfigFactory.GetFileAppender(this.GetAppenderName(log.Key), connectionFileConfig);
                                 }
-                                if (appender2 != null)
+                                if (connectionAppender != null)
                                 {
-                                    xmlConfig.Root.Add(appender2);
+                                    xmlConfig.Root.Add(connectionAppender);
                                     appenerName = this.GetAppenderName(log.Key);
                                 }
                             }
