@@ -432,7 +432,7 @@ namespace Torronix.ApciPlus.ApciWrapper
         /// </summary>
         public void WriteMessage(byte[] puchMessage, byte uchMessageLength, uint ulStartTime, bool uchCSOK)
         {
-            string OutputStr, OutputStr2;
+            string OutputStr, ByteStr;
             SYSTEMTIME current_time = new SYSTEMTIME();
 
             lock (csLog)
@@ -475,8 +475,8 @@ namespace Torronix.ApciPlus.ApciWrapper
                         // Expanded format, I.E. every byte by itself with space-delimiter
                         for (int i = 0; i < uchMessageLength; i++)
                         {
-                            OutputStr2 = string.Format("{0} ", ((uint)puchMessage[i]).ToString("D3"));
-                            OutputStr += OutputStr2;
+                            ByteStr = string.Format("{0} ", ((uint)puchMessage[i]).ToString("D3"));
+                            OutputStr += ByteStr;
                         }
                         OutputStr += "\n";
                         // The length argument adds the header, four characters per byte and the
