@@ -40,7 +40,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15031.ApplicationLayer.LocalHandler
         /// Only the positive reply is turned into a confirmation here. Negative and failed replies
         /// are handled by ServiceBase, which this class does not override for them.
         /// </summary>
-        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result1, uint timestamp)
+        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result, uint timestamp)
         {
             return new Torronix.ApciPlus.Communication.Iso15031.ApplicationLayer.RequestCurrentPowertrainDiagnosticData.ConfirmParams(ai, messageData, (int)length);
         }

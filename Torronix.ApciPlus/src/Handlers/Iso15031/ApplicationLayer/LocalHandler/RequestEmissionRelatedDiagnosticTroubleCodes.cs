@@ -38,7 +38,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15031.ApplicationLayer.LocalHandler
         /// Called only for a positive reply. Other replies and network failures remain with
         /// ServiceBase, since only this hook is overridden.
         /// </summary>
-        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result1, uint timestamp)
+        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result, uint timestamp)
         {
             return new Torronix.ApciPlus.Communication.Iso15031.ApplicationLayer.RequestEmissionRelatedDiagnosticTroubleCodes.ConfirmParams(ai, messageData, (int)length);
         }

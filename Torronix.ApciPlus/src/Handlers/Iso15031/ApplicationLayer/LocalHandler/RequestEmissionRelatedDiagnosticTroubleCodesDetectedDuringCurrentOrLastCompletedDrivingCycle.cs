@@ -40,7 +40,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15031.ApplicationLayer.LocalHandler
         /// the valid data in messageData are not read as part of the reply, and every other reply
         /// case is left to ServiceBase.
         /// </summary>
-        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result1, uint timestamp)
+        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result, uint timestamp)
         {
             return new Torronix.ApciPlus.Communication.Iso15031.ApplicationLayer.RequestEmissionRelatedDiagnosticTroubleCodesDetectedDuringCurrentOrLastCompletedDrivingCycle.ConfirmParams(ai, messageData, (int)length);
         }

@@ -40,7 +40,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15031.ApplicationLayer.LocalHandler
         /// are handled by ServiceBase, and the confirmation is built from the buffer limited to
         /// length.
         /// </summary>
-        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result1, uint timestamp)
+        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result, uint timestamp)
         {
             return new Torronix.ApciPlus.Communication.Iso15031.ApplicationLayer.RequestEmissionRelatedDiagnosticTroubleCodesWithPermanentStatus.ConfirmParams(ai, messageData, (int)length);
         }

@@ -39,7 +39,7 @@ namespace Torronix.ApciPlus.Handlers.Iso15031.ApplicationLayer.LocalHandler
         /// Reached only for a positive reply. All other reply handling is left in ServiceBase, and
         /// the confirmation reads only the first length bytes of messageData.
         /// </summary>
-        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result1, uint timestamp)
+        internal override BaseConfirmParams HandlePositiveIndication(MessageType messageType, AI ai, byte[] messageData, uint length, Result result, uint timestamp)
         {
             return new Torronix.ApciPlus.Communication.Iso15031.ApplicationLayer.RequestOnBoardMonitoringTestResultsForSpecificMonitoredSystems.ConfirmParams(ai, messageData, (int)length);
         }
