@@ -291,8 +291,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
             { 
                 if (this.storage.HasValue)
                 {
-                    var value = AreBitsUsed ? this.storage.GetValue(startBit, noOfBits, isTable) : this.storage.GetValue(0);
-                    return value; 
+                    return AreBitsUsed ? this.storage.GetValue(startBit, noOfBits, isTable) : this.storage.GetValue(0);
                 }
 
                 throw new InvalidOperationException("This enum record does not have a value.");

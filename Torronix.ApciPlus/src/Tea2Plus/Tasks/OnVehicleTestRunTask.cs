@@ -213,8 +213,7 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
 
         private CoordinatedSecurityControlTask CreateSecurityTask(SecurityMode securityMode)
         {
-            var securityTask = new CoordinatedSecurityControlTask(null, appLayer, sa, TA, TAType.Physical, false, AccessLevel, securityMode, fingerprint, FingerprintDids, Priority);
-            return securityTask;
+            return new CoordinatedSecurityControlTask(null, appLayer, sa, TA, TAType.Physical, false, AccessLevel, securityMode, fingerprint, FingerprintDids, Priority);
         }
 
         private void AddSessionControlTask(SessionType sessionType)
