@@ -325,7 +325,7 @@ namespace Torronix.Vocom2Rp1210Client
             var status = clientHandler.Send(sendData);
 
             var clientMessageAndProtocol = new FormattedArray<byte>("{0:X2}",
-                clientMessage, (short)messageSize);
+                clientMessage, messageSize);
             log.Private.Debug($"SendMessage: {clientMessageAndProtocol}");
 
             return status;
