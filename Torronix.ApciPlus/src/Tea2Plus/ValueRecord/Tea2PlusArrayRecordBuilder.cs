@@ -55,35 +55,35 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
 
         public IScalarRecordBuilder SetElementTypeToScalar()
         {
-            var valueRecordBuilder = new Tea2PlusScalarRecordBuilder((Tea2PlusValueRecord)record);
+            var valueRecordBuilder = new Tea2PlusScalarRecordBuilder(record);
             record.SetElementType(valueRecordBuilder.Record);
             return valueRecordBuilder;
         }
 
         public IEnumRecordBuilder SetElementTypeToEnum()
         {
-            var valueRecordBuilder = new Tea2PlusEnumRecordBuilder((Tea2PlusValueRecord)record);
+            var valueRecordBuilder = new Tea2PlusEnumRecordBuilder(record);
             record.SetElementType(valueRecordBuilder.Record);
             return valueRecordBuilder;
         }
 
         public IStringRecordBuilder SetElementTypeToString()
         {
-            var valueRecordBuilder = new Tea2PlusStringRecordBuilder((Tea2PlusValueRecord)record);
+            var valueRecordBuilder = new Tea2PlusStringRecordBuilder(record);
             record.SetElementType(valueRecordBuilder.Record);
             return valueRecordBuilder;
         }
 
         public IBitFieldRecordBuilder SetElementTypeToBitField()
         {
-            var valueRecordBuilder = new Tea2PlusBitFieldRecordBuilder((Tea2PlusValueRecord)record);
+            var valueRecordBuilder = new Tea2PlusBitFieldRecordBuilder(record);
             record.SetElementType(valueRecordBuilder.Record);
             return valueRecordBuilder;
         }
 
         public IStructRecordBuilder SetElementTypeToStruct()
         {
-            var valueRecordBuilder = new Tea2PlusStructRecordBuilder((Tea2PlusValueRecord)record);
+            var valueRecordBuilder = new Tea2PlusStructRecordBuilder(record);
             record.SetElementType(valueRecordBuilder.Record);
             return valueRecordBuilder;
         }
@@ -91,21 +91,21 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         public IArrayRecordBuilder SetElementTypeToArray()
         {
             // Nested arrays are built by chaining, with this array as the parent of the inner one.
-            var valueRecordBuilder = new Tea2PlusArrayRecordBuilder((Tea2PlusValueRecord)record);
+            var valueRecordBuilder = new Tea2PlusArrayRecordBuilder(record);
             record.SetElementType(valueRecordBuilder.Record);
             return valueRecordBuilder;
         }
 
         public IBlobRecordBuilder SetElementTypeToBlob()
         {
-            var valueRecordBuilder = new Tea2PlusBlobRecordBuilder((Tea2PlusValueRecord)record);
+            var valueRecordBuilder = new Tea2PlusBlobRecordBuilder(record);
             record.SetElementType(valueRecordBuilder.Record);
             return valueRecordBuilder;
         }
 
         public IBoolRecordBuilder SetElementTypeToBoolean()
         {
-            var valueRecordBuilder = new Tea2PlusBoolRecordBuilder((Tea2PlusValueRecord)record);
+            var valueRecordBuilder = new Tea2PlusBoolRecordBuilder(record);
             record.SetElementType(valueRecordBuilder.Record);
             return valueRecordBuilder;
         }

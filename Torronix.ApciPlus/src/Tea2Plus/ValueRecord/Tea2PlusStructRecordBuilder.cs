@@ -51,56 +51,56 @@ namespace Torronix.ApciPlus.Tea2Plus.ValueRecord
         /// </summary>
         public IScalarRecordBuilder AddScalarMember(string name, ITextPropertyValue text)
         {
-            IScalarRecordBuilder result = new Tea2PlusScalarRecordBuilder(record as Tea2PlusValueRecord);
+            IScalarRecordBuilder result = new Tea2PlusScalarRecordBuilder(record);
             AddMember(name, text, result);
             return result;
         }
 
         public IEnumRecordBuilder AddEnumMember(string name, ITextPropertyValue text)
         {
-            IEnumRecordBuilder result = new Tea2PlusEnumRecordBuilder(record as Tea2PlusValueRecord);
+            IEnumRecordBuilder result = new Tea2PlusEnumRecordBuilder(record);
             AddMember(name, text, result);
             return result;
         }
 
         public IStringRecordBuilder AddStringMember(string name, ITextPropertyValue text)
         {
-            IStringRecordBuilder result = new Tea2PlusStringRecordBuilder(record as Tea2PlusValueRecord);
+            IStringRecordBuilder result = new Tea2PlusStringRecordBuilder(record);
             AddMember(name, text, result);
             return result;
         }
 
         public IBitFieldRecordBuilder AddBitFieldMember(string name, ITextPropertyValue text)
         {
-            IBitFieldRecordBuilder result = new Tea2PlusBitFieldRecordBuilder(record as Tea2PlusValueRecord);
+            IBitFieldRecordBuilder result = new Tea2PlusBitFieldRecordBuilder(record);
             AddMember(name, text, result);
             return result;
         }
 
         public IStructRecordBuilder AddStructMember(string name, ITextPropertyValue text)
         {
-            IStructRecordBuilder result = new Tea2PlusStructRecordBuilder(record as Tea2PlusValueRecord);
+            IStructRecordBuilder result = new Tea2PlusStructRecordBuilder(record);
             AddMember(name, text, result);
             return result;
         }
 
         public IArrayRecordBuilder AddArrayMember(string name, ITextPropertyValue text)
         {
-            IArrayRecordBuilder result = new Tea2PlusArrayRecordBuilder(record as Tea2PlusValueRecord);
+            IArrayRecordBuilder result = new Tea2PlusArrayRecordBuilder(record);
             AddMember(name, text, result);
             return result;
         }
 
         public IBlobRecordBuilder AddBlobMember(string name, ITextPropertyValue text)
         {
-            IBlobRecordBuilder result = new Tea2PlusBlobRecordBuilder(record as Tea2PlusValueRecord);
+            IBlobRecordBuilder result = new Tea2PlusBlobRecordBuilder(record);
             AddMember(name, text, result);
             return result;
         }
 
         public IBoolRecordBuilder AddBooleanMember(string name, ITextPropertyValue text)
         {
-            IBoolRecordBuilder result = new Tea2PlusBoolRecordBuilder(record as Tea2PlusValueRecord);
+            IBoolRecordBuilder result = new Tea2PlusBoolRecordBuilder(record);
             AddMember(name, text, result);
             return result;
         }
