@@ -126,7 +126,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
             // SA goes to bits 0-7 and TA to bits 8-15, and then the pattern's extension bits and,
             // for functional targets, bit 16 are OR-ed on top. For example, with the normal fixed
             // pattern, SA 0xF1, TA 0x10 and physical give the extension 0x2_10F1.
-            uint ext = (uint)(ai.SA | ((uint)ai.TA << 8));
+            uint ext = ai.SA | ((uint)ai.TA << 8);
             ext |= Pattern.IdentifierExtension | (uint)((ai.TAType == TAType.Physical) ? 0 : 0x10000);
             ushort baseId = Pattern.BaseIdentifier;
             canId = new Iso11898.DatalinkLayer.Identifier(baseId, ext);

@@ -95,7 +95,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
 
             // SA lands in bits 0-7, TA in bits 8-15, and adding 0x2_0000 sets bit 17. For example,
             // SA 0xF1 and TA 0x10 give 0x2_10F1.
-            uint ext = (uint)(ai.SA + ((uint)ai.TA << 8));
+            uint ext = ai.SA + ((uint)ai.TA << 8);
             ext += 0x0002_0000;
             ushort baseId = 0b111_1111_1101_0000;
             canId = new Iso11898.DatalinkLayer.Identifier(baseId, ext);
