@@ -165,17 +165,17 @@ namespace Torronix.Vocom2Rp1210Client
 
                 Check.NotNull.Require(log, connection.Info, "connection.Info");
 
-                var carrer = info.Carrier as IRp1210Connection;
+                var carrier = info.Carrier as IRp1210Connection;
                 Check.NotNull.Require(log, connection.Info.Carrier, "connection.Info");
 
                 byte[] rp1210status;
                 // Any result other than ERR_NO_ERRORS throws. On success the raw status bytes are
                 // wrapped unchanged in Rp1210HardwareStatus.
-                var rp1210Result = carrer.GetHardwareStatus(out rp1210status, 0);
+                var rp1210Result = carrier.GetHardwareStatus(out rp1210status, 0);
 
                 if (rp1210Result != RP1210_ERRORS.ERR_NO_ERRORS)
                 {
-                    throw log.Both.Error(new Rp1210Exception(Rp1210Function.ReadVersion, rp1210Result, carrer, this));
+                    throw log.Both.Error(new Rp1210Exception(Rp1210Function.ReadVersion, rp1210Result, carrier, this));
                 }
 
                 return new Rp1210HardwareStatus(rp1210status);

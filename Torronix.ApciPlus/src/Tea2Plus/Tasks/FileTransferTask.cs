@@ -272,10 +272,10 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         private void CreateTcpConnection(WaitForTcpTask waitTask, IPAddress ipAddress)
         {
             var doipAdapter = provider.DoipAdapter;
-            var asettings =
+            var adapterSettings =
                 doipAdapter.GetDefaultAdapterSettings(Iso13400NetworkLayer.Protocol).Clone() as IAdapterSettings;
             var doipSettings = new DoipDirectCommunicationSetting(ipAddress);
-            var settings = new ConnectionSettings(asettings, doipSettings);
+            var settings = new ConnectionSettings(adapterSettings, doipSettings);
             var connection = doipAdapter.Connect(settings);
             LogOffice.ApplicationLog.Start(GetParentConnection(), connection);
 

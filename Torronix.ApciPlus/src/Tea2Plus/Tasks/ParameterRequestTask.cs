@@ -231,8 +231,8 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         {
             if (actualTask is GenericParameterRequestTask generic)
                 return generic.GetResult();
-            if (actualTask is ParameterAndMswNodeFamilyParameterRequestTask pMnNf)
-                return pMnNf.GetResult();
+            if (actualTask is ParameterAndMswNodeFamilyParameterRequestTask nodeFamily)
+                return nodeFamily.GetResult();
             return null;
         }
     }

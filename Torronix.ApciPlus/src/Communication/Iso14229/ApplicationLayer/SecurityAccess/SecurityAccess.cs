@@ -42,9 +42,9 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.SecurityAcce
             // SecuritySeed null.
             if (length > 2)
             {
-                int length2 = length - 2;
-                SecuritySeed = new byte[length2];
-                Array.Copy(message, 2, SecuritySeed, 0, length2);
+                int seedLength = length - 2;
+                SecuritySeed = new byte[seedLength];
+                Array.Copy(message, 2, SecuritySeed, 0, seedLength);
             }
         }
 
