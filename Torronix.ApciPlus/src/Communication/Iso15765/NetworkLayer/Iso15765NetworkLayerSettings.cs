@@ -150,7 +150,7 @@ namespace Torronix.ApciPlus.Communication.Iso15765.NetworkLayer
                 if (messageFilterApplicator != null)
                 {
                     // First put all filters to "block"...
-                    short ret = nlHandler.FrameHandler.Rp1210Connection.SendCommand(17, new byte[0], 0); // "MESSAGE_FILTERING_SET_ALL_FILTER_STATES_TO_DISCARD"
+                    short ret = nlHandler.FrameHandler.Rp1210Connection.SendCommand((short)Rp1210.Command.SetAllFilterStatesToDiscard, new byte[0], 0);
                     // A non-zero return throws before the pass filter and the flow control are
                     // applied.
                     if (ret != 0)
