@@ -294,7 +294,7 @@ namespace Torronix.Vocom2Rp1210Client
             {
                 // 129 is returned for a client id that has no handler; the other client calls do
                 // the same.
-                return 129;
+                return (short)ErrorCodes.ErrInvalidClientId;
             }
 
             var sendData = new ClientDisconnectSend(clientID);
@@ -316,7 +316,7 @@ namespace Torronix.Vocom2Rp1210Client
             ClientHandler clientHandler = GetHandler(clientID);
             if (clientHandler == null)
             {
-                return 129;
+                return (short)ErrorCodes.ErrInvalidClientId;
             }
 
             // Only the first messageSize bytes are sent, even when the buffer is larger.
@@ -380,10 +380,10 @@ namespace Torronix.Vocom2Rp1210Client
             ClientHandler clientHandler = GetHandler(clientId);
             if (clientHandler == null)
             {
-                return 129;
+                return (short)ErrorCodes.ErrInvalidClientId;
             }
-            // Command 215 is answered with 0 and never sent.
-            if (commandNumber == 215)
+            // SetBlockingTimeout is answered with 0 and never sent.
+            if (commandNumber == (short)Torronix.ApciPlus.Rp1210.Command.SetBlockingTimeout)
             {
                 return 0;
             }
@@ -422,7 +422,7 @@ namespace Torronix.Vocom2Rp1210Client
             ClientHandler clientHandler = GetHandler(clientId);
             if (clientHandler == null)
             {
-                return 129;
+                return (short)ErrorCodes.ErrInvalidClientId;
             }
             // API and DLL versions are fixed; only the firmware version comes from the adapter.
             apiVersionInfo.Append("4.0");
@@ -460,7 +460,7 @@ namespace Torronix.Vocom2Rp1210Client
             ClientHandler clientHandler = GetHandler(clientId);
             if (clientHandler == null)
             {
-                return 129;
+                return (short)ErrorCodes.ErrInvalidClientId;
             }
             var sendData = new GetHardwareStatusSend(clientId);
             Rp1210Message message;
