@@ -43,7 +43,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer
             /// 0x6A is fixed as the service identifier of the positive response for this service.
             /// </summary>
             public ConfirmParams(AI ai, Result result, byte? subFunction)
-                : base(ai, 0x6A, result, subFunction)
+                : base(ai, (byte)ServiceIdentifier.ReadDataByPeriodicIdentifierResponse, result, subFunction)
             {
             }
 

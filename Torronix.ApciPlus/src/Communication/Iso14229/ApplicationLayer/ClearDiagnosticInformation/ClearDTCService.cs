@@ -29,7 +29,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ClearDiagnos
 		/// 0x54 is the positive response service identifier for this service.
 		/// </summary>
 		public ConfirmParams(AI ai, Result result, byte? subFunction) : 
-			base(ai, (byte)0x54, result, subFunction)
+			base(ai, (byte)ServiceIdentifier.ClearDiagnosticInformationResponse, result, subFunction)
 		{
 		}
 	}

@@ -323,7 +323,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.DynamicallyD
 		/// than two bytes reaches the length check below.
 		/// </summary>
 		public ConfirmParams(AI ai, byte[] message) : 
-			base(ai, (byte)0x6C, Result.Positive, message.Length > 1 ? (byte?)message[1] : null)
+			base(ai, (byte)ServiceIdentifier.DynamicallyDefineDataIdentifierResponse, Result.Positive, message.Length > 1 ? (byte?)message[1] : null)
 		{
 			if (message.Length < 2)
 			{
@@ -347,7 +347,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.DynamicallyD
 		}
 
 		public ConfirmParams(AI ai, byte[] message, int length)
-			: base(ai, (byte)0x6C, Result.Positive, null)
+			: base(ai, (byte)ServiceIdentifier.DynamicallyDefineDataIdentifierResponse, Result.Positive, null)
 		{
 			if (length < 2)
 			{

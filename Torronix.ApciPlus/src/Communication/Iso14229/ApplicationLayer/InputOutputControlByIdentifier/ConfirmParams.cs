@@ -6,7 +6,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.InputOutputC
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai)
-            : base(ai, (byte)111, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.InputOutputControlByIdentifierResponse, Result.Positive, null)
         {
         }
 
@@ -15,7 +15,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.InputOutputC
         /// Every byte after index 2 goes into the record.
         /// </summary>
         public ConfirmParams(AI ai, byte[] message)
-            : base(ai, (byte)111, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.InputOutputControlByIdentifierResponse, Result.Positive, null)
         {
             if (message.Length < 3)
             {
@@ -44,7 +44,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.InputOutputC
         /// sizes the record from length, not from message.Length.
         /// </summary>
         public ConfirmParams(AI ai, byte[] message, uint length)
-            : base(ai, (byte)111, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.InputOutputControlByIdentifierResponse, Result.Positive, null)
         {
             if (length < 3)
             {

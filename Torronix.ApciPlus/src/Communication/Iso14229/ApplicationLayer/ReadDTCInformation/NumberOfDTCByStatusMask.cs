@@ -258,7 +258,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ReadDTCInfor
         }
 
         public ConfirmParams(ReadDTCSubfunction rt, AI ai)
-            : base(ai, (byte)89, Result.Positive, (byte)rt)
+            : base(ai, (byte)ServiceIdentifier.ReadDTCInformationResponse, Result.Positive, (byte)rt)
         {
         }
     }

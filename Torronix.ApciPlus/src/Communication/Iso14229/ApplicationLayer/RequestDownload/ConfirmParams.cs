@@ -9,7 +9,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.RequestDownl
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai)
-            : base(ai, (byte)116, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.RequestDownloadResponse, Result.Positive, null)
         {
 
         }

@@ -9,7 +9,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.RequestFileT
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai)
-            : base(ai, (byte)120, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.RequestFileTransferResponse, Result.Positive, null)
         {
         }
 

@@ -10,7 +10,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.RequestTrans
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai)
-            : base(ai, (byte)119, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.RequestTransferExitResponse, Result.Positive, null)
         {
         }
 

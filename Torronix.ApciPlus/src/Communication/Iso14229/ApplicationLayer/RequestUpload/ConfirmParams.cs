@@ -14,7 +14,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.RequestUploa
 
 
         public ConfirmParams(AI ai)
-            : base(ai, (byte)117, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.RequestUploadResponse, Result.Positive, null)
         {
 
         }

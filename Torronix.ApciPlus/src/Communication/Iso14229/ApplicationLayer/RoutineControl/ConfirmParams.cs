@@ -28,7 +28,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.RoutineContr
         }
 
         public ConfirmParams(AI ai, byte? subFunction)
-            : base(ai, (byte)113, Result.Positive, subFunction)
+            : base(ai, (byte)ServiceIdentifier.RoutineControlResponse, Result.Positive, subFunction)
         {
 
         }
@@ -39,7 +39,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.RoutineContr
         /// be longer than that.
         /// </summary>
         public ConfirmParams(AI ai, byte[] message, int length)
-            : base(ai, (byte)113, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.RoutineControlResponse, Result.Positive, null)
         {
             // The code goes on to read message[3] after these checks, so it relies on
             // MessageTooShort throwing.

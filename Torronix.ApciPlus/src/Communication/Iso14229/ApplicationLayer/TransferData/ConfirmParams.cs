@@ -10,7 +10,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.TransferData
     public class ConfirmParams : BaseConfirmParams
     {
         public ConfirmParams(AI ai)
-            : base(ai, (byte)118, Result.Positive, null)
+            : base(ai, (byte)ServiceIdentifier.TransferDataResponse, Result.Positive, null)
         {
         }
 

@@ -55,7 +55,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.WriteDataByI
 	public class ConfirmParams : BaseConfirmParams
 	{
 		public ConfirmParams(AI ai) : 
-			base(ai, (byte)0x6E, 
+			base(ai, (byte)ServiceIdentifier.WriteDataByIdentifierResponse, 
 			Result.Positive, 
 			null)
 		{
@@ -68,7 +68,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.WriteDataByI
 		/// <param name="message"> The data from the received message</param>
 		/// <param name="length">The length of the message</param>
 		public ConfirmParams(AI ai, byte[] message, int length)
-			: base(ai, (byte)0x6E,
+			: base(ai, (byte)ServiceIdentifier.WriteDataByIdentifierResponse,
 			Result.Positive,
 			null)
 		{

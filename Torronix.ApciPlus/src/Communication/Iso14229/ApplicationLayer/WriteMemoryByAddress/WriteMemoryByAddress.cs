@@ -112,7 +112,7 @@ namespace Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.WriteMemoryB
 	public class ConfirmParams : BaseConfirmParams
 	{
 		public ConfirmParams(AI ai, byte[] messageData, int length)
-			: base(ai, (byte)0x7D, 
+			: base(ai, (byte)ServiceIdentifier.WriteMemoryByAddressResponse, 
 			Result.Positive, 
 			null)
 		{
