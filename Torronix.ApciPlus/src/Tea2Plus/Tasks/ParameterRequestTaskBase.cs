@@ -40,10 +40,10 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         /// Labels that InitMonitoring gives to the four time measurements reserved on the
         /// TimeMonitor.
         /// </summary>
-        protected const string MeasurementName1 = "PopProgressItem total";
-        protected const string MeasurementName2 = "PopProgressItem pop values";
-        protected const string MeasurementName3 = "PopProgressItem try create";
-        protected const string MeasurementName4 = "GetResult";
+        protected const string PopItemsMeasurementName = "PopProgressItem total";
+        protected const string PopValuesMeasurementName = "PopProgressItem pop values";
+        protected const string TryCreateMeasurementName = "PopProgressItem try create";
+        protected const string GetResultMeasurementName = "GetResult";
         /// <summary>
         /// Progress weights used by GetProgress; with every subtask present they add up to 1 + 5 +
         /// 4 + 80 + 10 = 100.
@@ -117,12 +117,12 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         protected List<Tea2PlusParameter>  resultParameters;
         /// <summary>
         /// Point and measurement indexes of -1 mean "not reserved yet"; InitMonitoring assigns real
-        /// indexes once and uses measurement1.Start &gt;= 0 to tell that it already ran.
+        /// indexes once and uses popItemsMeasurement.Start &gt;= 0 to tell that it already ran.
         /// </summary>
-        protected Measurement              measurement1 = new Measurement(-1, -1, -1);
-        protected Measurement              measurement2 = new Measurement(-1, -1, -1);
-        protected Measurement              measurement3 = new Measurement(-1, -1, -1);
-        protected Measurement              measurement4 = new Measurement(-1, -1, -1);
+        protected Measurement              popItemsMeasurement = new Measurement(-1, -1, -1);
+        protected Measurement              popValuesMeasurement = new Measurement(-1, -1, -1);
+        protected Measurement              tryCreateMeasurement = new Measurement(-1, -1, -1);
+        protected Measurement              getResultMeasurement = new Measurement(-1, -1, -1);
         protected SequentialTaskSet valuesTaskSet;
         protected SequentialTaskSet dbSequentialTasks;
         /// <summary>
@@ -702,9 +702,9 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
                 return result;
             }
 
-            // The time from here to the finally block is recorded as measurement4, even when the
+            // The time from here to the finally block is recorded as getResultMeasurement, even when the
             // method returns early or throws.
-            Clock(measurement4.Start);
+            Clock(getResultMeasurement.Start);
 
             try
             {
@@ -786,8 +786,8 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             }
         finally
         {
-                Clock(measurement4.End);
-                Add(measurement4);
+                Clock(getResultMeasurement.End);
+                Add(getResultMeasurement);
         }
         }
 
@@ -975,45 +975,45 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         #region Measurement
         /// <summary>
         /// Reserves eight new time points and four measurements after those already on the monitor.
-        /// Example: with 10 points and 3 measurements, measurement1 gets points 10 and 11 and
-        /// measurement index 3, and measurement4 gets points 16 and 17 and index 6; Extend(8, 4)
+        /// Example: with 10 points and 3 measurements, popItemsMeasurement gets points 10 and 11 and
+        /// measurement index 3, and getResultMeasurement gets points 16 and 17 and index 6; Extend(8, 4)
         /// then grows the monitor to fit.
         /// </summary>
         private void InitMonitoring()
         {
-            if(this.measurement1.Start >= 0)
+            if(this.popItemsMeasurement.Start >= 0)
             {
                 return;
             }
 
-            int points1 = TimeMonitor.NoOfPoints;
-            int points2 = 0;
+            int firstPoint = TimeMonitor.NoOfPoints;
+            int addedPoints = 0;
 
-            int measurements1 = TimeMonitor.NoOfMeasurements;
-            int measurements2 = 0;
+            int firstMeasurement = TimeMonitor.NoOfMeasurements;
+            int addedMeasurements = 0;
 
-            this.measurement1.Start = points1 + points2++;
-            this.measurement1.End = points1 + points2++;
-            this.measurement1.Duration = measurements1 + measurements2++;
+            this.popItemsMeasurement.Start = firstPoint + addedPoints++;
+            this.popItemsMeasurement.End = firstPoint + addedPoints++;
+            this.popItemsMeasurement.Duration = firstMeasurement + addedMeasurements++;
 
-            this.measurement2.Start = points1 + points2++;
-            this.measurement2.End = points1 + points2++;
-            this.measurement2.Duration = measurements1 + measurements2++;
+            this.popValuesMeasurement.Start = firstPoint + addedPoints++;
+            this.popValuesMeasurement.End = firstPoint + addedPoints++;
+            this.popValuesMeasurement.Duration = firstMeasurement + addedMeasurements++;
 
-            this.measurement3.Start = points1 + points2++;
-            this.measurement3.End = points1 + points2++;
-            this.measurement3.Duration = measurements1 + measurements2++;
+            this.tryCreateMeasurement.Start = firstPoint + addedPoints++;
+            this.tryCreateMeasurement.End = firstPoint + addedPoints++;
+            this.tryCreateMeasurement.Duration = firstMeasurement + addedMeasurements++;
 
-            this.measurement4.Start = points1 + points2++;
-            this.measurement4.End = points1 + points2++;
-            this.measurement4.Duration = measurements1 + measurements2++;
+            this.getResultMeasurement.Start = firstPoint + addedPoints++;
+            this.getResultMeasurement.End = firstPoint + addedPoints++;
+            this.getResultMeasurement.Duration = firstMeasurement + addedMeasurements++;
 
-            TimeMonitor.Extend(points2, measurements2);
+            TimeMonitor.Extend(addedPoints, addedMeasurements);
 
-            TimeMonitor.SetName(this.measurement1.Duration, MeasurementName1, this.measurement1.Start, this.measurement1.End);
-            TimeMonitor.SetName(this.measurement2.Duration, MeasurementName2, this.measurement2.Start, this.measurement2.End);
-            TimeMonitor.SetName(this.measurement3.Duration, MeasurementName3, this.measurement3.Start, this.measurement3.End);
-            TimeMonitor.SetName(this.measurement4.Duration, MeasurementName4, this.measurement4.Start, this.measurement4.End);
+            TimeMonitor.SetName(this.popItemsMeasurement.Duration, PopItemsMeasurementName, this.popItemsMeasurement.Start, this.popItemsMeasurement.End);
+            TimeMonitor.SetName(this.popValuesMeasurement.Duration, PopValuesMeasurementName, this.popValuesMeasurement.Start, this.popValuesMeasurement.End);
+            TimeMonitor.SetName(this.tryCreateMeasurement.Duration, TryCreateMeasurementName, this.tryCreateMeasurement.Start, this.tryCreateMeasurement.End);
+            TimeMonitor.SetName(this.getResultMeasurement.Duration, GetResultMeasurementName, this.getResultMeasurement.Start, this.getResultMeasurement.End);
         }
         #endregion
 
@@ -1240,11 +1240,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         /// untranslated texts are not handed out. Built codes are removed from the unpopped copies
         /// so they are not built again. Parameters whose final form depends on the whole result are
         /// postponed and released only when the task is done. The whole body runs under Lock and is
-        /// timed as measurement1.
+        /// timed as popItemsMeasurement.
         /// </summary>
         public override object PopProgressItems()
         {
-            Clock(measurement1.Start);
+            Clock(popItemsMeasurement.Start);
 
             try
             {
@@ -1432,8 +1432,8 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
             }
             finally
             {
-                Clock(this.measurement1.End);
-                Add(this.measurement1);
+                Clock(this.popItemsMeasurement.End);
+                Add(this.popItemsMeasurement);
             }
         }
 
@@ -1577,11 +1577,11 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         /// <summary>
         /// Pops the newly read items from readDataTask on every call and merges them into both the
         /// cumulative and the since-last-match dictionaries; returns null when no values are read.
-        /// Timed as measurement2.
+        /// Timed as popValuesMeasurement.
         /// </summary>
         private IDictionary<Tea2PlusNode, ReadNodeDataResult> GetUnpoppedValues()
         {
-            Clock(measurement2.Start);
+            Clock(popValuesMeasurement.Start);
 
             try
             {
@@ -1609,8 +1609,8 @@ namespace Torronix.ApciPlus.Tea2Plus.Tasks
         }
             finally
             {
-                Clock(measurement2.End);
-                Add(measurement2);
+                Clock(popValuesMeasurement.End);
+                Add(popValuesMeasurement);
             }
         }
 
