@@ -110,9 +110,7 @@ namespace BeldaRen.View.FaultList
                 }
                 return main;
             }
-            var result = await WebService.GetGdauthor(token, fcode, LitData, GdData, vdaProduct.Model);
-
-            return result;
+            return await WebService.GetGdauthor(token, fcode, LitData, GdData, vdaProduct.Model);
         }
         #endregion
 
