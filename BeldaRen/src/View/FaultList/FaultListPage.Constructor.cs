@@ -116,7 +116,7 @@ namespace BeldaRen.View.FaultList
 
         #region Fault item template
 
-        private sealed partial class pm
+        private sealed partial class FaultCardTemplate
         {
             internal FaultListPage root;
 

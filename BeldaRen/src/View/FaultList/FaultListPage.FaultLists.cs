@@ -24,7 +24,7 @@ namespace BeldaRen.View.FaultList
         /// App.GlDTCModel. async void means callers cannot await it, so all failures must be
         /// handled inside.
         /// </summary>
-        private async void GetFaltListAsync()
+        private async void GetFaultListAsync()
         {
             try
             {
@@ -141,8 +141,8 @@ namespace BeldaRen.View.FaultList
                                 // A group was found for this id, so Faults holds at least one
                                 // fault with it. FirstOrDefault therefore returns a fault here,
                                 // not null.
-                                var node1 = Faults.FirstOrDefault(x => x.NodeId.Id == item.NodeId.Id).NodeId;
-                                nodeList.Add(node1);
+                                var emsNodeId = Faults.FirstOrDefault(x => x.NodeId.Id == item.NodeId.Id).NodeId;
+                                nodeList.Add(emsNodeId);
                             }
                             else
                             {
@@ -206,8 +206,8 @@ namespace BeldaRen.View.FaultList
                                 {
                                     UploadDTCList.dtc.Add(new DtcListModel() { description = iecuItem.Identifier.Discription, dtc_record = 0, status = iecuItem.FaultStatus.Status + " " + iecuItem.FaultStatus.LampStatus, value = iecuItem.Identifier.FailureName });
                                 }
-                                var node2 = Faults.FirstOrDefault(x => x.NodeId.Id == item.NodeId.Id).NodeId;
-                                nodeList.Add(node2);
+                                var iecuNodeId = Faults.FirstOrDefault(x => x.NodeId.Id == item.NodeId.Id).NodeId;
+                                nodeList.Add(iecuNodeId);
                             }
                             else
                             {
@@ -270,8 +270,8 @@ namespace BeldaRen.View.FaultList
                                 {
                                     UploadDTCList.dtc.Add(new DtcListModel() { description = acmItem.Identifier.Discription, dtc_record = 0, status = acmItem.FaultStatus.Status + " " + acmItem.FaultStatus.LampStatus, value = acmItem.Identifier.FailureName });
                                 }
-                                var node3 = Faults.FirstOrDefault(x => x.NodeId.Id == item.NodeId.Id).NodeId;
-                                nodeList.Add(node3);
+                                var acmNodeId = Faults.FirstOrDefault(x => x.NodeId.Id == item.NodeId.Id).NodeId;
+                                nodeList.Add(acmNodeId);
                             }
                             else
                             {
@@ -331,8 +331,8 @@ namespace BeldaRen.View.FaultList
                                 {
                                     UploadDTCList.dtc.Add(new DtcListModel() { description = tgw2Item.Identifier.Discription, dtc_record = 0, status = tgw2Item.FaultStatus.Status + " " + tgw2Item.FaultStatus.LampStatus, value = tgw2Item.Identifier.FailureName });
                                 }
-                                var node4 = Faults.FirstOrDefault(x => x.NodeId.Id == item.NodeId.Id).NodeId;
-                                nodeList.Add(node4);
+                                var tgw2NodeId = Faults.FirstOrDefault(x => x.NodeId.Id == item.NodeId.Id).NodeId;
+                                nodeList.Add(tgw2NodeId);
                             }
                             else
                             {

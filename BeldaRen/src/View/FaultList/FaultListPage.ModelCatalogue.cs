@@ -21,7 +21,7 @@ namespace BeldaRen.View.FaultList
 
     public partial class FaultListPage : BasePage
     {
-        private string message05;
+        private string progressTitle;
 
         /// <summary>
         /// Builds a GdMainModel from the stored model record for the current adapter serial,
@@ -63,11 +63,11 @@ namespace BeldaRen.View.FaultList
         /// exists, and then builds one tab per unit in the order the units were found. All work
         /// happens only while the device reports network connectivity.
         /// </summary>
-        async Task pass()
+        async Task BuildUnitTabs()
         {
             List<string> carlink_connect = new List<string>();
             int countIn = 0;
-            double IP_increment = 0;
+            double tabOpacity = 0;
             try
             {
                 if (CrossConnectivity.Current.IsConnected)
@@ -79,7 +79,7 @@ namespace BeldaRen.View.FaultList
                         {
                             AndroidStyle = ProgressDialogStyle.Horizontal,
                             MaskType = MaskType.Black,
-                            Title = message05,
+                            Title = progressTitle,
                         };
                         UserDialogs.Instance.Progress(config);
                     });
@@ -203,13 +203,13 @@ namespace BeldaRen.View.FaultList
                         // (2.1.0) is ACM and (12.1.0) is TGW2. The list order is fixed here as
                         // EMS, IECU, ACM, TGW2, whichever of them are present.
                         Node engineNode = physicalProduct.Nodes.FirstOrDefault(x => x.NodeId.Id == "(1.1.0)");
-                        Node ievcu = physicalProduct.Nodes.FirstOrDefault(x => x.NodeId.Id == "(6.2.0)");
+                        Node iecu = physicalProduct.Nodes.FirstOrDefault(x => x.NodeId.Id == "(6.2.0)");
                         Node acm = physicalProduct.Nodes.FirstOrDefault(x => x.NodeId.Id == "(2.1.0)");
                         Node tgw2 = physicalProduct.Nodes.FirstOrDefault(x => x.NodeId.Id == "(12.1.0)");
                         if (engineNode != null)
                             carlink_connect.Add("EMS");
 
-                        if (ievcu != null)
+                        if (iecu != null)
                             carlink_connect.Add("IECU");
 
                         if (acm != null)
@@ -232,33 +232,33 @@ namespace BeldaRen.View.FaultList
                     {
                         countIn++;
                         if (countIn == 1)
-                            IP_increment = 1.0;
+                            tabOpacity = 1.0;
                         else
-                            IP_increment = .5;
+                            tabOpacity = .5;
                         // Names outside the four handled cases are skipped without a tab, but they
                         // still advance countIn.
                         switch (carlink)
                         {
 
                             case "EMS":
-                                if (IP_increment == 1.0)
+                                if (tabOpacity == 1.0)
                                     EmsView.IsVisible = true;
-                                create_ems_tab(IP_increment);
+                                create_ems_tab(tabOpacity);
                                 break;
                             case "IECU":
-                                if (IP_increment == 1.0)
+                                if (tabOpacity == 1.0)
                                     IecuView.IsVisible = true;
-                                create_iecu_tab(IP_increment);
+                                create_iecu_tab(tabOpacity);
                                 break;
                             case "ACM":
-                                if (IP_increment == 1.0)
+                                if (tabOpacity == 1.0)
                                     AcmView.IsVisible = true;
-                                create_acm_tab(IP_increment);
+                                create_acm_tab(tabOpacity);
                                 break;
                             case "TGW2":
-                                if (IP_increment == 1.0)
+                                if (tabOpacity == 1.0)
                                     Tgw2View.IsVisible = true;
-                                create_tgw2_tab(IP_increment);
+                                create_tgw2_tab(tabOpacity);
                                 break;
                         }
                     }

@@ -38,20 +38,20 @@ namespace BeldaRen.View.FaultList
             {
                 // Searching a dictionary with FirstOrDefault gives a default pair with a null
                 // Value when no key matches. The check below handles that case.
-                var Model1 = models.FirstOrDefault(x => x.Key == jobCardSession.vehicle_model.parent.name);
-                if (Model1.Value != null && Model1.Value.NA_NA != null && Model1.Value.NA_NA.Any())
+                var storedModel = models.FirstOrDefault(x => x.Key == jobCardSession.vehicle_model.parent.name);
+                if (storedModel.Value != null && storedModel.Value.NA_NA != null && storedModel.Value.NA_NA.Any())
                 {
-                    foreach (var NA in Model1.Value.NA_NA)
+                    foreach (var ecu in storedModel.Value.NA_NA)
                     {
-                        if (NA.name == "EMS")
+                        if (ecu.name == "EMS")
                         {
-                            InitGUI(NA.name);
+                            InitGUI(ecu.name);
                             // The message filter is switched to this unit's headers before its
                             // request is sent. After the filter change there is a 500 ms pause,
                             // then the read.
-                            await DependencyService.Get<IConnectionRP>().SetMessageFilter(NA.tx_header, NA.rx_header, NA.protocol);
+                            await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol);
                             await Task.Delay(500);
-                            var dtcs = await GetRP1210DTC(NA.read_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                            var dtcs = await GetRP1210DTC(ecu.read_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                             await Task.Delay(1000);
                             // The read result is shown only when its status is exactly "NO_ERROR".
                             // On any other status the tab is left as InitGUI set it.
@@ -59,31 +59,31 @@ namespace BeldaRen.View.FaultList
                             {
                                 // Only the first dtc dataset of the unit is used. The list must
                                 // hold at least one entry.
-                                InitDtc(NA.name, NA.dtc_datasets[0], dtcs);
+                                InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                             }
                         }
-                        if (NA.name == "IECU")
+                        if (ecu.name == "IECU")
                         {
-                            InitGUI(NA.name);
-                            await DependencyService.Get<IConnectionRP>().SetMessageFilter(NA.tx_header, NA.rx_header, NA.protocol);
+                            InitGUI(ecu.name);
+                            await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol);
                             await Task.Delay(500);
-                            var dtcs = await GetRP1210DTC(NA.read_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                            var dtcs = await GetRP1210DTC(ecu.read_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                             await Task.Delay(1000);
                             if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                             {
-                                InitDtc(NA.name, NA.dtc_datasets[0], dtcs);
+                                InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                             }
                         }
-                        if (NA.name == "ACM")
+                        if (ecu.name == "ACM")
                         {
-                            InitGUI(NA.name);
-                            await DependencyService.Get<IConnectionRP>().SetMessageFilter(NA.tx_header, NA.rx_header, NA.protocol);
+                            InitGUI(ecu.name);
+                            await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol);
                             await Task.Delay(500);
-                            var dtcs = await GetRP1210DTC(NA.read_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                            var dtcs = await GetRP1210DTC(ecu.read_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                             await Task.Delay(1000);
                             if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                             {
-                                InitDtc(NA.name, NA.dtc_datasets[0], dtcs);
+                                InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                             }
                         }
                     }
@@ -105,8 +105,8 @@ namespace BeldaRen.View.FaultList
             }
             if (models != null)
             {
-                var Model1 = models.FirstOrDefault(x => x.Key == jobCardSession.vehicle_model.parent.name);
-                if (Model1.Value != null && Model1.Value.NA_NA != null && Model1.Value.NA_NA.Any())
+                var storedModel = models.FirstOrDefault(x => x.Key == jobCardSession.vehicle_model.parent.name);
+                if (storedModel.Value != null && storedModel.Value.NA_NA != null && storedModel.Value.NA_NA.Any())
                 {
                     // Starts as "pass" and becomes "fail" once any clear attempt returns an empty
                     // or non-"NOERROR" result. If no tab is selected, a "pass" record is still
@@ -129,10 +129,10 @@ namespace BeldaRen.View.FaultList
                                 InitGUI(pic.Text);
                                 // Needs an entry with this name in the model list. A missing entry
                                 // gives null here.
-                                var NA = Model1.Value.NA_NA.FirstOrDefault(x=>x.name=="EMS");
-                                await DependencyService.Get<IConnectionRP>().SetMessageFilter(NA.tx_header, NA.rx_header, NA.protocol);
+                                var ecu = storedModel.Value.NA_NA.FirstOrDefault(x=>x.name=="EMS");
+                                await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol);
                                 await Task.Delay(500);
-                                string clear_dtcs = await DependencyService.Get<IConnectionRP>().ClearDtc(NA.clear_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                                string clear_dtcs = await DependencyService.Get<IConnectionRP>().ClearDtc(ecu.clear_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                                 // After the clear request there is a 100 ms pause before its
                                 // result is checked.
                                 await Task.Delay(100);
@@ -144,11 +144,11 @@ namespace BeldaRen.View.FaultList
                                     {
                                         // Faults are read again after a successful clear, so the
                                         // tab shows what remains on the unit.
-                                        var dtcs = await GetRP1210DTC(NA.read_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                                        var dtcs = await GetRP1210DTC(ecu.read_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                                         await Task.Delay(1000);
                                         if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                                         {
-                                            InitDtc(NA.name, NA.dtc_datasets[0], dtcs);
+                                            InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                                         }
                                     }
                                     else
@@ -164,20 +164,20 @@ namespace BeldaRen.View.FaultList
                             if (pic.Text == "IECU")
                             {
                                 InitGUI(pic.Text);
-                                var NA = Model1.Value.NA_NA.FirstOrDefault(x=>x.name=="IECU");
-                                await DependencyService.Get<IConnectionRP>().SetMessageFilter(NA.tx_header, NA.rx_header, NA.protocol);
+                                var ecu = storedModel.Value.NA_NA.FirstOrDefault(x=>x.name=="IECU");
+                                await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol);
                                 await Task.Delay(500);
-                                string clear_dtcs = await DependencyService.Get<IConnectionRP>().ClearDtc(NA.clear_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                                string clear_dtcs = await DependencyService.Get<IConnectionRP>().ClearDtc(ecu.clear_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                                 await Task.Delay(100);
                                 if (!string.IsNullOrEmpty(clear_dtcs))
                                 {
                                     if (clear_dtcs == "NOERROR")
                                     {
-                                        var dtcs = await GetRP1210DTC(NA.read_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                                        var dtcs = await GetRP1210DTC(ecu.read_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                                         await Task.Delay(1000);
                                         if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                                         {
-                                            InitDtc(NA.name, NA.dtc_datasets[0], dtcs);
+                                            InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                                         }
                                     }
                                     else
@@ -193,20 +193,20 @@ namespace BeldaRen.View.FaultList
                             if (pic.Text == "ACM")
                             {
                                 InitGUI(pic.Text);
-                                var NA = Model1.Value.NA_NA.FirstOrDefault(x=>x.name=="ACM");
-                                await DependencyService.Get<IConnectionRP>().SetMessageFilter(NA.tx_header, NA.rx_header, NA.protocol);
+                                var ecu = storedModel.Value.NA_NA.FirstOrDefault(x=>x.name=="ACM");
+                                await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol);
                                 await Task.Delay(500);
-                                string clear_dtcs = await DependencyService.Get<IConnectionRP>().ClearDtc(NA.clear_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                                string clear_dtcs = await DependencyService.Get<IConnectionRP>().ClearDtc(ecu.clear_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                                 await Task.Delay(100);
                                 if (!string.IsNullOrEmpty(clear_dtcs))
                                 {
                                     if (clear_dtcs == "NOERROR")
                                     {
-                                        var dtcs = await GetRP1210DTC(NA.read_dtc_fn_index, NA.tx_header, NA.rx_header, NA.protocol);
+                                        var dtcs = await GetRP1210DTC(ecu.read_dtc_fn_index, ecu.tx_header, ecu.rx_header, ecu.protocol);
                                         await Task.Delay(1000);
                                         if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                                         {
-                                            InitDtc(NA.name, NA.dtc_datasets[0], dtcs);
+                                            InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                                         }
                                     }
                                     else

@@ -389,7 +389,7 @@ namespace BeldaRen.View.FaultList
                         PopupNavigation.Instance.PushAsync(new LoaderPage());
                     }
                     catch { }
-                    GetFaltListAsync();
+                    GetFaultListAsync();
                 });
                 // The public lists are reset before the read, so a list for an ECU that returns
                 // nothing stays empty rather than showing old faults.
