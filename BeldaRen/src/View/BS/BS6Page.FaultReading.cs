@@ -58,15 +58,15 @@ namespace BeldaRen.View.BS
 							// parent, the resulting exception lands in the catch and only resets
 							// the busy state.
 							AllModelResult modelData = allModelsRoot.results.Where((AllModelResult x) => x.name == jobCardSession.vehicle_model.parent.name).FirstOrDefault();
-							List<SubModel> list2 = modelData?.sub_models.ToList();
-							if (list2 != null && list2.Count != 0)
+							List<SubModel> subModels = modelData?.sub_models.ToList();
+							if (subModels != null && subModels.Count != 0)
 							{
-								for (int i = 0; i < list2.Count; i++)
+								for (int i = 0; i < subModels.Count; i++)
 								{
 									// Recreated per sub-model, so after the loop it only reflects
 									// the last sub-model, and only EMS is ever added.
 									list = new List<string>();
-									foreach (var ecu in list2[i].ecus)
+									foreach (var ecu in subModels[i].ecus)
 									{
 										if (ecu.name == "EMS")
 										{
@@ -77,38 +77,38 @@ namespace BeldaRen.View.BS
 											// it.
 											await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
 											await Task.Delay(500);
-											ReadDtcResponseModel readDtcResponseModel = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											ReadDtcResponseModel emsResponse = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
 											await Task.Delay(1000);
 											// Only a "NO_ERROR" status is passed on; a null or
 											// failed reply is skipped and the next unit is tried.
-											if (readDtcResponseModel != null && !string.IsNullOrEmpty(readDtcResponseModel.status) && readDtcResponseModel.status == "NO_ERROR")
+											if (emsResponse != null && !string.IsNullOrEmpty(emsResponse.status) && emsResponse.status == "NO_ERROR")
 											{
 												// Uses the first dataset's code, so a unit with an
 												// empty datasets list throws and aborts all
 												// remaining reads.
-												InitDtc(ecu.name, ecu.datasets[0].code, readDtcResponseModel);
+												InitDtc(ecu.name, ecu.datasets[0].code, emsResponse);
 											}
 										}
 										if (ecu.name == "IECU")
 										{
 											await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
 											await Task.Delay(500);
-											ReadDtcResponseModel readDtcResponseModel2 = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											ReadDtcResponseModel iecuResponse = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
 											await Task.Delay(1000);
-											if (readDtcResponseModel2 != null && !string.IsNullOrEmpty(readDtcResponseModel2.status) && readDtcResponseModel2.status == "NO_ERROR")
+											if (iecuResponse != null && !string.IsNullOrEmpty(iecuResponse.status) && iecuResponse.status == "NO_ERROR")
 											{
-												InitDtc(ecu.name, ecu.datasets[0].code, readDtcResponseModel2);
+												InitDtc(ecu.name, ecu.datasets[0].code, iecuResponse);
 											}
 										}
 										if (ecu.name == "ACM")
 										{
 											await DependencyService.Get<IConnectionRP>().SetMessageFilter(ecu.tx_header, ecu.rx_header, ecu.protocol.name);
 											await Task.Delay(500);
-											ReadDtcResponseModel readDtcResponseModel3 = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
+											ReadDtcResponseModel acmResponse = await GetRP1210DTC(ecu.read_dtc_fn_index.value, ecu.tx_header, ecu.rx_header, ecu.protocol.name);
 											await Task.Delay(1000);
-											if (readDtcResponseModel3 != null && !string.IsNullOrEmpty(readDtcResponseModel3.status) && readDtcResponseModel3.status == "NO_ERROR")
+											if (acmResponse != null && !string.IsNullOrEmpty(acmResponse.status) && acmResponse.status == "NO_ERROR")
 											{
-												InitDtc(ecu.name, ecu.datasets[0].code, readDtcResponseModel3);
+												InitDtc(ecu.name, ecu.datasets[0].code, acmResponse);
 											}
 										}
 									}
@@ -125,10 +125,10 @@ namespace BeldaRen.View.BS
 				{
 					// Online path only looks up nodes by fixed ids; the results are not used
 					// further here.
-					Node node = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(1.1.0)");
-					Node node2 = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(6.2.0)");
-					Node node3 = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(2.1.0)");
-					Node node4 = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(12.1.0)");
+					Node emsNode = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(1.1.0)");
+					Node iecuNode = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(6.2.0)");
+					Node acmNode = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(2.1.0)");
+					Node tgw2Node = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(12.1.0)");
 				}
 			}
 			catch (Exception)

@@ -277,15 +277,15 @@ namespace BeldaRen.View.BS
                 if (string.IsNullOrEmpty(create_record))
                 {
                     model.Add(local_dtc_model);
-                    string deseri = JsonConvert.SerializeObject(model);
-                    await DependencyService.Get<IGdLocalFile>().SaveData("LocalDtcRead", deseri);
+                    string content = JsonConvert.SerializeObject(model);
+                    await DependencyService.Get<IGdLocalFile>().SaveData("LocalDtcRead", content);
                 }
                 else
                 {
                     model = JsonConvert.DeserializeObject<List<OfflineDtcModel>>(create_record);
                     model.Add(local_dtc_model);
-                    string deseri = JsonConvert.SerializeObject(model);
-                    await DependencyService.Get<IGdLocalFile>().SaveData("LocalDtcRead", deseri);
+                    string content = JsonConvert.SerializeObject(model);
+                    await DependencyService.Get<IGdLocalFile>().SaveData("LocalDtcRead", content);
 
                 }
 
