@@ -59,7 +59,7 @@ namespace BeldaRen.View.ConnectDongle
         /// Keeps only the model whose name equals the parent model name of the current job card
         /// session.
         /// </summary>
-        bool dal(AllModelResult x)
+        bool FindModel(AllModelResult x)
         {
             return x.name == jobCardSession.vehicle_model.parent.name;
         }
@@ -219,10 +219,10 @@ namespace BeldaRen.View.ConnectDongle
                                 // passes vdaProduct.
                                 vdaProduct = await gfj.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, Torronix.Apis.Nams.ProductConfiguration.ContentFilterType.Software);
                             }
-                            var data1 = physicalProduct.Nodes.FirstOrDefault();
+                            var firstNode = physicalProduct.Nodes.FirstOrDefault();
                             // The shared chassis number is stored as "series-number", for example
                             // "A-123456". It assumes the first node has a chassis id.
-                            App.ChessisNumber = data1.ProductId.ChassisId.ChassisSeries + "-" + data1.ProductId.ChassisId.ChassisNumber;
+                            App.ChessisNumber = firstNode.ProductId.ChassisId.ChassisSeries + "-" + firstNode.ProductId.ChassisId.ChassisNumber;
                             loaderCentral.IsVisible = false;
                             txtCentral.Text = $"Retrieved product data for {physicalProduct.Nodes[0].ProductId.ChassisId} from central systems...";
                             imgCentral.IsVisible = true;
@@ -250,8 +250,8 @@ namespace BeldaRen.View.ConnectDongle
                         {
                             vdaProduct = await gfj.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, Torronix.Apis.Nams.ProductConfiguration.ContentFilterType.Software);
                         }
-                        var data1 = physicalProduct.Nodes.FirstOrDefault();
-                        App.ChessisNumber = data1.ProductId.ChassisId.ChassisSeries + "-" + data1.ProductId.ChassisId.ChassisNumber;
+                        var firstNode = physicalProduct.Nodes.FirstOrDefault();
+                        App.ChessisNumber = firstNode.ProductId.ChassisId.ChassisSeries + "-" + firstNode.ProductId.ChassisId.ChassisNumber;
                         loaderCentral.IsVisible = false;
                         txtCentral.Text = $"Retrieved product data for {physicalProduct.Nodes[0].ProductId.ChassisId} from central systems...";
                         imgCentral.IsVisible = true;

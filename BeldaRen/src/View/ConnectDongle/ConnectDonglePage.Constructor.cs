@@ -7,13 +7,13 @@ namespace BeldaRen.View.ConnectDongle
 {
     public partial class ConnectDonglePage : Views.BasePage
     {
-        private string currentCulutre;
+        private string currentCulture;
 
         public ConnectDonglePage()
         {
             InitializeComponent();
             // Stores the parent culture's language tag, e.g. "de" for a "de-DE" thread culture.
-            currentCulutre = System.Threading.Thread.CurrentThread.CurrentCulture.Parent.IetfLanguageTag;
+            currentCulture = System.Threading.Thread.CurrentThread.CurrentCulture.Parent.IetfLanguageTag;
         }
 
         private DataTemplate CreateDongleItemTemplate()
