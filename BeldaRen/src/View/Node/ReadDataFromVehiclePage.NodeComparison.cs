@@ -219,25 +219,25 @@ namespace BeldaRen.View.Node
                         {
                             // Both sides are grouped by module Type, with the group key in item1,
                             // so that whole types present on only one side can be found.
-                            var alginedCentralModule = item_central_node.Modules.GroupBy(m => m.Type)
+                            var centralModulesByType = item_central_node.Modules.GroupBy(m => m.Type)
                           .Select(group => new { item1 = group.Key, CustomerList = group.ToList() })
                           .ToList();
-                            var alginedvehicleModule = vehicleItem_beforecomparied.Modules.GroupBy(m => m.Type)
+                            var vehicleModulesByType = vehicleItem_beforecomparied.Modules.GroupBy(m => m.Type)
                                           .Select(group => new { item1 = group.Key, CustomerList = group.ToList() })
                                           .ToList();
-                            foreach (var item2 in alginedCentralModule)
+                            foreach (var centralGroup in centralModulesByType)
                             {
                                 // When the vehicle has no module of this type, every expected
                                 // module of the type becomes a row with dashes in the vehicle
                                 // column marked red.
-                                var moduleCompare = alginedvehicleModule.FirstOrDefault(a => a.item1 == item2.item1);
+                                var moduleCompare = vehicleModulesByType.FirstOrDefault(a => a.item1 == centralGroup.item1);
                                 if (moduleCompare == null)
                                 {
                                     switch (NodeRepresentName)
                                     {
                                         case "IECU":
 
-                                            foreach (Module vehicle_Module in item2.CustomerList)
+                                            foreach (Module vehicle_Module in centralGroup.CustomerList)
                                             {
                                                 PartNumberModel partNumberModel = new PartNumberModel()
                                                 {
@@ -256,7 +256,7 @@ namespace BeldaRen.View.Node
 
                                             break;
                                         case "EMS":
-                                            foreach (Module vehicle_Module in item2.CustomerList)
+                                            foreach (Module vehicle_Module in centralGroup.CustomerList)
                                             {
                                                 PartNumberModel partNumberModel = new PartNumberModel()
                                                 {
@@ -275,7 +275,7 @@ namespace BeldaRen.View.Node
 
                                             break;
                                         case "ACM":
-                                            foreach (Module vehicle_Module in item2.CustomerList)
+                                            foreach (Module vehicle_Module in centralGroup.CustomerList)
                                             {
                                                 PartNumberModel partNumberModel = new PartNumberModel()
                                                 {
@@ -295,7 +295,7 @@ namespace BeldaRen.View.Node
                                             break;
                                         case "TGW2":
 
-                                            foreach (Module vehicle_Module in item2.CustomerList)
+                                            foreach (Module vehicle_Module in centralGroup.CustomerList)
                                             {
                                                 PartNumberModel partNumberModel = new PartNumberModel()
                                                 {

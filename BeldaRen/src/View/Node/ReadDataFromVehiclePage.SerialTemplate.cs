@@ -9,7 +9,7 @@ namespace BeldaRen.View.Node
 {
     public partial class ReadDataFromVehiclePage : BasePage
     {
-        private sealed partial class md
+        private sealed partial class SerialNumberRowTemplate
         {
             internal object[] parentValues;
 

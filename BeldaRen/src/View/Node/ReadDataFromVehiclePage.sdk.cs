@@ -6,7 +6,7 @@ namespace BeldaRen.View.Node
 {
 	public partial class ReadDataFromVehiclePage : BasePage
 	{
-		private sealed partial class mg
+		private sealed partial class PartNumberRowTemplate
 		{
 			/// <summary>
 			/// Elements searched in order by FindStyle for style resources; may be null, in which
