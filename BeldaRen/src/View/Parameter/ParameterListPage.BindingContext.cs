@@ -33,16 +33,16 @@ namespace BeldaRen.View.Parameter
                 // A fixed 40-unit height keeps every picker row the same size, whatever font the
                 // description uses.
                 grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
-                var grid2 = new Grid
+                var headerGrid = new Grid
                 {
                     ColumnSpacing = 3
                 };
-                grid2.SetValue(Grid.RowProperty, 0);
+                headerGrid.SetValue(Grid.RowProperty, 0);
                 // Column widths are 60 for the code, the remaining width for the description, and
                 // 35 for the checkbox.
-                grid2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
-                grid2.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-                grid2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(35) });
+                headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
+                headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(35) });
                 var lblParameterCode = new Label
                 {
                     Style = (Style)Application.Current.Resources["labelStyleHS"]
@@ -54,7 +54,7 @@ namespace BeldaRen.View.Parameter
                 // ClassId carries the row's NodeId, so the checkbox handler can tell which
                 // parameter it belongs to from the sibling label.
                 lblParameterCode.SetBinding(Label.ClassIdProperty, "NodeId");
-                grid2.Children.Add(lblParameterCode);
+                headerGrid.Children.Add(lblParameterCode);
 
                 var lblParameterDescription = new Label
                 {
@@ -64,7 +64,7 @@ namespace BeldaRen.View.Parameter
                 lblParameterDescription.SetValue(Grid.ColumnProperty, 1);
                 lblParameterDescription.FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold");
                 lblParameterDescription.SetBinding(Label.TextProperty, "Description");
-                grid2.Children.Add(lblParameterDescription);
+                headerGrid.Children.Add(lblParameterDescription);
 
                 var ckbParameter = new CheckBox
                 {
@@ -76,9 +76,9 @@ namespace BeldaRen.View.Parameter
                 // ValueChanged first checks the box, not only on user taps.
                 ckbParameter.CheckedChanged += EMS_CheckBox_CheckedChanged;
                 ckbParameter.SetBinding(CheckBox.IsCheckedProperty, "ValueChanged");
-                grid2.Children.Add(ckbParameter);
+                headerGrid.Children.Add(ckbParameter);
 
-                grid.Children.Add(grid2);
+                grid.Children.Add(headerGrid);
 
                 //for Picker
                 var badgeGrid = new Grid { };
