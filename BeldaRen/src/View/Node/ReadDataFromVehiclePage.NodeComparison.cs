@@ -447,10 +447,10 @@ namespace BeldaRen.View.Node
 
                                                 break;
                                             case "ACM":
-                                                var cmdata = ACM_List.LastOrDefault(a => a.CentralPartNumber == ecu.PartNumber && a.RepresentName == GetTypeRepresentName(ecu));
-                                                if (cmdata != null)
+                                                var acmdata = ACM_List.LastOrDefault(a => a.CentralPartNumber == ecu.PartNumber && a.RepresentName == GetTypeRepresentName(ecu));
+                                                if (acmdata != null)
                                                 {
-                                                    ACM_List.Remove(cmdata);
+                                                    ACM_List.Remove(acmdata);
                                                     var currentcolor_acm = string.Empty;
                                                     if (ecu.PartNumber == vehicle_Module.PartNumber)
                                                     {
@@ -615,8 +615,8 @@ namespace BeldaRen.View.Node
 
                                                 break;
                                             case "ACM":
-                                                var cmdata = ACM_List.LastOrDefault(a => a.CentralPartNumber == ecu.PartNumber && a.RepresentName == GetTypeRepresentName(ecu));
-                                                if (cmdata == null && vehicle_Module.Type == ecu.Type)
+                                                var acmdata = ACM_List.LastOrDefault(a => a.CentralPartNumber == ecu.PartNumber && a.RepresentName == GetTypeRepresentName(ecu));
+                                                if (acmdata == null && vehicle_Module.Type == ecu.Type)
                                                 {
                                                     var currentcolor_acm = string.Empty;
                                                     if (ecu.PartNumber == vehicle_Module.PartNumber)
