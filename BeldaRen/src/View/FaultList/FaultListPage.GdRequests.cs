@@ -87,19 +87,19 @@ namespace BeldaRen.View.FaultList
                 token = string.Empty;
                 HttpClientGd httpobj = new HttpClientGd();
                 string authorlink = App.GetAuthorByFailureCodeUrl;
-                string json2 = "{\"failureCode\": " + JsonConvert.ToString(fcode ?? "") + ",";
-                json2 = json2 + "\"litData\": " + JsonConvert.ToString(LitData ?? "") + ",";
-                json2 = json2 + "\"gdData\": " + JsonConvert.ToString(GdData ?? "") + ",";
-                json2 = json2 + "\"jwtToken\": " + JsonConvert.ToString(token ?? "") + "}";
-                var json = await httpobj.QueryPostNormal(json2, authorlink);
+                string requestBody = "{\"failureCode\": " + JsonConvert.ToString(fcode ?? "") + ",";
+                requestBody = requestBody + "\"litData\": " + JsonConvert.ToString(LitData ?? "") + ",";
+                requestBody = requestBody + "\"gdData\": " + JsonConvert.ToString(GdData ?? "") + ",";
+                requestBody = requestBody + "\"jwtToken\": " + JsonConvert.ToString(token ?? "") + "}";
+                var json = await httpobj.QueryPostNormal(requestBody, authorlink);
                 // Starts as an empty model, so this path returns a non-null model even when the
                 // response is empty or the P-code step does not return 1.
                 GdMainModel main = new GdMainModel();
                 if (!string.IsNullOrEmpty(json.ToString()))
                 {
-                    int l = await GetPCode(json.ToString(), json2, "GetAuthorByFailureCode");
+                    int pCodeResult = await GetPCode(json.ToString(), requestBody, "GetAuthorByFailureCode");
                     // The response is mapped to the model only when the P-code step returns 1.
-                    if (l == 1)
+                    if (pCodeResult == 1)
                     {
                         string model = App.SelectedModel;
                         string PCode = await WebService.GetPcode(gfj.Account.AccountId, physicalProduct.SerialNumber, "01010101010101", physicalProduct.PartNumber);
