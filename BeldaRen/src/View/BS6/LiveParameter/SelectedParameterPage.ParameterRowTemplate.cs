@@ -5,7 +5,7 @@ namespace BeldaRen.View.BS6.LiveParameter
 {
     public partial class SelectedParameterPage : Views.BasePage
     {
-        private sealed partial class aga
+        private sealed partial class ParameterRowTemplate
         {
             internal object LoadDataTemplate()
             {
@@ -111,7 +111,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
         }
 
-        private sealed partial class aga
+        private sealed partial class ParameterRowTemplate
         {
             internal object[] parentValues;
 

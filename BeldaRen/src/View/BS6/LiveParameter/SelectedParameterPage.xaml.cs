@@ -75,7 +75,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                 // The list rows are the code-built templates: code, name, value and unit, and the
                 // P1UFO fault-code table.
                 var selector = (template.LiveParameterTempate)Resources["DataTemplateSelector"];
-                selector.DefaultTemplate = new DataTemplate(new aga { root = this }.LoadDataTemplate);
+                selector.DefaultTemplate = new DataTemplate(new ParameterRowTemplate { root = this }.LoadDataTemplate);
                 selector.P1UFOTemplate = new DataTemplate(CreateParameterCell);
                 BindingContext = viewModel = new SelectedParameterViewModel();
 

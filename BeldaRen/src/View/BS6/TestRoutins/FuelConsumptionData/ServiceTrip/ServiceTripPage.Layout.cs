@@ -207,7 +207,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
             };
             Time_List.SetBinding(ListView.ItemsSourceProperty, "TimeList");
             Time_List.ItemTapped += TimeList_ItemTapped;
-            var timeTemplateLoader = new xt { root = this };
+            var timeTemplateLoader = new ValueRowTemplate { root = this };
             var timeTemplate = new DataTemplate(timeTemplateLoader.LoadDataTemplate);
             timeTemplateLoader.parentValues = new object[] { timeTemplate, Time_List, G1MainGrid, timeListGrid, EmsView, scrollView, contentGrid, rootGrid, this };
             Time_List.ItemTemplate = timeTemplate;
@@ -256,7 +256,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
             };
             Fuel_List.SetBinding(ListView.ItemsSourceProperty, "FuelList");
             Fuel_List.ItemTapped += FuelList_ItemTapped;
-            var fuelTemplateLoader = new xt { root = this };
+            var fuelTemplateLoader = new ValueRowTemplate { root = this };
             var fuelTemplate = new DataTemplate(fuelTemplateLoader.LoadDataTemplate);
             fuelTemplateLoader.parentValues = new object[] { fuelTemplate, Fuel_List, G2MainGrid, fuelListGrid, EmsView, scrollView, contentGrid, rootGrid, this };
             Fuel_List.ItemTemplate = fuelTemplate;
@@ -305,7 +305,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
             };
             Distance_List.SetBinding(ListView.ItemsSourceProperty, "DistanceList");
             Distance_List.ItemTapped += DistanceList_ItemTapped;
-            var distanceTemplateLoader = new xt { root = this };
+            var distanceTemplateLoader = new ValueRowTemplate { root = this };
             var distanceTemplate = new DataTemplate(distanceTemplateLoader.LoadDataTemplate);
             distanceTemplateLoader.parentValues = new object[] { distanceTemplate, Distance_List, G3MainGrid, distanceListGrid, EmsView, scrollView, contentGrid, rootGrid, this };
             Distance_List.ItemTemplate = distanceTemplate;

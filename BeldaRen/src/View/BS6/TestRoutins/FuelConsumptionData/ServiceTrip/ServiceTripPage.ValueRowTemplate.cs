@@ -5,7 +5,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
 {
     public partial class ServiceTripPage : BeldaRen.Views.BasePage
     {
-        private sealed partial class xt
+        private sealed partial class ValueRowTemplate
         {
             internal object[] parentValues;
             internal ServiceTripPage root;

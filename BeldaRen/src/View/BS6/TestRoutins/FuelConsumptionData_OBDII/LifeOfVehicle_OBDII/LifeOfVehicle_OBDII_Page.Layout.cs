@@ -179,7 +179,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 
             Time_List = CreateList("TimeList");
             Time_List.ItemTapped += TimeList_ItemTapped;
-            Time_List.ItemTemplate = new DataTemplate(new ws { root = this }.LoadDataTemplate);
+            Time_List.ItemTemplate = new DataTemplate(new ValueRowTemplate { root = this }.LoadDataTemplate);
             G1MainGrid = new Grid();
             G1MainGrid.Children.Add(Time_List);
             EmsView.Children.Add(CreateListHolder(1, G1MainGrid));
@@ -191,7 +191,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 
             Fuel_List = CreateList("FuelList");
             Fuel_List.ItemTapped += FuelList_ItemTapped;
-            Fuel_List.ItemTemplate = new DataTemplate(new ws { root = this }.LoadDataTemplate);
+            Fuel_List.ItemTemplate = new DataTemplate(new ValueRowTemplate { root = this }.LoadDataTemplate);
             G2MainGrid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand };
             G2MainGrid.Children.Add(Fuel_List);
             EmsView.Children.Add(CreateListHolder(4, G2MainGrid));
@@ -203,7 +203,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 
             Distance_List = CreateList("DistanceList");
             Distance_List.ItemTapped += DistanceList_ItemTapped;
-            Distance_List.ItemTemplate = new DataTemplate(new ws { root = this }.LoadDataTemplate);
+            Distance_List.ItemTemplate = new DataTemplate(new ValueRowTemplate { root = this }.LoadDataTemplate);
             G3MainGrid = new Grid { VerticalOptions = LayoutOptions.FillAndExpand };
             G3MainGrid.Children.Add(Distance_List);
             EmsView.Children.Add(CreateListHolder(7, G3MainGrid));

@@ -5,7 +5,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
 {
 	public partial class LifeOfVehicle_OBDII_Page : BasePage
 	{
-		private sealed partial class ws
+		private sealed partial class ValueRowTemplate
 		{
 			internal LifeOfVehicle_OBDII_Page root;
 

@@ -178,7 +178,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
             var timeListGrid = CreateSectionListGrid(1);
             ConfigureList(Time_List, "TimeList", TimeList_ItemTapped);
             var timeTemplate = new DataTemplate();
-            var timeTemplateLoader = new wg {
+            var timeTemplateLoader = new ListItemTemplate {
                 parentValues = new object[] { timeTemplate, Time_List, G1MainGrid, timeListGrid, EmsView, scrollView, contentGrid, rootGrid, this },
                 root = this
             };
@@ -195,7 +195,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
             G2MainGrid.VerticalOptions = LayoutOptions.FillAndExpand;
             ConfigureList(Fuel_List, "FuelList", FuelList_ItemTapped);
             var fuelTemplate = new DataTemplate();
-            var fuelTemplateLoader = new wg {
+            var fuelTemplateLoader = new ListItemTemplate {
                 parentValues = new object[] { fuelTemplate, Fuel_List, G2MainGrid, fuelListGrid, EmsView, scrollView, contentGrid, rootGrid, this },
                 root = this
             };
@@ -212,7 +212,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
             G3MainGrid.VerticalOptions = LayoutOptions.FillAndExpand;
             ConfigureList(Distance_List, "DistanceList", DistanceList_ItemTapped);
             var distanceTemplate = new DataTemplate();
-            var distanceTemplateLoader = new wg {
+            var distanceTemplateLoader = new ListItemTemplate {
                 parentValues = new object[] { distanceTemplate, Distance_List, G3MainGrid, distanceListGrid, EmsView, scrollView, contentGrid, rootGrid, this },
                 root = this
             };
@@ -342,7 +342,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
         /// <summary>
         /// Loads the row template of the time, fuel and distance lists for a DataTemplate.
         /// </summary>
-        private sealed class wg {
+        private sealed class ListItemTemplate {
             internal object[] parentValues;
             internal ServiceTrip_OBDII_Page root;
 
