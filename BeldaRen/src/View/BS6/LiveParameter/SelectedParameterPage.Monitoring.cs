@@ -93,10 +93,10 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             {
                                             if (p.code == "P1H6B")
                                             {
-                                                var jjon = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                string stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                string valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
 
-                                                p.Values = stat;
+                                                p.Values = valueText;
                                             }
                                             else if (p.code == "P1UFO")
                                             {
@@ -199,7 +199,7 @@ namespace BeldaRen.View.BS6.LiveParameter
 
                                             else if (p.code == "P1IGL")
                                             {
-                                                var stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 // Only the listed codes are mapped. Any other
                                                 // reading leaves the value shown from the previous
                                                 // response.
@@ -214,7 +214,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             }
                                             else if (p.code == "P1JHX")
                                             {
-                                                var stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "0")
                                                     p.Values = "OFF";
                                                 else if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "2")
@@ -222,7 +222,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             }
                                             else if (p.code == "P1IGK")
                                             {
-                                                var stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "0")
                                                     p.Values = "Not Pressed";
                                                 else if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "1")
@@ -230,7 +230,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             }
                                             else if (p.code == "P1IGG")
                                             {
-                                                var stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "0")
                                                     p.Values = "Released";
                                                 else if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "1")
@@ -238,7 +238,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             }
                                             else if (p.code == "P1IF9")
                                             {
-                                                var stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "0")
                                                     p.Values = "Released";
                                                 else if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "1")
@@ -246,7 +246,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             }
                                             else if (p.code == "P1KGZ")
                                             {
-                                                var stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "0")
                                                     p.Values = "OFF";
                                                 else if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "2")
@@ -254,7 +254,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             }
                                             else if (p.code == "P1ONI")
                                             {
-                                                var stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 // Any reading other than "0" counts as ON, including
                                                 // an empty string.
                                                 if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "0")
@@ -264,7 +264,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             }
                                             else if (p.code == "P1QT2")
                                             {
-                                                var stat = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
+                                                var valueText = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
                                                 // 0, 1 and 2 map to the three drive modes. Other
                                                 // readings keep the earlier text.
                                                 if (LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName) == "0")
@@ -277,33 +277,33 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             else if (p.code == "P1HXX")
                                             {
                                                 p.Values = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
-                                                var temptemp = double.Parse(p.Values, CultureInfo.InvariantCulture);
+                                                var parsedValue = double.Parse(p.Values, CultureInfo.InvariantCulture);
 
-                                                p.Values = string.Format("{0:0.00}", temptemp);
+                                                p.Values = string.Format("{0:0.00}", parsedValue);
 
                                             }
                                             else if (p.code == "P1NMN")
                                             {
                                                 p.Values = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
-                                                var temptemp = double.Parse(p.Values, CultureInfo.InvariantCulture);
+                                                var parsedValue = double.Parse(p.Values, CultureInfo.InvariantCulture);
 
-                                                p.Values = string.Format("{0:0.00}", temptemp);
+                                                p.Values = string.Format("{0:0.00}", parsedValue);
 
                                             }
                                             else if (p.code == "P1RJT")
                                             {
                                                 p.Values = LiveParameterItem.ValueToString(seItem.Value.Value, p.short_name, p.KeyName);
-                                                var temptemp = double.Parse(p.Values, CultureInfo.InvariantCulture);
+                                                var parsedValue = double.Parse(p.Values, CultureInfo.InvariantCulture);
                                                 // Readings above 25000 are shown as "0". Anything
                                                 // else keeps the value produced by double-to-string
                                                 // conversion.
-                                                if (temptemp > 25000)
+                                                if (parsedValue > 25000)
                                                 {
                                                     p.Values = "0";
                                                 }
                                                 else
                                                 {
-                                                    p.Values = Convert.ToString(temptemp);
+                                                    p.Values = Convert.ToString(parsedValue);
                                                 }
 
                                             }

@@ -323,7 +323,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                                             {
                                                 if (item.ParametersID == "P1LTK")
                                                 {
-                                                    var a =JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson =JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     // Parsing uses the invariant culture, so the text
                                                     // must use '.' as the decimal separator. A
@@ -339,98 +339,98 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                                                 }
                                                 else if (item.ParametersID == "P1FQ9")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FQ3")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FSW")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FQ6")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FQ2")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1LTL")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FSU")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FQ5")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FSX")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FQ4")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FTQ")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FRD")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FSV")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);
                                                 }
                                                 else if (item.ParametersID == "P1FTX")
                                                 {
-                                                    var a = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                    var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
                                                     double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     item.Values = String.Format("{0:0.00}", d);

@@ -241,7 +241,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                                                {
                                                    if (item.ParametersID == "P1UQU")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value,item.Description,item.KeyName);
                                                        // The text from ValueToString must parse as an
                                                        // invariant-culture number, for example "12.5". If
@@ -249,110 +249,110 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                                                        // the catch below. The rest of this response is then
                                                        // skipped, and the catch clears Working and stops
                                                        // monitoring.
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                        // Rounds to two decimals using the current culture.
                                                        // For example, 3.14159 becomes "3.14" and 7 becomes
                                                        // "7.00". Under a culture that uses a comma as the
                                                        // decimal separator, the result is "3,14".
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1UPQ")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1UQV")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1URA")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1UQ0")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FQ2")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1LTL")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value,item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FSU")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FQ5")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FSX")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FQ4")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FTQ")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FRD")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value,item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FSV")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                    else if (item.ParametersID == "P1FTX")
                                                    {
-                                                       var tt = JsonConvert.SerializeObject(seItem.Value.Value);
+                                                       var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                        item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description,item.KeyName);
-                                                       var tte = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                       item.Values = string.Format("{0:0.00}", tte);
+                                                       var parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                       item.Values = string.Format("{0:0.00}", parsedValue);
                                                    }
                                                }
                                            }
