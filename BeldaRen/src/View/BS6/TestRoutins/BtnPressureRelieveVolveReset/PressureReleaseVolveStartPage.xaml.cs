@@ -131,14 +131,14 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
                     List<string> Params = new List<string>();
                     Params.Add("P1MDX");
                     Params.Add("P1MDY");
-                    var Pressu = await ReadParametersFromVehicle(Params);
+                    var readParameters = await ReadParametersFromVehicle(Params);
                     #endregion
-                    Parameters = new List<ParameterModel>(Pressu.OrderBy(x => x.ParameterCode).Select(parameter => new ParameterModel(parameter)));
+                    Parameters = new List<ParameterModel>(readParameters.OrderBy(x => x.ParameterCode).Select(parameter => new ParameterModel(parameter)));
                     // The list is rebound through null so the ListView redraws even if the same
                     // collection instance were assigned again.
                     list.ItemsSource = null;
                     list.ItemsSource = Parameters;
-                    var t = JsonConvert.SerializeObject(Pressu);
+                    var parametersJson = JsonConvert.SerializeObject(readParameters);
                     Working = false;
                     routineExecutor?.Stop();
                     await DisplayAlert("Successfull", "Reset Successfully", "Ok");

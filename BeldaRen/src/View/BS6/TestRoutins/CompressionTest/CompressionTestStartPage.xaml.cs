@@ -217,17 +217,17 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionTest
                         // library response type into local models. The presence of the text
                         // "RoutineStatus" decides whether the response counts as a status update
                         // or as a result payload.
-                        var repon = JsonConvert.SerializeObject(response);
+                        var responseJson = JsonConvert.SerializeObject(response);
 
-                        if (repon.Contains("RoutineStatus"))
+                        if (responseJson.Contains("RoutineStatus"))
                         {
-                            var da = JsonConvert.DeserializeObject<RoutineModel>(repon);
+                            var routineModel = JsonConvert.DeserializeObject<RoutineModel>(responseJson);
 
-                            AddPreCondition(da.RoutineStatus, da.State, da.Progress);
+                            AddPreCondition(routineModel.RoutineStatus, routineModel.State, routineModel.Progress);
                         }
                         else
                         {
-                            var data = JsonConvert.DeserializeObject<CompressionTestModel>(repon);
+                            var data = JsonConvert.DeserializeObject<CompressionTestModel>(responseJson);
                             AddData(data);
                         }
 

@@ -212,22 +212,22 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
                             // searching the text for property names. The order matters: a payload
                             // that contains both "RoutineStatus" and "RoutineOutput" is handled
                             // only as a status update.
-                            var c = JsonConvert.SerializeObject(response);
-                            if (c.Contains("RoutineStatus"))
+                            var responseJson = JsonConvert.SerializeObject(response);
+                            if (responseJson.Contains("RoutineStatus"))
                             {
-                                RoutineModel m = JsonConvert.DeserializeObject<RoutineModel>(c);
+                                RoutineModel m = JsonConvert.DeserializeObject<RoutineModel>(responseJson);
                                 AddPreCondition(m.RoutineStatus, m.State, m.Progress, "OnPreCondition");
                             }
-                            else if (c.Contains("RoutineOutput"))
+                            else if (responseJson.Contains("RoutineOutput"))
                             {
-                                NOxConversionTestModel p = JsonConvert.DeserializeObject<NOxConversionTestModel>(c);
+                                NOxConversionTestModel p = JsonConvert.DeserializeObject<NOxConversionTestModel>(responseJson);
                                 // The output status byte is passed with type "OnComplete". That is
                                 // the only path on which a status of 0 shows the success message.
                                 AddPreCondition(p.StatusByte, 0, 0, "OnComplete");
                             }
                             else
                             {
-                                CompressionTestModel m = JsonConvert.DeserializeObject<CompressionTestModel>(c);
+                                CompressionTestModel m = JsonConvert.DeserializeObject<CompressionTestModel>(responseJson);
                             }
                         }
                         catch (Exception) { }

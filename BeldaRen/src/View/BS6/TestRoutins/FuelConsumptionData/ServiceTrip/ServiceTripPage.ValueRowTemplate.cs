@@ -29,25 +29,25 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(55) });
 
-                var label = new Label();
-                Grid.SetColumn(label, 0);
+                var descriptionLabel = new Label();
+                Grid.SetColumn(descriptionLabel, 0);
                 // Binding paths must match the row item's property names exactly. A misspelt path
                 // shows an empty label without throwing.
-                label.SetBinding(Label.TextProperty, "Description");
-                label.Style = FindStyle("labelStyleHS");
-                grid.Children.Add(label);
+                descriptionLabel.SetBinding(Label.TextProperty, "Description");
+                descriptionLabel.Style = FindStyle("labelStyleHS");
+                grid.Children.Add(descriptionLabel);
 
-                var label2 = new Label();
-                Grid.SetColumn(label2, 1);
-                label2.SetBinding(Label.TextProperty, "Values");
-                label2.Style = FindStyle("labelStyleHC");
-                grid.Children.Add(label2);
+                var valueLabel = new Label();
+                Grid.SetColumn(valueLabel, 1);
+                valueLabel.SetBinding(Label.TextProperty, "Values");
+                valueLabel.Style = FindStyle("labelStyleHC");
+                grid.Children.Add(valueLabel);
 
-                var label3 = new Label();
-                Grid.SetColumn(label3, 2);
-                label3.SetBinding(Label.TextProperty, "Unit");
-                label3.Style = FindStyle("labelStyleHE");
-                grid.Children.Add(label3);
+                var unitLabel = new Label();
+                Grid.SetColumn(unitLabel, 2);
+                unitLabel.SetBinding(Label.TextProperty, "Unit");
+                unitLabel.Style = FindStyle("labelStyleHE");
+                grid.Children.Add(unitLabel);
 
                 rootgrid.Children.Add(grid);
                 cell.View = rootgrid;
