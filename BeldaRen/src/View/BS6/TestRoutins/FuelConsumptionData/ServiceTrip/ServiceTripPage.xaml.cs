@@ -331,109 +331,109 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                                                     // remaining entries are then skipped; the catch
                                                     // reports the error and, on the first response,
                                                     // builds the grouped list and stops monitoring.
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
                                                     // String.Format uses the current culture. On a
                                                     // device set to a comma-decimal culture, 12.3456
                                                     // shows as "12,35".
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FQ9")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FQ3")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FSW")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FQ6")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FQ2")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1LTL")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FSU")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FQ5")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FSX")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FQ4")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FTQ")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FRD")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FSV")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                                 else if (item.ParametersID == "P1FTX")
                                                 {
                                                     var valueJson = JsonConvert.SerializeObject(seItem.Value.Value);
                                                     item.Values = LiveParameterItem.ValueToString(seItem.Value.Value, item.Description, item.KeyName);
-                                                    double d = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                    item.Values = String.Format("{0:0.00}", d);
+                                                    double parsedValue = double.Parse(item.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    item.Values = String.Format("{0:0.00}", parsedValue);
                                                 }
                                             }
                                         }
