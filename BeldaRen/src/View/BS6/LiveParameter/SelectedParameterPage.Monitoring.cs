@@ -83,11 +83,11 @@ namespace BeldaRen.View.BS6.LiveParameter
                                 {
 
 
-                                    var TopTenlist = viewModel.SelectedParameterList.Where(x => x.code == seItem.Key.ParameterCode);
+                                    var matchingParameters = viewModel.SelectedParameterList.Where(x => x.code == seItem.Key.ParameterCode);
 
-                                    if (TopTenlist != null)
+                                    if (matchingParameters != null)
                                     {
-                                        foreach (var p in TopTenlist)
+                                        foreach (var p in matchingParameters)
                                         {
                                             try
                                             {

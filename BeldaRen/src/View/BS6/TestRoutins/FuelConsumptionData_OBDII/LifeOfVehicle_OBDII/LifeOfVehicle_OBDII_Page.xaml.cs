@@ -299,82 +299,82 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.LifeOfVehicle_
                                                     // plain number, double.Parse throws, the catch
                                                     // around the loop swallows it, and the remaining
                                                     // entries of that response are left unformatted.
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1ASR")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1ATE")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1BBX")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1ATH")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1BB0")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1ASU")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1ASQ")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1FTW")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1BBW")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1ASX")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1BBY")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1AST")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1ASP")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1BBV")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                                 else if (paraItem.ParametersID == "P1AS8")
                                                 {
                                                     var jsonStr = JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var tempText = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{tempText:0.00}";
+                                                    paraItem.Values = LiveParameterItem.ValueToString(seItem.Value.Value, paraItem.Description, paraItem.KeyName); var parsedValue = double.Parse(paraItem.Values, System.Globalization.CultureInfo.InvariantCulture); paraItem.Values = $"{parsedValue:0.00}";
                                                 }
                                             }
                                         }
