@@ -212,7 +212,7 @@ namespace BeldaRen.PdfReport
         void AddContent()
         {
             // Always runs, so jobcard and jobcard.job_card must be non-null.
-            AddText1();
+            AddJobcardBlock();
             // Each table is added only when its list has items. An empty list gets neither a
             // caption nor a table; otherwise the caption would read "Pass" above an empty table.
             if (this.PreConditionResultList != null && this.PreConditionResultList.Any())
@@ -255,7 +255,7 @@ namespace BeldaRen.PdfReport
             footer.AddTab();
             footer.AddText("Date: ");
             // The date field is filled in at render time, so it shows when the PDF was made, not
-            // when the test ran; the test time is in AddText1.
+            // when the test ran; the test time is in AddJobcardBlock.
             footer.AddDateField("dddd, MMMM dd, yyyy HH:mm:ss tt");
             section.Footers.Primary.Add(footer);
         }
@@ -264,70 +264,70 @@ namespace BeldaRen.PdfReport
         /// All the lines go into one Heading1 paragraph, so they share one shaded, bordered block
         /// with 1cm of space after it.
         /// </summary>
-        void AddText1()
+        void AddJobcardBlock()
         {
-            string text1 = "Jobcard No. : " + jobcard.job_card.job_card_name;
-            // Uses the session's id; AddText2 uses jobcard.job_card.id instead.
-            text1 = text1 + "\nJobcard Id : " + jobcard.id;
-            text1 = text1 + "\nChassis Id : " + jobcard.job_card.chasis_id;
-            text1 += string.Format("\nBattery Name : {0}", jobcard.battery_name);
-            text1 += string.Format("\nRated Value : {0}", jobcard.rated_value);
-            text1 = text1 + "\nBattery Voltage : " + jobcard.battery_voltage;
+            string jobcardText = "Jobcard No. : " + jobcard.job_card.job_card_name;
+            // Uses the session's id; AddJobcardLines uses jobcard.job_card.id instead.
+            jobcardText = jobcardText + "\nJobcard Id : " + jobcard.id;
+            jobcardText = jobcardText + "\nChassis Id : " + jobcard.job_card.chasis_id;
+            jobcardText += string.Format("\nBattery Name : {0}", jobcard.battery_name);
+            jobcardText += string.Format("\nRated Value : {0}", jobcard.rated_value);
+            jobcardText = jobcardText + "\nBattery Voltage : " + jobcard.battery_voltage;
             // Day/month/year with 24-hour time, formatted under the en-US culture set in the
             // constructor.
-            text1 += string.Format("\nTest Time : {0:dd/MM/yyyy HH:mm:ss}", SelectedHistory.created);
-            document.LastSection.AddParagraph(text1, "Heading1").AddLineBreak();
+            jobcardText += string.Format("\nTest Time : {0:dd/MM/yyyy HH:mm:ss}", SelectedHistory.created);
+            document.LastSection.AddParagraph(jobcardText, "Heading1").AddLineBreak();
         }
 
         /// <summary>
         /// Adds a centred image, 5cm wide with a dark green outline, taken from a file found
-        /// through the IImage platform service. The service's Prefix is put in front of archivo.
+        /// through the IImage platform service. The service's Prefix is put in front of fileName.
         /// When Extension is false, GetFileNameWithoutExtension strips both the folder and the
         /// extension, so "img/" + "logo.png" becomes "logo".
         /// </summary>
-        void AddImage(string archivo)
+        void AddImage(string fileName)
         {
             Paragraph paragraphImage = document.LastSection.AddParagraph();
             paragraphImage.Format.Alignment = ParagraphAlignment.Center;
-            IImage mIShare = Xamarin.Forms.DependencyService.Get<IImage>();
-            string filePath = mIShare.Prefix + archivo;
+            IImage imageService = Xamarin.Forms.DependencyService.Get<IImage>();
+            string filePath = imageService.Prefix + fileName;
 
-            if (!mIShare.Extension)
+            if (!imageService.Extension)
             {
                 filePath = Path.GetFileNameWithoutExtension(filePath);
             }
 
             // Sets the image source implementation for all of MigraDoc, not just for this image.
-            ImageSource.ImageSourceImpl = mIShare.Implementation;
+            ImageSource.ImageSourceImpl = imageService.Implementation;
             var img = ImageSource.FromFile(filePath, 75);
 
 
 
-            Image image2 = paragraphImage.AddImage(img);
-            image2.LineFormat = new LineFormat
+            Image image = paragraphImage.AddImage(img);
+            image.LineFormat = new LineFormat
             {
                 Color = Colors.DarkGreen,
             };
-            image2.Width = "5cm";
+            image.Width = "5cm";
         }
 
         /// <summary>
         /// Writes the jobcard details as separate MyParagraphStyle paragraphs, one per line,
-        /// instead of the single Heading1 block built by AddText1.
+        /// instead of the single Heading1 block built by AddJobcardBlock.
         /// </summary>
-        void AddText2()
+        void AddJobcardLines()
         {
             Section section = document.LastSection;
-            string text1 = "Jobcard No. : " + jobcard.job_card.job_card_name;
-            section.AddParagraph(text1, "MyParagraphStyle");
-            text1 = "Jobcard Id : " + jobcard.job_card.id;
-            section.AddParagraph(text1, "MyParagraphStyle");
-            text1 = string.Format("Battery Name : {0}", jobcard.battery_name);
-            section.AddParagraph(text1, "MyParagraphStyle");
-            text1 = string.Format("Rated Value : {0}", jobcard.rated_value);
-            section.AddParagraph(text1, "MyParagraphStyle");
-            text1 = "Battery Voltage : " + jobcard.battery_voltage;
-            section.AddParagraph(text1, "MyParagraphStyle");
+            string line = "Jobcard No. : " + jobcard.job_card.job_card_name;
+            section.AddParagraph(line, "MyParagraphStyle");
+            line = "Jobcard Id : " + jobcard.job_card.id;
+            section.AddParagraph(line, "MyParagraphStyle");
+            line = string.Format("Battery Name : {0}", jobcard.battery_name);
+            section.AddParagraph(line, "MyParagraphStyle");
+            line = string.Format("Rated Value : {0}", jobcard.rated_value);
+            section.AddParagraph(line, "MyParagraphStyle");
+            line = "Battery Voltage : " + jobcard.battery_voltage;
+            section.AddParagraph(line, "MyParagraphStyle");
         }
 
         /// <summary>
@@ -339,7 +339,7 @@ namespace BeldaRen.PdfReport
         {
             string[] tblHeaders = new string[] { "Parameter Name", "Value", "Status" };
             // RGB colour used for all table borders.
-            Color tblHeaderBorderColor = new Color(81, 125, 192);
+            Color tableBorderColor = new Color(81, 125, 192);
             Section section = document.LastSection;
 
             string result = PreConditionResultList.Any(x => x.statusImage == "ic_false.png") ? "Fail" : "Pass";
@@ -350,7 +350,7 @@ namespace BeldaRen.PdfReport
             Table table = section.AddTable();
             table.Style = "MyTableStyle";
 
-            table.Borders.Color = tblHeaderBorderColor;
+            table.Borders.Color = tableBorderColor;
             table.Borders.Visible = true;
             table.Borders.Width = 0.75;
             table.Rows.LeftIndent = 5;
@@ -405,7 +405,7 @@ namespace BeldaRen.PdfReport
         void AddPidInfoTable()
         {
             string[] tblHeaders = new string[] { "Parameter Name", "Value", "Status" };
-            Color tblHeaderBorderColor = new Color(81, 125, 192);
+            Color tableBorderColor = new Color(81, 125, 192);
             Section section = document.LastSection;
 
             string result = PidInfoList.Any(x => x.statusImage == "ic_false.png") ? "Fail" : "Pass";
@@ -416,7 +416,7 @@ namespace BeldaRen.PdfReport
             Table table = section.AddTable();
             table.Style = "MyTableStyle";
 
-            table.Borders.Color = tblHeaderBorderColor;
+            table.Borders.Color = tableBorderColor;
             table.Borders.Visible = true;
             table.Borders.Width = 0.75;
             table.Rows.LeftIndent = 5;
@@ -458,7 +458,7 @@ namespace BeldaRen.PdfReport
         void AddResultTable()
         {
             string[] tblHeaders = new string[] { "Parameter Name", "Value" };
-            Color tblHeaderBorderColor = new Color(81, 125, 192);
+            Color tableBorderColor = new Color(81, 125, 192);
             Section section = document.LastSection;
 
             // The "Test Status" entry gives the caption. If there is no such entry, result is null
@@ -472,7 +472,7 @@ namespace BeldaRen.PdfReport
             Table table = section.AddTable();
             table.Style = "MyTableStyle";
 
-            table.Borders.Color = tblHeaderBorderColor;
+            table.Borders.Color = tableBorderColor;
             table.Borders.Visible = true;
             table.Borders.Width = 0.75;
             table.Rows.LeftIndent = 5;
