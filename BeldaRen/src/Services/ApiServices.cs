@@ -51,8 +51,8 @@ namespace BeldaRen.Services
                 }
                 else
                 {
-                    var result1 = JsonConvert.DeserializeObject<UserResModel>(result);
-                    App.licences = result1.licences;
+                    var userResponse = JsonConvert.DeserializeObject<UserResModel>(result);
+                    App.licences = userResponse.licences;
                     
                 }
                 
@@ -126,16 +126,16 @@ namespace BeldaRen.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 string apiUrl = BaseUrl + "analyze/new/my-job-card/";
                 var httpResponse = await client.GetAsync(apiUrl);
-                var jrespnseMesg = httpResponse.Content.ReadAsStringAsync().Result;
+                var responseJson = httpResponse.Content.ReadAsStringAsync().Result;
                 if (httpResponse.StatusCode == HttpStatusCode.OK)
                 {
                     //--------save last call data
-                    Preferences.Set("JobCardList", jrespnseMesg);
-                    var obj = JsonConvert.DeserializeObject<List<JobCardSession>>(jrespnseMesg);
-                    GdService.CreateLogTextFile(jrespnseMesg, "JobCard");
+                    Preferences.Set("JobCardList", responseJson);
+                    var jobCards = JsonConvert.DeserializeObject<List<JobCardSession>>(responseJson);
+                    GdService.CreateLogTextFile(responseJson, "JobCard");
                     App.IsOffline = false;
 
-                    return obj;
+                    return jobCards;
                 }
                 else
                 {
@@ -232,9 +232,9 @@ namespace BeldaRen.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 string apiUrl = BaseUrl + "oem/get-dtc/";
                 var httpResponse = await client.GetAsync(apiUrl);
-                var jrespnseMesg = await httpResponse.Content.ReadAsStringAsync();
+                var responseJson = await httpResponse.Content.ReadAsStringAsync();
                 if (httpResponse.IsSuccessStatusCode)
-                    Preferences.Set("DtcDatasets", jrespnseMesg);
+                    Preferences.Set("DtcDatasets", responseJson);
                 return "";
             }
             catch (Exception ex)
@@ -257,9 +257,9 @@ namespace BeldaRen.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 string apiUrl = BaseUrl + "datasets/get-pid-datasets/";
                 var httpResponse = await client.GetAsync(apiUrl);
-                var jrespnseMesg = await httpResponse.Content.ReadAsStringAsync();
+                var responseJson = await httpResponse.Content.ReadAsStringAsync();
                 if (httpResponse.IsSuccessStatusCode)
-                    Preferences.Set("PidDatasets", jrespnseMesg);
+                    Preferences.Set("PidDatasets", responseJson);
                 return "";
             }
             catch (Exception ex)
@@ -402,19 +402,19 @@ namespace BeldaRen.Services
                 var data = new StringContent(jsonMsg, Encoding.UTF8, "application/json");
                 string apiUrl = BaseUrl + "analyze/job-card/";
                 var httpResponse = await client.PostAsync(apiUrl, data);
-                var jrespnseMesg = httpResponse.Content.ReadAsStringAsync().Result;
+                var responseJson = httpResponse.Content.ReadAsStringAsync().Result;
 
                 if (httpResponse.StatusCode == HttpStatusCode.BadRequest)
                 {
-                    var obj = JsonConvert.DeserializeObject<SameJobcard>(jrespnseMesg);
-                    mainResultClass.SameJobcard = obj;
+                    var sameJobcard = JsonConvert.DeserializeObject<SameJobcard>(responseJson);
+                    mainResultClass.SameJobcard = sameJobcard;
                     mainResultClass.CreateJobcard = null;
                 }
                 else
                 {
-                    var obj = JsonConvert.DeserializeObject<JobcardModel>(jrespnseMesg);
+                    var createdJobcard = JsonConvert.DeserializeObject<JobcardModel>(responseJson);
                     mainResultClass.SameJobcard = null;
-                    mainResultClass.CreateJobcard = obj;
+                    mainResultClass.CreateJobcard = createdJobcard;
 
                 }
                 App.IsOffline = false;
@@ -490,9 +490,9 @@ namespace BeldaRen.Services
                 client = new HttpClient();
                 client.Timeout = TimeSpan.FromSeconds(30);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
-                var getRequest = client.GetAsync(BaseUrl + "analyze/job-card/" + jobCardId + "/job-card-session/").Result;
+                var response = client.GetAsync(BaseUrl + "analyze/job-card/" + jobCardId + "/job-card-session/").Result;
 
-                var result = getRequest.Content.ReadAsStringAsync().Result;
+                var result = response.Content.ReadAsStringAsync().Result;
 
                 var finalResult = JsonConvert.DeserializeObject<ResCreateSessionModel>(result);
 
@@ -523,8 +523,8 @@ namespace BeldaRen.Services
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", App.JwtToken);
                     var data = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
                     var url = BaseUrl + "analyze/job-card-session/" + sessionId + "/dtc-record/";
-                    var getRequest = await client.PostAsync(url, data);
-                    var result = getRequest.Content.ReadAsStringAsync().Result;
+                    var response = await client.PostAsync(url, data);
+                    var result = response.Content.ReadAsStringAsync().Result;
 
                     var finalResult = JsonConvert.DeserializeObject<ResDtcModel>(result);
                     return finalResult;
@@ -558,8 +558,8 @@ namespace BeldaRen.Services
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", App.JwtToken);
                     var data = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
                     var url = BaseUrl + "analyze/job-card-session/" + sessionId + "/clear-record/";
-                    var getRequest = client.PostAsync(url, data).Result;
-                    var result = getRequest.Content.ReadAsStringAsync().Result;
+                    var response = client.PostAsync(url, data).Result;
+                    var result = response.Content.ReadAsStringAsync().Result;
 
                     var finalResult = JsonConvert.DeserializeObject<Dtc>(result);
                     return finalResult;
@@ -592,8 +592,8 @@ namespace BeldaRen.Services
                     string Request_mainjson = "{\"pid_snapshot\":" + JsonConvert.SerializeObject(model) + "}";
                     var data = new StringContent(Request_mainjson, Encoding.UTF8, "application/json");
                     var url = BaseUrl + "analyze/job-card-session/" + sessionId + "/pid-snapshot-record/";
-                    var getRequest = client.PostAsync(url, data).Result;
-                    var result = getRequest.Content.ReadAsStringAsync().Result;
+                    var response = client.PostAsync(url, data).Result;
+                    var result = response.Content.ReadAsStringAsync().Result;
 
                     var finalResult = JsonConvert.DeserializeObject<ResPidSnapshot>(result);
                     return finalResult;
@@ -622,8 +622,8 @@ namespace BeldaRen.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", App.JwtToken);
                 var data = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
                 var url = BaseUrl + "analyze/job-card-session/" + sessionId + "/pid-write-record/";
-                var getRequest = client.PostAsync(url, data).Result;
-                var result = getRequest.Content.ReadAsStringAsync().Result;
+                var response = client.PostAsync(url, data).Result;
+                var result = response.Content.ReadAsStringAsync().Result;
 
                 var finalResult = JsonConvert.DeserializeObject<ResPidWriteRecord>(result);
                 return finalResult;
@@ -653,8 +653,8 @@ namespace BeldaRen.Services
                     string Request_mainjson = "{\"pid_live\" : " + JsonConvert.SerializeObject(model) + "}";
                     var data = new StringContent(Request_mainjson, Encoding.UTF8, "application/json");
                     var url = BaseUrl + "analyze/job-card-session/" + sessionId + "/pid-live-record/";
-                    var getRequest = await client.PostAsync(url, data);
-                    var result = getRequest.Content.ReadAsStringAsync().Result;
+                    var response = await client.PostAsync(url, data);
+                    var result = response.Content.ReadAsStringAsync().Result;
 
                     return null;
                 }
@@ -685,8 +685,8 @@ namespace BeldaRen.Services
                 var data = new StringContent(Request_mainjson, Encoding.UTF8, "application/json");
 
                 var url = BaseUrl + "analyze/job-card-session/" + sessionId + "/flash-record/";
-                var getRequest = client.PostAsync(url, data).Result;
-                var result = getRequest.Content.ReadAsStringAsync().Result;
+                var response = client.PostAsync(url, data).Result;
+                var result = response.Content.ReadAsStringAsync().Result;
             }
             catch (Exception ex)
             {
@@ -744,9 +744,9 @@ namespace BeldaRen.Services
 
                 string url = (Environment.GetEnvironmentVariable("BELDAREN_APPROVALS_URL") ?? "https://approvals.example") + "/sap/opu/odata/sap/ZODATA_FIR_SRV/ES_HEADER(JobCrd='" + Uri.EscapeDataString((JobCardNumber ?? string.Empty).Replace("'", "''")) + "')?&$format=json";
 
-                var getRequest = client.GetAsync(url).Result;
+                var response = client.GetAsync(url).Result;
 
-                var result = getRequest.Content.ReadAsStringAsync().Result;
+                var result = response.Content.ReadAsStringAsync().Result;
 
                 var finalResult = JsonConvert.DeserializeObject<CheckJobCardModel>(result);
 
@@ -774,9 +774,9 @@ namespace BeldaRen.Services
 
                 string url = (Environment.GetEnvironmentVariable("BELDAREN_TICKETS_URL") ?? "http://tickets.example:8082") + "/Api/Ticket/" + Uri.EscapeDataString(JobCardNumber ?? string.Empty) + "?Username=service.user@mail.example&password=YOUR_PASSWORD";
 
-                var getRequest = client.GetAsync(url).Result;
+                var response = client.GetAsync(url).Result;
 
-                var result = getRequest.Content.ReadAsStringAsync().Result;
+                var result = response.Content.ReadAsStringAsync().Result;
 
                 var finalResult = JsonConvert.DeserializeObject<List<JobcardModelSecond>>(result);
 
@@ -802,8 +802,8 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 string existurl = BaseUrl + "analyze/job-card/?job_card_name=" + Uri.EscapeDataString(JobCardNumber ?? string.Empty);
-                var getRequest = await client.GetAsync(existurl);
-                var result = getRequest.Content.ReadAsStringAsync().Result;
+                var response = await client.GetAsync(existurl);
+                var result = response.Content.ReadAsStringAsync().Result;
                 ExistJobCard existJobCard = JsonConvert.DeserializeObject<ExistJobCard>(result);
                 return existJobCard.results;
 
@@ -834,8 +834,8 @@ namespace BeldaRen.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 var data = new StringContent(JsonConvert.SerializeObject(postJobCardSession), Encoding.UTF8, "application/json");
                 var url = BaseUrl + "analyze/job-card/" + JobCardId + "/job-card-session/";
-                var getRequest = await client.PostAsync(url, data);
-                result = getRequest.Content.ReadAsStringAsync().Result;
+                var response = await client.PostAsync(url, data);
+                result = response.Content.ReadAsStringAsync().Result;
 
                 var finalResult = JsonConvert.DeserializeObject<Result>(result);
                 return finalResult;
@@ -860,8 +860,8 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 var url = BaseUrl + "user/online-expert-users/?format=json";
-                var getRequest = await client.GetAsync(url);
-                var result = getRequest.Content.ReadAsStringAsync().Result;
+                var response = await client.GetAsync(url);
+                var result = response.Content.ReadAsStringAsync().Result;
 
                 var finalResult = JsonConvert.DeserializeObject<OnlineExpertModel>(result);
                 return finalResult;
@@ -890,10 +890,10 @@ namespace BeldaRen.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", App.JwtToken);
                 var data = new StringContent(_json, Encoding.UTF8, "application/json");
                 string url = BaseUrl + "analyze/job-card-session/" + session_id + "/remote-session/";
-                var getRequest = client.PostAsync(url, data).Result;
-                var result = getRequest.Content.ReadAsStringAsync().Result;
+                var response = client.PostAsync(url, data).Result;
+                var result = response.Content.ReadAsStringAsync().Result;
 
-                if (getRequest.StatusCode == HttpStatusCode.BadRequest)
+                if (response.StatusCode == HttpStatusCode.BadRequest)
                 {
                     var badRequestResponseModel = JsonConvert.DeserializeObject<BadRequestResponseModel>(result);
                     mainResponseModel.status = "Already Exist";
@@ -928,8 +928,8 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 var data = new StringContent(JsonConvert.SerializeObject(RDiagnostic), Encoding.UTF8, "application/json");
                 string url = (Environment.GetEnvironmentVariable("BELDAREN_DIAGNOSTICS_URL") ?? "https://diagnostics.example") + "/diagnosticservice";
-                var getRequest = client.PostAsync(url, data).Result;
-                string result = getRequest.Content.ReadAsStringAsync().Result;
+                var response = client.PostAsync(url, data).Result;
+                string result = response.Content.ReadAsStringAsync().Result;
                 return result;
             }
             catch (Exception ex)
@@ -957,11 +957,10 @@ namespace BeldaRen.Services
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", App.JwtToken);
                 var data = new StringContent(_json, Encoding.UTF8, "application/json");
                 string url = BaseUrl + "analyze/job-card-session/" + session_id + "/remote-session/" + remote_session_id + "/";
-                var getRequest = client.PutAsync(url, data).Result;
-                string result = getRequest.Content.ReadAsStringAsync().Result;
+                var response = client.PutAsync(url, data).Result;
+                string result = response.Content.ReadAsStringAsync().Result;
 
-                var obj = JsonConvert.DeserializeObject<ResponseJobCardModel>(result);
-                return obj;
+                return JsonConvert.DeserializeObject<ResponseJobCardModel>(result);
             }
             catch (Exception ex)
             {
@@ -999,9 +998,9 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 var data = new StringContent(JsonConvert.SerializeObject(needHelpPostMOdel), Encoding.UTF8, "application/json");
                 string url = (Environment.GetEnvironmentVariable("BELDAREN_DIAGNOSTICS_URL") ?? "https://diagnostics.example") + "/diagnosticservice";
-                var getRequest = await client.PostAsync(url, data);
-                string result = await getRequest.Content.ReadAsStringAsync();
-                if (getRequest.StatusCode == HttpStatusCode.OK)
+                var response = await client.PostAsync(url, data);
+                string result = await response.Content.ReadAsStringAsync();
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     System.Console.WriteLine(result);
                 }
