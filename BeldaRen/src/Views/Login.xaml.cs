@@ -113,8 +113,7 @@ namespace BeldaRen.Views
 		/// </summary>
 		public void SetManualPage()
 		{
-			var obj = new FanSpeedTestRoutine_OBDII_Page(null, null, null, null, null, null, null);
-			Application.Current.MainPage = new NavigationPage(obj);
+			Application.Current.MainPage = new NavigationPage(new FanSpeedTestRoutine_OBDII_Page(null, null, null, null, null, null, null));
 		}
 		#region Button Click
 		private void BtnDev_OnClicked(object sender, EventArgs e)
@@ -178,8 +177,7 @@ namespace BeldaRen.Views
 						}
 						else
 						{
-							var obj = new MasterDetailView(jwtStorage, deviceIdReader, log, loginStarter, null, user, "Normal");
-							Application.Current.MainPage = new NavigationPage(obj);
+							Application.Current.MainPage = new NavigationPage(new MasterDetailView(jwtStorage, deviceIdReader, log, loginStarter, null, user, "Normal"));
 						}
 					}
 					catch (System.Exception ex)
