@@ -212,7 +212,7 @@ namespace BeldaRen.View.TestRoutins
             });
         }
 
-        public void AddData(int st , int s , int p, string identi)
+        public void AddData(int status , int state , int progress, string identifier)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -221,7 +221,7 @@ namespace BeldaRen.View.TestRoutins
                 list.ItemsSource = null;
                 // Log entries accumulate for the page's lifetime and are never cleared between
                 // runs.
-                listn.Add("R S = " + st + "  S = "+ s + "  P = " + p +"Ide ="+ identi);
+                listn.Add("R S = " + status + "  S = "+ state + "  P = " + progress +"Ide ="+ identifier);
                 list.ItemsSource = listn;
             });
         }

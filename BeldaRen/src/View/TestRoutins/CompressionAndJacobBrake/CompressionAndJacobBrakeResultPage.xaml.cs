@@ -201,15 +201,15 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
                     // that check comes first.
                     if (result.Contains("RoutineStatus"))
                     {
-                        RoutineModel A = JsonConvert.DeserializeObject<RoutineModel>(result);
-                        AddPreCondition(A.RoutineStatus, A.State, A.Progress, "OnPreCondition");
+                        RoutineModel statusModel = JsonConvert.DeserializeObject<RoutineModel>(result);
+                        AddPreCondition(statusModel.RoutineStatus, statusModel.State, statusModel.Progress, "OnPreCondition");
                     }
                     else if (result.Contains("RoutineOutput"))
                     {
-                        RootObject A = JsonConvert.DeserializeObject<RootObject>(result);
+                        RootObject output = JsonConvert.DeserializeObject<RootObject>(result);
                         // A completed routine is reported with its status byte only. State and
                         // progress are passed as zero because AddPreCondition ignores them.
-                        AddPreCondition(A.StatusByte, 0, 0, "OnComplete");
+                        AddPreCondition(output.StatusByte, 0, 0, "OnComplete");
                     }
                 }, x =>
                 {
@@ -343,48 +343,48 @@ namespace BeldaRen.View.TestRoutins.CompressionAndJacobBrake
         /// Codes 0, 1 and 45 only inform, and code 0 counts only when the routine has completed.
         /// Any other code is ignored.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
                 // Dispatched to the main thread because this is called from the observable's
                 // thread, and DisplayAlert and Stop must run there. The alerts are not awaited, so
                 // several can be queued at once.
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
                     DisplayAlert("Alert", "Test Completed successfully.", "Ok");
                 }
                 else
-                if (st == 1)
+                if (status == 1)
                 {
                     DisplayAlert("Alert", "Test Stopped.", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
                     DisplayAlert("Error", "Vehicle moving", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                 }
                 else
-                if (st == 10)
+                if (status == 10)
                 {
                     DisplayAlert("Error", "Stop the engine", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     DisplayAlert("Error", "Parking Break in off condition", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
                     DisplayAlert("Error", "Release the accelerator pedal", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
                     DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again \n 2.Look for reason that will negatively affect normal warming of the system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }

@@ -252,10 +252,10 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
                         var content = JsonConvert.SerializeObject(response);
                         if (content.Contains("RoutineStatus"))
                         {
-                            RoutineModel m = JsonConvert.DeserializeObject<RoutineModel>(content);
+                            RoutineModel statusModel = JsonConvert.DeserializeObject<RoutineModel>(content);
                             // Status, state and progress come from the routine model. Only the
                             // status affects the screen.
-                            AddPreCondition(m.RoutineStatus, m.State, m.Progress, "OnPreCondition");
+                            AddPreCondition(statusModel.RoutineStatus, statusModel.State, statusModel.Progress, "OnPreCondition");
                         }
                         else if (content.Contains("RoutineOutput"))
                         {
@@ -344,13 +344,13 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
         /// Maps a routine status to the technician's next action. The UI changes run on the main
         /// thread because this is called from the executor's callback.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
                 // Any non-zero status ends the busy state and enables the Ok/Not Ok verdict
                 // buttons.
-                if (st != 0)
+                if (status != 0)
                 {
                     this.Working = false;
                     btnOk.IsEnabled = true;
@@ -358,7 +358,7 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
                 }
                 // Completion always re-enables the verdict buttons and resets Start/Stop, whatever
                 // the status.
-                if (WitchType == "OnComplete")
+                if (eventType == "OnComplete")
                 {
 
                     this.btnNotOk.IsEnabled = true;
@@ -373,139 +373,139 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
 
                 // Status 0 gets an alert only on completion. A status of 0 during preconditions
                 // shows nothing, and any status not listed below also shows no alert.
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
                     DisplayAlert("Alert", "Test Completed successfully \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 1)
+                else if (status == 1)
                 {
                     // Each alert below tells the technician to cycle the ignition before retrying,
                     // because the routine is not restarted from this page.
                     DisplayAlert("Alert", "Test Stopped \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
                     DisplayAlert("Alert", "Vehicle moving \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 9)
+                else if (status == 9)
                 {
                     DisplayAlert("Alert", "Start the engine \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
                     DisplayAlert("Alert", "Stop the engine \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 11)
+                else if (status == 11)
                 {
                     DisplayAlert("Alert", "Check battery condition \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 13)
+                else if (status == 13)
                 {
                     DisplayAlert("Alert", "Await coolant temp increase \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
                     DisplayAlert("Alert", "Release the accelerator pedal. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     DisplayAlert("Alert", "Apply park brake \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 16)
+                else if (status == 16)
                 {
                     DisplayAlert("Alert", "Charge battery Check battery condition \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 17)
+                else if (status == 17)
                 {
                     DisplayAlert("Alert", "Turn off PTO \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 18)
+                else if (status == 18)
                 {
                     DisplayAlert("Alert", "Apply neutral Gear Fault search transmission system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 19)
+                else if (status == 19)
                 {
                     DisplayAlert("Alert", "Turn the key to ON position \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 21)
+                else if (status == 21)
                 {
                     DisplayAlert("Alert", "Use other tests to failure search system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 25)
+                else if (status == 25)
                 {
                     DisplayAlert("Alert", "Failure search battery voltage signal \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 26)
+                else if (status == 26)
                 {
                     // Status 26 means another routine control is active and must finish or be
                     // stopped first.
                     DisplayAlert("Alert", "Await completion or stop the following related routine control \n a.R1AF9 - SCR NOx conversion monitor \n b.XXXX - Fan tests \n c.XXXX - Urea Dosing test \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 37)
+                else if (status == 37)
                 {
                     DisplayAlert("Alert", "Failure search hardware,look for error codes \n - Exhaust mass flow sensor quality \n - Ambient air temperature sensor quality \n - etc \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 38)
+                else if (status == 38)
                 {
                     DisplayAlert("Alert", "Fault trace hardware and look for error codes in the ACM and ECM. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 39)
+                else if (status == 39)
                 {
                     DisplayAlert("Alert", "Fault trace hardware and look for error codes in the ECM. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 40)
+                else if (status == 40)
                 {
                     DisplayAlert("Alert", "Perform a DPF regeneration. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 41)
+                else if (status == 41)
                 {
                     DisplayAlert("Alert", "Donot disengage the clutch. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 42)
+                else if (status == 42)
                 {
                     DisplayAlert("Alert", "Start regeneration where warmer condition or await for warmer condition. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 43)
+                else if (status == 43)
                 {
                     DisplayAlert("Alert", "Check engine related component \n - EGR valve disabled(active fault codes) \n - EGR valve limited(system not warm) \n - Low Coolant Level \n - VGT disabled(active fault codes) \n - active fault codes on boost pressure \n 2. Check EATS system related components \n - Temp sensor for engine exhaust \n -Temp sensor after HC heating system \n - Temp sensor after DPF \n - Active OBD codes on regeneration temperature. \n - Active OBD codes on HC injection fuel pressure \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 44)
+                else if (status == 44)
                 {
                     DisplayAlert("Alert", "Wait a while before trying again if an earlier regenration was just ended \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
                     DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again \n 2.Look for reason that will negatively affect normal warming of the system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 46)
+                else if (status == 46)
                 {
                     DisplayAlert("Alert", "Leave test cell mode. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 47)
+                else if (status == 47)
                 {
                     DisplayAlert("Alert", "Replace DPF filter \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 48)
+                else if (status == 48)
                 {
                     DisplayAlert("Alert", "Put axle at high level \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 49)
+                else if (status == 49)
                 {
                     DisplayAlert("Alert", "Check fuel quality sensor \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 50)
+                else if (status == 50)
                 {
                     DisplayAlert("Alert", "Check engine cooling system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 51)
+                else if (status == 51)
                 {
                     DisplayAlert("Alert", "Check ambient air temp,temperature sensor value and maximum allowed ambient air temp threshold for performing regeneration Move vehicle to a cooler area or await cooler condition. If ambient air temp sensor value is unreasonable,check sensor for faults \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 52)
+                else if (status == 52)
                 {
                     DisplayAlert("Alert", "Await De-ice mode end \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 126)
+                else if (status == 126)
                 {
                     // Status 126 means the test ran to the end with errors, which is distinct from
                     // status 0.

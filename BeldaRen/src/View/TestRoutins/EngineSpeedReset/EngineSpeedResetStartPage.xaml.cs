@@ -188,8 +188,8 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
                     string resdata = JsonConvert.SerializeObject(response);
                     if (resdata.Contains("RoutineStatus"))
                     {
-                        var op = JsonConvert.DeserializeObject<RoutineModel>(resdata);
-                        AddPreCondition(op.RoutineStatus, op.State, op.Progress);
+                        var statusModel = JsonConvert.DeserializeObject<RoutineModel>(resdata);
+                        AddPreCondition(statusModel.RoutineStatus, statusModel.State, statusModel.Progress);
                     }
 
 
@@ -225,15 +225,15 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
         }
         /// <summary>
         /// Shows a prompt for the routine status codes listed below and clears the busy state; any
-        /// other code is ignored. Only st is used.
+        /// other code is ignored. Only status is used.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p)
+        public void AddPreCondition(int status, int state, int progress)
         {
             // Dialogs and Working must be changed on the UI thread, while this is called from the
             // observable's thread.
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
-                var routinestatus = st;
+                var routinestatus = status;
                 if (routinestatus == 8)
                 {
                     DisplayAlert("Error", "Vehicle moving", "Ok");

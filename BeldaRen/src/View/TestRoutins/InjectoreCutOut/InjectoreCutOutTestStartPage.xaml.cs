@@ -289,7 +289,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             RoutineTime = 0;
             StartRoutineWithMonitoring(parameterMonitoring);
         }
-        public void AddData(int st, int s, int p)
+        public void AddData(int status, int state, int progress)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -297,35 +297,35 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                 // While one of these alerts is still open, further reports show no new alert.
                 if (alertTask != null && !alertTask.IsCompleted)
                     return;
-                if (st == 9)
+                if (status == 9)
                 {
                     alertTask = this.DisplayAlert("Alert", "Engine not running", "Ok");
                 }
-                else if (st == 13)
+                else if (status == 13)
                 {
                     alertTask = this.DisplayAlert("Alert", "Key off", "Ok");
                 }
-                else if (st == 21)
+                else if (status == 21)
                 {
                     alertTask = this.DisplayAlert("Alert", "Test not supported", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
                     alertTask = this.DisplayAlert("Alert", "Vehicle moving", "Ok");
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     alertTask = this.DisplayAlert("Alert", "Park brake not applied", "Ok");
                 }
-                else if (st == 26)
+                else if (status == 26)
                 {
                     alertTask = this.DisplayAlert("Alert", "Other related test ongoing", "Ok");
                 }
-                else if (st == 37)
+                else if (status == 37)
                 {
                     alertTask = this.DisplayAlert("Alert", "Electrical fault on injector 1", "Ok");
                 }
-                else if (st == 38)
+                else if (status == 38)
                 {
                     alertTask = this.DisplayAlert("Alert", "Electrical fault on injector 2", "Ok");
                 }

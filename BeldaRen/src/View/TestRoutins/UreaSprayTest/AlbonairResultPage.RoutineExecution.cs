@@ -81,9 +81,9 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 // names is treated as a status update.
                 if (data.Contains("RoutineStatus"))
                 {
-                    var data1 = JsonConvert.DeserializeObject<RoutineModel>(data);
+                    var statusModel = JsonConvert.DeserializeObject<RoutineModel>(data);
 
-                    AddPreCondition(data1.RoutineStatus, data1.State, data1.Progress, "OnPreCondition");
+                    AddPreCondition(statusModel.RoutineStatus, statusModel.State, statusModel.Progress, "OnPreCondition");
                 }
                 else if (data.Contains("RoutineOutput"))
                 {

@@ -314,49 +314,49 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             });
         }
         /// <summary>
-        /// st is the status code reported by the routine. Only 8, 10, 14 and 15 stop the executor.
-        /// 0 counts as success only when WitchType is "OnComplete", and 45 only advises without
-        /// stopping. s and p are not read.
+        /// status is the status code reported by the routine. Only 8, 10, 14 and 15 stop the executor.
+        /// 0 counts as success only when eventType is "OnComplete", and 45 only advises without
+        /// stopping. state and progress are not read.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
             // Marshals to the main thread because the caller may run on a background thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
            
                     DisplayAlert("Alert", "Test Completed successfully.", "Ok");
                 }
-                else if (st == 1)
+                else if (status == 1)
                 {
                     DisplayAlert("Alert", "Test Stopped.", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
                     DisplayAlert("Error", "Vehicle moving", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
                     DisplayAlert("Error", "Stop the engine", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     DisplayAlert("Error", "Parking Break in off condition", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
                     DisplayAlert("Error", "Release the accelerator pedal", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
                     DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again \n 2.Look for reason that will negatively affect normal warming of the system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }

@@ -338,155 +338,155 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             });
         }
         /// <summary>
-        /// Maps the control unit's status code st to a message. 0 with type "OnComplete" means
+        /// Maps the control unit's status code to a message. 0 with type "OnComplete" means
         /// success and 1 means stopped; both only inform. The listed start-condition codes (8, 10,
         /// 14–16, 19, 21–26, 37, 39–44, 46) show the reason, stop the executor and clear Working.
-        /// Any other code, including 0 with any other type, shows nothing. The parameters s and p
-        /// are not read.
+        /// Any other code, including 0 with any other type, shows nothing. The parameters state and
+        /// progress are not read.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
             // Marshals to the UI thread because the status callback arrives on the scheduler's
             // thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
                     DisplayAlert("Alert", "Test Completed successfully.", "Ok");
                     return;
                 }
-                else if (st == 1)
+                else if (status == 1)
                 {
                     DisplayAlert("Alert", "Test Stopped.", "Ok");
                     return;
                 }
-                if (st == 8)
+                if (status == 8)
                 {
                     DisplayAlert("Error", "Vehicle moving", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
                     DisplayAlert("Error", "Stop the engine", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     DisplayAlert("Error", "Parking Break in off condition", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 16)
+                else if (status == 16)
                 {
                     DisplayAlert("Error", "Battery voltage below threshold", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 19)
+                else if (status == 19)
                 {
                     DisplayAlert("Error", "Key off", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 21)
+                else if (status == 21)
                 {
                     DisplayAlert("Error", "Test not supported", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 22)
+                else if (status == 22)
                 {
                     DisplayAlert("Error", "Reserved", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 23)
+                else if (status == 23)
                 {
                     DisplayAlert("Error", "Reserved", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 24)
+                else if (status == 24)
                 {
                     DisplayAlert("Error", "Battery voltage above threshold", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 25)
+                else if (status == 25)
                 {
                     DisplayAlert("Error", "Battery voltage single quality not reliable", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 26)
+                else if (status == 26)
                 {
                     DisplayAlert("Error", "Other related test ongoing", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 37)
+                else if (status == 37)
                 {
                     DisplayAlert("Error", "Urea system fault codes active", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 39)
+                else if (status == 39)
                 {
                     DisplayAlert("Error", "Urea level too low", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 40)
+                else if (status == 40)
                 {
                     DisplayAlert("Error", "Urea tank temperature too high", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 41)
+                else if (status == 41)
                 {
                     DisplayAlert("Error", "Urea tank temperature too low", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 42)
+                else if (status == 42)
                 {
                     DisplayAlert("Error", "Urea pump temperature too high", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 43)
+                else if (status == 43)
                 {
                     DisplayAlert("Error", "Urea pump temperature too low", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 44)
+                else if (status == 44)
                 {
                     DisplayAlert("Error", "Ambient air temperature too low", "Ok");
                     routineExecutor?.Stop();
                     Working = false;
                     return;
                 }
-                else if (st == 46)
+                else if (status == 46)
                 {
                     DisplayAlert("Error", "Risk of urea poisoning in the selective catalyst", "Ok");
                     routineExecutor?.Stop();
@@ -495,7 +495,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 }
                 // Code 14 is tested after the else-if chain. It is only reached when no earlier
                 // branch returned, so it behaves the same as the others.
-                if (st == 14)
+                if (status == 14)
                 {
                     DisplayAlert("Error", "Release the accelerator pedal", "Ok");
                     routineExecutor?.Stop();

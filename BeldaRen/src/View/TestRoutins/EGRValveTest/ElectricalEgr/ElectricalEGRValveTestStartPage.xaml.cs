@@ -200,7 +200,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
             // The hardware back button also stops any running routine before the page is left.
             routineExecutor?.Stop();
             return base.OnBackButtonPressed();
-        }          public void AddPreCondition(int st, int s, int p,string WitchType)
+        }          public void AddPreCondition(int status, int state, int progress,string eventType)
         {
             // Called from the observable's thread, so every control change and alert is marshalled
             // to the main thread.
@@ -209,7 +209,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
                 // This is the only place in this page that enables Ok and Not Ok, since the markup
                 // starts them disabled. The technician can judge the test only after an output
                 // response.
-                if (WitchType == "OnComplete")
+                if (eventType == "OnComplete")
                 {
                     btnNotOk.IsEnabled = true;
                     btnOk.IsEnabled = true;
@@ -219,68 +219,68 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
 
                 // Status 0 is reported only for a completion. Every other listed status shows its
                 // alert whether it came as a precondition or as a completion.
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
                     DisplayAlert("Alert", "Test Completed successfully", "Ok");
                 }
 
-                else if (st == 1)
+                else if (status == 1)
                 {
                     DisplayAlert("Alert", "Test Stopped ", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
                     DisplayAlert("Alert", "Vehicle moving", "Ok");
                 }
-                else if (st == 9)
+                else if (status == 9)
                 {
                     DisplayAlert("Alert", "Start the engine", "Ok");
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
                     DisplayAlert("Alert", "Stop the engine", "Ok");
                 }
-                else if (st == 11)
+                else if (status == 11)
                 {
                     DisplayAlert("Alert", "Check battery condition", "Ok");
                 }
-                else if (st == 13)
+                else if (status == 13)
                 {
                     DisplayAlert("Alert", "Await coolant temp increase", "Ok");
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
                     DisplayAlert("Alert", "Release the accelerator pedal", "Ok");
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     DisplayAlert("Alert", "Apply park brake", "Ok");
                 }
-                else if (st == 16)
+                else if (status == 16)
                 {
                     DisplayAlert("Alert", "Charge battery Check battery condition", "Ok");
                 }
-                else if (st == 17)
+                else if (status == 17)
                 {
                     DisplayAlert("Alert", "Turn off PTO", "Ok");
                 }
-                else if (st == 18)
+                else if (status == 18)
                 {
                     DisplayAlert("Alert", "Apply neutral Gear Fault search transmission system", "Ok");
                 }
-                else if (st == 19)
+                else if (status == 19)
                 {
                     DisplayAlert("Alert", "Turn the key to ON position", "Ok");
                 }
-                else if (st == 21)
+                else if (status == 21)
                 {
                     DisplayAlert("Alert", "Use other tests to failure search system", "Ok");
                 }
-                else if (st == 25)
+                else if (status == 25)
                 {
                     DisplayAlert("Alert", "Search battery voltage signal", "Ok");
                 }
-                else if (st == 26)
+                else if (status == 26)
                 {
                     DisplayAlert("Alert", "Await completion or stop the following related routine control " +
                         "\n a.R1AF9 - SCR NOx conversion monitor " +
@@ -288,33 +288,33 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
                        "\n c.XXXX - Urea Dosing test", "Ok");
                 }
 
-                else if (st == 37)
+                else if (status == 37)
                 {
                     DisplayAlert("Alert", "Trace Fault hardware and look for error codes in the ECM and deactivate", "Ok");
                 }
-                else if (st == 38)
+                else if (status == 38)
                 {
                     DisplayAlert("Alert", "1. Await cool down of SCR, by continuous idling with somewhat increased engine speed and then restart the test " +
                         "\n 2.Check for faults codes that imply increased engine speed and then restart the test. " +
                         "\n 3.Manually check for excessive crystallization causing the increased back pressure, by removing dissassembling the pipes and removing the crystals.", "Ok");
                 }
-                else if (st == 39)
+                else if (status == 39)
                 {
                     DisplayAlert("Alert", "1. Await completion of ongoing regeneratiion. \n 2.Await completion of heat mode", "Ok");
                 }
-                else if (st == 40)
+                else if (status == 40)
                 {
                     DisplayAlert("Alert", "1. Remove inhibit regeneration switch request", "Ok");
                 }
-                else if (st == 41)
+                else if (status == 41)
                 {
                     DisplayAlert("Alert", "Donot disengage the clutch.", "Ok");
                 }
-                else if (st == 42)
+                else if (status == 42)
                 {
                     DisplayAlert("Alert", "Start regeneration where warmer condition or await for warmer condition.", "Ok");
                 }
-                else if (st == 43)
+                else if (status == 43)
                 {
                     DisplayAlert("Alert", "Check engine related component " +
                         "\n - EGR valve disabled(active fault codes) " +
@@ -329,47 +329,47 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
                         "\n - Active OBD codes on regeneration temperature. " +
                         "\n - Active OBD codes on HC injection fuel pressure", "Ok");
                 }
-                else if (st == 44)
+                else if (status == 44)
                 {
                     DisplayAlert("Alert", "Wait a while before trying again if an earlier regenration was just ended", "Ok");
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
                     DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again " +
                         "\n 2.Look for reason that will negatively affect normal warming of the system", "Ok");
                 }
-                else if (st == 46)
+                else if (status == 46)
                 {
                     DisplayAlert("Alert", "Leave test cell mode.", "Ok");
                 }
-                else if (st == 47)
+                else if (status == 47)
                 {
                     DisplayAlert("Alert", "Replace DPF filter", "Ok");
                 }
-                else if (st == 48)
+                else if (status == 48)
                 {
                     DisplayAlert("Alert", "Wait Remaining time before test is allowed.", "Ok");
                 }
 
-                else if (st == 49)
+                else if (status == 49)
                 {
                     DisplayAlert("Alert", "Wait Remaining time before test is allowed.", "Ok");
                 }
-                else if (st == 50)
+                else if (status == 50)
                 {
                     DisplayAlert("Alert", "Check engine cooling system", "Ok");
                 }
-                else if (st == 51)
+                else if (status == 51)
                 {
                     DisplayAlert("Alert", "Check ambient air temp,temperature sensor value and maximum allowed ambient air temp threshold for performing regeneration" +
                         " " +
                         "Move vehicle to a cooler area or await cooler condition. If ambient air temp sensor value is unreasonable,check sensor for faults", "Ok");
                 }
-                else if (st == 52)
+                else if (status == 52)
                 {
                     DisplayAlert("Alert", "Await De-ice mode end", "Ok");
                 }
-                else if (st == 126)
+                else if (status == 126)
                 {
                     DisplayAlert("Alert", "Test was completed with errors detected.", "Ok");
                 }

@@ -215,22 +215,22 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
 
                         if (strValue.Contains("RoutineStatus"))
                         {
-                            var obj = JsonConvert.DeserializeObject<BeldaRen.Model.RoutineModel.RoutineModel>(strValue);
-                            // The routine status is passed as st and drives the alert text. State
+                            var statusModel = JsonConvert.DeserializeObject<BeldaRen.Model.RoutineModel.RoutineModel>(strValue);
+                            // The routine status is passed as status and drives the alert text. State
                             // and progress are passed in but not read by AddPreCondition.
-                            AddPreCondition(obj.RoutineStatus, obj.State, obj.Progress, "OnPreCondition");
+                            AddPreCondition(statusModel.RoutineStatus, statusModel.State, statusModel.Progress, "OnPreCondition");
                             Working = false;
                         }
                         else if (strValue.Contains("RoutineOutput"))
                         {
-                            var obj = JsonConvert.DeserializeObject<BeldaRen.Model.NOxConversionTest.NOxConversionTestModel>(strValue);
-                            // The output's status byte is passed as st. A value of 0 here is the
+                            var output = JsonConvert.DeserializeObject<BeldaRen.Model.NOxConversionTest.NOxConversionTestModel>(strValue);
+                            // The output's status byte is passed as status. A value of 0 here is the
                             // only case reported as success.
-                            AddPreCondition(obj.StatusByte, 0, 0, "OnComplete");
+                            AddPreCondition(output.StatusByte, 0, 0, "OnComplete");
                         }
                         else
                         {
-                            var obj = JsonConvert.DeserializeObject<BeldaRen.Model.CompressionTestM.CompressionTestModel>(strValue);
+                            var compressionTest = JsonConvert.DeserializeObject<BeldaRen.Model.CompressionTestM.CompressionTestModel>(strValue);
                         }
 
                     },
@@ -272,11 +272,11 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
         /// and 0 outside "OnComplete", show no alert. The "OnComplete" branch runs first and
         /// re-enables the verdict buttons whatever the status is.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (WitchType == "OnComplete")
+                if (eventType == "OnComplete")
                 {
                     btnNotOk.IsEnabled = true;
                     btnOk.IsEnabled = true;
@@ -287,136 +287,136 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
                 }
                 // Status 0 counts as success only for the final output. During precondition
                 // updates a 0 shows nothing.
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
                     this.DisplayAlert("Alert", "Test Completed successfully", "Ok");
                 }
-                else if (st == 1)
+                else if (status == 1)
                 {
                     this.DisplayAlert("Alert", "Test Stopped ", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
                     this.DisplayAlert("Alert", "Vehicle moving", "Ok");
                 }
-                else if (st == 9)
+                else if (status == 9)
                 {
                     this.DisplayAlert("Alert", "Start the engine", "Ok");
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
                     this.DisplayAlert("Alert", "Stop the engine", "Ok");
                 }
-                else if (st == 11)
+                else if (status == 11)
                 {
                     this.DisplayAlert("Alert", "Check battery condition", "Ok");
                 }
-                else if (st == 13)
+                else if (status == 13)
                 {
                     this.DisplayAlert("Alert", "Await coolant temp increase", "Ok");
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
                     this.DisplayAlert("Alert", "Release the accelerator pedal", "Ok");
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     this.DisplayAlert("Alert", "Apply park brake", "Ok");
                 }
-                else if (st == 16)
+                else if (status == 16)
                 {
                     this.DisplayAlert("Alert", "Charge battery Check battery condition", "Ok");
                 }
-                else if (st == 17)
+                else if (status == 17)
                 {
                     this.DisplayAlert("Alert", "Turn off PTO", "Ok");
                 }
-                else if (st == 18)
+                else if (status == 18)
                 {
                     this.DisplayAlert("Alert", "Apply neutral Gear Fault search transmission system", "Ok");
                 }
-                else if (st == 19)
+                else if (status == 19)
                 {
                     this.DisplayAlert("Alert", "Turn the key to ON position", "Ok");
                 }
-                else if (st == 21)
+                else if (status == 21)
                 {
                     this.DisplayAlert("Alert", "Use other tests to failure search system", "Ok");
                 }
-                else if (st == 25)
+                else if (status == 25)
                 {
                     this.DisplayAlert("Alert", "Search battery voltage signal", "Ok");
                 }
-                else if (st == 26)
+                else if (status == 26)
                 {
                     this.DisplayAlert("Alert", "Await completion or stop the following related routine control \n a.R1AF9 - SCR NOx conversion monitor \n b.XXXX - Fan tests \n c.XXXX - Urea Dosing test", "Ok");
                 }
-                else if (st == 37)
+                else if (status == 37)
                 {
                     this.DisplayAlert("Alert", "Trace Fault hardware and look for error codes in the ECM and deactivate", "Ok");
                 }
-                else if (st == 38)
+                else if (status == 38)
                 {
                     this.DisplayAlert("Alert", "1. Await cool down of SCR, by continuous idling with somewhat increased engine speed and then restart the test \n 2.Check for faults codes that imply increased engine speed and then restart the test. \n 3.Manually check for excessive crystallization causing the increased back pressure, by removing dissassembling the pipes and removing the crystals.", "Ok");
                 }
-                else if (st == 39)
+                else if (status == 39)
                 {
                     this.DisplayAlert("Alert", "1. Await completion of ongoing regeneratiion. \n 2.Await completion of heat mode", "Ok");
                 }
-                else if (st == 40)
+                else if (status == 40)
                 {
                     this.DisplayAlert("Alert", "1. Remove inhibit regeneration switch request", "Ok");
                 }
-                else if (st == 41)
+                else if (status == 41)
                 {
                     this.DisplayAlert("Alert", "Donot disengage the clutch.", "Ok");
                 }
-                else if (st == 42)
+                else if (status == 42)
                 {
                     this.DisplayAlert("Alert", "Start regeneration where warmer condition or await for warmer condition.", "Ok");
                 }
-                else if (st == 43)
+                else if (status == 43)
                 {
                     this.DisplayAlert("Alert", "Check engine related component \n - EGR valve disabled(active fault codes) \n - EGR valve limited(system not warm) \n - Low Coolant Level \n - VGT disabled(active fault codes) \n - active fault codes on boost pressure \n 2. Check EATS system related components \n - Temp sensor for engine exhaust \n -Temp sensor after HC heating system \n - Temp sensor after DPF \n - Active OBD codes on regeneration temperature. \n - Active OBD codes on HC injection fuel pressure", "Ok");
                 }
-                else if (st == 44)
+                else if (status == 44)
                 {
                     this.DisplayAlert("Alert", "Wait a while before trying again if an earlier regenration was just ended", "Ok");
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
                     this.DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again \n 2.Look for reason that will negatively affect normal warming of the system", "Ok");
                 }
-                else if (st == 46)
+                else if (status == 46)
                 {
                     this.DisplayAlert("Alert", "Leave test cell mode.", "Ok");
                 }
-                else if (st == 47)
+                else if (status == 47)
                 {
                     this.DisplayAlert("Alert", "Replace DPF filter", "Ok");
                 }
-                else if (st == 48)
+                else if (status == 48)
                 {
                     // Codes 48 and 49 show the same text.
                     this.DisplayAlert("Alert", "Wait Remaining time before test is allowed.", "Ok");
                 }
-                else if (st == 49)
+                else if (status == 49)
                 {
                     this.DisplayAlert("Alert", "Wait Remaining time before test is allowed.", "Ok");
                 }
-                else if (st == 50)
+                else if (status == 50)
                 {
                     this.DisplayAlert("Alert", "Check engine cooling system", "Ok");
                 }
-                else if (st == 51)
+                else if (status == 51)
                 {
                     this.DisplayAlert("Alert", "Check ambient air temp,temperature sensor value and maximum allowed ambient air temp threshold for performing regeneration Move vehicle to a cooler area or await cooler condition. If ambient air temp sensor value is unreasonable,check sensor for faults", "Ok");
                 }
-                else if (st == 52)
+                else if (status == 52)
                 {
                     this.DisplayAlert("Alert", "Await De-ice mode end", "Ok");
                 }
-                else if (st == 126)
+                else if (status == 126)
                 {
                     this.DisplayAlert("Alert", "Test was completed with errors detected.", "Ok");
                 }
