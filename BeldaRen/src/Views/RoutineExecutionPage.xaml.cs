@@ -95,14 +95,14 @@ namespace BeldaRen.Views
             }
             catch (ParallelExecutionException ex)
             {
-                gfj.Log.Error(ex.ToString());
+                ServiceFactory.Log.Error(ex.ToString());
                 // Shows the root message of each inner failure, joined by " : ", for example
                 // "Timeout : No response".
                 await DisplayAlert("Routine execution error", string.Join(" : ", ex.Exceptions.Select(exception => exception.GetRootException().Message)), "OK");
             }
             catch (Exception ex)
             {
-                gfj.Log.Error(ex.ToString());
+                ServiceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine execution error", ex.Message, "OK");
             }
             finally
@@ -123,7 +123,7 @@ namespace BeldaRen.Views
             }
             catch (Exception ex)
             {
-                gfj.Log.Error(ex.ToString());
+                ServiceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -134,7 +134,7 @@ namespace BeldaRen.Views
             {
                 // Runs on a pool thread so the blocking wait below never holds the UI thread; the
                 // executor is kept in the field so the stop button can reach it.
-                routineExecutor = new RoutineExecutor(activityScheduler, "XW000002", routine.Code, routine.InputValue, node, gfj.Log);
+                routineExecutor = new RoutineExecutor(activityScheduler, "XW000002", routine.Code, routine.InputValue, node, ServiceFactory.Log);
 
                 var signal    = new ManualResetEvent(false);
                 Exception ex  = null;
@@ -167,7 +167,7 @@ namespace BeldaRen.Views
                 // Each run starts with an empty list, so values from an earlier run are not shown.
                 Parameters = new List<string>();
 
-                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", new RoutineDefinition { RoutineCode = routine.Code, RoutineInput = routine.InputValue, Node = node }, gfj.Log, parameterMonitoring);
+                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", new RoutineDefinition { RoutineCode = routine.Code, RoutineInput = routine.InputValue, Node = node }, ServiceFactory.Log, parameterMonitoring);
 
                 var signal    = new ManualResetEvent(false);
                 Exception ex  = null;

@@ -88,11 +88,11 @@ namespace BeldaRen.View.SwdlReplace
 
                 if (!isCached)
                 {
-                    productProgramming = productProgrammingFactory.CreateProductProgramming(activityScheduler, partnerId, operationDefinition, gfj.Log, gfj.ProductService, gfj.FileDownloader, gfj.FileRepository, readProduct);
+                    productProgramming = productProgrammingFactory.CreateProductProgramming(activityScheduler, partnerId, operationDefinition, ServiceFactory.Log, ServiceFactory.ProductService, ServiceFactory.FileDownloader, ServiceFactory.FileRepository, readProduct);
                 }
                 else
                 {
-                    productProgramming = productProgrammingFactory.GetCachedProgramming(activityScheduler, partnerId, operationDefinition.OperationId, gfj.Log, gfj.ProductService, gfj.FileDownloader, gfj.FileRepository, readProduct);
+                    productProgramming = productProgrammingFactory.GetCachedProgramming(activityScheduler, partnerId, operationDefinition.OperationId, ServiceFactory.Log, ServiceFactory.ProductService, ServiceFactory.FileDownloader, ServiceFactory.FileRepository, readProduct);
                 }
 
                 // The observable delivers progress, error and key-cycling messages through OnNext,
@@ -228,7 +228,7 @@ namespace BeldaRen.View.SwdlReplace
                                 }
                                 catch (Exception readEx)
                                 {
-                                    gfj.Log.Error(readEx.ToString());
+                                    ServiceFactory.Log.Error(readEx.ToString());
                                 }
 
                                 List<FlashRecord> flashLogwithEcu = new List<FlashRecord>();
@@ -382,7 +382,7 @@ namespace BeldaRen.View.SwdlReplace
             {
                 isStarting = false;
                 countinue_timer = false;
-                gfj.Log.Error(ee.ToString());
+                ServiceFactory.Log.Error(ee.ToString());
                 await DisplayAlertOnMainThread("Failed Programming", ee.ToString(), "OK");
             }
         }
@@ -485,7 +485,7 @@ namespace BeldaRen.View.SwdlReplace
             // or fails.
             return Task.Run(() =>
             {
-                var productIdentifier = new ProductIdentifier(this.activityScheduler, gfj.Log);
+                var productIdentifier = new ProductIdentifier(this.activityScheduler, ServiceFactory.Log);
                 var nodes = new System.Collections.Generic.List<Node>();
                 Exception exception = null;
                 // Either OnError or OnCompleted releases the wait. If neither ever arrives, this

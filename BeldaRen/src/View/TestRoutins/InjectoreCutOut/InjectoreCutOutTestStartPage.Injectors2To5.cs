@@ -58,7 +58,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             catch (Exception exe)
             {
                 Ex();
-                gfj.Log.Error(exe.ToString());
+                ServiceFactory.Log.Error(exe.ToString());
                 // This alert is not awaited. The handler returns while the dialog is still open.
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
@@ -92,7 +92,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             catch (Exception exe)
             {
                 Ex();
-                gfj.Log.Error(exe.ToString());
+                ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
         }
@@ -135,7 +135,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             catch (Exception exe)
             {
                 Ex();
-                gfj.Log.Error(exe.ToString());
+                ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
         }
@@ -168,7 +168,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             catch (Exception exe)
             {
                 Ex();
-                gfj.Log.Error(exe.ToString());
+                ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
         }
@@ -210,7 +210,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             catch (Exception exe)
             {
                 Ex();
-                gfj.Log.Error(exe.ToString());
+                ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
         }
@@ -241,7 +241,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             catch (Exception exe)
             {
                 Ex();
-                gfj.Log.Error(exe.ToString());
+                ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
         }
@@ -283,7 +283,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             catch (Exception exe)
             {
                 Ex();
-                gfj.Log.Error(exe.ToString());
+                ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
         }

@@ -74,7 +74,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             // Runs the executor on a pool thread. The callback fires on each status report, so UI
             // work inside it is posted to the main thread. Callers never await the returned task,
             // so an exception thrown by Start stays on that task and is not seen by the page.
-            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", new RoutineDefinition { RoutineCode = routine.Code, RoutineInput = routine.InputValue, Node = node }, gfj.Log, parameterMonitoring);
+            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", new RoutineDefinition { RoutineCode = routine.Code, RoutineInput = routine.InputValue, Node = node }, ServiceFactory.Log, parameterMonitoring);
             return Task.Run(() => routineExecutor.Start(parameterMonitoring, (status, result, progressPercentage,occurrences) =>
             {
                 // Runs for every report, whatever the state, so blocking-condition alerts can

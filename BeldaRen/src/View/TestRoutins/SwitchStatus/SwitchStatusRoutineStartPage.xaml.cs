@@ -145,7 +145,7 @@ namespace BeldaRen.View.TestRoutins.SwitchStatus
             catch (Exception ex)
             {
                 Working = false;
-                gfj.Log.Error(ex.ToString());
+                ServiceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -161,7 +161,7 @@ namespace BeldaRen.View.TestRoutins.SwitchStatus
                   // The operation polls the node-to-parameter map in Para, so Para must be filled
                   // before this runs.
                   parameterMonitoring = new ParameterMonitoring(activityScheduler, "XW000002",
-           gfj.Log, new ParameterMonitoringOperation(Para, 5));
+           ServiceFactory.Log, new ParameterMonitoringOperation(Para, 5));
                   var signal = new ManualResetEvent(false);
                   var listOfResponses = new List<IResponse>();
                   Exception error = null;

@@ -41,7 +41,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
 
             var parameterMonitoring = new ParameterMonitoringOperation(Parameters);
 
-            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, gfj.Log, parameterMonitoring);
+            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, ServiceFactory.Log, parameterMonitoring);
 
             ManualResetEvent signal = new ManualResetEvent(false);
             Exception exception = null;

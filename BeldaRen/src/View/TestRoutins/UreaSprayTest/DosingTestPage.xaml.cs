@@ -86,7 +86,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             WorkingStatusText = "Test in progress....";
             // The shared list instance is passed on, not a copy. The limit strings are still empty
             // unless something outside this page sets these public fields.
-            await Navigation.PushAsync(new ResultPage(activityScheduler, gfj, vdaProduct, physicalProduct, routine,node, gfk, routineList, MinSamll, MaxSamll, MinLarge, MaxLarge, MinBig, MaxBig, "", "Spray Test"));
+            await Navigation.PushAsync(new ResultPage(activityScheduler, ServiceFactory, vdaProduct, physicalProduct, routine,node, User, routineList, MinSamll, MaxSamll, MinLarge, MaxLarge, MinBig, MaxBig, "", "Spray Test"));
             // This runs as soon as the push finishes, not when the result page closes, so the busy
             // state only covers the navigation.
             Working = false;
@@ -101,7 +101,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             }
             Working = true;
             WorkingStatusText = "Test in progress....";
-            await Navigation.PushAsync(new ResultPage(activityScheduler, gfj, vdaProduct, physicalProduct, routine,node, gfk, routineList, MinSamll, MaxSamll, MinLarge, MaxLarge, MinBig, MaxBig, "", "Small Dosing Test"));
+            await Navigation.PushAsync(new ResultPage(activityScheduler, ServiceFactory, vdaProduct, physicalProduct, routine,node, User, routineList, MinSamll, MaxSamll, MinLarge, MaxLarge, MinBig, MaxBig, "", "Small Dosing Test"));
             Working = false;
         }
 
@@ -114,7 +114,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             }
             Working = true;
             WorkingStatusText = "Test in progress....";
-            await Navigation.PushAsync(new ResultPage(activityScheduler, gfj, vdaProduct, physicalProduct, routine, node,gfk, routineList, MinSamll, MaxSamll, MinLarge, MaxLarge, MinBig, MaxBig, "", "Exit Inducement Mode Test"));
+            await Navigation.PushAsync(new ResultPage(activityScheduler, ServiceFactory, vdaProduct, physicalProduct, routine, node,User, routineList, MinSamll, MaxSamll, MinLarge, MaxLarge, MinBig, MaxBig, "", "Exit Inducement Mode Test"));
             Working = false;
         }
 
@@ -138,7 +138,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
         {
             WhichRoutine = "SCR";
             routineList.Add("SCR");
-            await Navigation.PushAsync(new ResultPage(activityScheduler, gfj, vdaProduct, physicalProduct, routine, node, gfk, routineList, MinSamll, MaxSamll, MinLarge, MaxLarge, MinBig, MaxBig, "", "SCR Pressure BuildUp Test"));
+            await Navigation.PushAsync(new ResultPage(activityScheduler, ServiceFactory, vdaProduct, physicalProduct, routine, node, User, routineList, MinSamll, MaxSamll, MinLarge, MaxLarge, MinBig, MaxBig, "", "SCR Pressure BuildUp Test"));
             Working = false;
         }
 
@@ -149,7 +149,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             {
                 // The reader gets an empty id list. The wanted node is picked out of whatever it
                 // returns.
-                var nodeReader = new Torronix.Apis.ProductCommunication.Scheduler.Nodes.NodeReader(activityScheduler, gfj.Log, new List<NodeId>(),
+                var nodeReader = new Torronix.Apis.ProductCommunication.Scheduler.Nodes.NodeReader(activityScheduler, ServiceFactory.Log, new List<NodeId>(),
                     Torronix.Apis.ProductCommunication.Infrastructure.Messages.Common.Properties.NodeProperties.AllReadOnly);
 
                 List<Node> nodes = new List<Node>();

@@ -58,7 +58,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
             }
             catch (Exception ex)
             {
-                gfj.Log.Error(ex.ToString(), "MechanicalEGRValveTestStartPage.xaml.cs", nameof(BtnStop_Clicked), 68);
+                ServiceFactory.Log.Error(ex.ToString(), "MechanicalEGRValveTestStartPage.xaml.cs", nameof(BtnStop_Clicked), 68);
                 await this.DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
@@ -109,7 +109,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
                 // running. The start button stays disabled in this path.
                 routineExecutor?.Stop();
 
-                gfj.Log.Error(ex.ToString(), "MechanicalEGRValveTestStartPage.xaml.cs", nameof(BtnStart_Clicked), 102);
+                ServiceFactory.Log.Error(ex.ToString(), "MechanicalEGRValveTestStartPage.xaml.cs", nameof(BtnStart_Clicked), 102);
                 // A cancelled task is reported as a normal end of the test, not as an error. The
                 // check matches on the message text.
                 if (ex.Message.Contains("A task was canceled"))
@@ -163,7 +163,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
                     this.activityScheduler,
                     "XW000002",
                     routineDefinition,
-                    gfj.Log,
+                    ServiceFactory.Log,
                     parameterMonitoring);
                 var exitEvent = new ManualResetEvent(false);
 
