@@ -75,7 +75,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception ex)
             {
-                Ex(); ServiceFactory.Log.Error(ex.ToString()); await DisplayAlert("Routine stop error", ex.Message, "OK");
+                RestartRoutine(); ServiceFactory.Log.Error(ex.ToString()); await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
 
         }
@@ -107,7 +107,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception ex)
             {
-                Ex(); ServiceFactory.Log.Error(ex.ToString()); await DisplayAlert("Routine stop error", ex.Message, "OK");
+                RestartRoutine(); ServiceFactory.Log.Error(ex.ToString()); await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
     }

@@ -57,7 +57,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception exe)
             {
-                Ex();
+                RestartRoutine();
                 ServiceFactory.Log.Error(exe.ToString());
                 // This alert is not awaited. The handler returns while the dialog is still open.
                 DisplayAlert("Routine stop error", exe.Message, "OK");
@@ -91,7 +91,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception exe)
             {
-                Ex();
+                RestartRoutine();
                 ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
@@ -134,7 +134,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception exe)
             {
-                Ex();
+                RestartRoutine();
                 ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
@@ -167,7 +167,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception exe)
             {
-                Ex();
+                RestartRoutine();
                 ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
@@ -209,7 +209,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception exe)
             {
-                Ex();
+                RestartRoutine();
                 ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
@@ -240,7 +240,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception exe)
             {
-                Ex();
+                RestartRoutine();
                 ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }
@@ -282,7 +282,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception exe)
             {
-                Ex();
+                RestartRoutine();
                 ServiceFactory.Log.Error(exe.ToString());
                 DisplayAlert("Routine stop error", exe.Message, "OK");
             }

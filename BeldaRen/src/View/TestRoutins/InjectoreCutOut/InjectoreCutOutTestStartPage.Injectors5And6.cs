@@ -105,7 +105,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception ex)
             {
-                Ex();
+                RestartRoutine();
                 Log.Error(ex.ToString());
                 DisplayAlert("Routine stop error", ex.Message, "OK");
             }
@@ -145,7 +145,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             }
             catch (Exception)
             {
-                Ex();
+                RestartRoutine();
             }
         }
     }

@@ -241,7 +241,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
         /// disabled, all bits cleared and the timer zeroed, then the routine is started again with
         /// the routine's parameter set.
         /// </summary>
-        public async void Ex()
+        public async void RestartRoutine()
         {
 
             if (routineExecutor != null)
