@@ -83,8 +83,7 @@ namespace BeldaRen.ViewModels
                 Code = originalParameter.ParameterCode;
 
                 // Only the first source node is used.
-                var id0 = originalParameter.SourceNodes?.FirstOrDefault()?.Id;
-                NodeId = id0;
+                NodeId = originalParameter.SourceNodes?.FirstOrDefault()?.Id;
                 // A null or empty list is skipped, and a matching entry with an empty name gives
                 // the description NONE.
                 if (EMSList != null && EMSList.Count > 0)
@@ -330,7 +329,7 @@ namespace BeldaRen.ViewModels
         {
             try
             {
-                String searchten = String.Empty;
+                String keptPairs = String.Empty;
 
                 foreach (KeyValuePair<string, JToken> item in yourJArray)
                 {
@@ -348,20 +347,20 @@ namespace BeldaRen.ViewModels
                                 if (name.Contains("NOX"))
                                 {
                                     var value = (string)objToken[i]["value"]["value"]["numeric"];
-                                    searchten = searchten + name + ":" + value + ",";
+                                    keptPairs = keptPairs + name + ":" + value + ",";
                                 }
                                 else
                                 {
                                     var value = (string)objToken[i]["value"]["value"]["numeric"];
                                     if (value != "-40")
-                                        searchten = searchten + name + ":" + value + ",";
+                                        keptPairs = keptPairs + name + ":" + value + ",";
                                 }
                             }
                         }
                     }
 
                 }
-                return searchten;
+                return keptPairs;
             }
             catch (Exception ex)
             {
