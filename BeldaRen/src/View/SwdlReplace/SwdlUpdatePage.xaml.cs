@@ -124,15 +124,15 @@ namespace BeldaRen.View.SwdlReplace
             List<Node> selectedNodes = Nodes.Where(data => data.Selected).Select(data => data.Data).ToList();
 
             var listECUS = Nodes.Where(data => data.Selected).Select(data => data.NodeRepresentName).ToList();
-            var temp1 = Nodes.Where(data => data.Selected).Select(data => data.Data.NodeId.Id).ToList();
-            string listNodeid = string.Join(", ", temp1.Select(node => node));
+            var selectedNodeIds = Nodes.Where(data => data.Selected).Select(data => data.Data.NodeId.Id).ToList();
+            string listNodeid = string.Join(", ", selectedNodeIds.Select(node => node));
             string listECU = string.Join(", ", listECUS.Select(node => node));
             // With EMS (1.1.0) and ACM (2.1.0) selected, this gives "Update EMS, ACM (1.1.0),
             // (2.1.0)". Order follows physicalProduct.Nodes.
             operationDescription = "Update " + listECU + " " + listNodeid;
             // The unit picked is the one the flash record names.
             App.ecu = listECU;
-            App.ecu_id = temp1.FirstOrDefault();
+            App.ecu_id = selectedNodeIds.FirstOrDefault();
             // An empty selection is caught here, before any operation is built, and the alert
             // names the current operation type.
             if (selectedNodes.Count == 0)
