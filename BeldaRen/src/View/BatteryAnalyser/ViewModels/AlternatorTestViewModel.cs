@@ -521,11 +521,11 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                 }
                                 else
                                 {
-                                    if (double.TryParse(x.current_value, out var value1))
+                                    if (double.TryParse(x.current_value, out var storedVoltage))
                                     {
-                                        if (double.TryParse(BatteryTestResp.Voltage, out var value2))
+                                        if (double.TryParse(BatteryTestResp.Voltage, out var newVoltage))
                                         {
-                                            if (value1 < value2)
+                                            if (storedVoltage < newVoltage)
                                             {
                                                 x.current_value = BatteryTestResp.Voltage;
                                             }
@@ -546,11 +546,11 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                 }
                                 else
                                 {
-                                    if (double.TryParse(x.current_value, out var value1))
+                                    if (double.TryParse(x.current_value, out var storedVoltage))
                                     {
-                                        if (double.TryParse(BatteryTestResp.Voltage, out var value2))
+                                        if (double.TryParse(BatteryTestResp.Voltage, out var newVoltage))
                                         {
-                                            if (value1 > value2)
+                                            if (storedVoltage > newVoltage)
                                             {
                                                 x.current_value = BatteryTestResp.Voltage;
                                             }

@@ -327,7 +327,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                     {
                         PreConditionList.ForEach(x =>
                         {
-                            double min;
+                            double reading;
                             if (x.pid_code?.parameter_name == "SOH")
                             {
                                 x.current_value = BatteryTestResp.SOH;
@@ -364,10 +364,10 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                 }
                                 else
                                 {
-                                    double value1, value2;
-                                    if (double.TryParse(x.current_value, out value1) && double.TryParse(BatteryTestResp.Voltage, out value2))
+                                    double storedVoltage, newVoltage;
+                                    if (double.TryParse(x.current_value, out storedVoltage) && double.TryParse(BatteryTestResp.Voltage, out newVoltage))
                                     {
-                                        if (value1 < value2)
+                                        if (storedVoltage < newVoltage)
                                             x.current_value = BatteryTestResp.Voltage;
                                     }
                                 }
@@ -383,10 +383,10 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                 }
                                 else
                                 {
-                                    double value1, value2;
-                                    if (double.TryParse(x.current_value, out value1) && double.TryParse(BatteryTestResp.Voltage, out value2))
+                                    double storedVoltage, newVoltage;
+                                    if (double.TryParse(x.current_value, out storedVoltage) && double.TryParse(BatteryTestResp.Voltage, out newVoltage))
                                     {
-                                        if (value1 > value2)
+                                        if (storedVoltage > newVoltage)
                                             x.current_value = BatteryTestResp.Voltage;
                                     }
                                 }
@@ -395,9 +395,9 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             // The status icon is updated only when the value parses as a double;
                             // values that fail to parse keep their previous icon. The bounds are
                             // inclusive, so a reading equal to min or max passes.
-                            if (double.TryParse(x.current_value, out min))
+                            if (double.TryParse(x.current_value, out reading))
                             {
-                                x.statusImage = min >= x.min && min <= x.max ? "ic_true.png" : "ic_false.png";
+                                x.statusImage = reading >= x.min && reading <= x.max ? "ic_true.png" : "ic_false.png";
                             }
                         });
 

@@ -469,7 +469,7 @@ null, Precondition, currProcIndex+1));
             IsReadContinue = false;
             if (Precondition.symptom_name == "Alternator Test")
             {
-                var flag = 0;
+                var reportFailed = 0;
                 try
                 {
                     using (UserDialogs.Instance.Loading("Loading...", null, null, true, MaskType.Clear))
@@ -521,9 +521,9 @@ null, Precondition, currProcIndex+1));
                 }
                 catch (Exception ex)
                 {
-                    flag = 1;
+                    reportFailed = 1;
                 }
-                if (flag == 1)
+                if (reportFailed == 1)
                 {
                     await UserDialogs.Instance.AlertAsync("Failed to generate PDF report", "Alert!");
                 }
@@ -531,7 +531,7 @@ null, Precondition, currProcIndex+1));
             else if (Precondition.symptom_name == "Battery Test")
             {
 
-                var flag = 0;
+                var reportFailed = 0;
                 try
                 {
                     using (UserDialogs.Instance.Loading("Loading...", null, null, true, MaskType.Clear))
@@ -595,16 +595,16 @@ null, Precondition, currProcIndex+1));
                 }
                 catch (Exception ex)
                 {
-                    flag = 1;
+                    reportFailed = 1;
                 }
-                if (flag == 1)
+                if (reportFailed == 1)
                 {
                     await UserDialogs.Instance.AlertAsync("Failed to generate PDF report", "Alert!");
                 }
             }
             else if (Precondition.symptom_name == "Starter Test")
             {
-                var flag = 0;
+                var reportFailed = 0;
                 try
                 {
                     using (UserDialogs.Instance.Loading("Loading...", null, null, true, MaskType.Clear))
@@ -639,9 +639,9 @@ null, Precondition, currProcIndex+1));
                 }
                 catch (Exception ex)
                 {
-                    flag = 1;
+                    reportFailed = 1;
                 }
-                if (flag == 1)
+                if (reportFailed == 1)
                 {
                     await UserDialogs.Instance.AlertAsync("Failed to generate PDF report", "Alert!");
                 }
