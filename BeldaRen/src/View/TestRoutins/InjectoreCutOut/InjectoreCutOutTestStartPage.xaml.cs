@@ -79,7 +79,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
             {
                 // Runs for every report, whatever the state, so blocking-condition alerts can
                 // appear while the routine is running as well as after it stops.
-                AddData((int)status, (int)result, (int)progressPercentage);
+                AddData((int)status, (int)result, progressPercentage);
                 // Report progress goes here
                 switch ((RoutineState)status)
                 {
@@ -116,36 +116,36 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                                 // Only the lowest-numbered injector whose result is exactly "ok"
                                 // is named. For example, if injectors 2 and 4 are both "ok", the
                                 // text names injector 2.
-                                if ((string)latesresult.Injector1 == "ok")
+                                if (latesresult.Injector1 == "ok")
                                 {
                                     test = $"{BeldaRen.Resources.Languages.Translation.Inject1} {BeldaRen.Resources.Languages.Translation.Ok}";
 
                                 }
-                                else if ((string)latesresult.Injector2 == "ok")
+                                else if (latesresult.Injector2 == "ok")
                                 {
 
                                     test = $"{BeldaRen.Resources.Languages.Translation.Inject2} {BeldaRen.Resources.Languages.Translation.Ok}";
 
                                 }
-                                else if ((string)latesresult.Injector3 == "ok")
+                                else if (latesresult.Injector3 == "ok")
                                 {
 
                                     test = $"{BeldaRen.Resources.Languages.Translation.Inject3} {BeldaRen.Resources.Languages.Translation.Ok}";
 
                                 }
-                                else if ((string)latesresult.Injector4 == "ok")
+                                else if (latesresult.Injector4 == "ok")
                                 {
 
                                     test = $"{BeldaRen.Resources.Languages.Translation.Inject4} {BeldaRen.Resources.Languages.Translation.Ok}";
 
                                 }
-                                else if ((string)latesresult.Injector5 == "ok")
+                                else if (latesresult.Injector5 == "ok")
                                 {
 
                                     test = $"{BeldaRen.Resources.Languages.Translation.Inject5} {BeldaRen.Resources.Languages.Translation.Ok}";
 
                                 }
-                                else if ((string)latesresult.Injector6 == "ok")
+                                else if (latesresult.Injector6 == "ok")
                                 {
 
                                     test = $"{BeldaRen.Resources.Languages.Translation.Inject6} {BeldaRen.Resources.Languages.Translation.Ok}";
@@ -156,12 +156,12 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                                 // A bit is 1 when the result equals "ok" in any letter case, and 0
                                 // otherwise, including when it is null. For example, if Injector2
                                 // is "OK" and the rest are "nok", the segments become 0,1,0,0,0,0.
-                                bitSegments.Add("Injector1", new BitSegment((string)latesresult.Injector1 != null && ((string)latesresult.Injector1).ToLower() == "ok" ? 1 : 0));
-                                bitSegments.Add("Injector2", new BitSegment((string)latesresult.Injector2 != null && ((string)latesresult.Injector2).ToLower() == "ok" ? 1 : 0));
-                                bitSegments.Add("Injector3", new BitSegment((string)latesresult.Injector3 != null && ((string)latesresult.Injector3).ToLower() == "ok" ? 1 : 0));
-                                bitSegments.Add("Injector4", new BitSegment((string)latesresult.Injector4 != null && ((string)latesresult.Injector4).ToLower() == "ok" ? 1 : 0));
-                                bitSegments.Add("Injector5", new BitSegment((string)latesresult.Injector5 != null && ((string)latesresult.Injector5).ToLower() == "ok" ? 1 : 0));
-                                bitSegments.Add("Injector6", new BitSegment((string)latesresult.Injector6 != null && ((string)latesresult.Injector6).ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector1", new BitSegment(latesresult.Injector1 != null && latesresult.Injector1.ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector2", new BitSegment(latesresult.Injector2 != null && latesresult.Injector2.ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector3", new BitSegment(latesresult.Injector3 != null && latesresult.Injector3.ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector4", new BitSegment(latesresult.Injector4 != null && latesresult.Injector4.ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector5", new BitSegment(latesresult.Injector5 != null && latesresult.Injector5.ToLower() == "ok" ? 1 : 0));
+                                bitSegments.Add("Injector6", new BitSegment(latesresult.Injector6 != null && latesresult.Injector6.ToLower() == "ok" ? 1 : 0));
 
                                 routine.InputValue = new BitfieldValue(bitSegments);
                                 // Restarts the routine with the new input bits, monitoring only
