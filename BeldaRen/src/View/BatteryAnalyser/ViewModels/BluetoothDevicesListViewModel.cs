@@ -178,7 +178,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                                     var testStandard = (TestStandard)Enum.Parse(typeof(TestStandard), jobcard.battery_standard);
 
                                     var result = await DependencyService.Get<IBleFunctions>().PerformCCATest(batteryVoltage, batteryPosition, batteryType,
-                                        testStandard, (string)jobcard.rated_value);
+                                        testStandard, jobcard.rated_value);
                                     // Only this exact result string continues to BS6Page; any
                                     // other text from the analyser is shown as an alert.
                                     if (result == "Normal test completed")
