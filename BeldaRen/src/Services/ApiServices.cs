@@ -494,9 +494,7 @@ namespace BeldaRen.Services
 
                 var result = response.Content.ReadAsStringAsync().Result;
 
-                var finalResult = JsonConvert.DeserializeObject<ResCreateSessionModel>(result);
-
-                return finalResult;
+                return JsonConvert.DeserializeObject<ResCreateSessionModel>(result);
 
             }
             catch (Exception ex)
@@ -526,8 +524,7 @@ namespace BeldaRen.Services
                     var response = await client.PostAsync(url, data);
                     var result = response.Content.ReadAsStringAsync().Result;
 
-                    var finalResult = JsonConvert.DeserializeObject<ResDtcModel>(result);
-                    return finalResult;
+                    return JsonConvert.DeserializeObject<ResDtcModel>(result);
                 }
                 else return null;
             }
@@ -561,8 +558,7 @@ namespace BeldaRen.Services
                     var response = client.PostAsync(url, data).Result;
                     var result = response.Content.ReadAsStringAsync().Result;
 
-                    var finalResult = JsonConvert.DeserializeObject<Dtc>(result);
-                    return finalResult;
+                    return JsonConvert.DeserializeObject<Dtc>(result);
                 }
                 else return null;
             }
@@ -595,8 +591,7 @@ namespace BeldaRen.Services
                     var response = client.PostAsync(url, data).Result;
                     var result = response.Content.ReadAsStringAsync().Result;
 
-                    var finalResult = JsonConvert.DeserializeObject<ResPidSnapshot>(result);
-                    return finalResult;
+                    return JsonConvert.DeserializeObject<ResPidSnapshot>(result);
                 }
                 else return null;
             }
@@ -625,8 +620,7 @@ namespace BeldaRen.Services
                 var response = client.PostAsync(url, data).Result;
                 var result = response.Content.ReadAsStringAsync().Result;
 
-                var finalResult = JsonConvert.DeserializeObject<ResPidWriteRecord>(result);
-                return finalResult;
+                return JsonConvert.DeserializeObject<ResPidWriteRecord>(result);
             }
             catch (Exception ex)
             {
@@ -713,8 +707,7 @@ namespace BeldaRen.Services
                 HttpResponseMessage response = client.PutAsync(url, data).Result;
                 var result = response.Content.ReadAsStringAsync().Result;
 
-                var finalResult = JsonConvert.DeserializeObject<ResCloseSession>(result);
-                return finalResult;
+                return JsonConvert.DeserializeObject<ResCloseSession>(result);
             }
             catch (Exception ex)
             {
@@ -748,9 +741,7 @@ namespace BeldaRen.Services
 
                 var result = response.Content.ReadAsStringAsync().Result;
 
-                var finalResult = JsonConvert.DeserializeObject<CheckJobCardModel>(result);
-
-                return finalResult;
+                return JsonConvert.DeserializeObject<CheckJobCardModel>(result);
             }
             catch (Exception ex)
             {
@@ -778,9 +769,7 @@ namespace BeldaRen.Services
 
                 var result = response.Content.ReadAsStringAsync().Result;
 
-                var finalResult = JsonConvert.DeserializeObject<List<JobcardModelSecond>>(result);
-
-                return finalResult;
+                return JsonConvert.DeserializeObject<List<JobcardModelSecond>>(result);
             }
             catch (Exception ex)
             {
@@ -837,8 +826,7 @@ namespace BeldaRen.Services
                 var response = await client.PostAsync(url, data);
                 result = response.Content.ReadAsStringAsync().Result;
 
-                var finalResult = JsonConvert.DeserializeObject<Result>(result);
-                return finalResult;
+                return JsonConvert.DeserializeObject<Result>(result);
             }
             catch (Exception ex)
             {
@@ -863,8 +851,7 @@ namespace BeldaRen.Services
                 var response = await client.GetAsync(url);
                 var result = response.Content.ReadAsStringAsync().Result;
 
-                var finalResult = JsonConvert.DeserializeObject<OnlineExpertModel>(result);
-                return finalResult;
+                return JsonConvert.DeserializeObject<OnlineExpertModel>(result);
             }
             catch (Exception ex)
             {
@@ -929,8 +916,7 @@ namespace BeldaRen.Services
                 var data = new StringContent(JsonConvert.SerializeObject(RDiagnostic), Encoding.UTF8, "application/json");
                 string url = (Environment.GetEnvironmentVariable("BELDAREN_DIAGNOSTICS_URL") ?? "https://diagnostics.example") + "/diagnosticservice";
                 var response = client.PostAsync(url, data).Result;
-                string result = response.Content.ReadAsStringAsync().Result;
-                return result;
+                return response.Content.ReadAsStringAsync().Result;
             }
             catch (Exception ex)
             {
