@@ -308,8 +308,7 @@ namespace BeldaRen.ViewModels
                     // Structs are rendered through their JSON form, and only the "elements" array
                     // is read.
                     JObject jo = value.ToJsonObject();
-                    string resp = GetJArrayValue(jo, "elements");
-                    return resp;
+                    return GetJArrayValue(jo, "elements");
 
                 default:
                     return "";
