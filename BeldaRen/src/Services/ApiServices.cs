@@ -168,9 +168,9 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 var url = BaseUrl + "models/get-models/";
-                HttpResponseMessage response1 = await client.GetAsync(url);
-                string responseMessage = await response1.Content.ReadAsStringAsync();
-                if (response1.IsSuccessStatusCode)
+                HttpResponseMessage response = await client.GetAsync(url);
+                string responseMessage = await response.Content.ReadAsStringAsync();
+                if (response.IsSuccessStatusCode)
                     Preferences.Set("ModelList", responseMessage);
 
                 var allModelsRoot = JsonConvert.DeserializeObject<AllModelsRoot>(responseMessage);
@@ -207,8 +207,8 @@ namespace BeldaRen.Services
                 client.Timeout = TimeSpan.FromSeconds(30);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
                 var url = BaseUrl + "oem/get-models-dtc/";
-                HttpResponseMessage response1 = await client.GetAsync(url);
-                string responseMessage = response1.Content.ReadAsStringAsync().Result;
+                HttpResponseMessage response = await client.GetAsync(url);
+                string responseMessage = response.Content.ReadAsStringAsync().Result;
                 dynamic data = JsonConvert.DeserializeObject<dynamic>(responseMessage);
                 Preferences.Set("ModelList", responseMessage);
                 return data.models.ToObject<Dictionary<string, ModelListModel>>();
