@@ -66,7 +66,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                         {
                             if (item == "SCRSystenTestWithPriming")
                             {
-                                Models.Routine _routine1 = new Models.Routine()
+                                Models.Routine testRoutine = new Models.Routine()
                                 {
                                     Code = "R1AG1",
                                     Caption = "Albonair Urea System Diagnostic Test With Priming",
@@ -77,7 +77,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                                                     {new  NodeNameId("2","1","0"),new List<string>(){"P1FLN","P1H7G"} },
                                                 }
                                 };
-                                this.routine = _routine1;
+                                this.routine = testRoutine;
                                 txtNote.IsVisible = false;
                                 grdSCR.IsVisible = true;
                                 WhichRoutine = item;
@@ -93,7 +93,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                             {
                                 txtNote.IsVisible = true;
                                 grdLargeTest.IsVisible = true;
-                                Models.Routine _routine1 = new Models.Routine()
+                                Models.Routine testRoutine = new Models.Routine()
                                 {
                                     Code = "R1AG2",
                                     Caption = "Albonair Urea System Diagnostic Test With Priming",
@@ -104,7 +104,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                                                     {new  NodeNameId("2","1","0"),new List<string>(){"P1FLN"} },
                                                 }
                                 };
-                                this.routine = _routine1;
+                                this.routine = testRoutine;
                                 // These limits are fixed in code; the Min/Max constructor
                                 // arguments are never read.
                                 txtMinLarge.Text = "Min. Value : 99 ml";
@@ -116,7 +116,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                             {
                                 txtNote.IsVisible = true;
                                 grdBigTest.IsVisible = true;
-                                Models.Routine _routine1 = new Models.Routine()
+                                Models.Routine testRoutine = new Models.Routine()
                                 {
                                     Code = "R1AG2",
                                     Caption = "Albonair Urea System Diagnostic Test With Priming",
@@ -127,7 +127,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                                                     {new  NodeNameId("2","1","0"),new List<string>(){"P1FLN","P1H7G"} },
                                                 }
                                 };
-                                this.routine = _routine1;
+                                this.routine = testRoutine;
                                 txtMinBig.Text = "Min. Value : 148 ml";
                                 txtMaxBig.Text = "Max. Value : 181 ml";
                                 WhichRoutine = item;
@@ -136,7 +136,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                             else if (item == "SCRSystemDrainTest")
                             {
                                 SCRSystemDrainTest.IsVisible = true;
-                                Models.Routine _routine1 = new Models.Routine()
+                                Models.Routine testRoutine = new Models.Routine()
                                 {
                                     Code = "R1AG3",
                                     Caption = "Clogged Urea Hose Response",
@@ -147,7 +147,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                                                     {new  NodeNameId("2","1","0"),new List<string>(){"P1FLN"} },
                                                 }
                                 };
-                                this.routine = _routine1;
+                                this.routine = testRoutine;
                                 WhichRoutine = item;
                                 StartRotine();
                                 Application.Current.Properties["DrainTest"] = "SCR System Drain Test";
@@ -157,7 +157,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                             {
                                 txtNote.IsVisible = false;
                                 UreaSprayTest.IsVisible = true;
-                                Models.Routine _routine1 = new Models.Routine()
+                                Models.Routine testRoutine = new Models.Routine()
                                 {
                                     Code = "R1AG0",
                                     Caption = "Urea Dosing",
@@ -168,7 +168,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                                                     {new  NodeNameId("2","1","0"),new List<string>(){"P1FLN"} },
                                                 }
                                 };
-                                this.routine = _routine1;
+                                this.routine = testRoutine;
                                 WhichRoutine = item;
                                 StartRotine();
                             }
