@@ -217,15 +217,15 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             "Alert!", "Ok");
                         UserDialogs.Instance.ShowLoading("Keep it for 10 seconds...");
                         await System.Threading.Tasks.Task.Delay(200);
-                        var resp1 = await DependencyService.Get<IBleFunctions>().ChargingTest02();
-                        var responseData = JsonConvert.SerializeObject(resp1);
+                        var chargingTestResult = await DependencyService.Get<IBleFunctions>().ChargingTest02();
+                        var responseData = JsonConvert.SerializeObject(chargingTestResult);
                         // The serialized result is stored before its message is checked, so the
                         // saved preference holds the latest reply even when that reply is not a
                         // success.
                         Preferences.Set("alternaterresultdata",responseData);
-                        if (resp1.message == "Success")
+                        if (chargingTestResult.message == "Success")
                         {
-                            AlternatorTestModel = resp1;
+                            AlternatorTestModel = chargingTestResult;
                             // Subscribers are notified with a null sender and null args, and this
                             // happens before the server upload, so a failed upload does not stop
                             // them from being told.
@@ -307,7 +307,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                         }
                         else
                         {
-                            UserDialogs.Instance.Alert(resp1.message, "Alert!",
+                            UserDialogs.Instance.Alert(chargingTestResult.message, "Alert!",
                                 "Ok");
                         }
                     }
@@ -565,9 +565,9 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             // 14.5 gets ic_true.png. A value that does not parse as a double, such
                             // as "ERR", keeps its previous image.
                             if (double.TryParse(x.current_value,
-                                out double data1))
+                                out double reading))
                             {
-                                if (data1 >= x.min && data1 <= x.max)
+                                if (reading >= x.min && reading <= x.max)
                                     x.statusImage = "ic_true.png";
                                 else
                                     x.statusImage = "ic_false.png";
