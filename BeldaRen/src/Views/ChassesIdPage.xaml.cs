@@ -92,7 +92,7 @@ namespace BeldaRen.Views
                             // previous physical product, with no content filtering.
                             vdaProduct = await serviceFactory.ProductService.GetProduct(node.ProductId.ChassisId, Torronix.Apis.Nams.ProductConfiguration.ContentFilterType.None);
                             var Serialobj = JsonConvert.SerializeObject(physicalProduct);
-                            var fff = physicalProduct.Nodes.FirstOrDefault();
+                            var firstNode = physicalProduct.Nodes.FirstOrDefault();
                             App.ChassisIdDiversion = "Blank_EcuAndDifferentChassisId";
                             // This stores series and number separated by a dash. For example,
                             // "ABC" and "123456" become "ABC-123456".
