@@ -40,10 +40,10 @@ namespace BeldaRen.View.Caliberation
             manualParameter = ManualPara;
             foreach(var item in summary)
             {
-                var str = item.FormattedValue.Split('=');
+                var formattedParts = item.FormattedValue.Split('=');
                 listModels.Add(new ListModel
                 {
-                    OldValue="Old Value : "+str[0],
+                    OldValue="Old Value : "+formattedParts[0],
                     NewValue="New Value : "+item.CurrentValue,
                     Code=item.Code,
                     Description=item.Description,
