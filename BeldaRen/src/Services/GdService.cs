@@ -29,7 +29,7 @@ namespace BeldaRen.Services
             using (var client = new HttpClient { Timeout = TimeSpan.FromMinutes(45) })
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("JWT", token);
-                var json = client.GetStringAsync(new ApiServices().BaseUrl + "oem/get-gdauthor/").Result;
+                var json = client.GetStringAsync(new ApiServices().BaseUrl + Constants.gdauthor).Result;
                 DependencyService.Get<IGdLocalFile>().SaveGdData(json).Wait();
             }
         }

@@ -76,7 +76,7 @@ namespace BeldaRen.View.Menu
                         if (await CrossConnectivity.Current.IsRemoteReachable("https://www.google.com/", 80, 5000))
                         {
                             await Task.Delay(100);
-                            string fileURL = (Environment.GetEnvironmentVariable("BELDAREN_GD_API_URL") ?? "https://dal-api.example/api/v1/") + "oem/get-gdauthor/";
+                            string fileURL = (Environment.GetEnvironmentVariable("BELDAREN_GD_API_URL") ?? "https://dal-api.example/api/v1/") + Constants.gdauthor;
 
                             using (HttpClient httpClient = new HttpClient())
                             {
