@@ -32,9 +32,6 @@ namespace BeldaRen.Views
 
         protected User user;
 
-        protected IServiceFactory gfj => serviceFactory;
-        protected User gfk => user;
-
         protected IServiceFactory ServiceFactory => serviceFactory;
         protected Product VdaProduct => vdaProduct;
         protected User User => user;

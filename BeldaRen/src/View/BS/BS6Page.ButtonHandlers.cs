@@ -167,10 +167,10 @@ namespace BeldaRen.View.BS
             await Navigation.PushAsync(
                     new AdvanceDiagnosticPage(
                         activityScheduler,
-                        gfj, 
+                        ServiceFactory, 
                         vdaProduct, 
                         physicalProduct, 
-                        gfk
+                        User
                 ));
         }
 

@@ -84,7 +84,7 @@ namespace BeldaRen.View.ConnectDongle
                 // the connection midway can switch branches between steps.
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    activityScheduler = await gfj.GetActivityScheduler(ipAddress);
+                    activityScheduler = await ServiceFactory.GetActivityScheduler(ipAddress);
                 }
                 else
                 {
@@ -217,7 +217,7 @@ namespace BeldaRen.View.ConnectDongle
                                 // This branch passes null as the product to the next page even
                                 // though vdaProduct was just fetched. The single-node branch
                                 // passes vdaProduct.
-                                vdaProduct = await gfj.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, Torronix.Apis.Nams.ProductConfiguration.ContentFilterType.Software);
+                                vdaProduct = await ServiceFactory.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, Torronix.Apis.Nams.ProductConfiguration.ContentFilterType.Software);
                             }
                             var firstNode = physicalProduct.Nodes.FirstOrDefault();
                             // The shared chassis number is stored as "series-number", for example
@@ -226,7 +226,7 @@ namespace BeldaRen.View.ConnectDongle
                             loaderCentral.IsVisible = false;
                             txtCentral.Text = $"Retrieved product data for {physicalProduct.Nodes[0].ProductId.ChassisId} from central systems...";
                             imgCentral.IsVisible = true;
-                            await Navigation.PushAsync(new ReadDataFromVehiclePage(this.jwtStorage, deviceIdReader, loginStarter, null, physicalProduct, activityScheduler, gfj, gfk, this.IpAddress, jobCardSession));
+                            await Navigation.PushAsync(new ReadDataFromVehiclePage(this.jwtStorage, deviceIdReader, loginStarter, null, physicalProduct, activityScheduler, ServiceFactory, User, this.IpAddress, jobCardSession));
 
                         }
                         else
@@ -235,7 +235,7 @@ namespace BeldaRen.View.ConnectDongle
                             txtIdentify.Text = "Identified vehicle at (" + ipAddress + ").";
                             imgIdentify.IsVisible = true;
                             await Navigation.PushAsync(new ChassesIdPage(this.jwtStorage, deviceIdReader, loginStarter, dfc
-                            , null, physicalProduct, activityScheduler, gfj, gfk, this.IpAddress, jobCardSession));
+                            , null, physicalProduct, activityScheduler, ServiceFactory, User, this.IpAddress, jobCardSession));
                         }
                     }
                     else
@@ -248,14 +248,14 @@ namespace BeldaRen.View.ConnectDongle
                         txtCentral.IsVisible = true;
                         if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                         {
-                            vdaProduct = await gfj.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, Torronix.Apis.Nams.ProductConfiguration.ContentFilterType.Software);
+                            vdaProduct = await ServiceFactory.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, Torronix.Apis.Nams.ProductConfiguration.ContentFilterType.Software);
                         }
                         var firstNode = physicalProduct.Nodes.FirstOrDefault();
                         App.ChessisNumber = firstNode.ProductId.ChassisId.ChassisSeries + "-" + firstNode.ProductId.ChassisId.ChassisNumber;
                         loaderCentral.IsVisible = false;
                         txtCentral.Text = $"Retrieved product data for {physicalProduct.Nodes[0].ProductId.ChassisId} from central systems...";
                         imgCentral.IsVisible = true;
-                        await Navigation.PushAsync(new ReadDataFromVehiclePage(this.jwtStorage, deviceIdReader, loginStarter, vdaProduct, physicalProduct, activityScheduler, gfj, gfk, this.IpAddress, jobCardSession));
+                        await Navigation.PushAsync(new ReadDataFromVehiclePage(this.jwtStorage, deviceIdReader, loginStarter, vdaProduct, physicalProduct, activityScheduler, ServiceFactory, User, this.IpAddress, jobCardSession));
 
 
                     }
@@ -271,7 +271,7 @@ namespace BeldaRen.View.ConnectDongle
                         loaderCentral.IsVisible = false;
                         txtCentral.Text = "";
                         imgCentral.IsVisible = true;
-                        await Navigation.PushAsync(new ReadDataFromVehiclePage(this.jwtStorage, deviceIdReader, loginStarter, vdaProduct, physicalProduct, activityScheduler, gfj, gfk, this.IpAddress, jobCardSession));
+                        await Navigation.PushAsync(new ReadDataFromVehiclePage(this.jwtStorage, deviceIdReader, loginStarter, vdaProduct, physicalProduct, activityScheduler, ServiceFactory, User, this.IpAddress, jobCardSession));
                     }
                     else
                     {
@@ -287,7 +287,7 @@ namespace BeldaRen.View.ConnectDongle
                 // exception's message and a reminder about the ignition key.
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    gfj.Log.Error(ex.ToString());
+                    ServiceFactory.Log.Error(ex.ToString());
                     activityScheduler?.Dispose();
                 }
                 alert.IsVisible = true;

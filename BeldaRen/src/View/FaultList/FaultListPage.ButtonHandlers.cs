@@ -157,7 +157,7 @@ namespace BeldaRen.View.FaultList
                 // gets an empty list.
                 var TargetedNodeIds = nodeList.Where(x => x.Id == SelectedECU).ToList();
                 #region Using Schedulers
-                FaultClearer fe = new FaultClearer(activityScheduler, gfj.Log, TargetedNodeIds, 15000);
+                FaultClearer fe = new FaultClearer(activityScheduler, ServiceFactory.Log, TargetedNodeIds, 15000);
 
                 // The event is set by both the error and the completion callbacks, so WaitOne
                 // returns on whichever comes first.

@@ -63,7 +63,7 @@ namespace BeldaRen.View.FaultList
                 // reaches the end of this block.
                 if(gd_model != null)
                 {
-                    await Navigation.PushAsync(new InfoPage(activityScheduler, gfj, vdaProduct, physicalProduct, gfk, gd_model
+                    await Navigation.PushAsync(new InfoPage(activityScheduler, ServiceFactory, vdaProduct, physicalProduct, User, gd_model
                     , ef.Identifier.Discription, ef.Identifier.FailureName));
                 }
                 }
@@ -102,7 +102,7 @@ namespace BeldaRen.View.FaultList
                     if (pCodeResult == 1)
                     {
                         string model = App.SelectedModel;
-                        string PCode = await WebService.GetPcode(gfj.Account.AccountId, physicalProduct.SerialNumber, "01010101010101", physicalProduct.PartNumber);
+                        string PCode = await WebService.GetPcode(ServiceFactory.Account.AccountId, physicalProduct.SerialNumber, "01010101010101", physicalProduct.PartNumber);
                         var fd = await FaultdataA(fcode, PCode);
                         var data = JObject.Parse(json.ToString());
                         main = data.ToObject<GdMainModel>();
@@ -129,7 +129,7 @@ namespace BeldaRen.View.FaultList
                 // Clears the completion flags before starting a new parameter read.
                 success = false; failure = false; normalcompleted = false;
                 IEnumerable<string> list = new List<string> { "DeactivationReason" };
-                var r = await gfj.GetParametersAsync(vdaProduct.Model.ProductionNumber, fault, list, ReadOptions.AfterClearConfirmedDtcs, ct.Token, ReadOptions.ReviewDetails, DeliveryDetails.HumanAndMachine, ReadOptions.SystemRegistered, 65535, "W");
+                var r = await ServiceFactory.GetParametersAsync(vdaProduct.Model.ProductionNumber, fault, list, ReadOptions.AfterClearConfirmedDtcs, ct.Token, ReadOptions.ReviewDetails, DeliveryDetails.HumanAndMachine, ReadOptions.SystemRegistered, 65535, "W");
                 foreach (var x in r.Result.Values)
                 {
                     if (x.ParameterId.Id == "DeactivationReason")

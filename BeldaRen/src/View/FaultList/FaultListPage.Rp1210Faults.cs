@@ -276,7 +276,7 @@ namespace BeldaRen.View.FaultList
             {
                 var faults = new List<Fault>();
                 // The read includes readiness, hidden and history faults as well as active ones.
-                var reader = new FaultReader(activityScheduler, gfj.Log, null, true, Torronix.Apis.ProductCommunication.Adapter.Common.FaultReaderFilter.IncludeReadiness | Torronix.Apis.ProductCommunication.Adapter.Common.FaultReaderFilter.IncludeHidden | FaultReaderFilter.IncludeHistory);
+                var reader = new FaultReader(activityScheduler, ServiceFactory.Log, null, true, Torronix.Apis.ProductCommunication.Adapter.Common.FaultReaderFilter.IncludeReadiness | Torronix.Apis.ProductCommunication.Adapter.Common.FaultReaderFilter.IncludeHidden | FaultReaderFilter.IncludeHistory);
                 var autoReset = new AutoResetEvent(false);
                 Exception exception = null;
 

@@ -40,7 +40,7 @@ namespace BeldaRen.View.Node
             {
                 // App.Bs is set before the push, so BtnNext_Clicked later also goes to BS6Page.
                 App.Bs = "BS6";
-                Navigation.PushAsync(new BS.BS6Page(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, gfj, vdaProduct, physicalProduct, gfk, jobCardSession));
+                Navigation.PushAsync(new BS.BS6Page(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, ServiceFactory, vdaProduct, physicalProduct, User, jobCardSession));
 
             }
             catch (Exception ex)
@@ -100,7 +100,7 @@ namespace BeldaRen.View.Node
 
                 // The ParameterReader is built inside Task.Run so the blocking wait below never
                 // runs on the UI thread.
-                var parameterReader = new ParameterReader(activityScheduler, "XW000002", gfj.Log, parametersToRead, ParameterProperties.NodeStates, null);
+                var parameterReader = new ParameterReader(activityScheduler, "XW000002", ServiceFactory.Log, parametersToRead, ParameterProperties.NodeStates, null);
 
                 Exception ex = null;
                 var autoReset = new AutoResetEvent(false);
@@ -273,9 +273,9 @@ namespace BeldaRen.View.Node
         {
             // Any value of App.Bs other than exactly "BS6", null included, leads to BsPage.
             if (App.Bs == "BS6")
-                Navigation.PushAsync(new BS.BS6Page(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, gfj, vdaProduct, physicalProduct, gfk, jobCardSession));
+                Navigation.PushAsync(new BS.BS6Page(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, ServiceFactory, vdaProduct, physicalProduct, User, jobCardSession));
             else
-                Navigation.PushAsync(new BS.BsPage(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, gfj, vdaProduct, physicalProduct, gfk, jobCardSession));
+                Navigation.PushAsync(new BS.BsPage(this.jwtStorage, deviceIdReader, loginStarter, activityScheduler, ServiceFactory, vdaProduct, physicalProduct, User, jobCardSession));
         }
     }
 }

@@ -355,7 +355,7 @@ namespace BeldaRen.View.Node
             }
             catch (Exception ex)
             {
-                gfj.Log.Error(ex.ToString());
+                ServiceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Unable to retrieve nodes from vehicle", ex.Message, "OK");
                 // Callers receive null on failure, not an empty list, and must check for it.
                 return null;
@@ -375,7 +375,7 @@ namespace BeldaRen.View.Node
             {
                 // An empty NodeId list is passed together with NodeProperties.StartupNodes as the
                 // reader's selection.
-                var readFromVehicle = new NodeReader(activityScheduler, gfj.Log, new List<NodeId>(),
+                var readFromVehicle = new NodeReader(activityScheduler, ServiceFactory.Log, new List<NodeId>(),
                      NodeProperties.StartupNodes);
                 var nodes = new List<Torronix.Apis.Domain.Products.Node>();
                 Exception exception = null;
@@ -706,7 +706,7 @@ namespace BeldaRen.View.Node
                 App.Bs = "BS4";
                 // The session, scheduler and product objects are handed on unchanged. PushAsync is
                 // not awaited, so navigation failures after the first await are not caught here.
-                Navigation.PushAsync(new BS.BsPage(jwtStorage, deviceIdReader, loginStarter, activityScheduler, gfj, vdaProduct, physicalProduct, gfk, jobCardSession));
+                Navigation.PushAsync(new BS.BsPage(jwtStorage, deviceIdReader, loginStarter, activityScheduler, ServiceFactory, vdaProduct, physicalProduct, User, jobCardSession));
             }
             catch (Exception ex)
             {

@@ -113,7 +113,7 @@ namespace BeldaRen.View.Node
                             // from whatever vdaProduct already held.
                             if (internet == NetworkAccess.Internet)
                             {
-                                vdaProduct = await gfj.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, ContentFilterType.productId);
+                                vdaProduct = await ServiceFactory.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, ContentFilterType.productId);
                             }
                         }
                         catch (Exception) { }

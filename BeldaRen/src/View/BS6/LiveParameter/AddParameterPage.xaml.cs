@@ -320,7 +320,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                 List<Parameter> parameters = new List<Parameter>();
                 // All of the requested codes are read in a single run, and every parameter
                 // property is asked for.
-                ParameterReader parameterReader = new ParameterReader(activityScheduler, "XW000002", gfj.Log, parametersToRead, ParameterProperties.All);
+                ParameterReader parameterReader = new ParameterReader(activityScheduler, "XW000002", ServiceFactory.Log, parametersToRead, ParameterProperties.All);
 
                 Exception exception = null;
                 // The event starts unsignalled; it is set only by OnError or OnCompleted, so a

@@ -262,7 +262,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                 Parameters = new List<string>();
 
                 // The request asks for the one parameter P1E18 on that node only, every 200 ms.
-                var ParameterMonitoring = new ParameterMonitoring(this.activityScheduler, "XW000002", gfj.Log, new ParameterMonitoringOperation(new Dictionary<Node, List<string>>() { { node, new List<string>() { "P1E18" } } }, 200));
+                var ParameterMonitoring = new ParameterMonitoring(this.activityScheduler, "XW000002", ServiceFactory.Log, new ParameterMonitoringOperation(new Dictionary<Node, List<string>>() { { node, new List<string>() { "P1E18" } } }, 200));
 
 
                 // Register a callback with observable (the returned value)
@@ -512,7 +512,7 @@ namespace BeldaRen.View.BS6.LiveParameter
 
                 // The assembled list goes to the next page together with the scheduler and product
                 // objects this page holds.
-                await Navigation.PushAsync(new SelectedParameterPage(this.activityScheduler,gfj, vdaProduct, physicalProduct, SelectedParameterList, gfk,ecu_list));
+                await Navigation.PushAsync(new SelectedParameterPage(this.activityScheduler,ServiceFactory, vdaProduct, physicalProduct, SelectedParameterList, User,ecu_list));
 
             }
             catch (Exception ex)
@@ -581,7 +581,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             {
                 // The add-parameter page gets the same scheduler and product objects, so readings
                 // added there target the same vehicle session.
-                Navigation.PushAsync(new AddParameterPage(activityScheduler, gfj, vdaProduct, physicalProduct, gfk));
+                Navigation.PushAsync(new AddParameterPage(activityScheduler, ServiceFactory, vdaProduct, physicalProduct, User));
 
             }
             catch (Exception ex)

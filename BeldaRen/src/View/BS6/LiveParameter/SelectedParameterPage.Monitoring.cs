@@ -43,7 +43,7 @@ namespace BeldaRen.View.BS6.LiveParameter
             // is the one that the back, exit and snapshot handlers stop.
             parameterMonitoring = new ParameterMonitoring(scheduler: activityScheduler,
                                                                partnerId: "XW000002",
-                                                                            log: gfj.Log,
+                                                                            log: ServiceFactory.Log,
                                                                       parameterMonitoringOperation: new ParameterMonitoringOperation(parameterCodes: Para, monitoringInterval: 1000 / 5),
                                                                      id: default(Guid));
             ManualResetEvent signal = new ManualResetEvent(false);

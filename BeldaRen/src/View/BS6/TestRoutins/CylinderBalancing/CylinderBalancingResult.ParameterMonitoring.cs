@@ -35,7 +35,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                 Node = node
             };
 
-            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, gfj.Log, parameterMonitoring);
+            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, ServiceFactory.Log, parameterMonitoring);
 
             var signal = new ManualResetEvent(false);
             Exception exception = null;
@@ -105,7 +105,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                 Node = node
             };
 
-            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, gfj.Log, parameterMonitoring);
+            routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, ServiceFactory.Log, parameterMonitoring);
 
             var signal = new ManualResetEvent(false);
             Exception exception = null;

@@ -39,7 +39,7 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
 
                 // The request uses the Para parameter set and the value 5. The monitor is stored
                 // in a field so that the first response and the back button can both stop it.
-                parameterMonitoring = new ParameterMonitoring(activityScheduler, "XW000002", gfj.Log, new ParameterMonitoringOperation(Para,5));
+                parameterMonitoring = new ParameterMonitoring(activityScheduler, "XW000002", ServiceFactory.Log, new ParameterMonitoringOperation(Para,5));
 
                 // The signal, the response list, error and isCompleted are only written by the
                 // callbacks below. Nothing in this method waits on them.

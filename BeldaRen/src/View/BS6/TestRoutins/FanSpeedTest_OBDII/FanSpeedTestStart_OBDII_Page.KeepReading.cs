@@ -54,7 +54,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 
                 // A new Guid() here is the all-zero Guid, not a fresh one; use Guid.NewGuid() if a
                 // unique id is required.
-                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, gfj.Log, parameterMonitoring
+                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, ServiceFactory.Log, parameterMonitoring
                   , new Guid());
 
                 // Set by both the error and the completion handler, so WaitOne returns exactly
@@ -217,10 +217,10 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                             string[] output = await AddPreCondition(Status_Byte, 0x00, 0x00);
                             await DisplayAlert(output[0], output[1], "Ok");
                             await this.Navigation.PushAsync(new FanSpeed_OBDI_TestResultPage(activityScheduler,
-                                                                                            gfj,
+                                                                                            ServiceFactory,
                                                                                             vdaProduct,
                                                                                             physicalProduct,
-                                                                                            gfk,
+                                                                                            User,
                                                                                             valueModel, Status_Byte));
                         });
                         // Set right after queuing the UI work, so the background task may finish

@@ -145,7 +145,7 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
 
                 var routineDefinition = new RoutineDefinition { RoutineCode = routine.Code, RoutineInput = routine.InputValue, Node = node };
 
-                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, gfj.Log, parameterMonitoring);
+                routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition, ServiceFactory.Log, parameterMonitoring);
 
                 // A manual-reset event is used so WaitOne returns even if completion or error
                 // fires before the wait starts; both paths call Set exactly once.
@@ -196,7 +196,7 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
             {
                 var parameters = new List<Parameter>();
 
-                var parameterReader = new ParameterReader(activityScheduler, "XW000002", gfj.Log, parametersToRead);
+                var parameterReader = new ParameterReader(activityScheduler, "XW000002", ServiceFactory.Log, parametersToRead);
 
                 Exception otherException = null;
                 var autoReset = new AutoResetEvent(false);
