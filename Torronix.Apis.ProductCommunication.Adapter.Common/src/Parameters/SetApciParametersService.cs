@@ -242,32 +242,32 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Parameters
         {
             switch (value)
             {
-                case DomainValues.ScalarValue<sbyte> v0:
-                    return v0.Value;
-                case DomainValues.ScalarValue<byte> v1:
-                    return v1.Value;
-                case DomainValues.ScalarValue<ushort> v2:
-                    return v2.Value;
-                case DomainValues.ScalarValue<ulong> v3:
-                    return v3.Value;
-                case DomainValues.ScalarValue<long> v4:
-                    return v4.Value;
-                case DomainValues.ScalarValue<short> v5:
-                    return v5.Value;
-                case DomainValues.ScalarValue<uint> v6:
-                    return v6.Value;
-                case DomainValues.ScalarValue<int> v7:
-                    return v7.Value;
-                case DomainValues.ScalarValue<double> v8:
-                    return v8.Value;
-                case DomainValues.ScalarValue<float> v9:
-                    return v9.Value;
-                case DomainValues.StringValue v10:
-                    return v10.Value;
-                case DomainValues.BoolValue v11:
-                    return v11.Value;
-                case DomainValues.EnumValue v12:
-                    return v12.Value;
+                case DomainValues.ScalarValue<sbyte> sbyteValue:
+                    return sbyteValue.Value;
+                case DomainValues.ScalarValue<byte> byteValue:
+                    return byteValue.Value;
+                case DomainValues.ScalarValue<ushort> ushortValue:
+                    return ushortValue.Value;
+                case DomainValues.ScalarValue<ulong> ulongValue:
+                    return ulongValue.Value;
+                case DomainValues.ScalarValue<long> longValue:
+                    return longValue.Value;
+                case DomainValues.ScalarValue<short> shortValue:
+                    return shortValue.Value;
+                case DomainValues.ScalarValue<uint> uintValue:
+                    return uintValue.Value;
+                case DomainValues.ScalarValue<int> intValue:
+                    return intValue.Value;
+                case DomainValues.ScalarValue<double> doubleValue:
+                    return doubleValue.Value;
+                case DomainValues.ScalarValue<float> floatValue:
+                    return floatValue.Value;
+                case DomainValues.StringValue stringValue:
+                    return stringValue.Value;
+                case DomainValues.BoolValue boolValue:
+                    return boolValue.Value;
+                case DomainValues.EnumValue enumValue:
+                    return enumValue.Value;
 
                 default:
                     throw new ArgumentException($"Unknown primitive value type {value}");
