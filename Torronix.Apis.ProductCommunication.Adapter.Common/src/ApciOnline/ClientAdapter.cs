@@ -117,8 +117,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.ApciOnline
             }
             // Json.NET writes the byte array as a base64 string inside the envelope.
             var payload = JsonConvert.SerializeObject(new TransferObject(transportMetaData, request.Payload.Bytes));
-            var pingAccessRequest = new PingAccessRequest(RelativePath, payload);
-            return pingAccessRequest;
+            return new PingAccessRequest(RelativePath, payload);
         }
 
         private void HandleExceptions(PingAccessGatewayException exception)

@@ -65,8 +65,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
                 nodeNames.Add(new NodeName(ushort.Parse(nodeFamily), ushort.Parse(nodeType), ushort.Parse(nodePosition)));
             }
 
-            var nodeNameFilter = new NodeNameFilter(nodeNames);
-            return nodeNameFilter;
+            return new NodeNameFilter(nodeNames);
         }
 
         /// <summary>
