@@ -228,8 +228,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
             var progressMerger = new ProgressMerger(this.RequestProgressStatus, CorrelationId, this.Log);
             var subscriptionProxy = new SubscriptionProxy(activityAgent);
             // Progress is merged before results are passed to the activity agent.
-            var compositeMerger = new CompositeMerger(new List<ISubscriptionProxy> { progressMerger, subscriptionProxy });
-            return compositeMerger;
+            return new CompositeMerger(new List<ISubscriptionProxy> { progressMerger, subscriptionProxy });
         }
     }
 }

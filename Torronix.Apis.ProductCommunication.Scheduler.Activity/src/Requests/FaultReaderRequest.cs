@@ -113,8 +113,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Activity.Requests
             // Unlike the clearance request, no log is passed to the progress merger here.
             var progressMerger = new ProgressMerger(this.RequestProgressStatus, CorrelationId);
             var subscriptionProxy = new SubscriptionProxy(activityAgent);
-            var compositeMerger = new CompositeMerger(new List<ISubscriptionProxy> { progressMerger, subscriptionProxy });
-            return compositeMerger;
+            return new CompositeMerger(new List<ISubscriptionProxy> { progressMerger, subscriptionProxy });
         }
     }
 }
