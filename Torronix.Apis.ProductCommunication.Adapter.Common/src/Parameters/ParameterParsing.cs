@@ -61,7 +61,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
 			{
 				foreach (var group in tea2PlusParameter.DiagnosticObjectGroups)
 				{
-					result.Add((string)group.Id);
+					result.Add(group.Id);
 				}
 			}
 

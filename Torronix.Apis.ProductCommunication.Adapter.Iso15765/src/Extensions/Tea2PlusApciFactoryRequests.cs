@@ -576,7 +576,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765.Extensions
                     UpdateApciTransferableParameters(apciParametersToChange.ToList(), parameters[node]);
                 // Matches the updated node by NodeId equality, not by reference. A node with no
                 // match is skipped, so its parameters are never sent.
-                var updatedNode = updatedNodes.FirstOrDefault(n => ((NodeId)n.NodeId).Equals((NodeId)node.NodeId));
+                var updatedNode = updatedNodes.FirstOrDefault(n => n.NodeId.Equals(node.NodeId));
                 if (updatedNode is { })
                 {
                     var nodeNameId = node.NodeId as NodeNameId;
