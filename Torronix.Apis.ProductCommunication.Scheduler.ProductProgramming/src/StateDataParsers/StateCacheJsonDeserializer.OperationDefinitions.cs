@@ -39,8 +39,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.StateD
                     break;
                 case OperationName.Preload:
                     operation = new PreloadOperationDefinition(nodes);
-                    var cd = operation as PreloadOperationDefinition;
-                    cd.IsPreloaded = operationDefinition.isPreloaded;
+                    var preloadOperation = operation as PreloadOperationDefinition;
+                    preloadOperation.IsPreloaded = operationDefinition.isPreloaded;
                     break;
                 case OperationName.Recovery:
                     operation = new RecoveryOperationDefinition(nodes);

@@ -17,10 +17,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.StateD
         {
             var submittedPackages = new List<NodeProgrammingPackage>();
             
-            dynamic listIgnition1SwPkgs = softwarePackages;
             // Each element is indexed by key at runtime, so a missing key reads as null rather
             // than throwing, while a missing "node" fails inside parsing.
-            foreach (var p in listIgnition1SwPkgs)
+            foreach (var p in softwarePackages)
             {
                 if (p["softwarePackageReferences"] != null)
                 {
@@ -53,8 +52,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.StateD
         public List<Node> GetNodes(dynamic jsonResponseObject)
         {
             var nodes = new List<Node>();
-            dynamic jsonResponseObjectArray = jsonResponseObject;
-            foreach (var elm in jsonResponseObjectArray)
+            foreach (var elm in jsonResponseObject)
             {
                 nodes.Add(NodeParser.ParseJsonToNode(elm));
             }
