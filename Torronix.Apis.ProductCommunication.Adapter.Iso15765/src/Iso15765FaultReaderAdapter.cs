@@ -172,7 +172,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
         /// </summary>
         private List<Fault> GetFaultResults(IEnumerable<IFault> faults)
         {
-            var tmp = new List<Fault>();
+            var faultResults = new List<Fault>();
             foreach (var fault in faults)
             {
                 // The cast assumes every fault from this request is a Tea2PlusFault; any other
@@ -185,7 +185,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                 {
                     // If the node identifier is not a NodeNameId, family, type and position are
                     // all passed as null.
-                    var x = new Fault(new NodeNameId((matchingNode.NodeId as NodeNameId)?.Family,
+                    var faultResult = new Fault(new NodeNameId((matchingNode.NodeId as NodeNameId)?.Family,
                             (matchingNode.NodeId as NodeNameId)?.Type, (matchingNode.NodeId as NodeNameId)?.Position),
                         new Tea2PlusFaultIdentifier(
                             apciPlusFault.Dtc.HighByte,
@@ -194,11 +194,11 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Iso15765
                             apciPlusFault.Doid),
                         new Tea2PlusFaultStatus((Tea2PlusStatusByte)(byte)apciPlusFault.DtcStatusByte),
                         GetExtendedData(apciPlusFault));
-                    tmp.Add(x);
+                    faultResults.Add(faultResult);
                 }
             }
-            log.Debug($"Read node: [{string.Join(", ", tmp.Select(x => x.ToString()))}]"); 
-            return tmp;
+            log.Debug($"Read node: [{string.Join(", ", faultResults.Select(x => x.ToString()))}]"); 
+            return faultResults;
         }
 
         /// <summary>
