@@ -129,10 +129,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587
 
                         // SetEcuNormalModeResults is read without a null check, so a completion
                         // with no error and no results would throw inside this handler.
-                        var r = new J1587SetECUInNormalModeResponse(x.EventArgs.SetEcuNormalModeResults.LoginStatusUnknown);
+                        var response = new J1587SetECUInNormalModeResponse(x.EventArgs.SetEcuNormalModeResults.LoginStatusUnknown);
 
                         // Exactly one response is sent, then the stream completes.
-                        this.OnNext(r);
+                        this.OnNext(response);
                         this.OnCompleted();
                         this.subscriptions.Clear();
                     },

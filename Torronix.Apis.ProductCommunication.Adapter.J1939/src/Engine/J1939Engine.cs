@@ -137,8 +137,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
 
                         try
                         {
-                            var r = AttemptToRequestPgn(dAddress, sAddress, pgn, priority, timeout, acknowledge);
-                            result.AddRange(r);
+                            var responses = AttemptToRequestPgn(dAddress, sAddress, pgn, priority, timeout, acknowledge);
+                            result.AddRange(responses);
                         }
                         catch (Rp1210Exception rx)
                         {
@@ -321,13 +321,13 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
                 return Array.Empty<byte>();
             }
 
-            var r = new byte[len];
-            Array.Copy(result, r, len);
+            var message = new byte[len];
+            Array.Copy(result, message, len);
 
-            log.Trace(string.Format("Result:'{0}'. Length:'{1}'.", BitConverter.ToString(r), len));
+            log.Trace(string.Format("Result:'{0}'. Length:'{1}'.", BitConverter.ToString(message), len));
             log.Trace("Leaving");
 
-            return r;
+            return message;
         }
 
         private void SendMessage(byte[] msg, bool block)
@@ -453,8 +453,8 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
                     for (var i = 1; i <= 8; i++)
                     {
 
-                        var a = random.Next(0, 100);
-                        cmdMsg[i] = System.Convert.ToByte(a);
+                        var randomValue = random.Next(0, 100);
+                        cmdMsg[i] = System.Convert.ToByte(randomValue);
                     }
 
                     cmdMsg[9] = 0;
