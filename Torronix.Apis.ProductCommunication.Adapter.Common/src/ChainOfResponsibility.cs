@@ -32,7 +32,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
             paramT2 = param2;
             functionToExecute = function ?? throw new ArgumentNullException(nameof(function));
             this.stopChainOnSuccessfulExecution = stopChainOnSuccessfulExecution;
-            paramTxpProvidedAtCreationTime = true;
+            parametersProvidedAtCreationTime = true;
             Root = this;
         }
 
@@ -54,7 +54,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
 
         public ChainOfResponsibility<T1, T2> Root { get; private set; }
 
-        private bool paramTxpProvidedAtCreationTime;
+        private bool parametersProvidedAtCreationTime;
 
         public void Execute()
         {
@@ -65,7 +65,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
             }
             // Links created with fixed parameters call the next link without arguments, so each
             // keeps its own creation-time values.
-            if (paramTxpProvidedAtCreationTime)
+            if (parametersProvidedAtCreationTime)
             {
                 chainOfResponsibilityNext?.Execute();
             }
@@ -81,7 +81,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common
         {
             this.paramT1 = paramT1;
             this.paramT2 = paramT2;
-            paramTxpProvidedAtCreationTime = false;
+            parametersProvidedAtCreationTime = false;
             Execute();
         }
     }
