@@ -42,7 +42,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
         /// Requesting any of these PGNs makes the engine claim a bus address first, once per engine
         /// instance.
         /// </summary>
-        private static readonly int[] FaultRequestPgns = { 0x9E00, 0xFECA, 0xFECB, 0xFECF, 0xFED4, 0xFDB5, 0xFDB8, 0xFD82, 0xFD80 };
+        private static readonly int[] FaultRequestPgns = { J1939Definitions.PgnDm29, J1939Definitions.PgnDm1, J1939Definitions.PgnDm2, J1939Definitions.PgnDm6, J1939Definitions.PgnDm12, J1939Definitions.PgnDm23, J1939Definitions.PgnDm26, J1939Definitions.PgnDm27, J1939Definitions.PgnDm28 };
 
         #endregion
 
@@ -114,7 +114,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939.Engine
                     // These two PGNs, or an explicit acknowledge request, also need the
                     // acknowledgement PGN let through, filtered on the destination address since
                     // the acknowledgement comes from it.
-                    if (pgn == 0xFED3 || pgn == 0xFECC || acknowledge)
+                    if (pgn == J1939Definitions.PgnDm11 || pgn == J1939Definitions.PgnDm3 || acknowledge)
                     {
                         log.Trace(string.Format("Adding PGN_ACK filter for address:'{0}' PGN:'{1}'.", dAddress, pgn));
                         AddFilter((int)J1939Pids.ACK, dAddress, priority);
