@@ -40,15 +40,15 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.StateD
                 var operationNo = op.opNo.ToString();
                 var operationDescription = op.opDesc.ToString();
 
-                var nodeIdJson = new List<NodeId>();
+                var nodeIds = new List<NodeId>();
                 // Each node id goes through NodeParser.ParseNodeId, and its result is added as
                 // returned, so duplicates and order are preserved.
                 foreach (var nodeId in op.nodeIds)
-                    nodeIdJson.Add(NodeParser.ParseNodeId(nodeId));
+                    nodeIds.Add(NodeParser.ParseNodeId(nodeId));
 
                 campaignOperations.Add(new CampaignOperation
                 {
-                    NodeIds = nodeIdJson,
+                    NodeIds = nodeIds,
                     KitNo = kitNo,
                     OperationNo = operationNo,
                     OperationDescription = operationDescription
