@@ -56,13 +56,13 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
             if (!(response is ParameterReaderNodeResponseBase nodeResponse) || nodeResponse.ParameterResults == null)
                 return;
 
-            var recivedTransferableParameters = nodeResponse.ParameterResults;
+            var receivedTransferableParameters = nodeResponse.ParameterResults;
 
             // Merge by parameter code, so a repeated response for the same node adds only codes
             // not yet stored. The first value seen for a code is kept.
             if (stateContext.StateData.TransferableParameters.ContainsKey(nodeResponse.Node))
             {
-                foreach (var parameter in recivedTransferableParameters)
+                foreach (var parameter in receivedTransferableParameters)
                 {
                     if (!stateContext.StateData.TransferableParameters[nodeResponse.Node].Any(p =>
                         p.ParameterCode == parameter.ParameterCode))
@@ -75,9 +75,9 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
             {
                 // The received parameters are copied with ToList, so later merges add to this
                 // stored list, not to the response.
-                stateContext.StateData.TransferableParameters.Add(nodeResponse.Node, recivedTransferableParameters.ToList());
+                stateContext.StateData.TransferableParameters.Add(nodeResponse.Node, receivedTransferableParameters.ToList());
             }
-            stateContext.Log.Trace($"Received parameter(s) in {Name}: [{String.Join(",", recivedTransferableParameters.Select(x => x.ParameterCode))}]");
+            stateContext.Log.Trace($"Received parameter(s) in {Name}: [{String.Join(",", receivedTransferableParameters.Select(x => x.ParameterCode))}]");
         }
 
         protected override void ErrorResponseAction(IObserver<IResponse> observer, ErrorResponse response)
