@@ -33,7 +33,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
         {
             // A null list is rejected here even though the shorter constructor defaults
             // parameterCodes to null, so that overload needs explicit codes to succeed.
-            var tParameterCodes = parameterCodes ?? throw new ArgumentNullException(nameof(parameterCodes));
+            var checkedParameterCodes = parameterCodes ?? throw new ArgumentNullException(nameof(parameterCodes));
 
             // ReSharper disable once JoinDeclarationAndInitializer
             ParameterReaderPropertyMetadata propMetadata;
@@ -44,7 +44,7 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
             propMetadata = new ParameterReaderPropertyMetadata(paramProperties);
             // A null nodeFilter is passed on unchanged; how it limits the nodes is decided by the
             // request.
-            request = new ParameterReaderRequest(propMetadata, partnerId, tParameterCodes, id, log, nodeFilter);
+            request = new ParameterReaderRequest(propMetadata, partnerId, checkedParameterCodes, id, log, nodeFilter);
         }
 
         /// <summary>
