@@ -102,8 +102,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming
         {
             try
             {
-                using (StreamReader stream = new StreamReader(s))
-                using (JsonTextReader jsonTextReader = new JsonTextReader(stream))
+                using (StreamReader streamReader = new StreamReader(s))
+                using (JsonTextReader jsonTextReader = new JsonTextReader(streamReader))
                 {
                     var serializer = new JsonSerializer();
                     return serializer.Deserialize(jsonTextReader);

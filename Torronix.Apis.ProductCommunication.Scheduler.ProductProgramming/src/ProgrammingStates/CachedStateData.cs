@@ -75,24 +75,24 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.ProductProgramming.Progra
         public CachedStateData FromJsonObject(dynamic jobj)
         {
             CachedStateData result = new CachedStateData();
-            var deserial = new StateCacheJsonDeserializer();
+            var deserializer = new StateCacheJsonDeserializer();
             // Parsing ignores case. It throws if the value does not name a ProgrammingFlowState
             // member, so renaming an enum member breaks entries already in the cache.
             result.LastState = (ProgrammingFlowState)Enum.Parse(typeof(ProgrammingFlowState), jobj.lastState.ToString(), true);
             result.CurrentState = (ProgrammingFlowState)Enum.Parse(typeof(ProgrammingFlowState), jobj.currentState.ToString(), true);
             result.PartnerId = jobj.partnerId;
-            result.Nodes = deserial.GetNodes(jobj.nodes);
-            result.OrderSoftwareData = deserial.GetOrderSoftware(jobj.orderSoftwareData);
+            result.Nodes = deserializer.GetNodes(jobj.nodes);
+            result.OrderSoftwareData = deserializer.GetOrderSoftware(jobj.orderSoftwareData);
             // The dynamic value is converted to bool at runtime, and this throws if the key is
             // missing or holds a value that cannot convert.
             result.ProgrammingStatus = jobj.programmingStatus;
-            result.ProgrammingErrorReports = deserial.GetProgrammingErrorReport(jobj.programmingErrorReports);
-            result.TransferableParameters = deserial.GetTransferableParameters(jobj.transferableParameters);
-            result.UnpackagedParameters = deserial.GetParameters(jobj.unpackagedParameters);
-            result.SuccessfullyProgrammedNodes = deserial.GetNodeIds(jobj.succesfullProgrammedNodes);
-            result.ValidationFailedProgrammedNodes = deserial.GetNodeIds(jobj.validationFailedProgrammedNodes);
-            result.OperationDefinitions = deserial.GetOperationDefinition(jobj.operationDefinition);
-            result.ProductIdentifier = deserial.GetProductIdentifier(jobj.productIdentifier);
+            result.ProgrammingErrorReports = deserializer.GetProgrammingErrorReport(jobj.programmingErrorReports);
+            result.TransferableParameters = deserializer.GetTransferableParameters(jobj.transferableParameters);
+            result.UnpackagedParameters = deserializer.GetParameters(jobj.unpackagedParameters);
+            result.SuccessfullyProgrammedNodes = deserializer.GetNodeIds(jobj.succesfullProgrammedNodes);
+            result.ValidationFailedProgrammedNodes = deserializer.GetNodeIds(jobj.validationFailedProgrammedNodes);
+            result.OperationDefinitions = deserializer.GetOperationDefinition(jobj.operationDefinition);
+            result.ProductIdentifier = deserializer.GetProductIdentifier(jobj.productIdentifier);
 
             return result;
         }
