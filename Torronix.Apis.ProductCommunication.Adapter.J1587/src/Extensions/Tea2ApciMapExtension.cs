@@ -65,9 +65,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
         {
             // This chain only copies the brand; it is the one returned unless the flag test below
             // passes.
-            var chainOfResponsibility2 = new ChainOfResponsibility<ITea2Node, Node>(SetBaseParams, false);
+            var brandOnlyChain = new ChainOfResponsibility<ITea2Node, Node>(SetBaseParams, false);
 
-            var ChainOfResponsibility = new ChainOfResponsibility<ITea2Node, Node>(
+            var componentChain = new ChainOfResponsibility<ITea2Node, Node>(
                 (tea2Node, j1587NodeResult) =>
                 {
                     if (! SetBaseParams(tea2Node, j1587NodeResult))
@@ -112,9 +112,9 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1587.Extensions
             // Flags.
             if (( nodeProperties.Flags & Tea2.NodeProperties.NoProperties ) == Tea2.NodeProperties.NoProperties )
             {
-                return ChainOfResponsibility;
+                return componentChain;
             }
-            return chainOfResponsibility2.Root;
+            return brandOnlyChain.Root;
         }
 
         /// <summary>
