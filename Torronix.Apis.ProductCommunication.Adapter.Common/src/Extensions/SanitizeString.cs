@@ -30,21 +30,21 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.Extensions
                 return null;
             }
 
-            var tmpStr = new StringBuilder();
+            var sanitized = new StringBuilder();
             {
-                foreach (var t in inString)
+                foreach (var character in inString)
                 {
                     // Keeps tab, line feed, carriage return and codes 32 to 252; other control
                     // characters and all characters from 253 upward, including non-Latin text, are
                     // dropped.
-                    if ((t < 253 && t > 31) || t == 9 || t == 10 || t == 13)
+                    if ((character < 253 && character > 31) || character == 9 || character == 10 || character == 13)
                     {
-                        tmpStr.Append(t);
+                        sanitized.Append(character);
                     }
                 }
             }
 
-            return tmpStr.ToString();
+            return sanitized.ToString();
         }
 
 
