@@ -205,14 +205,14 @@ namespace BeldaRen.View.BS6.TestRoutins
                 }
             });
         }
-        public void AddData(int st, int s, int p,string identi)
+        public void AddData(int status, int state, int progress,string identifier)
         {
             // Called from the worker-thread observer. Each call adds one row to listn and rebinds
             // the list on the UI thread. Rows pile up across runs because listn is never cleared.
             Device.BeginInvokeOnMainThread(() =>
             {
                 list.ItemsSource = null;
-                listn.Add("R S = " + st.ToString() + "  S = " + s.ToString() + "  P = " + p.ToString()+"Ide ="+ identi);
+                listn.Add("R S = " + status.ToString() + "  S = " + state.ToString() + "  P = " + progress.ToString()+"Ide ="+ identifier);
                 list.ItemsSource = listn;
             });
         }

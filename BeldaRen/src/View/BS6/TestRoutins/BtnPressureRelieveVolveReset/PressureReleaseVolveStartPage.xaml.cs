@@ -228,7 +228,7 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
                 }
             });
         }
-        public void AddPreCondition(int st, int s, int p)
+        public void AddPreCondition(int status, int state, int progress)
         {
             // Responses come in on a pool thread. Dialogs and the Working flag must be touched on
             // the main thread, so the whole check is marshalled there.
@@ -237,7 +237,7 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
                  // Status codes 8, 10, 15, 14 and 19 are the only ones that stop the routine. Each
                  // of them shows its own message and clears Working. Any other RoutineStatus value
                  // passes through with no effect, and so do the State and Progress arguments.
-                 if (st == 8)
+                 if (status == 8)
                  {
                      DisplayAlert("Error", "Vehicle moving", "Ok");
                      routineExecutor?.Stop();
@@ -245,25 +245,25 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
 
 
                  }
-                 else if (st == 10)
+                 else if (status == 10)
                  {
                      DisplayAlert("Error", "Stop the engine", "Ok");
                      routineExecutor?.Stop();
                      Working = false;
                  }
-                 else if (st == 15)
+                 else if (status == 15)
                  {
                      DisplayAlert("Error", "Parking Break in off condition", "Ok");
                      routineExecutor?.Stop();
                      Working = false;
                  }
-                 else if (st == 14)
+                 else if (status == 14)
                  {
                      DisplayAlert("Error", "Release the accelerator pedal", "Ok");
                      routineExecutor?.Stop();
                      Working = false;
                  }
-                 else if (st == 19)
+                 else if (status == 19)
                  {
                      DisplayAlert("Alert", "Turn the key to ON position", "Ok");
                      routineExecutor?.Stop();

@@ -451,7 +451,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
         }
 
         //Identify error and give alert
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
 
 
@@ -461,18 +461,18 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 
                             // A status code of 0 counts as success only on completion. During a
                             // run the same code raises no alert.
-                            if (st == 0 && WitchType == "OnComplete")
+                            if (status == 0 && eventType == "OnComplete")
                             {
                                 DisplayAlert("Alert", "Test Completed successfully.", "Ok");
 
                             }
-                            else if (st == 1)
+                            else if (status == 1)
                             {
                                 DisplayAlert("Alert", "Test Stopped.", "Ok");
 
 
                             }
-                            else if (st == 8)
+                            else if (status == 8)
                             {
                                 // Codes 8, 10, 14 and 15 are unmet preconditions. For each one the
                                 // routine is stopped after the alert is queued. Codes 1 and 45
@@ -483,7 +483,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 
 
                             }
-                            else if (st == 10)
+                            else if (status == 10)
                             {
                                 DisplayAlert("Error", "Stop the engine", "Ok");
                                 routineExecutor?.Stop();
@@ -493,7 +493,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 
                             }
 
-                            else if (st == 15)
+                            else if (status == 15)
                             {
                                 DisplayAlert("Error", "Parking Break in off condition", "Ok");
                                 routineExecutor?.Stop();
@@ -501,7 +501,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 
 
                             }
-                            else if (st == 14)
+                            else if (status == 14)
                             {
                                 DisplayAlert("Error", "Release the accelerator pedal", "Ok");
                                 routineExecutor?.Stop();
@@ -509,7 +509,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionAndJacobBrake
 
 
                             }
-                            else if (st == 45)
+                            else if (status == 45)
                             {
 
                                 DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again \n 2.Look for reason that will negatively affect normal warming of the system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");

@@ -27,75 +27,75 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
     using Node = Torronix.Apis.Domain.Products.Node;
     public partial class CylinderBalancingResult : BasePage
     {
-        public void AddPreCondition(int st, int s, int p)
+        public void AddPreCondition(int status, int state, int progress)
         {
             {
                 // Alerts are shown on the main thread because this may be called from the
-                // routine's background callbacks. Only st is read; s and p are ignored, and a code
-                // not listed here shows nothing.
+                // routine's background callbacks. Only status is read; state and progress are ignored,
+                // and a code not listed here shows nothing.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    if (st == 8)
+                    if (status == 8)
                     {
                         DisplayAlert("Alert", "Vehicle moving", "Ok");
                     }
-                    else if (st == 10)
+                    else if (status == 10)
                     {
                         DisplayAlert("Alert", "Stop the engine", "Ok");
                     }
-                    else if (st == 11)
+                    else if (status == 11)
                     {
                         DisplayAlert("Alert", "Check battery condition", "Ok");
                     }
-                    else if (st == 13)
+                    else if (status == 13)
                     {
                         DisplayAlert("Alert", "Await coolant temp increase", "Ok");
                     }
-                    else if (st == 15)
+                    else if (status == 15)
                     {
                         DisplayAlert("Alert", "Apply park brake", "Ok");
                     }
-                    else if (st == 16)
+                    else if (status == 16)
                     {
                         DisplayAlert("Alert", "Charge battery Check battery condition", "Ok");
                     }
-                    else if (st == 17)
+                    else if (status == 17)
                     {
                         DisplayAlert("Alert", "Turn off PTO", "Ok");
                     }
-                    else if (st == 18)
+                    else if (status == 18)
                     {
                         DisplayAlert("Alert", "Apply neutral Gear Fault search transmission system", "Ok");
                     }
-                    else if (st == 19)
+                    else if (status == 19)
                     {
                         DisplayAlert("Alert", "Turn the key to ON position", "Ok");
                     }
-                    else if (st == 21)
+                    else if (status == 21)
                     {
                         DisplayAlert("Alert", "Use other tests to failure search system", "Ok");
                     }
-                    else if (st == 25)
+                    else if (status == 25)
                     {
                         DisplayAlert("Alert", "Failure search battery voltage signal", "Ok");
                     }
-                    else if (st == 26)
+                    else if (status == 26)
                     {
                         DisplayAlert("Alert", "Await completion or stop the following related routine control", "Ok");
                     }
-                    else if (st == 39)
+                    else if (status == 39)
                     {
                         DisplayAlert("Alert", "Crank again in a longer sequence. Failure search hardware, look for error codes on cam and crank sensors", "Ok");
                     }
-                    else if (st == 41)
+                    else if (status == 41)
                     {
                         DisplayAlert("Alert", "Crank again in longer sequence", "Ok");
                     }
-                    else if (st == 43)
+                    else if (status == 43)
                     {
                         DisplayAlert("Alert", "Failure search hardware,look for error codes", "Ok");
                     }
-                    else if (st == 44)
+                    else if (status == 44)
                     {
                         DisplayAlert("Alert", "Crank again in a longer sequence", "Ok");
                     }

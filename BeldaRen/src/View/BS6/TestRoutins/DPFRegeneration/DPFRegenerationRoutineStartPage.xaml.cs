@@ -302,16 +302,16 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
         /// <summary>
         /// Maps a routine status code to an operator instruction. Any non-zero status ends the busy
         /// state and lets the technician record OK or Not OK. Status 0 shows a message only when
-        /// WitchType is "OnComplete", and codes without a branch show nothing. Only st is read
+        /// eventType is "OnComplete", and codes without a branch show nothing. Only status is read
         /// here.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
                 // A non-zero status means the routine has stopped or needs operator action, so the
                 // result can now be recorded.
-                if (st != 0)
+                if (status != 0)
                 {
                     Working = false;
                     btnOk.IsEnabled = true;
@@ -320,137 +320,137 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
 
                 // "OnPreCondition" updates with status 0 show nothing, so the routine keeps
                 // running without a prompt.
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
                     await DisplayAlert("Alert", "Test Completed successfully \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok"); 
                 }
-                else if (st == 1)
+                else if (status == 1)
                 {
                     await DisplayAlert("Alert", "Test Stopped \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
                     await DisplayAlert("Alert", "Vehicle moving \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 9)
+                else if (status == 9)
                 {
                     await DisplayAlert("Alert", "Start the engine \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
                     await DisplayAlert("Alert", "Stop the engine \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 11)
+                else if (status == 11)
                 {
                     await DisplayAlert("Alert", "Check battery condition \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
                 // This starts a second if-chain, which is evaluated after the first one. The codes
                 // in the two chains do not overlap, so at most one alert is shown per call.
-                if (st == 13)
+                if (status == 13)
                 {
                     await DisplayAlert("Alert", "Await coolant temp increase \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
                     await DisplayAlert("Alert", "Release the accelerator pedal. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     await DisplayAlert("Alert", "Apply park brake \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 16)
+                else if (status == 16)
                 {
                     await DisplayAlert("Alert", "Charge battery Check battery condition \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 17)
+                else if (status == 17)
                 {
                     await DisplayAlert("Alert", "Turn off PTO \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 18)
+                else if (status == 18)
                 {
                     await DisplayAlert("Alert", "Apply neutral Gear Fault search transmission system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 19)
+                else if (status == 19)
                 {
                     await DisplayAlert("Alert", "Turn the key to ON position \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 21)
+                else if (status == 21)
                 {
                     await DisplayAlert("Alert", "Use other tests to failure search system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 25)
+                else if (status == 25)
                 {
                     await DisplayAlert("Alert", "Failure search battery voltage signal \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 26)
+                else if (status == 26)
                 {
                     await DisplayAlert("Alert", "Await completion or stop the following related routine control \n a.R1AF9 - SCR NOx conversion monitor \n b.XXXX - Fan tests \n c.XXXX - Urea Dosing test \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 37)
+                else if (status == 37)
                 {
                     await DisplayAlert("Alert", "Failure search hardware,look for error codes \n - Exhaust mass flow sensor quality \n - Ambient air temperature sensor quality \n - etc \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 38)
+                else if (status == 38)
                 {
                     await DisplayAlert("Alert", "Fault trace hardware and look for error codes in the ACM and ECM. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 39)
+                else if (status == 39)
                 {
                     await DisplayAlert("Alert", "Fault trace hardware and look for error codes in the ECM. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 40)
+                else if (status == 40)
                 {
                     await DisplayAlert("Alert", "Perform a DPF regeneration. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 41)
+                else if (status == 41)
                 {
                     await DisplayAlert("Alert", "Donot disengage the clutch. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 42)
+                else if (status == 42)
                 {
                     await DisplayAlert("Alert", "Start regeneration where warmer condition or await for warmer condition. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 43)
+                else if (status == 43)
                 {
                     await DisplayAlert("Alert", "Check engine related component \n - EGR valve disabled(active fault codes) \n - EGR valve limited(system not warm) \n - Low Coolant Level \n - VGT disabled(active fault codes) \n - active fault codes on boost pressure \n 2. Check EATS system related components \n - Temp sensor for engine exhaust \n -Temp sensor after HC heating system \n - Temp sensor after DPF \n - Active OBD codes on regeneration temperature. \n - Active OBD codes on HC injection fuel pressure \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 44)
+                else if (status == 44)
                 {
                     await DisplayAlert("Alert", "Wait a while before trying again if an earlier regenration was just ended \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
                     await DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again \n 2.Look for reason that will negatively affect normal warming of the system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 46)
+                else if (status == 46)
                 {
                     await DisplayAlert("Alert", "Leave test cell mode. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 47)
+                else if (status == 47)
                 {
                     await DisplayAlert("Alert", "Replace DPF filter \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 48)
+                else if (status == 48)
                 {
                     await DisplayAlert("Alert", "Put axle at high level \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 49)
+                else if (status == 49)
                 {
                     await DisplayAlert("Alert", "Check fuel quality sensor \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 50)
+                else if (status == 50)
                 {
                     await DisplayAlert("Alert", "Check engine cooling system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 51)
+                else if (status == 51)
                 {
                     await DisplayAlert("Alert", "Check ambient air temp,temperature sensor value and maximum allowed ambient air temp threshold for performing regeneration Move vehicle to a cooler area or await cooler condition. If ambient air temp sensor value is unreasonable,check sensor for faults \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 52)
+                else if (status == 52)
                 {
                     await DisplayAlert("Alert", "Await De-ice mode end \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }
-                else if (st == 126)
+                else if (status == 126)
                 {
                     await DisplayAlert("Alert", "Test was completed okay but errors were detected. \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }

@@ -391,13 +391,13 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
         /// Maps a routine status code to a single operator alert. Codes without a case show
         /// nothing.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p)
+        public void AddPreCondition(int status, int state, int progress)
         {
             // DisplayAlert must run on the main thread, and this method is called from the routine
             // observable.
             Device.BeginInvokeOnMainThread(() =>
             {
-                switch (st)
+                switch (status)
                 {
                     case 8:
                         DisplayAlert("Alert", "Vehicle moving", "Ok");

@@ -84,145 +84,145 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
         /// built page. Several codes share the same text: 1, 50, 51, 52 and 126 all read "Test
         /// Stopped", and 45, 48 and 49 ask for a restart.
         /// </summary>
-        public void AddPreCondition(int st)
+        public void AddPreCondition(int status)
         {
             // The label is set on the UI thread, so this method can be called from outside the
             // constructor on a non-UI thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (st == 0)
+                if (status == 0)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nTest Completed successfully", st);
+                    txtStatus.Text = string.Format("Status = {0} \nTest Completed successfully", status);
                 }
-                else if (st == 1)
+                else if (status == 1)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", st);
+                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", status);
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nVehicle moving", st);
+                    txtStatus.Text = string.Format("Status = {0} \nVehicle moving", status);
                 }
-                else if (st == 9)
+                else if (status == 9)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nStart the engine", st);
+                    txtStatus.Text = string.Format("Status = {0} \nStart the engine", status);
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nStop the engine", st);
+                    txtStatus.Text = string.Format("Status = {0} \nStop the engine", status);
                 }
-                else if (st == 11)
+                else if (status == 11)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nCheck battery condition", st);
+                    txtStatus.Text = string.Format("Status = {0} \nCheck battery condition", status);
                 }
-                else if (st == 13)
+                else if (status == 13)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nAwait coolant temp increase", st);
+                    txtStatus.Text = string.Format("Status = {0} \nAwait coolant temp increase", status);
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nRelease the accelerator pedal", st);
+                    txtStatus.Text = string.Format("Status = {0} \nRelease the accelerator pedal", status);
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nApply park brake", st);
+                    txtStatus.Text = string.Format("Status = {0} \nApply park brake", status);
                 }
-                else if (st == 16)
+                else if (status == 16)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nCharge battery Check battery condition", st);
+                    txtStatus.Text = string.Format("Status = {0} \nCharge battery Check battery condition", status);
                 }
-                else if (st == 17)
+                else if (status == 17)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nTurn off PTO", st);
+                    txtStatus.Text = string.Format("Status = {0} \nTurn off PTO", status);
                 }
-                else if (st == 18)
+                else if (status == 18)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nApply neutral Gear Fault search transmission system", st);
+                    txtStatus.Text = string.Format("Status = {0} \nApply neutral Gear Fault search transmission system", status);
                 }
-                else if (st == 19)
+                else if (status == 19)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nUse other tests to failure search system", st);
+                    txtStatus.Text = string.Format("Status = {0} \nUse other tests to failure search system", status);
                 }
-                else if (st == 21)
+                else if (status == 21)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nUse other tests to failure search system", st);
+                    txtStatus.Text = string.Format("Status = {0} \nUse other tests to failure search system", status);
                 }
-                else if (st == 25)
+                else if (status == 25)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nFailure search battery voltage signal", st);
+                    txtStatus.Text = string.Format("Status = {0} \nFailure search battery voltage signal", status);
                 }
-                else if (st == 26)
+                else if (status == 26)
                 {
                     txtStatus.Text = string.Format("Status = {0} \nAwait completion or stop the following related routine control" +
-                        " \n a. R1AEL - Eats Cleaning \n b. b. XXXX - Injector cut-out \n c. c. Urea dosing test \n And more", st);
+                        " \n a. R1AEL - Eats Cleaning \n b. b. XXXX - Injector cut-out \n c. c. Urea dosing test \n And more", status);
                 }
-                else if (st == 37)
+                else if (status == 37)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nFill up urea", st);
+                    txtStatus.Text = string.Format("Status = {0} \nFill up urea", status);
                 }
-                else if (st == 38)
+                else if (status == 38)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nFault trace hardware and look for error codes in the ACM and ECM.", st);
+                    txtStatus.Text = string.Format("Status = {0} \nFault trace hardware and look for error codes in the ACM and ECM.", status);
                 }
-                else if (st == 39)
+                else if (status == 39)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nFault trace hardware and look for error codes in the ECM.", st);
+                    txtStatus.Text = string.Format("Status = {0} \nFault trace hardware and look for error codes in the ECM.", status);
                 }
-                else if (st == 40)
+                else if (status == 40)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nPerform a DPF regeneration", st);
+                    txtStatus.Text = string.Format("Status = {0} \nPerform a DPF regeneration", status);
                 }
-                else if (st == 41)
+                else if (status == 41)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nReplace inlet NOx sensor.", st);
+                    txtStatus.Text = string.Format("Status = {0} \nReplace inlet NOx sensor.", status);
                 }
-                else if (st == 42)
+                else if (status == 42)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nReplace outlet NOx sensor.", st);
+                    txtStatus.Text = string.Format("Status = {0} \nReplace outlet NOx sensor.", status);
                 }
-                else if (st == 43)
+                else if (status == 43)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nDo not turn off engine Cool down the SCR by increasing the engine speed, by pressing the accelerator pedal", st);
+                    txtStatus.Text = string.Format("Status = {0} \nDo not turn off engine Cool down the SCR by increasing the engine speed, by pressing the accelerator pedal", status);
                 }
-                else if (st == 44)
+                else if (status == 44)
                 {
                     txtStatus.Text = string.Format("Status = {0} \nCheck for SCR temperature sensor faults. \n Check for AHI DTCs(Diagnostic trouble codes \n Check for EPG DTCs" +
-                        " \n Check for EGR DTCs \n Check for VGT DTC \n Check for ITV DTCs", st);
+                        " \n Check for EGR DTCs \n Check for VGT DTC \n Check for ITV DTCs", status);
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nRestart the test.", st);
+                    txtStatus.Text = string.Format("Status = {0} \nRestart the test.", status);
                 }
-                else if (st == 46)
+                else if (status == 46)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nReplace Inlet NOx sensor", st);
+                    txtStatus.Text = string.Format("Status = {0} \nReplace Inlet NOx sensor", status);
                 }
-                else if (st == 47)
+                else if (status == 47)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nReplace outlet NOx sensor.", st);
+                    txtStatus.Text = string.Format("Status = {0} \nReplace outlet NOx sensor.", status);
                 }
-                else if (st == 126)
+                else if (status == 126)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", st);
+                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", status);
                 }
-                else if (st == 48)
+                else if (status == 48)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nRestart the test", st);
+                    txtStatus.Text = string.Format("Status = {0} \nRestart the test", status);
                 }
-                else if (st == 49)
+                else if (status == 49)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nRestart the test", st);
+                    txtStatus.Text = string.Format("Status = {0} \nRestart the test", status);
                 }
-                else if (st == 50)
+                else if (status == 50)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", st);
+                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", status);
                 }
-                else if (st == 51)
+                else if (status == 51)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", st);
+                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", status);
                 }
-                else if (st == 52)
+                else if (status == 52)
                 {
-                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", st);
+                    txtStatus.Text = string.Format("Status = {0} \nTest Stopped", status);
                 }
                 return;
             });

@@ -453,13 +453,13 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
         /// "OnComplete" type; 8, 10, 14 and 15 are failed preconditions that stop the routine and
         /// clear Working; 1 and 45 only show a message; any other value does nothing.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
             // Called from the routine's worker thread, so alerts and navigation go through the
             // main thread.
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
                     var ans = await this.DisplayAlert("Alert", "Reset Completed successfully.", "Ok", "cancel");
                     if (ans)
@@ -469,11 +469,11 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                         await Navigation.PopAsync();
                     }
                 }
-                else if (st == 1)
+                else if (status == 1)
                 {
                     this.DisplayAlert("Alert", "Test Stopped.", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
 
                     DisplayAlert("Error", "Vehicle moving", "Ok");
@@ -484,7 +484,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                     Working = false;
 
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
                     DisplayAlert("Error", "Stop the engine", "Ok");
                     if (routineExecutor != null)
@@ -493,7 +493,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                     }
                     Working = false;
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     DisplayAlert("Error", "Parking Break in off condition", "Ok");
                     if (routineExecutor != null)
@@ -502,7 +502,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                     }
                     Working = false;
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
                     DisplayAlert("Error", "Release the accelerator pedal", "Ok");
                     if (routineExecutor != null)
@@ -511,7 +511,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                     }
                     Working = false;
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
                     this.DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again \n 2.Look for reason that will negatively affect normal warming of the system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
                 }

@@ -374,14 +374,14 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
         /// <summary>
         /// Maps a routine status byte to a user message on the main thread. Status 0 counts as
         /// success only for the "OnComplete" type. Statuses 8, 10, 15 and 14 stop the executor and
-        /// clear Working. Statuses 1 and 45 only inform. Any other status is ignored. The s and p
-        /// arguments are not read.
+        /// clear Working. Statuses 1 and 45 only inform. Any other status is ignored. The state and
+        /// progress arguments are not read.
         /// </summary>
-        public void AddPreCondition(int st, int s, int p, string WitchType)
+        public void AddPreCondition(int status, int state, int progress, string eventType)
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (st == 0 && WitchType == "OnComplete")
+                if (status == 0 && eventType == "OnComplete")
                 {
                     // The page is popped only when the user confirms the dialog.
                     if (await this.DisplayAlert("Alert", "Reset Completed successfully.", "Ok", "cancel"))
@@ -389,35 +389,35 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData_OBDII.ServiceTrip_OB
                         await Navigation.PopAsync();
                     }
                 }
-                else if (st == 1)
+                else if (status == 1)
                 {
                     DisplayAlert("Alert", "Test Stopped.", "Ok");
                 }
-                else if (st == 8)
+                else if (status == 8)
                 {
                     DisplayAlert("Error", "Vehicle moving", "Ok");
                     routineExecutor?.Stop();
                     this.Working = false;
                 }
-                else if (st == 10)
+                else if (status == 10)
                 {
                     DisplayAlert("Error", "Stop the engine", "Ok");
                     routineExecutor?.Stop();
                     this.Working = false;
                 }
-                else if (st == 15)
+                else if (status == 15)
                 {
                     DisplayAlert("Error", "Parking Break in off condition", "Ok");
                     routineExecutor?.Stop();
                     this.Working = false;
                 }
-                else if (st == 14)
+                else if (status == 14)
                 {
                     DisplayAlert("Error", "Release the accelerator pedal", "Ok");
                     routineExecutor?.Stop();
                     this.Working = false;
                 }
-                else if (st == 45)
+                else if (status == 45)
                 {
 
                     DisplayAlert("Alert", "1. Make the system warmer before starting the regeneration again \n 2.Look for reason that will negatively affect normal warming of the system \nif you need to conduct the test again switch Off IGN. key and switch on after 20 seconds.", "Ok");
