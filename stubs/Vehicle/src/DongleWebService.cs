@@ -1,4 +1,4 @@
-// Stands in for the Vocom II dongle's own web service (HTTP, port 80 on the dongle) that 027's DeviceInquirer, VciConfiguration and VciUpdateService call: files put on it, then operations posted as plain text to its root (GetStatusEx, SetConfiguration <file>, RunUpdate <file>, Reboot).
+// Stands in for the Vocom II dongle's own web service (HTTP, port 80 on the dongle) that Torronix.Apis.VciService's DeviceInquirer, VciConfiguration and VciUpdateService call: files put on it, then operations posted as plain text to its root (GetStatusEx, SetConfiguration <file>, RunUpdate <file>, Reboot).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stands in for the Vocom II dongle's SLP service announcements (the properties 027's SlpParser reads), sent by unicast UDP to the address the app's VciDeviceFinder listens on.
+// Stands in for the Vocom II dongle's SLP service announcements (the properties Torronix.Apis.VciService's SlpParser reads), sent by unicast UDP to the address the app's VciDeviceFinder listens on.
 using System;
 using System.Collections.Generic;
 using System.Net;

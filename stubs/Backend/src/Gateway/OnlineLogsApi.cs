@@ -1,4 +1,4 @@
-// Stands in for the maker's online log service behind the gateway (map/logs/) that 014's OnlineLoggerProvider uploads to: each line taken is kept in the server's log, with the device it came from.
+// Stands in for the maker's online log service behind the gateway (map/logs/) that Torronix.Apis.Logging.OnlineLogProvider's OnlineLoggerProvider uploads to: each line taken is kept in the server's log, with the device it came from.
 using System;
 using System.IO;
 using System.Linq;

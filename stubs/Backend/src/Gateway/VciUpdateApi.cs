@@ -1,4 +1,4 @@
-// Stands in for the maker's dongle firmware service behind the gateway (map/getupdateinfo, map/downloadpackage) that 027's VciUpdateService calls: the packages of Data/software.json (vci_packages).
+// Stands in for the maker's dongle firmware service behind the gateway (map/getupdateinfo, map/downloadpackage) that Torronix.Apis.VciService's VciUpdateService calls: the packages of Data/software.json (vci_packages).
 using System;
 using System.IO;
 using System.Linq;
