@@ -31,7 +31,7 @@ namespace BeldaRen.View.TestRoutins
         private readonly Node node;
         private IRoutineExecutor routineExecutor;
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         private int ij;
         StackLayout mainStack = new StackLayout
         {
@@ -221,8 +221,8 @@ namespace BeldaRen.View.TestRoutins
                 list.ItemsSource = null;
                 // Log entries accumulate for the page's lifetime and are never cleared between
                 // runs.
-                listn.Add("R S = " + status + "  S = "+ state + "  P = " + progress +"Ide ="+ identifier);
-                list.ItemsSource = listn;
+                StatusLines.Add("R S = " + status + "  S = "+ state + "  P = " + progress +"Ide ="+ identifier);
+                list.ItemsSource = StatusLines;
             });
         }
     }

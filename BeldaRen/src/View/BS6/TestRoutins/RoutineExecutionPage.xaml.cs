@@ -32,7 +32,7 @@ namespace BeldaRen.View.BS6.TestRoutins
         private readonly Node node;
         private IRoutineExecutor routineExecutor;
         public List<string> Parameters { get; set; }
-      public  List<string> listn { get; set; } = new List<string>();
+      public  List<string> StatusLines { get; set; } = new List<string>();
         int ij;
 
         StackLayout mainStack = new StackLayout()
@@ -207,13 +207,13 @@ namespace BeldaRen.View.BS6.TestRoutins
         }
         public void AddData(int status, int state, int progress,string identifier)
         {
-            // Called from the worker-thread observer. Each call adds one row to listn and rebinds
-            // the list on the UI thread. Rows pile up across runs because listn is never cleared.
+            // Called from the worker-thread observer. Each call adds one row to StatusLines and rebinds
+            // the list on the UI thread. Rows pile up across runs because StatusLines is never cleared.
             Device.BeginInvokeOnMainThread(() =>
             {
                 list.ItemsSource = null;
-                listn.Add("R S = " + status.ToString() + "  S = " + state.ToString() + "  P = " + progress.ToString()+"Ide ="+ identifier);
-                list.ItemsSource = listn;
+                StatusLines.Add("R S = " + status.ToString() + "  S = " + state.ToString() + "  P = " + progress.ToString()+"Ide ="+ identifier);
+                list.ItemsSource = StatusLines;
             });
         }
     }

@@ -37,7 +37,7 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
         private IRoutineExecutor routineExecutor;
         private int ij;
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         private List<ParameterClass> parameterList = new List<ParameterClass>();
 
 

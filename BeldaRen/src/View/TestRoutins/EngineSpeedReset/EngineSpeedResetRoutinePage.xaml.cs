@@ -23,7 +23,7 @@ namespace BeldaRen.View.TestRoutins.EngineSpeedReset
         private readonly IActivityScheduler activityScheduler;
         private readonly Torronix.Apis.Domain.Products.Node node;
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         private List<Parameter> _products_list;
 
 

@@ -23,7 +23,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
         StackLayout mainStack;
         public List<string> Parameters { get; set; }
         IRoutineExecutor routineExecutor;
-        public List<String> listn { get; set; } = new List<String>();
+        public List<String> StatusLines { get; set; } = new List<String>();
         int ij;
         public InjectoreCutOutTestRoutinePage(IServiceFactory serviceFactory, Product product,
             Product physicalProduct, IActivityScheduler activityScheduler, Routine routine, Node node, User user)

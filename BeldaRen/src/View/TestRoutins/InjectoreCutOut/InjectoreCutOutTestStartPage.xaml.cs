@@ -32,7 +32,7 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
         StackLayout mainStack = new StackLayout { Spacing = 15, Orientation = StackOrientation.Vertical };
 
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         List<string> palameter = new List<string>() { "P1E1L" };
         int RoutineTime;
         IRoutineExecutor routineExecutor;

@@ -21,7 +21,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionTest
         private StackLayout mainStack;
         public List<string> Parameters { get; set; }
         IRoutineExecutor routineExecutor;
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         int ij;
 
         public CompressionTestRoutinePage(IActivityScheduler _activityScheduler, IServiceFactory serviceFactory, Torronix.Apis.Domain.Products.Product vdaProduct, Torronix.Apis.Domain.Products.Product physicalProduct, Models.Routine _routine, Torronix.Apis.Domain.Products.Node _node, Torronix.Apis.Security.Users.User user) : base(serviceFactory, vdaProduct, user, physicalProduct)

@@ -46,7 +46,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CompressionTest
             Orientation = StackOrientation.Horizontal
         };
 
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
 
         public List<string> Parameters { get; set; }
 

@@ -39,7 +39,7 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
         private bool TestRunning = false;
 
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
 
         private List<ParameterClass> parameterList = new List<ParameterClass>();
         /// <summary>

@@ -20,7 +20,7 @@ namespace BeldaRen.View.BS6.TestRoutins.DPfValueReset_OBDII
     {
         private readonly Routine routine;
         private readonly IActivityScheduler activityScheduler;
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         private readonly Node node;
         public List<string> Parameters { get; set; }
         private StackLayout mainStack;

@@ -28,7 +28,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
         private IRoutineExecutor routineExecutor;
         int ij;
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         public FanSpeedTestRoutine_OBDII_Page(IActivityScheduler _activityScheduler, IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, Routine _routine, Node _node, User user) : base(serviceFactory, vdaProduct, user, physicalProduct)
         {
             try

@@ -43,7 +43,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
         private IRoutineExecutor routineExecutor;
         int Status_Byte = -100;
         private FanSpeedTest_OBDII_ViewModel ViewModel { get; } = new FanSpeedTest_OBDII_ViewModel();
-        public List <string> listn { get; set; } = new List<string>();
+        public List <string> StatusLines { get; set; } = new List<string>();
         StackLayout mainStack = new StackLayout() { Spacing = 15, Orientation = StackOrientation.Vertical };
         int ij = 0;
 
@@ -404,9 +404,9 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
 
                         string outputstring2 = "HRB value is : " + message.Result.Data[10].ToString();
 
-                        listn.Add("  ");
-                        listn.Add("Success");
-                        listn.Add("Test Completed successfully");
+                        StatusLines.Add("  ");
+                        StatusLines.Add("Success");
+                        StatusLines.Add("Test Completed successfully");
                         BinaryCheck(Convert.ToInt32(result[5]), Convert.ToInt32(result[6]), Convert.ToInt32(result[7]), Convert.ToInt32(result[8]),
                         Convert.ToInt32(result[9]), Convert.ToInt32(result[10]), Convert.ToInt32(result[11]), Convert.ToInt32(result[12]), Convert.ToInt32(result[13]));
 
@@ -567,13 +567,13 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
         }
 
         /// <summary>
-        /// Records the nine status slots of the result in listn, one line each.
+        /// Records the nine status slots of the result in StatusLines, one line each.
         /// </summary>
         private void BinaryCheck(params int[] statusSlots)
         {
             for (int i = 0; i < statusSlots.Length; i++)
             {
-                listn.Add("Slot " + (i + 5) + " = " + statusSlots[i]);
+                StatusLines.Add("Slot " + (i + 5) + " = " + statusSlots[i]);
             }
         }
 

@@ -32,7 +32,7 @@ namespace BeldaRen.View.BS6.TestRoutins.NOxConversionTest
     {
         private Models.Routine routine;
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         Model.NOxConversionTest.ValueModel valueModel;
         private readonly IActivityScheduler activityScheduler;
         private readonly Node node;

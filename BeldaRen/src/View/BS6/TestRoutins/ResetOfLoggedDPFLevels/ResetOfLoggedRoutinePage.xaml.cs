@@ -27,7 +27,7 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
         List<Parameter> _products_list;
 
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
 
         public ResetOfLoggedRoutinePage(IActivityScheduler _activityScheduler, IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, Routine _routine, Node _node, User user, List<Parameter> products_list) : base(serviceFactory, vdaProduct, user, physicalProduct)
         {

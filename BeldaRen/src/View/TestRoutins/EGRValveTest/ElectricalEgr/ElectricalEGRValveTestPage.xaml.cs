@@ -17,7 +17,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr {
             set;
         }
         
-        public System.Collections.Generic.List<string> listn {
+        public System.Collections.Generic.List<string> StatusLines {
             get;
             set;
         } = new System.Collections.Generic.List<string>();

@@ -30,7 +30,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
         public List<string> Parameters { get; set; }
         bool showFirstTimeSms;
         bool IsRoutineStart;
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         IRoutineExecutor routineExecutor;
         private int ij;
 

@@ -23,7 +23,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
         private readonly IActivityScheduler activityScheduler;
         private readonly Node node;
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         private List<Parameter> _products_list;
         public MechanicalEGRValveTestPage(IActivityScheduler activityScheduler, IServiceFactory serviceFactory, Product vdaProduct, Product physicalProduct, Routine _routine, Node _node, User user, string NodeName)
             : base(serviceFactory, vdaProduct, user, physicalProduct)

@@ -31,7 +31,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
     {
         Routine routine;
         public List<string> Parameters { get; set; }
-        public List<string> listn { get; set; } = new List<string>();
+        public List<string> StatusLines { get; set; } = new List<string>();
         private readonly IActivityScheduler activityScheduler;
         private readonly Node node;
         int RoutineTime;
