@@ -307,8 +307,8 @@ namespace BeldaRen.ViewModels
                 case StructValue v_struct:
                     // Structs are rendered through their JSON form, and only the "elements" array
                     // is read.
-                    JObject jo = value.ToJsonObject();
-                    return GetJArrayValue(jo, "elements");
+                    JObject structJson = value.ToJsonObject();
+                    return GetJArrayValue(structJson, "elements");
 
                 default:
                     return "";
@@ -324,13 +324,13 @@ namespace BeldaRen.ViewModels
         /// nested name or value makes the lookup throw, and the catch then turns the whole result
         /// into an empty string.
         /// </summary>
-        static string GetJArrayValue(JObject yourJArray, string key)
+        static string GetJArrayValue(JObject valueJson, string key)
         {
             try
             {
                 String keptPairs = String.Empty;
 
-                foreach (KeyValuePair<string, JToken> item in yourJArray)
+                foreach (KeyValuePair<string, JToken> item in valueJson)
                 {
                     if (key == item.Key)
                     {

@@ -243,20 +243,20 @@ namespace BeldaRen.View.BS6.LiveParameter
 
                     case ArrayValue v:
 
-                        string numericValues5 = string.Empty;
+                        string lastPositiveNumeric = string.Empty;
                         // Keeps the numeric text of the last element whose value is above zero.
                         // Numerics 0, 5, 0, 2 give "2", and all zeros or an empty array give "".
-                        foreach (IValue x1 in v.Value)
+                        foreach (IValue element in v.Value)
                         {
-                            string numericValues = x1.ToJsonObject()["numeric"].ToString();
+                            string numericValues = element.ToJsonObject()["numeric"].ToString();
                             // Invariant culture, so a dot is always read as the decimal separator
                             // whatever the device locale.
                             if (double.Parse(numericValues, CultureInfo.InvariantCulture) > 0)
                             {
-                                numericValues5 = numericValues;
+                                lastPositiveNumeric = numericValues;
                             }
                         }
-                        return numericValues5;
+                        return lastPositiveNumeric;
 
                     default:
                         return "";
@@ -268,12 +268,12 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
         }
 
-        private static string GetArrayValue(JObject yourJArray, string key, string Description, string KeyName)
+        private static string GetArrayValue(JObject valueJson, string key, string Description, string KeyName)
         {
             try
             {
                 string value = string.Empty;
-                foreach (var originalProperties in yourJArray)
+                foreach (var originalProperties in valueJson)
                 {
                     if (key == originalProperties.Key)
                     {
@@ -281,9 +281,9 @@ namespace BeldaRen.View.BS6.LiveParameter
                         for (int i = 0; i < properties.Count; i++)
                         {
                             var obj = originalProperties.Value;
-                            string sss;
-                            sss = (string)obj[i]["name"]["name"];
-                            if (sss == KeyName)
+                            string elementName;
+                            elementName = (string)obj[i]["name"]["name"];
+                            if (elementName == KeyName)
                             {
                                 value = (string)obj[i]["value"]["value"]["numeric"];
                             }
@@ -303,12 +303,12 @@ namespace BeldaRen.View.BS6.LiveParameter
         /// with KeyName. It returns value.value.numeric of the last match, or "" when nothing
         /// matches.
         /// </summary>
-        private static string GetStructValue(JObject yourJArray, string key, string Description, string KeyName)
+        private static string GetStructValue(JObject valueJson, string key, string Description, string KeyName)
         {
             try
             {
                 string value = string.Empty;
-                foreach (var originalProperties in yourJArray)
+                foreach (var originalProperties in valueJson)
                 {
                     if (key == originalProperties.Key)
                     {
@@ -316,9 +316,9 @@ namespace BeldaRen.View.BS6.LiveParameter
                         for (int i = 0; i < properties.Count; i++)
                         {
                             var obj = originalProperties.Value;
-                            string sss;
-                            sss = (string)obj[i]["name"]["name"];
-                            if (sss == KeyName)
+                            string elementName;
+                            elementName = (string)obj[i]["name"]["name"];
+                            if (elementName == KeyName)
                             {
                                 // A later element with the same name overwrites an earlier match,
                                 // so duplicates resolve to the last one.
@@ -336,12 +336,12 @@ namespace BeldaRen.View.BS6.LiveParameter
         }
 
         //CVN_MSW:,CALID_MSW: values
-        private static string GetAllStructValue(JObject yourJArray, string key, string Description, string KeyName)
+        private static string GetAllStructValue(JObject valueJson, string key, string Description, string KeyName)
         {
             try
             {
                 string value = string.Empty;
-                foreach (var originalProperties in yourJArray)
+                foreach (var originalProperties in valueJson)
                 {
                     if (key == originalProperties.Key)
                     {
@@ -349,29 +349,29 @@ namespace BeldaRen.View.BS6.LiveParameter
                         for (int i = 0; i < properties.Count; i++)
                         {
                             var obj = originalProperties.Value;
-                            string sss;
-                            sss = (string)obj[i]["name"]["name"];
-                            if (sss == "CVN_MSW")
+                            string elementName;
+                            elementName = (string)obj[i]["name"]["name"];
+                            if (elementName == "CVN_MSW")
                             {
-                                var val1 = sss + " : " + (string)obj[i]["value"]["value"]["numeric"];
-                                value = value + "   " + val1;
+                                var nameAndValue = elementName + " : " + (string)obj[i]["value"]["value"]["numeric"];
+                                value = value + "   " + nameAndValue;
                             }
-                            else if (sss == "CVN_Dataset")
+                            else if (elementName == "CVN_Dataset")
                             {
-                                var val2 = sss + " : " + (string)obj[i]["value"]["value"]["numeric"];
-                                value = value + "   " + val2;
+                                var nameAndValue = elementName + " : " + (string)obj[i]["value"]["value"]["numeric"];
+                                value = value + "   " + nameAndValue;
                             }
-                            else if (sss == "CALID_MSW")
+                            else if (elementName == "CALID_MSW")
                             {
                                 // CALID entries are read from the "text" member, while CVN entries
                                 // above are read from "numeric".
-                                var val3 = sss + " : " + (string)obj[i]["value"]["value"]["text"];
-                                value = value + "   " + val3;
+                                var nameAndValue = elementName + " : " + (string)obj[i]["value"]["value"]["text"];
+                                value = value + "   " + nameAndValue;
                             }
-                            else if (sss == "CALID_Dataset")
+                            else if (elementName == "CALID_Dataset")
                             {
-                                var val4 = sss + " : " + (string)obj[i]["value"]["value"]["text"];
-                                value = value + "   " + val4;
+                                var nameAndValue = elementName + " : " + (string)obj[i]["value"]["value"]["text"];
+                                value = value + "   " + nameAndValue;
                             }
                         }
                     }
