@@ -375,30 +375,30 @@ namespace BeldaRen.View.Parameter
                 // These three codes are matched by substring and capped at 80; only the first
                 // match of each is checked. A value such as 81 stops the update with a message,
                 // while a non-numeric value throws a FormatException handled below.
-                var u1 = pList.FirstOrDefault(x => x.Code.Contains("P1ALV"));
-                if (u1 != null)
+                var p1AlvParameter = pList.FirstOrDefault(x => x.Code.Contains("P1ALV"));
+                if (p1AlvParameter != null)
                 {
-                    if (Convert.ToInt32(u1.CurrentValue) > 80)
+                    if (Convert.ToInt32(p1AlvParameter.CurrentValue) > 80)
                     {
-                        await DisplayAlert("", "Enter the value of " + u1.Code + " is 80 or less than 80.", "OK");
+                        await DisplayAlert("", "Enter the value of " + p1AlvParameter.Code + " is 80 or less than 80.", "OK");
                         return;
                     }
                 }
-                var u2 = pList.FirstOrDefault(x => x.Code.Contains("P1AOC"));
-                if (u2 != null)
+                var p1AocParameter = pList.FirstOrDefault(x => x.Code.Contains("P1AOC"));
+                if (p1AocParameter != null)
                 {
-                    if (Convert.ToInt32(u2.CurrentValue) > 80)
+                    if (Convert.ToInt32(p1AocParameter.CurrentValue) > 80)
                     {
-                        await DisplayAlert("", "Enter the value of " + u2.Code + " is 80 or less than 80.", "OK");
+                        await DisplayAlert("", "Enter the value of " + p1AocParameter.Code + " is 80 or less than 80.", "OK");
                         return;
                     }
                 }
-                var u3 = pList.FirstOrDefault(x => x.Code.Contains("P1I16"));
-                if (u3 != null)
+                var p1I16Parameter = pList.FirstOrDefault(x => x.Code.Contains("P1I16"));
+                if (p1I16Parameter != null)
                 {
-                    if (Convert.ToInt32(u3.CurrentValue) > 80)
+                    if (Convert.ToInt32(p1I16Parameter.CurrentValue) > 80)
                     {
-                        await DisplayAlert("", "Enter the value of " + u3.Code + " is 80 or less than 80.", "OK");
+                        await DisplayAlert("", "Enter the value of " + p1I16Parameter.Code + " is 80 or less than 80.", "OK");
                         return;
                     }
                 }
