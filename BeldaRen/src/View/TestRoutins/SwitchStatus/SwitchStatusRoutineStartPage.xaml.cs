@@ -62,7 +62,7 @@ namespace BeldaRen.View.TestRoutins.SwitchStatus
                         "P1E1W","P1E1W_IsOBD"
                         };
 
-                    List<string> quickTestEMS2 = new List<string>()
+                    List<string> emsRequestCodes = new List<string>()
                         {
                         "P1E1W","P1E1W"
                         };
@@ -106,7 +106,7 @@ namespace BeldaRen.View.TestRoutins.SwitchStatus
                     // The EMS node asks for P1E1W twice, once for each of the two P1E1W entries
                     // added above. First() throws InvalidOperationException if no node has this
                     // id; the catch below turns that into the error alert.
-                    Para.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals("(1.1.0)")), quickTestEMS2);
+                    Para.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals("(1.1.0)")), emsRequestCodes);
 
                     foreach (var item in quickTestIECU)
                     {

@@ -402,7 +402,7 @@ namespace BeldaRen.View.BS6.TestRoutins.FanSpeedTest_OBDII
                                 // message; the other two are ignored.
                                 strr = AddPreCondition((int)message.Result.Data[6], (int)message.Result.Data[7], (int)message.Result.Data[8]).Result;
 
-                        string outputstring2 = "HRB value is : " + message.Result.Data[10].ToString();
+                        string hrbValueText = "HRB value is : " + message.Result.Data[10].ToString();
 
                         StatusLines.Add("  ");
                         StatusLines.Add("Success");

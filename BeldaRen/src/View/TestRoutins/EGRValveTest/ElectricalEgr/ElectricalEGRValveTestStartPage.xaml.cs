@@ -124,14 +124,14 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.ElectricalEgr
                // A fresh list for each run, so values from an earlier run are not mixed in.
                Parameters = new List<string>();
 
-               RoutineDefinition routine5 = new RoutineDefinition()
+               RoutineDefinition routineDefinition = new RoutineDefinition()
                {
                    RoutineCode = routine.Code, RoutineInput = routine.InputValue,
                    Node = node
                };
                // A new executor for each run replaces the one that Stop and back navigation act
                // on.
-               routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routine5,serviceFactory.Log, parameterMonitoring);
+               routineExecutor = new RoutineWithMonitoring(activityScheduler, "XW000002", routineDefinition,serviceFactory.Log, parameterMonitoring);
                // The signal is set by either OnError or OnCompleted. If neither fires, the task
                // never completes and the Start button stays in the working state.
                var signal = new System.Threading.ManualResetEvent(false);
