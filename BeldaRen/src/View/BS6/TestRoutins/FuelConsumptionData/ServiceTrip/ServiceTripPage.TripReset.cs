@@ -361,13 +361,13 @@ namespace BeldaRen.View.BS6.TestRoutins.FuelConsumptionData.ServiceTrip
                     var routineResponse = JsonConvert.SerializeObject(response);
                     if (routineResponse.Contains("RoutineStatus"))
                     {
-                        RoutineModel response2 = JsonConvert.DeserializeObject<RoutineModel>(routineResponse);
-                        AddPreCondition(response2.RoutineStatus, response2.State, response2.Progress, "OnPreCondition");
+                        RoutineModel statusModel = JsonConvert.DeserializeObject<RoutineModel>(routineResponse);
+                        AddPreCondition(statusModel.RoutineStatus, statusModel.State, statusModel.Progress, "OnPreCondition");
                     }
                     if (routineResponse.Contains("RoutineOutput"))
                     {
-                        RootObject response2 = JsonConvert.DeserializeObject<RootObject>(routineResponse);
-                        AddPreCondition(response2.StatusByte, 0, 0, "OnComplete");
+                        RootObject output = JsonConvert.DeserializeObject<RootObject>(routineResponse);
+                        AddPreCondition(output.StatusByte, 0, 0, "OnComplete");
                     }
                 }, x =>
                 {
