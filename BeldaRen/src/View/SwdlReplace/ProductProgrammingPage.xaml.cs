@@ -150,7 +150,7 @@ namespace BeldaRen.View.SwdlReplace
                                     }
 
                                 }
-                                catch (Exception ee)
+                                catch (Exception ex)
                                 {
                                 }
 
@@ -179,9 +179,9 @@ namespace BeldaRen.View.SwdlReplace
                                         productProgramming.Cancel();
                                     }
                                 }
-                                catch (Exception ee)
+                                catch (Exception ex)
                                 {
-                                    await DisplayAlertOnMainThread("Error", ee.Message + "\n\n\n" + ee.StackTrace, "Ok");
+                                    await DisplayAlertOnMainThread("Error", ex.Message + "\n\n\n" + ex.StackTrace, "Ok");
                                 }
                             });
 
@@ -200,9 +200,9 @@ namespace BeldaRen.View.SwdlReplace
                                     // key-cycling prompt.
                                     productProgramming.Retry();
                                 }
-                                catch (Exception ee)
+                                catch (Exception ex)
                                 {
-                                    DisplayAlert("Error", ee.Message + "\n\n\n" + ee.StackTrace, "Ok");
+                                    DisplayAlert("Error", ex.Message + "\n\n\n" + ex.StackTrace, "Ok");
                                 }
                             });
                         }
@@ -251,7 +251,7 @@ namespace BeldaRen.View.SwdlReplace
 
                                 await DisplayAlertOnMainThread("Failed Programming", x.ToString(), "OK");
                             }
-                            catch (Exception ee)
+                            catch (Exception ex)
                             {
                             }
                         });
@@ -378,12 +378,12 @@ namespace BeldaRen.View.SwdlReplace
                 // an exception thrown later is not caught by the surrounding try.
                 productProgramming.ExecuteAsync();
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
                 isStarting = false;
                 countinue_timer = false;
-                ServiceFactory.Log.Error(ee.ToString());
-                await DisplayAlertOnMainThread("Failed Programming", ee.ToString(), "OK");
+                ServiceFactory.Log.Error(ex.ToString());
+                await DisplayAlertOnMainThread("Failed Programming", ex.ToString(), "OK");
             }
         }
 
