@@ -336,8 +336,8 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                         {
                             NavigationPage.SetHasBackButton((page), false);
                         });
-                        Thread t1 = new Thread(new ThreadStart(StartStopTestMethod));
-                        t1.Start();
+                        Thread startStopThread = new Thread(new ThreadStart(StartStopTestMethod));
+                        startStopThread.Start();
                     }
                     catch (Exception ex)
                     { }
@@ -667,8 +667,8 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
 
                             // ReadData subscribes to the device and then spawns its own background
                             // loop.
-                            Thread t1 = new Thread(new ThreadStart(ReadData));
-                            t1.Start();
+                            Thread readDataThread = new Thread(new ThreadStart(ReadData));
+                            readDataThread.Start();
                         }
                         else
                         {
@@ -791,7 +791,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
         private async void ReadData()
         {
             await DependencyService.Get<IBleFunctions>().SubscribeListner();
-            Thread t1 = new Thread(new ThreadStart(async () =>
+            Thread samplingThread = new Thread(new ThreadStart(async () =>
               {
                   await Task.Delay(200);
                   // The flag is checked once per pass, so a stop takes effect after the current
@@ -868,7 +868,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
             {
                 IsBackground = true
             };
-            t1.Start();
+            samplingThread.Start();
         }
         /// <summary>
         /// Builds one chart entry per stored voltage, labelled with the _Seconds entry at the same
