@@ -46,9 +46,9 @@ namespace BeldaRen.View.FaultList
             {
                 grd_tab.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star), });
 
-                Label label1 = new Label { Text = "TGW2", TextColor = Color.FromHex("#FFF"), Style = (Style)Application.Current.Resources["labelStyleHC"] };
+                Label tgw2Label = new Label { Text = "TGW2", TextColor = Color.FromHex("#FFF"), Style = (Style)Application.Current.Resources["labelStyleHC"] };
                 tgw2_grid = new Grid { BackgroundColor = Color.FromHex("#EE3A43"), Opacity = opacity, ClassId = "TGW2" };
-                this.tgw2_grid.Children.Add(label1);
+                this.tgw2_grid.Children.Add(tgw2Label);
 
                 // The column just added is the last one, so its index is Count - 1; with three
                 // columns before, TGW2 goes in column 3.
@@ -157,12 +157,12 @@ namespace BeldaRen.View.FaultList
                 // gets an empty list.
                 var TargetedNodeIds = nodeList.Where(x => x.Id == SelectedECU).ToList();
                 #region Using Schedulers
-                FaultClearer fe = new FaultClearer(activityScheduler, ServiceFactory.Log, TargetedNodeIds, 15000);
+                FaultClearer faultClearer = new FaultClearer(activityScheduler, ServiceFactory.Log, TargetedNodeIds, 15000);
 
                 // The event is set by both the error and the completion callbacks, so WaitOne
                 // returns on whichever comes first.
                 var ts = new ManualResetEvent(false);
-                fe.Observable.Subscribe(x => { },
+                faultClearer.Observable.Subscribe(x => { },
                     x =>
                     {
                         exception = x;
@@ -175,7 +175,7 @@ namespace BeldaRen.View.FaultList
                         ts.Set();
                         return;
                     });
-                fe.ExecuteAsync();
+                faultClearer.ExecuteAsync();
 
                 // Waits at most 200000 ms (200 s); on timeout no exception is stored, so the task
                 // finishes as if the clear had succeeded.

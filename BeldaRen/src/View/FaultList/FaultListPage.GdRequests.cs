@@ -41,9 +41,9 @@ namespace BeldaRen.View.FaultList
             await Task.Delay(1000);
             Device.BeginInvokeOnMainThread(async () =>
             {
-                FaultModel ef = (FaultModel)(((Button)sender).BindingContext);
-                string ie = GetECU(ef.NodeId.Id);
-                string litdata = App.SelectedModel + "_NA_NA_" + ie;
+                FaultModel fault = (FaultModel)(((Button)sender).BindingContext);
+                string ecuName = GetECU(fault.NodeId.Id);
+                string litdata = App.SelectedModel + "_NA_NA_" + ecuName;
 
                 var gd_data = DependencyService.Get<IGdLocalFile>().GetGdData();
                 // Reading Result blocks until the local guidance data is loaded. A null or empty
@@ -58,13 +58,13 @@ namespace BeldaRen.View.FaultList
 
                 try
                 {
-                var gd_model = await GetGdauthor(App.JwtToken, ef.Identifier.FailureName, litdata, gd_data.Result);
+                var gd_model = await GetGdauthor(App.JwtToken, fault.Identifier.FailureName, litdata, gd_data.Result);
                 // A null model means no page is opened. Working is cleared on every path that
                 // reaches the end of this block.
                 if(gd_model != null)
                 {
                     await Navigation.PushAsync(new InfoPage(activityScheduler, ServiceFactory, vdaProduct, physicalProduct, User, gd_model
-                    , ef.Identifier.Discription, ef.Identifier.FailureName));
+                    , fault.Identifier.Discription, fault.Identifier.FailureName));
                 }
                 }
                 catch (Exception)
@@ -103,7 +103,7 @@ namespace BeldaRen.View.FaultList
                     {
                         string model = App.SelectedModel;
                         string PCode = await WebService.GetPcode(ServiceFactory.Account.AccountId, physicalProduct.SerialNumber, "01010101010101", physicalProduct.PartNumber);
-                        var fd = await FaultdataA(fcode, PCode);
+                        var faultData = await FaultdataA(fcode, PCode);
                         var data = JObject.Parse(json.ToString());
                         main = data.ToObject<GdMainModel>();
                     }
