@@ -49,7 +49,7 @@ namespace BeldaRen.View.BS6.LiveParameter
 
         private bool IsFirstTime = true;
 
-        double deci = 0;
+        double decimalValue = 0;
         #endregion Private Members
 
         #region Public Properties
@@ -213,14 +213,14 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             bool isDouble = pid.responseValue.Contains(".");
                                             if (isDouble)
                                             {
-                                                deci = 0;
+                                                decimalValue = 0;
                                                 // The parse result is ignored, so an unparsable
                                                 // value with a dot shows as "0.00". TryParse uses
                                                 // the current culture, so on a device where the
                                                 // decimal separator is a comma the value may parse
                                                 // differently.
-                                                double.TryParse(pid.responseValue, out deci);
-                                                para.Values = deci.ToString("0.00");
+                                                double.TryParse(pid.responseValue, out decimalValue);
+                                                para.Values = decimalValue.ToString("0.00");
 
                                             }
                                             else
@@ -268,9 +268,9 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             bool isDouble = pid.responseValue.Contains(".");
                                             if (isDouble)
                                             {
-                                                deci = 0;
-                                                double.TryParse(pid.responseValue, out deci);
-                                                para.Values = deci.ToString("0.00");
+                                                decimalValue = 0;
+                                                double.TryParse(pid.responseValue, out decimalValue);
+                                                para.Values = decimalValue.ToString("0.00");
 
                                             }
                                             else
@@ -313,9 +313,9 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             bool isDouble = pid.responseValue.Contains(".");
                                             if (isDouble)
                                             {
-                                                deci = 0;
-                                                double.TryParse(pid.responseValue, out deci);
-                                                para.Values = deci.ToString("0.00");
+                                                decimalValue = 0;
+                                                double.TryParse(pid.responseValue, out decimalValue);
+                                                para.Values = decimalValue.ToString("0.00");
                                             }
                                             else
                                             {
@@ -357,9 +357,9 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             bool isDouble = pid.responseValue.Contains(".");
                                             if (isDouble)
                                             {
-                                                deci = 0;
-                                                double.TryParse(pid.responseValue, out deci);
-                                                para.Values = deci.ToString("0.00");
+                                                decimalValue = 0;
+                                                double.TryParse(pid.responseValue, out decimalValue);
+                                                para.Values = decimalValue.ToString("0.00");
                                             }
                                             else
                                             {
@@ -470,7 +470,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                 }
                 return;
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
 
             }
