@@ -90,7 +90,7 @@ namespace BeldaRen.Views
 				user = await factory.Authenticator.GetCurrentUser();
 
 				App.UserId = user.UserId;
-				var un = user.Username;
+				var username = user.Username;
 
 				Application.Current.MainPage = new NavigationPage(new View.Menu.MasterDetailView(jwtStorage, deviceIdReader, log, loginStarter, factory, user, "Normal"));
 

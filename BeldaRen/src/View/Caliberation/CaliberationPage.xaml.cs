@@ -97,9 +97,9 @@ namespace BeldaRen.View.Caliberation
                 if (manualParameter != null)
                     CodeList.Add(manualParameter[0]);
 
-                foreach (TGW dr in paratram.TGW2)
+                foreach (TGW tgwParameter in paratram.TGW2)
                 {
-                    CodeList.Add(dr.ID);
+                    CodeList.Add(tgwParameter.ID);
                 }
 
                 var parameters = await ReadParametersFromVehicle(this.CodeList);
@@ -199,13 +199,13 @@ namespace BeldaRen.View.Caliberation
         {
             try
             {
-                CheckBox chk = (CheckBox)sender;
-                Grid grid = (Grid)chk.Parent;
+                CheckBox checkBox = (CheckBox)sender;
+                Grid grid = (Grid)checkBox.Parent;
                 Label lbl = (Label)grid.Children[0];
                 // If no item matches, param is null, and null is then added to or removed from
                 // SelectedParameters.
                 var param = this.Parameters.FirstOrDefault(x => x.Code == lbl.Text);
-                if (chk.IsChecked == true)
+                if (checkBox.IsChecked == true)
                 {
                     this.SelectedParameters.Add(param);
                 }

@@ -134,7 +134,7 @@ namespace BeldaRen.View.ConnectDongle
                 {
                     physicalProduct = await IdentifyVehicle();
                     var data = JsonConvert.SerializeObject(physicalProduct);
-                    var dfc = new List<DifferentChassisModel>();
+                    var chassisRows = new List<DifferentChassisModel>();
                     // Builds one row per node for the chassis page. A node without a chassis id
                     // gets the placeholder "No chassis id found" and an empty series.
                     foreach (var item in physicalProduct.Nodes)
@@ -153,7 +153,7 @@ namespace BeldaRen.View.ConnectDongle
                             nodeList.Name = GetECU(item.NodeId.Id);
                         }
 
-                        dfc.Add(nodeList);
+                        chassisRows.Add(nodeList);
                     }
                     // The chassis check runs only when more than one unit answered. With a single
                     // node, that node's chassis is used directly.
@@ -234,7 +234,7 @@ namespace BeldaRen.View.ConnectDongle
                             loaderIdentify.IsVisible = false;
                             txtIdentify.Text = "Identified vehicle at (" + ipAddress + ").";
                             imgIdentify.IsVisible = true;
-                            await Navigation.PushAsync(new ChassesIdPage(this.jwtStorage, deviceIdReader, loginStarter, dfc
+                            await Navigation.PushAsync(new ChassesIdPage(this.jwtStorage, deviceIdReader, loginStarter, chassisRows
                             , null, physicalProduct, activityScheduler, ServiceFactory, User, this.IpAddress, jobCardSession));
                         }
                     }
