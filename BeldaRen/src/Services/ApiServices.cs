@@ -470,7 +470,7 @@ namespace BeldaRen.Services
 
                     return mainResultClass;
                 }
-                catch (Exception exx)
+                catch (Exception offlineEx)
                 {
                     return null;
                 }

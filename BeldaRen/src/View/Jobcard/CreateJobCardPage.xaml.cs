@@ -230,7 +230,7 @@ namespace BeldaRen.View.Jobcard
                     });
                 });
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
 
             }
@@ -283,21 +283,21 @@ namespace BeldaRen.View.Jobcard
                     {
                         // Reached both when the first server returns no record and when its record
                         // has an empty Vhvin.
-                        var response1 = services.CheckJobCardSecondAPI(App.JwtToken, txtModelNumber.Text);
-                        await response1;
+                        var eosResponse = services.CheckJobCardSecondAPI(App.JwtToken, txtModelNumber.Text);
+                        await eosResponse;
                         // Only the first item of the returned list is used; this source gives no
                         // engine number, so txtEngineNo must be typed in by hand before Continue
                         // can be enabled.
-                        if (response1.Result != null && response1.Result.Count > 0)
+                        if (eosResponse.Result != null && eosResponse.Result.Count > 0)
                         {
-                            txtRegNo.Text = response1.Result[0].VehicleRegisterNumber;
-                            txtChassisNo.Text = response1.Result[0].ChassisNo;
+                            txtRegNo.Text = eosResponse.Result[0].VehicleRegisterNumber;
+                            txtChassisNo.Text = eosResponse.Result[0].ChassisNo;
                             txtEngineNo.Text = string.Empty;
-                            txtVehModel.Text = response1.Result[0].ModelNumber;
+                            txtVehModel.Text = eosResponse.Result[0].ModelNumber;
                             // The covered distance arrives as a non-string value and is converted
                             // for the text field.
-                            txtKMSCoveredNo.Text = Convert.ToString(response1.Result[0].KmCovered);
-                            txtRegNo.Text = response1.Result[0].VehicleRegisterNumber;
+                            txtKMSCoveredNo.Text = Convert.ToString(eosResponse.Result[0].KmCovered);
+                            txtRegNo.Text = eosResponse.Result[0].VehicleRegisterNumber;
                             Source = "eos";
                         }
                         else
@@ -334,7 +334,7 @@ namespace BeldaRen.View.Jobcard
 
                 });
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
                 Working = false;
             }
