@@ -206,11 +206,11 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
 
                 // For "SCR" no routine is built in the constructor. This reads whatever routine
                 // the page received or was last assigned.
-                foreach (var item1 in routine.ParameterToMonitor)
+                foreach (var item in routine.ParameterToMonitor)
                 {
                     // First throws if the physical product has no node with a matching Id. That
                     // exception is caught below and shown as a routine execution error.
-                    parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item1.Key.Id)), item1.Value);
+                    parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
                 }
 
                 await StartRoutineWithMonitoring(parameterMonitoring);

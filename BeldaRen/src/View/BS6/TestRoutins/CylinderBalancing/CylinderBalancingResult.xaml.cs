@@ -115,8 +115,8 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                 // Each monitored node id is resolved against the physical product's nodes by Id.
                 // First throws if there is no such node, and Add throws if two entries resolve to
                 // the same node. Both cases end in the generic catch below and show an alert.
-                foreach (var item1 in routine.ParameterToMonitor)
-                    parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item1.Key.Id)), item1.Value);
+                foreach (var item in routine.ParameterToMonitor)
+                    parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
 
                 await this.StartRoutineWithMonitoring(parameterMonitoring);
             }
@@ -225,8 +225,8 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                     ParameterCodes = new Dictionary<Node, List<string>>()
                 };
 
-                foreach (var item1 in routine.ParameterToMonitor)
-                    parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item1.Key.Id)), item1.Value);
+                foreach (var item in routine.ParameterToMonitor)
+                    parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
 
                 // Awaiting here means the IsStop check below sees the value left by the worker
                 // loop.
