@@ -217,20 +217,20 @@ namespace BeldaRen.View.Node
                         // compared. Otherwise the else branch below only seeds expected-only rows.
                         if (vehicleItem_beforecomparied.NodeId.Id == item_central_node.NodeId.Id)
                         {
-                            // Both sides are grouped by module Type, with the group key in item1,
+                            // Both sides are grouped by module Type, with the group key in TypeKey,
                             // so that whole types present on only one side can be found.
                             var centralModulesByType = item_central_node.Modules.GroupBy(m => m.Type)
-                          .Select(group => new { item1 = group.Key, CustomerList = group.ToList() })
+                          .Select(group => new { TypeKey = group.Key, CustomerList = group.ToList() })
                           .ToList();
                             var vehicleModulesByType = vehicleItem_beforecomparied.Modules.GroupBy(m => m.Type)
-                                          .Select(group => new { item1 = group.Key, CustomerList = group.ToList() })
+                                          .Select(group => new { TypeKey = group.Key, CustomerList = group.ToList() })
                                           .ToList();
                             foreach (var centralGroup in centralModulesByType)
                             {
                                 // When the vehicle has no module of this type, every expected
                                 // module of the type becomes a row with dashes in the vehicle
                                 // column marked red.
-                                var moduleCompare = vehicleModulesByType.FirstOrDefault(a => a.item1 == centralGroup.item1);
+                                var moduleCompare = vehicleModulesByType.FirstOrDefault(a => a.TypeKey == centralGroup.TypeKey);
                                 if (moduleCompare == null)
                                 {
                                     switch (NodeRepresentName)

@@ -356,29 +356,29 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                 {
                     await ReadParameterValues();
 
-                    foreach (var item1 in ParameterList)
+                    foreach (var parameter in ParameterList)
                     {
                         // The first pass creates one entry per parameter name, and later passes
                         // append to it. If two parameters share a name, both feed one series.
-                        var filtered = YAxisPoint.Where(x => x.pid_name == item1.parameter_name);
+                        var filtered = YAxisPoint.Where(x => x.pid_name == parameter.parameter_name);
 
                         // if value available
                         if (filtered != null && filtered.Count() > 0)
                         {
                             if (filtered.FirstOrDefault().value != null)
                             {
-                                filtered.FirstOrDefault().value.Add(item1.current_value);
+                                filtered.FirstOrDefault().value.Add(parameter.current_value);
                             }
                             else
                             {
-                                filtered.FirstOrDefault().value = new List<string>() { item1.current_value };
+                                filtered.FirstOrDefault().value = new List<string>() { parameter.current_value };
                             }
 
                         }
                         else
                         {
-                            List<string> values = new List<string>() { item1.current_value };
-                            YAxisPoint.Add(new YAxisPointName() { pid_name = item1.parameter_name, value = values });
+                            List<string> values = new List<string>() { parameter.current_value };
+                            YAxisPoint.Add(new YAxisPointName() { pid_name = parameter.parameter_name, value = values });
                         }
                     }
 

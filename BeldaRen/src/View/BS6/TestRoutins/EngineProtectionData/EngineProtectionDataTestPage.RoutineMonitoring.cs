@@ -84,184 +84,184 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
 
                                         if (itemToUpdate != null)
                                         {
-                                            foreach (var item1 in itemToUpdate)
+                                            foreach (var parameterItem in itemToUpdate)
                                             {
                                                 // P1K6Y in kPa is parsed and shown with two
                                                 // decimals. Any unit other than kPa, "sec." and ""
                                                 // is left unchanged for this code.
-                                                if (item1.ParametersID == "P1K6Y" && item1.Unit == "kPa")
+                                                if (parameterItem.ParametersID == "P1K6Y" && parameterItem.Unit == "kPa")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
 
                                                     // Invariant culture is used so a '.' decimal
                                                     // separator parses the same on any device locale.
                                                     // Text that is not numeric throws, and the inner
                                                     // catch then skips the rest of this response,
                                                     // but still runs the first-response setup.
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
 
                                                     // This uses the current culture, so the separator
                                                     // may become ',' on some devices. 12.3456 is shown
                                                     // as "12.35".
-                                                    item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                    parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                 }
-                                                if (item1.ParametersID == "P1K6Y" )
+                                                if (parameterItem.ParametersID == "P1K6Y" )
                                                 {
                                                     // For seconds or no unit, the raw ValueToString text
                                                     // is kept without numeric rounding.
-                                                    if(item1.Unit == "sec." || item1.Unit == "")
+                                                    if(parameterItem.Unit == "sec." || parameterItem.Unit == "")
                                                     {
                                                         var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                        item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
+                                                        parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
                                                     }
                                                   
                                                 }
-                                                if (item1.ParametersID == "P1JD8")
+                                                if (parameterItem.ParametersID == "P1JD8")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
 
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
 
-                                                    item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                    parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                 }
 
                                                 // P1JD9 and P1ANT are rewritten for every unit, so
                                                 // any unit-specific text from ValueToString is
                                                 // replaced by a two-decimal number.
-                                                if (item1.ParametersID == "P1JD9")
+                                                if (parameterItem.ParametersID == "P1JD9")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
 
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
 
-                                                    item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                    parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                 }
-                                                if (item1.ParametersID == "P1ANT")
+                                                if (parameterItem.ParametersID == "P1ANT")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
 
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
 
-                                                    item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                    parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                 }
 
-                                                if (item1.ParametersID == "P1ANT")
+                                                if (parameterItem.ParametersID == "P1ANT")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
 
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
 
-                                                    item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                    parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                 }
 
                                                 // In this else-if chain only the first matching
                                                 // code-and-unit branch runs. Items with a matching
                                                 // code but a unit other than "Deg .C" fall through
                                                 // to the final else.
-                                                if (item1.ParametersID == "P1JD0" && item1.Unit == "Deg .C")
+                                                if (parameterItem.ParametersID == "P1JD0" && parameterItem.Unit == "Deg .C")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
                                                     // The value is converted from kelvin to Celsius by
                                                     // subtracting 273.15. For example, 363.15 becomes
                                                     // 90.00.
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture)-273.15;
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture)-273.15;
                                                     // Results below zero Celsius are shown as 0.00, not
                                                     // as negative values.
                                                     if(Dvalue < 0)
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (0));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (0));
                                                     }
                                                     else
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                     }
 
                                                     
                                                 }
-                                                else if (item1.ParametersID == "P1ANI" && item1.Unit == "Deg .C")
+                                                else if (parameterItem.ParametersID == "P1ANI" && parameterItem.Unit == "Deg .C")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
 
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
                                                     if (Dvalue < 0)
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (0));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (0));
                                                     }
                                                     else
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                     }
 
 
                                                 }
 
-                                                else if (item1.ParametersID == "P1K7U" && item1.Unit == "Deg .C")
+                                                else if (parameterItem.ParametersID == "P1K7U" && parameterItem.Unit == "Deg .C")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
                                                     if (Dvalue < 0)
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (0));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (0));
                                                     }
                                                     else
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                     }
 
 
                                                 }
-                                                else if (item1.ParametersID == "P1K6Z" && item1.Unit == "Deg .C")
+                                                else if (parameterItem.ParametersID == "P1K6Z" && parameterItem.Unit == "Deg .C")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
                                                     if (Dvalue < 0)
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (0));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (0));
                                                     }
                                                     else
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                     }
 
 
                                                 }
-                                                else if (item1.ParametersID == "P1JEA" && item1.Unit == "Deg .C")
+                                                else if (parameterItem.ParametersID == "P1JEA" && parameterItem.Unit == "Deg .C")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
                                                     if (Dvalue < 0)
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (0));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (0));
                                                     }
                                                     else
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                     }
 
                                                    
                                                 }
-                                                else if (item1.ParametersID == "P1ANN" && item1.Unit == "Deg .C")
+                                                else if (parameterItem.ParametersID == "P1ANN" && parameterItem.Unit == "Deg .C")
                                                 {
                                                     var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                    item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                    double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
+                                                    parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                    double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture) - 273.15;
                                                     if (Dvalue < 0)
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (0));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (0));
                                                     }
                                                     else
                                                     {
-                                                        item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                        parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                     }
 
                                                    
@@ -272,69 +272,69 @@ namespace BeldaRen.View.BS6.TestRoutins.EngineProtectionData
                                                     // rounded, with no kelvin offset. The continue skips
                                                     // the remaining checks for this item, which none of
                                                     // them would match anyway.
-                                                    if (item1.ParametersID == "P1JD0")
+                                                    if (parameterItem.ParametersID == "P1JD0")
                                                     {
-                                                        if (item1.Unit == "sec." || item1.Unit == "kPa" || item1.Unit == "")
+                                                        if (parameterItem.Unit == "sec." || parameterItem.Unit == "kPa" || parameterItem.Unit == "")
                                                         {
                                                             var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                            item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                            double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                            item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                            parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                            double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                            parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                             continue;
                                                         }
                                                     }
-                                                    if (item1.ParametersID == "P1ANI")
+                                                    if (parameterItem.ParametersID == "P1ANI")
                                                     {
-                                                        if (item1.Unit == "sec." || item1.Unit == "kPa" || item1.Unit == "")
+                                                        if (parameterItem.Unit == "sec." || parameterItem.Unit == "kPa" || parameterItem.Unit == "")
                                                         {
                                                             var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                            item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                            double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                            item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                            parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                            double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                            parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                             continue;
                                                         }
                                                     }
-                                                    if (item1.ParametersID == "P1K7U")
+                                                    if (parameterItem.ParametersID == "P1K7U")
                                                     {
-                                                        if (item1.Unit == "sec." || item1.Unit == "kPa" || item1.Unit == "")
+                                                        if (parameterItem.Unit == "sec." || parameterItem.Unit == "kPa" || parameterItem.Unit == "")
                                                         {
                                                             var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                            item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                            double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                            item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                            parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                            double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                            parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                             continue;
                                                         }
                                                     }
-                                                    if (item1.ParametersID == "P1K6Z")
+                                                    if (parameterItem.ParametersID == "P1K6Z")
                                                     {
-                                                        if (item1.Unit == "sec." || item1.Unit == "kPa" || item1.Unit == "")
+                                                        if (parameterItem.Unit == "sec." || parameterItem.Unit == "kPa" || parameterItem.Unit == "")
                                                         {
                                                             var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                            item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                            double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                            item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                            parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                            double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                            parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                             continue;
                                                         }
                                                     }
-                                                    if (item1.ParametersID == "P1JEA")
+                                                    if (parameterItem.ParametersID == "P1JEA")
                                                     {
-                                                        if (item1.Unit == "sec." || item1.Unit == "kPa" || item1.Unit == "")
+                                                        if (parameterItem.Unit == "sec." || parameterItem.Unit == "kPa" || parameterItem.Unit == "")
                                                         {
                                                             var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                            item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                            double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                            item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                            parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                            double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                            parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                             continue;
                                                         }
                                                     }
-                                                    if (item1.ParametersID == "P1ANN")
+                                                    if (parameterItem.ParametersID == "P1ANN")
                                                     {
-                                                        if (item1.Unit == "sec." || item1.Unit == "kPa" || item1.Unit == "")
+                                                        if (parameterItem.Unit == "sec." || parameterItem.Unit == "kPa" || parameterItem.Unit == "")
                                                         {
                                                             var jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(seItem.Value.Value);
-                                                            item1.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, item1.Description, item1.KeyName);
-                                                            double Dvalue = double.Parse(item1.Values, System.Globalization.CultureInfo.InvariantCulture);
-                                                            item1.Values = String.Format("{0:0.00}", (Dvalue));
+                                                            parameterItem.Values = BeldaRen.View.BS6.LiveParameter.LiveParameterItem.ValueToString(seItem.Value.Value, parameterItem.Description, parameterItem.KeyName);
+                                                            double Dvalue = double.Parse(parameterItem.Values, System.Globalization.CultureInfo.InvariantCulture);
+                                                            parameterItem.Values = String.Format("{0:0.00}", (Dvalue));
                                                         }
                                                     }
                                                 }
