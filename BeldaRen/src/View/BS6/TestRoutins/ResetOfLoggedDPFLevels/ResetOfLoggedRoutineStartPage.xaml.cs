@@ -113,7 +113,7 @@ namespace BeldaRen.View.BS6.TestRoutins.ResetOfLoggedDPFLevels
                     // replacing the bound list.
                     Parameters = new List<DPFModel>(result.OrderBy(x => x.ParameterCode).Select(parameter => new DPFModel(parameter)));
 
-                    var result1 = JsonConvert.SerializeObject(result);
+                    var resultJson = JsonConvert.SerializeObject(result);
 
                     await DisplayAlert("Alert", "Routine completed successfully", "Ok");
                     // The executor is stopped only after the user acknowledges the success alert;
