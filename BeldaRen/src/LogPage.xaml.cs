@@ -22,7 +22,7 @@ namespace BeldaRen
 
 
             }
-            catch (Exception dex)
+            catch (Exception ex)
             {
 
               
@@ -44,9 +44,9 @@ namespace BeldaRen
                 DisplayAlert("Alert", hexValue, "OK");
 
             }
-            catch (Exception dex)
+            catch (Exception ex)
             {
-                DisplayAlert("Alert", dex.Message, "OK");
+                DisplayAlert("Alert", ex.Message, "OK");
                
 
             }

@@ -55,12 +55,12 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                 // since both are read from the routine and the operation.
                 StartRoutineWithMonitoring(op);
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
                 RestartRoutine();
-                ServiceFactory.Log.Error(exe.ToString());
+                ServiceFactory.Log.Error(ex.ToString());
                 // This alert is not awaited. The handler returns while the dialog is still open.
-                DisplayAlert("Routine stop error", exe.Message, "OK");
+                DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
 
@@ -89,11 +89,11 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                     btnOk.IsEnabled = false;
                 }
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
                 RestartRoutine();
-                ServiceFactory.Log.Error(exe.ToString());
-                DisplayAlert("Routine stop error", exe.Message, "OK");
+                ServiceFactory.Log.Error(ex.ToString());
+                DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
 
@@ -132,11 +132,11 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
 
                 StartRoutineWithMonitoring(op);
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
                 RestartRoutine();
-                ServiceFactory.Log.Error(exe.ToString());
-                DisplayAlert("Routine stop error", exe.Message, "OK");
+                ServiceFactory.Log.Error(ex.ToString());
+                DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
 
@@ -165,11 +165,11 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                     btnOk.IsEnabled = false;
                 }
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
                 RestartRoutine();
-                ServiceFactory.Log.Error(exe.ToString());
-                DisplayAlert("Routine stop error", exe.Message, "OK");
+                ServiceFactory.Log.Error(ex.ToString());
+                DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
 
@@ -207,11 +207,11 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
 
                 StartRoutineWithMonitoring(op);
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
                 RestartRoutine();
-                ServiceFactory.Log.Error(exe.ToString());
-                DisplayAlert("Routine stop error", exe.Message, "OK");
+                ServiceFactory.Log.Error(ex.ToString());
+                DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
 
@@ -238,11 +238,11 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
                     btnOk.IsEnabled = false;
                 }
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
                 RestartRoutine();
-                ServiceFactory.Log.Error(exe.ToString());
-                DisplayAlert("Routine stop error", exe.Message, "OK");
+                ServiceFactory.Log.Error(ex.ToString());
+                DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
 
@@ -280,11 +280,11 @@ namespace BeldaRen.View.TestRoutins.InjectoreCutOut
 
                 StartRoutineWithMonitoring(op);
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
                 RestartRoutine();
-                ServiceFactory.Log.Error(exe.ToString());
-                DisplayAlert("Routine stop error", exe.Message, "OK");
+                ServiceFactory.Log.Error(ex.ToString());
+                DisplayAlert("Routine stop error", ex.Message, "OK");
             }
         }
 
