@@ -54,10 +54,14 @@ namespace Torronix.Apis.Nams
                                 Description = description
                             };
 
-                        // Both 447 and 203 map to the same not-applicable error.
                         case KitNotApplicableException.NamsCode:
-                        case ReportingToNamsException.NamsCode:
                             return new KitNotApplicableException(message)
+                            {
+                                Category = category,
+                                Description = description
+                            };
+                        case ReportingToNamsException.NamsCode:
+                            return new ReportingToNamsException(message)
                             {
                                 Category = category,
                                 Description = description

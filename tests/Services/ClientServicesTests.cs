@@ -47,6 +47,10 @@ namespace BeldaRen.Tests.Services
             var notFound = await Assert.ThrowsAsync<ClientServicesException>(() => services.GetProduct(new ChassisId("AB1", "42")));
             Assert.IsType<ProductNotFoundException>(notFound.InnerException);
 
+            code = 203;
+            var reporting = await Assert.ThrowsAsync<ClientServicesException>(() => services.GetProduct(new ChassisId("AB1", "42")));
+            Assert.Equal(203, Assert.IsType<ReportingToNamsException>(reporting.InnerException).ErrorCode);
+
             code = 999;
             var other = await Assert.ThrowsAsync<ClientServicesException>(() => services.GetProduct(new ChassisId("AB1", "42")));
             Assert.Equal(999, Assert.IsType<NamsClientException>(other.InnerException).ErrorCode);
