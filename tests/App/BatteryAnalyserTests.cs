@@ -107,7 +107,9 @@ namespace BeldaRen.Tests.App
                 // The engine is started for the waveform, and runs on.
                 "tap Vehicle Checkup", "tap Waveform Vehicle Value", "tap Continue", "tap Start", "wait 3", "tap Stop", "tap OK", "back", "back", "back",
                 "tap Vehicle Parameter", "tap Continue", "tap OK", "pick Voltage#1", "pick Maximum Voltage", "pick Minimum Voltage", "tap Continue",
-                "tap PlayPauseItem", "wait 5", "tap PlayPauseItem");
+                "tap PlayPauseItem", "wait 5", "tap PlayPauseItem",
+                // A recording is stopped after the network has gone.
+                "tap RecordingItem", "wait 2", "network off", "tap RecordingItem", "wait 2");
 
             Assert.Contains("(BluetoothDevicesListPage)", AppSession.After(screen, "> tap Continue"));
             var first = AppSession.After(screen, "> back");
@@ -122,6 +124,10 @@ namespace BeldaRen.Tests.App
             var minimum = Volts(values, "Minimum Voltage");
             Assert.InRange(voltage, 26, 29);
             Assert.True(minimum <= voltage && voltage <= maximum && minimum < maximum, "Maximum and minimum did not follow the voltage: " + values);
+            Assert.DoesNotContain("Please check Internet Connection", AppSession.From(screen, "> network off"));
+            var stopped = AppSession.After(screen, "> wait 2", last: true);
+            Assert.Contains("=== <- Parameter Values (VehicleParaValuePage) ===", stopped);
+            Assert.Contains("[button] RecordingItem (ic_recording.png)", stopped);
         }
 
         [Fact]

@@ -291,10 +291,9 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             return;
                         }
 
-                        // The reachability check also guards the stop tap. Without a network, a
-                        // running recording cannot be stopped from here, and recording() keeps
-                        // looping.
-                        if (await CrossConnectivity.Current.IsRemoteReachable("https://www.google.com/", 80, 5000))
+                        // The reachability check guards only the start tap. A running recording
+                        // stops without a network, and recording() then tries its upload.
+                        if (IsRecording || await CrossConnectivity.Current.IsRemoteReachable("https://www.google.com/", 80, 5000))
                         {
                             if (!IsRecording)
                             {
