@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Torronix.ApciPlus.ApciWrapper;
+using Torronix.ApciPlus.ApciWrapper.ApciDb;
+using Torronix.ApciPlus.ApciWrapper.Cache;
 using Torronix.ApciPlus.ApciWrapper.Swdl;
 using Torronix.ApciPlus.Error;
 using Torronix.ApciPlus.Logging;
@@ -71,6 +73,22 @@ namespace BeldaRen.Tests.ApciPlus
             var full = new object[] { 0x1200u, (ushort)256, null };
             Assert.True((bool)getData.Invoke(page, full));
             Assert.Equal(written, (List<byte>)full[2]);
+        }
+
+        [Fact]
+        public void ReadLengthsAreWholeStandardFramesBeforeAnyCacheSetting()
+        {
+            // A 4-byte RAM parameter; a standard frame carries 15 data bytes.
+            var parameter = new DescrambledParameterStruct(new ParameterStruct { uchMIDNumber = 128, bAreaNumber = 0xFF, lAddress = 0x2000, bFormat = 0, bDataSize = 4 });
+            var other = new DescrambledParameterStruct(new ParameterStruct { uchMIDNumber = 128, bAreaNumber = 0xFF, lAddress = 0x3000, bFormat = 0, bDataSize = 4 });
+            var cache = new ParameterCache();
+
+            Assert.False(cache.GetDataAndOrLength(parameter, out var uncachedLength, new byte[256]));
+            cache.AddData(parameter, 15, new byte[15]);
+            Assert.False(cache.GetDataAndOrLength(other, out var missedLength, new byte[256]));
+
+            Assert.Equal(15, uncachedLength);
+            Assert.Equal(15, missedLength);
         }
 
         [Fact]

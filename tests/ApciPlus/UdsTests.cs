@@ -12,6 +12,7 @@ using Torronix.ApciPlus.Utilities;
 using Xunit;
 using NetResult = Torronix.ApciPlus.Communication.Iso15765.NetworkLayer.Result;
 using Rdbi = Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.ReadDataByIdentifier;
+using Iso14229 = Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer;
 using Wmba = Torronix.ApciPlus.Communication.Iso14229.ApplicationLayer.WriteMemoryByAddress;
 
 namespace BeldaRen.Tests.ApciPlus
@@ -72,6 +73,26 @@ namespace BeldaRen.Tests.ApciPlus
             var nrc = Assert.IsType<NegativeConfirmParams>(negative);
             Assert.Equal(Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.Negative, nrc.Result);
             Assert.Equal(0x31, nrc.responseCode);
+        }
+
+        [Fact]
+        public void AFaultReplyOfAReportTypeWithNoParserIsAFormatErrorNotAnEmptyConfirm()
+        {
+            // reportDTCExtDataRecordByRecordNumber (0x16) for record 0x01, answered with one fault and its record.
+            var ecu = new EcuNetworkLayer { Answer = (ai, request) => new byte[] { 0x59, 0x16, 0x01, 0x12, 0x34, 0x56, 0x09, 0x05 } };
+            var services = new DiagnosticServices(ecu, null);
+            var confirms = new BlockingCollection<BaseConfirmParams>();
+            var reqConfirms = new BlockingCollection<ReqConfirmParams>();
+            services.ReadDTCInformation.Confirm += confirms.Add;
+            services.ReadDTCInformation.ReqConfirm += reqConfirms.Add;
+
+            services.ReadDTCInformation.Request(new Iso14229.ReadDTCInformation.RequestByStatusMask((Iso14229.ReadDTCSubfunction)0x16) { AddressInfo = new AI(0xF2, 0x10, TAType.Physical), DTCStatusMask = (Iso14229.DtcStatusByte)0x01 });
+
+            Assert.True(reqConfirms.TryTake(out var sent, 5000));
+            Assert.Equal(Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.Positive, sent.Result);
+            Assert.True(reqConfirms.TryTake(out var failed, 5000));
+            Assert.Equal(Torronix.ApciPlus.Communication.ApplicationLayerBase.Result.Negative, failed.Result);
+            Assert.Empty(confirms);
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace Torronix.ApciPlus.ApciWrapper.Cache
 	{
 		private readonly MIDCache?[] m_pMIDCache = new MIDCache?[0x100];
 
-		private ApciDef.CacheProperties m_properties;
+		private ApciDef.CacheProperties m_properties = new ApciDef.CacheProperties { uchFrameSize = MIDCache.APCI_CACHEFRAMESIZE_STANDARD };
 		private byte m_uchMode;
 
 		public void Dispose()

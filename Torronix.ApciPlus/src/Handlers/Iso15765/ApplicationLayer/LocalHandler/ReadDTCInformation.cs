@@ -194,6 +194,9 @@ namespace Torronix.ApciPlus.Handlers.Iso15765.ApplicationLayer.LocalHandler
                             cp = new Iso14229Service.DTCWithPermanentStatusConfirmParams(ai, messageData);
                             break;
 
+                        default:
+                            BaseConfirmParams.MessageContentInvalid(string.Format("reportType = 0x{0:X2} is not supported.", messageData[1]));
+                            break;
                     }
                     ConfirmService(cp);
                     return;
