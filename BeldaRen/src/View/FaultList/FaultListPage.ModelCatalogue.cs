@@ -131,7 +131,7 @@ namespace BeldaRen.View.FaultList
                                                 // an empty datasets list throws here.
                                                 if (!String.IsNullOrEmpty(responseDTC.status) && responseDTC.status == "NO_ERROR")
                                                 {
-                                                    InitDtc(ecu.name, ecu.datasets[0].code, responseDTC);
+                                                    await InitDtc(ecu.name, ecu.datasets[0].code, responseDTC);
                                                 }
 
                                                 responseDTC = null;
@@ -150,7 +150,7 @@ namespace BeldaRen.View.FaultList
                                             {
                                                 if (!String.IsNullOrEmpty(responseDTC.status) && responseDTC.status == "NO_ERROR")
                                                 {
-                                                    InitDtc(ecu.name, ecu.datasets[0].code, responseDTC);
+                                                    await InitDtc(ecu.name, ecu.datasets[0].code, responseDTC);
                                                 }
 
                                                 responseDTC = null;
@@ -169,7 +169,7 @@ namespace BeldaRen.View.FaultList
                                             {
                                                 if (!String.IsNullOrEmpty(responseDTC.status) && responseDTC.status == "NO_ERROR")
                                                 {
-                                                    InitDtc(ecu.name, ecu.datasets[0].code, responseDTC);
+                                                    await InitDtc(ecu.name, ecu.datasets[0].code, responseDTC);
                                                 }
 
                                                 responseDTC = null;

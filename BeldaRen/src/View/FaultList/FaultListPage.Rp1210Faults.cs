@@ -59,7 +59,7 @@ namespace BeldaRen.View.FaultList
                             {
                                 // Only the first dtc dataset of the unit is used. The list must
                                 // hold at least one entry.
-                                InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
+                                await InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                             }
                         }
                         if (ecu.name == "IECU")
@@ -71,7 +71,7 @@ namespace BeldaRen.View.FaultList
                             await Task.Delay(1000);
                             if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                             {
-                                InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
+                                await InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                             }
                         }
                         if (ecu.name == "ACM")
@@ -83,7 +83,7 @@ namespace BeldaRen.View.FaultList
                             await Task.Delay(1000);
                             if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                             {
-                                InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
+                                await InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                             }
                         }
                     }
@@ -148,7 +148,7 @@ namespace BeldaRen.View.FaultList
                                         await Task.Delay(1000);
                                         if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                                         {
-                                            InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
+                                            await InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                                         }
                                     }
                                     else
@@ -177,7 +177,7 @@ namespace BeldaRen.View.FaultList
                                         await Task.Delay(1000);
                                         if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                                         {
-                                            InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
+                                            await InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                                         }
                                     }
                                     else
@@ -206,7 +206,7 @@ namespace BeldaRen.View.FaultList
                                         await Task.Delay(1000);
                                         if (dtcs != null && !string.IsNullOrEmpty(dtcs.status) && dtcs.status == "NO_ERROR")
                                         {
-                                            InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
+                                            await InitDtc(ecu.name, ecu.dtc_datasets[0], dtcs);
                                         }
                                     }
                                     else

@@ -143,7 +143,7 @@ namespace BeldaRen.View.FaultList
 
         }
 
-        public async void InitDtc(string ECU, string dataset, ReadDtcResponseModel dtc_response)
+        public async Task InitDtc(string ECU, string dataset, ReadDtcResponseModel dtc_response)
         {
             try
             {
@@ -263,10 +263,9 @@ namespace BeldaRen.View.FaultList
                     }
                 }
 
-                // UploadDTCList is one shared object that each ECU's reading overwrites. The
-                // offline record below holds a reference to it, not a copy, and is serialized
-                // straight away.
-                UploadDTCList.dtc = dtc_upload_list;
+                // The offline record below holds this ECU's own list, so a reading of another ECU
+                // can't change it before it is saved.
+                var uploadDtcList = new Model.ServerModels.DtcModel { dtc = dtc_upload_list };
                 if (ECU == "EMS")
                 {
                     // InitDtc is reached from the Task.Run in FaultButton_OnClicked, so list
@@ -299,7 +298,7 @@ namespace BeldaRen.View.FaultList
                 var local_dtc_model = new OfflineDtcModel();
                 List<OfflineDtcModel> model = new List<OfflineDtcModel>();
                 local_dtc_model.session_id = App.SessionId;
-                local_dtc_model.mode = UploadDTCList;
+                local_dtc_model.mode = uploadDtcList;
                 // Readings are appended, not replaced. The stored list grows by one entry, tagged
                 // with App.SessionId, for every ECU read, to be uploaded later.
                 var model_string = await DependencyService.Get<IGdLocalFile>().GetData("LocalDtcRead");
@@ -444,22 +443,22 @@ namespace BeldaRen.View.FaultList
                     {
                         ems_dtc_dataset_id = "ems_dtc_32";
                         var res = await GetRP1210DTC(ems_dtc_dataset_id, headers.txHeader, headers.rxHeader, headers.protocol);
-                        InitDtc("EMS", ems_dtc_dataset_id, res);
+                        await InitDtc("EMS", ems_dtc_dataset_id, res);
                     }
                     else if (datasets.ems.dtc.code == "dtc_ems_20")
                     {
                         ems_dtc_dataset_id = "ems_dtc_20";
                         var res = await GetRP1210DTC(ems_dtc_dataset_id, headers.txHeader, headers.rxHeader, headers.protocol);
-                        InitDtc("EMS", ems_dtc_dataset_id, res);
+                        await InitDtc("EMS", ems_dtc_dataset_id, res);
                     }
 
                     headers = Xamarin.Forms.DependencyService.Get<IConnectionRP>().GetBlockCommunication("iecu", true, 0);
                     var iecures = await GetRP1210DTC(iecu_dtc_dataset_id, headers.txHeader, headers.rxHeader, headers.protocol);
-                    InitDtc("IECU", iecu_dtc_dataset_id, iecures);
+                    await InitDtc("IECU", iecu_dtc_dataset_id, iecures);
 
                     headers = Xamarin.Forms.DependencyService.Get<IConnectionRP>().GetBlockCommunication("acm", true, 0);
                     var acmres = await GetRP1210DTC(acm_dtc_dataset_id, headers.txHeader, headers.rxHeader, headers.protocol);
-                    InitDtc("ACM", acm_dtc_dataset_id, acmres);
+                    await InitDtc("ACM", acm_dtc_dataset_id, acmres);
                 }
                 else
                 {
@@ -493,14 +492,14 @@ namespace BeldaRen.View.FaultList
                     }
 
                     var acmres = await GetRP1210DTC(acm_dtc_dataset_id, headers.txHeader, headers.rxHeader, headers.protocol);
-                    InitDtc("ACM", acm_dtc_dataset_id, acmres);
+                    await InitDtc("ACM", acm_dtc_dataset_id, acmres);
                     
                     var res = await GetRP1210DTC(ems_dtc_dataset_id, headers.txHeader,headers.rxHeader, headers.protocol);
-                    InitDtc("EMS", ems_dtc_dataset_id, res);
+                    await InitDtc("EMS", ems_dtc_dataset_id, res);
                     
                     headers = Xamarin.Forms.DependencyService.Get<IConnectionRP>().GetBlockCommunication("iecu", false, 0);
                     var iecures = await GetRP1210DTC(iecu_dtc_dataset_id, headers.txHeader, headers.rxHeader, headers.protocol);
-                    InitDtc("IECU", iecu_dtc_dataset_id, iecures);
+                    await InitDtc("IECU", iecu_dtc_dataset_id, iecures);
 
                 }
                 #endregion
