@@ -47,8 +47,7 @@ namespace BeldaRen.View.BS
 						await Task.Delay(3500);
 					});
 					string attribute = Preferences.Get("ModelList", "");
-					// With no cached catalogue nothing is read, and the busy state set above is
-					// never cleared on this path.
+					// With no cached catalogue nothing is read; the busy state is cleared either way.
 					if (!string.IsNullOrEmpty(attribute))
 					{
 						AllModelsRoot allModelsRoot = JsonConvert.DeserializeObject<AllModelsRoot>(attribute);
@@ -115,11 +114,11 @@ namespace BeldaRen.View.BS
 								}
 							}
 						}
-						Device.BeginInvokeOnMainThread(async delegate {
-							Working = false;
-							WorkingStatusText = "";
-						});
 					}
+					Device.BeginInvokeOnMainThread(async delegate {
+						Working = false;
+						WorkingStatusText = "";
+					});
 				}
 				else
 				{

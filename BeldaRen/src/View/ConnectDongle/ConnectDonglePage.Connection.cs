@@ -214,9 +214,6 @@ namespace BeldaRen.View.ConnectDongle
                             txtCentral.IsVisible = true;
                             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                             {
-                                // This branch passes null as the product to the next page even
-                                // though vdaProduct was just fetched. The single-node branch
-                                // passes vdaProduct.
                                 vdaProduct = await ServiceFactory.ProductService.GetProduct(physicalProduct.Nodes[0].ProductId.ChassisId, Torronix.Apis.Nams.ProductConfiguration.ContentFilterType.Software);
                             }
                             var firstNode = physicalProduct.Nodes.FirstOrDefault();
@@ -226,7 +223,7 @@ namespace BeldaRen.View.ConnectDongle
                             loaderCentral.IsVisible = false;
                             txtCentral.Text = $"Retrieved product data for {physicalProduct.Nodes[0].ProductId.ChassisId} from central systems...";
                             imgCentral.IsVisible = true;
-                            await Navigation.PushAsync(new ReadDataFromVehiclePage(this.jwtStorage, deviceIdReader, loginStarter, null, physicalProduct, activityScheduler, ServiceFactory, User, this.IpAddress, jobCardSession));
+                            await Navigation.PushAsync(new ReadDataFromVehiclePage(this.jwtStorage, deviceIdReader, loginStarter, vdaProduct, physicalProduct, activityScheduler, ServiceFactory, User, this.IpAddress, jobCardSession));
 
                         }
                         else

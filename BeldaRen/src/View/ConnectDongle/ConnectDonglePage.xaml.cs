@@ -240,12 +240,6 @@ namespace BeldaRen.View.ConnectDongle
 
                 await Task.Run(async () =>
                 {
-                    if (internet == Xamarin.Essentials.NetworkAccess.Internet)
-                    {
-                        // The VOCOM finder is disposed before the OBD search, so the two
-                        // discoveries do not keep running together.
-                        this.vocomFinder.Dispose();
-                    }
                     await DiscoverOBD_Dongle();
                     stop_searching_method = false;
                     // An empty list after the OBD search unlocks manual IP entry, the only
@@ -330,7 +324,7 @@ namespace BeldaRen.View.ConnectDongle
                                 Enable = true
                             };
 
-                            AddDongleInList(disDongle);
+                            await Device.InvokeOnMainThreadAsync(() => AddDongleInList(disDongle));
                         }
                         // Returns after adding the reported devices. An empty or null list adds
                         // nothing and leaves manual entry to the caller.
@@ -355,8 +349,9 @@ namespace BeldaRen.View.ConnectDongle
 
                     WorkingStatusText = "Discovery Dongle...";
 
-                    // The subscription is kept in a field so that OnDisappearing can dispose it
-                    // and stop listening for announcements.
+                    // The subscription is kept in a field so that OnDisappearing, or the next
+                    // discovery run, can dispose it and stop listening for announcements.
+                    vocomSubscription?.Dispose();
                     vocomSubscription = vocomFinder.Subscribe(deviceEvent =>
                     {
                         Device.BeginInvokeOnMainThread(() =>
