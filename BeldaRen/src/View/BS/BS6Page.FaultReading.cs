@@ -85,7 +85,7 @@ namespace BeldaRen.View.BS
 												// Uses the first dataset's code, so a unit with an
 												// empty datasets list throws and aborts all
 												// remaining reads.
-												InitDtc(ecu.name, ecu.datasets[0].code, emsResponse);
+												await InitDtc(ecu.name, ecu.datasets[0].code, emsResponse);
 											}
 										}
 										if (ecu.name == "IECU")
@@ -96,7 +96,7 @@ namespace BeldaRen.View.BS
 											await Task.Delay(1000);
 											if (iecuResponse != null && !string.IsNullOrEmpty(iecuResponse.status) && iecuResponse.status == "NO_ERROR")
 											{
-												InitDtc(ecu.name, ecu.datasets[0].code, iecuResponse);
+												await InitDtc(ecu.name, ecu.datasets[0].code, iecuResponse);
 											}
 										}
 										if (ecu.name == "ACM")
@@ -107,7 +107,7 @@ namespace BeldaRen.View.BS
 											await Task.Delay(1000);
 											if (acmResponse != null && !string.IsNullOrEmpty(acmResponse.status) && acmResponse.status == "NO_ERROR")
 											{
-												InitDtc(ecu.name, ecu.datasets[0].code, acmResponse);
+												await InitDtc(ecu.name, ecu.datasets[0].code, acmResponse);
 											}
 										}
 									}

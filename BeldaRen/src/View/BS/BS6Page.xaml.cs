@@ -122,10 +122,9 @@ namespace BeldaRen.View.BS
         }
 
         /// <summary>
-        /// This is async void, so callers cannot await it, and every failure is caught below and
-        /// shown to the user in an alert.
+        /// Every failure is caught below and shown to the user in an alert.
         /// </summary>
-        public async void InitDtc(string ECU, string dataset, ReadDtcResponseModel dtc_response)
+        public async Task InitDtc(string ECU, string dataset, ReadDtcResponseModel dtc_response)
         {
             try
             {
@@ -238,9 +237,9 @@ namespace BeldaRen.View.BS
                     }
 
                 }
-                // UploadDTCList is shared by the whole page, so each call replaces its dtc list
-                // with the faults from the latest ECU only.
-                UploadDTCList.dtc = local_dtc;
+                // The offline record below holds this ECU's own list, so a reading of another ECU
+                // can't change it before it is saved.
+                var uploadDtcList = new Model.ServerModels.DtcModel { dtc = local_dtc };
                 // The bound fault lists are set on the main thread because InitDtc may run off the
                 // UI thread. Each assignment replaces the whole list and raises PropertyChanged.
                 if (ECU == "EMS")
@@ -268,7 +267,7 @@ namespace BeldaRen.View.BS
                 // LocalDtcRead file. Earlier records are kept for later upload.
                 OfflineDtcModel local_dtc_model = new OfflineDtcModel();
                 local_dtc_model.session_id = App.SessionId;
-                local_dtc_model.mode = UploadDTCList;
+                local_dtc_model.mode = uploadDtcList;
                 
                 List<OfflineDtcModel> model = new List<OfflineDtcModel>();
                 // The file holds a JSON array of OfflineDtcModel. An empty file starts a new
