@@ -62,11 +62,13 @@ namespace BeldaRen.Tests.App
         public void DpfRegenerationRunsToItsResultShowingTheAftertreatmentValues()
         {
             var screen = Run("tap DPF Regeneration", "wait 2", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3",
-                             "tap CheckBox4", "tap btnOk", "tap btnStart", "wait 12", "show");
+                             "tap CheckBox4", "tap btnOk", "tap btnStart", "wait 12", "show", "tap Ok", "tap btnStart");
 
             var run = AppSession.From(screen, "> tap btnStart");
             Assert.Contains("P1E2C | [1]-Diesel particulate filter bank 1, Delta pressure | 12 | Kpa", run);
             Assert.Contains("Test Completed successfully", run);
+            // Once the routine has ended, Start runs it again.
+            Assert.Contains("[button] Stop (btnStart)", AppSession.After(screen, "> tap btnStart", last: true));
         }
 
         private static string Run(params string[] commands)

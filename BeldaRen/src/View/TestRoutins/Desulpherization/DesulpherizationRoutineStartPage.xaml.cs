@@ -105,13 +105,13 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
                         parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
                     }
 
-                    // The returned Task is not awaited. The button switches to "Stop" straight
-                    // away, and this handler's catch never sees failures raised inside the routine
-                    // task.
-                    StartRoutineWithMonitoring(parameterMonitoring);
+                    // The button switches to "Stop" straight away. The routine task is awaited
+                    // after that, so failures raised inside it reach this handler's catch.
+                    var routineTask = StartRoutineWithMonitoring(parameterMonitoring);
 
                     btnStart.Text = "Stop";
                     TestRunning = true;
+                    await routineTask;
 
                 }
                 else
@@ -126,10 +126,12 @@ namespace BeldaRen.View.TestRoutins.Desulpherization
             }
             catch (Exception ex)
             {
-                // On any failure the executor is stopped and the busy indicator is cleared before
-                // the alert is shown.
+                // On any failure the executor is stopped, the busy indicator is cleared and the
+                // button starts the routine again before the alert is shown.
                 routineExecutor?.Stop();
                 Working = false;
+                btnStart.Text = "Start";
+                TestRunning = false;
                 serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }

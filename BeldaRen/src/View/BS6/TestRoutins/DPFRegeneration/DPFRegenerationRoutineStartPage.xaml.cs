@@ -235,17 +235,27 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
                 }, x =>
                 {
                     // The error is stored before the signal is set, so the worker thread sees it
-                    // when WaitOne returns.
+                    // when WaitOne returns. The button and the alert are changed on the main
+                    // thread, and the button starts the routine again.
                     exception = x;
                     signal.Set();
-                    btnStart.Text = "Start";
-                    DisplayAlert("Failled", exception.Message, "Ok");
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        btnStart.Text = "Start";
+                        TestRunning = false;
+                        DisplayAlert("Failled", exception.Message, "Ok");
+                    });
                 }, () =>
                 {
                     // On normal completion, the executor is stopped and the waiting worker thread
-                    // is released. TestRunning is not reset here.
-                    Working = false;
-                    btnStart.Text = "Start";
+                    // is released. The button is reset on the main thread, so it starts the
+                    // routine again.
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Working = false;
+                        btnStart.Text = "Start";
+                        TestRunning = false;
+                    });
                     routineExecutor?.Stop();
                     signal.Set();
                 });

@@ -91,14 +91,15 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
                         entry.Value);
                 }
 
-                // The task is not awaited, so this returns at once and the button states below are
-                // set while the routine is still starting. The surrounding catch sees only
-                // failures from the setup above, such as First throwing when no physical node
-                // matches the routine's node id, or Add throwing on a duplicate node.
-                StartRoutineWithMonitoring(parameterMonitoring);
+                // The button states below are set while the routine is still starting. The task
+                // is awaited after that, so the surrounding catch sees failures of the run as well
+                // as of the setup above, such as First throwing when no physical node matches the
+                // routine's node id, or Add throwing on a duplicate node.
+                var routineTask = StartRoutineWithMonitoring(parameterMonitoring);
 
                 this.BtnStartTest.IsEnabled = false;
                 this.BtnStopTest.IsEnabled = true;
+                await routineTask;
             }
             catch (Exception ex)
             {
@@ -145,8 +146,8 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
         private Task StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
         {
             // The work runs on a pool thread because it blocks on exitEvent until the routine
-            // ends. The returned task is not awaited by the caller, so an exception rethrown at
-            // the end of this lambda does not reach BtnStart_Clicked's catch.
+            // ends. An exception rethrown at the end of this lambda reaches BtnStart_Clicked's
+            // catch, which awaits the returned task.
             return Task.Run(() =>
             {
                 // The list is recreated on each start, so readings from an earlier run are not
@@ -236,14 +237,18 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
                     },
                     exception =>
                     {
-                        // On failure, Ok and Not Ok are enabled so the technician can still give a
-                        // verdict. Start is enabled again for a retry. The exception is stored
-                        // before the event is set, so the waiting thread sees it when it wakes.
+                        // On failure, Ok and Not Ok are enabled on the main thread so the
+                        // technician can still give a verdict. Start is enabled again for a retry.
+                        // The exception is stored before the event is set, so the waiting thread
+                        // sees it when it wakes.
                         this.IsRoutineStart = false;
-                        btnOk.IsEnabled = true;
-                        btnNotOk.IsEnabled = true;
-                        BtnStartTest.IsEnabled = true;
-                        BtnStopTest.IsEnabled = false;
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            btnOk.IsEnabled = true;
+                            btnNotOk.IsEnabled = true;
+                            BtnStartTest.IsEnabled = true;
+                            BtnStopTest.IsEnabled = false;
+                        });
                         executionException = exception;
                         exitEvent.Set();
                     },
