@@ -11,7 +11,7 @@ namespace BeldaRen.Tests.App
         private static readonly string[] TestRoutines = { "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines" };
 
         [Fact]
-        public void SwitchStatusShowsTheSwitchesOfTheInstrumentClusterAndTheEngineSpeed()
+        public void ARefusedDesulphurisationIsShownAndSwitchStatusShowsTheSwitchesOfTheInstrumentClusterAndTheEngineSpeed()
         {
             // The engine control unit of this vehicle takes only the DPF regeneration option of its cleaning routine: the
             // desulphurisation start is refused, and the page says so before the switch status runs.
@@ -31,7 +31,7 @@ namespace BeldaRen.Tests.App
         }
 
         [Fact]
-        public void DesulphurisationRunsWithItsOptionToItsResult()
+        public void DesulphurisationRunsWithItsOptionToItsResultAndARefusedMechanicalEgrValveTestIsShown()
         {
             var screen = Run(data => data.Replace("{ \"id\": \"0206\", \"seconds\": 70,", "{ \"id\": \"0206\", \"seconds\": 70, \"input\": \"01\","),
                              "tap BtnDesulpherization", "wait 3", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3",
