@@ -53,7 +53,7 @@ namespace BeldaRen.Tests.App
         [Fact]
         public void CreatedJobCardShowsInTheListAndAShortChassisNumberIsRefused()
         {
-            var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap ic_add", "pick VDE 3718 BS6", "tap Select Model..", "pick VDE 3718 BS6",
+            var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap ic_add", "pick VDE 3718 BS6", "tap Select Model..", "wait 2", "pick VDE 3718 BS6",
                 "type txtModelNumber DMS2612001", "tap Check", "wait 2", "type txtModelNumber EOS2612007", "tap Check", "wait 2",
                 "type txtRegNo MH12AB1234", "type txtChassisNo MAT448123KZA54321", "type txtEngineNo ENG7788", "type txtVehModel VDE 3718",
                 "type txtKMSCoveredNo 120500", "type txtComplaints Engine light on", "type txtChassisNo MAT448123", "tap Continue", "tap OK",

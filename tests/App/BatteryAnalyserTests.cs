@@ -100,7 +100,7 @@ namespace BeldaRen.Tests.App
         {
             // A job card for one battery, then a second session of it for another; the analyser tests the second one's.
             var screen = AppSession.Run("type txtUserId TX1001", "tap Sign In", "tap menu", "tap Vehicle Health Checkup", "tap ic_add", "pick VDE 3718 BS6",
-                "tap Select Model..", "pick VDE 3718 BS6", "type txtRegNo MH12AB1234", "type txtChassisNo MAT448123KZA54321", "type txtEngineNo ENG7788",
+                "tap Select Model..", "wait 2", "pick VDE 3718 BS6", "type txtRegNo MH12AB1234", "type txtChassisNo MAT448123KZA54321", "type txtEngineNo ENG7788",
                 "type txtVehModel VDE 3718", "type txtKMSCoveredNo 120500", "type txtComplaints Battery weak", "tap Battery Name", "pick EXIDE MHD1500",
                 "tap Battery Voltage", "pick 12V", "tap Battery Position", "pick In-Vehicle", "tap Battery Type", "pick Ordinary Battery", "tap Continue",
                 "back", "tap Battery Name", "pick Amron 75D31R", "tap Battery Voltage", "pick 24V", "tap Continue", "wait 2", "pick Battery Analyser BA-100",
