@@ -23,7 +23,7 @@ namespace BeldaRen.Tests.Helpers
             public System.Collections.Specialized.NameValueCollection Headers;
         }
 
-        private readonly HttpListener listener = new HttpListener();
+        private HttpListener listener;
         private readonly Func<Received, (int Status, string Body)> handler;
         public readonly ConcurrentQueue<Received> Requests = new ConcurrentQueue<Received>();
         public string BaseUrl { get; }
@@ -31,13 +31,26 @@ namespace BeldaRen.Tests.Helpers
         public LocalHttpServer(Func<Received, (int Status, string Body)> handler)
         {
             this.handler = handler;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}";
-            listener.Prefixes.Add(BaseUrl + "/");
-            listener.Start();
+            // Another test may bind the probed port before the listener does: probe again then.
+            for (var attempt = 1; ; attempt++)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                BaseUrl = $"http://127.0.0.1:{port}";
+                listener = new HttpListener();
+                listener.Prefixes.Add(BaseUrl + "/");
+                try
+                {
+                    listener.Start();
+                    break;
+                }
+                catch (HttpListenerException) when (attempt < 5)
+                {
+                }
+            }
+
             Task.Run(Serve);
         }
 
