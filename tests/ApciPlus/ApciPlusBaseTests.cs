@@ -130,5 +130,26 @@ namespace BeldaRen.Tests.ApciPlus
             Assert.True(dataset.GetNextMessage(255, out var message));
             Assert.Equal(new byte[] { 0x10, 0x00, 0xAA, 0xBB }, message.MessageData.Skip(6).Take(message.Length - 6).ToArray());
         }
+
+        [Fact]
+        public void SavedUnexpectedErrorIsHandedOutOnce()
+        {
+            using (var log = new Log())
+            {
+                log.SetLogMode(Log.APCI_LOG_UNEXPECTED_ERROR_SAVE, null);
+                try
+                {
+                    log.InsertUnexpectedError("M2004 C0001", 0x31);
+
+                    Assert.Equal(ApciDef.ReturnCode.RC_GOOD, log.GetUnexpectedError(out var text));
+                    Assert.Equal("M2004 C0001:49", text);
+                    Assert.Equal(ApciDef.ReturnCode.RC_OTHERERROR, log.GetUnexpectedError(out text));
+                }
+                finally
+                {
+                    log.SetLogMode(0, null);
+                }
+            }
+        }
     }
 }

@@ -132,6 +132,12 @@ namespace BeldaRen.Tests.ApciPlus
             secondRow.ResetValueChanged();
             Assert.False(secondRow.IsValueChanged);
             Assert.True(firstRow.IsValueChanged);
+
+            // Row 0 starts at slot 0 of the shared storage; its reset leaves row 1's change.
+            ((ScalarRecord)secondRow[1]).DefaultValue = 8;
+            firstRow.ResetValueChanged();
+            Assert.False(firstRow.IsValueChanged);
+            Assert.True(secondRow.IsValueChanged);
         }
 
         [Fact]

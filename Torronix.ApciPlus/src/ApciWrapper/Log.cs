@@ -113,6 +113,11 @@ namespace Torronix.ApciPlus.ApciWrapper
                 // unexpected error even when file logging is off.
                 WriteUnexpectedErrorToCallback(pszText);
 
+                if (Convert.ToBoolean(ulLogMode & APCI_LOG_UNEXPECTED_ERROR_SAVE))
+                {
+                    LastUnexpectedError = pszText;
+                    bUnexpectedErrorSaved = true;
+                }
                 if (Convert.ToBoolean(ulLogMode & APCI_LOG_UNEXPECTED_ERROR_WRITE))
                 {
                     // Opens the file only on first use; the lock is re-entrant, so taking it again
@@ -355,7 +360,7 @@ namespace Torronix.ApciPlus.ApciWrapper
         /// Succeeds only when saving is enabled in the mode and a saved error is pending; it then
         /// clears the pending flag so each saved error is handed out once.
         /// </summary>
-        public ApciDef.ReturnCode GetUnexpectedError(string pszText)
+        public ApciDef.ReturnCode GetUnexpectedError(out string pszText)
         {
             lock (csLog)
             {

@@ -125,12 +125,13 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
         public int Size { get { return size; } }
 
         /// <summary>
-        /// Index 0 clears every flag in storage. Any other index clears TotalSize flags
-        /// starting at index, for example 4 flags for TotalSize 4.
+        /// Storage without values has no flags, so nothing is cleared. Otherwise TotalSize flags
+        /// starting at index are cleared, for example 4 flags for TotalSize 4, and records sharing
+        /// the storage keep theirs.
         /// </summary>
         public void ResetValueChanged()
         {
-            if(index == 0)
+            if(!storage.HasValue)
             {
                 storage.ResetAllChanged(false);
                 return;
@@ -144,7 +145,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
         /// </summary>
         public void SetValueChanged()
         {
-            if(index == 0)
+            if(!storage.HasValue)
             {
                 storage.ResetAllChanged(true);
                 return;
