@@ -174,7 +174,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
 
                         var apciNodes = x
                             .EventArgs.Nodes
-                            .Where(apciNode => !filter.Any() || filter.Any(node => node.Id == apciNode.Id.ToString()))
+                            .Where(apciNode => !filter.Any() || filter.Any(node => node.Id == ((IJ1939Node)apciNode).SA.ToString()))
                             .ToList();
                         if (!apciNodes.Any())
                         {
@@ -223,7 +223,10 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
                         return;
                     }
 
-                    var completedNodes = this.GetNodeResults(x.EventArgs.NodeResults).ToList();
+                    // The completed list holds every node read, so it is filtered as the progress
+                    // nodes are.
+                    var completedNodes = this.GetNodeResults(x.EventArgs.NodeResults
+                        .Where(apciNode => !filter.Any() || filter.Any(node => node.Id == ((IJ1939Node)apciNode).SA.ToString()))).ToList();
 
                     // The final node list is emitted before caching and completion, so subscribers
                     // see every node before OnCompleted.

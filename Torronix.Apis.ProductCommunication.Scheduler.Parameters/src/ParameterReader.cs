@@ -31,8 +31,8 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
         /// <exception cref="ArgumentNullException">parameterCodes</exception>
         public ParameterReader(IActivityScheduler scheduler, string partnerId, List<string> parameterCodes, ParameterProperties paramProperties, Guid id, ILog log, NodeId nodeFilter = null) : base(scheduler, log)
         {
-            // A null list is rejected here even though the shorter constructor defaults
-            // parameterCodes to null, so that overload needs explicit codes to succeed.
+            // A null list is rejected here; the shorter constructor passes its null default on as
+            // an empty list of codes.
             var checkedParameterCodes = parameterCodes ?? throw new ArgumentNullException(nameof(parameterCodes));
 
             // ReSharper disable once JoinDeclarationAndInitializer
@@ -53,11 +53,10 @@ namespace Torronix.Apis.ProductCommunication.Scheduler.Parameters
         /// <param name="scheduler">The scheduler.</param>
         /// <param name="partnerId">The partner identifier.</param>
         /// <param name="log">The log.</param>
-        /// <param name="parameterCodes">The parameter codes.</param>
+        /// <param name="parameterCodes">The parameter codes; null is taken as an empty list.</param>
         /// <param name="paramProperties">The parameter properties.</param>
         /// <param name="nodeFilter">The node filter.</param>
-        /// <exception cref="System.ArgumentNullException">parameterCodes</exception>
-        public ParameterReader(IActivityScheduler scheduler, string partnerId, ILog log, List<string> parameterCodes = null, ParameterProperties paramProperties = ParameterProperties.DoNotIncludeProperties, NodeId nodeFilter = null) : this(scheduler, partnerId, parameterCodes, paramProperties, Guid.NewGuid(), log, nodeFilter)
+        public ParameterReader(IActivityScheduler scheduler, string partnerId, ILog log, List<string> parameterCodes = null, ParameterProperties paramProperties = ParameterProperties.DoNotIncludeProperties, NodeId nodeFilter = null) : this(scheduler, partnerId, parameterCodes ?? new List<string>(), paramProperties, Guid.NewGuid(), log, nodeFilter)
         {
         }
 

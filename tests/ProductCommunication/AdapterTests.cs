@@ -178,6 +178,35 @@ namespace BeldaRen.Tests.ProductCommunication
         }
 
         [Fact]
+        public void J1939NodeReadWithANodeFilterGivesOnlyTheFilteredUnit()
+        {
+            var log = new TestLog();
+            using (new FakeDongle(new J1939Ecu(0x00) { Bus = (500, 1) }))
+            {
+                var connectionAdapter = new J1939CommunicationInterfaceFactory(500000, 1).CreateConnectionAdapter(Vocom(), log);
+                var requests = new J1939FactoryRequests(connectionAdapter, null, log, new ApciArchitectureAnalyzer());
+                List<Node> Read(string address)
+                {
+                    var builder = (IAdapterBuilderBase)new J1939AdapterBuilderFactory().NodeReaderAdapterBuilder(requests)
+                        .WithProperties(new NodePropertyMetadata(NodeProperties.Nodes))
+                        .WithFilters(new List<NodeId> { new J1939Id(address) });
+                    // The address claim is answered at once, so the nodes are collected from before the start.
+                    var results = new Subject<IResponse>();
+                    var nodes = new List<Node>();
+                    results.Subscribe(r => nodes.AddRange((r as J1939NodeReaderResponse)?.NodeResults ?? new List<Node>()));
+                    builder.WithSubscriber(results).WithProgress(new ProgressStatus());
+                    Execute(((IAdapter)builder.Build()).ExecuteAsync(), out var error);
+                    Assert.Null(error);
+                    return nodes;
+                }
+
+                Assert.Empty(Read("3"));
+                Assert.Equal(new J1939Id("0"), Assert.Single(Read("0")).NodeId);
+                requests.CloseConnection();
+            }
+        }
+
+        [Fact]
         public void J1939FaultRequestStopsWhenCancelledWhileReadingAndRunsAgainFromTheStart()
         {
             var log = new TestLog();

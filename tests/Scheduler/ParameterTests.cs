@@ -95,6 +95,13 @@ namespace BeldaRen.Tests.Scheduler
 
                     Assert.Contains(ecu.Requests, r => BitConverter.ToString(r) == "2E-F4-0C-0B-B8");
                     Assert.Equal((ushort)3000, ((ScalarValue<ushort>)Assert.Single(await Read(scheduler, log, "P1I80")).Value).Value);
+
+                    // Without codes (the short constructor's default) the read runs with an empty code list;
+                    // this online storage then names its one parameter.
+                    var reader = new ParameterReader(scheduler, "XW000002", log, paramProperties: ParameterProperties.ReadFromVehicle);
+                    var responses = reader.Observable.ToList().ToTask().WaitAsync(Patience);
+                    reader.ExecuteAsync();
+                    Assert.Equal("P1I80", Assert.Single((await responses).OfType<ParameterReaderResponseBase>().SelectMany(r => r.ParameterResults)).ParameterCode);
                 }
             }
         }
