@@ -189,7 +189,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
                             ? J1939FaultState.Active
                             : J1939FaultState.Inactive;
                     var fault = new Fault(j1939Id,
-                        new J1939FaultIdentifier(j1939Fault.Id.Fmi, (ushort)j1939Fault.Id.Identifier),
+                        new J1939FaultIdentifier(j1939Fault.Id.Fmi, j1939Fault.Id.Identifier),
                         new J1939FaultStatus(j1939FaultState), null);
 
                     faults.Add(fault);

@@ -150,7 +150,7 @@ namespace BeldaRen.Tests.ProductCommunication
         public void J1939Dm1OfTheEngineBecomesActiveFaultsWithSpnAndFmi()
         {
             var log = new TestLog();
-            var engine = new J1939Ecu(0x00) { Bus = (500, 1), ActiveDtcs = { (100, 1, 3), (0xBEEF, 18, 1) } };
+            var engine = new J1939Ecu(0x00) { Bus = (500, 1), ActiveDtcs = { (100, 1, 3), (0x7BEEF, 18, 1) } };
             using (var dongle = new FakeDongle(engine))
             {
                 var connectionAdapter = new J1939CommunicationInterfaceFactory(500000, 1).CreateConnectionAdapter(Vocom(), log);
@@ -170,7 +170,7 @@ namespace BeldaRen.Tests.ProductCommunication
                 Assert.Null(error);
                 // Collected as the fault list page collects them: every response's faults in one list.
                 var faults = responses.OfType<J1939FaultReaderResponse>().SelectMany(r => r.FaultResults).ToList();
-                Assert.Equal(new[] { (100, 1), (0xBEEF, 18) }, faults.Select(f => ((int)((J1939FaultIdentifier)f.Identifier).Spn, (int)((J1939FaultIdentifier)f.Identifier).Fmi)).ToArray());
+                Assert.Equal(new[] { (100, 1), (0x7BEEF, 18) }, faults.Select(f => ((int)((J1939FaultIdentifier)f.Identifier).Spn, (int)((J1939FaultIdentifier)f.Identifier).Fmi)).ToArray());
                 Assert.All(faults, f => Assert.Equal(new J1939Id("0"), f.NodeId));
                 Assert.All(faults, f => Assert.True(((J1939FaultStatus)f.FaultStatus).IsActive));
                 Assert.StartsWith("J1939", dongle.Connects.First());

@@ -6,9 +6,9 @@ namespace Torronix.Apis.Domain.Faults
     public class J1939FaultIdentifier : IFaultIdentifier
     {
         public byte Fmi { get; }
-        public ushort Spn { get; }
+        public int Spn { get; }
 
-        public J1939FaultIdentifier(byte fmi, ushort spn)
+        public J1939FaultIdentifier(byte fmi, int spn)
         {
             Fmi = fmi;
             Spn = spn;
