@@ -15,7 +15,7 @@ namespace BeldaRen.Tests.App
             {
                 "tap BS6", "tap Advance Diagnostic", "tap Calibration", "tap Next", "tap OK",
                 "type P1VSL 90", "pick P1VSL", "type P1PRI 60", "pick P1PRI", "tap Next", "tap Update", "tap OK", "back", "tap Calibration",
-                "back", "tap Write Parameter", "tap ic_add", "type txtId P1ASV", "tap Add", "type P1ASV 500", "pick P1ASV", "tap Next", "tap Update", "tap OK",
+                "type P1VSL 9O", "pick P1VSL", "tap Next", "tap Update", "tap OK", "back", "back", "tap Write Parameter", "tap ic_add", "type txtId P1ASV", "tap Add", "type P1ASV 500", "pick P1ASV", "tap Next", "tap Update", "tap OK",
                 "back", "tap Routine List", "pick R1DVN", "type parameterMonitoringEntry P1RZE", "tap Start routine", "wait 4"
             }).ToArray());
 
@@ -28,6 +28,13 @@ namespace BeldaRen.Tests.App
             Assert.Contains("Parameters successfully updated.", summary);
             Assert.Contains("P1VSL | Vehicle speed limit | [ ] | [90]", AppSession.After(screen, "> tap Calibration", true));
             Assert.Contains("P1PRI | Position report interval | [ ] | [60]", AppSession.After(screen, "> tap Calibration", true));
+
+            // A value mistyped with a letter is not written: the update fails, naming the parameter, instead of
+            // writing the old value and reporting success.
+            var mistyped = AppSession.After(AppSession.From(screen, "> type P1VSL 9O"), "> tap Update");
+            Assert.Contains("P1VSL | Vehicle speed limit | New Value : 9O | Old Value : 90", mistyped);
+            Assert.Contains("P1VSL: The input string '9O' was not in a correct format.", mistyped);
+            Assert.DoesNotContain("Parameters successfully updated.", mistyped);
 
             // Write Parameter: the parameter added by its code is read from the engine unit, written with its
             // new value (reported to the product history on the way) and read back.

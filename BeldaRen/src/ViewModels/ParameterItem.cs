@@ -5,7 +5,7 @@
  * combine the original and edited text. GetChangedParameter copies the original parameter and,
  * only when ValueChanged is true, parses CurrentValue back into a value of the same kind.
  * ValueToString and SetValue are the two directions of that text conversion, so kinds handled only
- * by ValueToString, such as bitfields and structs, are shown but never written back.
+ * by ValueToString, such as bitfields and structs, are shown but cannot be written back.
  */
 using System;
 using System.ComponentModel;
@@ -146,9 +146,9 @@ namespace BeldaRen.ViewModels
 
         /// <summary>
         /// Builds a new Parameter from the original's code, group, metadata, value and access mode,
-        /// then lets SetValue replace only the value. If ValueChanged is false or the text does not
-        /// parse, the copy keeps the original value. For example, CurrentValue "abc" on an int
-        /// parameter returns a parameter that still holds the old number.
+        /// then lets SetValue replace only the value. If ValueChanged is false, the copy keeps the
+        /// original value. If the text does not parse, it throws. For example, CurrentValue "abc" on
+        /// an int parameter throws an error that names the parameter.
         /// </summary>
         public Parameter GetChangedParameter()
         {
@@ -371,7 +371,7 @@ namespace BeldaRen.ViewModels
         /// Replaces changedParameter.Value with a new value of the same kind parsed from the text;
         /// scalars carry over Unit and UnitGlobalDataRef from the value being replaced. A parse
         /// error, an overflow such as "300" for a byte, or an unsupported kind reaching the default
-        /// case is caught, which leaves the copied original value in place.
+        /// case is thrown again with the parameter's code, so the caller's write fails and is shown.
         /// </summary>
         private void SetValue(Parameter changedParameter, string value)
         {
@@ -442,11 +442,12 @@ namespace BeldaRen.ViewModels
                         break;
 
                     default:
-                        throw new ArgumentException($"Unsupported primitive value type: {value.GetType()}");
+                        throw new ArgumentException($"Unsupported primitive value type: {changedParameter.Value.GetType()}");
                 }
             }
             catch (Exception ex)
             {
+                throw new ArgumentException(changedParameter.ParameterCode + ": " + ex.Message, ex);
             }
         }
     }

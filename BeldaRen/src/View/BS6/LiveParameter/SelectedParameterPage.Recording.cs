@@ -252,6 +252,13 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
             catch (Exception ex)
             {
+                // A failed pass or save ends the recording: the timer stops and the button records
+                // again, and the failure is shown instead of the recording being dropped unseen.
+                RecordingStart = false;
+                stopwatch.Reset();
+                txt_record.Text = "Record";
+                viewModel.record_timer = "00:00";
+                await DisplayAlert("Error", "Exception during recording: " + ex.Message, "Ok");
             }
         }
 

@@ -57,6 +57,7 @@ namespace BeldaRen.View.BS6.LiveParameter
 
         private Dictionary<Node, List<string>> Para = new Dictionary<Node, List<String>>();
         private bool IsPlay = false;
+        private bool IsPlayLoopRunning = false;
         public bool RecordingStart = false;
 
         #endregion Public Properties
@@ -440,18 +441,25 @@ namespace BeldaRen.View.BS6.LiveParameter
                     else
                     {
                         // Each pass reads every selected group once and writes the values into the
-                        // list. A Stop click between passes ends the loop.
+                        // list. A Stop click between passes ends the loop. A loop still finishing its
+                        // pass after a Stop goes on reading, so no second loop starts beside it.
                         IsPlay = true;
-                        while (IsPlay)
+                        if (!IsPlayLoopRunning)
                         {
-                            await this.StartLiveParameterRP1210(viewModel.SelectedParameterList);
+                            IsPlayLoopRunning = true;
+                            while (IsPlay)
+                            {
+                                await this.StartLiveParameterRP1210(viewModel.SelectedParameterList);
+                            }
+                            IsPlayLoopRunning = false;
                         }
                     }
                 }
                 else
                 {
                     // Clearing the flag does not cancel a read that is already running. That pass
-                    // still finishes and updates the list before the loop exits.
+                    // still finishes and updates the list before the loop exits, unless Play is
+                    // clicked again meanwhile, when the same loop goes on.
                     IsPlay = false;
                     Device.BeginInvokeOnMainThread(async () =>
                     {
