@@ -30,7 +30,7 @@ namespace BeldaRen.View.BS
 		/// <summary>
 		/// Offline path only: reads fault codes from EMS, IECU and ACM units of every sub-model of
 		/// the job card's model, using the model catalogue cached in preferences. Any exception
-		/// ends the busy state without rethrowing, so callers never see a failure.
+		/// ends the busy state and is shown in an alert without rethrowing.
 		/// </summary>
 		private async Task ReadFaults()
 		{
@@ -54,8 +54,8 @@ namespace BeldaRen.View.BS
 						if (allModelsRoot != null)
 						{
 							// Matches on the parent model name; if the job card's model has no
-							// parent, the resulting exception lands in the catch and only resets
-							// the busy state.
+							// parent, the resulting exception lands in the catch, which resets
+							// the busy state and shows it.
 							AllModelResult modelData = allModelsRoot.results.Where((AllModelResult x) => x.name == jobCardSession.vehicle_model.parent.name).FirstOrDefault();
 							List<SubModel> subModels = modelData?.sub_models.ToList();
 							if (subModels != null && subModels.Count != 0)
@@ -130,12 +130,13 @@ namespace BeldaRen.View.BS
 					Node tgw2Node = physicalProduct.Nodes.FirstOrDefault((Node x) => x.NodeId.Id == "(12.1.0)");
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
 				Device.BeginInvokeOnMainThread(async delegate
 				{
 					Working = false;
 					WorkingStatusText = "";
+					await DisplayAlert("Alert", ex.Message, "Ok");
 				});
 			}
 		}

@@ -415,9 +415,12 @@ namespace BeldaRen.View.ConnectDongle
         {
             Task.Run(async () =>
             {
-                Working = true;
-                WorkingStatusText = "loading jobcard list...";
-                GrdLoader.IsVisible = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Working = true;
+                    WorkingStatusText = "loading jobcard list...";
+                    GrdLoader.IsVisible = false;
+                });
                 // The one-second delay keeps the "loading jobcard list" state visible before the
                 // page is replaced.
                 await Task.Delay(1000);
@@ -442,9 +445,12 @@ namespace BeldaRen.View.ConnectDongle
         {
             Task.Run(async () =>
             {
-                Working = true;
-                WorkingStatusText = "loading jobcard list...";
-                GrdLoader.IsVisible = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Working = true;
+                    WorkingStatusText = "loading jobcard list...";
+                    GrdLoader.IsVisible = false;
+                });
                 await Task.Delay(1000);
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -639,17 +645,20 @@ namespace BeldaRen.View.ConnectDongle
         {
             await Task.Run(async () =>
             {
-                Working = true;
-                WorkingStatusText = "closing jobcard...";
-                GrdLoader.IsVisible = false;
-                await Task.Delay(1000);
                 Device.BeginInvokeOnMainThread(() =>
+                {
+                    Working = true;
+                    WorkingStatusText = "closing jobcard...";
+                    GrdLoader.IsVisible = false;
+                });
+                await Task.Delay(1000);
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     activityScheduler?.Dispose();
                     var closeSession = new CloseSession() { status = "closed" };
-                    // Closes the session identified by App.SessionId. A null response keeps the
-                    // user on this page and shows an alert.
-                    var response = services.CloseSession(closeSession, App.SessionId).Result;
+                    // Closes the session identified by App.SessionId off the UI thread. A null
+                    // response keeps the user on this page and shows an alert.
+                    var response = await Task.Run(() => services.CloseSession(closeSession, App.SessionId));
                     if (response != null)
                     {
                         Application.Current.MainPage = new NavigationPage(new View.Menu.MasterDetailView(jwtStorage,

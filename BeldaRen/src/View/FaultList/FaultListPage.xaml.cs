@@ -462,8 +462,7 @@ namespace BeldaRen.View.FaultList
                 }
                 else
                 {
-                    // In this branch ACM and EMS are both read with the headers obtained for
-                    // "ems". Only IECU fetches its own headers.
+                    // In this branch each ECU is read with the headers obtained for it.
                     var headers = Xamarin.Forms.DependencyService.Get<IConnectionRP>().GetBlockCommunication("ems", false, 0);
                     if (datasets.acm.dtc.code == "dtc_acm_32")
                     {
@@ -491,7 +490,8 @@ namespace BeldaRen.View.FaultList
                         ems_dtc_dataset_id = "ems_dtc_20";
                     }
 
-                    var acmres = await GetRP1210DTC(acm_dtc_dataset_id, headers.txHeader, headers.rxHeader, headers.protocol);
+                    var acmHeaders = Xamarin.Forms.DependencyService.Get<IConnectionRP>().GetBlockCommunication("acm", false, 0);
+                    var acmres = await GetRP1210DTC(acm_dtc_dataset_id, acmHeaders.txHeader, acmHeaders.rxHeader, acmHeaders.protocol);
                     await InitDtc("ACM", acm_dtc_dataset_id, acmres);
                     
                     var res = await GetRP1210DTC(ems_dtc_dataset_id, headers.txHeader,headers.rxHeader, headers.protocol);
