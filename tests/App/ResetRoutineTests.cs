@@ -27,15 +27,18 @@ namespace BeldaRen.Tests.App
         }
 
         [Fact]
-        public void MaximumEngineSpeedResetRunsItsRoutineAndReportsTheReset()
+        public void MaximumEngineSpeedResetRunsItsRoutineAndReportsTheResetAndAValveResetTheUnitLacksTellsItsError()
         {
             var reset = new[] { "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK" };
-            var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
+            // The engine unit's software has no pressure release valve reset (routine 0207).
+            var screen = AppSession.RunOnChangedVehicle(data => data.Replace("\"id\": \"0207\",", "\"id\": \"02FF\","), AppSession.Connect.Concat(new[]
             {
                 "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Maximum Engine Speed Reset"
             }).Concat(reset).Concat(new[]
             {
-                "tap Ok", "tap btnOk", "tap Back", "back", "back", "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines",
+                "tap Ok", "tap btnOk",
+                "tap Pressure Release Valve Reset", "tap startRoutineButton", "tap Start", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk",
+                "tap BtnReset", "tap OK", "tap OK", "show", "tap btnOk", "tap Back", "back", "back", "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines",
                 "tap BtnMaximumEngineSpeedReset"
             }).Concat(reset).ToArray());
 
@@ -45,6 +48,11 @@ namespace BeldaRen.Tests.App
             // The time stamp of the highest engine speed, read from the engine control unit's record.
             Assert.Contains("- P1QCQ | Date : 28-11-2026 | Time : 16:42:05" + Environment.NewLine, bs6);
             Assert.Contains("*** alert: Successfull ***" + Environment.NewLine + "Reset Successfully", bs6);
+            // The valve reset that the engine unit refuses tells its error and offers Reset again.
+            var valve = AppSession.Between(screen, "> tap Pressure Release Valve Reset", "> show");
+            Assert.Contains("*** alert: Routine execution error ***", valve);
+            Assert.DoesNotContain("Reset Successfully", valve);
+            Assert.Contains("[button] Reset (BtnReset)" + Environment.NewLine, AppSession.After(screen, "> show"));
             // The BS4 page lists the highest engine speed and its time stamp under their own codes.
             var bs4 = AppSession.After(screen, "> tap btnOk", last: true);
             Assert.Contains("- P1RZE | Engine Speed | 3150" + Environment.NewLine, bs4);

@@ -31,10 +31,18 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnChangedVehicle(data => data.Replace("\"id\": \"0302\", \"seconds\": 10,", "\"id\": \"0302\", \"seconds\": 30,"),
                 AppSession.Connect.Concat(PumpChoice).Concat(new[]
                 {
+                    "tap SCR System Test with Bosch Pump", "tap BtnSmallDosingTest", "tap Home", "tap Ok"
+                }).Concat(PumpChoice.Skip(3)).Concat(new[]
+                {
                     "tap SCR System Test with Bosch Pump", "tap BtnSmallDosingTest", "tap Stop", "wait 1", "tap Ok", "back", "back",
                     "tap SCR System Test with Albonair Pump System", "tap BtnSCRSystenTestWithPriming", "tap Ok", "tap btnOk",
                     "tap BtnSmallDosingTest", "tap Stop", "wait 2"
                 }).ToArray());
+
+            // Home during a Bosch dosing stops it too, and the engine unit's "stopped" is told.
+            var home = AppSession.After(screen, "> tap Home");
+            Assert.Contains("(AdvanceDiagnosticPage)", home);
+            Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Stopped.", home);
 
             // The Bosch dosing stopped midway: the engine unit answers "stopped", and the page tells so.
             Assert.Contains("Test in progress....", AppSession.After(screen, "> tap BtnSmallDosingTest"));

@@ -272,6 +272,10 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
         /// </summary>
         private Task StartRoutineWithMonitoring(ParameterMonitoringOperation parameterMonitoring)
         {
+            // The run keeps its own routine and executor: the constructor's loop replaces the
+            // routine field for its next entry before this worker starts.
+            var routine = this.routine;
+            IRoutineExecutor routineExecutor = null;
             return Task.Run(() =>
             {
                 // Tracks the phase across callbacks. The status callback sets it to
@@ -279,7 +283,7 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
                 // completion callback only raises the success alert when it sees
                 // "OnCompleteCommand", then moves it to "OnComplete" so the alert is shown once.
                 string OnCompleteOrSubscriber = "";
-                routineExecutor = activityScheduler.StartRoutine(routine, new List<ParameterMonitoringOperation> { parameterMonitoring }, routine?.OnCompleteCommand, routine?.OnCondition, complete =>
+                routineExecutor = this.routineExecutor = activityScheduler.StartRoutine(routine, new List<ParameterMonitoringOperation> { parameterMonitoring }, routine?.OnCompleteCommand, routine?.OnCondition, complete =>
                 {
                     foreach (var item in complete.Outputs)
                     {
@@ -523,11 +527,12 @@ namespace BeldaRen.View.TestRoutins.UreaSprayTest
             }
         }
         /// <summary>
-        /// Removes the five pages below this one and then pops, so five pages must exist under it
-        /// or the index becomes invalid. Unlike Exit, this does not stop the executor.
+        /// Stops the executor, removes the five pages below this one and then pops, so five pages
+        /// must exist under it or the index becomes invalid.
         /// </summary>
         private async void BtnHomeClicked(object sender, EventArgs e)
         {
+            routineExecutor?.Stop();
             for (int i = 1; i < 6; i++)
             {
                 Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);

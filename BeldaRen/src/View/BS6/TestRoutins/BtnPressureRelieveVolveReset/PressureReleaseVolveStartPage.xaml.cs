@@ -120,8 +120,8 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
                     {
                         // First throws if the physical product has no node whose id matches a
                         // monitored key. Adding a node twice throws on the duplicate dictionary
-                        // key. Either exception is caught by the handler below, which only stops
-                        // the executor and clears Working.
+                        // key. Either exception is caught by the handler below, which stops the
+                        // executor, clears Working and shows the error.
                         parameterMonitoring.ParameterCodes.Add(physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
                     }
                     // The monitoring routine must finish before the read-back starts. The two
@@ -150,6 +150,9 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
             {
                 routineExecutor?.Stop();
                 Working = false;
+                BackValue = false;
+                BtnReset.IsEnabled = true;
+                await DisplayAlert("Routine execution error", ex.Message, "OK");
             }
 
         }
@@ -208,8 +211,8 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
                     signal.Set();
                 }, () =>
                 {
-                    // Back navigation is allowed again only after the routine completes normally.
-                    // After an error, BackValue stays true and the back arrow does nothing.
+                    // Back navigation is allowed again once the routine completes normally; after
+                    // an error, the reset's handler allows it again.
                     BackValue = false;
                     signal.Set();
                 });
@@ -222,8 +225,8 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
                 if (exception != null)
                 {
                     // The error from the observable is rethrown on this task so it surfaces at the
-                    // await in BtnReset_Clicked. There the catch stops the executor and clears
-                    // Working.
+                    // await in BtnReset_Clicked. There the catch stops the executor, clears
+                    // Working, allows back and Reset again and shows the error.
                     throw exception;
                 }
             });

@@ -175,7 +175,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                     {
                         this.routineExecutor.Stop();
                         IsStop = true;
-                        DisplayAlert("Alert", "Routine execution stopped due to ECM", "OK");
+                        Device.BeginInvokeOnMainThread(() => DisplayAlert("Alert", "Routine execution stopped due to ECM", "OK"));
                         return;
                     }
 
@@ -285,7 +285,7 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                     {
                         this.routineExecutor.Stop();
                         IsStop = true;
-                        DisplayAlert("Alert", "Routine execution stopped due to ECM", "OK");
+                        Device.BeginInvokeOnMainThread(() => DisplayAlert("Alert", "Routine execution stopped due to ECM", "OK"));
                         return;
                     }
 
