@@ -25,11 +25,18 @@ namespace BeldaRen.Tests.App
         }
 
         [Fact]
-        public void BoschDosingStoppedMidwayTellsItStoppedAndAlbonairPrimingRunsToItsResultAndItsDosingStoppedMidwayTellsItStopped()
+        public void AValveResetOfTheMovingVehicleTellsWhyItDidNotRunAndBoschDosingStoppedMidwayTellsItStoppedAndAlbonairPrimingRunsToItsResultAndItsDosingStoppedMidwayTellsItStopped()
         {
-            // The same vehicle whose after-treatment unit doses for 30 s (urea dosing, 0302), so a Bosch dosing can be stopped.
-            var screen = AppSession.RunOnChangedVehicle(data => data.Replace("\"id\": \"0302\", \"seconds\": 10,", "\"id\": \"0302\", \"seconds\": 30,"),
-                AppSession.Connect.Concat(PumpChoice).Concat(new[]
+            // The same vehicle whose after-treatment unit doses for 30 s (urea dosing, 0302), so a Bosch dosing can be stopped,
+            // and whose engine unit answers the pressure release valve reset (0207) with "vehicle moving".
+            var screen = AppSession.RunOnChangedVehicle(data => data.Replace("\"id\": \"0302\", \"seconds\": 10,", "\"id\": \"0302\", \"seconds\": 30,")
+                    .Replace("\"id\": \"0207\", \"seconds\": 2,", "\"id\": \"0207\", \"start\": \"08\", \"seconds\": 2,"),
+                AppSession.Connect.Concat(new[]
+                {
+                    "tap BS6", "wait 3", "tap Advance Diagnostic", "tap Test Routines", "tap Pressure Release Valve Reset", "tap startRoutineButton",
+                    "tap Start", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap btnOk", "tap BtnReset", "tap OK", "wait 3", "tap OK",
+                    "tap btnOk", "tap Back", "back", "back"
+                }).Concat(PumpChoice).Concat(new[]
                 {
                     "tap SCR System Test with Bosch Pump", "tap BtnSmallDosingTest", "tap Home", "tap Ok"
                 }).Concat(PumpChoice.Skip(3)).Concat(new[]
@@ -38,6 +45,11 @@ namespace BeldaRen.Tests.App
                     "tap SCR System Test with Albonair Pump System", "tap BtnSCRSystenTestWithPriming", "tap Ok", "tap btnOk",
                     "tap BtnSmallDosingTest", "tap Stop", "wait 2"
                 }).ToArray());
+
+            // The valve reset of the moving vehicle tells why it did not run, and not that it reset.
+            var valve = AppSession.Between(screen, "> tap BtnReset", "> tap Back");
+            Assert.Contains("*** alert: Error ***" + Environment.NewLine + "Vehicle moving", valve);
+            Assert.DoesNotContain("Reset Successfully", valve);
 
             // Home during a Bosch dosing stops it too, and the engine unit's "stopped" is told.
             var home = AppSession.After(screen, "> tap Home");

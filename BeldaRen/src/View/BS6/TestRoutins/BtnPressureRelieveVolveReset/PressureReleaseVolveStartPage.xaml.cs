@@ -128,6 +128,10 @@ namespace BeldaRen.View.BS6.TestRoutins.BtnPressureRelieveVolveReset
                     // parameters are then read from the vehicle and replace the list shown at
                     // start.
                     await StartRoutineWithMonitoring(parameterMonitoring);
+                    // A start status that stops the routine has shown its message and cleared
+                    // Working: nothing was reset, so nothing is read back or reported.
+                    if (!Working)
+                        return;
                     List<string> Params = new List<string>();
                     Params.Add("P1MDX");
                     Params.Add("P1MDY");
