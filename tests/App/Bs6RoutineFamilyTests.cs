@@ -84,11 +84,14 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnChangedVehicle(data => data
                 .Replace("\"id\": \"0202\", \"seconds\": 8, \"start\": \"0A\",", "\"id\": \"0202\", \"seconds\": 8,")
                 .Replace("\"id\": \"0220\", \"seconds\": 10,", "\"id\": \"0220\", \"seconds\": 30,")
-                .Replace("\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"00\"", "\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"24\""),
+                .Replace("\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"00\"", "\"id\": \"0201\", \"seconds\": 10, \"input\": \"3F\", \"result\": \"24\"")
+                .Replace("{ \"id\": \"020C\", \"seconds\": 10,", "{ \"id\": \"020C\", \"seconds\": 10, \"input\": \"01\","),
                 AppSession.Connect.Concat(TestRoutines).Concat(new[]
                 {
                     "tap Compression Test", "wait 8", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
                     "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "wait 14", "tap btnOk",
+                    "tap DPF Regeneration", "wait 2", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
+                    "tap btnOk", "tap btnStart", "wait 2", "tap OK", "show", "tap btn_exit",
                     "tap Fan Speed OBDII Test", "wait 3", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
                     "tap CheckBox5", "tap CheckBox6", "tap CheckBox7", "tap CheckBox8", "tap btnOk", "tap BtnStartTest", "tap Stop", "tap Ok", "tap OK",
                     "tap btnOk", "tap Injector Shut Off", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4",
@@ -99,6 +102,12 @@ namespace BeldaRen.Tests.App
             Assert.Contains("(CompressionTestStartPage)", compression);
             Assert.Contains("92%" + System.Environment.NewLine + "Cylinder 1", compression);
             Assert.Contains("76%" + System.Environment.NewLine + "Cylinder 5", compression);
+            // Its engine control unit takes only the desulphurisation option of its cleaning routine: the regeneration's start is
+            // refused, the page says so and can start it again.
+            Assert.Contains("*** alert: Routine stop error ***", AppSession.After(screen, "> wait 2", true));
+            var refused = AppSession.After(screen, "> show");
+            Assert.Contains("[button] Start (btnStart)", refused);
+            Assert.DoesNotContain("(working)", refused);
             // The fan test runs with Stop to hand; stopped, it tells so and its result page shows the record it read.
             Assert.Contains("[button] Stop (btnStop)" + System.Environment.NewLine, AppSession.After(screen, "> tap BtnStartTest", true));
             Assert.Contains("*** alert: Failed ***" + System.Environment.NewLine + "Test Stopped", AppSession.After(screen, "> tap Ok"));

@@ -32,7 +32,8 @@ namespace BeldaRen.Tests.App
             {
                 "tap BS4", "wait 3", "tap BtnAdvanceDiagnostic", "tap Test Routines", "tap BtnEGRValveTest", "tap Mechanical EGR Valve Test",
                 "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3", "tap CheckBox4", "tap CheckBox5",
-                "tap btnOk", "tap BtnStartTest", "wait 3", "tap BtnStopTest"
+                "tap btnOk", "tap BtnStartTest", "wait 3", "tap BtnStopTest", "tap Ok", "tap BtnStartTest", "wait 2",
+                "tap ic_back_arrow.png", "tap Ok", "tap Mechanical EGR Valve Test"
             }).ToArray());
 
             // The valve's differential pressure and mass flow, read from the engine control unit while its routine moves them.
@@ -42,6 +43,8 @@ namespace BeldaRen.Tests.App
             var stopped = AppSession.From(screen, "> tap BtnStopTest");
             Assert.Contains("(MechanicalEGRValveTestStartPage)", stopped);
             Assert.Contains("*** alert: Alert ***" + Environment.NewLine + "Test Stopped", stopped);
+            // Back while the test runs again stops its routine and says so: the engine control unit is free, and the test opens again.
+            Assert.Contains("(MechanicalEGRValveTestPage)", AppSession.After(screen, "> tap Mechanical EGR Valve Test", last: true));
         }
     }
 }

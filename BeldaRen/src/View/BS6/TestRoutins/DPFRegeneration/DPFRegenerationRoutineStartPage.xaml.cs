@@ -100,13 +100,14 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
                         infoMon.ParameterCodes.Add(this.physicalProduct.Nodes.First(n => n.NodeId.Id.Equals(item.Key.Id)), item.Value);
                     }
 
-                    // The returned task is not awaited. The button text and TestRunning change
-                    // right after the routine is launched on a worker thread, and errors thrown
-                    // inside that task never reach the catch below.
-                    StartRoutineWithMonitoring(infoMon);
+                    // The button text and TestRunning change right after the routine is launched
+                    // on a worker thread. The task is awaited after that, so errors thrown inside
+                    // it reach the catch below.
+                    var routineTask = StartRoutineWithMonitoring(infoMon);
                     btnStart.Text = "Stop";
 
                     TestRunning = true;
+                    await routineTask;
                 }
                 else
                 {
@@ -123,10 +124,12 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
             catch (Exception ex)
             {
                 // The executor may already exist if the failure came after it was created, so it
-                // is stopped here as well.
+                // is stopped here as well, and the button starts the routine again.
                 routineExecutor?.Stop();
                 Working = false;
                 grdStop.IsVisible = false;
+                btnStart.Text = "Start";
+                TestRunning = false;
                 serviceFactory.Log.Error(ex.ToString());
                 await DisplayAlert("Routine stop error", ex.Message, "OK");
             }
@@ -235,15 +238,14 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
                 }, x =>
                 {
                     // The error is stored before the signal is set, so the worker thread sees it
-                    // when WaitOne returns. The button and the alert are changed on the main
-                    // thread, and the button starts the routine again.
+                    // when WaitOne returns and rethrows it to BtnStart_Clicked's catch, which shows
+                    // it. The button is changed on the main thread, and starts the routine again.
                     exception = x;
                     signal.Set();
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         btnStart.Text = "Start";
                         TestRunning = false;
-                        DisplayAlert("Failled", exception.Message, "Ok");
                     });
                 }, () =>
                 {

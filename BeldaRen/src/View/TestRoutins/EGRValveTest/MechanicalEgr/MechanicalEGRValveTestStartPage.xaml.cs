@@ -471,11 +471,13 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
         {
             try
             {
+                // The routine is stopped before leaving, as in the Ok and Not Ok handlers, so it
+                // does not run on after the page is gone.
+                routineExecutor?.Stop();
                 //pop page
                 for (int i = 1; i < 3; i++)
                 {
-                    // Uses the same removal as the Ok and Not Ok handlers, but the routine is not
-                    // stopped here.
+                    // Uses the same removal as the Ok and Not Ok handlers.
                     Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 2]);
                 }
                 await Navigation.PopAsync();
@@ -496,7 +498,8 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
         async void BtnExitClicked(object sender, System.EventArgs e)
         {
             // Only this page is popped, unlike the back button, which removes two more pages. The
-            // routine is not stopped.
+            // routine is stopped first, as on the back button.
+            routineExecutor?.Stop();
             Navigation.PopAsync();
         }
     }
