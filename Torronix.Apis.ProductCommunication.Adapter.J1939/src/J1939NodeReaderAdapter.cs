@@ -174,7 +174,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
 
                         var apciNodes = x
                             .EventArgs.Nodes
-                            .Where(apciNode => !filter.Any() || filter.Any(node => node.Id == ((IJ1939Node)apciNode).SA.ToString()))
+                            .Where(this.IsInFilter)
                             .ToList();
                         if (!apciNodes.Any())
                         {
@@ -226,7 +226,7 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
                     // The completed list holds every node read, so it is filtered as the progress
                     // nodes are.
                     var completedNodes = this.GetNodeResults(x.EventArgs.NodeResults
-                        .Where(apciNode => !filter.Any() || filter.Any(node => node.Id == ((IJ1939Node)apciNode).SA.ToString()))).ToList();
+                        .Where(this.IsInFilter)).ToList();
 
                     // The final node list is emitted before caching and completion, so subscribers
                     // see every node before OnCompleted.
@@ -276,6 +276,15 @@ namespace Torronix.Apis.ProductCommunication.Adapter.J1939
             this.log.Trace($"Add J1939NodeReaderResponse with {this.nodes?.Count} to cache");
             // Caches the full accumulated list under the same flag-based key the lookup uses.
             this.cache.AddItem($"{Protocols.J1939}_{properties.Flags}", new J1939NodeReaderResponse(nodes));
+        }
+
+        /// <summary>
+        /// An empty filter keeps every node; otherwise a node is kept when the filter names its
+        /// source address.
+        /// </summary>
+        private bool IsInFilter(ApciPlus.Architecture.Entities.INode apciNode)
+        {
+            return !filter.Any() || filter.Any(node => node.Id == ((IJ1939Node)apciNode).SA.ToString());
         }
 
         private IReadOnlyList<Node> GetNodeResults(IEnumerable<ApciPlus.Architecture.Entities.INode> resultNodes)

@@ -268,6 +268,7 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
 
 		public void ResetChanged(int index, int count, bool valueChanged)
 		{
+			if (changed == null) return;
 			for (int i = index; i < index + count; i++)
 				changed[i] = valueChanged;
 		}

@@ -125,17 +125,11 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
         public int Size { get { return size; } }
 
         /// <summary>
-        /// Storage without values has no flags, so nothing is cleared. Otherwise TotalSize flags
-        /// starting at index are cleared, for example 4 flags for TotalSize 4, and records sharing
-        /// the storage keep theirs.
+        /// Clears TotalSize flags starting at index, for example 4 flags for TotalSize 4, so records
+        /// sharing the storage keep theirs. Storage without values has no flags to clear.
         /// </summary>
         public void ResetValueChanged()
         {
-            if(!storage.HasValue)
-            {
-                storage.ResetAllChanged(false);
-                return;
-            }
             var totalSize = TotalSize;
             storage.ResetChanged(index, totalSize, false);
         }
@@ -145,11 +139,6 @@ namespace Torronix.ApciPlus.Tea2.ValueRecord
         /// </summary>
         public void SetValueChanged()
         {
-            if(!storage.HasValue)
-            {
-                storage.ResetAllChanged(true);
-                return;
-            }
             var totalSize = TotalSize;
             this.storage.ResetChanged(index, totalSize, true);
         }
