@@ -109,6 +109,32 @@ namespace BeldaRen.Tests.Logging
             }
         }
 
+        /// <summary>
+        /// Fails its first flush and pushes one API line into the stream on its second.
+        /// </summary>
+        private class FlusherFailingOnce : IApciLogFlusher
+        {
+            private readonly Stream stream;
+            private int flushes;
+
+            public FlusherFailingOnce(Stream stream) => this.stream = stream;
+
+            public void Flush()
+            {
+                flushes++;
+                if (flushes == 1)
+                {
+                    throw new IOException("Module log is busy");
+                }
+
+                if (flushes == 2)
+                {
+                    var bytes = Encoding.UTF8.GetBytes("API ReadFreezeFrame ExecuteAsync\n");
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            }
+        }
+
         [Fact]
         public void ApciModuleLogIntegrationLogsEachApiLineOfAChunkAlone()
         {
@@ -129,6 +155,18 @@ namespace BeldaRen.Tests.Logging
             Assert.Equal(new[] { "INFO", "TRACE", "INFO" }, log.Lines.Select(line => line.Split(' ')[0]).ToArray());
             Assert.EndsWith("API ReadDtc ExecuteAsync", log.Lines.First());
             Assert.EndsWith("API ReadDtc Completion", log.Lines.Last());
+
+            // A flush that fails once does not end the transfer: the next pass takes what the module pushes then.
+            var laterLog = new TestLog();
+            using (var stop = new CancellationTokenSource())
+            {
+                new ApciModuleLogIntegration(stream, laterLog, new FlusherFailingOnce(stream), stop.Token, 10);
+                Assert.True(SpinWait.SpinUntil(() => laterLog.Lines.Any(line => line.StartsWith("INFO")), 5000), "no module log transferred after a failed flush");
+                stop.Cancel();
+            }
+
+            Assert.EndsWith("API ReadFreezeFrame ExecuteAsync", laterLog.Lines.Single(line => line.StartsWith("INFO")));
+            Assert.Contains(laterLog.Lines, line => line.StartsWith("ERROR") && line.Contains("Module log is busy"));
         }
 
         [Fact]

@@ -63,18 +63,25 @@ namespace Torronix.Apis.ProductCommunication.Adapter.Common.ApciLogging
             {
                 CancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(LogFlushTimerMilliseconds);
-                // The finally block writes out the stream even when Flush throws; that exception
-                // then leaves the loop and ends later passes.
+                // The finally block writes out the stream even when Flush throws; a failed flush or
+                // read is logged and the next pass tries again.
                 try
                 {
-                    ApciLogFlusher.Flush();
-                }
-                finally
-                {
-                    if (Stream.Length > 0)
+                    try
                     {
-                        LogContentOfApciLogStream();
+                        ApciLogFlusher.Flush();
                     }
+                    finally
+                    {
+                        if (Stream.Length > 0)
+                        {
+                            LogContentOfApciLogStream();
+                        }
+                    }
+                }
+                catch (Exception exception)
+                {
+                    Log.Error($"Transferring the module log failed. {exception}");
                 }
             }
         }
