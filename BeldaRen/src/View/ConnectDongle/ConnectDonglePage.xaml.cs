@@ -76,13 +76,13 @@ namespace BeldaRen.View.ConnectDongle
                 this.deviceIdReader = deviceIdReader;
                 this.loginStarter = loginStarter;
                 this.log = log;
-                // The VOCOM finder is assigned only when internet access is available at
-                // construction time.
+                // The VOCOM finder is assigned whatever the network access at construction time,
+                // so a discovery run once internet access is back can subscribe to it.
+                this.vocomFinder = serviceFactory.VciDeviceFinder;
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
                     serviceFactory.Log.Info("Connection page");
                     txtTitle.Text = user.Username + "(" + user.UserId + ")";
-                    this.vocomFinder = serviceFactory.VciDeviceFinder;
                 }
                 // The side-menu swipe is disabled whether the main page is the master-detail page
                 // itself or a navigation page that wraps one.

@@ -419,8 +419,8 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
 
         /// <summary>
         /// Takes one battery test and writes its result into every selected parameter. Any
-        /// "Success" message refreshes the values, and any other message sets every parameter to
-        /// "ERR" with no unit. Errors are swallowed, which leaves the previous values in place.
+        /// "Success" message refreshes the values, and any other message, or a failed call, sets
+        /// every parameter to "ERR" with no unit, so no earlier value is taken for a new reading.
         /// </summary>
         async Task ReadParameterValues()
         {
@@ -462,9 +462,9 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             else if (x.parameter_name == "Maximum Voltage")
                             {
                                 // A running maximum is kept across reads in current_value. The
-                                // first read seeds it. It only changes when both the stored and
-                                // the new value parse as numbers.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                // first read, and the first after a failed one, seeds it. It only
+                                // changes when both the stored and the new value parse as numbers.
+                                if (string.IsNullOrEmpty(x.current_value) || x.current_value == "ERR")
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
@@ -488,7 +488,7 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                             {
                                 // This is the mirror image of the maximum: a running minimum with
                                 // the same parsing rule and the same seeding.
-                                if (string.IsNullOrEmpty(x.current_value))
+                                if (string.IsNullOrEmpty(x.current_value) || x.current_value == "ERR")
                                 {
                                     x.current_value = BatteryTestResp.Voltage;
                                 }
@@ -513,9 +513,8 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
                     {
                         ParameterList.ForEach(x =>
                         {
-                            // An item showing "ERR" is no longer empty, so a later successful read
-                            // will not reseed the max and min from it. "ERR" fails to parse, so
-                            // those items stay "ERR" until the page is rebuilt.
+                            // The max and min items showing "ERR" are seeded again by the next
+                            // successful read.
                             x.current_value = "ERR";
                             x.unit = string.Empty;
                         });
@@ -524,6 +523,11 @@ namespace BeldaRen.View.BatteryAnalyser.ViewModels
             }
             catch (Exception)
             {
+                ParameterList.ForEach(x =>
+                {
+                    x.current_value = "ERR";
+                    x.unit = string.Empty;
+                });
             }
         }
 
