@@ -62,13 +62,15 @@ namespace BeldaRen.Tests.App
         public void DpfRegenerationRunsToItsResultShowingTheAftertreatmentValues()
         {
             var screen = Run("tap DPF Regeneration", "wait 2", "tap startRoutineButton", "tap CheckBox1", "tap CheckBox2", "tap CheckBox3",
-                             "tap CheckBox4", "tap btnOk", "tap btnStart", "wait 12", "show", "tap Ok", "tap btnStart");
+                             "tap CheckBox4", "tap btnOk", "tap btnStart", "wait 12", "show", "tap Ok", "tap btnStart", "back");
 
             var run = AppSession.From(screen, "> tap btnStart");
             Assert.Contains("P1E2C | [1]-Diesel particulate filter bank 1, Delta pressure | 12 | Kpa", run);
             Assert.Contains("Test Completed successfully", run);
             // Once the routine has ended, Start runs it again.
             Assert.Contains("[button] Stop (btnStart)", AppSession.After(screen, "> tap btnStart", last: true));
+            // The phone's back button while it runs goes back one page, to the preconditions.
+            Assert.Contains("(DPFRegenerationPreCondition)", AppSession.After(screen, "> back"));
         }
 
         private static string Run(params string[] commands)

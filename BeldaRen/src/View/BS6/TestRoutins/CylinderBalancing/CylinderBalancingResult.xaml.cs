@@ -60,8 +60,8 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
         /// </summary>
         public async void InitializeRoutine()
         {
-            // Exceptions from building the routine or reading the node are caught here and not
-            // reported, and the busy indicator stays on.
+            // A failed node read, or any other failure here, clears the busy indicator and is
+            // shown, as on the other routine pages.
             try
             {
                 Working = true;
@@ -93,10 +93,15 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                 // The node has to be read from the vehicle before the routine starts, because
                 // ExecuteRoutine targets this node.
                 node = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
+                if (node == null)
+                    throw new Exception("Node " + routine.NodeId.Id + " could not be read from the vehicle.");
                 StartRotine();
             }
             catch (Exception ex)
             {
+                Working = false;
+                Log.Error(ex.ToString());
+                await DisplayAlert("error", ex.Message, "OK");
             }
         }
 
@@ -209,9 +214,14 @@ namespace BeldaRen.View.BS6.TestRoutins.CylinderBalancing
                         }
                     }
             };
-            // Unlike InitializeRoutine, this method has no try block, so a failed node read is not
-            // caught here.
+            // ReadNodeFromVehicle returns null when the read fails; that is shown instead of
+            // running the reset on no node.
             node = await ReadNodeFromVehicle(activityScheduler, routine.NodeId);
+            if (node == null)
+            {
+                await DisplayAlert("error", "Node " + routine.NodeId.Id + " could not be read from the vehicle.", "OK");
+                return;
+            }
             ResetStartRotine();
         }
 

@@ -479,11 +479,11 @@ namespace BeldaRen.View.BS6.TestRoutins.DPFRegeneration
         }
         protected override bool OnBackButtonPressed()
         {
-            // Returning false leaves back-button handling to the platform after the executor is
-            // stopped and a pop is requested.
+            // The executor is stopped and this page popped here, so true is returned to keep the
+            // platform from popping the page beneath it as well.
             routineExecutor?.Stop();
             Navigation.PopAsync();
-            return false;
+            return true;
         }
         private async void BtnExitClicked(object sender, EventArgs e)
         {

@@ -500,7 +500,7 @@ namespace BeldaRen.View.TestRoutins.EGRValveTest.MechanicalEgr
             // Only this page is popped, unlike the back button, which removes two more pages. The
             // routine is stopped first, as on the back button.
             routineExecutor?.Stop();
-            Navigation.PopAsync();
+            await Navigation.PopAsync();
         }
     }
 }
