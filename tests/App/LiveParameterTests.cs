@@ -12,16 +12,29 @@ namespace BeldaRen.Tests.App
         [Fact]
         public void LiveParametersAndFaultsAreReadOverThePhonesLinkToTheDongle()
         {
-            // Connected with the network off, the pages read the values and the faults over the phone's direct link to the dongle.
+            // Connected with the network off, the pages read the values and the faults over the phone's direct link to the dongle,
+            // on a phone whose culture writes decimals with a comma.
             var connect = AppSession.Connect.Take(8).Concat(new[] { "network off" }).Concat(AppSession.Connect.Skip(8));
-            var screen = AppSession.RunOnVehicle(null, connect.Concat(new[]
+            var culture = Environment.GetEnvironmentVariable("LC_ALL");
+            Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
+            string screen;
+            try
             {
-                "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue",
-                "tap Snapshot", "tap OK", "tap Record", "wait 3", "tap Record", "tap OK",
-                "tap ic_back_arrow.png", "tap ic_back_arrow.png", "tap Fault", "wait 5", "tap Clear", "wait 8", "tap Refresh", "wait 6", "tap IECU"
-            }).ToArray());
+                screen = AppSession.RunOnVehicle(null, connect.Concat(new[]
+                {
+                    "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "pick Control module voltage", "tap Continue",
+                    "tap Snapshot", "tap OK", "tap Record", "wait 3", "tap Record", "tap OK",
+                    "tap ic_back_arrow.png", "tap ic_back_arrow.png", "tap Fault", "wait 5", "tap Clear", "wait 8", "tap Refresh", "wait 6", "tap IECU"
+                }).ToArray());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LC_ALL", culture);
+            }
 
             var read = AppSession.After(screen, "> tap Continue");
+            // The dongle's 27.4 to 27.9 V, given with a dot, shows in the phone's own culture.
+            Assert.Matches(@"Control module voltage \| 27,\d\d \| V", read);
             var snapshot = AppSession.After(screen, "> tap Snapshot");
             var recording = AppSession.After(screen, "> tap Record", true);
             Assert.Contains("Snapshot Saved Successfully", snapshot);
@@ -49,7 +62,7 @@ namespace BeldaRen.Tests.App
             var screen = AppSession.RunOnVehicle(null, AppSession.Connect.Concat(new[]
             {
                 "tap BS6", "tap Live Parameter", "pick Engine speed", "pick Fuel rail pressure", "tap Continue", "tap Play", "wait 3", "tap Stop", "wait 2",
-                "tap Record", "wait 3", "tap Record"
+                "tap Record", "wait 3", "tap Record", "tap OK", "network off", "tap Play", "tap Ok"
             }).ToArray());
 
             foreach (var name in new[] { "Engine speed", "Fuel rail pressure" })
@@ -67,6 +80,13 @@ namespace BeldaRen.Tests.App
             var seconds = int.Parse(timer.Groups[1].Value) * 60 + int.Parse(timer.Groups[2].Value);
             var samples = Regex.Matches(AppSession.From(screen, "> tap Record"), "Print While Status : True").Count;
             Assert.InRange(samples, 2, 5 * (seconds + 5));
+
+            // Play with the network gone reads over the phone's link, which has no headers for the units of a list read
+            // online: the failed pass is shown once and ends the loop, and the page answers again.
+            Assert.Single(Regex.Matches(AppSession.After(screen, "> tap Play", true), "Exception duiring initialize live parameter list"));
+            var after = AppSession.After(screen, "> tap Ok", true);
+            Assert.DoesNotContain("*** alert", after);
+            Assert.Contains("play.png", after);
         }
     }
 }

@@ -154,11 +154,10 @@ namespace BeldaRen.View.FaultList
                 if (!string.IsNullOrEmpty(dataset_recived))
                 {
                     var dataset_json_string = JsonConvert.DeserializeObject<dynamic>(dataset_recived);
-                    // The dataset id, for example "ems_dtc_32", must be a key under "dtcs". If the
-                    // key is missing the dynamic call fails, the catch swallows it, and nothing
-                    // for this ECU is shown or saved.
+                    // The dataset id, for example "ems_dtc_32", is looked up under "dtcs". If the
+                    // key is missing, dataset_list stays empty as when nothing is stored.
                     var dataset_object = dataset_json_string["dtcs"][dataset];
-                    dataset_list =  dataset_object.ToObject<List<DatasetDetail>>();
+                    dataset_list =  dataset_object?.ToObject<List<DatasetDetail>>() ?? dataset_list;
 
                 }
                 var dtc_list = new List<FaultModel>();

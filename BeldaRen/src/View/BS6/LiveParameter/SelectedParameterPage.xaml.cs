@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using BeldaRen.Factory;
@@ -190,7 +191,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                     {
                         // FirstOrDefault gives null if ecu_list has no entry with this name. The
                         // field access on the next line then throws, and the catch shows the
-                        // alert, so groups after this one are skipped in that pass.
+                        // alert and ends the Play loop, so groups after this one are not read.
                         NaClass firstOrDefault = ecu_list.FirstOrDefault(x => x.name == "EMS");
                         ObservableCollection<ReadPidPresponseModel> pids = await this.ReadPidValues(new ObservableCollection<Code>(item.ParameterList), firstOrDefault.tx_header, firstOrDefault.rx_header, firstOrDefault.protocol);
                         if (pids != null)
@@ -216,11 +217,10 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             {
                                                 decimalValue = 0;
                                                 // The parse result is ignored, so an unparsable
-                                                // value with a dot shows as "0.00". TryParse uses
-                                                // the current culture, so on a device where the
-                                                // decimal separator is a comma the value may parse
-                                                // differently.
-                                                double.TryParse(pid.responseValue, out decimalValue);
+                                                // value with a dot shows as "0.00". The adapter
+                                                // gives the value with a dot whatever the device's
+                                                // culture, so it is parsed in the invariant culture.
+                                                double.TryParse(pid.responseValue, NumberStyles.Float, CultureInfo.InvariantCulture, out decimalValue);
                                                 para.Values = decimalValue.ToString("0.00");
 
                                             }
@@ -270,7 +270,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             if (isDouble)
                                             {
                                                 decimalValue = 0;
-                                                double.TryParse(pid.responseValue, out decimalValue);
+                                                double.TryParse(pid.responseValue, NumberStyles.Float, CultureInfo.InvariantCulture, out decimalValue);
                                                 para.Values = decimalValue.ToString("0.00");
 
                                             }
@@ -315,7 +315,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             if (isDouble)
                                             {
                                                 decimalValue = 0;
-                                                double.TryParse(pid.responseValue, out decimalValue);
+                                                double.TryParse(pid.responseValue, NumberStyles.Float, CultureInfo.InvariantCulture, out decimalValue);
                                                 para.Values = decimalValue.ToString("0.00");
                                             }
                                             else
@@ -359,7 +359,7 @@ namespace BeldaRen.View.BS6.LiveParameter
                                             if (isDouble)
                                             {
                                                 decimalValue = 0;
-                                                double.TryParse(pid.responseValue, out decimalValue);
+                                                double.TryParse(pid.responseValue, NumberStyles.Float, CultureInfo.InvariantCulture, out decimalValue);
                                                 para.Values = decimalValue.ToString("0.00");
                                             }
                                             else
@@ -390,6 +390,14 @@ namespace BeldaRen.View.BS6.LiveParameter
             }
             catch (Exception e)
             {
+                // A failed pass ends the Play loop, so the error is shown once and the loop does
+                // not go on failing at once, pass after pass.
+                IsPlay = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    txtPlay.Text = "Play";
+                    btnPlay.Source = "play.png";
+                });
                 Working = false;
                 DisplayAlert("Error", "Exception duiring initialize live parameter list", "Ok");
             }
@@ -415,8 +423,8 @@ namespace BeldaRen.View.BS6.LiveParameter
         /// <summary>
         /// Play and Stop share this one handler, and the current caption is the only state that
         /// says which one was pressed. With no internet, Play stays inside the read loop until a
-        /// later Stop click clears IsPlay. Any exception is swallowed, and the caption keeps
-        /// whatever it last showed.
+        /// later Stop click or a failed pass clears IsPlay. Any exception is swallowed, and the
+        /// caption keeps whatever it last showed.
         /// </summary>
         private async void btnPlay_Clicked(object sender, EventArgs e)
         {
@@ -441,8 +449,9 @@ namespace BeldaRen.View.BS6.LiveParameter
                     else
                     {
                         // Each pass reads every selected group once and writes the values into the
-                        // list. A Stop click between passes ends the loop. A loop still finishing its
-                        // pass after a Stop goes on reading, so no second loop starts beside it.
+                        // list. A Stop click between passes, or a failed pass, ends the loop. A loop
+                        // still finishing its pass after a Stop goes on reading, so no second loop
+                        // starts beside it.
                         IsPlay = true;
                         if (!IsPlayLoopRunning)
                         {
