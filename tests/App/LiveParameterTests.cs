@@ -15,8 +15,7 @@ namespace BeldaRen.Tests.App
             // Connected with the network off, the pages read the values and the faults over the phone's direct link to the dongle,
             // on a phone whose culture writes decimals with a comma.
             var connect = AppSession.Connect.Take(8).Concat(new[] { "network off" }).Concat(AppSession.Connect.Skip(8));
-            var culture = Environment.GetEnvironmentVariable("LC_ALL");
-            Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
+            AppSession.Culture = "de_DE.UTF-8";
             string screen;
             try
             {
@@ -29,7 +28,7 @@ namespace BeldaRen.Tests.App
             }
             finally
             {
-                Environment.SetEnvironmentVariable("LC_ALL", culture);
+                AppSession.Culture = null;
             }
 
             var read = AppSession.After(screen, "> tap Continue");

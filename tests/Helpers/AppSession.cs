@@ -78,6 +78,10 @@ namespace BeldaRen.Tests.Helpers
         [ThreadStatic]
         private static string serverLogOfThisThread;
 
+        /// <summary>The culture (LC_ALL) that the app of this thread's sessions runs in; the machine's own when null.</summary>
+        [ThreadStatic]
+        public static string Culture;
+
         /// <summary>What the server stand-in of the last session of this thread printed (the records it took).</summary>
         public static string ServerLog => serverLogOfThisThread;
 
@@ -176,6 +180,11 @@ namespace BeldaRen.Tests.Helpers
 
             info.Environment["BELDAREN_FIDO_URL"] = baseUrl + "/Fido.Server";
             info.Environment["BELDAREN_REACHABLE_HOST"] = "127.0.0.1:" + port;
+            if (Culture != null)
+            {
+                info.Environment["LC_ALL"] = Culture;
+            }
+
             return Process.Start(info);
         }
 
