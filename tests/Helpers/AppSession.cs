@@ -78,7 +78,7 @@ namespace BeldaRen.Tests.Helpers
         [ThreadStatic]
         private static string serverLogOfThisThread;
 
-        /// <summary>The culture (LC_ALL) that the app of this thread's sessions runs in; the machine's own when null.</summary>
+        /// <summary>The culture (LC_ALL) that the app and the server stand-in of this thread's sessions run in; the machine's own when null.</summary>
         [ThreadStatic]
         public static string Culture;
 
